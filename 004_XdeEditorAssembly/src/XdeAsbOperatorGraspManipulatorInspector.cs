@@ -1,0 +1,16 @@
+using UnityEditor;
+using UnityEngine;
+using RalmeTor.Assembly;
+using XdeScene.Editor;
+
+namespace XdeEditor.Assembly
+{
+    /// <summary>
+    /// Adds nothing and keeps the base layout, including the palm search button.
+    /// </summary>
+    [CustomEditor(typeof(XdeAsbOperatorGraspManipulator))]
+    public class XdeAsbOperatorGraspManipulatorInspector : XdeAsbOperatorManipulatorInspector
+    {
+        
+    }
+}

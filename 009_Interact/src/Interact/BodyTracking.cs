@@ -1,0 +1,7 @@
+namespace Interact {
+    public enum BodyTracking
+    {
+        LSSUIT,
+        NONE
+    }
+}

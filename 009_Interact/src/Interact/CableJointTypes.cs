@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Interact {
+    public enum CableJointTypes
+    {
+
+        [InspectorName("Free")] FREE,
+        [InspectorName("Fixed")] FIXED,
+        [InspectorName("Weldable")] WELDABLE
+    }
+}

@@ -1,0 +1,7 @@
+namespace Interact {
+    /// <summary>
+    /// Stereo or mono output for cluster display.
+    /// </summary>
+    public enum ClusterRendering { STEREO, MONO }
+
+}

@@ -1,0 +1,8 @@
+namespace Interact {
+    public enum HandTracking
+    {
+        CONTROLLER,
+        HAND,
+        NONE
+    }
+}

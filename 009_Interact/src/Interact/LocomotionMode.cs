@@ -1,0 +1,8 @@
+namespace Interact {
+    public enum LocomotionMode
+    {
+        TELEPORT,
+        WALK,
+        FLY,
+    }
+}

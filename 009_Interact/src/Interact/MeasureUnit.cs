@@ -1,0 +1,6 @@
+namespace Interact {
+    public enum MeasureUnit
+    {
+        METRIC, IMPERIAL
+    }
+}

@@ -1,0 +1,7 @@
+namespace Interact.Server {
+    public enum NetworkMode
+    {
+        HOST,
+        CLIENT
+    }
+}

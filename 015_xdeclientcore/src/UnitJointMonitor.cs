@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+namespace xde.client.core
+{
+    /// <summary>
+    /// Client-side monitor of a unit joint. It reads published state as a pair of doubles and links
+    /// to its target joint by id.
+    /// </summary>
+    public class UnitJointMonitor : IClientComponent
+    {
+        virtual public string getType() { return Type; }
+        public static string Type { get { return "core/UnitJointMonitor"; } }
+        public UnitJoint target_joint;
+        protected long m_id;
+        protected XdeClient m_client;
+        protected int m_client_id;
+        public void FillComponentData(xde_types.component_data data)
+        {
+            m_xsm_component_data = data;
+        }
+        public long m_target_joint_id = (long)-1;
+        /// <summary>
+        /// Replaced wholesale by FillComponentData or by deserialize.
+        /// </summary>
+        protected xde_types.component_data m_xsm_component_data = xde_types.xde_component_data.default_value();
+        /// <summary>
+        /// Holds the latest published state. It keeps its default value until update_state first
+        /// runs.
+        /// </summary>
+        private xde_types.pair_double_double m_published_state = xde_types.xde_pair_double_double.default_value();
+        public UnitJointMonitor(XdeClient client, long id)
+        {
+            m_client = client;
+            m_id = id;
+            target_joint = null;
+        }
+        virtual public List<IClientComponent> getSubComponents()
+        {
+            List<IClientComponent> res = new List<IClientComponent>();
+            return res;
+        }
+        virtual public List<string> getSubComponentsEntities()
+        {
+            List<string> res = new List<string>();
+            return res;
+        }
+        public long getId() { return m_id; }
+        public int getClientId() { return m_client_id; }
+        public void setClientId(int id) { m_client_id = id; }
+        /// <summary>
+        /// Must equal the byte count that serialize writes. This class has no base, so "parent" is
+        /// an empty map, and "parameters" is also empty.
+        /// </summary>
+        virtual public int size()
+        {
+            int s = 0;
+            s += xsm.serialization.msgpack.xsm_headers.headerSize3(5);
+			{
+				string tmp = "component_data";
+				s += xde_types.xde_string.size(ref tmp);
+			}
+			s += xde_types.xde_component_data.size(ref m_xsm_component_data);
+			{
+				string tmp = "parent";
+				s += xde_types.xde_string.size(ref tmp);
+			}
+			s += xsm.serialization.msgpack.xsm_headers.headerSize3(0);
+			{
+				string tmp = "references";
+				s += xde_types.xde_string.size(ref tmp);
+			}
+			s += xsm.serialization.msgpack.xsm_headers.headerSize3(1);
+			{
+				string tmp = "target_joint";
+				s += xde_types.xde_string.size(ref tmp);
+			}
+			{
+				// Uses -1 when no target is linked. This matches the value that serialize writes.
+				long tmp = (target_joint!=null?target_joint.getId():-1);
+				s += xde_types.xde_ref.size(ref tmp);
+			}
+			{
+				string tmp = "sub_components";
+				s += xde_types.xde_string.size(ref tmp);
+			}
+			s += xsm.serialization.msgpack.xsm_headers.headerSize3(0);
+			{
+				string tmp = "parameters";
+				s += xde_types.xde_string.size(ref tmp);
+			}
+			s += xsm.serialization.msgpack.xsm_headers.headerSize3(0);
+            return s;
+        }
+        virtual public int serialize(byte[] dest, int offset)
+        {
+            int s = offset;
+            s += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, s);
+            s += xde_types.xde_string.serialize(dest, "component_data", s);
+            s += xde_types.xde_component_data.serialize(dest, m_xsm_component_data, s);
+            s += xde_types.xde_string.serialize(dest, "parent", s);
+            s += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, s);
+            s += xde_types.xde_string.serialize(dest, "references", s);
+            s += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 1, s);
+            s += xde_types.xde_string.serialize(dest, "target_joint", s);
+            long m_target_joint_id = (target_joint!=null?target_joint.getId():-1);
+            s += xde_types.xde_ref.serialize(dest, m_target_joint_id, s);
+            s += xde_types.xde_string.serialize(dest, "sub_components", s);
+            s += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, s);
+            s += xde_types.xde_string.serialize(dest, "parameters", s);
+            s += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, s);
+            return s - offset;
+        }
+        /// <summary>
+        /// Reads strictly by position and ignores keys and counts, so the input must match the
+        /// layout that serialize produces.
+        /// </summary>
+        virtual public int deserialize(byte[] src, int offset)
+        {
+            int s = offset;
+            int n = 0;
+            string id;
+            s += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, s, ref n);
+            id = "";
+            s += xde_types.xde_string.deserialize(src, ref id, s);
+            s += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, s); 
+            s += xde_types.xde_string.deserialize(src, ref id, s);
+            s += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, s, ref n);
+            s += xde_types.xde_string.deserialize(src, ref id, s);
+            s += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, s, ref n);
+            id = "";
+            s += xde_types.xde_string.deserialize(src, ref id, s);
+            s += xde_types.xde_ref.deserialize(src, ref m_target_joint_id, s);
+            s += xde_types.xde_string.deserialize(src, ref id, s);
+            s += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, s, ref n);
+            s += xde_types.xde_string.deserialize(src, ref id, s);
+            s += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, s, ref n);
+            return s - offset;
+        }
+        /// <summary>
+        /// Call this after all components have been loaded. A missing target, or one that is not a
+        /// UnitJoint, makes the cast fail or gives null.
+        /// </summary>
+        virtual public void setup_references()
+        {
+            target_joint = (UnitJoint)m_client.getComponent(m_target_joint_id);
+        }
+        /// <summary>
+        /// The published state arrives as an array that wraps one pair. The array count is read but
+        /// not checked.
+        /// </summary>
+        virtual public int update_state(byte[] buffer, int offset)
+        {
+            int s = 0;
+            int n = 0;
+            s += xsm.serialization.msgpack.xsm_headers.deserializeArrayHeader(buffer, offset + s, ref n);
+            // Returns the bytes consumed relative to offset, which counts both the array header
+            // and the pair.
+            s += xde_types.xde_pair_double_double.deserialize(buffer, ref m_published_state, offset + s);
+            return s;
+        }
+        private bool new_published = false;
+        public bool Published
+        {
+            get
+            {
+                return new_published;
+            }
+            set
+            {
+                new_published = value;
+            }
+        }
+        /// <summary>
+        /// Returns a copy of the last published state and does not update it.
+        /// </summary>
+        public void read_state(ref xde_types.pair_double_double value)
+        {
+            value = m_published_state;
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System.Threading.Tasks;
+using UnityEngine;
+using RalmeTor.Core;
+
+namespace RalmeTor.Haptic
+{
+    /// <summary>
+    /// Links a Virtuose device to a unit-joint PD controller with open and closed joint values and
+    /// a trigger input.
+    /// </summary>
+    [AddComponentMenu("XDE/Manipulation/Xde Virtuose Unit Joint Controller")]
+    public class XdeVirtuoseUnitJointController : XdeBehaviour
+    {
+        [Zenject.Inject]
+        private RalmeTor.Haptic.Component.UCVirtuoseUnitJointController m_component;
+
+        #region Editor properties
+        public XdeVirtuose virtuose;
+
+        public XdeUnitJointPDController controller;
+
+        public double openAngle;
+        public double closeAngle = 0.8;
+        #endregion
+
+        #region Monobehaviour Callback
+        [Zenject.Inject]
+        void Register()
+        {
+            if (XdeBehaviour.EnabledInHierarchy(this))
+                m_component.RegisterBehaviour(this);
+        }
+        #endregion
+
+        #region XdeBehaviour
+        public override RalmeTor.Core.Component.IUnityComponent UnityComponent { get { return m_component; } }
+        #endregion
+
+        #region IXdeGripperController
+        public double OpenedUnitJointValue { get { return openAngle; } set { openAngle = value; } }
+        public double ClosedUnitJointValue { get { return closeAngle; } set { closeAngle = value; } }
+        #endregion
+
+        /// <summary>
+        /// Selects which device input and which index drive the joint.
+        /// </summary>
+        public xde_types.haptic.trigger_input triggerSource;
+        public int triggerIndex;
+
+        private void OnEnable()
+        {
+        }
+
+        // action
+        public async Task SetControllerAsync(XdeUnitJointPDController value)
+        {
+            // Reassigning the same controller makes no call to the component.
+            if (controller == value)
+                return;
+
+            // With no injected component the new controller is accepted directly; otherwise it is
+            // kept only on success.
+            bool success = m_component == null ? true : await m_component.SetController(value);
+            if (success)
+                controller = value;
+        }
+    }
+}

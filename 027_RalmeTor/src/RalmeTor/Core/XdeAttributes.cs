@@ -1,0 +1,44 @@
+using System;
+using UnityEngine;
+
+namespace RalmeTor.Core
+{
+    public enum BUTTON_CONDITION
+    {
+        ALWAYS,
+        PLAY_MODE,
+        EDIT_MODE,
+        CUSTOM
+    }
+
+	/// <summary>
+	/// Names the method the inspector button calls and when the button is shown.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public class InspectorButtonAttribute : PropertyAttribute
+	{
+        public readonly string callbackMethod;
+        public readonly BUTTON_CONDITION cond;
+        public readonly string conditionMethod;
+
+        /// <summary>
+        /// Fixed display condition; no condition method is looked up.
+        /// </summary>
+        public InspectorButtonAttribute(string callbackMethod,BUTTON_CONDITION cond)
+        {
+            this.callbackMethod = callbackMethod;
+            this.cond = cond;
+            this.conditionMethod = null;
+        }
+
+        /// <summary>
+        /// Using a condition method always sets the condition to CUSTOM.
+        /// </summary>
+        public InspectorButtonAttribute(string callbackMethod, string conditionMethod)
+        {
+            this.callbackMethod = callbackMethod;
+            this.cond = BUTTON_CONDITION.CUSTOM;
+            this.conditionMethod = conditionMethod;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEditor;
+using UnityEngine;
+using RalmeTor.Core.Analytic;
+
+namespace XdeEditor.Core.Analytic
+{
+    /// <summary>
+    /// Calls Build on the sphere collider whenever an inspector field changes.
+    /// </summary>
+    [CustomEditor(typeof(XdeSphereCollider)), CanEditMultipleObjects]
+    public class XdeSphereColliderEditor : Editor
+    {
+        public override void OnInspectorGUI()
+        {
+            DrawDefaultInspector();
+
+            // Only the primary target is built, even when several colliders are edited.
+            if (GUI.changed)
+                (target as XdeSphereCollider).Build();
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using UnityEngine;
+using UnityEditor;
+using RalmeTor.Core.Device;
+using xde_types;
+
+namespace XdeEditor.Core
+{
+    /// <summary>
+    /// Shows trackerId only for OPENVR_ROLE and trackerRole only for OPENVR_ROLE_STRING; other
+    /// types show neither.
+    /// </summary>
+    [CustomEditor(typeof(OpenVRTransform))]
+    public class OpenVRTransformInspector : Editor
+    {
+        SerializedProperty trackerIdProp;
+        SerializedProperty trackerRoleProp;
+
+        void OnEnable()
+        {
+            // Setup the SerializedProperties.
+            trackerIdProp = serializedObject.FindProperty("trackerId");
+            trackerRoleProp = serializedObject.FindProperty("trackerRole");
+        }
+
+        public override void OnInspectorGUI()
+        {
+            DrawDefaultInspector();
+            OpenVRTransform script = target as OpenVRTransform;
+
+            serializedObject.Update();
+
+            if (script.type == openvr_device.OPENVR_ROLE)
+            {
+                EditorGUILayout.PropertyField(trackerIdProp);
+            }
+            else if (script.type == openvr_device.OPENVR_ROLE_STRING)
+            {
+                EditorGUILayout.PropertyField(trackerRoleProp);
+            }
+
+            serializedObject.ApplyModifiedProperties();
+        }
+    }
+
+}
