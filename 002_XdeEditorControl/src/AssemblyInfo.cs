@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 using RalmeTor;
 using RalmeTor.Core;
 using RalmeTor.Control;
-using RalmeTor.Unity;
 using XdeEditor.Core;
 
 #pragma warning disable CS1591

@@ -1,5 +1,3 @@
-using xde_types = libxsm2_cs;
-using xsm = XsmChan;
 
 namespace xde.client.core
 {

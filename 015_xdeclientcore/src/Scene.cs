@@ -13,7 +13,7 @@ public class Scene: IClientComponent
 {
   public bool p_autosleep;
   protected long m_id;
-  protected core.XdeClient m_client;
+  protected XdeClient m_client;
   protected int m_client_id;
 public long getId()
 {
@@ -75,7 +75,7 @@ public bool p_enable_broadphase = xde_types.xde_bool.default_value();
   private string op_key_getEarthFrame;
   private string op_key_getLMDThreshold;
   private string op_key_setPhysicalTimeStep;
-  public Scene(core.XdeClient client, long id)
+  public Scene(XdeClient client, long id)
   {
     m_client = client;
     m_id = id;

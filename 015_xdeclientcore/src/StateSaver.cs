@@ -16,7 +16,7 @@ namespace xde.client.core
 public class StateSaver: IClientComponent
 {
   protected long m_id;
-  protected core.XdeClient m_client;
+  protected XdeClient m_client;
   protected int m_client_id;
 public long getId()
 {
@@ -38,7 +38,7 @@ public void FillComponentData(xde_types.component_data data)
 public double p_initialPhyTime = xde_types.xde_double.default_value();
   protected xde_types.component_data m_xsm_component_data = xde_types.xde_component_data.default_value();
   private string op_key_save_state;
-  public StateSaver(core.XdeClient client, long id)
+  public StateSaver(XdeClient client, long id)
   {
     m_client = client;
     m_id = id;

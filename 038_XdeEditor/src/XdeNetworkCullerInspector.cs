@@ -4,7 +4,6 @@ using UnityEditor;
 using Zenject;
 
 using XdeNetwork;
-using XdeNetworkType = XdeNetwork.XdeNetworkType;
 
 /// <summary>
 /// CanEditMultipleObjects lets one panel edit every selected XdeNetworkCuller together.

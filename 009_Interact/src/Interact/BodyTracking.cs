@@ -2,6 +2,7 @@ namespace Interact {
     public enum BodyTracking
     {
         LSSUIT,
-        NONE
+        NONE,
+        BODY = LSSUIT // name PlayerItem uses
     }
 }

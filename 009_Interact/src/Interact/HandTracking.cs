@@ -3,6 +3,8 @@ namespace Interact {
     {
         CONTROLLER,
         HAND,
-        NONE
+        NONE,
+        // names other parts use for the same modes
+        DEVICE = CONTROLLER, COLLIDERS = HAND
     }
 }

@@ -1,6 +1,6 @@
 namespace Interact {
     public enum MeasureUnit
     {
-        METRIC, IMPERIAL
+        METRIC, IMPERIAL, Metric = METRIC
     }
 }

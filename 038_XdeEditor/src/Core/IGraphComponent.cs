@@ -1,6 +1,4 @@
 using UnityEngine;
-using XdsFmu;
-using XdsFmu.MultiStates;
 using XdeString = System.String;
 
 namespace XdeEditor.Core

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEditor;
 
-using xde.control.bwctrl;
 
 using RalmeTor.Core;
 

@@ -162,6 +162,47 @@ namespace XdeEditor.Core
             name = propertyname + "_";
             tList = list;
         }
+
+        /// <summary>
+        /// Draws the array as a foldout list; the "Select" button of a row highlights it, and the
+        /// highlighted row is then given by Selected and SelectedIndex. key prefixes the buttons'
+        /// control names so two lists on one inspector stay apart.
+        /// </summary>
+        public void DrawArray(GUIContent gc, string key)
+        {
+            sobject.Update();
+            SerializedProperty size = array.FindPropertyRelative("Array.size");
+
+            var r = GUILayoutUtility.GetRect(gc, EditorStyles.label);
+            array.isExpanded = EditorGUI.Foldout(r, array.isExpanded, gc);
+
+            if (array.isExpanded)
+            {
+                EditorGUI.indentLevel++;
+                EditorGUILayout.PropertyField(size);
+
+                for (int i = 0; i < array.arraySize; i++)
+                {
+                    EditorGUILayout.BeginHorizontal();
+                    Color previous = GUI.backgroundColor;
+                    if (i == selectedIndex)
+                        GUI.backgroundColor = Color.cyan;
+                    EditorGUILayout.PropertyField(array.GetArrayElementAtIndex(i), new GUIContent(name + i));
+                    GUI.SetNextControlName(key + i);
+                    if (GUILayout.Button("Select", GUILayout.MaxWidth(60)))
+                        selectedIndex = i;
+                    GUI.backgroundColor = previous;
+                    EditorGUILayout.EndHorizontal();
+                }
+
+                EditorGUI.indentLevel--;
+            }
+
+            // A selection past the end of a shrunk array is dropped.
+            if (selectedIndex >= array.arraySize)
+                selectedIndex = -1;
+            selectedProperty = selectedIndex >= 0 ? array.GetArrayElementAtIndex(selectedIndex) : null;
+        }
     }
 
     public static class ListRemovable
@@ -201,6 +242,48 @@ namespace XdeEditor.Core
                     {
                         removeHandler(i);
                     }
+
+                    EditorGUILayout.EndHorizontal();
+                }
+
+                EditorGUI.indentLevel--;
+            }
+        }
+
+        /// <summary>
+        /// Like DrawRemovableBasicArray, for a list of objects: each row also has a "Select"
+        /// button that calls selectHandler with its index; the row at selected is highlighted.
+        /// </summary>
+        public static void DrawRemovableObjectArray<T>(SerializedProperty array, System.Collections.Generic.List<T> list, GUIContent gc, RemoveHandler removeHandler, int selected, SelectHandler selectHandler) where T : Object
+        {
+            SerializedProperty size = array.FindPropertyRelative("Array.size");
+
+            var r = GUILayoutUtility.GetRect(gc, EditorStyles.label);
+            array.isExpanded = EditorGUI.Foldout(r, array.isExpanded, gc);
+
+            if (array.isExpanded)
+            {
+                EditorGUI.indentLevel++;
+
+                EditorGUILayout.PropertyField(size);
+
+                for (int i = 0; i < size.intValue; i++)
+                {
+                    EditorGUILayout.BeginHorizontal();
+                    Color previous = GUI.backgroundColor;
+                    if (i == selected)
+                        GUI.backgroundColor = Color.cyan;
+                    EditorGUILayout.PropertyField(array.GetArrayElementAtIndex(i), empty);
+
+                    if (GUILayout.Button("Select", GUILayout.MaxWidth(60)))
+                    {
+                        selectHandler(i);
+                    }
+                    if (GUILayout.Button("-", GUILayout.MaxWidth(30)))
+                    {
+                        removeHandler(i);
+                    }
+                    GUI.backgroundColor = previous;
 
                     EditorGUILayout.EndHorizontal();
                 }

@@ -257,7 +257,7 @@ namespace XdeEditor.Core{
             char separator = Path.DirectorySeparatorChar;
 
             //Get all Editor plugins from xde libraries
-            string[] pluginfiles = Directory.GetFiles(Utils.Assemblies.Path + separator + "Editor", "xsm_*unity_editor.dll");
+            string[] pluginfiles = Directory.GetFiles(RalmeTor.Core.Utils.Assemblies.Path + separator + "Editor", "xsm_*unity_editor.dll");
             foreach (string filename in pluginfiles)
             {
                 ResearchIGraphComponent(filename);
@@ -293,7 +293,7 @@ namespace XdeEditor.Core{
             {
                 // SingleOrDefault throws when an assembly holds more than one IGraphComponent
                 // type. The catch then logs the error and that file contributes no component.
-                t = Assembly.LoadFile(filename).GetTypes().SingleOrDefault(x => x.GetInterfaces().Contains(typeof(IGraphComponent)));
+                t = System.Reflection.Assembly.LoadFile(filename).GetTypes().SingleOrDefault(x => x.GetInterfaces().Contains(typeof(IGraphComponent)));
                 if (t != null)
                 {
                     IGraphComponent ig;
@@ -319,7 +319,7 @@ namespace XdeEditor.Core{
                 // instantiated. Activator needs a public parameterless constructor. A failure
                 // part-way leaves the components already added in the list.
                 types =
-                    (from type in Assembly.LoadFile(filename).GetTypes()
+                    (from type in System.Reflection.Assembly.LoadFile(filename).GetTypes()
                      where type.GetInterfaces().Contains(typeof(IGraphComponent))
                      select type).ToArray();
 

@@ -72,7 +72,7 @@ namespace XdeEditor.Core
         {
             try
             {
-                var assembly = Assembly.LoadFile(filename);
+                var assembly = System.Reflection.Assembly.LoadFile(filename);
                 var types = assembly.GetTypes();
                 // SingleOrDefault throws InvalidOperationException when an assembly defines more
                 // than one IInstaller type; that case is logged and the assembly adds no
@@ -103,7 +103,7 @@ namespace XdeEditor.Core
             var installers = new List<MonoInstaller>();
             try
             {
-                var assembly = Assembly.LoadFile(filename);
+                var assembly = System.Reflection.Assembly.LoadFile(filename);
                 var types = assembly.GetTypes();
 
                 

@@ -1,7 +1,6 @@
 using UnityEditor;
 using UnityEngine;
 using RalmeTor.Core;
-using XdeMorphology;
 using xde_types;
 using xde_types.core;
 using xde_types.core.extensions;

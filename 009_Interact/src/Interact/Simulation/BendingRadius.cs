@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using RalmeTor.Core.XdeBeamMeshRenderer;
+using static RalmeTor.Core.XdeBeamMeshRenderer;
 
 namespace Interact.Simulation
 {

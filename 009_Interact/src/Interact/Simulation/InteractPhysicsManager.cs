@@ -69,7 +69,7 @@ namespace Interact.Simulation
         private XdeCollisionRuleSet m_xdeCollisionRuleSet;
 
         [SerializeField]
-        private MyModeManager m_modeManager;
+        private XdeModeManager m_modeManager;
 
         public static InteractPhysicsManager Instance
         {

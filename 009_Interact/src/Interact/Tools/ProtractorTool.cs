@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Interact.Geometry;
-using Interact.RaycastExtension;
-using Interact.UI;
 using Interact.Utilities;
 using UnityEngine;
 

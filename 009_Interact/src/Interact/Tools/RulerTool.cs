@@ -1,8 +1,6 @@
 using System;
 using Interact.Geometry;
-using Interact.UI;
 using Interact.Utilities;
-using Interop.CoreSDK;
 using UnityEngine;
 
 namespace Interact.Tools

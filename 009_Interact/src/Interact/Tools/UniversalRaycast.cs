@@ -52,8 +52,8 @@ namespace Interact.Tools
         {
             // Returns an empty array when there is no raycast scene, so callers can iterate
             // without a null check.
-            if (Simulation.InteractManager.Instance.RaycastScene != null)
-                return Simulation.InteractManager.Instance.RaycastScene.Raycast(
+            if (Simulation.InteractPhysicsManager.Instance.RaycastScene != null)
+                return Simulation.InteractPhysicsManager.Instance.RaycastScene.Raycast(
                     Instance.GetInstanceID(), p_origin, p_direction, p_maxDistance);
             else
                 return Array.Empty<xde.unity.RaycastHit>();
@@ -242,7 +242,7 @@ namespace Interact.Tools
 
             bool pclCableHasHit = false;
             xde.unity.RaycastHit closestCableHit = new xde.unity.RaycastHit();
-            if (Simulation.InteractManager.Instance)
+            if (Simulation.InteractPhysicsManager.Instance)
             {
                 foreach (xde.unity.RaycastHit cableRaycastHit in RaycastAgainstAllPcl(p_origin,
                                                                                        p_direction,

@@ -55,7 +55,8 @@ namespace LicenseManager.Core
 		{
 			None = 0,
 			Nodelock = 1,
-			Server = 2
+			Server = 2,
+			Undefined = None // name LicenseService uses
 		}
 		public enum LicenseInstallationMode
 		{

@@ -14,7 +14,7 @@ namespace RalmeTor.Core
 	/// <summary>
 	/// Names the method the inspector button calls and when the button is shown.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Method)]
+	[AttributeUsage(AttributeTargets.Field)]
 	public class InspectorButtonAttribute : PropertyAttribute
 	{
         public readonly string callbackMethod;

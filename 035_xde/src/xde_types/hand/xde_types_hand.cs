@@ -272,7 +272,7 @@ public class xde_finger_parameters: xsm.serialization.msgpack.ISerializer<finger
 		_value.finger_bones.Count = _size_1;
 		 for (int i = 0; i < _size_1; i++)
 		{
-			_deserialize_off += xde_finger_bone_parameters.deserialize(src, out _value.finger_bones.Data[i], offset+_deserialize_off);
+			_deserialize_off += xde_finger_bone_parameters.deserialize(src, ref _value.finger_bones.Data[i], offset+_deserialize_off);
 		}
 		return _deserialize_off;
 	}

@@ -5,7 +5,7 @@ namespace xde.client.eflexible
 	/// parameters, reads the published weld index and requests measurements from the server by
 	/// operation key.
 	/// </summary>
-	public class Winch : xde.client.eflexible.IClientComponent
+	public class Winch : IClientComponent
 	{
 		public xde.client.core.Beam beam;
 		public xde.client.core.RigidBody drum;

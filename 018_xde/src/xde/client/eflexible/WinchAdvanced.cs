@@ -4,7 +4,7 @@ namespace xde.client.eflexible
 	/// Winch variant that adds a list of beam point bodies and a reverse_beam flag, and publishes a
 	/// captive index next to the weld index.
 	/// </summary>
-	public class WinchAdvanced : xde.client.eflexible.IClientComponent
+	public class WinchAdvanced : IClientComponent
 	{
 		public xde.client.core.Beam beam;
 		public xde.client.core.RigidBody drum;

@@ -5,7 +5,7 @@ namespace xde.client.eflexible
 	/// refers to a WireInteraction and a HingeJoint by id, and has no published state or
 	/// operations.
 	/// </summary>
-	public class WireInteractionWinch : xde.client.eflexible.IClientComponent
+	public class WireInteractionWinch : IClientComponent
 	{
 		/// <summary>
 		/// Stays null until setup_references runs; deserialize only fills m_wire_id.

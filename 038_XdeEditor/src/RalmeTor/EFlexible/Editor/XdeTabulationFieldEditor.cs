@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEditor;
 
 using RalmeTor.Core;
-using RalmeTor.Core.TabulatedRaw;
+using static RalmeTor.Core.TabulatedRaw;
 
 namespace RalmeTor.EFlexible.Editor
 {

@@ -1,0 +1,1893 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using xde.unity.math;
+using xde_types;
+using xde_types.core;
+using xsm.serialization.msgpack;
+
+namespace xde.client.core
+{
+/// <summary>
+/// A body of the scene (the base of rigid bodies).
+/// </summary>
+public class Body : IClientComponent
+{
+  public static string Type
+  {
+    get { return "core/Body"; }
+  }
+
+  protected long m_id;
+  protected XdeClient m_client;
+  protected int m_client_id;
+  protected component_data m_xsm_component_data = xde_component_data.default_value();
+
+  public long getId()
+  {
+    return m_id;
+  }
+
+  public int getClientId()
+  {
+    return m_client_id;
+  }
+
+  public void setClientId(int id)
+  {
+    m_client_id = id;
+  }
+
+  public virtual string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public Body(XdeClient client, long id)
+  {
+    m_client = client;
+    m_id = id;
+  }
+
+  public virtual List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public virtual List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public virtual int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public virtual int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public virtual int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public virtual void setup_references()
+  {
+  }
+
+  public virtual int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+  private bool new_published = false;
+  public bool Published
+  {
+    get { return new_published; }
+    set { new_published = value; }
+  }
+
+}
+
+/// <summary>
+/// A rigid body.
+/// </summary>
+public class RigidBody : Body
+{
+  public static string Type
+  {
+    get { return "core/RigidBody"; }
+  }
+
+  public override string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public RigidBody(XdeClient client, long id)
+    : base(client, id)
+  {
+  }
+
+  public override List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public override List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public override int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += base.size();
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public override int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += base.serialize(dest, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public override int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += base.deserialize(src, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public override void setup_references()
+  {
+    base.setup_references();
+  }
+
+  public override int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+}
+
+/// <summary>
+/// The collision geometry of a rigid body.
+/// </summary>
+public class Collider : IClientComponent
+{
+  public static string Type
+  {
+    get { return "core/Collider"; }
+  }
+
+  protected long m_id;
+  protected XdeClient m_client;
+  protected int m_client_id;
+  protected component_data m_xsm_component_data = xde_component_data.default_value();
+
+  public long getId()
+  {
+    return m_id;
+  }
+
+  public int getClientId()
+  {
+    return m_client_id;
+  }
+
+  public void setClientId(int id)
+  {
+    m_client_id = id;
+  }
+
+  public virtual string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+  public RigidBody rigid_body;
+  protected long m_rigid_body_id = -1;
+
+  public Collider(XdeClient client, long id)
+  {
+    m_client = client;
+    m_id = id;
+  }
+
+  public virtual List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public virtual List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public virtual int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(1);
+    key = "rigid_body";
+    result += xde_string.size(ref key);
+    long rigid_body_ref = rigid_body == null ? -1 : rigid_body.getId();
+    result += xde_ref.size(ref rigid_body_ref);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public virtual int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 1, index);
+    index += xde_string.serialize(dest, "rigid_body", index);
+    index += xde_ref.serialize(dest, rigid_body == null ? -1 : rigid_body.getId(), index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public virtual int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_ref.deserialize(src, ref m_rigid_body_id, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public virtual void setup_references()
+  {
+    rigid_body = (RigidBody)m_client.getComponent(m_rigid_body_id);
+  }
+
+  public virtual int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+  private bool new_published = false;
+  public bool Published
+  {
+    get { return new_published; }
+    set { new_published = value; }
+  }
+
+}
+
+/// <summary>
+/// A joint between a parent body (none for a joint to the world) and a child body.
+/// </summary>
+public class Joint : IClientComponent
+{
+  public static string Type
+  {
+    get { return "core/Joint"; }
+  }
+
+  protected long m_id;
+  protected XdeClient m_client;
+  protected int m_client_id;
+  protected component_data m_xsm_component_data = xde_component_data.default_value();
+
+  public long getId()
+  {
+    return m_id;
+  }
+
+  public int getClientId()
+  {
+    return m_client_id;
+  }
+
+  public void setClientId(int id)
+  {
+    m_client_id = id;
+  }
+
+  public virtual string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+  public Body parent_body;
+  protected long m_parent_body_id = -1;
+  public Body child_body;
+  protected long m_child_body_id = -1;
+
+  public Joint(XdeClient client, long id)
+  {
+    m_client = client;
+    m_id = id;
+  }
+
+  public virtual List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public virtual List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public virtual int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(2);
+    key = "parent_body";
+    result += xde_string.size(ref key);
+    long parent_body_ref = parent_body == null ? -1 : parent_body.getId();
+    result += xde_ref.size(ref parent_body_ref);
+    key = "child_body";
+    result += xde_string.size(ref key);
+    long child_body_ref = child_body == null ? -1 : child_body.getId();
+    result += xde_ref.size(ref child_body_ref);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public virtual int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 2, index);
+    index += xde_string.serialize(dest, "parent_body", index);
+    index += xde_ref.serialize(dest, parent_body == null ? -1 : parent_body.getId(), index);
+    index += xde_string.serialize(dest, "child_body", index);
+    index += xde_ref.serialize(dest, child_body == null ? -1 : child_body.getId(), index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public virtual int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_ref.deserialize(src, ref m_parent_body_id, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_ref.deserialize(src, ref m_child_body_id, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public virtual void setup_references()
+  {
+    parent_body = (Body)m_client.getComponent(m_parent_body_id);
+    child_body = (Body)m_client.getComponent(m_child_body_id);
+  }
+
+  public virtual int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+  private bool new_published = false;
+  public bool Published
+  {
+    get { return new_published; }
+    set { new_published = value; }
+  }
+
+}
+
+/// <summary>
+/// A chain of hinges between two bodies (base of SerialHinge2 and SerialHinge3).
+/// </summary>
+public class SerialHinge : Joint
+{
+  public static string Type
+  {
+    get { return "core/SerialHinge"; }
+  }
+
+  public override string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public SerialHinge(XdeClient client, long id)
+    : base(client, id)
+  {
+  }
+
+  public override List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public override List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public override int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += base.size();
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public override int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += base.serialize(dest, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public override int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += base.deserialize(src, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public override void setup_references()
+  {
+    base.setup_references();
+  }
+
+  public override int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+}
+
+/// <summary>
+/// A joint that keeps the child body fixed to its parent.
+/// </summary>
+public class FixedJoint : Joint
+{
+  public static string Type
+  {
+    get { return "core/FixedJoint"; }
+  }
+
+  public override string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public FixedJoint(XdeClient client, long id)
+    : base(client, id)
+  {
+  }
+
+  public override List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public override List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public override int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += base.size();
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public override int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += base.serialize(dest, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public override int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += base.deserialize(src, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public override void setup_references()
+  {
+    base.setup_references();
+  }
+
+  public override int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+}
+
+/// <summary>
+/// A joint that leaves the child body free (six degrees of freedom).
+/// </summary>
+public class FreeJoint : Joint
+{
+  public static string Type
+  {
+    get { return "core/FreeJoint"; }
+  }
+
+  public override string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public FreeJoint(XdeClient client, long id)
+    : base(client, id)
+  {
+  }
+
+  public override List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public override List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public override int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += base.size();
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public override int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += base.serialize(dest, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public override int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += base.deserialize(src, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public override void setup_references()
+  {
+    base.setup_references();
+  }
+
+  public override int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+}
+
+/// <summary>
+/// A beam (cable) of the scene.
+/// </summary>
+public class Beam : IClientComponent
+{
+  public static string Type
+  {
+    get { return "core/Beam"; }
+  }
+
+  protected long m_id;
+  protected XdeClient m_client;
+  protected int m_client_id;
+  protected component_data m_xsm_component_data = xde_component_data.default_value();
+
+  public long getId()
+  {
+    return m_id;
+  }
+
+  public int getClientId()
+  {
+    return m_client_id;
+  }
+
+  public void setClientId(int id)
+  {
+    m_client_id = id;
+  }
+
+  public virtual string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public Beam(XdeClient client, long id)
+  {
+    m_client = client;
+    m_id = id;
+  }
+
+  public virtual List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public virtual List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public virtual int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public virtual int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public virtual int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public virtual void setup_references()
+  {
+  }
+
+  public virtual int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+  private bool new_published = false;
+  public bool Published
+  {
+    get { return new_published; }
+    set { new_published = value; }
+  }
+
+}
+
+/// <summary>
+/// A component that provides a state (base of devices).
+/// </summary>
+public class StateProvider : IClientComponent
+{
+  public static string Type
+  {
+    get { return "core/StateProvider"; }
+  }
+
+  protected long m_id;
+  protected XdeClient m_client;
+  protected int m_client_id;
+  protected component_data m_xsm_component_data = xde_component_data.default_value();
+
+  public long getId()
+  {
+    return m_id;
+  }
+
+  public int getClientId()
+  {
+    return m_client_id;
+  }
+
+  public void setClientId(int id)
+  {
+    m_client_id = id;
+  }
+
+  public virtual string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public StateProvider(XdeClient client, long id)
+  {
+    m_client = client;
+    m_id = id;
+  }
+
+  public virtual List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public virtual List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public virtual int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public virtual int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public virtual int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public virtual void setup_references()
+  {
+  }
+
+  public virtual int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+  private bool new_published = false;
+  public bool Published
+  {
+    get { return new_published; }
+    set { new_published = value; }
+  }
+
+}
+
+/// <summary>
+/// A skeleton of bodies and joints, placed at skeleton_position (on skeleton_parent when given).
+/// </summary>
+public class Skeleton : IClientComponent
+{
+  public static string Type
+  {
+    get { return "core/Skeleton"; }
+  }
+
+  protected long m_id;
+  protected XdeClient m_client;
+  protected int m_client_id;
+  protected component_data m_xsm_component_data = xde_component_data.default_value();
+
+  public long getId()
+  {
+    return m_id;
+  }
+
+  public int getClientId()
+  {
+    return m_client_id;
+  }
+
+  public void setClientId(int id)
+  {
+    m_client_id = id;
+  }
+
+  public virtual string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+  public RigidBody skeleton_parent;
+  protected long m_skeleton_parent_id = -1;
+  public string p_name = xde_types.xde_string.default_value();
+  public xde.unity.math.Displacementd p_skeleton_position = xde_types.xde_displacementd.default_value();
+  public string p_skeleton_material = xde_types.xde_string.default_value();
+  public bool p_weightEnabled = xde_types.xde_bool.default_value();
+
+  public Skeleton(XdeClient client, long id)
+  {
+    m_client = client;
+    m_id = id;
+  }
+
+  public virtual List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public virtual List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public virtual int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(1);
+    key = "skeleton_parent";
+    result += xde_string.size(ref key);
+    long skeleton_parent_ref = skeleton_parent == null ? -1 : skeleton_parent.getId();
+    result += xde_ref.size(ref skeleton_parent_ref);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(4);
+    key = "name";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_string.size(ref p_name);
+    key = "skeleton_position";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_displacementd.size(ref p_skeleton_position);
+    key = "skeleton_material";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_string.size(ref p_skeleton_material);
+    key = "weightEnabled";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_bool.size(ref p_weightEnabled);
+    return result;
+  }
+
+  public virtual int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 1, index);
+    index += xde_string.serialize(dest, "skeleton_parent", index);
+    index += xde_ref.serialize(dest, skeleton_parent == null ? -1 : skeleton_parent.getId(), index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 4, index);
+    index += xde_string.serialize(dest, "name", index);
+    index += xde_types.xde_string.serialize(dest, p_name, index);
+    index += xde_string.serialize(dest, "skeleton_position", index);
+    index += xde_types.xde_displacementd.serialize(dest, p_skeleton_position, index);
+    index += xde_string.serialize(dest, "skeleton_material", index);
+    index += xde_types.xde_string.serialize(dest, p_skeleton_material, index);
+    index += xde_string.serialize(dest, "weightEnabled", index);
+    index += xde_types.xde_bool.serialize(dest, p_weightEnabled, index);
+    return index - offset;
+  }
+
+  public virtual int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_ref.deserialize(src, ref m_skeleton_parent_id, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_string.deserialize(src, ref p_name, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_displacementd.deserialize(src, ref p_skeleton_position, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_string.deserialize(src, ref p_skeleton_material, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_bool.deserialize(src, ref p_weightEnabled, index);
+    return index - offset;
+  }
+
+  public virtual void setup_references()
+  {
+    skeleton_parent = (RigidBody)m_client.getComponent(m_skeleton_parent_id);
+  }
+
+  public virtual int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+  private bool new_published = false;
+  public bool Published
+  {
+    get { return new_published; }
+    set { new_published = value; }
+  }
+
+}
+
+/// <summary>
+/// A humanoid skeleton (base of the human models).
+/// </summary>
+public class Humanoid : Skeleton
+{
+  public static string Type
+  {
+    get { return "core/Humanoid"; }
+  }
+
+  public override string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public Humanoid(XdeClient client, long id)
+    : base(client, id)
+  {
+  }
+
+  public override List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public override List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public override int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += base.size();
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public override int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += base.serialize(dest, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public override int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += base.deserialize(src, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public override void setup_references()
+  {
+    base.setup_references();
+  }
+
+  public override int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+}
+
+/// <summary>
+/// A device that tracks a skeleton (base of the tracking devices).
+/// </summary>
+public class SkeletonDevice : IClientComponent
+{
+  public static string Type
+  {
+    get { return "core/SkeletonDevice"; }
+  }
+
+  protected long m_id;
+  protected XdeClient m_client;
+  protected int m_client_id;
+  protected component_data m_xsm_component_data = xde_component_data.default_value();
+
+  public long getId()
+  {
+    return m_id;
+  }
+
+  public int getClientId()
+  {
+    return m_client_id;
+  }
+
+  public void setClientId(int id)
+  {
+    m_client_id = id;
+  }
+
+  public virtual string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public SkeletonDevice(XdeClient client, long id)
+  {
+    m_client = client;
+    m_id = id;
+  }
+
+  public virtual List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public virtual List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public virtual int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public virtual int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public virtual int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public virtual void setup_references()
+  {
+  }
+
+  public virtual int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+  private bool new_published = false;
+  public bool Published
+  {
+    get { return new_published; }
+    set { new_published = value; }
+  }
+
+}
+
+/// <summary>
+/// A skeleton device driven by transforms.
+/// </summary>
+public class TransformSkeletonDevice : SkeletonDevice
+{
+  public static string Type
+  {
+    get { return "core/TransformSkeletonDevice"; }
+  }
+
+  public override string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public TransformSkeletonDevice(XdeClient client, long id)
+    : base(client, id)
+  {
+  }
+
+  public override List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public override List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public override int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += base.size();
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public override int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += base.serialize(dest, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public override int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += base.deserialize(src, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public override void setup_references()
+  {
+    base.setup_references();
+  }
+
+  public override int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+}
+
+/// <summary>
+/// A skeleton device fusing several devices.
+/// </summary>
+public class FusionSkeletonDevice : SkeletonDevice
+{
+  public static string Type
+  {
+    get { return "core/FusionSkeletonDevice"; }
+  }
+
+  public override string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public FusionSkeletonDevice(XdeClient client, long id)
+    : base(client, id)
+  {
+  }
+
+  public override List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public override List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public override int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += base.size();
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public override int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += base.serialize(dest, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public override int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += base.deserialize(src, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public override void setup_references()
+  {
+    base.setup_references();
+  }
+
+  public override int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+}
+
+/// <summary>
+/// A controller of a one-degree-of-freedom joint.
+/// </summary>
+public class UnitJointController : IClientComponent
+{
+  public static string Type
+  {
+    get { return "core/UnitJointController"; }
+  }
+
+  protected long m_id;
+  protected XdeClient m_client;
+  protected int m_client_id;
+  protected component_data m_xsm_component_data = xde_component_data.default_value();
+
+  public long getId()
+  {
+    return m_id;
+  }
+
+  public int getClientId()
+  {
+    return m_client_id;
+  }
+
+  public void setClientId(int id)
+  {
+    m_client_id = id;
+  }
+
+  public virtual string getType()
+  {
+    return Type;
+  }
+
+  public void FillComponentData(component_data data)
+  {
+    m_xsm_component_data = data;
+  }
+
+
+  public UnitJointController(XdeClient client, long id)
+  {
+    m_client = client;
+    m_id = id;
+  }
+
+  public virtual List<IClientComponent> getSubComponents()
+  {
+    return new List<IClientComponent>();
+  }
+
+  public virtual List<string> getSubComponentsEntities()
+  {
+    return new List<string>();
+  }
+
+  public virtual int size()
+  {
+    int result = 0;
+    string key = "component_data";
+    result += xsm_headers.headerSize3(5);
+    result += xde_string.size(ref key);
+    result += xde_component_data.size(ref m_xsm_component_data);
+    key = "parent";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "references";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "sub_components";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    key = "parameters";
+    result += xde_string.size(ref key);
+    result += xsm_headers.headerSize3(0);
+    return result;
+  }
+
+  public virtual int serialize(byte[] dest, int offset)
+  {
+    int index = offset;
+    index += xsm_headers.serializeMapHeader(dest, 5, index);
+    index += xde_string.serialize(dest, "component_data", index);
+    index += xde_component_data.serialize(dest, m_xsm_component_data, index);
+    index += xde_string.serialize(dest, "parent", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "references", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "sub_components", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xde_string.serialize(dest, "parameters", index);
+    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    return index - offset;
+  }
+
+  public virtual int deserialize(byte[] src, int offset)
+  {
+    int index = offset;
+    int ignore = 0;
+    string key = "";
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    return index - offset;
+  }
+
+  public virtual void setup_references()
+  {
+  }
+
+  public virtual int update_state(byte[] buffer, int offset)
+  {
+    return 0;
+  }
+
+  private bool new_published = false;
+  public bool Published
+  {
+    get { return new_published; }
+    set { new_published = value; }
+  }
+
+}
+
+}

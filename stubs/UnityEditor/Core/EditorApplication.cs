@@ -1,0 +1,149 @@
+// Stand-in for the Unity editor: EditorApplication (play mode and its events, update/delayCall, menu items run by path).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Host;
+using Object = UnityEngine.Object;
+
+namespace UnityEditor
+{
+    public enum PlayModeStateChange { EnteredEditMode = 0, ExitingEditMode = 1, EnteredPlayMode = 2, ExitingPlayMode = 3 }
+
+    public sealed class EditorApplication
+    {
+        public delegate void CallbackFunction();
+        public delegate void HierarchyWindowItemCallback(int instanceID, Rect selectionRect);
+
+        public static CallbackFunction update;
+        public static CallbackFunction delayCall;
+        public static HierarchyWindowItemCallback hierarchyWindowItemOnGUI;
+        public static event Action hierarchyChanged;
+        public static event Action<PlayModeStateChange> playModeStateChanged;
+        public static event Action quitting;
+        public static event Action<GenericMenu, SerializedProperty> contextualPropertyMenu;
+
+        static bool s_WillChange;
+
+        public static bool isPlaying
+        {
+            get => Application.isPlaying;
+            set { if (value) EnterPlaymode(); else ExitPlaymode(); }
+        }
+
+        public static bool isPaused { get; set; }
+        public static bool isPlayingOrWillChangePlaymode => Application.isPlaying || s_WillChange;
+
+        // Play mode through the engine's loop, with the editor's state events around it.
+        public static void EnterPlaymode()
+        {
+            if (Application.isPlaying) return;
+            s_WillChange = true;
+            playModeStateChanged?.Invoke(PlayModeStateChange.ExitingEditMode);
+            PlayLoop.EnterPlayMode();
+            s_WillChange = false;
+            playModeStateChanged?.Invoke(PlayModeStateChange.EnteredPlayMode);
+        }
+
+        public static void ExitPlaymode()
+        {
+            if (!Application.isPlaying) return;
+            playModeStateChanged?.Invoke(PlayModeStateChange.ExitingPlayMode);
+            PlayLoop.ExitPlayMode();
+            isPaused = false;
+            playModeStateChanged?.Invoke(PlayModeStateChange.EnteredEditMode);
+        }
+
+        public static void LockReloadAssemblies() { }
+        public static void UnlockReloadAssemblies() { }
+        public static void RepaintHierarchyWindow() { }
+
+        static bool s_HierarchyChanged;
+
+        // One editor tick: the delayed calls (once), the change events, then update.
+        internal static void Tick()
+        {
+            CallbackFunction calls = delayCall;
+            delayCall = null;
+            calls?.Invoke();
+            ObjectChangeEvents.Publish();
+            UIElements.BindingExtensions.RefreshAll();
+            if (s_HierarchyChanged)
+            {
+                s_HierarchyChanged = false;
+                hierarchyChanged?.Invoke();
+                EditorWindow.NotifyAll("OnHierarchyChange");
+            }
+            update?.Invoke();
+        }
+
+        internal static void MarkHierarchyChanged() => s_HierarchyChanged = true;
+        internal static void RaiseQuitting() => quitting?.Invoke();
+        internal static void ClearDelayCalls() => delayCall = null;
+
+        // ---- menu items ----
+        internal static List<(MethodInfo method, MenuItem attribute)> MenuItems() =>
+            EditorReflection.StaticMethodsWith<MenuItem>().OrderBy(m => m.attribute.priority).ToList();
+
+        static readonly Dictionary<string, PrimitiveType?> s_BuiltIn = new Dictionary<string, PrimitiveType?>
+        {
+            { "GameObject/Create Empty", null },
+            { "GameObject/3D Object/Cube", PrimitiveType.Cube },
+            { "GameObject/3D Object/Sphere", PrimitiveType.Sphere },
+            { "GameObject/3D Object/Capsule", PrimitiveType.Capsule },
+            { "GameObject/3D Object/Cylinder", PrimitiveType.Cylinder },
+            { "GameObject/3D Object/Plane", PrimitiveType.Plane },
+            { "GameObject/3D Object/Quad", PrimitiveType.Quad },
+        };
+
+        internal static IEnumerable<string> BuiltInPaths => s_BuiltIn.Keys;
+
+        // Runs the [MenuItem] with this path (its validate function first) or one of the built-in GameObject items.
+        public static bool ExecuteMenuItem(string menuItemPath)
+        {
+            List<(MethodInfo method, MenuItem attribute)> items = MenuItems().Where(m => m.attribute.menuItem == menuItemPath).ToList();
+            var run = items.FirstOrDefault(m => !m.attribute.validate);
+            if (run.method == null)
+            {
+                if (s_BuiltIn.TryGetValue(menuItemPath, out PrimitiveType? primitive))
+                {
+                    GameObject go = primitive.HasValue ? GameObject.CreatePrimitive(primitive.Value) : new GameObject("GameObject");
+                    Undo.RegisterCreatedObjectUndo(go, "Create " + go.name);
+                    Selection.activeGameObject = go;
+                    ObjectChangeEvents.Created(go);
+                    MarkHierarchyChanged();
+                    return true;
+                }
+                Console.WriteLine("ExecuteMenuItem failed because there is no menu named '" + menuItemPath + "'");
+                return false;
+            }
+            MenuCommand command = new MenuCommand(ContextFor(menuItemPath));
+            var validate = items.FirstOrDefault(m => m.attribute.validate);
+            if (validate.method != null)
+            {
+                object ok = validate.method.Invoke(null, validate.method.GetParameters().Length == 1 ? new object[] { command } : null);
+                if (ok is bool b && !b)
+                {
+                    Console.WriteLine("Menu item '" + menuItemPath + "' is disabled (its validate function returned false)");
+                    return false;
+                }
+            }
+            EditorReflection.Invoke(run.method, null, run.method.GetParameters().Length == 1 ? new object[] { command } : null);
+            return true;
+        }
+
+        // "CONTEXT/Type/Item" runs on the selected object's component of that type.
+        static Object ContextFor(string path)
+        {
+            if (!path.StartsWith("CONTEXT/", StringComparison.Ordinal)) return null;
+            string typeName = path.Split('/')[1];
+            GameObject go = Selection.activeGameObject;
+            if (go != null)
+                foreach (Component c in go.GetComponents<Component>())
+                    for (Type t = c.GetType(); t != null; t = t.BaseType)
+                        if (t.Name == typeName) return c;
+            return Selection.activeObject;
+        }
+    }
+}

@@ -1,0 +1,275 @@
+// Stand-in for the Unity editor: the host-facing glue (not a Unity API) the host program and the tests use to drive the editor code.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEditor.SceneManagement;
+using UnityEditor.UIElements;
+using UnityEngine;
+using UnityEngine.Host;
+using UnityEngine.UIElements;
+using Object = UnityEngine.Object;
+
+namespace UnityEditor.Host
+{
+    public static class EditorHost
+    {
+        // ---- load hooks ----
+        // As after a domain reload: static constructors of [InitializeOnLoad] classes, then the [InitializeOnLoadMethod] methods.
+        public static void RunInitializeOnLoad(Assembly asm)
+        {
+            Type[] types = EditorReflection.TypesOf(asm).ToArray();
+            foreach (Type t in types.Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))
+            {
+                try { RuntimeHelpers.RunClassConstructor(t.TypeHandle); }
+                catch (TypeInitializationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
+            foreach (Type t in types)
+                foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (m.IsDefined(typeof(InitializeOnLoadMethodAttribute), false)) EditorReflection.Invoke(m, null, null);
+        }
+
+        // ---- menus ----
+        public static bool ExecuteMenuItem(string path)
+        {
+            Undo.IncrementCurrentGroup();
+            bool ok = EditorApplication.ExecuteMenuItem(path);
+            Tick();
+            return ok;
+        }
+
+        public static IEnumerable<string> MenuPaths() =>
+            EditorApplication.MenuItems().Where(m => !m.attribute.validate).Select(m => m.attribute.menuItem).Distinct().ToList();
+
+        // ---- what the next draw answers ----
+        public static void PressButton(string label) => GuiHost.Press(label);
+
+        public static string NextFilePath
+        {
+            get => EditorUtility.NextFilePath;
+            set => EditorUtility.NextFilePath = value;
+        }
+
+        public static bool OpenFoldouts
+        {
+            get => GuiHost.OpenFoldouts;
+            set => GuiHost.OpenFoldouts = value;
+        }
+
+        public static List<string> Drawn => GuiHost.Drawn;
+
+        // The names of the undo steps, oldest first.
+        public static IReadOnlyList<string> UndoSteps => Undo.Groups.Select(g => g.DisplayName).ToList();
+
+        // ---- drawing ----
+        static void BeginDraw()
+        {
+            Undo.IncrementCurrentGroup();
+            GuiHost.Drawn.Clear();
+            Event.current = new Event { type = EventType.Repaint };
+            GUI.changed = false;
+            GUI.enabled = true;
+            EditorGUI.indentLevel = 0;
+        }
+
+        static void EndDraw()
+        {
+            foreach (string label in GuiHost.Pending) Console.WriteLine("click: no button \"" + label + "\" was drawn");
+            GuiHost.ClearPressed();
+            Tick();
+        }
+
+        static void Guard(Action draw)
+        {
+            try { draw(); }
+            catch (Exception e) { Debug.LogException(e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e); }
+        }
+
+        // The [CustomEditor] of the target (a GameObject: each of its components) drawn once: OnEnable, OnInspectorGUI (or
+        // CreateInspectorGUI, clicking the pressed button in its tree), OnSceneGUI, OnDisable.
+        public static void DrawInspector(Object target)
+        {
+            BeginDraw();
+            IEnumerable<Object> targets = target is GameObject go ? go.GetComponents<Component>() : new[] { target };
+            foreach (Object t in targets)
+            {
+                Editor editor = Editor.CreateEditor(t);
+                if (editor == null) continue;
+                Guard(() =>
+                {
+                    VisualElement root = editor.CreateInspectorGUI();
+                    if (root != null) VisitTree(root);
+                    else editor.OnInspectorGUI();
+                });
+                if (editor.GetType().GetMethod("OnSceneGUI", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)
+                    Guard(() => EditorReflection.CallMessage(editor, "OnSceneGUI"));
+                Object.DestroyImmediate(editor);
+            }
+            EndDraw();
+        }
+
+        // The window opened (GetWindow: OnEnable, CreateGUI) and drawn once (OnGUI, then the pressed button of its visual tree).
+        public static EditorWindow OpenWindow(Type windowType)
+        {
+            BeginDraw();
+            EditorWindow w = null;
+            Guard(() => w = EditorWindow.GetWindow(windowType));
+            if (w != null)
+            {
+                Guard(w.DrawGUI);
+                Guard(() => VisitTree(w.rootVisualElement));
+            }
+            EndDraw();
+            return w;
+        }
+
+        // Records the tree's labels, buttons and fields, clicking pressed buttons and flipping pressed toggles.
+        static void VisitTree(VisualElement root)
+        {
+            var all = new List<VisualElement>();
+            void Walk(VisualElement e)
+            {
+                all.Add(e);
+                foreach (VisualElement c in e.hierarchy.Children()) Walk(c);
+            }
+            Walk(root);
+            foreach (VisualElement e in all)
+            {
+                switch (e)
+                {
+                    case Button b:
+                        GuiHost.Drawn.Add("[" + b.text + "]");
+                        if (GuiHost.TryPress(b.text)) b.clickable?.SimulateClick();
+                        break;
+                    case Toggle t:
+                        string tl = !string.IsNullOrEmpty(t.label) ? t.label : t.text;
+                        GuiHost.Field(tl, t.value);
+                        if (!string.IsNullOrEmpty(tl) && GuiHost.TryPress(tl)) t.value = !t.value;
+                        break;
+                    case Label l:
+                        GuiHost.Label(l.text);
+                        break;
+                    case PropertyField pf when pf.m_Property != null:
+                        string pl = pf.label ?? pf.m_Property.displayName;
+                        GuiHost.Field(pl, PropertyGUI.ValueText(pf.m_Property));
+                        if (pf.m_Property.propertyType == SerializedPropertyType.Boolean && GuiHost.TryPress(pl))
+                        {
+                            pf.m_Property.boolValue = !pf.m_Property.boolValue;
+                            pf.m_Property.serializedObject.ApplyModifiedProperties();
+                        }
+                        break;
+                    default:
+                        PropertyInfo label = e.GetType().GetProperty("label"), value = e.GetType().GetProperty("value");
+                        if (label != null && value != null && label.PropertyType == typeof(string))
+                            GuiHost.Field((string)label.GetValue(e), value.GetValue(e));
+                        break;
+                }
+            }
+        }
+
+        // ---- editing a field as the inspector does ----
+        public static void SetSerializedField(Object target, string fieldPath, string value)
+        {
+            if (target == null) throw new ArgumentNullException(nameof(target));
+            Undo.IncrementCurrentGroup();
+            var so = new SerializedObject(target);
+            SerializedProperty p = so.FindProperty(fieldPath)
+                ?? throw new ArgumentException("No serialized field '" + fieldPath + "' on " + target.GetType().Name + " of '" + target.name + "'");
+            CultureInfo inv = CultureInfo.InvariantCulture;
+            string v = value?.Trim() ?? "";
+            switch (p.propertyType)
+            {
+                case SerializedPropertyType.Integer:
+                case SerializedPropertyType.ArraySize:
+                case SerializedPropertyType.LayerMask:
+                    p.longValue = long.Parse(v, NumberStyles.Integer, inv);
+                    break;
+                case SerializedPropertyType.Boolean:
+                    p.boolValue = v == "1" || v.Equals("true", StringComparison.OrdinalIgnoreCase) || v.Equals("on", StringComparison.OrdinalIgnoreCase);
+                    break;
+                case SerializedPropertyType.Float:
+                    p.doubleValue = double.Parse(v, NumberStyles.Float, inv);
+                    break;
+                case SerializedPropertyType.String:
+                    p.stringValue = value ?? "";
+                    break;
+                case SerializedPropertyType.Character:
+                    p.intValue = v.Length > 0 ? v[0] : 0;
+                    break;
+                case SerializedPropertyType.Enum:
+                    int index = Array.FindIndex(p.enumNames, n => n.Equals(v, StringComparison.OrdinalIgnoreCase));
+                    if (index < 0) index = Array.FindIndex(p.enumDisplayNames, n => n.Equals(v, StringComparison.OrdinalIgnoreCase));
+                    if (index < 0 && int.TryParse(v, NumberStyles.Integer, inv, out int number)) { p.intValue = number; break; }
+                    if (index < 0) throw new ArgumentException("'" + v + "' is not a value of " + p.ValueType.Name + " (" + string.Join(", ", p.enumNames) + ")");
+                    p.enumValueIndex = index;
+                    break;
+                case SerializedPropertyType.Vector2:
+                case SerializedPropertyType.Vector3:
+                case SerializedPropertyType.Vector4:
+                case SerializedPropertyType.Quaternion:
+                case SerializedPropertyType.Color:
+                    p.SetValue(ParseFloats(p.ValueType, v));
+                    break;
+                case SerializedPropertyType.ObjectReference:
+                    p.objectReferenceValue = FindObject(v, p.ValueType);
+                    break;
+                default:
+                    throw new ArgumentException("The field '" + fieldPath + "' (" + p.ValueType.Name + ") cannot be set from text");
+            }
+            so.ApplyModifiedProperties();
+            Tick();
+        }
+
+        // "x,y,z" (with or without parentheses) into a Vector2/3/4, Quaternion (x,y,z,w; or euler angles x,y,z) or Color.
+        static object ParseFloats(Type t, string text)
+        {
+            float[] f = text.Trim('(', ')', ' ').Split(',').Select(s => float.Parse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture)).ToArray();
+            float At(int i, float d) => i < f.Length ? f[i] : d;
+            if (t == typeof(Vector2)) return new Vector2(At(0, 0f), At(1, 0f));
+            if (t == typeof(Vector3)) return new Vector3(At(0, 0f), At(1, 0f), At(2, 0f));
+            if (t == typeof(Vector4)) return new Vector4(At(0, 0f), At(1, 0f), At(2, 0f), At(3, 0f));
+            if (t == typeof(Quaternion)) return f.Length == 3 ? Quaternion.Euler(f[0], f[1], f[2]) : new Quaternion(At(0, 0f), At(1, 0f), At(2, 0f), At(3, 1f));
+            return new Color(At(0, 0f), At(1, 0f), At(2, 0f), At(3, 1f));
+        }
+
+        // "None"/"null", an asset path, or a scene object by name or hierarchy path.
+        static Object FindObject(string text, Type type)
+        {
+            if (text.Length == 0 || text.Equals("none", StringComparison.OrdinalIgnoreCase) || text.Equals("null", StringComparison.OrdinalIgnoreCase)) return null;
+            if (text.StartsWith("Assets/", StringComparison.Ordinal)) return AssetDatabase.LoadAssetAtPath(text, type);
+            GameObject go = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.InstanceID)
+                .FirstOrDefault(g => g.name == text || PathOf(g.transform) == text);
+            if (go == null) throw new ArgumentException("No scene object named '" + text + "'");
+            if (type.IsInstanceOfType(go)) return go;
+            if (typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type) ?? throw new ArgumentException("'" + text + "' has no " + type.Name);
+            throw new ArgumentException("'" + text + "' is not a " + type.Name);
+        }
+
+        static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+        // ---- ticks and resets ----
+        // One editor tick: delayCall, change events, hierarchyChanged, update (the host calls it after commands and frames).
+        public static void Tick() => EditorApplication.Tick();
+
+        // Clears Selection, Undo, the prefs cache, the pressed buttons and drawn labels, the file panel answer, open windows and
+        // the objects kept as assets, prefabs and saved scenes (between test cases).
+        public static void Reset()
+        {
+            EditorWindow.CloseAll();
+            Selection.Reset();
+            Undo.Reset();
+            EditorPrefs.Reload();
+            SessionState.Reset();
+            GuiHost.Reset();
+            EditorUtility.Reset();
+            EditorApplication.ClearDelayCalls();
+            ObjectChangeEvents.Reset();
+            PropertyGUI.Reset();
+            Prefabs.Reset();
+            EditorSceneManager.Reset();
+            AssetDatabase.Reset();
+        }
+    }
+}

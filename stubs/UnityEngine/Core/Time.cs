@@ -1,0 +1,55 @@
+// Stand-in for the Unity engine: UnityEngine.Time (fixed 0.02 s frames driven by UnityEngine.Host.PlayLoop).
+using System.Diagnostics;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        const float kFrame = 0.02f;
+        static readonly Stopwatch s_Clock = Stopwatch.StartNew();
+        static float s_Time, s_UnscaledTime, s_FixedTime, s_LevelLoadTime;
+        static bool s_InFixed;
+
+        public static float timeScale { get; set; } = 1f;
+        public static float fixedDeltaTime { get; set; } = kFrame;
+        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        public static int captureFramerate { get; set; }
+        public static float captureDeltaTime { get; set; }
+
+        public static float deltaTime => s_InFixed ? fixedDeltaTime : kFrame * timeScale;
+        public static float unscaledDeltaTime => kFrame;
+        public static float smoothDeltaTime => kFrame * timeScale;
+        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
+        public static float time => s_InFixed ? s_FixedTime : s_Time;
+        public static double timeAsDouble => time;
+        public static float unscaledTime => s_UnscaledTime;
+        public static double unscaledTimeAsDouble => s_UnscaledTime;
+        public static float fixedTime => s_FixedTime;
+        public static double fixedTimeAsDouble => s_FixedTime;
+        public static float fixedUnscaledTime => s_FixedTime;
+        public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
+        public static int frameCount { get; private set; }
+        public static int renderedFrameCount => frameCount;
+        public static bool inFixedTimeStep => s_InFixed;
+        public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
+        public static double realtimeSinceStartupAsDouble => s_Clock.Elapsed.TotalSeconds;
+
+        internal static void ResetForPlay()
+        {
+            s_Time = s_UnscaledTime = s_FixedTime = s_LevelLoadTime = 0f;
+            frameCount = 0;
+            s_InFixed = false;
+            timeScale = 1f;
+            fixedDeltaTime = kFrame;
+        }
+        internal static void BeginFixedStep() { s_InFixed = true; }
+        internal static void EndFixedStep() { s_InFixed = false; s_FixedTime += fixedDeltaTime; }
+        internal static void EndFrame()
+        {
+            frameCount++;
+            s_Time += kFrame * timeScale;
+            s_UnscaledTime += kFrame;
+        }
+        internal static void LevelLoaded() { s_LevelLoadTime = s_Time; }
+    }
+}

@@ -1,0 +1,256 @@
+// Stand-in for the Unity engine: the player loop that the host (stubs/UnityHost) and the tests drive. Not a Unity API.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine.Host
+{
+    public static class PlayLoop
+    {
+        static readonly List<(Object obj, float time)> s_PendingDestroy = new List<(Object, float)>();
+        static SynchronizationContext s_Previous;
+        static bool s_Restore;
+
+        /// Makes the calling thread the main thread and installs Context on it (as Unity's editor has one in edit mode too);
+        /// EnterPlayMode does this; the host may call it at start so edit-mode awaits come back to the main thread.
+        public static void InstallMainThreadContext()
+        {
+            if (SynchronizationContext.Current != Context) s_Previous = SynchronizationContext.Current;
+            Context.SetMainThread();
+            SynchronizationContext.SetSynchronizationContext(Context);
+        }
+
+        public static bool IsPlaying => Application.isPlaying;
+
+        /// The main-thread context: continuations posted to it run in Pump().
+        public static MainThreadContext Context { get; } = new MainThreadContext();
+
+        public static void EnterPlayMode()
+        {
+            if (Application.isPlaying) return;
+            s_Restore = SynchronizationContext.Current != Context;
+            InstallMainThreadContext();
+            foreach (MonoBehaviour mb in AllBehaviours(true))
+            {
+                Lifecycle.Deactivate(mb);
+                Lifecycle.ResetState(mb);
+            }
+            Time.ResetForPlay();
+            Application.SetPlaying(true);
+
+            RunRuntimeInitializers(RuntimeInitializeLoadType.SubsystemRegistration);
+            RunRuntimeInitializers(RuntimeInitializeLoadType.AfterAssembliesLoaded);
+            RunRuntimeInitializers(RuntimeInitializeLoadType.BeforeSplashScreen);
+            RunRuntimeInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
+            foreach (SceneData s in SceneManager.LoadedSceneData().ToList())
+                foreach (GameObject root in s.roots.ToList())
+                    if (!root.m_Destroyed && root.m_ActiveSelf) Lifecycle.OnBecameActive(root);
+            foreach (SceneData s in SceneManager.LoadedSceneData().Where(s => !s.isDontDestroyOnLoad).ToList())
+                SceneManager.RaiseSceneLoaded(s, LoadSceneMode.Single);
+            RunRuntimeInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
+        }
+
+        public static void Frame()
+        {
+            if (!Application.isPlaying) EnterPlayMode();
+            List<MonoBehaviour> list = AllBehaviours(false);
+
+            foreach (MonoBehaviour mb in list)
+            {
+                if (mb.m_Destroyed || mb.m_Started || !mb.m_Awoken || !mb.isActiveAndEnabled) continue;
+                mb.m_Started = true;
+                if (Lifecycle.Call(mb, "Start") is IEnumerator routine && mb.isActiveAndEnabled) mb.StartCoroutine(routine);
+            }
+
+            Time.BeginFixedStep();
+            foreach (MonoBehaviour mb in list)
+                if (Runs(mb)) Lifecycle.Call(mb, "FixedUpdate");
+            StepCoroutines(list, CoroutineWait.Phase.FixedUpdate);
+            Time.EndFixedStep();
+
+            foreach (MonoBehaviour mb in list)
+                if (Runs(mb)) Lifecycle.Call(mb, "Update");
+            StepCoroutines(list, CoroutineWait.Phase.Update);
+            RunInvokes(list);
+
+            foreach (MonoBehaviour mb in list)
+                if (Runs(mb)) Lifecycle.Call(mb, "LateUpdate");
+
+            ProcessDestroys(false);
+            StepCoroutines(list, CoroutineWait.Phase.EndOfFrame);
+            Pump();
+            ProcessDestroys(false);
+            InputState.EndFrame();
+            Time.EndFrame();
+        }
+
+        /// Runs the queued main-thread continuations (SynchronizationContext posts).
+        public static void Pump() => Context.Pump();
+
+        public static void ExitPlayMode()
+        {
+            if (!Application.isPlaying) return;
+            foreach (MonoBehaviour mb in AllBehaviours(false))
+                if (!mb.m_Destroyed) Lifecycle.Call(mb, "OnApplicationQuit");
+            Application.RaiseQuitting();
+            ProcessDestroys(true);
+            List<MonoBehaviour> all = AllBehaviours(true);
+            foreach (MonoBehaviour mb in all) Lifecycle.Deactivate(mb);
+            foreach (MonoBehaviour mb in all)
+                if (mb.m_Awoken && !mb.m_Destroyed) Lifecycle.Call(mb, "OnDestroy");
+            foreach (MonoBehaviour mb in all) Lifecycle.ResetState(mb);
+            Pump();
+            Application.SetPlaying(false);
+            if (s_Restore && SynchronizationContext.Current == Context) SynchronizationContext.SetSynchronizationContext(s_Previous);
+        }
+
+        /// Destroys every object, clears the scenes, Time, input and Application.isPlaying (between test cases).
+        public static void ResetWorld()
+        {
+            s_PendingDestroy.Clear();
+            foreach (Object o in Object.LiveObjects()) o.MarkDestroyed();
+            SceneManager.ResetScenes();
+            Time.ResetForPlay();
+            InputState.Reset();
+            Context.Clear();
+            Application.SetPlaying(false);
+            if (SynchronizationContext.Current == Context) SynchronizationContext.SetSynchronizationContext(s_Previous);
+        }
+
+        static bool Runs(MonoBehaviour mb) => !mb.m_Destroyed && mb.m_Started && mb.isActiveAndEnabled;
+
+        internal static List<MonoBehaviour> AllBehaviours(bool includeInactive)
+        {
+            var list = new List<MonoBehaviour>();
+            foreach (GameObject go in SceneManager.AllSceneObjects(includeInactive))
+                foreach (Component c in go.m_Components)
+                    if (c is MonoBehaviour mb) list.Add(mb);
+            return list.Select((mb, i) => (mb, i)).OrderBy(p => Lifecycle.ExecutionOrder(p.mb.GetType())).ThenBy(p => p.i).Select(p => p.mb).ToList();
+        }
+
+        static void StepCoroutines(List<MonoBehaviour> list, CoroutineWait.Phase phase)
+        {
+            var owners = new HashSet<MonoBehaviour>(list);
+            foreach (GameObject go in SceneManager.AllSceneObjects(false))
+                foreach (Component c in go.m_Components)
+                    if (c is MonoBehaviour mb && mb.m_Coroutines.Count > 0) owners.Add(mb);
+            foreach (MonoBehaviour mb in owners.ToList())
+            {
+                if (mb.m_Destroyed) continue;
+                foreach (Coroutine co in mb.m_Coroutines.ToArray()) co.Step(phase);
+            }
+        }
+
+        static void RunInvokes(List<MonoBehaviour> list)
+        {
+            foreach (MonoBehaviour mb in list)
+            {
+                if (mb.m_Destroyed || mb.m_Invokes.Count == 0 || !mb.m_GameObject.activeInHierarchy) continue;
+                foreach (MonoBehaviour.InvokeEntry e in mb.m_Invokes.ToArray())
+                {
+                    if (Time.time < e.time) continue;
+                    if (e.repeatRate > 0f) e.time += e.repeatRate;
+                    else mb.m_Invokes.Remove(e);
+                    if (mb.m_Enabled || e.repeatRate <= 0f) Lifecycle.SendMessageTo(mb, e.method, null);
+                }
+            }
+        }
+
+        internal static void ScheduleDestroy(Object obj, float delay)
+        {
+            lock (s_PendingDestroy) s_PendingDestroy.Add((obj, Time.time + Math.Max(0f, delay)));
+        }
+
+        static void ProcessDestroys(bool all)
+        {
+            List<(Object obj, float time)> due;
+            lock (s_PendingDestroy)
+            {
+                due = s_PendingDestroy.Where(p => all || p.time <= Time.time).ToList();
+                s_PendingDestroy.RemoveAll(p => all || p.time <= Time.time);
+            }
+            foreach ((Object obj, float _) in due)
+                if (!ReferenceEquals(obj, null) && !obj.m_Destroyed) obj.DestroyNow();
+        }
+
+        static void RunRuntimeInitializers(RuntimeInitializeLoadType when)
+        {
+            foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (asm.IsDynamic || !ReferencesEngine(asm)) continue;
+                Type[] types;
+                try { types = asm.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                foreach (Type t in types)
+                    foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        var attr = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
+                        if (attr == null || attr.loadType != when || m.GetParameters().Length != 0 || m.ContainsGenericParameters) continue;
+                        try { m.Invoke(null, null); }
+                        catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+                    }
+            }
+        }
+
+        static bool ReferencesEngine(Assembly asm)
+        {
+            if (asm == typeof(Object).Assembly) return false;
+            string engine = typeof(Object).Assembly.GetName().Name;
+            return asm.GetReferencedAssemblies().Any(a => a.Name == engine);
+        }
+    }
+
+    /// The main thread's SynchronizationContext (as Unity's): Post queues, Pump runs the queue on the main thread.
+    public sealed class MainThreadContext : SynchronizationContext
+    {
+        readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback cb, object state, ManualResetEventSlim done)> m_Queue
+            = new System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object, ManualResetEventSlim)>();
+        int m_MainThread = Thread.CurrentThread.ManagedThreadId;
+
+        internal void SetMainThread() { m_MainThread = Thread.CurrentThread.ManagedThreadId; }
+        public bool IsMainThread => Thread.CurrentThread.ManagedThreadId == m_MainThread;
+        public int PendingCount => m_Queue.Count;
+
+        public override void Post(SendOrPostCallback d, object state) => m_Queue.Enqueue((d, state, null));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (IsMainThread) { d(state); return; }
+            using var done = new ManualResetEventSlim(false);
+            m_Queue.Enqueue((d, state, done));
+            done.Wait();
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        /// Runs what was queued before this call (what those post runs on the next Pump).
+        public void Pump()
+        {
+            SynchronizationContext prev = Current;
+            SetSynchronizationContext(this);
+            try
+            {
+                int n = m_Queue.Count;
+                for (int i = 0; i < n && m_Queue.TryDequeue(out var item); i++)
+                {
+                    try { item.cb(item.state); }
+                    catch (Exception e) { Debug.LogException(e); }
+                    finally { item.done?.Set(); }
+                }
+            }
+            finally
+            {
+                SetSynchronizationContext(prev);
+            }
+        }
+
+        internal void Clear()
+        {
+            while (m_Queue.TryDequeue(out var item)) item.done?.Set();
+        }
+    }
+}

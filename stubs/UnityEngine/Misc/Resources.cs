@@ -1,0 +1,129 @@
+// Stand-in for the Unity engine: Resources (files under Assets/**/Resources/: images and text; other assets are absent).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        byte[] m_Bytes;
+        public TextAsset() : this(string.Empty) { }
+        public TextAsset(string text) { m_Bytes = System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty); }
+        internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
+        public string text => System.Text.Encoding.UTF8.GetString(m_Bytes);
+        public byte[] bytes => m_Bytes;
+        public long dataSize => m_Bytes.Length;
+        public override string ToString() => text;
+        internal override bool IsAsset => true;
+    }
+
+    public static class Resources
+    {
+        static readonly string[] s_ImageExt = { ".png", ".jpg", ".jpeg" };
+        static readonly string[] s_TextExt = { ".txt", ".json", ".xml", ".bytes", ".csv", ".yaml", ".html", ".md" };
+        static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
+
+        static IEnumerable<string> Candidates(string path)
+        {
+            string assets = Application.dataPath;
+            if (!Directory.Exists(assets)) yield break;
+            foreach (string dir in Directory.EnumerateDirectories(assets, "Resources", SearchOption.AllDirectories))
+            {
+                string full = Path.Combine(dir, path.Replace('/', Path.DirectorySeparatorChar));
+                string folder = Path.GetDirectoryName(full);
+                if (!Directory.Exists(folder)) continue;
+                string stem = Path.GetFileName(full);
+                foreach (string f in Directory.EnumerateFiles(folder, stem + ".*"))
+                    if (!f.EndsWith(".meta")) yield return f;
+            }
+        }
+
+        static Object LoadFile(string file, Type type)
+        {
+            string ext = Path.GetExtension(file).ToLowerInvariant();
+            Object o = null;
+            if (s_ImageExt.Contains(ext) && (type == null || type.IsAssignableFrom(typeof(Texture2D))))
+            {
+                var tex = new Texture2D(2, 2);
+                if (tex.LoadImage(File.ReadAllBytes(file))) o = tex;
+            }
+            else if (s_TextExt.Contains(ext) && (type == null || type.IsAssignableFrom(typeof(TextAsset))))
+                o = new TextAsset(File.ReadAllBytes(file));
+            else if (ext == ".shader" && (type == null || type.IsAssignableFrom(typeof(Shader))))
+                o = Shader.Find(Path.GetFileNameWithoutExtension(file));
+            if (o != null) o.name = Path.GetFileNameWithoutExtension(file);
+            return o;
+        }
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (string.IsNullOrEmpty(path)) return null;
+            string key = path + "|" + systemTypeInstance?.FullName;
+            lock (s_Loaded)
+            {
+                if (s_Loaded.TryGetValue(key, out Object cached) && cached != null) return cached;
+                foreach (string f in Candidates(path))
+                {
+                    Object o = LoadFile(f, systemTypeInstance == typeof(Object) ? null : systemTypeInstance);
+                    if (o != null && (systemTypeInstance == null || systemTypeInstance.IsInstanceOfType(o)))
+                    {
+                        s_Loaded[key] = o;
+                        return o;
+                    }
+                }
+            }
+            return null;
+        }
+        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
+        public static ResourceRequest LoadAsync(string path, Type type)
+        {
+            var r = new ResourceRequest { m_Asset = Load(path, type) };
+            r.Complete();
+            return r;
+        }
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).OfType<T>().ToArray();
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            var list = new List<Object>();
+            string assets = Application.dataPath;
+            if (!Directory.Exists(assets)) return list.ToArray();
+            foreach (string dir in Directory.EnumerateDirectories(assets, "Resources", SearchOption.AllDirectories))
+            {
+                string folder = Path.Combine(dir, path ?? string.Empty);
+                if (!Directory.Exists(folder)) continue;
+                foreach (string f in Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories))
+                {
+                    if (f.EndsWith(".meta")) continue;
+                    Object o = LoadFile(f, systemTypeInstance == typeof(Object) ? null : systemTypeInstance);
+                    if (o != null && systemTypeInstance.IsInstanceOfType(o)) list.Add(o);
+                }
+            }
+            return list.ToArray();
+        }
+        public static T GetBuiltinResource<T>(string path) where T : Object => GetBuiltinResource(typeof(T), path) as T;
+        public static Object GetBuiltinResource(Type type, string path)
+        {
+            string stem = Path.GetFileNameWithoutExtension(path);
+            if (type == typeof(Mesh) && Enum.TryParse(stem, out PrimitiveType p)) return PrimitiveMeshes.Get(p);
+            if (type == typeof(Font)) return new Font(stem);
+            return null;
+        }
+
+        /// Every live object of the type, including assets and inactive objects.
+        public static Object[] FindObjectsOfTypeAll(Type type) => Object.LiveObjects().Where(o => !o.m_Destroyed && type.IsInstanceOfType(o)).ToArray();
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.LiveObjects().Where(o => !o.m_Destroyed).OfType<T>().ToArray();
+        public static void UnloadAsset(Object assetToUnload) { lock (s_Loaded) foreach (var k in s_Loaded.Where(kv => kv.Value == assetToUnload).Select(kv => kv.Key).ToList()) s_Loaded.Remove(k); }
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            var op = new AsyncOperation();
+            op.Complete();
+            return op;
+        }
+    }
+}

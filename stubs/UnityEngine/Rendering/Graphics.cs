@@ -1,0 +1,310 @@
+// Stand-in for the Unity engine: Graphics, GL, Gizmos, RenderSettings, QualitySettings, SystemInfo, GeometryUtility, LODGroup,
+// Canvas, graphics settings and the URP assets as data (nothing is drawn).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public static class Graphics
+    {
+        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
+        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera) { }
+        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex) { }
+        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) { }
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count) { }
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices) { }
+        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
+        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex) { }
+        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation) { }
+        public static void Blit(Texture source, RenderTexture dest) { }
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
+    }
+
+    public static class GL
+    {
+        /// Native render-plugin callbacks are not called: no native renderer runs.
+        public static void IssuePluginEvent(IntPtr callback, int eventID) { }
+        public static void IssuePluginEvent(int eventID) { }
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawRay(Vector3 from, Vector3 direction) { }
+        public static void DrawRay(Ray r) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+        public static void DrawCube(Vector3 center, Vector3 size) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
+        public static void DrawIcon(Vector3 center, string name) { }
+    }
+
+    public static class RenderSettings
+    {
+        public static AmbientMode ambientMode { get; set; } = AmbientMode.Skybox;
+        public static Color ambientSkyColor { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
+        public static Color ambientEquatorColor { get; set; } = new Color(0.114f, 0.125f, 0.133f, 1f);
+        public static Color ambientGroundColor { get; set; } = new Color(0.047f, 0.043f, 0.035f, 1f);
+        public static Color ambientLight { get => ambientSkyColor; set => ambientSkyColor = value; }
+        public static float ambientIntensity { get; set; } = 1f;
+        public static Material skybox { get; set; }
+        public static bool fog { get; set; }
+        public static Color fogColor { get; set; } = Color.gray;
+    }
+
+    public static class QualitySettings
+    {
+        public static int count => names.Length;
+        public static string[] names => new[] { "Default" };
+        public static int antiAliasing { get; set; }
+        public static int vSyncCount { get; set; } = 1;
+        public static RenderPipelineAsset renderPipeline { get; set; }
+        public static RenderPipelineAsset GetRenderPipelineAssetAt(int index) => index == 0 ? renderPipeline : null;
+        public static int GetQualityLevel() => 0;
+        public static void SetQualityLevel(int index) { }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
+    }
+
+    public static class SystemInfo
+    {
+        public static bool supportsInstancing => true;
+        public static string deviceName => Environment.MachineName;
+        public static string deviceUniqueIdentifier => Environment.MachineName;
+        public static string operatingSystem => Environment.OSVersion.ToString();
+        public static int processorCount => Environment.ProcessorCount;
+        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
+        public static string graphicsDeviceName => "Null Device";
+        public static int graphicsMemorySize => 0;
+    }
+
+    public static class GeometryUtility
+    {
+        /// The six planes (left, right, bottom, top, near, far) of the camera's frustum, normals pointing inwards.
+        public static Plane[] CalculateFrustumPlanes(Camera camera) => CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix);
+        public static Plane[] CalculateFrustumPlanes(Matrix4x4 worldToProjectionMatrix)
+        {
+            var planes = new Plane[6];
+            CalculateFrustumPlanes(worldToProjectionMatrix, planes);
+            return planes;
+        }
+        public static void CalculateFrustumPlanes(Camera camera, Plane[] planes) => CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix, planes);
+        public static void CalculateFrustumPlanes(Matrix4x4 m, Plane[] planes)
+        {
+            Vector4 r0 = m.GetRow(0), r1 = m.GetRow(1), r2 = m.GetRow(2), r3 = m.GetRow(3);
+            Vector4[] eq = { r3 + r0, r3 - r0, r3 + r1, r3 - r1, r3 + r2, r3 - r2 };
+            for (int i = 0; i < 6; i++)
+            {
+                var n = new Vector3(eq[i].x, eq[i].y, eq[i].z);
+                float len = n.magnitude;
+                planes[i] = new Plane(n / len, eq[i].w / len);
+            }
+        }
+        /// True if the box is (at least partly) on the inner side of every plane.
+        public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
+        {
+            foreach (Plane p in planes)
+            {
+                Vector3 n = p.normal, c = bounds.center, e = bounds.extents;
+                float r = e.x * Math.Abs(n.x) + e.y * Math.Abs(n.y) + e.z * Math.Abs(n.z);
+                if (Vector3.Dot(n, c) + p.distance + r < 0f) return false;
+            }
+            return true;
+        }
+        public static Bounds CalculateBounds(Vector3[] positions, Matrix4x4 transform)
+        {
+            if (positions.Length == 0) return default;
+            var b = new Bounds(transform.MultiplyPoint3x4(positions[0]), Vector3.zero);
+            foreach (Vector3 p in positions) b.Encapsulate(transform.MultiplyPoint3x4(p));
+            return b;
+        }
+    }
+
+    [Serializable]
+    public struct LOD
+    {
+        public float screenRelativeTransitionHeight;
+        public float fadeTransitionWidth;
+        public Renderer[] renderers;
+        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
+        {
+            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight; this.renderers = renderers; fadeTransitionWidth = 0f;
+        }
+    }
+
+    public enum LODFadeMode { None = 0, CrossFade = 1, SpeedTree = 2 }
+
+    public class LODGroup : Component
+    {
+        LOD[] m_LODs = Array.Empty<LOD>();
+        public bool enabled { get; set; } = true;
+        public Vector3 localReferencePoint { get; set; }
+        public float size { get; set; } = 1f;
+        public LODFadeMode fadeMode { get; set; }
+        public bool animateCrossFading { get; set; }
+        public int lodCount => m_LODs.Length;
+        public LOD[] GetLODs() => (LOD[])m_LODs.Clone();
+        public void SetLODs(LOD[] lods) { m_LODs = (LOD[])(lods ?? Array.Empty<LOD>()).Clone(); }
+        public void ForceLOD(int index) { }
+        /// Fits the group's reference point and size to the bounds of its renderers.
+        public void RecalculateBounds()
+        {
+            Renderer[] rs = m_LODs.SelectMany(l => l.renderers ?? Array.Empty<Renderer>()).Where(r => r != null).ToArray();
+            if (rs.Length == 0) return;
+            Bounds b = rs[0].bounds;
+            foreach (Renderer r in rs) b.Encapsulate(r.bounds);
+            localReferencePoint = transform.InverseTransformPoint(b.center);
+            Vector3 s = b.size;
+            size = Math.Max(s.x, Math.Max(s.y, s.z));
+        }
+    }
+
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        public Camera worldCamera { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public float scaleFactor { get; set; } = 1f;
+        public float referencePixelsPerUnit { get; set; } = 100f;
+        public bool overrideSorting { get; set; }
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public bool pixelPerfect { get; set; }
+        public int targetDisplay { get; set; }
+        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (Transform t = transform.parent; t != null; t = t.parent)
+                    if (t.GetComponent<Canvas>() is Canvas c) root = c;
+                return root;
+            }
+        }
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public enum StereoRenderingPath { MultiPass = 0, SinglePass = 1, Instancing = 2 }
+
+    [Serializable]
+    public struct Hash128 : IEquatable<Hash128>, IComparable<Hash128>
+    {
+        ulong m_U64_0, m_U64_1;
+        public Hash128(ulong u64_0, ulong u64_1) { m_U64_0 = u64_0; m_U64_1 = u64_1; }
+        public bool isValid => m_U64_0 != 0 || m_U64_1 != 0;
+        public static Hash128 Compute(string data)
+        {
+            byte[] h = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(data ?? string.Empty));
+            return new Hash128(BitConverter.ToUInt64(h, 0), BitConverter.ToUInt64(h, 8));
+        }
+        public static Hash128 Parse(string hashString)
+        {
+            hashString ??= string.Empty;
+            hashString = hashString.PadRight(32, '0');
+            byte[] b = Enumerable.Range(0, 16).Select(i => Convert.ToByte(hashString.Substring(i * 2, 2), 16)).ToArray();
+            return new Hash128(BitConverter.ToUInt64(b, 0), BitConverter.ToUInt64(b, 8));
+        }
+        public override string ToString()
+            => string.Concat(BitConverter.GetBytes(m_U64_0).Concat(BitConverter.GetBytes(m_U64_1)).Select(x => x.ToString("x2")));
+        public bool Equals(Hash128 other) => m_U64_0 == other.m_U64_0 && m_U64_1 == other.m_U64_1;
+        public override bool Equals(object obj) => obj is Hash128 h && Equals(h);
+        public override int GetHashCode() => m_U64_0.GetHashCode() ^ m_U64_1.GetHashCode();
+        public int CompareTo(Hash128 other) => m_U64_0 != other.m_U64_0 ? m_U64_0.CompareTo(other.m_U64_0) : m_U64_1.CompareTo(other.m_U64_1);
+        public static bool operator ==(Hash128 a, Hash128 b) => a.Equals(b);
+        public static bool operator !=(Hash128 a, Hash128 b) => !a.Equals(b);
+    }
+
+    public static class RectTransformUtility
+    {
+        /// True if the screen point falls inside the rectangle as seen by cam (null cam: a screen-space overlay canvas).
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local)) return false;
+            return rect.rect.Contains(local);
+        }
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out Vector3 world)) return false;
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
+        }
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            worldPoint = screenPoint;
+            if (cam == null) return true;
+            Ray ray = cam.ScreenPointToRay(screenPoint);
+            var plane = new Plane(rect.rotation * Vector3.back, rect.position);
+            float vdot = Vector3.Dot(ray.direction, plane.normal);
+            if (Math.Abs(vdot) < 1E-9f) return false;
+            float enter = (-Vector3.Dot(ray.origin, plane.normal) - plane.distance) / vdot;
+            worldPoint = ray.GetPoint(enter);
+            return true;
+        }
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public abstract class RenderPipelineAsset : ScriptableObject
+    {
+        public virtual Material defaultMaterial => Material.DefaultMaterial;
+        public virtual Shader defaultShader => Shader.Find("Universal Render Pipeline/Lit");
+        public virtual string renderPipelineShaderTag => string.Empty;
+    }
+
+    public static class GraphicsSettings
+    {
+        /// The render pipeline in use: QualitySettings' if set, else the default one (null: the built-in pipeline).
+        public static RenderPipelineAsset currentRenderPipeline => QualitySettings.renderPipeline ?? defaultRenderPipeline;
+        public static RenderPipelineAsset defaultRenderPipeline { get; set; }
+        public static RenderPipelineAsset renderPipelineAsset { get => defaultRenderPipeline; set => defaultRenderPipeline = value; }
+        public static bool lightsUseLinearIntensity { get; set; }
+        public static bool useScriptableRenderPipelineBatching { get; set; }
+    }
+}
+
+namespace UnityEngine.Rendering.Universal
+{
+    public abstract class ScriptableRendererFeature : ScriptableObject
+    {
+        [SerializeField] bool m_Active = true;
+        public bool isActive => m_Active;
+        public void SetActive(bool active) { m_Active = active; }
+        public virtual void Create() { }
+    }
+
+    public abstract class ScriptableRendererData : ScriptableObject
+    {
+        [SerializeField] internal List<ScriptableRendererFeature> m_RendererFeatures = new List<ScriptableRendererFeature>(10);
+        [SerializeField] internal List<long> m_RendererFeatureMap = new List<long>(10);
+        public List<ScriptableRendererFeature> rendererFeatures => m_RendererFeatures;
+        public bool TryGetRendererFeature<T>(out T rendererFeature) where T : ScriptableRendererFeature
+        {
+            rendererFeature = m_RendererFeatures.OfType<T>().FirstOrDefault();
+            return rendererFeature != null;
+        }
+        public new void SetDirty() { }
+    }
+
+    public class UniversalRendererData : ScriptableRendererData { }
+
+    public class UniversalRenderPipelineAsset : RenderPipelineAsset
+    {
+        [SerializeField] internal ScriptableRendererData[] m_RendererDataList = new ScriptableRendererData[1];
+        public ScriptableRendererData[] rendererDataList => m_RendererDataList;
+        public ScriptableRendererData scriptableRendererData => m_RendererDataList.Length > 0 ? m_RendererDataList[0] : null;
+        public override string renderPipelineShaderTag => "UniversalPipeline";
+    }
+}

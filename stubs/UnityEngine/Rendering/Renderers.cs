@@ -1,0 +1,298 @@
+// Stand-in for the Unity engine: Renderer, MeshRenderer, MeshFilter, SkinnedMeshRenderer, LineRenderer, TrailRenderer as data holders.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public enum LineAlignment { View = 0, TransformZ = 1 }
+    public enum LineTextureMode { Stretch = 0, Tile = 1, DistributePerSegment = 2, RepeatPerSegment = 3 }
+    public enum MotionVectorGenerationMode { Camera = 0, Object = 1, ForceNoMotion = 2 }
+
+    [DisallowMultipleComponent]
+    public sealed class MeshFilter : Component
+    {
+        Mesh m_Mesh;
+        public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
+        /// Like Unity: the first read of mesh gives this filter its own copy of the shared mesh.
+        public Mesh mesh
+        {
+            get
+            {
+                if (m_Mesh == null) { m_Mesh = new Mesh(); return m_Mesh; }
+                if (!m_Instanced)
+                {
+                    m_Mesh = (Mesh)m_Mesh.CloneForInstantiate();
+                    m_Mesh.name = m_Mesh.name.EndsWith(" Instance") ? m_Mesh.name : m_Mesh.name + " Instance";
+                    m_Instanced = true;
+                }
+                return m_Mesh;
+            }
+            set { m_Mesh = value; m_Instanced = true; }
+        }
+        bool m_Instanced;
+    }
+
+    public class Renderer : Component
+    {
+        bool m_Enabled = true;
+        Material[] m_Materials = Array.Empty<Material>();
+        bool[] m_Instanced = Array.Empty<bool>();
+        MaterialPropertyBlock m_Block;
+
+        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
+        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+        public bool receiveShadows { get; set; } = true;
+        public bool forceRenderingOff { get; set; }
+        public bool allowOcclusionWhenDynamic { get; set; } = true;
+        public bool staticShadowCaster { get; set; }
+        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
+        public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
+        public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
+        public uint renderingLayerMask { get; set; } = 1;
+        public int rendererPriority { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingOrder { get; set; }
+        public int lightmapIndex { get; set; } = -1;
+        public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
+        public Transform probeAnchor { get; set; }
+        public Matrix4x4 localToWorldMatrix => transform.localToWorldMatrix;
+        public Matrix4x4 worldToLocalMatrix => transform.worldToLocalMatrix;
+
+        public Material sharedMaterial
+        {
+            get => m_Materials.Length > 0 ? m_Materials[0] : null;
+            set
+            {
+                if (m_Materials.Length == 0) { m_Materials = new[] { value }; m_Instanced = new bool[1]; }
+                else { m_Materials[0] = value; m_Instanced[0] = false; }
+            }
+        }
+        public Material[] sharedMaterials
+        {
+            get => (Material[])m_Materials.Clone();
+            set { m_Materials = (Material[])(value ?? Array.Empty<Material>()).Clone(); m_Instanced = new bool[m_Materials.Length]; }
+        }
+        /// Like Unity: reading material gives this renderer its own copy ("name (Instance)") of the shared one.
+        public Material material
+        {
+            get
+            {
+                if (m_Materials.Length == 0) return null;
+                Instance(0);
+                return m_Materials[0];
+            }
+            set => sharedMaterial = value;
+        }
+        public Material[] materials
+        {
+            get
+            {
+                for (int i = 0; i < m_Materials.Length; i++) Instance(i);
+                return (Material[])m_Materials.Clone();
+            }
+            set { sharedMaterials = value; m_Instanced = Enumerable.Repeat(true, m_Materials.Length).ToArray(); }
+        }
+        void Instance(int i)
+        {
+            if (m_Instanced[i] || m_Materials[i] == null) return;
+            var m = new Material(m_Materials[i]);
+            m.name = m_Materials[i].name + " (Instance)";
+            m_Materials[i] = m;
+            m_Instanced[i] = true;
+        }
+        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_Materials); }
+        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
+        public void SetSharedMaterials(List<Material> materials) => sharedMaterials = materials.ToArray();
+        public void SetMaterials(List<Material> materials) => this.materials = materials.ToArray();
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block = properties; }
+        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { m_Block = properties; }
+        public void GetPropertyBlock(MaterialPropertyBlock dest)
+        {
+            dest.Clear();
+            if (m_Block != null) dest.m_Props = m_Block.m_Props.Clone();
+        }
+        public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
+        public bool HasPropertyBlock() => m_Block != null;
+
+        internal virtual Bounds? LocalBounds() => null;
+
+        public Bounds localBounds
+        {
+            get => LocalBounds() ?? new Bounds(Vector3.zero, Vector3.zero);
+            set { }
+        }
+
+        /// World-space axis-aligned box around what this renderer draws.
+        public Bounds bounds
+        {
+            get
+            {
+                Bounds? lb = LocalBounds();
+                if (lb == null) return new Bounds(transform.position, Vector3.zero);
+                return TransformBounds(lb.Value, transform.localToWorldMatrix);
+            }
+            set { }
+        }
+
+        internal static Bounds TransformBounds(Bounds b, Matrix4x4 m)
+        {
+            Vector3 c = m.MultiplyPoint3x4(b.center);
+            Vector3 e = b.extents;
+            var ext = new Vector3(
+                Math.Abs(m.m00) * e.x + Math.Abs(m.m01) * e.y + Math.Abs(m.m02) * e.z,
+                Math.Abs(m.m10) * e.x + Math.Abs(m.m11) * e.y + Math.Abs(m.m12) * e.z,
+                Math.Abs(m.m20) * e.x + Math.Abs(m.m21) * e.y + Math.Abs(m.m22) * e.z);
+            return new Bounds(c, ext * 2f);
+        }
+
+        public void ResetBounds() { }
+        public void ResetLocalBounds() { }
+    }
+
+    public sealed class MeshRenderer : Renderer
+    {
+        public Mesh additionalVertexStreams { get; set; }
+        public int subMeshStartIndex => 0;
+        internal override Bounds? LocalBounds() => GetComponent<MeshFilter>()?.sharedMesh?.bounds;
+    }
+
+    public enum SkinQuality { Auto = 0, Bone1 = 1, Bone2 = 2, Bone4 = 4 }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+        public Transform[] bones { get; set; } = Array.Empty<Transform>();
+        public Transform rootBone { get; set; }
+        public SkinQuality quality { get; set; }
+        public bool updateWhenOffscreen { get; set; }
+        public bool skinnedMotionVectors { get; set; }
+        public void BakeMesh(Mesh mesh) => BakeMesh(mesh, false);
+        public void BakeMesh(Mesh mesh, bool useScale)
+        {
+            if (mesh == null || sharedMesh == null) return;
+            mesh.Clear();
+            mesh.CombineMeshes(Enumerable.Range(0, sharedMesh.subMeshCount)
+                .Select(i => new CombineInstance { mesh = sharedMesh, subMeshIndex = i, transform = Matrix4x4.identity }).ToArray(), false, false);
+        }
+        public float GetBlendShapeWeight(int index) => m_Weights.TryGetValue(index, out float w) ? w : 0f;
+        public void SetBlendShapeWeight(int index, float value) => m_Weights[index] = value;
+        readonly Dictionary<int, float> m_Weights = new Dictionary<int, float>();
+        internal override Bounds? LocalBounds() => sharedMesh?.bounds;
+    }
+
+    public sealed class LineRenderer : Renderer
+    {
+        readonly List<Vector3> m_Positions = new List<Vector3>();
+
+        public int positionCount
+        {
+            get => m_Positions.Count;
+            set
+            {
+                if (value < 0) value = 0;
+                while (m_Positions.Count > value) m_Positions.RemoveAt(m_Positions.Count - 1);
+                while (m_Positions.Count < value) m_Positions.Add(Vector3.zero);
+            }
+        }
+        public int numPositions { get => positionCount; set => positionCount = value; }
+        public void SetVertexCount(int count) => positionCount = count;
+        public void SetPosition(int index, Vector3 position)
+        {
+            if (index < 0 || index >= m_Positions.Count) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
+            m_Positions[index] = position;
+        }
+        public Vector3 GetPosition(int index) => index >= 0 && index < m_Positions.Count ? m_Positions[index] : Vector3.zero;
+        public void SetPositions(Vector3[] positions)
+        {
+            for (int i = 0; i < positions.Length && i < m_Positions.Count; i++) m_Positions[i] = positions[i];
+        }
+        public void SetPositions(List<Vector3> positions) => SetPositions(positions.ToArray());
+        public int GetPositions(Vector3[] positions)
+        {
+            int n = Math.Min(positions.Length, m_Positions.Count);
+            for (int i = 0; i < n; i++) positions[i] = m_Positions[i];
+            return n;
+        }
+        public void Simplify(float tolerance)
+        {
+            if (m_Positions.Count < 3) return;
+            var keep = new bool[m_Positions.Count];
+            keep[0] = keep[m_Positions.Count - 1] = true;
+            SimplifyRange(0, m_Positions.Count - 1, tolerance, keep);
+            var kept = m_Positions.Where((p, i) => keep[i]).ToList();
+            m_Positions.Clear();
+            m_Positions.AddRange(kept);
+        }
+        void SimplifyRange(int a, int b, float tol, bool[] keep)
+        {
+            float maxD = -1f; int idx = -1;
+            Vector3 pa = m_Positions[a], pb = m_Positions[b];
+            for (int i = a + 1; i < b; i++)
+            {
+                Vector3 p = m_Positions[i];
+                Vector3 ab = pb - pa;
+                float t = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector3.Dot(p - pa, ab) / ab.sqrMagnitude) : 0f;
+                float d = Vector3.Distance(p, pa + ab * t);
+                if (d > maxD) { maxD = d; idx = i; }
+            }
+            if (idx >= 0 && maxD > tol)
+            {
+                keep[idx] = true;
+                SimplifyRange(a, idx, tol, keep);
+                SimplifyRange(idx, b, tol, keep);
+            }
+        }
+
+        public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public AnimationCurve widthCurve { get; set; }
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public Gradient colorGradient { get; set; }
+        public int numCornerVertices { get; set; }
+        public int numCapVertices { get; set; }
+        public LineAlignment alignment { get; set; }
+        public LineTextureMode textureMode { get; set; }
+        public bool generateLightingData { get; set; }
+        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
+        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
+
+        internal override Bounds? LocalBounds()
+        {
+            if (m_Positions.Count == 0) return null;
+            var b = new Bounds(m_Positions[0], Vector3.zero);
+            foreach (Vector3 p in m_Positions) b.Encapsulate(p);
+            return b;
+        }
+        public new Bounds bounds
+        {
+            get
+            {
+                if (m_Positions.Count == 0) return new Bounds(transform.position, Vector3.zero);
+                if (useWorldSpace) return LocalBounds().Value;
+                return TransformBounds(LocalBounds().Value, transform.localToWorldMatrix);
+            }
+        }
+    }
+
+    public sealed class TrailRenderer : Renderer
+    {
+        public float time { get; set; } = 5f;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public bool emitting { get; set; } = true;
+        public float minVertexDistance { get; set; } = 0.1f;
+        public void Clear() { }
+    }
+}

@@ -1,0 +1,49 @@
+// Test support: one world at a time (the engine stand-in is global), reset before each test, and the host's output captured.
+using System;
+using System.IO;
+using UnityEditor.Host;
+using UnityEngine.Host;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Program.Tests
+{
+    public abstract class World : IDisposable
+    {
+        protected readonly string Project = Path.Combine(Path.GetTempPath(), "unity-project-" + Guid.NewGuid().ToString("N"));
+
+        protected World()
+        {
+            Directory.CreateDirectory(Path.Combine(Project, "Assets"));
+            Environment.SetEnvironmentVariable("UNITY_PROJECT", Project);
+            Directory.SetCurrentDirectory(Project);
+            PlayLoop.ResetWorld();
+            EditorHost.Reset();
+        }
+
+        /// <summary>Runs the start (stubs/UnityHost) with these commands and returns what it printed.</summary>
+        protected static string Host(params string[] args)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Assert.Equal(0, UnityHost.HostProgram.Main(args));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
+        public void Dispose()
+        {
+            if (PlayLoop.IsPlaying)
+                PlayLoop.ExitPlayMode();
+            PlayLoop.ResetWorld();
+        }
+    }
+}
