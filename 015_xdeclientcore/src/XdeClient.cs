@@ -69,6 +69,7 @@ namespace xde.client
         private readonly List<IClientComponent> m_order = new List<IClientComponent>();
         private long m_next_id = 0;
         private byte[] m_state;
+        private frame_stats m_frame_stats;
         private bool m_state_new;
         private Task<xsm.wamp.Id> m_state_subscription;
 
@@ -224,6 +225,7 @@ namespace xde.client
             m_next_id = 0;
             m_state = null;
             m_state_new = false;
+            m_frame_stats = null;
             ComponentsRegistered = false;
         }
 
@@ -261,8 +263,9 @@ namespace xde.client
         }
 
         /// <summary>
-        /// Applies the last state the server published, if it is new: an array of [id, state]
-        /// pairs, each state read by its component's update_state (which marks it Published).
+        /// Applies the last state the server published, if it is new. The message is an array of
+        /// two: the frame statistics, then the components' states as an array of [id, state] pairs,
+        /// each state read by its component's update_state (and the component marked Published).
         /// Returns whether a new state was applied.
         /// </summary>
         public bool update_components_state()
@@ -277,6 +280,10 @@ namespace xde.client
             }
             int n = 0;
             int r = xsm_headers.deserializeArrayHeader(state, 0, ref n);
+            var stats = new frame_stats();
+            r += xde_frame_stats.deserialize(state, ref stats, r);
+            m_frame_stats = stats;
+            r += xsm_headers.deserializeArrayHeader(state, r, ref n);
             for (int i = 0; i < n; i++)
             {
                 int pair = 0;
@@ -289,6 +296,15 @@ namespace xde.client
                 r += c.update_state(state, r);
                 c.Published = true;
             }
+            return true;
+        }
+
+        /// <summary>Copies the statistics of the last frame received; false while none has been.</summary>
+        public bool GetFrameStats(ref frame_stats stats)
+        {
+            if (m_frame_stats == null)
+                return false;
+            stats = m_frame_stats;
             return true;
         }
 

@@ -248,7 +248,7 @@ public class RigidBody : Body
 }
 
 /// <summary>
-/// The collision geometry of a rigid body.
+/// The collision geometry (a trimesh uploaded beforehand) of a rigid body, or of a parent collider, at position_to_parent.
 /// </summary>
 public class Collider : IClientComponent
 {
@@ -289,11 +289,25 @@ public class Collider : IClientComponent
 
   public RigidBody rigid_body;
   protected long m_rigid_body_id = -1;
+  public Collider parent_collider;
+  protected long m_parent_collider_id = -1;
+  public string p_name = xde_types.xde_string.default_value();
+  public int p_trimesh_id = xde_types.xde_int.default_value();
+  public xde.unity.math.Displacementd p_position_to_parent = xde_types.xde_displacementd.default_value();
+  public double p_dilation = xde_types.xde_double.default_value();
+  public bool p_remove_duplicated_vertices = xde_types.xde_bool.default_value();
+  public bool p_remove_duplicated_triangles = xde_types.xde_bool.default_value();
+  public bool p_remove_flat_triangles = xde_types.xde_bool.default_value();
+  public bool p_remove_zero_length_edges = xde_types.xde_bool.default_value();
+  public bool p_remove_isolated_vertices = xde_types.xde_bool.default_value();
+  public bool p_watertight_optimization = xde_types.xde_bool.default_value();
+  private string op_key_getSurfaceMesh;
 
   public Collider(XdeClient client, long id)
   {
     m_client = client;
     m_id = id;
+    op_key_getSurfaceMesh = "xsm.core.Collider." + getId().ToString() + ".operation.getSurfaceMesh";
   }
 
   public virtual List<IClientComponent> getSubComponents()
@@ -318,17 +332,51 @@ public class Collider : IClientComponent
     result += xsm_headers.headerSize3(0);
     key = "references";
     result += xde_string.size(ref key);
-    result += xsm_headers.headerSize3(1);
+    result += xsm_headers.headerSize3(2);
     key = "rigid_body";
     result += xde_string.size(ref key);
     long rigid_body_ref = rigid_body == null ? -1 : rigid_body.getId();
     result += xde_ref.size(ref rigid_body_ref);
+    key = "parent_collider";
+    result += xde_string.size(ref key);
+    long parent_collider_ref = parent_collider == null ? -1 : parent_collider.getId();
+    result += xde_ref.size(ref parent_collider_ref);
     key = "sub_components";
     result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(0);
     key = "parameters";
     result += xde_string.size(ref key);
-    result += xsm_headers.headerSize3(0);
+    result += xsm_headers.headerSize3(10);
+    key = "name";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_string.size(ref p_name);
+    key = "trimesh_id";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_int.size(ref p_trimesh_id);
+    key = "position_to_parent";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_displacementd.size(ref p_position_to_parent);
+    key = "dilation";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_double.size(ref p_dilation);
+    key = "remove_duplicated_vertices";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_bool.size(ref p_remove_duplicated_vertices);
+    key = "remove_duplicated_triangles";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_bool.size(ref p_remove_duplicated_triangles);
+    key = "remove_flat_triangles";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_bool.size(ref p_remove_flat_triangles);
+    key = "remove_zero_length_edges";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_bool.size(ref p_remove_zero_length_edges);
+    key = "remove_isolated_vertices";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_bool.size(ref p_remove_isolated_vertices);
+    key = "watertight_optimization";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_bool.size(ref p_watertight_optimization);
     return result;
   }
 
@@ -341,13 +389,35 @@ public class Collider : IClientComponent
     index += xde_string.serialize(dest, "parent", index);
     index += xsm_headers.serializeMapHeader(dest, 0, index);
     index += xde_string.serialize(dest, "references", index);
-    index += xsm_headers.serializeMapHeader(dest, 1, index);
+    index += xsm_headers.serializeMapHeader(dest, 2, index);
     index += xde_string.serialize(dest, "rigid_body", index);
     index += xde_ref.serialize(dest, rigid_body == null ? -1 : rigid_body.getId(), index);
+    index += xde_string.serialize(dest, "parent_collider", index);
+    index += xde_ref.serialize(dest, parent_collider == null ? -1 : parent_collider.getId(), index);
     index += xde_string.serialize(dest, "sub_components", index);
     index += xsm_headers.serializeMapHeader(dest, 0, index);
     index += xde_string.serialize(dest, "parameters", index);
-    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xsm_headers.serializeMapHeader(dest, 10, index);
+    index += xde_string.serialize(dest, "name", index);
+    index += xde_types.xde_string.serialize(dest, p_name, index);
+    index += xde_string.serialize(dest, "trimesh_id", index);
+    index += xde_types.xde_int.serialize(dest, p_trimesh_id, index);
+    index += xde_string.serialize(dest, "position_to_parent", index);
+    index += xde_types.xde_displacementd.serialize(dest, p_position_to_parent, index);
+    index += xde_string.serialize(dest, "dilation", index);
+    index += xde_types.xde_double.serialize(dest, p_dilation, index);
+    index += xde_string.serialize(dest, "remove_duplicated_vertices", index);
+    index += xde_types.xde_bool.serialize(dest, p_remove_duplicated_vertices, index);
+    index += xde_string.serialize(dest, "remove_duplicated_triangles", index);
+    index += xde_types.xde_bool.serialize(dest, p_remove_duplicated_triangles, index);
+    index += xde_string.serialize(dest, "remove_flat_triangles", index);
+    index += xde_types.xde_bool.serialize(dest, p_remove_flat_triangles, index);
+    index += xde_string.serialize(dest, "remove_zero_length_edges", index);
+    index += xde_types.xde_bool.serialize(dest, p_remove_zero_length_edges, index);
+    index += xde_string.serialize(dest, "remove_isolated_vertices", index);
+    index += xde_types.xde_bool.serialize(dest, p_remove_isolated_vertices, index);
+    index += xde_string.serialize(dest, "watertight_optimization", index);
+    index += xde_types.xde_bool.serialize(dest, p_watertight_optimization, index);
     return index - offset;
   }
 
@@ -366,15 +436,38 @@ public class Collider : IClientComponent
     index += xde_string.deserialize(src, ref key, index);
     index += xde_ref.deserialize(src, ref m_rigid_body_id, index);
     index += xde_string.deserialize(src, ref key, index);
+    index += xde_ref.deserialize(src, ref m_parent_collider_id, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
     index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_string.deserialize(src, ref p_name, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_int.deserialize(src, ref p_trimesh_id, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_displacementd.deserialize(src, ref p_position_to_parent, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_double.deserialize(src, ref p_dilation, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_bool.deserialize(src, ref p_remove_duplicated_vertices, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_bool.deserialize(src, ref p_remove_duplicated_triangles, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_bool.deserialize(src, ref p_remove_flat_triangles, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_bool.deserialize(src, ref p_remove_zero_length_edges, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_bool.deserialize(src, ref p_remove_isolated_vertices, index);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_bool.deserialize(src, ref p_watertight_optimization, index);
     return index - offset;
   }
 
   public virtual void setup_references()
   {
     rigid_body = (RigidBody)m_client.getComponent(m_rigid_body_id);
+    parent_collider = (Collider)m_client.getComponent(m_parent_collider_id);
   }
 
   public virtual int update_state(byte[] buffer, int offset)
@@ -387,6 +480,14 @@ public class Collider : IClientComponent
   {
     get { return new_published; }
     set { new_published = value; }
+  }
+
+  public async Task<xde_types.mesh_batch> call_getSurfaceMeshAsync(int arg_1)
+  {
+    m_client.onOperationStarted.Invoke("getSurfaceMesh");
+    var ret = await m_client.XsmClient.call_operation<xde_types.mesh_batch, int>(op_key_getSurfaceMesh, arg_1);
+    m_client.onOperationEnded.Invoke("getSurfaceMesh");
+    return ret;
   }
 
 }
@@ -672,6 +773,7 @@ public class FixedJoint : Joint
     m_xsm_component_data = data;
   }
 
+  public bool p_use_multiplier = xde_types.xde_bool.default_value();
 
   public FixedJoint(XdeClient client, long id)
     : base(client, id)
@@ -706,7 +808,10 @@ public class FixedJoint : Joint
     result += xsm_headers.headerSize3(0);
     key = "parameters";
     result += xde_string.size(ref key);
-    result += xsm_headers.headerSize3(0);
+    result += xsm_headers.headerSize3(1);
+    key = "use_multiplier";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_bool.size(ref p_use_multiplier);
     return result;
   }
 
@@ -723,7 +828,9 @@ public class FixedJoint : Joint
     index += xde_string.serialize(dest, "sub_components", index);
     index += xsm_headers.serializeMapHeader(dest, 0, index);
     index += xde_string.serialize(dest, "parameters", index);
-    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xsm_headers.serializeMapHeader(dest, 1, index);
+    index += xde_string.serialize(dest, "use_multiplier", index);
+    index += xde_types.xde_bool.serialize(dest, p_use_multiplier, index);
     return index - offset;
   }
 
@@ -743,6 +850,8 @@ public class FixedJoint : Joint
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
     index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_bool.deserialize(src, ref p_use_multiplier, index);
     return index - offset;
   }
 
@@ -759,7 +868,7 @@ public class FixedJoint : Joint
 }
 
 /// <summary>
-/// A joint that leaves the child body free (six degrees of freedom).
+/// A joint that leaves the child body free (six degrees of freedom), starting at velocity.
 /// </summary>
 public class FreeJoint : Joint
 {
@@ -778,6 +887,7 @@ public class FreeJoint : Joint
     m_xsm_component_data = data;
   }
 
+  public xde.unity.math.Twist p_velocity = xde_types.xde_twistd.default_value();
 
   public FreeJoint(XdeClient client, long id)
     : base(client, id)
@@ -812,7 +922,10 @@ public class FreeJoint : Joint
     result += xsm_headers.headerSize3(0);
     key = "parameters";
     result += xde_string.size(ref key);
-    result += xsm_headers.headerSize3(0);
+    result += xsm_headers.headerSize3(1);
+    key = "velocity";
+    result += xde_string.size(ref key);
+    result += xde_types.xde_twistd.size(ref p_velocity);
     return result;
   }
 
@@ -829,7 +942,9 @@ public class FreeJoint : Joint
     index += xde_string.serialize(dest, "sub_components", index);
     index += xsm_headers.serializeMapHeader(dest, 0, index);
     index += xde_string.serialize(dest, "parameters", index);
-    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += xsm_headers.serializeMapHeader(dest, 1, index);
+    index += xde_string.serialize(dest, "velocity", index);
+    index += xde_types.xde_twistd.serialize(dest, p_velocity, index);
     return index - offset;
   }
 
@@ -849,6 +964,8 @@ public class FreeJoint : Joint
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
     index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += xde_string.deserialize(src, ref key, index);
+    index += xde_types.xde_twistd.deserialize(src, ref p_velocity, index);
     return index - offset;
   }
 

@@ -60,7 +60,7 @@ namespace RalmeTor
             /// </summary>
             public void CheckScene(bool dryrun, 
                 List<RalmeTor.Core.Issue> issues,
-                List<Component> modifiedComponents)
+                List<UnityEngine.Component> modifiedComponents)
             {
                 this.issues = issues;
                 CheckScene(dryrun);

@@ -4096,6 +4096,175 @@ namespace xde_types
     }
 
     /// <summary>
+    /// Statistics of the last simulation frame the server published (times in ms).
+    /// </summary>
+    public class frame_stats
+    {
+        public int num_integration_steps;
+        public int integration_status;
+        public float subscribe_time;
+        public float integrate_time;
+        public float publish_time;
+        public float wait_time;
+        public int frame_size;
+        public float client_mbps;
+        public int num_runtime_operations;
+
+        public override bool Equals(Object other)
+        {
+            return other is frame_stats
+                && Equals(this.num_integration_steps, ((frame_stats)other).num_integration_steps)
+                && Equals(this.integration_status, ((frame_stats)other).integration_status)
+                && Equals(this.subscribe_time, ((frame_stats)other).subscribe_time)
+                && Equals(this.integrate_time, ((frame_stats)other).integrate_time)
+                && Equals(this.publish_time, ((frame_stats)other).publish_time)
+                && Equals(this.wait_time, ((frame_stats)other).wait_time)
+                && Equals(this.frame_size, ((frame_stats)other).frame_size)
+                && Equals(this.client_mbps, ((frame_stats)other).client_mbps)
+                && Equals(this.num_runtime_operations, ((frame_stats)other).num_runtime_operations);
+        }
+        public override int GetHashCode()
+        {
+            return 0 ^ this.num_integration_steps.GetHashCode() ^ this.integration_status.GetHashCode() ^ this.subscribe_time.GetHashCode() ^ this.integrate_time.GetHashCode() ^ this.publish_time.GetHashCode() ^ this.wait_time.GetHashCode() ^ this.frame_size.GetHashCode() ^ this.client_mbps.GetHashCode() ^ this.num_runtime_operations.GetHashCode();
+        }
+        public static bool operator ==(frame_stats l, frame_stats r)
+        {
+            if (((object)l) == null)
+                return ((object)r) == null;
+            if (((object)r) == null)
+                return false;
+            return l.Equals(r);
+        }
+        public static bool operator !=(frame_stats l, frame_stats r)
+        {
+            return !(l==r);
+        }
+    }
+
+    public class xde_frame_stats : ISerializer<xde_types.frame_stats>
+    {
+        public static int size(ref xde_types.frame_stats _value)
+        {
+            int res = 0;
+            res += xsm_headers.headerSize3(9);
+            res += xde_types.xde_int.size(ref _value.num_integration_steps);
+            res += xde_types.xde_int.size(ref _value.integration_status);
+            res += xde_types.xde_float.size(ref _value.subscribe_time);
+            res += xde_types.xde_float.size(ref _value.integrate_time);
+            res += xde_types.xde_float.size(ref _value.publish_time);
+            res += xde_types.xde_float.size(ref _value.wait_time);
+            res += xde_types.xde_int.size(ref _value.frame_size);
+            res += xde_types.xde_float.size(ref _value.client_mbps);
+            res += xde_types.xde_int.size(ref _value.num_runtime_operations);
+            return res;
+        }
+        public static int serialize(byte[] dest, xde_types.frame_stats value, int offset)
+        {
+            int res = 0;
+            res += xsm_headers.serializeArrayHeader(dest, 9, offset + res);
+            res += xde_types.xde_int.serialize(dest, value.num_integration_steps, offset + res);
+            res += xde_types.xde_int.serialize(dest, value.integration_status, offset + res);
+            res += xde_types.xde_float.serialize(dest, value.subscribe_time, offset + res);
+            res += xde_types.xde_float.serialize(dest, value.integrate_time, offset + res);
+            res += xde_types.xde_float.serialize(dest, value.publish_time, offset + res);
+            res += xde_types.xde_float.serialize(dest, value.wait_time, offset + res);
+            res += xde_types.xde_int.serialize(dest, value.frame_size, offset + res);
+            res += xde_types.xde_float.serialize(dest, value.client_mbps, offset + res);
+            res += xde_types.xde_int.serialize(dest, value.num_runtime_operations, offset + res);
+            return res;
+        }
+        public static int deserialize(byte[] src, ref xde_types.frame_stats _value, int offset)
+        {
+            int res = 0;
+            int n = 0;
+            if (_value == null)
+                _value = default_value();
+            res += xsm_headers.deserializeArrayHeader(src, offset + res, ref n);
+            res += xde_types.xde_int.deserialize(src, ref _value.num_integration_steps, offset + res);
+            res += xde_types.xde_int.deserialize(src, ref _value.integration_status, offset + res);
+            res += xde_types.xde_float.deserialize(src, ref _value.subscribe_time, offset + res);
+            res += xde_types.xde_float.deserialize(src, ref _value.integrate_time, offset + res);
+            res += xde_types.xde_float.deserialize(src, ref _value.publish_time, offset + res);
+            res += xde_types.xde_float.deserialize(src, ref _value.wait_time, offset + res);
+            res += xde_types.xde_int.deserialize(src, ref _value.frame_size, offset + res);
+            res += xde_types.xde_float.deserialize(src, ref _value.client_mbps, offset + res);
+            res += xde_types.xde_int.deserialize(src, ref _value.num_runtime_operations, offset + res);
+            return res;
+        }
+        public static bool fixedSize
+        {
+            get
+            {
+                if (!xde_types.xde_int.fixedSize) return false;
+                if (!xde_types.xde_int.fixedSize) return false;
+                if (!xde_types.xde_float.fixedSize) return false;
+                if (!xde_types.xde_float.fixedSize) return false;
+                if (!xde_types.xde_float.fixedSize) return false;
+                if (!xde_types.xde_float.fixedSize) return false;
+                if (!xde_types.xde_int.fixedSize) return false;
+                if (!xde_types.xde_float.fixedSize) return false;
+                if (!xde_types.xde_int.fixedSize) return false;
+                return true;
+            }
+        }
+        public static xde_types.frame_stats default_value()
+        {
+            var res = new xde_types.frame_stats();
+            res.num_integration_steps = xde_types.xde_int.default_value();
+            res.integration_status = xde_types.xde_int.default_value();
+            res.subscribe_time = xde_types.xde_float.default_value();
+            res.integrate_time = xde_types.xde_float.default_value();
+            res.publish_time = xde_types.xde_float.default_value();
+            res.wait_time = xde_types.xde_float.default_value();
+            res.frame_size = xde_types.xde_int.default_value();
+            res.client_mbps = xde_types.xde_float.default_value();
+            res.num_runtime_operations = xde_types.xde_int.default_value();
+            return res;
+        }
+        public static xde_types.frame_stats random_value()
+        {
+            var res = new xde_types.frame_stats();
+            res.num_integration_steps = xde_types.xde_int.random_value();
+            res.integration_status = xde_types.xde_int.random_value();
+            res.subscribe_time = xde_types.xde_float.random_value();
+            res.integrate_time = xde_types.xde_float.random_value();
+            res.publish_time = xde_types.xde_float.random_value();
+            res.wait_time = xde_types.xde_float.random_value();
+            res.frame_size = xde_types.xde_int.random_value();
+            res.client_mbps = xde_types.xde_float.random_value();
+            res.num_runtime_operations = xde_types.xde_int.random_value();
+            return res;
+        }
+        public void Write(Stream dest, xde_types.frame_stats value)
+        {
+            xsm_headers.WriteArrayHeader(9, dest);
+            Registry.Write<int>(dest, value.num_integration_steps);
+            Registry.Write<int>(dest, value.integration_status);
+            Registry.Write<float>(dest, value.subscribe_time);
+            Registry.Write<float>(dest, value.integrate_time);
+            Registry.Write<float>(dest, value.publish_time);
+            Registry.Write<float>(dest, value.wait_time);
+            Registry.Write<int>(dest, value.frame_size);
+            Registry.Write<float>(dest, value.client_mbps);
+            Registry.Write<int>(dest, value.num_runtime_operations);
+        }
+        public void Read(Stream src, ref xde_types.frame_stats value)
+        {
+            xsm_headers.ReadArrayHeader(src);
+            Registry.Read<int>(src, ref value.num_integration_steps);
+            Registry.Read<int>(src, ref value.integration_status);
+            Registry.Read<float>(src, ref value.subscribe_time);
+            Registry.Read<float>(src, ref value.integrate_time);
+            Registry.Read<float>(src, ref value.publish_time);
+            Registry.Read<float>(src, ref value.wait_time);
+            Registry.Read<int>(src, ref value.frame_size);
+            Registry.Read<float>(src, ref value.client_mbps);
+            Registry.Read<int>(src, ref value.num_runtime_operations);
+        }
+        public xde_types.frame_stats DefaultValue() { return default_value(); }
+    }
+
+    /// <summary>
     /// One position sensor sample (its fields are not read by the code).
     /// </summary>
     public class position_sensor_data

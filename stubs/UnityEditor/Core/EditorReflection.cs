@@ -32,8 +32,20 @@ namespace UnityEditor
             catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
         }
 
-        public static IEnumerable<Type> AllTypes() =>
-            AppDomain.CurrentDomain.GetAssemblies().Where(a => !IsFrameworkAssembly(a)).SelectMany(TypesOf);
+        static Type[] s_Types;
+        static int s_AssemblyCount;
+
+        // The types of the loaded non-framework assemblies (read again when an assembly was loaded since).
+        public static IEnumerable<Type> AllTypes()
+        {
+            Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            if (s_Types == null || assemblies.Length != s_AssemblyCount)
+            {
+                s_Types = assemblies.Where(a => !IsFrameworkAssembly(a)).SelectMany(TypesOf).ToArray();
+                s_AssemblyCount = assemblies.Length;
+            }
+            return s_Types;
+        }
 
         public static IEnumerable<(MethodInfo method, T attribute)> StaticMethodsWith<T>() where T : Attribute
         {

@@ -26,15 +26,18 @@ namespace UnityEditor
     internal static class PropertyGUI
     {
         static List<(Type target, bool children, Type drawer)> s_Drawers;
+        static IEnumerable<Type> s_DrawersFrom;
         static readonly HashSet<string> s_Drawing = new HashSet<string>();
 
         static List<(Type target, bool children, Type drawer)> Drawers
         {
             get
             {
-                if (s_Drawers != null) return s_Drawers;
+                IEnumerable<Type> types = EditorReflection.AllTypes();
+                if (s_Drawers != null && ReferenceEquals(types, s_DrawersFrom)) return s_Drawers;
+                s_DrawersFrom = types;
                 s_Drawers = new List<(Type, bool, Type)>();
-                foreach (Type t in EditorReflection.AllTypes())
+                foreach (Type t in types)
                 {
                     if (!typeof(PropertyDrawer).IsAssignableFrom(t) || t.IsAbstract) continue;
                     foreach (CustomPropertyDrawer a in t.GetCustomAttributes(typeof(CustomPropertyDrawer), false))

@@ -249,6 +249,9 @@ namespace UnityEditor.Host
 
         static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
+        // The editor closing: EditorApplication.quitting.
+        public static void Quit() => EditorApplication.RaiseQuitting();
+
         // ---- ticks and resets ----
         // One editor tick: delayCall, change events, hierarchyChanged, update (the host calls it after commands and frames).
         public static void Tick() => EditorApplication.Tick();

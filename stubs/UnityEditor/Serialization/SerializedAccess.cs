@@ -51,7 +51,7 @@ namespace UnityEditor
 
         static bool IsSerializedField(FieldInfo f)
         {
-            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0) return false;
+            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             bool marked = f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true);
             if (!f.IsPublic && !marked) return false;
             return IsSerializableType(f.FieldType, true);
@@ -70,7 +70,7 @@ namespace UnityEditor
             return IsSerializableFlag(t);
         }
 
-        static bool IsSerializableFlag(Type t) => (t.Attributes & TypeAttributes.Serializable) != 0;
+        static bool IsSerializableFlag(Type t) => t.IsDefined(typeof(SerializableAttribute), false);
 
         public static bool IsList(Type t) => t != null && (t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)));
         public static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];

@@ -133,7 +133,6 @@ namespace UnityEditor
         }
 
         public static void FocusWindowIfItsOpen<T>() where T : EditorWindow => OpenWindows.FirstOrDefault(w => w is T)?.Focus();
-        public static bool HasOpenInstances<T>() where T : EditorWindow => OpenWindows.Any(w => w is T);
     }
 
     // A wizard window: its fields, then its create button (OnWizardCreate, then it closes) and other button (OnWizardOtherButton).

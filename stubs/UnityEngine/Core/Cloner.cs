@@ -104,6 +104,7 @@ namespace UnityEngine
                     if (f.IsLiteral) continue;
                     if (engine)
                     {
+                        if (f.IsNotSerialized) continue;
                         f.SetValue(dst, ShallowCopy(f.GetValue(src), map));
                     }
                     else
@@ -225,6 +226,7 @@ namespace UnityEngine
                     if (f.IsLiteral) continue;
                     if (engine)
                     {
+                        if (f.IsNotSerialized) continue;
                         f.SetValue(copy, ShallowCopy(f.GetValue(original), null));
                     }
                     else if (IsSerialized(f))

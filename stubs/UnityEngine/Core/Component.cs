@@ -29,7 +29,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public void GetComponents(Type type, List<Component> results) => m_GameObject.GetComponents(type, results);
         public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
-        public int GetComponentIndex() => m_GameObject.GetComponentIndex(this);
 
         public Component GetComponentInChildren(Type t) => m_GameObject.GetComponentInChildren(t);
         public Component GetComponentInChildren(Type t, bool includeInactive) => m_GameObject.GetComponentInChildren(t, includeInactive);

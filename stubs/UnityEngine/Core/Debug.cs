@@ -5,7 +5,6 @@ using System.Diagnostics;
 namespace UnityEngine
 {
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum LogOption { None = 0, NoStacktrace = 1 }
 
     public interface ILogHandler
     {
@@ -91,16 +90,11 @@ namespace UnityEngine
     {
         static readonly ILogger s_Logger = new Logger(new ConsoleLogHandler());
         public static ILogger unityLogger => s_Logger;
-        public static ILogger logger => s_Logger;
-        public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
-        public static bool developerConsoleEnabled { get; set; }
 
         public static void Log(object message) => s_Logger.Log(LogType.Log, message);
         public static void Log(object message, Object context) => s_Logger.Log(LogType.Log, message, context);
         public static void LogFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Log, format, args);
         public static void LogFormat(Object context, string format, params object[] args) => s_Logger.LogFormat(LogType.Log, context, format, args);
-        public static void LogFormat(LogType logType, LogOption logOptions, Object context, string format, params object[] args) => s_Logger.LogFormat(logType, context, format, args);
         public static void LogWarning(object message) => s_Logger.Log(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => s_Logger.Log(LogType.Warning, message, context);
         public static void LogWarningFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Warning, format, args);
@@ -111,15 +105,12 @@ namespace UnityEngine
         public static void LogErrorFormat(Object context, string format, params object[] args) => s_Logger.LogFormat(LogType.Error, context, format, args);
         public static void LogException(Exception exception) => s_Logger.LogException(exception, null);
         public static void LogException(Exception exception, Object context) => s_Logger.LogException(exception, context);
-        public static void LogAssertion(object message) => s_Logger.Log(LogType.Assert, message);
-        public static void LogAssertionFormat(string format, params object[] args) => s_Logger.LogFormat(LogType.Assert, format, args);
 
         public static void Assert(bool condition) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
         public static void Assert(bool condition, string message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
         public static void Assert(bool condition, Object context) { if (!condition) s_Logger.Log(LogType.Assert, (object)"Assertion failed", context); }
         public static void Assert(bool condition, object message, Object context) { if (!condition) s_Logger.Log(LogType.Assert, message, context); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) s_Logger.LogFormat(LogType.Assert, format, args); }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
@@ -129,7 +120,5 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-        public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 }

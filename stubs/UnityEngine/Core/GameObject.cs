@@ -57,7 +57,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        public bool active { get => activeInHierarchy; set => SetActive(value); }
 
         public void SetActive(bool value)
         {
@@ -73,7 +72,6 @@ namespace UnityEngine
         public string tag { get => m_Tag; set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         public bool CompareTag(string tag) => m_Tag == tag;
         public bool isStatic { get; set; }
-        public ulong sceneCullingMask => ulong.MaxValue;
 
         public Scene scene
         {
@@ -202,9 +200,6 @@ namespace UnityEngine
             results.Clear();
             results.AddRange(m_Components.OfType<T>());
         }
-        public int GetComponentCount() => m_Components.Count;
-        public Component GetComponentAtIndex(int index) => m_Components[index];
-        public int GetComponentIndex(Component component) => m_Components.IndexOf(component);
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -292,15 +287,6 @@ namespace UnityEngine
                     if (c is MonoBehaviour mb) any |= Lifecycle.SendMessageTo(mb, methodName, parameter);
             if (!any && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            foreach (GameObject g in SelfAndAncestors(false).ToArray())
-                foreach (Component c in g.m_Components.ToArray())
-                    if (c is MonoBehaviour mb) any |= Lifecycle.SendMessageTo(mb, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
         }
 
         // ---- search ----

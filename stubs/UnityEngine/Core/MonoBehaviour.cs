@@ -24,8 +24,6 @@ namespace UnityEngine
         }
 
         public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
-        public System.Threading.CancellationToken destroyCancellationToken => Lifecycle.DestroyToken(this);
 
         public static void print(object message) => Debug.Log(message);
 
@@ -59,7 +57,6 @@ namespace UnityEngine
             co.Step(CoroutineWait.Phase.Immediate);
             return co;
         }
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
 
         public void StopCoroutine(IEnumerator routine)
         {
@@ -88,7 +85,5 @@ namespace UnityEngine
         }
         public void CancelInvoke() => m_Invokes.Clear();
         public void CancelInvoke(string methodName) => m_Invokes.RemoveAll(e => e.method == methodName);
-        public bool IsInvoking() => m_Invokes.Count > 0;
-        public bool IsInvoking(string methodName) => m_Invokes.Exists(e => e.method == methodName);
     }
 }

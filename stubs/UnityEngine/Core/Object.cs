@@ -108,7 +108,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             obj.DestroyNow();
         }
-        public static void DestroyObject(Object obj) => Destroy(obj);
 
         internal virtual void DestroyNow() => MarkDestroyed();
 
@@ -205,20 +204,5 @@ namespace UnityEngine
         public UnityException() { }
         public UnityException(string message) : base(message) { }
         public UnityException(string message, Exception inner) : base(message, inner) { }
-    }
-    public class MissingReferenceException : Exception
-    {
-        public MissingReferenceException() { }
-        public MissingReferenceException(string message) : base(message) { }
-    }
-    public class MissingComponentException : Exception
-    {
-        public MissingComponentException() { }
-        public MissingComponentException(string message) : base(message) { }
-    }
-    public class UnassignedReferenceException : Exception
-    {
-        public UnassignedReferenceException() { }
-        public UnassignedReferenceException(string message) : base(message) { }
     }
 }

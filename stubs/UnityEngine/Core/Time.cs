@@ -12,27 +12,16 @@ namespace UnityEngine
 
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = kFrame;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static int captureFramerate { get; set; }
-        public static float captureDeltaTime { get; set; }
 
         public static float deltaTime => s_InFixed ? fixedDeltaTime : kFrame * timeScale;
         public static float unscaledDeltaTime => kFrame;
-        public static float smoothDeltaTime => kFrame * timeScale;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float time => s_InFixed ? s_FixedTime : s_Time;
-        public static double timeAsDouble => time;
         public static float unscaledTime => s_UnscaledTime;
-        public static double unscaledTimeAsDouble => s_UnscaledTime;
         public static float fixedTime => s_FixedTime;
-        public static double fixedTimeAsDouble => s_FixedTime;
-        public static float fixedUnscaledTime => s_FixedTime;
         public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
         public static int frameCount { get; private set; }
-        public static int renderedFrameCount => frameCount;
         public static bool inFixedTimeStep => s_InFixed;
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
-        public static double realtimeSinceStartupAsDouble => s_Clock.Elapsed.TotalSeconds;
 
         internal static void ResetForPlay()
         {

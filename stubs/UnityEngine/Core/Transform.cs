@@ -28,8 +28,6 @@ namespace UnityEngine
         }
 
         public bool hasChanged { get; set; } = true;
-        public int hierarchyCapacity { get; set; } = 1;
-        public int hierarchyCount => 1 + CountDescendants(this);
         static int CountDescendants(Transform t) { int n = t.m_Children.Count; foreach (Transform c in t.m_Children) n += CountDescendants(c); return n; }
 
         void Changed()
@@ -121,12 +119,6 @@ namespace UnityEngine
         public void TransformPoints(Span<Vector3> positions) { for (int i = 0; i < positions.Length; i++) positions[i] = TransformPoint(positions[i]); }
         public void TransformPoints(ReadOnlySpan<Vector3> positions, Span<Vector3> transformedPositions) { for (int i = 0; i < positions.Length; i++) transformedPositions[i] = TransformPoint(positions[i]); }
         public void TransformPoints(Vector3[] positions) => TransformPoints(positions.AsSpan());
-        public void InverseTransformPoints(Span<Vector3> positions) { for (int i = 0; i < positions.Length; i++) positions[i] = InverseTransformPoint(positions[i]); }
-        public void InverseTransformPoints(ReadOnlySpan<Vector3> positions, Span<Vector3> transformedPositions) { for (int i = 0; i < positions.Length; i++) transformedPositions[i] = InverseTransformPoint(positions[i]); }
-        public void TransformDirections(Span<Vector3> directions) { for (int i = 0; i < directions.Length; i++) directions[i] = TransformDirection(directions[i]); }
-        public void InverseTransformDirections(Span<Vector3> directions) { for (int i = 0; i < directions.Length; i++) directions[i] = InverseTransformDirection(directions[i]); }
-        public void TransformVectors(Span<Vector3> vectors) { for (int i = 0; i < vectors.Length; i++) vectors[i] = TransformVector(vectors[i]); }
-        public void InverseTransformVectors(Span<Vector3> vectors) { for (int i = 0; i < vectors.Length; i++) vectors[i] = InverseTransformVector(vectors[i]); }
 
         // ---- motion ----
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
@@ -178,7 +170,6 @@ namespace UnityEngine
 
         // ---- hierarchy ----
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
-        public Transform parentInternal { get => m_Parent; set => SetParent(value, true); }
         public Transform root
         {
             get
@@ -247,7 +238,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
         public bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t.m_Parent)

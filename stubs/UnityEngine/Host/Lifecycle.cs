@@ -39,7 +39,7 @@ namespace UnityEngine.Host
         internal static bool RunsInEditMode(Type t) => s_EditMode.GetOrAdd(t, x =>
             Attribute.IsDefined(x, typeof(ExecuteInEditMode), true) || Attribute.IsDefined(x, typeof(ExecuteAlways), true));
 
-        internal static bool CanRun(MonoBehaviour mb) => Application.isPlaying || RunsInEditMode(mb.GetType()) || mb.runInEditMode;
+        internal static bool CanRun(MonoBehaviour mb) => Application.isPlaying || RunsInEditMode(mb.GetType());
 
         internal static int ExecutionOrder(Type t) => s_Order.GetOrAdd(t, x =>
             ((DefaultExecutionOrder)Attribute.GetCustomAttribute(x, typeof(DefaultExecutionOrder), true))?.order ?? 0);

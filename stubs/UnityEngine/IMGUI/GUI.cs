@@ -32,7 +32,13 @@ namespace UnityEngine
         public static void SetNextControlName(string name) { }
         public static string GetNameOfFocusedControl() => string.Empty;
 
-        internal static bool DoButton(GUIContent content) => GuiHost.Button(GUIContent.TextOf(content), content?.tooltip);
+        // An icon button without text is named by its tooltip, else by its texture's name.
+        internal static bool DoButton(GUIContent content)
+        {
+            string text = GUIContent.TextOf(content);
+            if (text.Length == 0 && string.IsNullOrEmpty(content?.tooltip) && content?.image != null) text = content.image.name;
+            return GuiHost.Button(text, content?.tooltip);
+        }
 
         public static bool Button(Rect position, string text) => DoButton(new GUIContent(text));
         public static bool Button(Rect position, GUIContent content) => DoButton(content);

@@ -31,10 +31,8 @@ namespace UnityEngine
 
         public static void Label(string text, params GUILayoutOption[] options) => GuiHost.Label(text);
         public static void Label(GUIContent content, params GUILayoutOption[] options) => GuiHost.Label(GUIContent.TextOf(content));
-        public static void Label(Texture image, params GUILayoutOption[] options) { }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GuiHost.Label(text);
         public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GuiHost.Label(GUIContent.TextOf(content));
-        public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) { }
 
         public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) => GuiHost.Label(text);
 

@@ -107,7 +107,6 @@ namespace UnityEngine
             return m;
         }
         public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-        public bool ValidTRS() => m30 == 0f && m31 == 0f && m32 == 0f && m33 == 1f;
 
         public Vector3 lossyScale
         {
@@ -143,7 +142,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isIdentity => this == identity;
         public Matrix4x4 inverse => Inverse(this);
         public Matrix4x4 transpose => Transpose(this);
 

@@ -7,7 +7,6 @@ namespace UnityEngine
     [Serializable]
     public struct Vector4 : IEquatable<Vector4>, IFormattable
     {
-        public const float kEpsilon = 1E-05f;
         public float x;
         public float y;
         public float z;
@@ -27,7 +26,7 @@ namespace UnityEngine
         public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
         public float magnitude => MathF.Sqrt(Dot(this, this));
         public float sqrMagnitude => Dot(this, this);
-        public Vector4 normalized { get { float m = magnitude; return m > kEpsilon ? this / m : zero; } }
+        public Vector4 normalized { get { float m = magnitude; return m > 1E-05f ? this / m : zero; } }
         public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
         public void Normalize() { this = normalized; }
 

@@ -5,8 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-    public enum GradientMode { Blend = 0, Fixed = 1, PerceptualBlend = 2 }
 
     [Serializable]
     public struct Keyframe
@@ -15,12 +13,10 @@ namespace UnityEngine
         public float value { get; set; }
         public float inTangent { get; set; }
         public float outTangent { get; set; }
-        public float inWeight { get; set; }
-        public float outWeight { get; set; }
         public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
-            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; inWeight = outWeight = 1f / 3f;
+            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
         }
     }
 
@@ -33,33 +29,13 @@ namespace UnityEngine
         public Keyframe[] keys { get => m_Keys.ToArray(); set => m_Keys = (value ?? Array.Empty<Keyframe>()).OrderBy(k => k.time).ToList(); }
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
 
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            if (m_Keys.Any(k => k.time == key.time)) return -1;
-            m_Keys.Add(key);
-            m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
-            return m_Keys.IndexOf(key);
-        }
-        public int MoveKey(int index, Keyframe key) { m_Keys.RemoveAt(index); return AddKey(key); }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-        public void ClearKeys() => m_Keys.Clear();
-        public void SmoothTangents(int index, float weight) { }
 
         public float Evaluate(float time)
         {
             if (m_Keys.Count == 0) return 0f;
             if (m_Keys.Count == 1) return m_Keys[0].value;
-            float start = m_Keys[0].time, end = m_Keys[m_Keys.Count - 1].time, len = end - start;
-            if (time < start)
-                time = preWrapMode == WrapMode.Loop && len > 0f ? start + Mathf.Repeat(time - start, len)
-                     : preWrapMode == WrapMode.PingPong && len > 0f ? start + Mathf.PingPong(time - start, len) : start;
-            else if (time > end)
-                time = postWrapMode == WrapMode.Loop && len > 0f ? start + Mathf.Repeat(time - start, len)
-                     : postWrapMode == WrapMode.PingPong && len > 0f ? start + Mathf.PingPong(time - start, len) : end;
+            time = Mathf.Clamp(time, m_Keys[0].time, m_Keys[m_Keys.Count - 1].time);
             for (int i = 0; i < m_Keys.Count - 1; i++)
             {
                 Keyframe a = m_Keys[i], b = m_Keys[i + 1];
@@ -80,8 +56,6 @@ namespace UnityEngine
             float tan = timeEnd - timeStart != 0f ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tan), new Keyframe(timeEnd, valueEnd, tan, 0f));
         }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-            => new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
     }
 
     [Serializable]
@@ -105,7 +79,6 @@ namespace UnityEngine
     {
         [SerializeField] GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         [SerializeField] GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        public GradientMode mode { get; set; }
         public GradientColorKey[] colorKeys { get => (GradientColorKey[])m_ColorKeys.Clone(); set => m_ColorKeys = value.OrderBy(k => k.time).ToArray(); }
         public GradientAlphaKey[] alphaKeys { get => (GradientAlphaKey[])m_AlphaKeys.Clone(); set => m_AlphaKeys = value.OrderBy(k => k.time).ToArray(); }
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
@@ -125,7 +98,6 @@ namespace UnityEngine
             for (int i = 0; i < keys.Length - 1; i++)
             {
                 if (t > keys[i + 1].time) continue;
-                if (mode == GradientMode.Fixed) return keys[i + 1].v;
                 float span = keys[i + 1].time - keys[i].time;
                 return Vector4.Lerp(keys[i].v, keys[i + 1].v, span > 0f ? (t - keys[i].time) / span : 1f);
             }

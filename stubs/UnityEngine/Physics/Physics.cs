@@ -24,16 +24,6 @@ namespace UnityEngine
         public static void SetLayerName(int layer, string name) { s_Names[layer] = name; }
         public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Names[layer] ?? string.Empty : string.Empty;
         public static int NameToLayer(string layerName) => Array.IndexOf(s_Names, layerName);
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0) mask |= 1 << l;
-            }
-            return mask;
-        }
         public override string ToString() => m_Mask.ToString();
     }
 
@@ -51,13 +41,8 @@ namespace UnityEngine
         public Vector3 barycentricCoordinate { get => m_Barycentric; set => m_Barycentric = value; }
         public int triangleIndex => m_Triangle;
         public Collider collider => m_Collider;
-        public int colliderInstanceID => m_Collider != null ? m_Collider.GetInstanceID() : 0;
-        public Transform transform => m_Collider != null ? (m_Collider.attachedRigidbody != null ? m_Collider.attachedRigidbody.transform : m_Collider.transform) : null;
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-        public ArticulationBody articulationBody => m_Collider != null ? m_Collider.attachedArticulationBody : null;
+        public Transform transform => m_Collider != null ? m_Collider.transform : null;
         public Vector2 textureCoord => m_UV;
-        public Vector2 textureCoord2 => m_UV;
-        public Vector2 lightmapCoord => m_UV;
     }
 
     public struct PhysicsScene : IEquatable<PhysicsScene>
@@ -65,14 +50,12 @@ namespace UnityEngine
         int m_Handle;
         internal PhysicsScene(int handle) { m_Handle = handle; }
         public bool IsValid() => m_Handle != 0;
-        public bool IsEmpty() => false;
         public bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = Physics.DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Physics.Raycast(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
         public bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = Physics.DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Physics.Raycast(origin, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         public int Raycast(Vector3 origin, Vector3 direction, RaycastHit[] raycastHits, float maxDistance = float.PositiveInfinity, int layerMask = Physics.DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Physics.RaycastNonAlloc(origin, direction, raycastHits, maxDistance, layerMask, queryTriggerInteraction);
-        public void Simulate(float step) { }
         public bool Equals(PhysicsScene other) => m_Handle == other.m_Handle;
         public override bool Equals(object obj) => obj is PhysicsScene p && Equals(p);
         public override int GetHashCode() => m_Handle;
@@ -86,38 +69,18 @@ namespace UnityEngine
         public static PhysicsScene GetPhysicsScene(this SceneManagement.Scene scene) => Physics.defaultPhysicsScene;
     }
 
-    public enum SimulationMode { FixedUpdate = 0, Update = 1, Script = 2 }
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesHitBackfaces { get; set; }
-        public static bool autoSyncTransforms { get; set; }
-        public static bool autoSimulation { get; set; } = true;
-        public static SimulationMode simulationMode { get; set; }
-        public static float bounceThreshold { get; set; } = 2f;
-        public static float sleepThreshold { get; set; } = 0.005f;
-        public static float defaultContactOffset { get; set; } = 0.01f;
-        public static int defaultSolverIterations { get; set; } = 6;
-        public static int defaultSolverVelocityIterations { get; set; } = 1;
         public static PhysicsScene defaultPhysicsScene => new PhysicsScene(1);
 
         public static void SyncTransforms() { }
-        public static void Simulate(float step) { }
-        static readonly HashSet<(int, int)> s_IgnoredLayers = new HashSet<(int, int)>();
-        public static void IgnoreLayerCollision(int layer1, int layer2) => IgnoreLayerCollision(layer1, layer2, true);
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
-        {
-            if (ignore) s_IgnoredLayers.Add((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
-            else s_IgnoredLayers.Remove((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
-        }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_IgnoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
-        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) { }
 
         // ---- Raycast ----
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -158,25 +121,7 @@ namespace UnityEngine
             => PhysicsQueries.OverlapSphere(position, radius, layerMask, queryTriggerInteraction).ToArray();
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Fill(PhysicsQueries.OverlapSphere(position, radius, layerMask, queryTriggerInteraction), results);
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => PhysicsQueries.OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Count > 0;
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => PhysicsQueries.OverlapBox(center, halfExtents, orientation, layerMask, queryTriggerInteraction).ToArray();
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default, int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Fill(PhysicsQueries.OverlapBox(center, halfExtents, orientation, mask, queryTriggerInteraction), results);
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layermask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => PhysicsQueries.OverlapBox(center, halfExtents, orientation, layermask, queryTriggerInteraction).Count > 0;
-        public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation) => collider.ClosestPoint(point);
 
-        /// Sphere sweep approximated by a ray from the centre inflated by the radius.
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            bool hit = PhysicsQueries.Raycast(new Ray(origin, direction), maxDistance + radius, layerMask, queryTriggerInteraction, null, out hitInfo);
-            if (hit) hitInfo.m_Distance = Math.Max(0f, hitInfo.m_Distance - radius);
-            return hit && hitInfo.m_Distance <= maxDistance;
-        }
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
     }
 
     internal static class PhysicsQueries
@@ -219,18 +164,6 @@ namespace UnityEngine
 
         internal static List<Collider> OverlapSphere(Vector3 p, float r, int layerMask, QueryTriggerInteraction qti)
             => Candidates(layerMask, qti).Where(c => (ClosestPoint(c, p) - p).sqrMagnitude <= r * r).ToList();
-
-        internal static List<Collider> OverlapBox(Vector3 center, Vector3 half, Quaternion rot, int layerMask, QueryTriggerInteraction qti)
-        {
-            if (rot == default(Quaternion)) rot = Quaternion.identity;
-            Quaternion inv = Quaternion.Inverse(rot);
-            return Candidates(layerMask, qti).Where(c =>
-            {
-                Vector3 cp = ClosestPoint(c, center);
-                Vector3 l = inv * (cp - center);
-                return Math.Abs(l.x) <= half.x && Math.Abs(l.y) <= half.y && Math.Abs(l.z) <= half.z;
-            }).ToList();
-        }
 
         static RaycastHit Hit(Collider c, Vector3 point, Vector3 normal, float distance) =>
             new RaycastHit { m_Collider = c, m_Point = point, m_Normal = normal.normalized, m_Distance = distance, m_Triangle = -1 };
@@ -283,13 +216,6 @@ namespace UnityEngine
                 }
                 case MeshCollider mc:
                     return mc.sharedMesh != null && RayMesh(c, mc.sharedMesh, ray, maxDistance, backfaces && !mc.convex, out hit);
-                case TerrainCollider tc:
-                {
-                    var plane = new Plane(Vector3.up, t.position);
-                    if (!plane.Raycast(ray, out float d) || d > maxDistance) return false;
-                    hit = Hit(c, ray.GetPoint(d), Vector3.up, d);
-                    return true;
-                }
             }
             return false;
         }

@@ -31,14 +31,14 @@ namespace UnityEngine
             }
             set { m_Mesh = value; m_Instanced = true; }
         }
-        bool m_Instanced;
+        [NonSerialized] bool m_Instanced;
     }
 
     public class Renderer : Component
     {
         bool m_Enabled = true;
         Material[] m_Materials = Array.Empty<Material>();
-        bool[] m_Instanced = Array.Empty<bool>();
+        [NonSerialized] bool[] m_Instanced = Array.Empty<bool>();
         MaterialPropertyBlock m_Block;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
@@ -67,8 +67,9 @@ namespace UnityEngine
             get => m_Materials.Length > 0 ? m_Materials[0] : null;
             set
             {
-                if (m_Materials.Length == 0) { m_Materials = new[] { value }; m_Instanced = new bool[1]; }
-                else { m_Materials[0] = value; m_Instanced[0] = false; }
+                if (m_Materials.Length == 0) m_Materials = new[] { value };
+                else m_Materials[0] = value;
+                Flags()[0] = false;
             }
         }
         public Material[] sharedMaterials
@@ -96,9 +97,14 @@ namespace UnityEngine
             }
             set { sharedMaterials = value; m_Instanced = Enumerable.Repeat(true, m_Materials.Length).ToArray(); }
         }
+        bool[] Flags()
+        {
+            if (m_Instanced.Length != m_Materials.Length) m_Instanced = new bool[m_Materials.Length];
+            return m_Instanced;
+        }
         void Instance(int i)
         {
-            if (m_Instanced[i] || m_Materials[i] == null) return;
+            if (Flags()[i] || m_Materials[i] == null) return;
             var m = new Material(m_Materials[i]);
             m.name = m_Materials[i].name + " (Instance)";
             m_Materials[i] = m;

@@ -18,8 +18,6 @@ namespace xsm2
             m_clientId = clientId;
         }
 
-        public string ClientId { get { return m_clientId; } }
-
         public xsm.wamp.ILogger Logger { get; set; }
 
         public Action<PeerInfo> onNewClient;

@@ -93,7 +93,7 @@ namespace RalmeTor.Core
         /// lists were assigned last.
         /// </summary>
         List<Issue> issues = new List<Issue>();
-        List<Component> modifiedComponents = new List<Component>();
+        List<UnityEngine.Component> modifiedComponents = new List<UnityEngine.Component>();
 
         public string ModuleName { get { return "core"; } }
 
@@ -103,7 +103,7 @@ namespace RalmeTor.Core
         /// <param name="dryrun">If true, performs a check without modifying the scene. Otherwise, fixes issues.</param>
         /// <param name="issues">A list where issues are stored.</param>
         /// <param name="modifiedComponents">A list of Components that were modified.</param>
-        public void CheckScene(bool dryrun, List<Issue> issues, List<Component> modifiedComponents)
+        public void CheckScene(bool dryrun, List<Issue> issues, List<UnityEngine.Component> modifiedComponents)
         {
             // Keep the caller's lists rather than copying them: every check appends to these
             // fields, so the results come back to the caller through its own lists.
@@ -1308,7 +1308,7 @@ namespace RalmeTor.Core
                 || (minfo.ReturnType == typeof(System.Threading.Tasks.Task<int>));
         }
 
-        private static List<MethodInfo> FindAllowedMethods(Component co)
+        private static List<MethodInfo> FindAllowedMethods(UnityEngine.Component co)
         {
             List<MethodInfo> allowedMethods = new List<MethodInfo>();
             if (co == null)
@@ -1431,9 +1431,9 @@ namespace RalmeTor.Core
                     continue;
                 bool mulValError = false;
                 string clid = null;
-                List<Component> comps = new List<Component>();
+                List<UnityEngine.Component> comps = new List<UnityEngine.Component>();
                 Component[] cplist = go.GetComponents(typeof(Component));
-                foreach (Component cp in cplist)
+                foreach (UnityEngine.Component cp in cplist)
                 {
                     if (cp == null)
                         continue;
@@ -1482,7 +1482,7 @@ namespace RalmeTor.Core
                         idt = go.AddComponent<XdeNetwork.XdeIdentity>();
                     idt.clientId = clid;
                     modifiedComponents.Add(idt);
-                    foreach (Component cp in comps)
+                    foreach (UnityEngine.Component cp in comps)
                     {
                         if ((cp as XdeNetwork.XdeIdentity) == null)
                         {

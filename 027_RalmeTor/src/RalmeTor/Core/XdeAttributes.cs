@@ -41,4 +41,13 @@ namespace RalmeTor.Core
             this.conditionMethod = conditionMethod;
         }
     }
+
+    /// <summary>
+    /// Marks the flag telling that a behaviour was generated from the server (its inspector shows
+    /// a warning when set).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class GeneratedIdentifierAttribute : PropertyAttribute
+    {
+    }
 }

@@ -38,7 +38,8 @@ namespace RalmeTor.Core.Component
     }
 
     /// <summary>
-    /// The part of a joint's configuration common to every joint type: the two bodies it links.
+    /// The part of a joint's configuration common to every joint type: its name, whether it is
+    /// solved in reduced coordinates, and the two bodies it links.
     /// </summary>
     public static class JointComponent
     {
@@ -55,6 +56,9 @@ namespace RalmeTor.Core.Component
             if (joint == null || icc == null)
                 return;
 
+            // The instance id keeps the names of same-named joints apart.
+            icc.p_name = joint.name + "_joint_" + joint.GetInstanceID();
+            icc.p_reduced = joint.IsReduced;
             icc.child_body = BodyOf(joint.ChildBody, playMode);
             icc.parent_body = XdeBehaviour.EnabledInHierarchy(joint.parentBody) ? BodyOf(joint.parentBody, playMode) : null;
         }
@@ -76,6 +80,7 @@ namespace RalmeTor.Core.Component
                 return;
             behaviour.childBody = BehaviourOf(component.child_body, map) ?? behaviour.GetComponent<XdeRigidBody>();
             behaviour.parentBody = BehaviourOf(component.parent_body, map);
+            behaviour.reductionMode = component.p_reduced ? ReductionMode.REDUCED : ReductionMode.NOT_REDUCED;
         }
 
         private static XdeRigidBody BehaviourOf(IClientComponent body, Dictionary<IClientComponent, XdeSuperBehaviour.SubReference> map)

@@ -8,6 +8,7 @@ using xde.unity.math;
 
 namespace  RalmeTor.Core.UI
 {
+    using Component = UnityEngine.Component;
 	[AttributeUsage(AttributeTargets.Method)]
 	public class InteractiveUserAction : Attribute
 	{
