@@ -6,7 +6,7 @@ using RalmeTor.Core;
 using RalmeTor.Core.Component;
 using RalmeTor.Haptic.Component;
 using Zenject;
-using static xde_types.haptic;
+using xde_types.haptic;
 using Wrench = xde.unity.math.Wrench;
 using Displacement = xde.unity.math.Displacement;
 using vector_double = xde_types.vector_double;

@@ -4,6 +4,7 @@ using UnityEngine;
 using Zenject;
 using RalmeTor;
 using RalmeTor.Core;
+using RalmeTor.Core.Component;
 
 namespace RalmeTor.Hand
 {
@@ -70,7 +71,7 @@ namespace RalmeTor.Hand
         public void Reset()
         {
             parameters = GetComponent<XdeHandParameters>();
-            meshMaterial = new Material(global::RalmeTor.Unity.XdeShaderCompat.FindLit());
+            meshMaterial = new Material(xde.unity.utils.XdeShaderCompat.FindLit());
             // Default mesh resolution for a freshly added component.
             meshRes = 20;
         }

@@ -7,7 +7,6 @@ using Zenject;
 // XSM
 using xde.client;
 using xde.client.core;
-using xde_types = xde.client.core.types;
 
 // XDE
 using RalmeTor.Core;

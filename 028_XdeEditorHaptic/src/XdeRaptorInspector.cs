@@ -7,6 +7,8 @@ using RalmeTor.Haptic;
 
 namespace XdeEditor.Haptic
 {
+        // the class, not the haptic SDK's namespace of the same name
+        using XdeRaptor = RalmeTor.Haptic.XdeRaptor;
         /// <summary>
         /// Inspector for XdeRaptor: connection settings, base frame orientation, translation and
         /// rotation gains, and gain send/read buttons while physics is running.

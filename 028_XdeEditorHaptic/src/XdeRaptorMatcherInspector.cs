@@ -8,6 +8,8 @@ using RalmeTor.Haptic;
 
 namespace XdeEditor.Haptic
 {
+        // the class, not the haptic SDK's namespace of the same name
+        using XdeRaptor = RalmeTor.Haptic.XdeRaptor;
         /// <summary>
         /// Draws one Raptor button callback row: a button-code popup KeyWidth pixels wide, followed
         /// by the base drawer's row.

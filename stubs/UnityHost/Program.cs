@@ -32,12 +32,17 @@ namespace UnityHost
             Directory.SetCurrentDirectory(project);
             Directory.CreateDirectory(Path.Combine(project, "Assets"));
 
+            PlayLoop.InstallMainThreadContext();
             var scripts = Assembly.Load("Assembly-CSharp");
             EditorHost.RunInitializeOnLoad(scripts);
             try
             {
                 while (queue.Count > 0)
+                {
                     Run(queue.Dequeue(), queue, scripts);
+                    PlayLoop.Pump();
+                    EditorHost.Tick();
+                }
             }
             catch (HostError e)
             {
@@ -102,10 +107,13 @@ namespace UnityHost
                     if (!int.TryParse(Next(queue, command), out var frames))
                         throw new HostError("play: expected a frame count");
                     Console.WriteLine("> play " + frames);
-                    PlayLoop.EnterPlayMode();
+                    EditorApplication.EnterPlaymode();
                     for (int i = 0; i < frames; i++)
+                    {
                         PlayLoop.Frame();
-                    PlayLoop.ExitPlayMode();
+                        EditorHost.Tick();
+                    }
+                    EditorApplication.ExitPlaymode();
                     break;
                 case "tree":
                     Console.WriteLine("> tree");

@@ -7,6 +7,7 @@ namespace XdeNetwork
     {
         All,
         Others,
-        Client
+        Client,
+        Server
     }
 }

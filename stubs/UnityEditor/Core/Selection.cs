@@ -74,7 +74,7 @@ namespace UnityEditor
             }
         }
 
-        public static EntityId[] entityIds => Live.Select(o => o.GetEntityId()).ToArray();
+        public static EntityId[] entityIds => Live.Select(o => (EntityId)o.GetInstanceID()).ToArray();
         public static int count => Live.Count;
 
         public static bool Contains(Object obj) => obj != null && Live.Contains(obj);

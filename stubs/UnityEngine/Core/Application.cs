@@ -12,7 +12,6 @@ namespace UnityEngine
         PS5 = 38, EmbeddedLinuxArm64 = 39, LinuxServer = 43, WindowsServer = 44, OSXServer = 45, VisionOS = 47
     }
 
-
     public static class Application
     {
         static bool s_Playing;
@@ -61,5 +60,4 @@ namespace UnityEngine
             logMessageReceived?.Invoke(condition, stackTrace, type);
         }
     }
-
 }

@@ -54,6 +54,5 @@ namespace UnityEngine
             s[(int)axis] = size - (m_AnchorMax[(int)axis] - m_AnchorMin[(int)axis]) * ParentSize[(int)axis];
             m_SizeDelta = s;
         }
-
     }
 }

@@ -46,9 +46,13 @@ namespace UnityEngine.Host
             RunRuntimeInitializers(RuntimeInitializeLoadType.AfterAssembliesLoaded);
             RunRuntimeInitializers(RuntimeInitializeLoadType.BeforeSplashScreen);
             RunRuntimeInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
-            foreach (SceneData s in SceneManager.LoadedSceneData().ToList())
-                foreach (GameObject root in s.roots.ToList())
-                    if (!root.m_Destroyed && root.m_ActiveSelf) Lifecycle.OnBecameActive(root);
+            // The objects of a loaded scene wake in script execution order ([DefaultExecutionOrder]), then hierarchy order.
+            List<MonoBehaviour> loaded = SceneManager.LoadedSceneData().ToList().SelectMany(s => s.roots.ToList())
+                .Where(root => !root.m_Destroyed && root.m_ActiveSelf)
+                .SelectMany(root => root.SelfAndDescendants(false).ToList()).SelectMany(g => g.m_Components.OfType<MonoBehaviour>().ToList())
+                .OrderBy(mb => Lifecycle.ExecutionOrder(mb.GetType())).ToList();
+            foreach (MonoBehaviour mb in loaded)
+                Lifecycle.Activate(mb);
             foreach (SceneData s in SceneManager.LoadedSceneData().Where(s => !s.isDontDestroyOnLoad).ToList())
                 SceneManager.RaiseSceneLoaded(s, LoadSceneMode.Single);
             RunRuntimeInitializers(RuntimeInitializeLoadType.AfterSceneLoad);

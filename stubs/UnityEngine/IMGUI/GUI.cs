@@ -85,7 +85,7 @@ namespace UnityEngine
         public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
         {
             Vector3 p = new Vector3(pivotPoint.x, pivotPoint.y, 0f);
-            GUI.matrix = Matrix4x4.Translate(p) * Matrix4x4.Rotate(Quaternion.Euler(0f, 0f, angle)) * Matrix4x4.Translate(-p) * GUI.matrix;
+            GUI.matrix = Matrix4x4.TRS(p, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(-p, Quaternion.identity, Vector3.one) * GUI.matrix;
         }
     }
 

@@ -6,31 +6,9 @@ using UnityEngine.Host;
 
 namespace UnityEngine
 {
-    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-
-    public struct Touch
-    {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
-    }
-
     public static class Input
     {
         public static Vector3 mousePosition => InputState.s_MousePosition;
-        public static Vector2 mouseScrollDelta => InputState.s_MouseScrollDelta;
-        public static bool mousePresent => true;
-        public static bool anyKey => InputState.s_Held.Count > 0;
-        public static bool anyKeyDown => InputState.s_Down.Count > 0;
-        public static string inputString => InputState.s_InputString;
-        public static int touchCount => 0;
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static bool simulateMouseWithTouches { get; set; }
-        public static Touch GetTouch(int index) => throw new ArgumentOutOfRangeException(nameof(index));
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static string compositionString => string.Empty;
 
         public static bool GetKey(KeyCode key) => InputState.s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => InputState.s_Down.Contains(key);
@@ -42,14 +20,8 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => InputState.s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        public static bool GetButton(string buttonName) => InputState.s_ButtonsHeld.Contains(buttonName);
-        public static bool GetButtonDown(string buttonName) => InputState.s_ButtonsDown.Contains(buttonName);
         public static bool GetButtonUp(string buttonName) => InputState.s_ButtonsUp.Contains(buttonName);
-        public static void ResetInputAxes() => InputState.Reset();
     }
-
-    public enum IMECompositionMode { Auto = 0, On = 1, Off = 2 }
 }
 
 namespace UnityEngine.Host
@@ -76,14 +48,12 @@ namespace UnityEngine.Host
         }
         public static void SetMouseButton(int button, bool pressed) => SetKey(KeyCode.Mouse0 + button, pressed);
         public static void SetMousePosition(Vector3 position) { s_MousePosition = position; }
-        public static void SetMouseScrollDelta(Vector2 delta) { s_MouseScrollDelta = delta; }
         public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
         public static void SetButton(string buttonName, bool pressed)
         {
             if (pressed) { if (s_ButtonsHeld.Add(buttonName)) s_ButtonsDown.Add(buttonName); }
             else if (s_ButtonsHeld.Remove(buttonName)) s_ButtonsUp.Add(buttonName);
         }
-        public static void SetInputString(string text) { s_InputString = text ?? string.Empty; }
 
         /// Clears the one-frame flags (called at the end of each PlayLoop.Frame()).
         public static void EndFrame()

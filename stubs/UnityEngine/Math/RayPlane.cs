@@ -15,7 +15,6 @@ namespace UnityEngine
         public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
     }
 
-
     [Serializable]
     public struct Plane
     {

@@ -46,7 +46,6 @@ namespace UnityEngine
         }
     }
 
-
     [Serializable]
     public class RectOffset
     {

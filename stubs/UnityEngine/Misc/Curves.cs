@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-
     [Serializable]
     public struct Keyframe
     {
@@ -29,7 +28,6 @@ namespace UnityEngine
         public Keyframe[] keys { get => m_Keys.ToArray(); set => m_Keys = (value ?? Array.Empty<Keyframe>()).OrderBy(k => k.time).ToList(); }
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
-
 
         public float Evaluate(float time)
         {

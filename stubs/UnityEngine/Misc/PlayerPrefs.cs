@@ -9,13 +9,16 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static Dictionary<string, JsonElement> s_Values;
+        static string s_LoadedFrom;
         static string FilePath => Path.Combine(Path.GetDirectoryName(Application.dataPath), "Library", "PlayerPrefs.json");
 
         static Dictionary<string, JsonElement> Values
         {
             get
             {
-                if (s_Values != null) return s_Values;
+                if (s_Values != null && s_LoadedFrom == FilePath) return s_Values;
+                s_Values = null;
+                s_LoadedFrom = FilePath;
                 try
                 {
                     s_Values = File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath)) : null;
@@ -42,7 +45,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             try

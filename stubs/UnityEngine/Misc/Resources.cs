@@ -14,7 +14,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
         public string text => System.Text.Encoding.UTF8.GetString(m_Bytes);
         public byte[] bytes => m_Bytes;
-        public long dataSize => m_Bytes.Length;
         public override string ToString() => text;
         internal override bool IsAsset => true;
     }
@@ -78,14 +77,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var r = new ResourceRequest { m_Asset = Load(path, type) };
-            r.Complete();
-            return r;
-        }
         public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).OfType<T>().ToArray();
         public static Object[] LoadAll(string path, Type systemTypeInstance)
@@ -106,19 +97,10 @@ namespace UnityEngine
             }
             return list.ToArray();
         }
-        public static T GetBuiltinResource<T>(string path) where T : Object => GetBuiltinResource(typeof(T), path) as T;
-        public static Object GetBuiltinResource(Type type, string path)
-        {
-            string stem = Path.GetFileNameWithoutExtension(path);
-            if (type == typeof(Mesh) && Enum.TryParse(stem, out PrimitiveType p)) return PrimitiveMeshes.Get(p);
-            if (type == typeof(Font)) return new Font(stem);
-            return null;
-        }
 
         /// Every live object of the type, including assets and inactive objects.
         public static Object[] FindObjectsOfTypeAll(Type type) => Object.LiveObjects().Where(o => !o.m_Destroyed && type.IsInstanceOfType(o)).ToArray();
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.LiveObjects().Where(o => !o.m_Destroyed).OfType<T>().ToArray();
-        public static void UnloadAsset(Object assetToUnload) { lock (s_Loaded) foreach (var k in s_Loaded.Where(kv => kv.Value == assetToUnload).Select(kv => kv.Key).ToList()) s_Loaded.Remove(k); }
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();

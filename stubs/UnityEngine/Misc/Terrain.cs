@@ -13,18 +13,6 @@ namespace UnityEngine
             get => m_Heights.GetLength(0);
             set => m_Heights = new float[value, value];
         }
-        public Vector3 heightmapScale => new Vector3(size.x / (heightmapResolution - 1), size.y, size.z / (heightmapResolution - 1));
-        public float[,] GetHeights(int xBase, int yBase, int width, int height)
-        {
-            var r = new float[height, width];
-            for (int y = 0; y < height; y++) for (int x = 0; x < width; x++) r[y, x] = m_Heights[yBase + y, xBase + x];
-            return r;
-        }
-        public void SetHeights(int xBase, int yBase, float[,] heights)
-        {
-            for (int y = 0; y < heights.GetLength(0); y++) for (int x = 0; x < heights.GetLength(1); x++) m_Heights[yBase + y, xBase + x] = heights[y, x];
-        }
-        public float GetHeight(int x, int y) => m_Heights[Math.Clamp(y, 0, heightmapResolution - 1), Math.Clamp(x, 0, heightmapResolution - 1)] * size.y;
         /// Height at normalized (x, y), bilinear between grid samples.
         public float GetInterpolatedHeight(float x, float y)
         {
@@ -41,8 +29,6 @@ namespace UnityEngine
     public sealed class Terrain : Behaviour
     {
         public TerrainData terrainData { get; set; }
-        public static Terrain activeTerrain => Object.FindFirstObjectByType<Terrain>();
-        public static Terrain[] activeTerrains => Object.FindObjectsByType<Terrain>(FindObjectsSortMode.None);
         public Vector3 GetPosition() => transform.position;
         public float SampleHeight(Vector3 worldPosition)
         {
@@ -50,8 +36,5 @@ namespace UnityEngine
             Vector3 local = worldPosition - transform.position;
             return terrainData.GetInterpolatedHeight(local.x / terrainData.size.x, local.z / terrainData.size.z);
         }
-        public void Flush() { }
-        public bool drawHeightmap { get; set; } = true;
-        public bool drawTreesAndFoliage { get; set; } = true;
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         internal byte[] m_Data = Array.Empty<byte>();
-        public byte[] data => m_Data;
         public string text => System.Text.Encoding.UTF8.GetString(m_Data);
         public bool isDone { get; internal set; }
         public void Dispose() { }
@@ -26,22 +25,20 @@ namespace UnityEngine.Networking
 
         static readonly HttpClient s_Client = new HttpClient();
 
-        public const string kHttpVerbGET = "GET";
         public string url { get; set; }
-        public string method { get; set; } = kHttpVerbGET;
+        public string method { get; set; } = "GET";
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isDone { get; private set; }
-        public float downloadProgress => isDone ? 1f : 0f;
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerBuffer() };
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
         public static UnityWebRequest Get(Uri uri) => Get(uri.ToString());
 
         /// Starts the request; the operation completes when the reply (or the failure) has arrived.
@@ -72,7 +69,6 @@ namespace UnityEngine.Networking
             return op;
         }
 
-        public void Abort() { }
         public void Dispose() { downloadHandler?.Dispose(); }
     }
 }

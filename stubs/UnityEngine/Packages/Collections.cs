@@ -7,12 +7,9 @@ using System.Runtime.InteropServices;
 namespace Unity.Collections
 {
     public enum Allocator { Invalid = 0, None = 1, Temp = 2, TempJob = 3, Persistent = 4, AudioKernel = 5 }
-    public enum NativeArrayOptions { UninitializedMemory = 0, ClearMemory = 1 }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter)] public sealed class ReadOnlyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter)] public sealed class WriteOnlyAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class DeallocateOnJobCompletionAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class NativeDisableParallelForRestrictionAttribute : Attribute { }
 
     /// An array of T over a managed byte buffer, so views of another element type (Reinterpret) share the data.
     public struct NativeArray<T> : IDisposable, IEnumerable<T>, IEquatable<NativeArray<T>> where T : struct
@@ -23,7 +20,7 @@ namespace Unity.Collections
 
         static int Size => Marshal.SizeOf<T>();
 
-        public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory)
+        public NativeArray(int length, Allocator allocator)
         {
             m_Buffer = new byte[length * Size];
             m_Offset = 0;
@@ -36,7 +33,6 @@ namespace Unity.Collections
         Span<T> Span => m_Buffer == null ? Span<T>.Empty : MemoryMarshal.Cast<byte, T>(m_Buffer.AsSpan(m_Offset, m_Length * Size));
 
         public int Length => m_Length;
-        public bool IsCreated => m_Buffer != null;
         public T this[int index]
         {
             get
@@ -58,23 +54,9 @@ namespace Unity.Collections
         public void CopyTo(NativeArray<T> array) => Span.CopyTo(array.Span);
         public T[] ToArray() => Span.ToArray();
         public Span<T> AsSpan() => Span;
-        public ReadOnlySpan<T> AsReadOnlySpan() => Span;
-        public NativeArray<T> GetSubArray(int start, int length) => new NativeArray<T>(m_Buffer, m_Offset + start * Size, length);
         public NativeArray<U> Reinterpret<U>() where U : struct
             => new NativeArray<U>(m_Buffer, m_Offset, m_Length * Size / Marshal.SizeOf<U>());
         public NativeArray<U> Reinterpret<U>(int expectedTypeSize) where U : struct => Reinterpret<U>();
-        public ReadOnly AsReadOnly() => new ReadOnly(this);
-
-        public struct ReadOnly : IEnumerable<T>
-        {
-            readonly NativeArray<T> m_Array;
-            internal ReadOnly(NativeArray<T> a) { m_Array = a; }
-            public int Length => m_Array.Length;
-            public T this[int index] => m_Array[index];
-            public T[] ToArray() => m_Array.ToArray();
-            public IEnumerator<T> GetEnumerator() => m_Array.GetEnumerator();
-            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        }
 
         public IEnumerator<T> GetEnumerator()
         {
@@ -87,36 +69,15 @@ namespace Unity.Collections
         public static bool operator ==(NativeArray<T> a, NativeArray<T> b) => a.Equals(b);
         public static bool operator !=(NativeArray<T> a, NativeArray<T> b) => !a.Equals(b);
     }
-
-    public static class NativeArrayExtensions
-    {
-        public static bool Contains<T, U>(this NativeArray<T> array, U value) where T : struct, IEquatable<U>
-        {
-            for (int i = 0; i < array.Length; i++) if (array[i].Equals(value)) return true;
-            return false;
-        }
-    }
 }
 
 namespace Unity.Jobs
 {
-    public interface IJob { void Execute(); }
     public interface IJobParallelFor { void Execute(int index); }
-    public interface IJobFor { void Execute(int index); }
 
     public struct JobHandle
     {
         public void Complete() { }
-        public bool IsCompleted => true;
-        public static void ScheduleBatchedJobs() { }
-        public static void CompleteAll(ref JobHandle job0, ref JobHandle job1) { }
-        public static JobHandle CombineDependencies(JobHandle job0, JobHandle job1) => default;
-    }
-
-    public static class IJobExtensions
-    {
-        public static void Run<T>(this T jobData) where T : struct, IJob => jobData.Execute();
-        public static JobHandle Schedule<T>(this T jobData, JobHandle dependsOn = default) where T : struct, IJob { jobData.Execute(); return default; }
     }
 
     public static class IJobParallelForExtensions
@@ -130,15 +91,5 @@ namespace Unity.Jobs
             Run(jobData, arrayLength);
             return default;
         }
-    }
-
-    public static class IJobForExtensions
-    {
-        public static void Run<T>(this T jobData, int arrayLength) where T : struct, IJobFor
-        {
-            for (int i = 0; i < arrayLength; i++) jobData.Execute(i);
-        }
-        public static JobHandle Schedule<T>(this T jobData, int arrayLength, JobHandle dependency) where T : struct, IJobFor { Run(jobData, arrayLength); return default; }
-        public static JobHandle ScheduleParallel<T>(this T jobData, int arrayLength, int innerloopBatchCount, JobHandle dependency) where T : struct, IJobFor { Run(jobData, arrayLength); return default; }
     }
 }

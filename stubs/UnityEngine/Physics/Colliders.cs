@@ -7,7 +7,6 @@ namespace UnityEngine
     [Flags]
     public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4, CollidedSides = 1, CollidedAbove = 2, CollidedBelow = 4 }
 
-
     public class Collider : Component
     {
         bool m_Enabled = true;
@@ -70,12 +69,6 @@ namespace UnityEngine
         public bool convex { get; set; }
         internal override Bounds? LocalShapeBounds() => sharedMesh?.bounds;
     }
-
-
-
-
-
-
 
     public class CharacterController : Collider
     {

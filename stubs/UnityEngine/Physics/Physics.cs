@@ -69,7 +69,6 @@ namespace UnityEngine
         public static PhysicsScene GetPhysicsScene(this SceneManagement.Scene scene) => Physics.defaultPhysicsScene;
     }
 
-
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
@@ -121,7 +120,6 @@ namespace UnityEngine
             => PhysicsQueries.OverlapSphere(position, radius, layerMask, queryTriggerInteraction).ToArray();
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Fill(PhysicsQueries.OverlapSphere(position, radius, layerMask, queryTriggerInteraction), results);
-
     }
 
     internal static class PhysicsQueries

@@ -10,17 +10,12 @@ namespace UnityEngine
     public static class Graphics
     {
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera) { }
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex) { }
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) { }
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count) { }
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices) { }
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex) { }
         public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation) { }
-        public static void Blit(Texture source, RenderTexture dest) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
     }
 
     public static class GL
@@ -33,16 +28,10 @@ namespace UnityEngine
     public static class Gizmos
     {
         public static Color color { get; set; } = Color.white;
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawRay(Ray r) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
-        public static void DrawIcon(Vector3 center, string name) { }
     }
 
     public static class RenderSettings
@@ -51,36 +40,19 @@ namespace UnityEngine
         public static Color ambientSkyColor { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
         public static Color ambientEquatorColor { get; set; } = new Color(0.114f, 0.125f, 0.133f, 1f);
         public static Color ambientGroundColor { get; set; } = new Color(0.047f, 0.043f, 0.035f, 1f);
-        public static Color ambientLight { get => ambientSkyColor; set => ambientSkyColor = value; }
-        public static float ambientIntensity { get; set; } = 1f;
-        public static Material skybox { get; set; }
-        public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = Color.gray;
     }
 
     public static class QualitySettings
     {
-        public static int count => names.Length;
-        public static string[] names => new[] { "Default" };
+        public static int count => 1;
         public static int antiAliasing { get; set; }
-        public static int vSyncCount { get; set; } = 1;
         public static RenderPipelineAsset renderPipeline { get; set; }
         public static RenderPipelineAsset GetRenderPipelineAssetAt(int index) => index == 0 ? renderPipeline : null;
-        public static int GetQualityLevel() => 0;
-        public static void SetQualityLevel(int index) { }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
     }
 
     public static class SystemInfo
     {
         public static bool supportsInstancing => true;
-        public static string deviceName => Environment.MachineName;
-        public static string deviceUniqueIdentifier => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static int processorCount => Environment.ProcessorCount;
-        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static string graphicsDeviceName => "Null Device";
-        public static int graphicsMemorySize => 0;
     }
 
     public static class GeometryUtility
@@ -116,28 +88,18 @@ namespace UnityEngine
             }
             return true;
         }
-        public static Bounds CalculateBounds(Vector3[] positions, Matrix4x4 transform)
-        {
-            if (positions.Length == 0) return default;
-            var b = new Bounds(transform.MultiplyPoint3x4(positions[0]), Vector3.zero);
-            foreach (Vector3 p in positions) b.Encapsulate(transform.MultiplyPoint3x4(p));
-            return b;
-        }
     }
 
     [Serializable]
     public struct LOD
     {
         public float screenRelativeTransitionHeight;
-        public float fadeTransitionWidth;
         public Renderer[] renderers;
         public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
         {
-            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight; this.renderers = renderers; fadeTransitionWidth = 0f;
+            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight; this.renderers = renderers;
         }
     }
-
-    public enum LODFadeMode { None = 0, CrossFade = 1, SpeedTree = 2 }
 
     public class LODGroup : Component
     {
@@ -145,12 +107,8 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public Vector3 localReferencePoint { get; set; }
         public float size { get; set; } = 1f;
-        public LODFadeMode fadeMode { get; set; }
-        public bool animateCrossFading { get; set; }
         public int lodCount => m_LODs.Length;
         public LOD[] GetLODs() => (LOD[])m_LODs.Clone();
-        public void SetLODs(LOD[] lods) { m_LODs = (LOD[])(lods ?? Array.Empty<LOD>()).Clone(); }
-        public void ForceLOD(int index) { }
         /// Fits the group's reference point and size to the bounds of its renderers.
         public void RecalculateBounds()
         {
@@ -171,15 +129,6 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
-        public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public bool overrideSorting { get; set; }
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool pixelPerfect { get; set; }
-        public int targetDisplay { get; set; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
         public Canvas rootCanvas
         {
             get
@@ -190,35 +139,25 @@ namespace UnityEngine
                 return root;
             }
         }
-        public static void ForceUpdateCanvases() { }
     }
 
     public enum StereoRenderingPath { MultiPass = 0, SinglePass = 1, Instancing = 2 }
 
     [Serializable]
-    public struct Hash128 : IEquatable<Hash128>, IComparable<Hash128>
+    public struct Hash128 : IEquatable<Hash128>
     {
         ulong m_U64_0, m_U64_1;
         public Hash128(ulong u64_0, ulong u64_1) { m_U64_0 = u64_0; m_U64_1 = u64_1; }
-        public bool isValid => m_U64_0 != 0 || m_U64_1 != 0;
         public static Hash128 Compute(string data)
         {
             byte[] h = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(data ?? string.Empty));
             return new Hash128(BitConverter.ToUInt64(h, 0), BitConverter.ToUInt64(h, 8));
-        }
-        public static Hash128 Parse(string hashString)
-        {
-            hashString ??= string.Empty;
-            hashString = hashString.PadRight(32, '0');
-            byte[] b = Enumerable.Range(0, 16).Select(i => Convert.ToByte(hashString.Substring(i * 2, 2), 16)).ToArray();
-            return new Hash128(BitConverter.ToUInt64(b, 0), BitConverter.ToUInt64(b, 8));
         }
         public override string ToString()
             => string.Concat(BitConverter.GetBytes(m_U64_0).Concat(BitConverter.GetBytes(m_U64_1)).Select(x => x.ToString("x2")));
         public bool Equals(Hash128 other) => m_U64_0 == other.m_U64_0 && m_U64_1 == other.m_U64_1;
         public override bool Equals(object obj) => obj is Hash128 h && Equals(h);
         public override int GetHashCode() => m_U64_0.GetHashCode() ^ m_U64_1.GetHashCode();
-        public int CompareTo(Hash128 other) => m_U64_0 != other.m_U64_0 ? m_U64_0.CompareTo(other.m_U64_0) : m_U64_1.CompareTo(other.m_U64_1);
         public static bool operator ==(Hash128 a, Hash128 b) => a.Equals(b);
         public static bool operator !=(Hash128 a, Hash128 b) => !a.Equals(b);
     }
@@ -229,17 +168,10 @@ namespace UnityEngine
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
-            if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local)) return false;
-            return rect.rect.Contains(local);
-        }
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            localPoint = Vector2.zero;
             if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out Vector3 world)) return false;
-            localPoint = rect.InverseTransformPoint(world);
-            return true;
+            return rect.rect.Contains((Vector2)rect.InverseTransformPoint(world));
         }
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
             worldPoint = screenPoint;
             if (cam == null) return true;
@@ -251,7 +183,6 @@ namespace UnityEngine
             worldPoint = ray.GetPoint(enter);
             return true;
         }
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
     }
 }
 
@@ -259,9 +190,6 @@ namespace UnityEngine.Rendering
 {
     public abstract class RenderPipelineAsset : ScriptableObject
     {
-        public virtual Material defaultMaterial => Material.DefaultMaterial;
-        public virtual Shader defaultShader => Shader.Find("Universal Render Pipeline/Lit");
-        public virtual string renderPipelineShaderTag => string.Empty;
     }
 
     public static class GraphicsSettings
@@ -269,9 +197,6 @@ namespace UnityEngine.Rendering
         /// The render pipeline in use: QualitySettings' if set, else the default one (null: the built-in pipeline).
         public static RenderPipelineAsset currentRenderPipeline => QualitySettings.renderPipeline ?? defaultRenderPipeline;
         public static RenderPipelineAsset defaultRenderPipeline { get; set; }
-        public static RenderPipelineAsset renderPipelineAsset { get => defaultRenderPipeline; set => defaultRenderPipeline = value; }
-        public static bool lightsUseLinearIntensity { get; set; }
-        public static bool useScriptableRenderPipelineBatching { get; set; }
     }
 }
 
@@ -289,7 +214,6 @@ namespace UnityEngine.Rendering.Universal
     {
         [SerializeField] internal List<ScriptableRendererFeature> m_RendererFeatures = new List<ScriptableRendererFeature>(10);
         [SerializeField] internal List<long> m_RendererFeatureMap = new List<long>(10);
-        public List<ScriptableRendererFeature> rendererFeatures => m_RendererFeatures;
         public bool TryGetRendererFeature<T>(out T rendererFeature) where T : ScriptableRendererFeature
         {
             rendererFeature = m_RendererFeatures.OfType<T>().FirstOrDefault();
@@ -298,13 +222,9 @@ namespace UnityEngine.Rendering.Universal
         public new void SetDirty() { }
     }
 
-    public class UniversalRendererData : ScriptableRendererData { }
-
     public class UniversalRenderPipelineAsset : RenderPipelineAsset
     {
         [SerializeField] internal ScriptableRendererData[] m_RendererDataList = new ScriptableRendererData[1];
         public ScriptableRendererData[] rendererDataList => m_RendererDataList;
-        public ScriptableRendererData scriptableRendererData => m_RendererDataList.Length > 0 ? m_RendererDataList[0] : null;
-        public override string renderPipelineShaderTag => "UniversalPipeline";
     }
 }

@@ -13,8 +13,6 @@ namespace UnityEngine
         public Mesh mesh { get; set; }
         public int subMeshIndex { get; set; }
         public Matrix4x4 transform { get; set; }
-        public Vector4 lightmapScaleOffset { get; set; }
-        public Vector4 realtimeLightmapScaleOffset { get; set; }
     }
 
     public sealed partial class Mesh : Object
@@ -55,10 +53,7 @@ namespace UnityEngine
         }
 
         public bool isReadable => true;
-        public bool canAccessNativeMemory => false;
         public int vertexCount => m_Vertices.Length;
-        public int vertexBufferCount => 1;
-        public int blendShapeCount => 0;
         public IndexFormat indexFormat { get => m_IndexFormat; set => m_IndexFormat = value; }
         public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
 
@@ -113,13 +108,6 @@ namespace UnityEngine
             m_UVDims[ch] = 2;
         }
         public Vector2[] uv { get => GetUV2(0); set => SetUV2(0, value); }
-        public Vector2[] uv2 { get => GetUV2(1); set => SetUV2(1, value); }
-        public Vector2[] uv3 { get => GetUV2(2); set => SetUV2(2, value); }
-        public Vector2[] uv4 { get => GetUV2(3); set => SetUV2(3, value); }
-        public Vector2[] uv5 { get => GetUV2(4); set => SetUV2(4, value); }
-        public Vector2[] uv6 { get => GetUV2(5); set => SetUV2(5, value); }
-        public Vector2[] uv7 { get => GetUV2(6); set => SetUV2(6, value); }
-        public Vector2[] uv8 { get => GetUV2(7); set => SetUV2(7, value); }
 
         public int[] triangles
         {
@@ -169,34 +157,12 @@ namespace UnityEngine
         public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(m_Vertices); }
         public void SetNormals(Vector3[] inNormals) => normals = inNormals;
         public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
-        public void GetNormals(List<Vector3> normals) { normals.Clear(); normals.AddRange(m_Normals); }
-        public void SetTangents(Vector4[] inTangents) => tangents = inTangents;
-        public void SetTangents(List<Vector4> inTangents) => tangents = inTangents.ToArray();
-        public void GetTangents(List<Vector4> tangents) { tangents.Clear(); tangents.AddRange(m_Tangents); }
-        public void SetColors(Color[] inColors) => colors = inColors;
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-        public void SetColors(Color32[] inColors) => colors32 = inColors;
-        public void SetColors(List<Color32> inColors) => colors32 = inColors.ToArray();
-        public void GetColors(List<Color> colors) { colors.Clear(); colors.AddRange(m_Colors); }
-        public void GetColors(List<Color32> colors) { colors.Clear(); colors.AddRange(m_Colors.Select(c => (Color32)c)); }
         public void SetUVs(int channel, Vector2[] uvs) => SetUV2(channel, uvs);
         public void SetUVs(int channel, List<Vector2> uvs) => SetUV2(channel, uvs.ToArray());
         public void SetUVs(int channel, List<Vector3> uvs) { m_UVs[channel] = uvs.Select(v => new Vector4(v.x, v.y, v.z, 0f)).ToArray(); m_UVDims[channel] = 3; }
         public void SetUVs(int channel, Vector3[] uvs) => SetUVs(channel, uvs.ToList());
         public void SetUVs(int channel, List<Vector4> uvs) { m_UVs[channel] = uvs.ToArray(); m_UVDims[channel] = 4; }
         public void SetUVs(int channel, Vector4[] uvs) => SetUVs(channel, uvs.ToList());
-        public void GetUVs(int channel, List<Vector2> uvs) { uvs.Clear(); uvs.AddRange(GetUV2(channel)); }
-        public void GetUVs(int channel, List<Vector3> uvs) { uvs.Clear(); if (m_UVs[channel] != null) uvs.AddRange(m_UVs[channel].Select(v => new Vector3(v.x, v.y, v.z))); }
-        public void GetUVs(int channel, List<Vector4> uvs) { uvs.Clear(); if (m_UVs[channel] != null) uvs.AddRange(m_UVs[channel]); }
-        public bool HasVertexAttribute(VertexAttribute attr) => attr switch
-        {
-            VertexAttribute.Position => true,
-            VertexAttribute.Normal => m_Normals.Length > 0,
-            VertexAttribute.Tangent => m_Tangents.Length > 0,
-            VertexAttribute.Color => m_Colors.Length > 0,
-            _ when attr >= VertexAttribute.TexCoord0 && attr <= VertexAttribute.TexCoord7 => m_UVs[attr - VertexAttribute.TexCoord0]?.Length > 0,
-            _ => false
-        };
 
         // ---- sub-meshes ----
         SubMesh Sub(int submesh)
@@ -229,7 +195,6 @@ namespace UnityEngine
             for (int i = 0; i < submesh; i++) start += (uint)m_SubMeshes[i].indices.Length;
             return start;
         }
-        public uint GetBaseVertex(int submesh) => (uint)Sub(submesh).baseVertex;
 
         public void SetTriangles(int[] triangles, int submesh) => SetIndices(triangles, MeshTopology.Triangles, submesh, true, 0);
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) => SetIndices(triangles, MeshTopology.Triangles, submesh, calculateBounds, 0);
@@ -310,8 +275,6 @@ namespace UnityEngine
                 return new Vector4(t.x, t.y, t.z, -1f);
             }).ToArray();
         }
-        public void RecalculateUVDistributionMetrics(float uvAreaThreshold = 1E-09f) { }
-        public float GetUVDistributionMetric(int uvSetIndex) => 1f;
 
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
@@ -326,11 +289,7 @@ namespace UnityEngine
         }
 
         public void MarkDynamic() { }
-        public void MarkModified() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
-        public void OptimizeIndexBuffers() { }
-        public void OptimizeReorderVertexBuffer() { }
 
         public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true, false);
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) => CombineMeshes(combine, mergeSubMeshes, true, false);

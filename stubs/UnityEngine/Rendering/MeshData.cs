@@ -28,7 +28,6 @@ namespace UnityEngine
             internal MeshDataStore m_Store;
 
             public int vertexCount => m_Store.vertexCount;
-            public int vertexBufferCount => m_Store.attributes.Length == 0 ? 0 : m_Store.attributes.Max(a => a.stream) + 1;
             public IndexFormat indexFormat => m_Store.indexFormat;
             public int subMeshCount
             {
@@ -59,17 +58,6 @@ namespace UnityEngine
             public SubMeshDescriptor GetSubMesh(int index) => m_Store.subMeshes[index];
             public bool HasVertexAttribute(VertexAttribute attr) => m_Store.attributes.Any(a => a.attribute == attr);
             public int GetVertexAttributeDimension(VertexAttribute attr) => m_Store.attributes.FirstOrDefault(a => a.attribute == attr).dimension;
-            public VertexAttributeFormat GetVertexAttributeFormat(VertexAttribute attr) => m_Store.attributes.FirstOrDefault(a => a.attribute == attr).format;
-            public int GetVertexAttributeStream(VertexAttribute attr) => HasVertexAttribute(attr) ? m_Store.attributes.First(a => a.attribute == attr).stream : -1;
-            public int GetVertexBufferStride(int stream) => m_Store.Stride(stream);
-
-            public void GetVertices(NativeArray<Vector3> outVertices) => Read(VertexAttribute.Position, outVertices.Length, (i, v) => outVertices[i] = v);
-            public void GetNormals(NativeArray<Vector3> outNormals) => Read(VertexAttribute.Normal, outNormals.Length, (i, v) => outNormals[i] = v);
-            public void GetIndices(NativeArray<int> outIndices, int submesh, bool applyBaseVertex = true)
-            {
-                int[] idx = Indices(submesh, applyBaseVertex);
-                for (int i = 0; i < idx.Length && i < outIndices.Length; i++) outIndices[i] = idx[i];
-            }
 
             internal Vector4[] ReadAttribute(VertexAttribute attr)
             {

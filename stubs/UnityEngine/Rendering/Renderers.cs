@@ -6,10 +6,6 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum LineAlignment { View = 0, TransformZ = 1 }
-    public enum LineTextureMode { Stretch = 0, Tile = 1, DistributePerSegment = 2, RepeatPerSegment = 3 }
-    public enum MotionVectorGenerationMode { Camera = 0, Object = 1, ForceNoMotion = 2 }
-
     [DisallowMultipleComponent]
     public sealed class MeshFilter : Component
     {
@@ -39,28 +35,8 @@ namespace UnityEngine
         bool m_Enabled = true;
         Material[] m_Materials = Array.Empty<Material>();
         [NonSerialized] bool[] m_Instanced = Array.Empty<bool>();
-        MaterialPropertyBlock m_Block;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public bool forceRenderingOff { get; set; }
-        public bool allowOcclusionWhenDynamic { get; set; } = true;
-        public bool staticShadowCaster { get; set; }
-        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
-        public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-        public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
-        public uint renderingLayerMask { get; set; } = 1;
-        public int rendererPriority { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingOrder { get; set; }
-        public int lightmapIndex { get; set; } = -1;
-        public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
-        public Transform probeAnchor { get; set; }
-        public Matrix4x4 localToWorldMatrix => transform.localToWorldMatrix;
-        public Matrix4x4 worldToLocalMatrix => transform.worldToLocalMatrix;
 
         public Material sharedMaterial
         {
@@ -110,20 +86,6 @@ namespace UnityEngine
             m_Materials[i] = m;
             m_Instanced[i] = true;
         }
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_Materials); }
-        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
-        public void SetSharedMaterials(List<Material> materials) => sharedMaterials = materials.ToArray();
-        public void SetMaterials(List<Material> materials) => this.materials = materials.ToArray();
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block = properties; }
-        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { m_Block = properties; }
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.Clear();
-            if (m_Block != null) dest.m_Props = m_Block.m_Props.Clone();
-        }
-        public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
-        public bool HasPropertyBlock() => m_Block != null;
 
         internal virtual Bounds? LocalBounds() => null;
 
@@ -155,38 +117,17 @@ namespace UnityEngine
                 Math.Abs(m.m20) * e.x + Math.Abs(m.m21) * e.y + Math.Abs(m.m22) * e.z);
             return new Bounds(c, ext * 2f);
         }
-
-        public void ResetBounds() { }
-        public void ResetLocalBounds() { }
     }
 
     public sealed class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
-        public int subMeshStartIndex => 0;
         internal override Bounds? LocalBounds() => GetComponent<MeshFilter>()?.sharedMesh?.bounds;
     }
-
-    public enum SkinQuality { Auto = 0, Bone1 = 1, Bone2 = 2, Bone4 = 4 }
 
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = Array.Empty<Transform>();
-        public Transform rootBone { get; set; }
-        public SkinQuality quality { get; set; }
-        public bool updateWhenOffscreen { get; set; }
-        public bool skinnedMotionVectors { get; set; }
-        public void BakeMesh(Mesh mesh) => BakeMesh(mesh, false);
-        public void BakeMesh(Mesh mesh, bool useScale)
-        {
-            if (mesh == null || sharedMesh == null) return;
-            mesh.Clear();
-            mesh.CombineMeshes(Enumerable.Range(0, sharedMesh.subMeshCount)
-                .Select(i => new CombineInstance { mesh = sharedMesh, subMeshIndex = i, transform = Matrix4x4.identity }).ToArray(), false, false);
-        }
-        public float GetBlendShapeWeight(int index) => m_Weights.TryGetValue(index, out float w) ? w : 0f;
-        public void SetBlendShapeWeight(int index, float value) => m_Weights[index] = value;
         readonly Dictionary<int, float> m_Weights = new Dictionary<int, float>();
         internal override Bounds? LocalBounds() => sharedMesh?.bounds;
     }
@@ -205,8 +146,6 @@ namespace UnityEngine
                 while (m_Positions.Count < value) m_Positions.Add(Vector3.zero);
             }
         }
-        public int numPositions { get => positionCount; set => positionCount = value; }
-        public void SetVertexCount(int count) => positionCount = count;
         public void SetPosition(int index, Vector3 position)
         {
             if (index < 0 || index >= m_Positions.Count) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
@@ -218,12 +157,6 @@ namespace UnityEngine
             for (int i = 0; i < positions.Length && i < m_Positions.Count; i++) m_Positions[i] = positions[i];
         }
         public void SetPositions(List<Vector3> positions) => SetPositions(positions.ToArray());
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Count);
-            for (int i = 0; i < n; i++) positions[i] = m_Positions[i];
-            return n;
-        }
         public void Simplify(float tolerance)
         {
             if (m_Positions.Count < 3) return;
@@ -259,17 +192,8 @@ namespace UnityEngine
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
-        public AnimationCurve widthCurve { get; set; }
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public Gradient colorGradient { get; set; }
-        public int numCornerVertices { get; set; }
-        public int numCapVertices { get; set; }
-        public LineAlignment alignment { get; set; }
-        public LineTextureMode textureMode { get; set; }
-        public bool generateLightingData { get; set; }
-        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
 
         internal override Bounds? LocalBounds()
         {
@@ -297,8 +221,6 @@ namespace UnityEngine
         public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool emitting { get; set; } = true;
-        public float minVertexDistance { get; set; } = 0.1f;
         public void Clear() { }
     }
 }

@@ -13,9 +13,6 @@ namespace UnityEngine
     }
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, Default = 7, DefaultHDR = 9, ARGBFloat = 11, RFloat = 14, R8 = 16 }
-    public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
-    public enum RenderTextureMemoryless { None = 0, Color = 1, Depth = 2, MSAA = 4 }
     public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
     public class Texture : Object
@@ -25,15 +22,8 @@ namespace UnityEngine
         public virtual int height { get => m_Height; set => m_Height = value; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public TextureWrapMode wrapModeU { get => wrapMode; set => wrapMode = value; }
-        public TextureWrapMode wrapModeV { get => wrapMode; set => wrapMode = value; }
         public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public virtual int mipmapCount => 1;
         public bool isReadable => true;
-        public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f);
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
-        public uint updateCount { get; internal set; }
         internal override bool IsAsset => true;
     }
 
@@ -62,14 +52,7 @@ namespace UnityEngine
         }
         static Texture2D s_White, s_Black, s_Gray, s_LinearGray, s_Red, s_Normal;
         public static Texture2D whiteTexture => s_White ??= Solid(Color.white);
-        public static Texture2D blackTexture => s_Black ??= Solid(new Color(0f, 0f, 0f, 0f));
-        public static Texture2D grayTexture => s_Gray ??= Solid(new Color(0.5f, 0.5f, 0.5f, 0.5f));
         public static Texture2D linearGrayTexture => s_LinearGray ??= Solid(new Color(0.5f, 0.5f, 0.5f, 0.5f));
-        public static Texture2D redTexture => s_Red ??= Solid(Color.red);
-        public static Texture2D normalTexture => s_Normal ??= Solid(new Color(0.5f, 0.5f, 1f, 1f));
-
-        public override int mipmapCount => m_Mip ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) : 1;
-        public bool alphaIsTransparency { get; set; }
 
         int Index(int x, int y)
         {
@@ -112,8 +95,6 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = GetPixel(x + i, y + j);
             return r;
         }
-        public Color32[] GetPixels32() => m_Pixels.Select(c => (Color32)c).ToArray();
-        public Color32[] GetPixels32(int miplevel) => GetPixels32();
         public void SetPixels(Color[] colors) => SetPixels(0, 0, m_Width, m_Height, colors);
         public void SetPixels(Color[] colors, int miplevel) => SetPixels(colors);
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
@@ -123,27 +104,9 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel) => SetPixels(x, y, blockWidth, blockHeight, colors);
-        public void SetPixels32(Color32[] colors) => SetPixels(colors.Select(c => (Color)c).ToArray());
-        public void SetPixels32(Color32[] colors, int miplevel) => SetPixels32(colors);
-        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors) => SetPixels(x, y, blockWidth, blockHeight, colors.Select(c => (Color)c).ToArray());
-        public byte[] GetRawTextureData() => GetPixels32().SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
-        public void LoadRawTextureData(byte[] data)
-        {
-            for (int i = 0; i < m_Pixels.Length && i * 4 + 3 < data.Length; i++)
-                m_Pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
-        }
-        public void Apply() { updateCount++; }
+        public void Apply() { }
         public void Apply(bool updateMipmaps) => Apply();
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) => Apply();
-        public bool Reinitialize(int width, int height) => Reinitialize(width, height, format, m_Mip);
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            m_Width = width; m_Height = height; this.format = format; m_Mip = hasMipMap;
-            m_Pixels = new Color[width * height];
-            return true;
-        }
-        public bool Resize(int width, int height) => Reinitialize(width, height);
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
 
         /// Reads the pixels of RenderTexture.active (the stand-in renders nothing: a cleared target).
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
@@ -155,9 +118,7 @@ namespace UnityEngine
                     SetPixel(destX + i, destY + j, rt != null ? rt.ClearColor : Color.black);
         }
 
-        public byte[] EncodeToPNG() => Png.Encode(m_Width, m_Height, GetPixels32());
-        public byte[] EncodeToJPG() => EncodeToPNG();
-        public byte[] EncodeToJPG(int quality) => EncodeToPNG();
+        public byte[] EncodeToPNG() => Png.Encode(m_Width, m_Height, m_Pixels.Select(c => (Color32)c).ToArray());
         public bool LoadImage(byte[] data) => LoadImage(data, false);
         public bool LoadImage(byte[] data, bool markNonReadable)
         {
@@ -172,13 +133,6 @@ namespace UnityEngine
             t.m_Pixels = (Color[])m_Pixels.Clone();
             return t;
         }
-    }
-
-    public static class ImageConversion
-    {
-        public static byte[] EncodeToPNG(this Texture2D tex) => tex.EncodeToPNG();
-        public static bool LoadImage(this Texture2D tex, byte[] data) => tex.LoadImage(data);
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadImage(data, markNonReadable);
     }
 
     /// PNG (8-bit RGBA, zlib) written and read with System.IO.Compression.
@@ -321,38 +275,13 @@ namespace UnityEngine
     {
         public static RenderTexture active { get; set; }
         internal Color ClearColor = Color.black;
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-        {
-            m_Width = width; m_Height = height; this.depth = depth; this.format = format;
-        }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
-        public RenderTexture(RenderTexture textureToCopy) : this(textureToCopy.width, textureToCopy.height, textureToCopy.depth, textureToCopy.format) { }
+        public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; this.depth = depth; }
         public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
         public bool autoGenerateMips { get; set; } = true;
-        public bool useMipMap { get; set; }
-        public bool enableRandomWrite { get; set; }
-        public bool sRGB => true;
-        public int volumeDepth { get; set; } = 1;
-        public RenderTextureMemoryless memorylessMode { get; set; }
-        public bool Create() { m_Created = true; return true; }
-        public void Release() { m_Created = false; }
-        public bool IsCreated() => m_Created;
-        public void DiscardContents() { }
-        bool m_Created;
-        public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
-    public sealed class Cubemap : Texture
-    {
-        public Cubemap(int width, TextureFormat format, bool mipChain) { m_Width = m_Height = width; }
-    }
-
+    /// A sprite as data (no project code creates one; they come from serialized fields).
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
@@ -360,9 +289,6 @@ namespace UnityEngine
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-            => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : string.Empty };
         internal override bool IsAsset => true;
     }
 }

@@ -6,17 +6,6 @@ using System.Linq;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-    public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
-
-    [Serializable]
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-        public LocalPhysicsMode localPhysicsMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-        public LoadSceneParameters(LoadSceneMode mode, LocalPhysicsMode physicsMode) { loadSceneMode = mode; localPhysicsMode = physicsMode; }
-    }
 
     internal sealed class SceneData
     {
@@ -50,7 +39,6 @@ namespace UnityEngine.SceneManagement
         public string path => Data?.path;
         public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data?.isLoaded ?? false;
-        public bool isDirty => Data?.isDirty ?? false;
         public bool isSubScene { get => Data?.isSubScene ?? false; set { if (Data != null) Data.isSubScene = value; } }
         public int rootCount => Data?.roots.Count ?? 0;
         public bool IsValid() => Data != null;
@@ -136,7 +124,6 @@ namespace UnityEngine.SceneManagement
         internal static void RaiseSceneLoaded(SceneData s, LoadSceneMode mode) => sceneLoaded?.Invoke(new Scene(s.handle), mode);
 
         public static int sceneCount => s_Scenes.Count;
-        public static int loadedSceneCount => s_Scenes.Count(s => s.isLoaded);
         public static int sceneCountInBuildSettings => Math.Max(1, s_Scenes.Max(s => s.buildIndex) + 1);
 
         public static Scene GetActiveScene() => new Scene(s_Active.handle);
@@ -150,12 +137,8 @@ namespace UnityEngine.SceneManagement
             return true;
         }
         public static Scene GetSceneAt(int index) => new Scene(s_Scenes[index].handle);
-        public static Scene GetSceneByName(string name) => new Scene(s_Scenes.FirstOrDefault(s => s.name == name)?.handle ?? 0);
-        public static Scene GetSceneByPath(string scenePath) => new Scene(s_Scenes.FirstOrDefault(s => s.path == scenePath)?.handle ?? 0);
-        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(s_Scenes.FirstOrDefault(s => s.buildIndex == buildIndex)?.handle ?? 0);
 
-        public static Scene CreateScene(string sceneName) => CreateScene(sceneName, default);
-        public static Scene CreateScene(string sceneName, CreateSceneParameters parameters)
+        public static Scene CreateScene(string sceneName)
         {
             SceneData d = NewSceneData(sceneName, string.Empty);
             s_Scenes.Add(d);
@@ -169,7 +152,6 @@ namespace UnityEngine.SceneManagement
             SceneData existing = s_Scenes.FirstOrDefault(s => s.buildIndex == sceneBuildIndex);
             LoadSceneInternal(existing?.name ?? ("Scene" + sceneBuildIndex), mode, sceneBuildIndex);
         }
-        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) => LoadSceneInternal(sceneName, parameters.loadSceneMode, -1);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneInternal(sceneName, mode, -1);
 
         static Scene LoadSceneInternal(string sceneName, LoadSceneMode mode, int buildIndex)
@@ -206,11 +188,6 @@ namespace UnityEngine.SceneManagement
             op.Complete();
             return op;
         }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { LoadScene(sceneName); return Done(); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { LoadScene(sceneName, mode); return Done(); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) { LoadScene(sceneName, parameters); return Done(); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { LoadScene(sceneBuildIndex); return Done(); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(sceneBuildIndex, mode); return Done(); }
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             SceneData d = scene.Data;
@@ -219,9 +196,6 @@ namespace UnityEngine.SceneManagement
             else if (!s_Scenes.Contains(s_Active)) s_Active = s_Scenes[0];
             return Done();
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadSceneAsync(scene);
-        public static bool UnloadScene(Scene scene) { UnloadSceneAsync(scene); return true; }
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
@@ -229,24 +203,5 @@ namespace UnityEngine.SceneManagement
             if (go == null || d == null || go.transform.parent != null) return;
             go.MoveToScene(d);
         }
-        public static void MergeScenes(Scene sourceScene, Scene destinationScene)
-        {
-            SceneData src = sourceScene.Data, dst = destinationScene.Data;
-            if (src == null || dst == null) return;
-            foreach (GameObject g in src.roots.ToArray()) g.MoveToScene(dst);
-            s_Scenes.Remove(src);
-        }
-    }
-
-    public struct CreateSceneParameters
-    {
-        public LocalPhysicsMode localPhysicsMode;
-        public CreateSceneParameters(LocalPhysicsMode physicsMode) { localPhysicsMode = physicsMode; }
-    }
-
-    public static class SceneUtility
-    {
-        public static string GetScenePathByBuildIndex(int buildIndex) => SceneManager.GetSceneByBuildIndex(buildIndex).path ?? string.Empty;
-        public static int GetBuildIndexByScenePath(string scenePath) => SceneManager.GetSceneByPath(scenePath).buildIndex;
     }
 }

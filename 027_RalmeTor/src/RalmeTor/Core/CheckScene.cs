@@ -220,7 +220,7 @@ namespace RalmeTor.Core
                 option.checker.SetOption(option.index, option.enabled);
             }
 
-            dirtyComp = new List<Component>();
+            dirtyComp = new List<UnityEngine.Component>();
             issues = new List<Issue>();
             foreach (var checker in checkers)
             {

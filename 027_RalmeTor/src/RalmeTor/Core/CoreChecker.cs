@@ -1432,7 +1432,7 @@ namespace RalmeTor.Core
                 bool mulValError = false;
                 string clid = null;
                 List<UnityEngine.Component> comps = new List<UnityEngine.Component>();
-                Component[] cplist = go.GetComponents(typeof(Component));
+                UnityEngine.Component[] cplist = go.GetComponents(typeof(UnityEngine.Component));
                 foreach (UnityEngine.Component cp in cplist)
                 {
                     if (cp == null)

@@ -81,4 +81,17 @@ namespace RalmeTor.Core
         bool CheckPermission();
         void UpdatePermission();
     }
+
+    /// <summary>
+    /// A checker of scene conformity for one module (CoreChecker, EFlexibleChecker...): its
+    /// options, and the check, which also fixes the issues found unless dryrun.
+    /// </summary>
+    public interface ISceneChecker
+    {
+        string ModuleName { get; }
+        System.Collections.Generic.Dictionary<int, string> GetOptions();
+        bool GetOption(int index);
+        void SetOption(int index, bool value);
+        void CheckScene(bool dryrun, System.Collections.Generic.List<Issue> issues, System.Collections.Generic.List<UnityEngine.Component> modifiedComponents);
+    }
 }

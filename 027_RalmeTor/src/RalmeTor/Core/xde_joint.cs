@@ -3,6 +3,7 @@ using System;
 using RalmeTor.Core.Component;
 using xde.client.core;
 using xde;
+using xde.unity.math;
 using Zenject;
 
 namespace RalmeTor.Core

@@ -10,7 +10,7 @@ using UnityEditor.PackageManager.Requests;
 using UnityEngine;
 using Object = System.Object;
 
-namespace InteractEditor.Tools
+namespace InteractEditor.ProjectTools
 {
 	[Serializable]
 	class ScriptRecord

@@ -98,9 +98,9 @@ namespace Interact.Immersion.DesktopNavigation
                 i_handler.Completed += OnHandlerCompleted;
 
             DesktopNavigationControls.NavigationActions l_actions = m_controls.Navigation;
-            BindGesture(l_actions.Orbit, m_orbit, OnOrbitalChanged, m_cursors?.orbital);
-            BindGesture(l_actions.Pan, m_pan, OnPanChanged, m_cursors?.pan);
-            BindGesture(l_actions.LocalRotate, m_localRotate, null, null);
+            BindGesture(l_actions.Orbit, m_orbit, p_started => OnOrbitalChanged?.Invoke(p_started), m_cursors?.orbital);
+            BindGesture(l_actions.Pan, m_pan, p_started => OnPanChanged?.Invoke(p_started), m_cursors?.pan);
+            BindGesture(l_actions.LocalRotate, m_localRotate, p_started => { }, null);
             Bind(l_actions.Zoom, p_context => m_zoom.Navigate(p_context), false);
             Bind(l_actions.PanArrows, p_context =>
             {
@@ -215,7 +215,7 @@ namespace Interact.Immersion.DesktopNavigation
                 if (p_context.started)
                 {
                     m_gesturesInProgress++;
-                    p_changed?.Invoke(true);
+                    p_changed(true);
                     if (p_cursor != null)
                         Cursor.SetCursor(p_cursor, m_cursors.hotspot, CursorMode.Auto);
                 }
@@ -226,7 +226,7 @@ namespace Interact.Immersion.DesktopNavigation
                 else if (p_context.canceled)
                 {
                     m_gesturesInProgress = Mathf.Max(0, m_gesturesInProgress - 1);
-                    p_changed?.Invoke(false);
+                    p_changed(false);
                     if (p_cursor != null)
                         Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
                 }

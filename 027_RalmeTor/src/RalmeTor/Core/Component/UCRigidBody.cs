@@ -30,6 +30,14 @@ namespace RalmeTor.Core.Component
 
         public RigidBody RigidBody => m_icc;
 
+        /// <summary>
+        /// The name of the body on the server.
+        /// </summary>
+        public Task<string> GetRBName()
+        {
+            return Task.FromResult(m_icc != null ? m_icc.p_name : m_behaviour.name + "_rb_" + m_behaviour.GetInstanceID());
+        }
+
         public override void Create()
         {
             hasComposite = false;
@@ -57,6 +65,24 @@ namespace RalmeTor.Core.Component
             m_icc.p_contact_material = m_behaviour.contactMaterial != null ? m_behaviour.contactMaterial.Id : "";
             m_icc.p_persistence_file = m_behaviour.useMeshColliderPersistence ? m_behaviour.PersistenceFilename : "";
             m_icc.p_deprecated_persistence = m_behaviour.deprecatedPersistence;
+            m_icc.p_collision_groups = CollisionGroups();
+        }
+
+        /// <summary>
+        /// Ids of the body's collision groups in the scene's collision rule set.
+        /// </summary>
+        private xde_types.vector_int CollisionGroups()
+        {
+            var ids = new xde_types.vector_int { data = new XSMList<int>() };
+            var rules = Collision.XdeCollisionRuleSet.Instance;
+            if (rules != null)
+                foreach (var g in m_behaviour.collisionGroups)
+                {
+                    int id = rules.GroupId(g);
+                    if (id >= 0)
+                        ids.data.Add(id);
+                }
+            return ids;
         }
 
         /// <summary>

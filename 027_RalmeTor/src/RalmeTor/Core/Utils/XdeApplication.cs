@@ -87,9 +87,9 @@ namespace RalmeTor.Core.Utils
 
 		public static bool IsWindows {
 			get {
-				PlatformID pid = System.Environment.OSVersion.Platform;
+				System.PlatformID pid = System.Environment.OSVersion.Platform;
 				// The value 128 is also treated as a non-Windows platform.
-				return !(pid == PlatformID.Unix || pid == PlatformID.MacOSX || (int)pid == 128);
+				return !(pid == System.PlatformID.Unix || pid == System.PlatformID.MacOSX || (int)pid == 128);
 			}
 		}
 		

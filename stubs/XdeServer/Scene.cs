@@ -1,0 +1,579 @@
+// Stands in for the physics server's scene: the components the client sent and their values, the scene operations, and the state published each step (no physics).
+using System;
+using System.Buffers;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using MessagePack;
+using xsm2;
+
+namespace PhysicsServer
+{
+    /// <summary>
+    /// The scene of the server. It keeps each component of the scene the client sent with its values (its parameters,
+    /// then whatever set operations and parameter streams give it), answers the scene and component operations, and
+    /// while the simulation runs publishes the components' state on xsm.scene.state every publish period (or at each
+    /// STEP). Nothing moves but what the client sets.
+    /// </summary>
+    public class Scene : IDisposable
+    {
+        public const string StateTopic = "xsm.scene.state";
+
+        /// <summary>
+        /// The values that make the state of a component type, in the order its client reads them (update_state): the
+        /// state is an array of these values. A component is listed in the state once it has them all.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> s_state = new Dictionary<string, string[]>
+        {
+            { "core/RigidBody", new[] { "position" } },
+        };
+
+        public class Component
+        {
+            public long id;
+            public string type;
+            /// <summary>Values by name (snake case): the raw msgpack of each.</summary>
+            public readonly Dictionary<string, byte[]> values = new Dictionary<string, byte[]>();
+            /// <summary>References to other components by name: their raw msgpack (an id, or ids).</summary>
+            public readonly Dictionary<string, byte[]> references = new Dictionary<string, byte[]>();
+        }
+
+        private readonly object m_lock = new object();
+        private readonly Action<string, byte[]> m_publish;
+        private readonly string m_persistence;
+        private readonly Dictionary<long, Component> m_components = new Dictionary<long, Component>();
+        private readonly Dictionary<string, string> m_properties = new Dictionary<string, string>();
+        private readonly List<string> m_errors = new List<string>();
+        private readonly List<(string name, int vertices, int triangles, int edges, List<byte[]> batches)> m_trimeshes = new List<(string, int, int, int, List<byte[]>)>();
+        private readonly CancellationTokenSource m_cancel = new CancellationTokenSource();
+        private bool m_sent, m_created, m_configured, m_registered, m_running, m_paused, m_locked;
+        private bool m_scheduling = true;
+        private double m_period_ms = 20;
+        private int m_persistence_mode = 0;
+        private int m_operations = 0;
+        private long m_frame = 0;
+
+        public Scene(string persistencePath, Action<string, byte[]> publish)
+        {
+            m_persistence = persistencePath;
+            m_publish = publish;
+            if (persistencePath != null)
+                SetProperty("persistence_path", persistencePath);
+            Task.Run(Schedule);
+        }
+
+        public void Dispose()
+        {
+            m_cancel.Cancel();
+        }
+
+        public void SetProperty(string name, string value)
+        {
+            lock (m_lock)
+                m_properties[name] = value;
+        }
+
+        /// <summary>The component of that id, or null.</summary>
+        public Component Get(long id)
+        {
+            lock (m_lock)
+                return m_components.TryGetValue(id, out Component c) ? c : null;
+        }
+
+        public bool Running { get { lock (m_lock) return m_running; } }
+
+        /// <summary>The publishing loop: one step per publish period while the simulation runs (scheduling enabled).</summary>
+        private async Task Schedule()
+        {
+            while (!m_cancel.IsCancellationRequested)
+            {
+                double period;
+                lock (m_lock)
+                    period = m_period_ms;
+                try { await Task.Delay(TimeSpan.FromMilliseconds(Math.Max(1, period)), m_cancel.Token); }
+                catch (OperationCanceledException) { return; }
+                bool run;
+                lock (m_lock)
+                    run = m_running && !m_paused && !m_locked && m_scheduling && m_registered;
+                if (run)
+                    Step();
+            }
+        }
+
+        /// <summary>One step: the components' state is published as [frame_stats, [[id, state]...]].</summary>
+        private void Step()
+        {
+            var watch = Stopwatch.StartNew();
+            byte[] message;
+            lock (m_lock)
+            {
+                var states = new List<(long, byte[])>();
+                foreach (Component c in m_components.Values.OrderBy(c => c.id))
+                {
+                    if (!s_state.TryGetValue(c.type, out string[] names) || !names.All(c.values.ContainsKey))
+                        continue;
+                    byte[] state = Wire.Item((ref MessagePackWriter w) =>
+                    {
+                        w.WriteArrayHeader(names.Length);
+                        foreach (string n in names)
+                            w.WriteRaw(c.values[n]);
+                    });
+                    states.Add((c.id, state));
+                }
+                int size = states.Sum(s => s.Item2.Length);
+                int operations = m_operations;
+                m_operations = 0;
+                m_frame++;
+                float publish = (float)watch.Elapsed.TotalMilliseconds;
+                float period = (float)m_period_ms;
+                message = Wire.Item((ref MessagePackWriter w) =>
+                {
+                    w.WriteArrayHeader(2);
+                    w.WriteArrayHeader(9);
+                    w.Write(1);                                   // num_integration_steps
+                    w.Write(0);                                   // integration_status
+                    w.Write(0f);                                  // subscribe_time
+                    w.Write(0f);                                  // integrate_time (no physics)
+                    w.Write(publish);                             // publish_time
+                    w.Write(Math.Max(0f, period - publish));      // wait_time
+                    w.Write(size);                                // frame_size
+                    w.Write(period > 0 ? size * 8f / 1000f / period : 0f); // client_mbps
+                    w.Write(operations);                          // num_runtime_operations
+                    w.WriteArrayHeader(states.Count);
+                    foreach (var (id, state) in states)
+                    {
+                        w.WriteArrayHeader(2);
+                        w.Write(id);
+                        w.WriteRaw(state);
+                    }
+                });
+            }
+            m_publish(StateTopic, message);
+        }
+
+        /// <summary>A parameter stream xsm.&lt;module&gt;.&lt;Type&gt;.&lt;id&gt;.subscribe.&lt;name&gt; sets the component's value name.</summary>
+        public void Stream(string topic, byte[] payload)
+        {
+            int at = topic.IndexOf(".subscribe.", StringComparison.Ordinal);
+            if (at < 0 || payload == null)
+                return;
+            Component c = Get(IdBefore(topic, at));
+            if (c == null)
+                return;
+            lock (m_lock)
+            {
+                c.values[ValueName(topic.Substring(at + ".subscribe.".Length))] = payload;
+                m_operations++;
+            }
+        }
+
+        /// <summary>
+        /// Answers a call: scene operations xsm.scene.&lt;OP&gt;, component operations
+        /// xsm.&lt;module&gt;.&lt;Type&gt;.&lt;id&gt;.operation.&lt;name&gt;. resultType is the type the caller reads the result
+        /// as; the result is null when there is no value to give. Throws with the reason when the call is refused.
+        /// </summary>
+        public byte[] Call(string key, byte[] args, string resultType)
+        {
+            var a = new Args(args);
+            if (key.StartsWith("xsm.scene.", StringComparison.Ordinal))
+                return SceneOperation(key.Substring("xsm.scene.".Length), a, resultType);
+            int at = key.IndexOf(".operation.", StringComparison.Ordinal);
+            if (at < 0)
+                throw new InvalidOperationException("no operation " + key);
+            long id = IdBefore(key, at);
+            Component c = Get(id);
+            if (c == null)
+                throw new InvalidOperationException("no component " + id + " (" + key + ")");
+            return ComponentOperation(c, key.Substring(at + ".operation.".Length), a, resultType);
+        }
+
+        /// <summary>
+        /// setX stores its argument (all of them as an array when there are several) as the value x, getX / isX give
+        /// the value x back (none stored: the result type's zero); any other operation is done (success).
+        /// </summary>
+        private byte[] ComponentOperation(Component c, string operation, Args a, string resultType)
+        {
+            lock (m_lock)
+            {
+                m_operations++;
+                if (operation.StartsWith("set", StringComparison.Ordinal))
+                {
+                    c.values[ValueName(operation.Substring(3))] = a.Count == 1 ? a.Raw(0) : a.All;
+                    return Success(resultType);
+                }
+                foreach (string prefix in new[] { "get", "is" })
+                    if (operation.StartsWith(prefix, StringComparison.Ordinal) && operation.Length > prefix.Length)
+                        return c.values.TryGetValue(ValueName(operation.Substring(prefix.Length)), out byte[] v) ? v : Zero(resultType, false);
+                return Success(resultType);
+            }
+        }
+
+        private byte[] SceneOperation(string op, Args a, string resultType)
+        {
+            lock (m_lock)
+            {
+                switch (op)
+                {
+                    case "INIT":
+                        SetPropertyLocked("plugins", string.Join(",", a.Strings(0)));
+                        return Int(0);
+                    case "SEND_SCENE":
+                        return Int(Load(a.Bytes(0)));
+                    case "CREATE_COMPONENTS":
+                        if (!m_sent)
+                            return Fail("CREATE_COMPONENTS: no scene sent");
+                        m_created = true;
+                        return Int(0);
+                    case "CONFIGURE_COMPONENTS":
+                        if (!m_created)
+                            return Fail("CONFIGURE_COMPONENTS: components not created");
+                        m_configured = true;
+                        return Int(0);
+                    case "REGISTER_COMPONENTS":
+                        if (!m_configured)
+                            return Fail("REGISTER_COMPONENTS: components not configured");
+                        m_registered = true;
+                        return Int(0);
+                    case "UNREGISTER_COMPONENTS":
+                        m_registered = false;
+                        return Int(0);
+                    case "START_SIMULATION":
+                        if (!m_registered)
+                            return Fail("START_SIMULATION: components not registered");
+                        m_running = true;
+                        m_paused = false;
+                        Console.WriteLine("simulation started (" + m_components.Count + " components)");
+                        return Int(0);
+                    case "STOP_SIMULATION":
+                        if (m_running)
+                            Console.WriteLine("simulation stopped at frame " + m_frame);
+                        m_running = false;
+                        m_paused = false;
+                        return Int(0);
+                    case "PAUSE_SIMULATION":
+                        if (!m_running)
+                            return Fail("PAUSE_SIMULATION: simulation not started");
+                        m_paused = true;
+                        return Int(0);
+                    case "RESUME_SIMULATION":
+                        if (!m_running)
+                            return Fail("RESUME_SIMULATION: simulation not started");
+                        m_paused = false;
+                        return Int(0);
+                    case "STEP":
+                        if (!m_registered)
+                            return Fail("STEP: components not registered");
+                        break; // stepped below, out of the lock
+                    case "ENABLE_SCHEDULING":
+                        m_scheduling = a.Bool(0);
+                        return Int(0);
+                    case "LOCK_PHYSIC":
+                        m_locked = true;
+                        return Int(0);
+                    case "UNLOCK_PHYSIC":
+                        m_locked = false;
+                        return Int(0);
+                    case "CLEAR_SCENE":
+                        m_components.Clear();
+                        m_sent = m_created = m_configured = m_registered = m_running = m_paused = false;
+                        m_frame = 0;
+                        return Int(0);
+                    case "DUMP":
+                        Console.WriteLine(Dump());
+                        return Int(0);
+                    case "GET_LAST_ERRORS":
+                        string[] errors = m_errors.ToArray();
+                        if (a.Bool(0))
+                            m_errors.Clear();
+                        return Wire.Item((ref MessagePackWriter w) =>
+                        {
+                            w.WriteArrayHeader(1);
+                            w.WriteArrayHeader(errors.Length);
+                            foreach (string e in errors)
+                                w.Write(e);
+                        });
+                    case "CREATE_TRIMESH":
+                        m_trimeshes.Add((a.String(0), a.Int(1), a.Int(2), a.Int(3), new List<byte[]>()));
+                        return Int(m_trimeshes.Count - 1);
+                    case "UPDATE_TRIMESH":
+                        int mesh = a.Int(0);
+                        if (mesh < 0 || mesh >= m_trimeshes.Count)
+                            return Fail("UPDATE_TRIMESH: no trimesh " + mesh);
+                        m_trimeshes[mesh].batches.Add(a.Raw(3));
+                        return Int(0);
+                    case "CLEAR_TRIMESHES":
+                        m_trimeshes.Clear();
+                        return Int(0);
+                    case "SET_PUBLISH_PERIOD_MS":
+                        double period = a.Double(0);
+                        if (period <= 0)
+                            return Fail("SET_PUBLISH_PERIOD_MS: period must be positive");
+                        m_period_ms = period;
+                        return Int(0);
+                    case "SET_PUBLISH_COMPRESSION_LEVEL":
+                        SetPropertyLocked("compression_level", a.Int(0).ToString());
+                        return Int(0);
+                    case "HAS_PROPERTY":
+                        return Bool(m_properties.ContainsKey(a.String(0)));
+                    case "GET_PROPERTY":
+                        return Text(m_properties.TryGetValue(a.String(0), out string value) ? value : "");
+                    case "GET_PERSISTENCE_MODE":
+                        return Int(m_persistence_mode);
+                    case "SET_PERSISTENCE_MODE":
+                        m_persistence_mode = a.Int(0);
+                        return Bool(true);
+                    case "CLEAR_PERSISTENCES":
+                        return Bool(Delete(m_persistence, f => true));
+                    case "CLEAR_SCENE_PERSISTENCES":
+                        string scene = a.String(0);
+                        bool allButThis = a.Bool(1);
+                        return Bool(allButThis
+                            ? Directory.Exists(m_persistence ?? "") && Directory.GetDirectories(m_persistence).Where(d => Path.GetFileName(d) != scene).All(d => Delete(d, f => true))
+                            : Delete(Folder(scene), f => true));
+                    case "CLEAR_BODIES_PERSISTENCES":
+                        string folder = Folder(a.String(0));
+                        string[] bodies = a.Strings(1);
+                        return Wire.Item((ref MessagePackWriter w) =>
+                        {
+                            w.WriteArrayHeader(1);
+                            w.WriteArrayHeader(bodies.Length);
+                            foreach (string b in bodies)
+                                w.Write(Delete(folder, f => Path.GetFileNameWithoutExtension(f) == b || Path.GetFileName(f) == b, true));
+                        });
+                    case "BROWSE_PERSISTENCES":
+                        string[] files = m_persistence != null && Directory.Exists(m_persistence)
+                            ? Directory.GetFiles(m_persistence, "*", SearchOption.AllDirectories) : new string[0];
+                        return Wire.Item((ref MessagePackWriter w) =>
+                        {
+                            w.WriteArrayHeader(1);
+                            w.WriteArrayHeader(files.Length);
+                            foreach (string f in files)
+                            {
+                                w.WriteArrayHeader(2);
+                                w.Write(Path.GetRelativePath(m_persistence, f));
+                                w.Write((double)new FileInfo(f).Length);
+                            }
+                        });
+                    default:
+                        throw new InvalidOperationException("no scene operation " + op);
+                }
+            }
+            Step();
+            return Int(0);
+        }
+
+        /// <summary>
+        /// SEND_SCENE: the scene, an array of {type, id, data}, replaces the components. data is the component's
+        /// five-entry map: component_data, parent (the same map for the base type, or empty), references (name → id),
+        /// sub_components and parameters (name → value), whose values start the component's values.
+        /// </summary>
+        private int Load(byte[] scene)
+        {
+            var loaded = new Dictionary<long, Component>();
+            try
+            {
+                var r = new MessagePackReader(scene);
+                int n = r.ReadArrayHeader();
+                for (int i = 0; i < n; i++)
+                {
+                    var c = new Component();
+                    int entries = r.ReadMapHeader();
+                    for (int e = 0; e < entries; e++)
+                    {
+                        switch (r.ReadString())
+                        {
+                            case "type": c.type = r.ReadString(); break;
+                            case "id": c.id = r.ReadInt64(); break;
+                            case "data": ReadData(ref r, c); break;
+                            default: r.Skip(); break;
+                        }
+                    }
+                    loaded[c.id] = c;
+                }
+            }
+            catch (Exception e)
+            {
+                m_errors.Add("SEND_SCENE: unreadable scene: " + e.Message);
+                return -1;
+            }
+            m_components.Clear();
+            foreach (var c in loaded)
+                m_components.Add(c.Key, c.Value);
+            m_sent = true;
+            m_created = m_configured = m_registered = m_running = m_paused = false;
+            Console.WriteLine("scene received: " + string.Join(", ", m_components.Values.Select(c => c.type + " " + c.id)));
+            return 0;
+        }
+
+        private static void ReadData(ref MessagePackReader r, Component c)
+        {
+            int entries = r.ReadMapHeader();
+            for (int e = 0; e < entries; e++)
+            {
+                switch (r.ReadString())
+                {
+                    case "parent":
+                        ReadData(ref r, c);
+                        break;
+                    case "references":
+                        int refs = r.ReadMapHeader();
+                        for (int i = 0; i < refs; i++)
+                        {
+                            string name = r.ReadString();
+                            c.references[name] = r.ReadRaw().ToArray();
+                        }
+                        break;
+                    case "parameters":
+                        int parameters = r.ReadMapHeader();
+                        for (int i = 0; i < parameters; i++)
+                        {
+                            string name = r.ReadString();
+                            c.values[name] = r.ReadRaw().ToArray();
+                        }
+                        break;
+                    default:
+                        r.Skip();
+                        break;
+                }
+            }
+        }
+
+        private string Dump()
+        {
+            var s = new StringBuilder("scene: frame " + m_frame + (m_running ? m_paused ? ", paused" : ", running" : ", stopped") + "\n");
+            foreach (Component c in m_components.Values.OrderBy(c => c.id))
+                s.Append("  ").Append(c.id).Append(' ').Append(c.type).Append(": ")
+                 .Append(string.Join(", ", c.values.Select(v => v.Key + "=" + MessagePackSerializer.ConvertToJson(v.Value)))).Append('\n');
+            return s.ToString();
+        }
+
+        private string Folder(string subfolder)
+        {
+            return m_persistence == null ? null : Path.Combine(m_persistence, subfolder ?? "");
+        }
+
+        /// <summary>Deletes the files of folder (and below) that match; whether any was (or, unless any, none failed).</summary>
+        private static bool Delete(string folder, Func<string, bool> match, bool any = false)
+        {
+            if (folder == null || !Directory.Exists(folder))
+                return !any;
+            bool deleted = false;
+            foreach (string f in Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Where(match))
+            {
+                try { File.Delete(f); deleted = true; }
+                catch (IOException) { if (!any) return false; }
+            }
+            return any ? deleted : true;
+        }
+
+        private void SetPropertyLocked(string name, string value)
+        {
+            m_properties[name] = value;
+        }
+
+        private byte[] Fail(string error)
+        {
+            m_errors.Add(error);
+            return Int(-1);
+        }
+
+        /// <summary>The component id before position at in a key xsm.&lt;module&gt;.&lt;Type&gt;.&lt;id&gt;.…</summary>
+        private static long IdBefore(string key, int at)
+        {
+            int start = key.LastIndexOf('.', at - 1) + 1;
+            return long.TryParse(key.Substring(start, at - start), out long id) ? id : -1;
+        }
+
+        /// <summary>The value an operation or stream names, in snake case: Position → position, ChildBodyPosition → child_body_position.</summary>
+        private static string ValueName(string name)
+        {
+            var s = new StringBuilder();
+            foreach (char ch in name.TrimStart('_'))
+            {
+                if (char.IsUpper(ch) && s.Length > 0 && s[s.Length - 1] != '_')
+                    s.Append('_');
+                s.Append(char.ToLowerInvariant(ch));
+            }
+            return s.ToString();
+        }
+
+        /// <summary>A done operation's answer in the type the caller reads: 0 (an int; -1 is failure), true, else nothing.</summary>
+        private static byte[] Success(string type)
+        {
+            return Zero(type, true);
+        }
+
+        private static byte[] Zero(string type, bool success)
+        {
+            switch (type)
+            {
+                case "System.Int32": case "System.Int64": case "System.UInt32": return Int(0);
+                case "System.Boolean": return Bool(success);
+                case "System.Double": return Wire.Item((ref MessagePackWriter w) => w.Write(0.0));
+                case "System.Single": return Wire.Item((ref MessagePackWriter w) => w.Write(0f));
+                case "System.String": return Text("");
+                default: return null;
+            }
+        }
+
+        private static byte[] Int(int v) { return Wire.Item((ref MessagePackWriter w) => w.Write(v)); }
+        private static byte[] Bool(bool v) { return Wire.Item((ref MessagePackWriter w) => w.Write(v)); }
+        private static byte[] Text(string v) { return Wire.Item((ref MessagePackWriter w) => w.Write(v)); }
+
+        /// <summary>The arguments of a call (a msgpack array), item by item.</summary>
+        private class Args
+        {
+            private readonly List<byte[]> m_items = new List<byte[]>();
+
+            public Args(byte[] args)
+            {
+                All = args;
+                if (args == null)
+                    return;
+                var r = new MessagePackReader(args);
+                int n = r.ReadArrayHeader();
+                for (int i = 0; i < n; i++)
+                    m_items.Add(r.ReadRaw().ToArray());
+            }
+
+            public byte[] All { get; private set; }
+            public int Count { get { return m_items.Count; } }
+
+            public byte[] Raw(int i)
+            {
+                if (i >= m_items.Count)
+                    throw new InvalidOperationException("argument " + (i + 1) + " missing");
+                return m_items[i];
+            }
+
+            private MessagePackReader Reader(int i) { return new MessagePackReader(Raw(i)); }
+            public int Int(int i) { return Reader(i).ReadInt32(); }
+            public bool Bool(int i) { return Reader(i).ReadBoolean(); }
+            public double Double(int i) { return Reader(i).ReadDouble(); }
+            public string String(int i) { return Reader(i).ReadString() ?? ""; }
+
+            public byte[] Bytes(int i)
+            {
+                var r = Reader(i);
+                var b = r.ReadBytes();
+                return b.HasValue ? b.Value.ToArray() : new byte[0];
+            }
+
+            /// <summary>A vector_string: [[strings...]].</summary>
+            public string[] Strings(int i)
+            {
+                var r = Reader(i);
+                r.ReadArrayHeader();
+                int n = r.ReadArrayHeader();
+                var strings = new string[n];
+                for (int k = 0; k < n; k++)
+                    strings[k] = r.ReadString() ?? "";
+                return strings;
+            }
+        }
+    }
+}
