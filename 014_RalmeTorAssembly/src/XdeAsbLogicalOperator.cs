@@ -7,7 +7,7 @@ namespace RalmeTor.Assembly
     /// of their completion. In fact, the operator will use boolean logics to define which method will
     /// be used depending whether all dependencies (listed in XdeAsbStep) are completed or not.
     /// </summary>
-    [AddComponentMenuAttribute("XDE/Assembly/Xde Asb Logical Operator")]
+    [AddComponentMenu("XDE/Assembly/Xde Asb Logical Operator")]
     [Icon("Assets/INTERACT/00_CORE/MenuIcons/ComponentsIcons/asb_logical_operator.png")]
     public class XdeAsbLogicalOperator : XdeAsbStep
     {

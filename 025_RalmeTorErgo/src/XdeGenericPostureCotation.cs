@@ -93,6 +93,20 @@ namespace RalmeTor.Ergo
             }
 
             /// <summary>
+            /// Scores each line for the column of its value and returns the worst line score.
+            /// </summary>
+            protected int WorstLine(float[] columnValues)
+            {
+                int score = 0;
+                for (int i = 0; i < lineScores.Length; ++i)
+                {
+                    lineScores[i] = GridScore(i, columnValues[i]);
+                    score = Mathf.Max(score, lineScores[i]);
+                }
+                return score;
+            }
+
+            /// <summary>
             /// Number of thresholds at or below the value: the band index.
             /// </summary>
             static int Band(float[] thresholds, float value)
@@ -135,18 +149,7 @@ namespace RalmeTor.Ergo
                 time += dt;
                 for (int i = 0; i < entries.Length; ++i)
                     frequency[i] = time > 0 ? entries[i] * 60f / time : 0;
-                return WorstLine(cotation, frequency);
-            }
-
-            protected int WorstLine(XdeGenericPostureCotation cotation, float[] columnValues)
-            {
-                int score = 0;
-                for (int i = 0; i < lineScores.Length; ++i)
-                {
-                    lineScores[i] = GridScore(i, columnValues[i]);
-                    score = Mathf.Max(score, lineScores[i]);
-                }
-                return score;
+                return WorstLine(frequency);
             }
         }
 
@@ -155,7 +158,7 @@ namespace RalmeTor.Ergo
         /// worst line score.
         /// </summary>
         [Serializable]
-        public class XdePostureCotationDurationParameter : XdePostureCotationFrequencyParameter
+        public class XdePostureCotationDurationParameter : XdePostureCotationParameter
         {
             public float[] duration = new float[1];
 
@@ -171,7 +174,7 @@ namespace RalmeTor.Ergo
                     ResetCotation();
                 line = Line(value);
                 duration[line] += dt;
-                return WorstLine(cotation, duration);
+                return WorstLine(duration);
             }
         }
 

@@ -41,7 +41,7 @@ namespace RalmeTor.Ergo
                 return;
             foreach (var parameter in parameters)
             {
-                if (parameter is XdePostureCotationFrequencyParameter)
+                if (parameter is XdePostureCotationFrequencyParameter || parameter is XdePostureCotationDurationParameter)
                     continue;
                 heldTime.TryGetValue(parameter, out float held);
                 held = parameter.line == lines[parameter] ? held + dt : 0f;

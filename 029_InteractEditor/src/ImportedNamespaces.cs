@@ -13,8 +13,6 @@ namespace RalmeTor.Core.Authoring.Analytic { }
 namespace RalmeTor.Core.Authoring.Collision { }
 namespace RalmeTor.Core.Authoring.Monitoring { }
 namespace RalmeTor.Core.Utils.Extensions { }
-namespace RalmeTor.Math { }
-namespace RalmeTor.Scene.AsBuilt { }
 namespace RalmeTor.Simulation.Shared.Collision { }
 namespace xde.math { }
 

@@ -10,6 +10,7 @@ using RalmeTor.Core;
 using RalmeTor.Core.Device;
 using RalmeTor.Core.UI;
 using XdeNetwork;
+using VRMenu = Interact.Immersion.VRMenu;
 
 namespace InteractEditor.Immersion
 {

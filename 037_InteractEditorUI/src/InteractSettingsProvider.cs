@@ -22,6 +22,10 @@ namespace InteractEditor.UI
         /// Project-relative asset path; OnActivate creates the asset here when it is missing.
         /// </summary>
         internal static string interactEditorSettingsPath = "Assets/INTERACT_DATA/Settings/InteractEditorSettings.asset";
+        /// <summary>
+        /// Project-relative path of the run-time InteractSettings asset that CAVE players are linked to.
+        /// </summary>
+        internal static string interactSettingsPath = "Assets/INTERACT_DATA/Settings/InteractSettings.asset";
 
         private SerializedObject m_interactSettingsSo;
         private InteractEditorSettings m_interactSettings;

@@ -89,8 +89,8 @@ namespace InteractEditor.UI
                 // An empty stored path means no default avatar.
                 UnityEngine.Object avatarObject;
 
-                if (Preferences.DefaultAvatarPath == "") avatarObject = null;
-                else avatarObject = AssetDatabase.LoadAssetAtPath(Preferences.DefaultAvatarPath, typeof(UnityEngine.Object));
+                if (InteractEditorSettings.s_avatarPath == "") avatarObject = null;
+                else avatarObject = AssetDatabase.LoadAssetAtPath(InteractEditorSettings.s_avatarPath, typeof(UnityEngine.Object));
 
 
                 UnityEngine.Object newAvatarObject = EditorGUILayout.ObjectField("Default Avatar (glb file)", avatarObject, typeof(UnityEngine.Object), false);
@@ -98,22 +98,22 @@ namespace InteractEditor.UI
                 // asset is ignored and the old path stays.
                 if (newAvatarObject != avatarObject)
                 {
-                    if (newAvatarObject == null) Preferences.DefaultAvatarPath = "";
+                    if (newAvatarObject == null) InteractEditorSettings.s_avatarPath = "";
                     else
                     {
                         string path = AssetDatabase.GetAssetPath(newAvatarObject);
                         if (Path.GetExtension(path).ToLower() == ".glb")
                         {
-                            Preferences.DefaultAvatarPath = path;
+                            InteractEditorSettings.s_avatarPath = path;
                         }
                     }
                 }
 
                 // The bool IsWomanAvatar is shown as a two-value enum and mapped back: WOMAN gives
                 // true, MAN gives false.
-                Preferences.IsWomanAvatar = (AvatarGender)EditorGUILayout.EnumPopup(
+                InteractEditorSettings.IsWomanAvatar = (AvatarGender)EditorGUILayout.EnumPopup(
                     new GUIContent("Avatar Gender", "Gender defines a morphology for the virtual avatar that adapts to the user's morphology. Make sure to use the same gender as the Ready Player Me target avatar."),
-                    Preferences.IsWomanAvatar ? AvatarGender.WOMAN : AvatarGender.MAN
+                    InteractEditorSettings.IsWomanAvatar ? AvatarGender.WOMAN : AvatarGender.MAN
                 ) == AvatarGender.WOMAN;
 
                 Preferences.RenderingMode = (ClusterRendering)EditorGUILayout.EnumPopup(new GUIContent("Cluster rendering mode"), Preferences.RenderingMode);

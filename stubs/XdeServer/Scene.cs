@@ -30,6 +30,7 @@ namespace PhysicsServer
         private static readonly Dictionary<string, string[]> s_state = new Dictionary<string, string[]>
         {
             { "core/RigidBody", new[] { "position" } },
+            { "core/PhysicalTimeMonitor", new[] { "ptime", "rtime" } },
         };
 
         public class Component
@@ -56,6 +57,9 @@ namespace PhysicsServer
         private int m_persistence_mode = 0;
         private int m_operations = 0;
         private long m_frame = 0;
+        /// <summary>The simulated time (one publish period per step) and the server's real time since the start, in seconds.</summary>
+        private double m_physical_time = 0;
+        private readonly Stopwatch m_clock = new Stopwatch();
 
         public Scene(string persistencePath, Action<string, byte[]> publish)
         {
@@ -111,6 +115,15 @@ namespace PhysicsServer
             byte[] message;
             lock (m_lock)
             {
+                m_frame++;
+                m_physical_time += m_period_ms / 1000;
+                byte[] ptime = Wire.Item((ref MessagePackWriter w) => w.Write(m_physical_time));
+                byte[] rtime = Wire.Item((ref MessagePackWriter w) => w.Write(m_clock.Elapsed.TotalSeconds));
+                foreach (Component c in m_components.Values.Where(c => c.type == "core/PhysicalTimeMonitor"))
+                {
+                    c.values["ptime"] = ptime;
+                    c.values["rtime"] = rtime;
+                }
                 var states = new List<(long, byte[])>();
                 foreach (Component c in m_components.Values.OrderBy(c => c.id))
                 {
@@ -127,7 +140,6 @@ namespace PhysicsServer
                 int size = states.Sum(s => s.Item2.Length);
                 int operations = m_operations;
                 m_operations = 0;
-                m_frame++;
                 float publish = (float)watch.Elapsed.TotalMilliseconds;
                 float period = (float)m_period_ms;
                 message = Wire.Item((ref MessagePackWriter w) =>
@@ -246,6 +258,7 @@ namespace PhysicsServer
                             return Fail("START_SIMULATION: components not registered");
                         m_running = true;
                         m_paused = false;
+                        m_clock.Start();
                         Console.WriteLine("simulation started (" + m_components.Count + " components)");
                         return Int(0);
                     case "STOP_SIMULATION":
@@ -253,16 +266,16 @@ namespace PhysicsServer
                             Console.WriteLine("simulation stopped at frame " + m_frame);
                         m_running = false;
                         m_paused = false;
+                        m_clock.Stop();
                         return Int(0);
                     case "PAUSE_SIMULATION":
-                        if (!m_running)
-                            return Fail("PAUSE_SIMULATION: simulation not started");
-                        m_paused = true;
-                        return Int(0);
                     case "RESUME_SIMULATION":
-                        if (!m_running)
-                            return Fail("RESUME_SIMULATION: simulation not started");
-                        m_paused = false;
+                        // pausing a simulation not started yet starts it paused (the client's start in paused mode)
+                        if (!m_registered)
+                            return Fail(op + ": components not registered");
+                        m_running = true;
+                        m_paused = op == "PAUSE_SIMULATION";
+                        m_clock.Start();
                         return Int(0);
                     case "STEP":
                         if (!m_registered)
@@ -281,6 +294,8 @@ namespace PhysicsServer
                         m_components.Clear();
                         m_sent = m_created = m_configured = m_registered = m_running = m_paused = false;
                         m_frame = 0;
+                        m_physical_time = 0;
+                        m_clock.Reset();
                         return Int(0);
                     case "DUMP":
                         Console.WriteLine(Dump());
@@ -405,6 +420,9 @@ namespace PhysicsServer
                 m_components.Add(c.Key, c.Value);
             m_sent = true;
             m_created = m_configured = m_registered = m_running = m_paused = false;
+            m_frame = 0;
+            m_physical_time = 0;
+            m_clock.Reset();
             Console.WriteLine("scene received: " + string.Join(", ", m_components.Values.Select(c => c.type + " " + c.id)));
             return 0;
         }

@@ -236,3 +236,92 @@ namespace RalmeTor.Control.Component
         }
     }
 }
+
+namespace RalmeTor.Control.Component
+{
+    /// <summary>
+    /// Robot monitor adapter: the frame of the monitored body in the control model, the maximum
+    /// torques, and the ellipsoids and polytope read back each step.
+    /// </summary>
+    internal class UCControlRobotMonitor : UnityComponent<RobotMonitor, XdeControlRobotMonitor>
+    {
+        private xde_types.vector_double values = new xde_types.vector_double();
+        private xde_types.vector_vector3f vectors = new xde_types.vector_vector3f();
+        private xde_types.mesh_batch polytope = new xde_types.mesh_batch();
+
+        public override void Configure()
+        {
+            m_icc.model = m_behaviour.model != null ? m_behaviour.model.Component?.ClientComponent : null;
+            m_icc.body = m_behaviour.body != null ? m_behaviour.body.Component : null;
+            m_icc.p_default_max_torque = m_behaviour.defaultMaxTorque;
+            m_icc.p_max_torques = MaxTorques();
+            m_icc.p_compute_force_polytope = m_behaviour.ComputeForcePolytope;
+        }
+
+        private xde_types.vector_pair_ref_double MaxTorques()
+        {
+            var torques = new xde_types.vector_pair_ref_double { data = new XSMList<xde_types.pair_ref_double>() };
+            foreach (var t in m_behaviour.maxTorques)
+                if (t.body != null && t.body.Component != null)
+                    torques.data.Add(new xde_types.pair_ref_double { first = t.body.Component.getId(), second = t.torque });
+            return torques;
+        }
+
+        public override void Read()
+        {
+            m_icc.read_manipulability_eigenvalues(ref values);
+            Copy(values, m_behaviour.manipulatibilityEigenValues);
+            m_icc.read_manipulability_eigenvectors(ref vectors);
+            Copy(vectors, m_behaviour.manipulatibilityEigenVectors);
+            m_icc.read_mass_eigenvalues(ref values);
+            Copy(values, m_behaviour.massEigenValues);
+            m_icc.read_mass_eigenvectors(ref vectors);
+            Copy(vectors, m_behaviour.massEigenVectors);
+            if (m_behaviour.ComputeForcePolytope)
+            {
+                m_icc.read_force_polytope(ref polytope);
+                m_behaviour.forcePolytopeVertices.Clear();
+                if (polytope?.vertices != null)
+                    foreach (Vector3d v in polytope.vertices)
+                        m_behaviour.forcePolytopeVertices.Add((Vector3)v);
+            }
+        }
+
+        private static void Copy(xde_types.vector_double from, System.Collections.Generic.List<double> to)
+        {
+            to.Clear();
+            if (from?.data != null)
+                to.AddRange(from.data);
+        }
+
+        private static void Copy(xde_types.vector_vector3f from, System.Collections.Generic.List<Vector3> to)
+        {
+            to.Clear();
+            if (from?.positions != null)
+                to.AddRange(from.positions);
+        }
+
+        /// <summary>
+        /// The frame of the body, in the world.
+        /// </summary>
+        public override void Write()
+        {
+            if (m_behaviour.body != null)
+                m_icc.write_frame(Displacementd.FromTransformWorld(m_behaviour.body.transform));
+        }
+
+        public async void EnableForcePolytope(bool value)
+        {
+            if (m_icc != null)
+                await m_icc.call_enableForcePolytopeComputationAsync(value);
+        }
+
+        public async Task UpdateMaxTorquesAsync()
+        {
+            if (m_icc == null)
+                return;
+            await m_icc.call_setAllMaxTorquesAsync(m_behaviour.defaultMaxTorque);
+            await m_icc.call_setMaxTorquesAsync(MaxTorques());
+        }
+    }
+}

@@ -6,7 +6,6 @@ using UnityEditor;
 using UnityEditor.SceneManagement;
 using UnityEngine;
 using RalmeTor.Core;
-using RalmeTor.Scene.AsBuilt;
 using Object = UnityEngine.Object;
  
 namespace InteractEditor {

@@ -161,6 +161,15 @@ namespace InteractEditor
 		}
 
 		/// <summary>
+		/// What the measure tools snap to (vertices, edges, circles, planes) when no modifier key is held.
+		/// </summary>
+		public static Interact.Tools.Snap.SnapType SnapMask
+		{
+			get => (Interact.Tools.Snap.SnapType) EditorPrefs.GetInt("Interact.SnapMask", (int) Interact.Tools.Snap.SnapType.DEFAULT);
+			set => EditorPrefs.SetInt("Interact.SnapMask", (int) value);
+		}
+
+		/// <summary>
 		/// When an INTERACT tool does not still have a preset, should we display the welcome tutorial or should we let the user discover himselves.
 		/// </summary>
 		public static bool EnableTutorials
@@ -187,6 +196,7 @@ namespace InteractEditor
 			// This also resizes the signal arrays of every window in the open scene.
 			RenderingMode = ClusterRendering.Stereo;
 			MeasureUnit = MeasureUnit.Metric;
+			SnapMask = Interact.Tools.Snap.SnapType.DEFAULT;
 			EnableTutorials = true;
 			CustomTools.FeedbackBannerDrawer.ResetAllBanners();
 		}

@@ -5,8 +5,6 @@ using UnityEditor.SceneManagement;
 using UnityEngine;
 using UnityEngine.Rendering;
 using RalmeTor.Core;
-using RalmeTor.Math;
-using RalmeTor.Scene;
 
 namespace InteractEditor {
   public static class ResetTransform {

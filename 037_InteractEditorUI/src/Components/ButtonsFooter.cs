@@ -43,6 +43,11 @@ namespace InteractEditor.UI.Components
         #region Delegates
         public delegate void OnPressEnterEventHandler(int p_buttonIndex);
         #endregion
+
+        /// <summary>
+        /// Indexes of the buttons of a create/cancel footer (buttonName0, buttonName1).
+        /// </summary>
+        public enum ButtonType { CREATE = 0, CANCEL = 1 }
         
         #region Events
         /// <summary>
@@ -153,27 +158,27 @@ namespace InteractEditor.UI.Components
         /// <summary>
         /// Adds click event function to a specific button.
         /// </summary>
-        /// <param name="p_button">Button for which the event needs to be set up for.</param>
-        /// <param name="p_action">Action to be invoked.</param>
-        public void AddOnClickActionTo(Button p_button, Action p_action)
+        /// <param name="button">Button for which the event needs to be set up for.</param>
+        /// <param name="onClick">Action to be invoked.</param>
+        public void AddOnClickActionTo(Button button, Action onClick)
         {
             //Validations.
-            if(p_button is null || p_action is null)
+            if(button is null || onClick is null)
                 return;
             
             // Actions stack up: each call adds another handler and none are removed.
-            p_button.clickable.clicked += p_action;
+            button.clickable.clicked += onClick;
         }
 
         /// <summary>
         /// Returns buttons by index.
         /// </summary>
-        /// <param name="p_index">Button index.</param>
+        /// <param name="index">Button index.</param>
         /// <returns>The respective button or null.</returns>
-        public Button GetButtonAtIndex(int p_index)
+        public Button GetButtonAtIndex(int index)
         {
             // Negative indexes are not caught here and throw.
-            return p_index >= m_buttons.Count ? null : m_buttons[p_index];
+            return index >= m_buttons.Count ? null : m_buttons[index];
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace InteractEditor.UI.Menu
 
 	/// </summary>
 
-	public static class AssemblyMenu
+	public static partial class AssemblyMenu
 
 	{
 

@@ -10,7 +10,6 @@ using InteractEditor.CustomTools;
 
 using InteractEditor.PointCloud;
 
-using InteractEditor.PointCloud.Attributes;
 
 using InteractEditor.UI.Windows;
 

@@ -74,6 +74,8 @@ namespace InteractEditor.UI.Menu
             new UrdfImporter().ImportUrdfFile(filePath);
         }
         
+        // The avatar import (same menu paths) is built from 030 ImportAvatarMenu, the newer copy; this one stays out.
+#if INTERACT_037_AVATAR_IMPORT
         [MenuItem(MAIN_MENU + "Avatar GLB/Man", false, OFFSET + 101)]
         public static void ImportManAvatarModel()
         {
@@ -270,5 +272,6 @@ namespace InteractEditor.UI.Menu
                 }
             }            Undo.CollapseUndoOperations(playerGroup);
         }
+#endif
     }
 }

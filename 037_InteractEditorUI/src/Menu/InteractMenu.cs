@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using Interact.Simulation;
-using InteractEditor.Framework;
 using InteractEditor.LicenseManager;
 using InteractEditor.PointCloud;
 using InteractEditor.Simulation;
@@ -16,7 +15,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using RalmeTor.Core;
 using RalmeTor.Core.Collision;
-using Interact.Identity;
 using Interact.PointCloud;
 using xde.unity;
 using Object = UnityEngine.Object;
@@ -285,7 +283,6 @@ namespace InteractEditor.UI.Menu
                     Debug.LogWarning(p_message, p_go);
                     break;
                 case Issue.LEVEL.ERROR:
-                case Issue.LEVEL.FATAL:
                     Debug.LogError(p_message, p_go);
                     break;
             }

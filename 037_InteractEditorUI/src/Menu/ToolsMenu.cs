@@ -106,7 +106,7 @@ namespace InteractEditor.UI.Menu
             
             System.Collections.Generic.List<Issue> l_issues = new System.Collections.Generic.List<Issue>();
             System.Collections.Generic.List<Component> l_xdeSingleton = new System.Collections.Generic.List<Component>();
-            l_checkScene.Check(l_options, true, ref l_issues, ref l_xdeSingleton);
+            l_checkScene.Check(l_options, true, out l_issues, out l_xdeSingleton);
           
             foreach (Issue issue in l_issues)
             {
@@ -129,7 +129,7 @@ namespace InteractEditor.UI.Menu
             else
                 InteractMenu.LogIssue(l_issues.OrderBy(p_issue => p_issue.level).First().level,
                                       $"Check scene conformity: {l_issues.Count} issues found. " +
-                                      $"[{l_issues.Count(p_issue => p_issue.level == Issue.LEVEL.ERROR || p_issue.level == Issue.LEVEL.BUG)} errors, " +
+                                      $"[{l_issues.Count(p_issue => p_issue.level == Issue.LEVEL.ERROR)} errors, " +
                                       $"{l_issues.Count(p_issue => p_issue.level == Issue.LEVEL.WARNING)} warnings, " +
                                       $"{l_issues.Count(p_issue => p_issue.level == Issue.LEVEL.INFO)} infos]",
                                       null);

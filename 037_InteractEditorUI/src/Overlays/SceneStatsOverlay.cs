@@ -1,4 +1,3 @@
-using InteractEditor.Utils.SceneStats;
 using UnityEditor;
 using UnityEditor.Overlays;
 using UnityEngine;

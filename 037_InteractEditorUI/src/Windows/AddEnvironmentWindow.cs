@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using System.Threading.Tasks;
 using Interact;
-using Interact.Extensions;
 using Color = UnityEngine.Color;
 using Object = UnityEngine.Object;
 

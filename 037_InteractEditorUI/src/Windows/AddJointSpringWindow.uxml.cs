@@ -1,12 +1,10 @@
 using System;
 using InteractEditor.UI.Components;
-using InteractEditor.UI.Data;
 using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine;
 using UnityEngine.UIElements;
 using RalmeTor.Core;
-using Menu = InteractEditor.UI.Components.Menu;
 
 namespace InteractEditor.UI.Windows
 {

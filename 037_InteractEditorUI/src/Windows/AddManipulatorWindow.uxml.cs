@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using InteractEditor.UI.Components;
-using InteractEditor.UI.Data;
 using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine;
 using UnityEngine.UIElements;
 using RalmeTor.Core;
 using XdeNetwork;
-using Menu = InteractEditor.UI.Components.Menu;
 
 namespace InteractEditor.UI.Windows
 {
@@ -21,12 +19,12 @@ namespace InteractEditor.UI.Windows
         private readonly Dictionary<AddManipulator.DeviceTypes, bool> m_needsDeviceId =
             new Dictionary<AddManipulator.DeviceTypes, bool>
             {
-                { AddManipulator.DeviceTypes.Transform, false },
-                { AddManipulator.DeviceTypes.ARTTracker, true },
-                { AddManipulator.DeviceTypes.Keyboard, false },
-                { AddManipulator.DeviceTypes.SpaceMouse, false },
-                { AddManipulator.DeviceTypes.ViveTracker, false },
-                { AddManipulator.DeviceTypes.OptiTracker, true }
+                { AddManipulator.DeviceTypes.XYZ_TRANSFORM, false },
+                { AddManipulator.DeviceTypes.ART_BODY, true },
+                { AddManipulator.DeviceTypes.KEYBOARD, false },
+                { AddManipulator.DeviceTypes.SPACE_MOUSE, false },
+                { AddManipulator.DeviceTypes.VIVE_TRACKER, false },
+                { AddManipulator.DeviceTypes.OPTITRACK_BODY, true }
             };
 
         private EnumField m_deviceType;
@@ -49,12 +47,12 @@ namespace InteractEditor.UI.Windows
         {
             Dictionary<AddManipulator.DeviceTypes, string> deviceImgNames = new Dictionary<AddManipulator.DeviceTypes, string>
             {
-                { AddManipulator.DeviceTypes.Transform, "Transform_Image.png" },
-                { AddManipulator.DeviceTypes.ARTTracker, "ARTTracker_Image.png" },
-                { AddManipulator.DeviceTypes.Keyboard, "Keyboard_Image.png" },
-                { AddManipulator.DeviceTypes.SpaceMouse, "SpaceMouse_Image.png" },
-                { AddManipulator.DeviceTypes.ViveTracker, "ViveTracker_Image.png" },
-                { AddManipulator.DeviceTypes.OptiTracker, "OptiTrack_Image.png" }
+                { AddManipulator.DeviceTypes.XYZ_TRANSFORM, "Transform_Image.png" },
+                { AddManipulator.DeviceTypes.ART_BODY, "ARTTracker_Image.png" },
+                { AddManipulator.DeviceTypes.KEYBOARD, "Keyboard_Image.png" },
+                { AddManipulator.DeviceTypes.SPACE_MOUSE, "SpaceMouse_Image.png" },
+                { AddManipulator.DeviceTypes.VIVE_TRACKER, "ViveTracker_Image.png" },
+                { AddManipulator.DeviceTypes.OPTITRACK_BODY, "OptiTrack_Image.png" }
             };
 
             return $"Assets/INTERACT/00_CORE/MenuIcons/{deviceImgNames[p_deviceType]}";
@@ -89,14 +87,14 @@ namespace InteractEditor.UI.Windows
             // CreateManipulator.
             m_deviceId.style.display = m_needsDeviceId[p_deviceType] ? DisplayStyle.Flex : DisplayStyle.None;
             // The role selector applies only to Vive trackers.
-            m_deviceRole.style.display = p_deviceType == AddManipulator.DeviceTypes.ViveTracker ? DisplayStyle.Flex : DisplayStyle.None;
+            m_deviceRole.style.display = p_deviceType == AddManipulator.DeviceTypes.VIVE_TRACKER ? DisplayStyle.Flex : DisplayStyle.None;
             UpdateIdentifierTooltip(p_deviceType);
         }
 
         /// <summary>
         /// The same ID field serves both tracker systems, so only its tooltip changes.
         /// </summary>
-        private void UpdateIdentifierTooltip(AddManipulator.DeviceTypes p_deviceType) { m_deviceId.tooltip = p_deviceType == AddManipulator.DeviceTypes.ViveTracker ? "SteamVR device index" : "Tracker ID in DTrack or Motive software"; }
+        private void UpdateIdentifierTooltip(AddManipulator.DeviceTypes p_deviceType) { m_deviceId.tooltip = p_deviceType == AddManipulator.DeviceTypes.VIVE_TRACKER ? "SteamVR device index" : "Tracker ID in DTrack or Motive software"; }
 
         private void UpdateAddButton()
         {
@@ -108,7 +106,7 @@ namespace InteractEditor.UI.Windows
 
         protected override void OnInitData()
         {
-            m_deviceType.Init(AddManipulator.DeviceTypes.Transform);
+            m_deviceType.Init(AddManipulator.DeviceTypes.XYZ_TRANSFORM);
             m_deviceType.RegisterValueChangedCallback(p_event =>
             {
                 UpdateAddButton();
@@ -129,7 +127,7 @@ namespace InteractEditor.UI.Windows
 
             // The role is part of the data sent to CreateManipulator, but it has no effect on
             // whether add is enabled.
-            m_deviceRole.Init(AddManipulator.DeviceRoles.None);
+            m_deviceRole.Init(AddManipulator.DeviceRoles.CAMERA);
             m_deviceRole.RegisterValueChangedCallback(p_event =>
             {
                 UpdateAddButton();

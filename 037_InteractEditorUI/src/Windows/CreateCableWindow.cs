@@ -105,7 +105,7 @@ namespace InteractEditor.UI.Windows
 
             // The material must be initialized before its callback runs, because
             // UpdateValueFromMaterial casts the field value to CableMaterialTypes.
-            m_material.Init(CableMaterialTypes.DEFAULT);
+            m_material.Init(CableMaterialTypes.RUBBER);
             m_material.RegisterValueChangedCallback(_ => UpdateValueFromMaterial());
 
             m_nodesPerMeter.RegisterValueChangedCallback(_ => UpdateCreateButtonState());
@@ -193,11 +193,11 @@ namespace InteractEditor.UI.Windows
             // goes to mesh mode.
             if (t_meshList.Count >= t_splineContainerList.Count && t_meshList.Count != 0)
             {
-                m_genMode.Init(CableGenerationMode.MESH);
+                m_genMode.Init(CableGenerationMode.FROM_3D_MODEL);
                 
                 // The radius is only needed for meshes with line topology, because other meshes
                 // give their own thickness.
-                if (t_meshList.Any(p_mesh => p_mesh.GetComponent<MeshFilter>().sharedMesh.IsLinesTopology()))
+                if (t_meshList.Any(p_mesh => CableUtils.IsLinesTopology(p_mesh.GetComponent<MeshFilter>().sharedMesh)))
                 {
                     m_radius.style.display = DisplayStyle.Flex;
                     m_radius.label = "Radius for line topology (m)";
@@ -209,7 +209,7 @@ namespace InteractEditor.UI.Windows
             }
             else if (t_splineContainerList.Count >= t_meshList.Count && t_splineContainerList.Count != 0)
             {
-                m_genMode.Init(CableGenerationMode.SPLINE);
+                m_genMode.Init(CableGenerationMode.FROM_SPLINE);
                 
                 m_radius.style.display = DisplayStyle.Flex;
                 m_radius.label = "Radius (m)";
@@ -249,16 +249,16 @@ namespace InteractEditor.UI.Windows
             // Hidden by default so any mode without a matching branch shows no radius field.
             m_radius.style.display = DisplayStyle.None;
 
-            if (p_newValue == CableGenerationMode.MESH)
+            if (p_newValue == CableGenerationMode.FROM_3D_MODEL)
             {
                 List<GameObject> t_meshList = m_gameObjectList.FindAll(p_object => p_object.GetComponent<MeshFilter>() && p_object.GetComponent<MeshFilter>().sharedMesh);
-                if (t_meshList.Any(p_mesh => p_mesh.GetComponent<MeshFilter>().sharedMesh.IsLinesTopology()))
+                if (t_meshList.Any(p_mesh => CableUtils.IsLinesTopology(p_mesh.GetComponent<MeshFilter>().sharedMesh)))
                 {
                     m_radius.style.display = DisplayStyle.Flex;
                     m_radius.label = "Radius for line topology (m)";
                 }
             }
-            else if (p_newValue == CableGenerationMode.SPLINE)
+            else if (p_newValue == CableGenerationMode.FROM_SPLINE)
             {
                 m_radius.style.display = DisplayStyle.Flex;
                 m_radius.label = "Radius (m)";
@@ -305,7 +305,7 @@ namespace InteractEditor.UI.Windows
             {
                 switch((CableGenerationMode)m_genMode.value)
                 {
-                    case CableGenerationMode.MESH:
+                    case CableGenerationMode.FROM_3D_MODEL:
                         if (m_gameObjectList.Any(p_object => p_object.GetComponent<MeshFilter>() && p_object.GetComponent<MeshFilter>().sharedMesh) == false)
                         {
                             DisplayHelpBox("Please select a Game Object that contains a MeshFilter with a mesh.");
@@ -314,7 +314,7 @@ namespace InteractEditor.UI.Windows
 
                         break;
 
-                    case CableGenerationMode.SPLINE:
+                    case CableGenerationMode.FROM_SPLINE:
                         if (m_gameObjectList.Any(p_object => p_object.GetComponent<SplineContainer>() && p_object.GetComponent<SplineContainer>().Splines.Count != 0))
                         {
                             if (m_gameObjectList.Any(p_object => p_object.GetComponent<SplineContainer>() && p_object.GetComponent<SplineContainer>().Splines.Any(p_spline => p_spline.Count >= 2)) == false)
@@ -378,7 +378,7 @@ namespace InteractEditor.UI.Windows
             if (m_gameObjectList.Count > 0 && m_genMode.value != null)
             {
                 //Conditions to "enable" the Create button
-                bool t_meshModeSelected = (CableGenerationMode)m_genMode.value == CableGenerationMode.MESH && m_gameObjectList.Any(p_object => p_object.GetComponent<MeshFilter>() && p_object.GetComponent<MeshFilter>().sharedMesh);
+                bool t_meshModeSelected = (CableGenerationMode)m_genMode.value == CableGenerationMode.FROM_3D_MODEL && m_gameObjectList.Any(p_object => p_object.GetComponent<MeshFilter>() && p_object.GetComponent<MeshFilter>().sharedMesh);
 
                 bool t_nodesPerMeterSet = m_nodesPerMeter.value > 0;
                 bool t_radiusSet = m_radius.value > 0;
@@ -489,7 +489,7 @@ namespace InteractEditor.UI.Windows
                     l_props = new Cable(l_props); // Creates a backup of the properties
                     switch (l_genMode)
                     {
-                        case CableGenerationMode.MESH:
+                        case CableGenerationMode.FROM_3D_MODEL:
                             int t_result = await CreateCable.CreateCableFrom3DModelAsync(l_go, l_props, l_nodesPerMeter);
                             // A non-zero result counts as a failed mesh conversion; the generator
                             // component added for it is destroyed through Undo so the revert

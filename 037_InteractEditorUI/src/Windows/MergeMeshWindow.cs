@@ -190,15 +190,15 @@ namespace InteractEditor.UI.Windows
         /// </summary>
         private void Merge(GameObject[] p_selection)
         {
-            var l_mergeType = MergeMesh.MergeType.Basic;
+            var l_mergeType = MergeMesh.MergeType.SIMPLE_MERGE;
             string l_mergePattern = null;
             if (m_mergeByColorToggle.value)
             {
-                l_mergeType = MergeMesh.MergeType.ByColor;
+                l_mergeType = MergeMesh.MergeType.BY_COLOR;
             }
             if (m_mergeByNameToggle.value)
             {
-                l_mergeType = MergeMesh.MergeType.ByName;
+                l_mergeType = MergeMesh.MergeType.BY_NAME;
                 l_mergePattern = m_mergePatternField.value;
             }
             MergeMesh.Merge(p_selection, l_mergeType, l_mergePattern);

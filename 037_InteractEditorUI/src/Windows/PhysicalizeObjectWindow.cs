@@ -96,7 +96,7 @@ namespace InteractEditor.UI.Windows
         protected override void OnInitController()
         {
             RefreshDropdownsGUI();
-            CreateDropdownEnumFieldIn(m_jointTypeFieldContainer, JointTypes.Fixed, null, null, "Joint Type");
+            CreateDropdownEnumFieldIn(m_jointTypeFieldContainer, JointTypes.FIXED, null, null, "Joint Type");
             m_jointImage.image = AssetDatabase.LoadAssetAtPath<Texture>("Assets/INTERACT/00_CORE/MenuIcons/JointIcons/Joint_Fixed.png");
             m_jointTypeFieldContainer.Q<DropdownField>().RegisterValueChangedCallback(p_change =>
             {
@@ -104,22 +104,22 @@ namespace InteractEditor.UI.Windows
                 // Maps the displayed text back to the enum by its position in the inspector names,
                 // so the enum order must match GetInspectorNames. A label that matches no name
                 // gives IndexOf(null) = -1, which is not a key in the icon table.
-                var l_newJoint = (JointTypes)l_names.IndexOf(l_names.Find(p_name => p_name.Contains(m_jointTypeFieldContainer.Q<DropdownField>().value)));
+                var l_newJoint = (JointTypes)Enum.GetValues(typeof(JointTypes)).GetValue(l_names.IndexOf(l_names.Find(p_name => p_name.Contains(m_jointTypeFieldContainer.Q<DropdownField>().value))));
                 // Each joint type offered in the dropdown needs an entry here, or the lookup below
                 // throws.
                 var l_icons = new Dictionary<JointTypes, string>
                 {
-                    { JointTypes.Free, "Joint_Free.png" },
-                    { JointTypes.Fixed, "Joint_Fixed.png" },
-                    { JointTypes.Hinge, "Joint_Hinge.png" },   
-                    { JointTypes.Prismatic, "Joint_Prismatic.png" },    
-                    { JointTypes.Ball, "Joint_Ball.png" },    
-                    { JointTypes.Weldable, "Joint_Weldable.png" },    
-                    { JointTypes.Helical, "Joint_Helical.png" },    
-                    { JointTypes.Mapped, "Joint_Mapped.png" },    
-                    { JointTypes.Cylindrical, "Joint_Cylindrical.png" },    
-                    { JointTypes.Planar, "Joint_Planar.png" },
-                    { JointTypes.Spherical_Linear, "Joint_Spherical_Linear.png"}
+                    { JointTypes.FREE, "Joint_Free.png" },
+                    { JointTypes.FIXED, "Joint_Fixed.png" },
+                    { JointTypes.HINGE, "Joint_Hinge.png" },   
+                    { JointTypes.PRISMATIC, "Joint_Prismatic.png" },    
+                    { JointTypes.BALL, "Joint_Ball.png" },    
+                    { JointTypes.WELDABLE, "Joint_Weldable.png" },    
+                    { JointTypes.HELICAL, "Joint_Helical.png" },    
+                    { JointTypes.MAPPED, "Joint_Mapped.png" },    
+                    { JointTypes.CYLINDRICAL, "Joint_Cylindrical.png" },    
+                    { JointTypes.PLANAR, "Joint_Planar.png" },
+                    { JointTypes.POINTONLINE, "Joint_Spherical_Linear.png"}
                 };
 
                 var l_assetPath = "Assets/INTERACT/00_CORE/MenuIcons/JointIcons/" + l_icons[l_newJoint];
@@ -127,7 +127,7 @@ namespace InteractEditor.UI.Windows
                 // Captured at the moment the joint changes; selection changes alone do not
                 // recompute it, so the static warning can be out of date until the joint is
                 // changed again.
-                m_settingStatic = Selection.gameObjects.Any( p_go => p_go.isStatic && l_newJoint != JointTypes.Fixed);
+                m_settingStatic = Selection.gameObjects.Any( p_go => p_go.isStatic && l_newJoint != JointTypes.FIXED);
                 
                 //little hack to "reset" the dropdownfield and remove the shortcut letter
                 m_jointTypeFieldContainer.Q<DropdownField>().value = RemoveShortcut(m_jointTypeFieldContainer.Q<DropdownField>().value);
@@ -330,7 +330,7 @@ namespace InteractEditor.UI.Windows
             foreach ( GameObject l_go in Selection.gameObjects)
             {
                 var l_names = GetInspectorNames(typeof(JointTypes));
-                var l_newJoint = (JointTypes)l_names.IndexOf(l_names.Find(p_name => p_name.Contains(m_jointTypeFieldContainer.Q<DropdownField>().value)));
+                var l_newJoint = (JointTypes)Enum.GetValues(typeof(JointTypes)).GetValue(l_names.IndexOf(l_names.Find(p_name => p_name.Contains(m_jointTypeFieldContainer.Q<DropdownField>().value))));
                     
                 PhysicsEditorUtility.Physicalize(l_go, l_newJoint, m_collisionRulePopup.value, m_contactMaterialPopup.value, l_lodField.index);
                     

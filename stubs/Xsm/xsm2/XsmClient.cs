@@ -35,6 +35,7 @@ namespace xsm2
         private string m_realm;
         private byte[] m_hello;
         private volatile bool m_transport;
+        private volatile bool m_disposed;
 
         /// <summary>Request id of the session opened again after a reconnection.</summary>
         private const long ReopenRequest = -1;
@@ -83,7 +84,7 @@ namespace xsm2
         {
             CancellationToken cancel = m_cancel.Token;
             bool refusalLogged = false;
-            while (!cancel.IsCancellationRequested)
+            while (!cancel.IsCancellationRequested && !m_disposed)
             {
                 var ws = new ClientWebSocket();
                 if (proxy != null)
@@ -127,14 +128,14 @@ namespace xsm2
                 }
                 catch (Exception e)
                 {
-                    if (!cancel.IsCancellationRequested)
+                    if (!cancel.IsCancellationRequested && !m_disposed)
                         Logger?.LogWarning("connection to " + uri + " lost: " + e.Message);
                 }
                 ConnectedToTransport = false;
                 m_outbox.Complete();
                 m_outbox = null;
                 ws.Dispose();
-                if (cancel.IsCancellationRequested)
+                if (cancel.IsCancellationRequested || m_disposed)
                     return;
                 m_inbox.Enqueue(new Message { kind = Lost });
                 if (!autoReconnect)
@@ -186,9 +187,11 @@ namespace xsm2
             {
                 case Kind.Event:
                 case Kind.Invoke:
+                    // an event goes to the subscription it names, an rpc to every binding of its topic
                     List<Action<byte[]>> actions;
                     lock (m_handlers)
-                        actions = m_handlers.Values.Where(h => h.topic == m.key && h.rpc == (m.kind == Kind.Invoke)).Select(h => h.action).ToList();
+                        actions = m_handlers.Where(h => m.kind == Kind.Event ? h.Key == m.id && !h.Value.rpc : h.Value.rpc && h.Value.topic == m.key)
+                            .Select(h => h.Value.action).ToList();
                     foreach (Action<byte[]> a in actions)
                     {
                         try { a(m.payload); }
@@ -468,10 +471,12 @@ namespace xsm2
         /// <summary>Closes the connection; pending requests fail.</summary>
         public void Dispose()
         {
-            m_cancel.Cancel();
+            m_disposed = true;
             ClientWebSocket ws = m_ws;
             if (ws != null && ws.State == WebSocketState.Open)
-                ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).ContinueWith(t => ws.Dispose());
+                ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).ContinueWith(t => m_cancel.Cancel());
+            else
+                m_cancel.Cancel();
             ConnectedToServer = false;
             ConnectedToTransport = false;
             FailPending("client disposed");

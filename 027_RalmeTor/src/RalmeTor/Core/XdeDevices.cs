@@ -22,6 +22,16 @@ namespace RalmeTor.Core
     }
 
     /// <summary>
+    /// A 3D mouse giving a velocity; it has no client component here, so it is not sent to the
+    /// server as a device.
+    /// </summary>
+    [AddComponentMenu("XDE/Devices/Xde Space Mouse")]
+    public class XdeSpaceMouse : XdeVelocityDevice
+    {
+        public override RalmeTor.Core.Component.IUnityComponent UnityComponent => null;
+    }
+
+    /// <summary>
     /// Calls methods when a 3D mouse button is pressed (see XdeKeyMatcher for keys).
     /// </summary>
     [AddComponentMenu("XDE/UI/Xde Space Mouse Matcher")]

@@ -665,7 +665,7 @@ namespace RalmeTor.Core
         /// Lock physic thread. does not support multithreading.
         /// </summary>
         /// <returns>whether the lock was acquired</returns>
-        public async Task<bool> LockPhysic(bool toplevel)
+        public async Task<bool> LockPhysic(bool toplevel = false)
         {
             // A top-level lock fails when any lock is already held, so the caller knows it does
             // not own the lock.

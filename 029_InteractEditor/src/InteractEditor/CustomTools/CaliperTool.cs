@@ -12,7 +12,7 @@ namespace InteractEditor.CustomTools
         internal override string IconName => "CaliperTool";
         internal override string Tooltip => "Caliper: measure diameters in scene view";
 
-        private readonly CaliperToolEditor m_caliper = new CaliperToolEditor();
+        private readonly CaliperToolEditor m_caliper = new CaliperToolEditor { enable = true };
 
         public override void OnToolGUI(EditorWindow p_window)
         {

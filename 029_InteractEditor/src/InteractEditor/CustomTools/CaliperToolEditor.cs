@@ -15,6 +15,20 @@ namespace InteractEditor.CustomTools
     /// </summary>
     public class CaliperToolEditor
     {
+        /// <summary>
+        /// Whether the tool reacts to scene-view events. The measure toolbar sets it from its toggle; the
+        /// editor tool turns it on, as it calls the tool only while that tool is active.
+        /// </summary>
+        internal bool enable;
+
+        /// <summary>
+        /// A new scene drops the measures of the previous one.
+        /// </summary>
+        internal void OnNewSceneCreated(UnityEngine.SceneManagement.Scene p_scene, NewSceneSetup p_setup, NewSceneMode p_mode)
+        {
+            ResetTool();
+        }
+
         const float k_highlightLineWidth = 5f;
 
         Shape m_shape;
@@ -29,6 +43,11 @@ namespace InteractEditor.CustomTools
 
         internal void OnToolGUI(EditorWindow p_window)
         {
+            if (!enable)
+            {
+                return;
+            }
+
             EditorGUI.BeginChangeCheck();
             
             Event currentEvent = Event.current;

@@ -20,7 +20,7 @@ namespace InteractEditor.CustomTools
         /// Angles are in degrees and measured from p_jointReferenceAngle, so a limit equal to the
         /// reference lands on the zero line. Handles.color is left changed on return.
         /// </summary>
-        public static void DrawHingeHandles(Transform p_configurationTransform, Vector3 p_jointCenter, Vector3 p_jointAxis, bool p_jointUseMin, float p_jointMinValue, bool p_jointUseMax, float p_jointMaxValue, double p_jointReferenceAngle, double p_jointInitialAngle)
+        public static void DrawHingeHandles(Transform p_configurationTransform, Vector3 p_jointCenter, Vector3 p_jointAxis, bool p_jointUseMin, float p_jointMinValue = 0f, bool p_jointUseMax = false, float p_jointMaxValue = 0f, double p_jointReferenceAngle = 0d, double p_jointInitialAngle = 0d)
         {
             Color colorDefault = new Color(0.996f, 0.631f, 0, 1);
 
@@ -127,7 +127,7 @@ namespace InteractEditor.CustomTools
         /// Limits and the initial value are distances along the axis relative to
         /// p_jointReferenceValue; the axis is normalized so one unit of value is one world unit.
         /// </summary>
-        public static void DrawPrismaticHandles(Transform p_configurationTransform, Vector3 p_jointCenter, Vector3 p_jointAxis, bool p_jointUseMin, float p_jointMinValue, bool p_jointUseMax, float p_jointMaxValue, float p_jointReferenceValue, float p_jointInitialValue)
+        public static void DrawPrismaticHandles(Transform p_configurationTransform, Vector3 p_jointCenter, Vector3 p_jointAxis, bool p_jointUseMin, float p_jointMinValue = 0f, bool p_jointUseMax = false, float p_jointMaxValue = 0f, float p_jointReferenceValue = 0f, float p_jointInitialValue = 0f)
         {
             Color colorDefault = new Color(0.996f, 0.631f, 0, 1);
 

@@ -20,7 +20,7 @@ namespace InteractEditor.CustomTools
         internal override string IconName => "ProtractorTool";
         internal override string Tooltip => "Protractor: measure angles in scene view";
 
-        readonly ProtractorToolEditor m_protractor = new ProtractorToolEditor();
+        readonly ProtractorToolEditor m_protractor = new ProtractorToolEditor { enable = true };
 
         /// <summary>
         /// Only scene views get the protractor; other windows draw nothing.

@@ -21,6 +21,20 @@ namespace InteractEditor.CustomTools
     /// </summary>
     public class ProtractorToolEditor
     {
+        /// <summary>
+        /// Whether the tool reacts to scene-view events. The measure toolbar sets it from its toggle; the
+        /// editor tool turns it on, as it calls the tool only while that tool is active.
+        /// </summary>
+        internal bool enable;
+
+        /// <summary>
+        /// A new scene drops the measures of the previous one.
+        /// </summary>
+        internal void OnNewSceneCreated(UnityEngine.SceneManagement.Scene p_scene, NewSceneSetup p_setup, NewSceneMode p_mode)
+        {
+            ResetTool();
+        }
+
         private const float k_highlightLineWidth = 5.0f;
 
         private readonly List<AngleMeasure> m_measures = new List<AngleMeasure>();
@@ -45,6 +59,11 @@ namespace InteractEditor.CustomTools
 
         internal void OnToolGUI(SceneView p_scene)
         {
+            if (!enable)
+            {
+                return;
+            }
+
             EditorGUI.BeginChangeCheck();
 
             var l_event = Event.current;

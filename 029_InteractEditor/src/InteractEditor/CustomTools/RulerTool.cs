@@ -8,7 +8,7 @@ namespace InteractEditor.CustomTools
     [EditorTool("Ruler", group = typeof(MeasureTools))]
     public class RulerTool : MeasureTool
     {
-        private readonly RulerToolEditor m_ruler = new RulerToolEditor();
+        private readonly RulerToolEditor m_ruler = new RulerToolEditor { enable = true };
 
         /// <summary>
         /// Name of the icon resource used for the toolbar button.

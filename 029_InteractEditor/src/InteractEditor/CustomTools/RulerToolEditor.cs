@@ -11,6 +11,20 @@ namespace InteractEditor.CustomTools
 {
     public class RulerToolEditor
     {
+        /// <summary>
+        /// Whether the tool reacts to scene-view events. The measure toolbar sets it from its toggle; the
+        /// editor tool turns it on, as it calls the tool only while that tool is active.
+        /// </summary>
+        internal bool enable;
+
+        /// <summary>
+        /// A new scene drops the measures of the previous one.
+        /// </summary>
+        internal void OnNewSceneCreated(UnityEngine.SceneManagement.Scene p_scene, NewSceneSetup p_setup, NewSceneMode p_mode)
+        {
+            ResetTool();
+        }
+
         private static readonly Color k_PlaneColor = new Color(.2f, .9f, .9f);
         private static readonly Color k_ContextOutlineColor = new Color(.6f, .6f, .6f, .5f);
 
@@ -57,6 +71,11 @@ namespace InteractEditor.CustomTools
 
         internal void OnToolGUI(SceneView p_sceneView)
         {
+            if (!enable)
+            {
+                return;
+            }
+
             if (!p_sceneView)
             {
                 return;

@@ -20,15 +20,18 @@ namespace RalmeTor.Core.Component
         private XdeInterpolation m_interpolation;
 
         /// <summary>
-        /// Set by the body's colliders when they are created: the body's shape is the composite of
-        /// its colliders.
+        /// Set by the body's colliders when they are created (before any Configure, in any order
+        /// with this body's Create): the body's shape is the composite of its colliders.
         /// </summary>
         public bool hasComposite;
 
         private Displacementd m_position = Displacementd.identity;
         private PositionTriplet m_triplet = new PositionTriplet();
 
-        public RigidBody RigidBody => m_icc;
+        /// <summary>
+        /// The body this adapter stands for.
+        /// </summary>
+        public XdeRigidBody RigidBody => m_behaviour;
 
         /// <summary>
         /// The name of the body on the server.
@@ -40,9 +43,17 @@ namespace RalmeTor.Core.Component
 
         public override void Create()
         {
-            hasComposite = false;
             m_triplet = new PositionTriplet();
             base.Create();
+        }
+
+        /// <summary>
+        /// The colliders set hasComposite again when they are created at the next start.
+        /// </summary>
+        public override void Destroy()
+        {
+            hasComposite = false;
+            base.Destroy();
         }
 
         public override void Configure()
@@ -192,8 +203,7 @@ namespace RalmeTor.Core.Component
 
         public Task CreateInNoPlayModeAsync(XdeClient client)
         {
-            hasComposite = false;
-            m_icc = (RigidBody)client.CreateComponent(RigidBody.Type);
+            m_icc = (xde.client.core.RigidBody)client.CreateComponent(xde.client.core.RigidBody.Type);
             return Task.FromResult(0);
         }
 
