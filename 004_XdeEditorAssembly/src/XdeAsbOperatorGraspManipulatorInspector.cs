@@ -1,7 +1,6 @@
 using UnityEditor;
 using UnityEngine;
 using RalmeTor.Assembly;
-using XdeScene.Editor;
 
 namespace XdeEditor.Assembly
 {

@@ -4,10 +4,8 @@ using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using RalmeTor.Assembly;
-using RalmeTor.Command;
 using RalmeTor.Hand;
 using RalmeTor.Hand.Device;
-using XdeScene.Editor;
 
 namespace XdeEditor.Assembly
 {

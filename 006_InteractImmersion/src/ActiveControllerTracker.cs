@@ -10,7 +10,33 @@ namespace Interact.Immersion
     {
         protected abstract void Align();
 
-        public InteractorHandedness Handedness { get; set; }
+        /// <summary>
+        /// The hand that is tracked. Setting another hand raises OnActiveControllerChanged.
+        /// </summary>
+        public InteractorHandedness Handedness
+        {
+            get => m_handedness;
+            set
+            {
+                if (m_handedness == value) return;
+                m_handedness = value;
+                OnActiveControllerChanged?.Invoke(ActiveControllerType);
+            }
+        }
+        private InteractorHandedness m_handedness;
+
+        /// <summary>
+        /// The older name of the tracked hand: any handedness other than Left is RIGHT.
+        /// </summary>
+        public enum Controller { LEFT, RIGHT }
+
+        public Controller ActiveControllerType
+        {
+            get => Handedness == InteractorHandedness.Left ? Controller.LEFT : Controller.RIGHT;
+            set => Handedness = value == Controller.LEFT ? InteractorHandedness.Left : InteractorHandedness.Right;
+        }
+
+        public event System.Action<Controller> OnActiveControllerChanged;
         public bool LockActiveController { get; set; }
 
         protected void Update()

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using RalmeTor.Core.Collision;
-using RalmeTor.Core.Debug;
 using XdeNetwork;
 using RalmeTor.Ergo;
 

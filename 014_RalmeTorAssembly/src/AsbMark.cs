@@ -1,6 +1,5 @@
 using UnityEngine;
 using RalmeTor.Components;
-using RalmeTor.Helpers;
 
 
 namespace RalmeTor.Assembly

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Zenject;
 
-using Xde;
 using RalmeTor.Core;
 
 namespace RalmeTor.Assembly

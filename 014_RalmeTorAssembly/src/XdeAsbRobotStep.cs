@@ -14,6 +14,7 @@ namespace RalmeTor.Assembly
         public enum RobotMode
         {
             Standby,
+            Free = Standby,
             CouplingEnabled,
             CouplingDisabled,
         }

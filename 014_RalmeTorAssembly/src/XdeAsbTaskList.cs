@@ -28,7 +28,14 @@ namespace RalmeTor.Assembly
 
         private readonly List<Task> tasks = new List<Task>();
 
-        public IReadOnlyList<Task> Tasks { get { return tasks; } }
+        public IReadOnlyList<Task> Tasks
+        {
+            get
+            {
+                Refresh();
+                return tasks;
+            }
+        }
 
         public void SetDefaultDisplayedTypes()
         {
@@ -50,26 +57,6 @@ namespace RalmeTor.Assembly
         {
             if (displayedTypes == null)
                 SetDefaultDisplayedTypes();
-        }
-
-        public override void UpdateVisualGuide(XdeAsbStep step)
-        {
-            Refresh();
-        }
-
-        public override void Clear(XdeAsbStep step)
-        {
-            Refresh();
-        }
-
-        public override void Clear()
-        {
-            Refresh();
-        }
-
-        public override void AssemblyEnd()
-        {
-            Refresh();
         }
 
         private void Refresh()

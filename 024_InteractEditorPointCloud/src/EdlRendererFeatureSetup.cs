@@ -130,7 +130,7 @@ namespace InteractEditor.PointCloud
             }
         }
 
-        private static void AddRenderersMissingEdl(RenderPipelineAsset p_pipeline, System.Collections.Generic.List<ScriptableRendererData> p_missing)
+        private static void AddRenderersMissingEdl(UnityEngine.Rendering.RenderPipelineAsset p_pipeline, System.Collections.Generic.List<ScriptableRendererData> p_missing)
         {
             if (p_pipeline is not UniversalRenderPipelineAsset universalPipeline)
                 return;

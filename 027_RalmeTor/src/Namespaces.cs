@@ -19,3 +19,4 @@ namespace xde_proto.core.message { internal static class Namespace { } }
 namespace xde_proto.collision.message { internal static class Namespace { } }
 namespace xdeSrpcWrapper { internal static class Namespace { } }
 namespace Google.Protobuf { internal static class Namespace { } }
+namespace xde.unity.geom { internal static class Namespace { } }

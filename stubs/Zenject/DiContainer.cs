@@ -66,19 +66,18 @@ namespace Zenject
         {
             if (!binding.Single)
                 return Instantiate(binding.Concrete);
-            // AsSingle shares one instance among every binding of the same concrete type.
+            // AsSingle shares one instance among every binding of the same concrete type; it is kept before its members
+            // are injected, so singles may inject each other through fields, as in Zenject.
             if (!m_singles.TryGetValue(binding.Concrete, out object instance))
-            {
-                instance = Instantiate(binding.Concrete);
-                m_singles[binding.Concrete] = instance;
-            }
+                instance = Instantiate(binding.Concrete, created => m_singles[binding.Concrete] = created);
             return instance;
         }
 
-        object Instantiate(Type concrete)
+        object Instantiate(Type concrete, Action<object> created = null)
         {
             if (!m_resolving.Add(concrete))
                 throw new InvalidOperationException("Circular dependency while constructing '" + concrete + "'");
+            object instance;
             try
             {
                 var constructors = concrete.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -86,14 +85,15 @@ namespace Zenject
                     ?? constructors.OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
                 if (constructor == null)
                     throw new InvalidOperationException("No constructor for '" + concrete + "'");
-                object instance = constructor.Invoke(constructor.GetParameters().Select(p => Resolve(p.ParameterType, null)).ToArray());
-                Inject(instance);
-                return instance;
+                instance = constructor.Invoke(constructor.GetParameters().Select(p => Resolve(p.ParameterType, null)).ToArray());
             }
             finally
             {
                 m_resolving.Remove(concrete);
             }
+            created?.Invoke(instance);
+            Inject(instance);
+            return instance;
         }
 
         /// <summary>Fills the [Inject] fields and properties, then calls the [Inject] methods, base classes first.</summary>

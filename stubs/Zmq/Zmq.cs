@@ -38,9 +38,6 @@ namespace ZMQ
 
         public static Message Init() { return new Message(); }
         public static Message Init(byte[] data) { return new Message { m_data = data ?? new byte[0] }; }
-        public static Message Init(string data) { return Init(Encoding.UTF8.GetBytes(data ?? "")); }
-
-        public int Size { get { return m_data.Length; } }
 
         /// <summary>Receives the next frame of the socket; false when the receive timeout ran out.</summary>
         public bool Recv(Socket socket)
@@ -63,7 +60,6 @@ namespace ZMQ
             return m_data.Length;
         }
 
-        public byte[] GetBytes() { return m_data; }
         public string DataAsString() { return Encoding.UTF8.GetString(m_data); }
         public void Dispose() { }
     }
@@ -73,7 +69,6 @@ namespace ZMQ
     {
         public readonly List<Message> Parts = new List<Message>();
         public void Add(Message message, bool keep) { Parts.Add(message); }
-        public int Count { get { return Parts.Count; } }
         public void Send(Socket socket)
         {
             for (int i = 0; i < Parts.Count; i++)
@@ -117,15 +112,9 @@ namespace ZMQ
             set { m_socket.Options.Linger = TimeSpan.FromMilliseconds(value); }
         }
         public string LAST_ENDPOINT { get { return m_socket.Options.LastEndpoint; } }
-        public byte[] Identity
-        {
-            get { return m_socket.Options.Identity; }
-            set { m_socket.Options.Identity = value; }
-        }
 
         public void Bind(string endpoint) { m_socket.Bind(endpoint); }
         public void Connect(string endpoint) { m_socket.Connect(endpoint); }
-        public void Subscribe(string prefix) { ((SubscriberSocket)m_socket).Subscribe(prefix); }
 
         public void Send(byte[] data, SocketFlags flags = SocketFlags.None) { m_socket.SendFrame(data, (flags & SocketFlags.SendMore) != 0); }
         public void Send(string data, SocketFlags flags = SocketFlags.None) { Send(Encoding.UTF8.GetBytes(data ?? ""), flags); }
@@ -141,18 +130,6 @@ namespace ZMQ
                 return true;
             }
             return m_socket.TryReceiveFrameBytes(TimeSpan.FromMilliseconds(RCV_TIMEOUT), out data, out more);
-        }
-
-        public byte[] Recv()
-        {
-            byte[] data; bool more;
-            return ReceiveFrame(out data, out more) ? data : null;
-        }
-
-        public string RecvString()
-        {
-            byte[] data = Recv();
-            return data == null ? null : Encoding.UTF8.GetString(data);
         }
 
         public void Dispose() { m_socket.Dispose(); }

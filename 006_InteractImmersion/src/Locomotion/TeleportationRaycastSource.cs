@@ -141,7 +141,7 @@ namespace Interact.Immersion.Locomotion
 
         public void ResetHit()
         {
-            UpdateHit(new Tools.UniversalRaycastHit());
+            UpdateHit(new Interact.Tools.UniversalRaycastHit());
         }
 
         /// <summary>

@@ -18,6 +18,18 @@ namespace Interact.Immersion.Modes
 
         public virtual bool StashableMode => false;
 
+        /// <summary>
+        /// Name of the input action map of the menu inputs that is on while this mode is active;
+        /// null when the mode has none.
+        /// </summary>
+        public virtual string InputMapName { get; protected set; }
+
+        /// <summary>
+        /// The hand this mode was resumed with, under the active controller tracker's older name.
+        /// </summary>
+        protected ActiveControllerTracker.Controller m_activeHand => m_handedness == InteractorHandedness.Left
+            ? ActiveControllerTracker.Controller.LEFT : ActiveControllerTracker.Controller.RIGHT;
+
         public void RegisterController(ModeController p_modeController)
         {
             ModeController = p_modeController;

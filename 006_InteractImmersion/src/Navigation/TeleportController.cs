@@ -11,6 +11,7 @@ using RalmeTor.Human;
 using xde.unity;
 using xde.unity.math;
 using Interact.Immersion.Tools;
+using Interact.Tools;
 using RaycastHit = xde.unity.RaycastHit;
 
 namespace Interact.Immersion.Navigation

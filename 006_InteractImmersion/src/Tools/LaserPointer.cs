@@ -97,7 +97,7 @@ namespace Interact.Immersion.Tools
 
             if (m_hitPointClouds)
             {
-                m_hasHit = UniversalRaycast.Raycast(laserRay, ref m_hit, m_length, m_mask);
+                m_hasHit = UniversalRaycast.Raycast(laserRay, out m_hit, m_length, m_mask);
             }
             else
             {

@@ -214,6 +214,7 @@ namespace UnityEditor
                 obj = tex;
             }
             else if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) obj = ScriptableObject.CreateInstance(t);
+            if (obj is UnityEngine.UIElements.VisualTreeAsset layout) layout.uxml = File.ReadAllText(full);
             if (obj == null) return;
             obj.name = Path.GetFileNameWithoutExtension(path);
             Register(obj, path, true);

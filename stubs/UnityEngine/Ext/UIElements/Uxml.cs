@@ -2,6 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 
 namespace UnityEngine.UIElements
 {
@@ -88,12 +91,49 @@ namespace UnityEngine.UIElements
     {
     }
 
-    // A UXML layout asset. Its file is not parsed: cloning it adds nothing to the target.
+    // A UXML layout asset: cloning it builds its elements (types found by their xml namespace and name, made through their
+    // UxmlFactory when they have one, else with their name, classes, tooltip, text and label) under the target.
     public class VisualTreeAsset : ScriptableObject
     {
+        internal string uxml; // the file's text, set by the asset database
+
         public void CloneTree(VisualElement target)
         {
             if (target == null) throw new ArgumentNullException(nameof(target));
+            if (string.IsNullOrEmpty(uxml)) return;
+            foreach (XElement child in XDocument.Parse(uxml).Root.Elements())
+                Build(child, target);
+        }
+
+        static void Build(XElement xml, VisualElement parent)
+        {
+            if (xml.Name.LocalName == "Style" || xml.Name.LocalName == "Template") return;
+            string typeName = xml.Name.NamespaceName.Length > 0 ? xml.Name.NamespaceName + "." + xml.Name.LocalName : xml.Name.LocalName;
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null)
+                ?? throw new InvalidOperationException("UXML: no element type " + typeName);
+            var bag = new Bag(xml.Attributes().ToDictionary(a => a.Name.LocalName, a => a.Value));
+            Type factory = type.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(t => t.Name == "UxmlFactory");
+            VisualElement element;
+            if (factory != null)
+                element = (VisualElement)factory.GetMethod("Create").Invoke(Activator.CreateInstance(factory, true), new object[] { bag, new CreationContext() });
+            else
+            {
+                element = (VisualElement)Activator.CreateInstance(type, true);
+                new VisualElement.UxmlTraits().Init(element, bag, new CreationContext());
+            }
+            foreach (string property in new[] { "text", "label" })
+                if (bag.TryGetAttributeValue(property, out string value))
+                    type.GetProperty(property)?.SetValue(element, value);
+            foreach (XElement child in xml.Elements())
+                Build(child, element);
+            parent.Add(element);
+        }
+
+        sealed class Bag : IUxmlAttributes
+        {
+            readonly Dictionary<string, string> m_Values;
+            public Bag(Dictionary<string, string> values) { m_Values = values; }
+            public bool TryGetAttributeValue(string attributeName, out string value) => m_Values.TryGetValue(attributeName, out value);
         }
     }
 
