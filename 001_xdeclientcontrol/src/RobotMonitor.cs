@@ -125,6 +125,8 @@ namespace xde.client.control
                 * (see frame and motion_direction attributes).
                 */
                     private Vector3 m_published_max_force_in_motion_direction = xde_vector3f.default_value();
+                    /// <summary>Published after max_force_in_motion_direction, by the servers that compute it: a ratio per name.</summary>
+                    private vector_pair_string_double m_published_ratios = xde_vector_pair_string_double.default_value();
     
         /*
          * Constructor
@@ -434,6 +436,10 @@ namespace xde.client.control
         {
             value = m_published_max_force_in_motion_direction;
         }
+        public void read_ratios(ref vector_pair_string_double value)
+        {
+            value = m_published_ratios;
+        }
 
         /// <summary>
         /// This flag is only stored here; nothing in this class sets it when update_state runs.
@@ -495,6 +501,10 @@ namespace xde.client.control
             }
             {
                  msg_idx = msg_idx + xde_vector3f.deserialize(buffer, ref m_published_max_force_in_motion_direction, offset + msg_idx);
+            }
+            if (msg_size > 10)
+            {
+                 msg_idx = msg_idx + xde_vector_pair_string_double.deserialize(buffer, ref m_published_ratios, offset + msg_idx);
             }
             return msg_idx;
         }

@@ -94,6 +94,7 @@ namespace xde.client.control
             op_key_getTauIndices = "xsm.control.Model." + getId().ToString() + ".operation.getTauIndices";
     
             op_key_updateConfiguration = "xsm.control.Model." + getId().ToString() + ".operation.updateConfiguration";
+            op_key_exportUrdf = "xsm.control.Model." + getId().ToString() + ".operation.exportUrdf";
     
         }
 
@@ -390,6 +391,17 @@ namespace xde.client.control
             m_client.onOperationStarted.Invoke("updateConfiguration");
             int ret = await m_client.XsmClient.call_operation<int, bool>(op_key_updateConfiguration, arg_1);
             m_client.onOperationEnded.Invoke("updateConfiguration");
+            return ret;
+        }
+
+        private string op_key_exportUrdf;
+
+        /// <summary>Has the server write the model as a URDF file at the path given; true once written.</summary>
+        public async Task<bool> call_exportUrdfAsync(string arg_1)
+        {
+            m_client.onOperationStarted.Invoke("exportUrdf");
+            bool ret = await m_client.XsmClient.call_operation<bool, string>(op_key_exportUrdf, arg_1);
+            m_client.onOperationEnded.Invoke("exportUrdf");
             return ret;
         }
 

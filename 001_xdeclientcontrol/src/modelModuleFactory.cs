@@ -15,6 +15,7 @@ namespace xde.client.control
             switch (type)
             {
             case "control/Model": return new Model(client, id);
+            case "control/ControlEfforts": return new ControlEfforts(client, id);
     
             }
             return null;

@@ -4,6 +4,7 @@ using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using RalmeTor.Assembly;
+using RalmeTor.Command;
 using RalmeTor.Hand;
 using RalmeTor.Hand.Device;
 

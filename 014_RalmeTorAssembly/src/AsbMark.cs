@@ -1,5 +1,6 @@
 using UnityEngine;
 using RalmeTor.Components;
+using RalmeTor.Helpers;
 
 
 namespace RalmeTor.Assembly

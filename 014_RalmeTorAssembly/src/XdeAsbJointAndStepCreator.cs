@@ -59,7 +59,10 @@ namespace RalmeTor.Assembly
         public bool IsAssembledPositionSaved { get { return assembledPositionSaved; } }
         public bool IsStoragePositionSaved { get { return storagePositionSaved; } }
 
-        private void Start()
+        /// <summary>
+        /// In Awake, so that the part's own Start records the pose it starts from.
+        /// </summary>
+        private void Awake()
         {
             if (positionAtStart == PositionAtStart.AssembledPosition && assembledPositionSaved)
                 PlacePartAtAssembledPosition(true);

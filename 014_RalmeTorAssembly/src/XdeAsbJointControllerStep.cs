@@ -1,6 +1,7 @@
 using UnityEngine;
 using Zenject;
 
+using Xde;
 using RalmeTor.Core;
 
 namespace RalmeTor.Assembly

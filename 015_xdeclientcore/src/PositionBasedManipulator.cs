@@ -24,6 +24,12 @@ public class PositionBasedManipulator : IClientComponent
     public int    getClientId() { return m_client_id;}
     public void   setClientId(int id) { m_client_id = id;}
     public static string  Type { get { return "core/PositionBasedManipulator" ; }}
+    /// <summary>Values of p_offset_mode (and of setOffsetMode): the offset as position, velocity and acceleration (PVA) or as a lever arm.</summary>
+    public static class OffsetMode
+    {
+        public const int PVA = 0;
+        public const int LEVER_ARM = 1;
+    }
     public virtual string getType()  {return Type ;}
 
     protected        long   m_id;

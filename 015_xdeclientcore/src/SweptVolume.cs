@@ -277,7 +277,7 @@ namespace xde.client.core
             return op_result;
         }
 
-        public async Task<bool> call_computeFromTrajectoryAsync(float arg_1, bool arg_2)
+        public async Task<bool> call_computeFromTrajectoryAsync(float arg_1, bool arg_2 = false)
         {
             m_client.onOperationStarted("computeFromTrajectory");
             var op_result = await m_client.XsmClient.call_operation<bool, float, bool>(this.op_key_computeFromTrajectory, arg_1, arg_2);

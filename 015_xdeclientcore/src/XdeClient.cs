@@ -299,6 +299,22 @@ namespace xde.client
             return true;
         }
 
+        /// <summary>
+        /// Lower corner of the box that compressed node positions of a body are normalized in (a compressed
+        /// coordinate c stands for min + c * size). The state the server publishes carries no box for
+        /// uncompressed positions, so the box is the unit box at the origin, which leaves positions as they are.
+        /// </summary>
+        public UnityEngine.Vector3 BoundingBoxMin(long id)
+        {
+            return UnityEngine.Vector3.zero;
+        }
+
+        /// <summary>Size of the box of BoundingBoxMin (the unit box: see there).</summary>
+        public UnityEngine.Vector3 BoundingBoxSize(long id)
+        {
+            return UnityEngine.Vector3.one;
+        }
+
         /// <summary>Copies the statistics of the last frame received; false while none has been.</summary>
         public bool GetFrameStats(ref frame_stats stats)
         {

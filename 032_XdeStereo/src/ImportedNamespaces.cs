@@ -12,6 +12,3 @@ namespace xde.client.files { }
 namespace xde.client.simulation { }
 namespace xde.client.io { }
 namespace xde.client.elements { }
-
-// The project's own namespace, imported only by XdeZMQOpenGLWindow.
-namespace RalmeTor.Core.Application { }

@@ -24,7 +24,7 @@ namespace xde.unity
         public Vector3 pc_top;
         /// <summary>Size of the cloud's box.</summary>
         public Vector3 pc_extend;
-        public long pointCount;
+        public ulong pointCount;
 
         [NonSerialized] internal PointSet cloud;
 
@@ -67,7 +67,7 @@ namespace xde.unity
             pc_origin = b.min;
             pc_top = b.max;
             pc_extend = b.size;
-            pointCount = cloud != null ? cloud.Count : 0;
+            pointCount = cloud != null ? (ulong)cloud.Count : 0;
         }
 
         internal Vector3 WorldPoint(int i) { return transform.TransformPoint(cloud.points[i]); }

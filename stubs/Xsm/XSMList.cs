@@ -55,6 +55,21 @@ public class XSMList<T> : IEnumerable<T>
         m_data[m_count++] = item;
     }
 
+    /// <summary>A copy of the Count elements.</summary>
+    public T[] ToArray()
+    {
+        T[] a = new T[m_count];
+        Array.Copy(m_data, a, m_count);
+        return a;
+    }
+
+    /// <summary>Empties the list (the capacity stays).</summary>
+    public void Clear()
+    {
+        Array.Clear(m_data, 0, m_count);
+        m_count = 0;
+    }
+
     public IEnumerator<T> GetEnumerator()
     {
         for (int i = 0; i < m_count; i++) yield return m_data[i];

@@ -6,7 +6,7 @@ using RalmeTor.Core;
 using xde.unity.math;
 using RalmeTor.Core.Component;
 using RalmeTor.Haptic;
-using XdeRaptor;
+using static RalmeTor.Haptic.XdeRaptor;
 
 namespace RalmeTor.Haptic.Component
 {
@@ -202,7 +202,7 @@ namespace RalmeTor.Haptic.Component
             int powerInt = 0;  // lue via read_power()
             m_icc.read_power(ref powerInt);
             // This cast assumes the device reports power codes that match the PowerStatus values.
-            m_behaviour.power = (XdeRaptor.PowerStatus)powerInt;
+            m_behaviour.power = (PowerStatus)powerInt;
 
             m_icc.read_q_articular(ref articularData);
             m_icc.read_q_additional(ref additionalData);

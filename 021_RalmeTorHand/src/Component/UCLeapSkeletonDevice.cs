@@ -58,7 +58,7 @@ namespace RalmeTor.Hand.Component
 			m_leap.p_device_id = m_leap_behaviour.deviceId;
 			// Any side other than RIGHT is sent as left, so an unset or extra enum value also
 			// counts as left.
-			m_leap.p_is_left = m_leap_behaviour.handSide != XdeLeapSkeletonDevice.HANDSIDE.RIGHT;
+			m_leap.p_is_left = m_leap_behaviour.handSide != xde_types.leap_hands.RIGHT;
 		}
 
         public override void GenericConfigure()
@@ -88,7 +88,7 @@ namespace RalmeTor.Hand.Component
             {
                 // Uses the same left/right rule as Configure so the live value matches the
                 // configured one.
-                await m_leap.call_setHandSideAsync(m_leap_behaviour.handSide != XdeLeapSkeletonDevice.HANDSIDE.RIGHT);
+                await m_leap.call_setHandSideAsync(m_leap_behaviour.handSide != xde_types.leap_hands.RIGHT);
             }
         }
 

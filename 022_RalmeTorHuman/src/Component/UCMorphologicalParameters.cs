@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 
 using RalmeTor.Core.Component;
-using RalmeTor.Math;
 
 
 namespace RalmeTor.Human.Component {

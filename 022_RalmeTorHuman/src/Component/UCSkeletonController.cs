@@ -5,7 +5,6 @@ using UnityEngine;
 
 using RalmeTor.Core;
 using RalmeTor.Core.Component;
-using RalmeTor.Math;
 
 
 namespace RalmeTor.Human.Component {

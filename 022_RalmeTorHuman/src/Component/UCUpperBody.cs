@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using RalmeTor.Core.Component;
-using RalmeTor.Math;
 
 
 namespace RalmeTor.Human.Component {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using UnityEngine;
-using RalmeTor.Core.Application;
 using Zenject;
 using RalmeTor.Core.Device;
 using XdeNetwork;

@@ -1726,7 +1726,7 @@ namespace xde_types
             }
             return res;
         }
-        public static int serialize(byte[] dest, xde_types.vector_int value, int offset)
+        public static int serialize(byte[] dest, xde_types.vector_int value, int offset = 0)
         {
             int res = 0;
             res += xsm_headers.serializeArrayHeader(dest, 1, offset + res);
@@ -1738,7 +1738,7 @@ namespace xde_types
             }
             return res;
         }
-        public static int deserialize(byte[] src, ref xde_types.vector_int _value, int offset)
+        public static int deserialize(byte[] src, ref xde_types.vector_int _value, int offset = 0)
         {
             int res = 0;
             int n = 0;

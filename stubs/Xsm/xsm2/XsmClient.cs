@@ -26,6 +26,8 @@ namespace xsm2
         /// <summary>Subscriptions and rpc bindings by id (the id of the request that made them); used from Update.</summary>
         private readonly Dictionary<long, Handler> m_handlers = new Dictionary<long, Handler>();
         private long m_next_request = 0;
+        private readonly System.Diagnostics.Stopwatch m_timing = new System.Diagnostics.Stopwatch();
+        private volatile bool m_timing_pending;
 
         private ClientWebSocket m_ws;
         private Outbox m_outbox;
@@ -448,8 +450,33 @@ namespace xsm2
         {
             if (!ConnectedToServer)
                 throw NotConnected();
+            bool timed = m_timing_pending;
             Message m = await Request(Kind.Call, key, args, result.FullName);
+            if (timed && m_timing_pending)
+            {
+                m_timing.Stop();
+                m_timing_pending = false;
+            }
             return m.payload;
+        }
+
+        /// <summary>Times the round trip of the next call: from now until its answer comes back.</summary>
+        public void StartTiming()
+        {
+            m_timing_pending = true;
+            m_timing.Restart();
+        }
+
+        /// <summary>True once the answer of the call timed since StartTiming has come back.</summary>
+        public bool TimingDone()
+        {
+            return !m_timing_pending;
+        }
+
+        /// <summary>The round trip timed since StartTiming, in milliseconds.</summary>
+        public double ElapsedMilliseconds()
+        {
+            return m_timing.Elapsed.TotalMilliseconds;
         }
 
         /// <summary>Publishes a payload over the session.</summary>

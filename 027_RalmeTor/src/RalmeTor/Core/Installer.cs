@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using Zenject;
 using XdeNetwork;
+using RalmeTor.Core.Utils;
 
 namespace RalmeTor.Core
 {
@@ -61,6 +62,7 @@ namespace RalmeTor.Core
             Container.Bind<UCCartesianSlidingModeControl>().AsTransient();
             Container.Bind<UCCircularBeam>().AsTransient();
             Container.Bind<UCCircularBeamAttach>().AsTransient();
+            Container.Bind<UCCollisionGroupsMonitor>().AsTransient();
             Container.Bind<UCCollisionRuleSet>().AsTransient();
             Container.Bind<UCContactRuleSet>().AsTransient();
             Container.Bind<UCCubicJoint>().AsTransient();

@@ -288,7 +288,10 @@ namespace xde_types.core
         XDE_NOT_SET = 0,
         LMD = 1,
         GJK = 2,
-        VOXELS = 3
+        VOXELS = 3,
+        // the names of another version: the scene's own (XDE) solver and LMD
+        COLLISION_SOLVER_XDE = 0,
+        COLLISION_SOLVER_LMD = 1
     }
 
     /// <summary>
@@ -519,7 +522,9 @@ namespace xde_types.core
     public enum mapped_joint_type : int
     {
         mj_rotational = 0,
-        mj_translational = 1
+        mj_translational = 1,
+        // the name of another version
+        trans = 1
     }
 
     /// <summary>
@@ -1006,85 +1011,6 @@ namespace xde_types.core
             xsm_headers.ReadArrayHeader(src);
         }
         public xde_types.core.contact_law_vector DefaultValue() { return default_value(); }
-    }
-
-    /// <summary>
-    /// Sent to and from the server as is (its fields are not read by the code).
-    /// </summary>
-    public class advanced_contact_law
-    {
-
-        public override bool Equals(Object other)
-        {
-            return other is advanced_contact_law;
-        }
-        public override int GetHashCode()
-        {
-            return 0;
-        }
-        public static bool operator ==(advanced_contact_law l, advanced_contact_law r)
-        {
-            if (((object)l) == null)
-                return ((object)r) == null;
-            if (((object)r) == null)
-                return false;
-            return l.Equals(r);
-        }
-        public static bool operator !=(advanced_contact_law l, advanced_contact_law r)
-        {
-            return !(l==r);
-        }
-    }
-
-    public class xde_advanced_contact_law : ISerializer<xde_types.core.advanced_contact_law>
-    {
-        public static int size(ref xde_types.core.advanced_contact_law _value)
-        {
-            int res = 0;
-            res += xsm_headers.headerSize3(0);
-            return res;
-        }
-        public static int serialize(byte[] dest, xde_types.core.advanced_contact_law value, int offset)
-        {
-            int res = 0;
-            res += xsm_headers.serializeArrayHeader(dest, 0, offset + res);
-            return res;
-        }
-        public static int deserialize(byte[] src, ref xde_types.core.advanced_contact_law _value, int offset)
-        {
-            int res = 0;
-            int n = 0;
-            if (_value == null)
-                _value = default_value();
-            res += xsm_headers.deserializeArrayHeader(src, offset + res, ref n);
-            return res;
-        }
-        public static bool fixedSize
-        {
-            get
-            {
-                return true;
-            }
-        }
-        public static xde_types.core.advanced_contact_law default_value()
-        {
-            var res = new xde_types.core.advanced_contact_law();
-            return res;
-        }
-        public static xde_types.core.advanced_contact_law random_value()
-        {
-            var res = new xde_types.core.advanced_contact_law();
-            return res;
-        }
-        public void Write(Stream dest, xde_types.core.advanced_contact_law value)
-        {
-            xsm_headers.WriteArrayHeader(0, dest);
-        }
-        public void Read(Stream src, ref xde_types.core.advanced_contact_law value)
-        {
-            xsm_headers.ReadArrayHeader(src);
-        }
-        public xde_types.core.advanced_contact_law DefaultValue() { return default_value(); }
     }
 
     /// <summary>

@@ -209,34 +209,14 @@ public class VirtuoseUnitJointController : IClientComponent
 /// <summary>
 /// Drives the gripper of a Virtuose arm from one of its triggers (open to closed value).
 /// </summary>
-public class VirtuoseGripperController : IClientComponent
+public class VirtuoseGripperController : GripperController
 {
   public static string Type
   {
     get { return "haptic/VirtuoseGripperController"; }
   }
 
-  protected long m_id;
-  protected XdeClient m_client;
-  protected int m_client_id;
-  protected component_data m_xsm_component_data = xde_component_data.default_value();
-
-  public long getId()
-  {
-    return m_id;
-  }
-
-  public int getClientId()
-  {
-    return m_client_id;
-  }
-
-  public void setClientId(int id)
-  {
-    m_client_id = id;
-  }
-
-  public virtual string getType()
+  public override string getType()
   {
     return Type;
   }
@@ -254,22 +234,21 @@ public class VirtuoseGripperController : IClientComponent
   public int p_trigger_index = xde_types.xde_int.default_value();
 
   public VirtuoseGripperController(XdeClient client, long id)
+    : base(client, id)
   {
-    m_client = client;
-    m_id = id;
   }
 
-  public virtual List<IClientComponent> getSubComponents()
+  public override List<IClientComponent> getSubComponents()
   {
     return new List<IClientComponent>();
   }
 
-  public virtual List<string> getSubComponentsEntities()
+  public override List<string> getSubComponentsEntities()
   {
     return new List<string>();
   }
 
-  public virtual int size()
+  public override int size()
   {
     int result = 0;
     string key = "component_data";
@@ -278,7 +257,7 @@ public class VirtuoseGripperController : IClientComponent
     result += xde_component_data.size(ref m_xsm_component_data);
     key = "parent";
     result += xde_string.size(ref key);
-    result += xsm_headers.headerSize3(0);
+    result += base.size();
     key = "references";
     result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(1);
@@ -307,14 +286,14 @@ public class VirtuoseGripperController : IClientComponent
     return result;
   }
 
-  public virtual int serialize(byte[] dest, int offset)
+  public override int serialize(byte[] dest, int offset)
   {
     int index = offset;
     index += xsm_headers.serializeMapHeader(dest, 5, index);
     index += xde_string.serialize(dest, "component_data", index);
     index += xde_component_data.serialize(dest, m_xsm_component_data, index);
     index += xde_string.serialize(dest, "parent", index);
-    index += xsm_headers.serializeMapHeader(dest, 0, index);
+    index += base.serialize(dest, index);
     index += xde_string.serialize(dest, "references", index);
     index += xsm_headers.serializeMapHeader(dest, 1, index);
     index += xde_string.serialize(dest, "virtuose", index);
@@ -334,7 +313,7 @@ public class VirtuoseGripperController : IClientComponent
     return index - offset;
   }
 
-  public virtual int deserialize(byte[] src, int offset)
+  public override int deserialize(byte[] src, int offset)
   {
     int index = offset;
     int ignore = 0;
@@ -343,7 +322,7 @@ public class VirtuoseGripperController : IClientComponent
     index += xde_string.deserialize(src, ref key, index);
     index += xde_component_data.deserialize(src, ref m_xsm_component_data, index);
     index += xde_string.deserialize(src, ref key, index);
-    index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
+    index += base.deserialize(src, index);
     index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
     index += xde_string.deserialize(src, ref key, index);
@@ -363,21 +342,15 @@ public class VirtuoseGripperController : IClientComponent
     return index - offset;
   }
 
-  public virtual void setup_references()
+  public override void setup_references()
   {
+    base.setup_references();
     virtuose = (VirtuoseCartesian)m_client.getComponent(m_virtuose_id);
   }
 
-  public virtual int update_state(byte[] buffer, int offset)
+  public override int update_state(byte[] buffer, int offset)
   {
     return 0;
-  }
-
-  private bool new_published = false;
-  public bool Published
-  {
-    get { return new_published; }
-    set { new_published = value; }
   }
 
 }

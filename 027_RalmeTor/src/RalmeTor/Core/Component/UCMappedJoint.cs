@@ -5,6 +5,7 @@ using xde.client;
 using xde.client.core;
 using xde.unity.math;
 using xde_types;
+using xde_types.core;
 
 namespace RalmeTor.Core.Component
 {

@@ -21,6 +21,10 @@ namespace xde.unity.math
 
         public Displacement(Vector3 position) : this(position, Quaternion.identity) { }
 
+        /// <summary>From the position (px, py, pz) and the rotation quaternion (qx, qy, qz, qw).</summary>
+        public Displacement(float px, float py, float pz, float qx, float qy, float qz, float qw)
+            : this(new Vector3(px, py, pz), new Quaternion(qx, qy, qz, qw)) { }
+
         public static Displacement identity { get { return new Displacement(Vector3.zero, Quaternion.identity); } }
 
         public Displacement inverse

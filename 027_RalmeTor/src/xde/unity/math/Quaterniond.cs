@@ -64,7 +64,7 @@ namespace xde.unity.math
             return v + t * q.w + Vector3d.Cross(u, t);
         }
 
-        public static explicit operator Quaternion(Quaterniond q) { return new Quaternion((float)q.x, (float)q.y, (float)q.z, (float)q.w); }
+        public static implicit operator Quaternion(Quaterniond q) { return new Quaternion((float)q.x, (float)q.y, (float)q.z, (float)q.w); }
         public static explicit operator Quaterniond(Quaternion q) { return new Quaterniond(q.x, q.y, q.z, q.w); }
 
         public static bool operator ==(Quaterniond a, Quaterniond b) { return a.x == b.x && a.y == b.y && a.z == b.z && a.w == b.w; }

@@ -39,8 +39,8 @@ namespace xde.unity.math
             return new Vector3d(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
 
-        public static explicit operator Vector3(Vector3d v) { return new Vector3((float)v.x, (float)v.y, (float)v.z); }
-        public static explicit operator Vector3d(Vector3 v) { return new Vector3d(v.x, v.y, v.z); }
+        public static implicit operator Vector3(Vector3d v) { return new Vector3((float)v.x, (float)v.y, (float)v.z); }
+        public static implicit operator Vector3d(Vector3 v) { return new Vector3d(v.x, v.y, v.z); }
 
         public static bool operator ==(Vector3d a, Vector3d b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
         public static bool operator !=(Vector3d a, Vector3d b) { return !(a == b); }
@@ -64,8 +64,8 @@ namespace xde.unity.math
             this.y = y;
         }
 
-        public static explicit operator Vector2(Vector2d v) { return new Vector2((float)v.x, (float)v.y); }
-        public static explicit operator Vector2d(Vector2 v) { return new Vector2d(v.x, v.y); }
+        public static implicit operator Vector2(Vector2d v) { return new Vector2((float)v.x, (float)v.y); }
+        public static implicit operator Vector2d(Vector2 v) { return new Vector2d(v.x, v.y); }
 
         public static bool operator ==(Vector2d a, Vector2d b) { return a.x == b.x && a.y == b.y; }
         public static bool operator !=(Vector2d a, Vector2d b) { return !(a == b); }
