@@ -90,6 +90,9 @@ namespace PhysicsServer
 
         public bool Running { get { lock (m_lock) return m_running; } }
 
+        /// <summary>The components the scene holds, by id.</summary>
+        public List<Component> Components { get { lock (m_lock) return m_components.OrderBy(c => c.Key).Select(c => c.Value).ToList(); } }
+
         /// <summary>The publishing loop: one step per publish period while the simulation runs (scheduling enabled).</summary>
         private async Task Schedule()
         {

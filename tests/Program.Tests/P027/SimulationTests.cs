@@ -60,9 +60,11 @@ namespace Program.Tests.P027
             hinge.childBody = child;
 
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => server.Scene.Running);
-            Assert.True(server.Scene.Running);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             Assert.Equal(SIMULATION_STATE.ACTIVE, scene.SimulationState);
+            Assert.True(server.Scene.Running);
+            Assert.Equal(new[] { "core/FixedJoint", "core/HingeJoint", "core/RigidBody", "core/RigidBody" },
+                server.Scene.Components.Select(c => c.type).Where(t => t.EndsWith("Joint") || t.EndsWith("RigidBody")).OrderBy(t => t));
         }
     }
 }

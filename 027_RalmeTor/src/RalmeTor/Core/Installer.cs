@@ -62,7 +62,6 @@ namespace RalmeTor.Core
             Container.Bind<UCCartesianSlidingModeControl>().AsTransient();
             Container.Bind<UCCircularBeam>().AsTransient();
             Container.Bind<UCCircularBeamAttach>().AsTransient();
-            Container.Bind<UCCollisionGroupsMonitor>().AsTransient();
             Container.Bind<UCCollisionRuleSet>().AsTransient();
             Container.Bind<UCContactRuleSet>().AsTransient();
             Container.Bind<UCCubicJoint>().AsTransient();
