@@ -144,7 +144,7 @@ namespace RalmeTor.Control
             StringBuilder fileName = new StringBuilder();
             // Date parts are not zero-padded, so files do not sort by name in time order; two
             // exports started within the same second share one file name.
-            fileName.Append(exportFolder + "\\");
+            fileName.Append(exportFolder + Path.DirectorySeparatorChar);
             fileName.Append(DateTime.Now.Year.ToString());
             fileName.Append("-");
             fileName.Append(DateTime.Now.Month.ToString());

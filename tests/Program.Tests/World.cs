@@ -44,6 +44,7 @@ namespace Program.Tests
             if (PlayLoop.IsPlaying)
                 PlayLoop.ExitPlayMode();
             PlayLoop.ResetWorld();
+            try { Directory.Delete(Project, true); } catch (IOException) { }
         }
     }
 }

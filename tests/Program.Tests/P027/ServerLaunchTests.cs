@@ -1,0 +1,32 @@
+using System.IO;
+using RalmeTor.Core;
+using UnityEngine;
+using UnityEngine.Host;
+using Xunit;
+
+namespace Program.Tests.P027
+{
+    // I3: the server launcher looks for run_server in the XDE package's plugins; none there: an error, no process.
+    public class ServerLaunchTests : World
+    {
+        [Fact]
+        public void AMissingServerExecutableIsReportedAndNothingIsLaunched()
+        {
+            SimulationTests.NewScene(5822);
+            new GameObject("server").AddComponent<XdeRunServer>();
+            var output = new StringWriter();
+            var console = System.Console.Out;
+            System.Console.SetOut(output);
+            try
+            {
+                PlayLoop.EnterPlayMode();
+                PlayLoop.Frame();
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.Contains("XDE server was not found at " + Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/Plugins/x86_64/run_server"), output.ToString());
+        }
+    }
+}

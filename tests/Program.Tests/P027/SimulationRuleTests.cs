@@ -1,0 +1,47 @@
+using RalmeTor.Core;
+using UnityEngine;
+using UnityEngine.Host;
+using Xunit;
+
+namespace Program.Tests.P027
+{
+    // I4, I10: the rules the simulation start rests on: a refused connection and a component that can't be configured.
+    public class SimulationRuleTests : World
+    {
+        internal static XdeRigidBody Body(string name, Vector3 position)
+        {
+            var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            body.name = name;
+            body.transform.position = position;
+            body.AddComponent<XdeMeshCollider>();
+            return body.AddComponent<XdeRigidBody>();
+        }
+
+        [Fact]
+        public void ARefusedConnectionKeepsTheSceneInactiveUntilTheServerComes()
+        {
+            var scene = SimulationTests.NewScene(5811);
+            Body("box", Vector3.zero);
+            PlayLoop.EnterPlayMode();
+            for (int i = 0; i < 20; i++)
+                PlayLoop.Frame();
+            Assert.Equal(SIMULATION_STATE.INACTIVE, scene.SimulationState);
+
+            using var server = PhysicsServer.Server.Start(5811, "xsm");
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            Assert.True(server.Scene.Running);
+        }
+
+        [Fact]
+        public void ABeamWithoutMaterialFailsTheStartAndTheServerDoesNotRun()
+        {
+            using var server = PhysicsServer.Server.Start(5812, "xsm");
+            var scene = SimulationTests.NewScene(5812);
+            new GameObject("cable").AddComponent<XdeCircularBeam>();
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.FAILED);
+            Assert.Equal(SIMULATION_STATE.FAILED, scene.SimulationState);
+            Assert.False(server.Scene.Running);
+        }
+    }
+}
