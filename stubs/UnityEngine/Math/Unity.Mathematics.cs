@@ -31,6 +31,11 @@ namespace Unity.Mathematics
         public double3(double x, double y, double z) { this.x = x; this.y = y; this.z = z; }
         public double3(float3 v) { x = v.x; y = v.y; z = v.z; }
         public static double3 zero => default;
+        public double this[int index]
+        {
+            get => index == 0 ? x : index == 1 ? y : index == 2 ? z : throw new IndexOutOfRangeException();
+            set { if (index == 0) x = value; else if (index == 1) y = value; else if (index == 2) z = value; else throw new IndexOutOfRangeException(); }
+        }
         public static double3 operator +(double3 a, double3 b) => new double3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static double3 operator -(double3 a, double3 b) => new double3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static double3 operator *(double3 a, double b) => new double3(a.x * b, a.y * b, a.z * b);
