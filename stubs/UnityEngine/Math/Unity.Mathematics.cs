@@ -53,6 +53,7 @@ namespace Unity.Mathematics
     {
         public double3 c0, c1, c2;
         public double3x3(double3 c0, double3 c1, double3 c2) { this.c0 = c0; this.c1 = c1; this.c2 = c2; }
+        public static double3x3 operator +(double3x3 a, double3x3 b) => new double3x3(a.c0 + b.c0, a.c1 + b.c1, a.c2 + b.c2);
         public static double3x3 zero => default;
         public bool Equals(double3x3 o) => c0.Equals(o.c0) && c1.Equals(o.c1) && c2.Equals(o.c2);
         public override bool Equals(object o) => o is double3x3 m && Equals(m);
