@@ -620,7 +620,7 @@ namespace XdeNetwork
 		/// <param name="callback">RPC to send.</param>
 		/// <param name="mode">Destination mode.</param>
 		/// <param name="destination">Client name.</param>
-		public void CallRPC(System.Action callback, XdeRPCMode mode, string destination)
+		public void CallRPC(System.Action callback, XdeRPCMode mode = XdeRPCMode.All, string destination = null)
 		{
 			string name = callback.Method.Name;
 

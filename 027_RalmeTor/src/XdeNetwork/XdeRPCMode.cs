@@ -8,6 +8,9 @@ namespace XdeNetwork
         All,
         Others,
         Client,
-        Server
+        Server,
+        // names the older callers use: everyone, and the local invocation
+        TOUTLEMONDE = All,
+        LOCAL = Server
     }
 }

@@ -98,7 +98,7 @@ namespace RalmeTor.Core
         private void ResearchISceneChecker(string filename, ref List<Option> localOptions, ref List<Option> outOptions)
         {
             try {
-                var asm = Assembly.LoadFile(filename);
+                var asm = System.Reflection.Assembly.LoadFile(filename);
                 System.Type ct = null;
                 try
                 {
@@ -163,7 +163,7 @@ namespace RalmeTor.Core
         {
             try
             {
-                var ISceneCheckers = from x in Assembly.LoadFile(filename).GetTypes()
+                var ISceneCheckers = from x in System.Reflection.Assembly.LoadFile(filename).GetTypes()
                                      where x.GetInterfaces ().Contains (typeof(ISceneChecker))
                                      select x;
                 foreach (var ct in ISceneCheckers)

@@ -897,7 +897,7 @@ namespace RalmeTor.Core
                 }
             }
 
-            if (!XdeGraphAnalysis.CheckSceneProblematicGeometry(out cycle))
+            if (!XdeGraphAnalysis.CheckSceneProblematicGeometry(ref cycle))
             {
                 foreach (XdeJoint j in cycle)
                 {

@@ -62,6 +62,7 @@ namespace RalmeTor.Core
             Container.Bind<UCCartesianSlidingModeControl>().AsTransient();
             Container.Bind<UCCircularBeam>().AsTransient();
             Container.Bind<UCCircularBeamAttach>().AsTransient();
+            Container.Bind<UCCollisionGroupsMonitor>().AsTransient();
             Container.Bind<UCCollisionRuleSet>().AsTransient();
             Container.Bind<UCContactRuleSet>().AsTransient();
             Container.Bind<UCCubicJoint>().AsTransient();
@@ -120,6 +121,7 @@ namespace RalmeTor.Core
             Container.Bind<UCUnitJointMonitor>().AsTransient();
             Container.Bind<UCUnitJointPDController>().AsTransient();
             Container.Bind<UCUnitJointPIDController>().AsTransient();
+            Container.Bind<UCTransformSkeletonDevice>().AsTransient();
             Container.Bind<UCUnitJointPositionMonitor>().AsTransient();
             Container.Bind<UCVelocityBasedManipulator>().AsTransient();
             Container.Bind<UCWeldableJoint>().AsTransient();

@@ -14,7 +14,10 @@ namespace RalmeTor.Core
             DEPRECATION = 0,
             ERROR = 1,
             WARNING = 2,
-            INFO = 3
+            INFO = 3,
+            // names the scene check window of another version uses
+            DEPRECATED = DEPRECATION,
+            CRITICAL = ERROR
         };
 
         public string message;

@@ -8,7 +8,15 @@ namespace RalmeTor.Core
         ALWAYS,
         PLAY_MODE,
         EDIT_MODE,
-        CUSTOM
+        CUSTOM,
+        // shown while the physics runs / does not run
+        RUNNING,
+        IF_NOT_RUNNING,
+        // names of other versions
+        ONLY_ON_PLAY_MODE = PLAY_MODE,
+        PLAY_ONLY = PLAY_MODE,
+        EDITOR_ONLY = EDIT_MODE,
+        METHOD_RETURNS_TRUE = CUSTOM
     }
 
 	/// <summary>
@@ -24,7 +32,7 @@ namespace RalmeTor.Core
         /// <summary>
         /// Fixed display condition; no condition method is looked up.
         /// </summary>
-        public InspectorButtonAttribute(string callbackMethod,BUTTON_CONDITION cond)
+        public InspectorButtonAttribute(string callbackMethod,BUTTON_CONDITION cond = BUTTON_CONDITION.ALWAYS)
         {
             this.callbackMethod = callbackMethod;
             this.cond = cond;
@@ -48,6 +56,15 @@ namespace RalmeTor.Core
     /// </summary>
     [AttributeUsage(AttributeTargets.Field)]
     public class GeneratedIdentifierAttribute : PropertyAttribute
+    {
+    }
+
+    /// <summary>
+    /// Marks a string field holding an identifier that the inspector fills with a new GUID when
+    /// empty and shows read-only.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class UniqueIdentifierAttribute : PropertyAttribute
     {
     }
 }

@@ -23,6 +23,8 @@ namespace RalmeTor.Core
             return mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
         }
 
+        public bool EnabledInHierarchy() => EnabledInHierarchy(this);
+
         private static string GetFullPath(GameObject go)
         {
             // Builds a dot-separated path from the root, e.g. Root.Arm.Tool.

@@ -22,13 +22,78 @@ namespace RalmeTor.Core
     }
 
     /// <summary>
+    /// A device with buttons (haptic arms...): button changes of every device are announced
+    /// through the static ButtonChanged event, which matchers filter by device type and index.
+    /// </summary>
+    public abstract class XdeDevice : XdeBehaviour
+    {
+        public enum DeviceType
+        {
+            VIRTUOSE,
+            RAPTOR,
+            HAPTIC_DEVICE_VIRTUOSE = VIRTUOSE,
+            HAPTIC_DEVICE_RAPTOR = RAPTOR
+        }
+
+        public enum ButtonState
+        {
+            DOWN,
+            UP,
+            PRESSED = DOWN,
+            RELEASED = UP
+        }
+
+        /// <summary>
+        /// Calls a method when a button (its code) reaches a state.
+        /// </summary>
+        [Serializable]
+        public class XdeDeviceCallback
+        {
+            public int buttonCode;
+            public ButtonState eventCode;
+            public MethodCaller caller;
+        }
+
+        public delegate void ButtonHandler(DeviceType type, int deviceId, int button, ButtonState state);
+        public static event ButtonHandler ButtonChanged;
+
+        public virtual long DeviceId => UnityComponent?.ICComponent != null ? UnityComponent.ICComponent.getId() : -1;
+
+        public virtual void OnButtonChanged(DeviceType type, int deviceId, int button, ButtonState state) => ButtonChanged?.Invoke(type, deviceId, button, state);
+    }
+
+    /// <summary>
     /// A 3D mouse giving a velocity; it has no client component here, so it is not sent to the
     /// server as a device.
     /// </summary>
     [AddComponentMenu("XDE/Devices/Xde Space Mouse")]
     public class XdeSpaceMouse : XdeVelocityDevice
     {
+        public enum Button
+        {
+            LEFT,
+            RIGHT
+        }
+
         public override RalmeTor.Core.Component.IUnityComponent UnityComponent => null;
+
+        /// <summary>
+        /// The model of the 3D mouse this device reads; empty when none is plugged.
+        /// </summary>
+        public System.Threading.Tasks.Task<string> GetSpacemouseTypeAsync()
+        {
+            return System.Threading.Tasks.Task.FromResult(XdeSpaceMouseBridge.SpacemouseCount() > 0 ? XdeSpaceMouseBridge.GetSpacemouseInfo(0) : "");
+        }
+    }
+
+    /// <summary>
+    /// The 3D mouse driver of this machine: no driver is installed here, so no 3D mouse is seen.
+    /// </summary>
+    public static class XdeSpaceMouseBridge
+    {
+        public static int SpacemouseCount() => 0;
+
+        public static string GetSpacemouseInfo(int index) => "";
     }
 
     /// <summary>
@@ -38,12 +103,11 @@ namespace RalmeTor.Core
     public class XdeSpaceMouseMatcher : MonoBehaviour
     {
         [Serializable]
-        public class XdeSpaceMouseCallback
+        public class XdeSpaceMouseCallback : XdeDevice.XdeDeviceCallback
         {
-            public int button;
-            public MethodCaller caller;
         }
 
+        public XdeSpaceMouse device;
         public XdeSpaceMouseCallback[] callbacks;
     }
 }
@@ -56,10 +120,40 @@ namespace RalmeTor.Core.Device
     [AddComponentMenu("XDE/Devices/Art Flystick Matcher")]
     public class ArtFlystickMatcher : MonoBehaviour
     {
+        /// <summary>
+        /// Buttons of a flystick: the trigger, four buttons and the joystick press.
+        /// </summary>
+        public enum ArtFlystickButton
+        {
+            TRIGGER,
+            BUTTON_1,
+            BUTTON_2,
+            BUTTON_3,
+            BUTTON_4,
+            JOYSTICK
+        }
+
+        [Tooltip("Flystick id in the ART system")]
+        public int id;
+        [ReadOnly] public float joystickX;
+        [ReadOnly] public float joystickY;
+
+        /// <summary>
+        /// BUTTON_PUSHED: the frame the button goes down; BUTTON_DOWN: while it is held;
+        /// BUTTON_RELEASED: the frame it goes up.
+        /// </summary>
+        public enum ArtFlystickButtonState
+        {
+            BUTTON_DOWN,
+            BUTTON_PUSHED,
+            BUTTON_RELEASED
+        }
+
         [Serializable]
         public class ArtFlystickCallback
         {
-            public int button;
+            public int buttonCode;
+            public ArtFlystickButtonState eventCode;
             public MethodCaller cbMatch;
         }
 
@@ -72,12 +166,46 @@ namespace RalmeTor.Core.Device
     [AddComponentMenu("XDE/Devices/OpenVR Button Matcher")]
     public class OpenVRButtonMatcher : MonoBehaviour
     {
+        /// <summary>
+        /// Buttons of an OpenVR controller, by their OpenVR button ids.
+        /// </summary>
+        public enum OpenVRButton
+        {
+            SYSTEM = 0,
+            APPLICATION_MENU = 1,
+            GRIP = 2,
+            A = 7,
+            TOUCHPAD = 32,
+            TRIGGER = 33
+        }
+
+        /// <summary>
+        /// Which controller of the user is matched.
+        /// </summary>
+        public enum OpenVRType
+        {
+            LEFT_HAND,
+            RIGHT_HAND
+        }
+
+        public enum OpenVRButtonState
+        {
+            BUTTON_DOWN,
+            BUTTON_PUSHED,
+            BUTTON_RELEASED
+        }
+
         [Serializable]
         public class OpenVRButtonCallback
         {
-            public int button;
+            public int buttonCode;
+            public OpenVRButtonState eventCode;
             public MethodCaller cbMatch;
         }
+
+        [Tooltip("User whose OpenVR server is read (openvr_frame_<userId>)")]
+        public int userId;
+        public OpenVRType type;
 
         public OpenVRButtonCallback[] m_callbacks;
     }

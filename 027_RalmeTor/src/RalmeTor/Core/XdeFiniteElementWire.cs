@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using UnityEngine;
+using RalmeTor.Core.Utils;
 using RalmeTor.Core.Component;
 using xde.unity.math;
 using Zenject;
@@ -129,6 +131,55 @@ namespace RalmeTor.Core
                 default:
                     return 0;
             }
+        }
+
+        /// <summary>
+        /// Reads the reference configuration from a CSV file of positions (one node a line), the
+        /// node frames oriented along the wire, scaled by scale.
+        /// </summary>
+        public void ImportReferencePosition(string file_path, float scale)
+        {
+            CSVParser.ParseCSV(file_path, out List<List<string>> lines);
+            var positions = new List<Vector3>(lines.Count);
+            Vector3 v = new Vector3();
+            foreach (List<string> line in lines)
+            {
+                if (!CSVParser.TryParse(line, ref v))
+                    break;
+                positions.Add(scale * v);
+            }
+            referenceConfiguration = XdeCircularBeam.NonOrientedConfig(positions.ToArray());
+        }
+
+        /// <summary>
+        /// Reads the reference configuration from a CSV file of displacements (one node a line).
+        /// </summary>
+        public void ImportReferenceConfiguration(string file_path, float scale)
+        {
+            referenceConfiguration = ReadDisplacements(file_path, scale);
+        }
+
+        /// <summary>
+        /// Reads the custom start configuration from a CSV file of displacements (one node a line).
+        /// </summary>
+        public void ImportStartConfiguration(string file_path, float scale)
+        {
+            startConfiguration = ReadDisplacements(file_path, scale);
+        }
+
+        private static Displacement[] ReadDisplacements(string file_path, float scale)
+        {
+            CSVParser.ParseCSV(file_path, out List<List<string>> lines);
+            var result = new List<Displacement>(lines.Count);
+            foreach (List<string> line in lines)
+            {
+                var d = new Displacement();
+                if (!CSVParser.TryParse(line, ref d))
+                    break;
+                d.position = scale * d.position;
+                result.Add(d);
+            }
+            return result.ToArray();
         }
     }
 }

@@ -135,7 +135,7 @@ namespace RalmeTor.Core
         /// <summary>
         /// False when a body is driven by more than one reduced joint; joints lists them.
         /// </summary>
-        public static bool CheckSceneProblematicGeometry(out List<XdeJoint> joints)
+        public static bool CheckSceneProblematicGeometry(ref List<XdeJoint> joints)
         {
             FindCycles();
             joints = UnityEngine.Object.FindObjectsByType<XdeJoint>(UnityEngine.FindObjectsSortMode.InstanceID).Where(j => j.geometryIssue).ToList();

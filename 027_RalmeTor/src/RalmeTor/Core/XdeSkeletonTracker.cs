@@ -5,6 +5,7 @@ using UnityEngine;
 using RalmeTor.Core.Component;
 using xde.unity.math;
 using Zenject;
+using xde.client;
 
 namespace RalmeTor.Core
 {
@@ -15,6 +16,120 @@ namespace RalmeTor.Core
     public abstract class XdeSkeleton : XdeSuperBehaviour
     {
         public abstract xde.client.core.Skeleton Skeleton { get; }
+
+        [Tooltip("Weight applied to the bones")]
+        public bool weightEnabled = true;
+        [Tooltip("Contact material of the bones")]
+        public RalmeTor.Core.Collision.XdeContactMaterial contactMaterial;
+        [Tooltip("Body the skeleton root is attached to (none: free)")]
+        public XdeRigidBody skeletonParent;
+        [Tooltip("Material of the bone meshes")]
+        public Material meshMaterial;
+        public bool showMesh = true;
+
+        /// <summary>
+        /// Gives the bone behaviours (children named after the sub components' entities) the sub
+        /// components the skeleton made on the server, so that they are not created again.
+        /// </summary>
+        public void FillSubComponents(IUnitySuperComponent super)
+        {
+            FillSubComponents(super, false);
+        }
+
+        /// <summary>
+        /// The same outside play mode, through the bones' resolve adapters.
+        /// </summary>
+        public void FillSubComponentsForResolve(IUnitySuperComponent super)
+        {
+            FillSubComponents(super, true);
+        }
+
+        private void FillSubComponents(IUnitySuperComponent super, bool forResolve)
+        {
+            IClientComponent root = super?.ICComponent;
+            if (root == null)
+                return;
+            List<IClientComponent> subs = root.getSubComponents();
+            List<string> names = root.getSubComponentsEntities();
+            for (int i = 0; i < subs.Count; i++)
+            {
+                IClientComponent cc = subs[i];
+                if (cc == null || names == null || i >= names.Count
+                    || !UCBehaviourMap.CC2BMap.TryGetValue(cc.GetType(), out Type behaviourType))
+                    continue;
+                Transform t = transform.Find(names[i]);
+                XdeBehaviour behaviour = t != null ? t.GetComponent(behaviourType) as XdeBehaviour : null;
+                if (behaviour == null)
+                    continue;
+                IUnityComponent uc = forResolve && behaviour is IXdeEditorBehaviour editor ? editor.GetComponentForResolve() : behaviour.UnityComponent;
+                if (uc == null)
+                    continue;
+                // UnityComponent<,>.ICComponent takes the client component of its own type
+                for (Type ut = uc.GetType(); ut != null; ut = ut.BaseType)
+                    if (ut.IsGenericType && ut.GetGenericTypeDefinition() == typeof(UnityComponent<,>))
+                    {
+                        ut.GetProperty(nameof(IUnityComponent.ICComponent)).SetValue(uc, cc);
+                        break;
+                    }
+            }
+        }
+
+        /// <summary>
+        /// Reloads the bone meshes from the server (after the morphology changed).
+        /// </summary>
+        protected async Task FetchCollidersNetworkAsync()
+        {
+            foreach (XdeMeshCollider collider in GetComponentsInChildren<XdeMeshCollider>(true))
+            {
+                if (collider.UnityComponent is UCMeshCollider uc && uc.ICComponent != null)
+                {
+                    if (collider.GetComponent<MeshFilter>() == null || collider.GetComponent<MeshFilter>().sharedMesh == null)
+                        uc.ConfigureBehaviour(collider, uc.ICComponent, null);
+                    await uc.LoadSurfaceMesh(collider, uc.ICComponent, meshRes);
+                }
+            }
+            UpdateMeshMaterial();
+            ShowMesh(showMesh);
+        }
+
+        /// <summary>
+        /// Gives the bone meshes the mesh material.
+        /// </summary>
+        public void UpdateMeshMaterial()
+        {
+            if (meshMaterial == null)
+                return;
+            foreach (XdeMeshCollider collider in GetComponentsInChildren<XdeMeshCollider>(true))
+            {
+                MeshRenderer mr = collider.GetComponent<MeshRenderer>();
+                if (mr != null)
+                    mr.sharedMaterial = meshMaterial;
+            }
+        }
+
+        /// <summary>
+        /// Shows or hides the bone meshes.
+        /// </summary>
+        public void ShowMesh(bool show)
+        {
+            showMesh = show;
+            foreach (XdeMeshCollider collider in GetComponentsInChildren<XdeMeshCollider>(true))
+            {
+                MeshRenderer mr = collider.GetComponent<MeshRenderer>();
+                if (mr != null)
+                    mr.enabled = show;
+            }
+        }
+
+        /// <summary>
+        /// Rebuilds the skeleton on the server from its morphology parameters.
+        /// </summary>
+        public virtual Task UpdateMorphologyAsync() => Task.CompletedTask;
+
+        public async void UpdateMorphology()
+        {
+            await UpdateMorphologyAsync();
+        }
     }
 
     /// <summary>
@@ -24,10 +139,8 @@ namespace RalmeTor.Core
     {
         public abstract xde.client.core.Humanoid Humanoid { get; }
 
-        /// <summary>
-        /// Rebuilds the skeleton on the server from the morphology parameters.
-        /// </summary>
-        public virtual Task UpdateMorphologyAsync() => Task.CompletedTask;
+        [Tooltip("Start in N pose (arms down) rather than T pose")]
+        public bool startInNPose;
     }
 
     /// <summary>
@@ -36,7 +149,38 @@ namespace RalmeTor.Core
     /// </summary>
     public abstract class XdeSkeletonDevice : XdeBehaviour
     {
+        /// <summary>
+        /// The tracking systems whose bone numbering the trackers know (see UpdateBoneMapping).
+        /// </summary>
+        public enum SkeletonDeviceType
+        {
+            ART,
+            CD3DT,
+            OPENVR,
+            LEAP_MOTION,
+            NEURON,
+            VIVE_HANDTRACKING,
+            Unknown,
+            XboxKinect,
+            // names the human tracker inspector of another version lists
+            HTCViveController = OPENVR,
+            Perception3 = NEURON
+        }
+
+        /// <summary>
+        /// The adapter of the device (set by each device kind when it is injected); none for the
+        /// devices without client component.
+        /// </summary>
+        protected UnityComponent<xde.client.core.SkeletonDevice, XdeSkeletonDevice> m_component;
+
+        public override IUnityComponent UnityComponent => m_component;
+
         public virtual long DeviceId => UnityComponent?.ICComponent != null ? UnityComponent.ICComponent.getId() : -1;
+
+        /// <summary>
+        /// The adapter of the device, whose client component is a skeleton device.
+        /// </summary>
+        public UnityComponent<xde.client.core.SkeletonDevice, XdeSkeletonDevice> DeviceComponent => m_component;
     }
 
     /// <summary>
@@ -159,6 +303,16 @@ namespace RalmeTor.Core
         /// <summary>
         /// The mapping is sent when attaching, so an attached tracker attaches again.
         /// </summary>
+        /// <summary>
+        /// Sets the bone mapping for the given device's bone numbering; each tracker kind (hand,
+        /// human) knows its own presets.
+        /// </summary>
+        public virtual void UpdateBoneMapping(XdeSkeletonDevice.SkeletonDeviceType deviceType)
+        {
+        }
+
+        internal UCSkeletonTracker Component => m_component;
+
         public async Task UpdateBoneMapping()
         {
             if (await IsAttachedAsync())

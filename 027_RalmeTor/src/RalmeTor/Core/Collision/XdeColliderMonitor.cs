@@ -4,8 +4,8 @@ using UnityEngine;
 namespace RalmeTor.Core.Collision
 {
     /// <summary>
-    /// The contacts of one monitored body: the colliders it touches now, and the contact points
-    /// with each of them.
+    /// The contacts of one monitored body: the bodies it touches now, and the contact points with
+    /// each of them.
     /// </summary>
     public class XdeBodyColliders
     {
@@ -15,13 +15,13 @@ namespace RalmeTor.Core.Collision
         }
 
         public XdeRigidBody body;
-        public List<XdeMeshCollider> colliders = new List<XdeMeshCollider>();
-        public Dictionary<XdeMeshCollider, List<ContactData>> collidersData = new Dictionary<XdeMeshCollider, List<ContactData>>();
+        public List<XdeBody> colliders = new List<XdeBody>();
+        public Dictionary<XdeBody, List<ContactData>> collidersData = new Dictionary<XdeBody, List<ContactData>>();
 
         /// <summary>
-        /// Replaces the contacts with a collider; no point means the contact ended.
+        /// Replaces the contacts with a body; no point means the contact ended.
         /// </summary>
-        public void SetContacts(XdeMeshCollider other, List<ContactData> points)
+        public void SetContacts(XdeBody other, List<ContactData> points)
         {
             if (points == null || points.Count == 0)
             {

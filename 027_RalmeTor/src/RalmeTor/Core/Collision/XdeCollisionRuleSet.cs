@@ -11,7 +11,7 @@ namespace RalmeTor.Core.Collision
 {
 	public struct BodyGroupOperation
 	{
-		public enum Type { Adding, Removing };
+		public enum Type { Adding, Removing, Add = Adding, Remove = Removing };
 		/// <summary>
 		/// The operation type (adding or removing a body from a group).
 		/// </summary>

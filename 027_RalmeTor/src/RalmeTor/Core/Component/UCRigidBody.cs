@@ -134,6 +134,25 @@ namespace RalmeTor.Core.Component
         }
 
         /// <summary>
+        /// Number of manipulators holding this body quasi-statically (haptic manipulators); the
+        /// client component has no operation for it, so it is only counted here.
+        /// </summary>
+        public int QuasiStaticManipulators { get; private set; }
+
+        public Task AddQuasiStaticManipulator()
+        {
+            QuasiStaticManipulators++;
+            return Task.CompletedTask;
+        }
+
+        public Task RemoveQuasiStaticManipulator()
+        {
+            if (QuasiStaticManipulators > 0)
+                QuasiStaticManipulators--;
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
         /// Copies the center of gravity and the inertia the server computed into the values the
         /// behaviour does not overwrite.
         /// </summary>

@@ -226,7 +226,7 @@ namespace RalmeTor.Core.Monitoring
         /// The async void loop runs on Unity's context and stops only through
         /// StopLatencyMonitoring. Exceptions thrown here are not seen by the caller.
         /// </summary>
-        public async void StartLatencyMonitoring(int delay_ms)
+        public async void StartLatencyMonitoring(int delay_ms = 1000)
         {
             XdeScene scene = XdeScene.Instance;
             running = true;
