@@ -5,7 +5,7 @@ using UnityEditor;
 using UnityEngine;
 using xde_types;
 using RalmeTor.Core;
-using XdeSDK.Core;
+using core = xde_types.core;
 
 namespace XdeEditor.Core
 {

@@ -3,7 +3,6 @@ using UnityEngine;
 using RalmeTor.Core;
 using xde_types;
 using xde_types.core;
-using xde_types.core.extensions;
 
 namespace XdeEditor.Core
 {

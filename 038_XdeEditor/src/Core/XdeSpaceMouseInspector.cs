@@ -2,7 +2,6 @@ using UnityEditor;
 using UnityEngine;
 using System.Collections.Generic;
 using RalmeTor.Core;
-using xde_types.utils;
 using System.Text;
 
 namespace XdeEditor.Core
