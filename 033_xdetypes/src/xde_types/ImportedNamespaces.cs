@@ -5,6 +5,8 @@ namespace xde_types.common { public struct Position { } }
 namespace xde_types.geometry { internal static class Namespace { } }
 namespace xde_types.http { internal static class Namespace { } }
 namespace xde_types.math { internal static class Namespace { } }
+namespace xde_types.raw { internal static class Namespace { } }
+namespace xde_types.smbl { internal static class Namespace { } }
 namespace xde_types.strands { internal static class Namespace { } }
 
 namespace xde_types

@@ -1,6 +1,5 @@
 // Stand-in for the Unity editor: namespaces the code imports but takes no type from (each needs to exist for its using directive).
 namespace UnityEditor.Animations { internal sealed class NamespaceMarker { } }
-namespace UnityEditor.PackageManager.Requests { internal sealed class NamespaceMarker { } }
 namespace UnityEditor.ShortcutManagement { internal sealed class NamespaceMarker { } }
 namespace UnityEditor.VersionControl { internal sealed class NamespaceMarker { } }
 namespace UnityEditor.XR.Management { internal sealed class NamespaceMarker { } }

@@ -25,6 +25,7 @@ namespace UnityEditor
         public Rect position { get; set; } = new Rect(100f, 100f, 640f, 480f);
         public Vector2 minSize { get; set; } = new Vector2(100f, 100f);
         public Vector2 maxSize { get; set; } = new Vector2(4000f, 4000f);
+        public bool wantsMouseMove { get; set; }
         public VisualElement rootVisualElement => m_Root ?? (m_Root = new VisualElement());
 
         public static EditorWindow focusedWindow { get; private set; }

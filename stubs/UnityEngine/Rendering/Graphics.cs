@@ -192,8 +192,11 @@ namespace UnityEngine.Rendering
     {
     }
 
-    public static class GraphicsSettings
+    // The project's graphics settings asset (ProjectSettings/GraphicsSettings.asset), with its shaders always included in builds.
+    public sealed class GraphicsSettings : Object
     {
+        [SerializeField] List<Shader> m_AlwaysIncludedShaders = new List<Shader>();
+
         /// The render pipeline in use: QualitySettings' if set, else the default one (null: the built-in pipeline).
         public static RenderPipelineAsset currentRenderPipeline => QualitySettings.renderPipeline ?? defaultRenderPipeline;
         public static RenderPipelineAsset defaultRenderPipeline { get; set; }

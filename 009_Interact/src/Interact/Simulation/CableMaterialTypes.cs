@@ -12,6 +12,7 @@ namespace Interact.Simulation {
         [InspectorName("Zinc")] ZINC,
         [InspectorName("Iron")] IRON,
         [InspectorName("Aluminium")] ALUMINIUM,
-        [InspectorName("Custom")] CUSTOM
+        [InspectorName("Custom")] CUSTOM,
+        Custom = CUSTOM
     };
 }

@@ -489,7 +489,8 @@ namespace Interact.Tools
             /// <summary>
             /// ALL sets every bit, including flags that are not defined yet.
             /// </summary>
-            ALL = ~0
+            ALL = ~0,
+            Edge = EDGE, Vertex = VERTEX, Plane = PLANE, Point = VERTEX, Guess = DEFAULT
         }
 
 

@@ -54,7 +54,8 @@ namespace RalmeTor.Core {
         {
             [InspectorName("Raw material")] RAW_MATERIAL = 0,
             [InspectorName("Curvature")] CURVATURE = 1,
-            [InspectorName("Strain")] STRAIN = 2
+            [InspectorName("Strain")] STRAIN = 2,
+            HOMOGENEOUS = CURVATURE
         };
 
         /// <summary>

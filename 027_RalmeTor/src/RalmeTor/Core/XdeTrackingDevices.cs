@@ -24,6 +24,7 @@ namespace RalmeTor.Core
     [AddComponentMenu("XDE/Devices/Xde ART")]
     public class XdeART : XdePositionDevice
     {
+        public xde_types.art_device type;
         [Tooltip("Tracked body id")]
         public int bodyId;
         [Tooltip("Hand id (finger tracking)")]
@@ -52,6 +53,7 @@ namespace RalmeTor.Core
     [AddComponentMenu("XDE/Devices/Xde OpenVR Device")]
     public class XdeOpenVRDevice : XdePositionDevice
     {
+        public xde_types.openvr_device type;
         public int trackerId;
         public string trackerRole;
 
@@ -179,6 +181,7 @@ namespace RalmeTor.Core.Device
     [AddComponentMenu("XDE/Devices/Art Transform")]
     public class ArtTransform : XdePositionDevice
     {
+        public xde_types.art_device type;
         public int bodyId;
         public int handId;
         public int fingerId;
@@ -208,6 +211,7 @@ namespace RalmeTor.Core.Device
     [AddComponentMenu("XDE/Devices/OpenVR Transform")]
     public class OpenVRTransform : XdePositionDevice
     {
+        public xde_types.openvr_device type;
         public int trackerId;
         public string trackerRole;
 
@@ -220,6 +224,7 @@ namespace RalmeTor.Core.Device
     [AddComponentMenu("XDE/Devices/OpenVR Velocity")]
     public class OpenVRVelocity : XdeVelocityDevice
     {
+        public xde_types.openvr_device type;
         public int trackerId;
         public string trackerRole;
 

@@ -524,7 +524,11 @@ namespace xde_types.core
         mj_rotational = 0,
         mj_translational = 1,
         // the name of another version
-        trans = 1
+        trans = 1,
+        RevoluteMapping = 0,
+        eRotation = 0,
+        PrismaticMapping = 1,
+        eTranslation = 1
     }
 
     /// <summary>

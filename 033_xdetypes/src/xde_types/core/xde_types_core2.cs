@@ -18,7 +18,11 @@ namespace xde_types.core
         BEAM_ATTACH_TO_EXTREMITY = 0,
         BEAM_ATTACH_TO_FREE_EXTREMITY = 1,
         BEAM_ATTACH_BY_INDEX = 2,
-        ATTACH_POINT_COORDS = 4
+        ATTACH_POINT_COORDS = 4,
+        ATTACH_BODY_ORIGIN = 0,
+        ATTACH_PROJECTION = 1,
+        ATTACH_NODE = 2,
+        PREVIOUS_BODY = 2
     }
 
     /// <summary>
@@ -85,7 +89,11 @@ namespace xde_types.core
         BEAM_REFERENCE_IS_POSITION = 0,
         BEAM_REFERENCE_IS_DISPLACEMENTS = 1,
         BC_REFERENCE = 1,
-        REFERENCE_CFG = 1
+        REFERENCE_CFG = 1,
+        CFG_REFERENCE_POS = 0,
+        XDE_ABSOLUTE = 0,
+        CFG_REFERENCE_DISPL = 1,
+        REFERENCE_AND_START = 1
     }
 
     /// <summary>
@@ -149,7 +157,8 @@ namespace xde_types.core
         composition = 1,
         Composition = 1,
         TIMOSHENKO = 1,
-        COMPUTE_STIFFNESSES = 1
+        COMPUTE_STIFFNESSES = 1,
+        MODE_MATERIAL = 1
     }
 
     /// <summary>
@@ -333,7 +342,8 @@ namespace xde_types.core
     {
         XCM_INFO_DEFAULT = 0,
         XCM_INFO_NO_CONTACT = 1,
-        COLLISION_MODE_INTERFERENT = 2
+        COLLISION_MODE_INTERFERENT = 2,
+        INTERFERE = 2
     }
 
     /// <summary>

@@ -37,6 +37,8 @@ namespace RalmeTor.Core.Collision.Monitoring
         /// <summary>A contact with this other body started / ended.</summary>
         public event Action<XdeRigidBody> OnBodyCollisionStart;
         public event Action<XdeRigidBody> OnBodyCollisionEnd;
+        /// <summary>A watched contact started, with its contact points (none when the server sends no point).</summary>
+        public event Action<xde_types.core.contact_bodypair> OnBodyCollision;
 
         private readonly HashSet<XdeRigidBody> m_touching = new HashSet<XdeRigidBody>();
         private XdeCollisionGroupsMonitor m_listened;
@@ -120,6 +122,7 @@ namespace RalmeTor.Core.Collision.Monitoring
                 if (m_touching.Count == 1)
                     OnCollisionStart?.Invoke();
                 OnBodyCollisionStart?.Invoke(other);
+                OnBodyCollision?.Invoke(new xde_types.core.contact_bodypair());
             }
             else
             {
