@@ -15,6 +15,7 @@ namespace Program.Tests
 
         protected World()
         {
+            System.Reflection.Assembly.Load("Assembly-CSharp"); // loaded at start, as the editor loads the project's scripts
             Directory.CreateDirectory(Path.Combine(Project, "Assets"));
             Environment.SetEnvironmentVariable("UNITY_PROJECT", Project);
             Directory.SetCurrentDirectory(Project);

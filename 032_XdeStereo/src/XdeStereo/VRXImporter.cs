@@ -452,7 +452,7 @@ namespace XdeStereo
                         role = nnd.role,
                         address = nnd.address,
                         active = true,
-                        appname = nnd.appname
+                        appname = nnd.appname ?? ""
                     };
                     reps.Add(rd);
                 }

@@ -77,9 +77,9 @@ public class XVMImporter
 
 	void ClearRoot ()
 	{
-		foreach (Transform child in stRoot) 
+		for (int i = stRoot.childCount - 1; i >= 0; i--)
 		{
-			MonoBehaviour.DestroyImmediate(child.gameObject);
+			MonoBehaviour.DestroyImmediate(stRoot.GetChild(i).gameObject);
 		}
 	}
 
