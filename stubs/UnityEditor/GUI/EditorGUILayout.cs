@@ -158,6 +158,8 @@ namespace UnityEditor
         public static Object ObjectField(GUIContent label, Object obj, Type objType, bool allowSceneObjects, params GUILayoutOption[] options) => DoField(GUIContent.TextOf(label), obj);
 
         public static int Popup(int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options) => DoPopup(null, selectedIndex, displayedOptions);
+        public static int Popup(int selectedIndex, GUIContent[] displayedOptions, params GUILayoutOption[] options) =>
+            DoPopup(null, selectedIndex, displayedOptions.Select(GUIContent.TextOf).ToArray());
         public static int Popup(int selectedIndex, string[] displayedOptions, GUIStyle style, params GUILayoutOption[] options) => DoPopup(null, selectedIndex, displayedOptions);
         public static int Popup(string label, int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options) => DoPopup(label, selectedIndex, displayedOptions);
         public static int Popup(GUIContent label, int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options) => DoPopup(GUIContent.TextOf(label), selectedIndex, displayedOptions);
