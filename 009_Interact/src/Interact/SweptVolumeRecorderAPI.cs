@@ -76,6 +76,14 @@ namespace Interact
 
         #region API Methods
         /// <summary>
+        /// Places the swept volume recorder set-up in the scene: an object holding the swept volume and its trajectory.
+        /// </summary>
+        public static GameObject LoadSVRWindowPrefab()
+        {
+            return new GameObject("SweptVolumeRecorder", typeof(XdeSweptVolume), typeof(SweptVolumeTrajectory));
+        }
+
+        /// <summary>
         /// <para> Sets the <see cref="XdeSweptVolume"/> component to be used by the API.</para>
         /// </summary>
         /// <param name="p_sweptVolumeComponent"> XdeSweptVolume to be controlled by this API. </param>
