@@ -336,6 +336,49 @@ namespace xde.client
 
         #endregion
 
+        #region Leap Motion devices
+
+        private static readonly Dictionary<int, leap_frame> s_leap_frames = new Dictionary<int, leap_frame>();
+
+        /// <summary>
+        /// Stand-in hook (no Leap device is read here): a host or test gives the last frame of Leap device
+        /// deviceId; null removes the device. With no frame set, no device is connected.
+        /// </summary>
+        public static void SetLeapFrame(int deviceId, leap_frame frame)
+        {
+            lock (s_leap_frames)
+            {
+                if (frame == null)
+                    s_leap_frames.Remove(deviceId);
+                else
+                    s_leap_frames[deviceId] = frame;
+            }
+        }
+
+        /// <summary>Ids of the connected Leap devices, in increasing order.</summary>
+        public List<int> leap_ids
+        {
+            get
+            {
+                lock (s_leap_frames)
+                    return s_leap_frames.Keys.OrderBy(id => id).ToList();
+            }
+        }
+
+        /// <summary>The last frame of Leap device deviceId; false when that device is not connected.</summary>
+        public bool get_leap_frame(ref leap_frame frame, int deviceId)
+        {
+            lock (s_leap_frames)
+            {
+                if (!s_leap_frames.TryGetValue(deviceId, out leap_frame f))
+                    return false;
+                frame = f;
+                return true;
+            }
+        }
+
+        #endregion
+
         #region scene operations
 
         private async Task<R> SceneOperation<R>(string op)

@@ -109,7 +109,7 @@ namespace RalmeTor.Ergo
             // share one file.
             StringBuilder sb = new StringBuilder();
             sb.Append(exportFolder);
-            sb.Append("\\");
+            sb.Append(Path.DirectorySeparatorChar);
             sb.Append(System.DateTime.Now.Year.ToString());
             sb.Append("-");
             sb.Append(System.DateTime.Now.Month.ToString());

@@ -96,7 +96,7 @@ namespace Interact.Immersion.Interaction
         protected void Awake()
         {
             // Needs InteractManager.Instance to exist before this Awake runs.
-            m_xdeScene = Interact.Simulation.InteractManager.Instance.XdeScene;
+            m_xdeScene = Interact.Simulation.InteractPhysicsManager.Instance.XdeScene;
             
             m_manipulator.autoAttach = false;
             m_manipulator.tau = m_responseTime;

@@ -44,11 +44,11 @@ namespace Interact.Immersion.Locomotion
 
         protected virtual void Awake()
         {
-            m_xdeScene = Interact.Simulation.InteractManager.Instance.XdeScene;
+            m_xdeScene = Interact.Simulation.InteractPhysicsManager.Instance.XdeScene;
             
-            if (Interact.Simulation.InteractManager.Instance.RaycastScene != null)
+            if (Interact.Simulation.InteractPhysicsManager.Instance.RaycastScene != null)
             {
-                m_scenePcl = Interact.Simulation.InteractManager.Instance.RaycastScene;
+                m_scenePcl = Interact.Simulation.InteractPhysicsManager.Instance.RaycastScene;
             }
         }
 

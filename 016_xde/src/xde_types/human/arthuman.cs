@@ -31,6 +31,22 @@ namespace xde_types.human
         /// right.
         /// </summary>
         max,
+        // The names of another version: the same bones under other names, and bones this model has
+        // not (after max, so they index no target).
+        HEAD = head,
+        WRIST_R = right_hand,
+        ELBOW_R = right_arm,
+        WRIST_L = left_hand,
+        ELBOW_L = left_arm,
+        PELV = waist,
+        FOOT_R = right_foot,
+        FOOT_L = left_foot,
+        MID_STANCE_BOTH = max + 1,
+        GROIN,
+        PELV_INTERNAL,
+        SPINE_MID,
+        BACK,
+        HEAD_INTERNAL,
     }
 
     /// <summary>
@@ -72,6 +88,11 @@ namespace xde_types.human
         pos,
         rot,
         none,
+        // the names of other versions: position, disabled, and the full displacement an IK target follows
+        POS = pos,
+        CT_POSITION = pos,
+        CT_DISABLED = none,
+        IK = disp,
     }
 
     public class xde_controller_mode : ISerializer<controller_mode>
@@ -104,6 +125,9 @@ namespace xde_types.human
         basic,
         intern,
         xml,
+        // the names of another version: from stature and mass (population), from an xml file
+        MORPHO_PARAMETERS_GENERATOR_POPULATION = basic,
+        MORPHO_PARAMETERS_GENERATOR_FILE = xml,
     }
 
     public class xde_morpho_parameters_generator : ISerializer<morpho_parameters_generator>

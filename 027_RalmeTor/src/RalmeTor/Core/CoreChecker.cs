@@ -1088,9 +1088,8 @@ namespace RalmeTor.Core
             {
                 if (XdeScene.EnabledInHierarchy(b))
                 {
-                    // A configuration value one past the last declared beam_configuration member
-                    // is taken as the legacy position-based mode and converted to displacements.
-                    if ((int)b.configurationType == Enum.GetNames(typeof(xde_types.core.beam_configuration)).Length)
+                    // The legacy position-based mode (configuration_positions) is converted to displacements.
+                    if (b.configurationType == xde_types.core.beam_configuration.configuration_positions)
                     {
                         if (dryrun)
                         {

@@ -291,7 +291,9 @@ namespace xde_types.core
         VOXELS = 3,
         // the names of another version: the scene's own (XDE) solver and LMD
         COLLISION_SOLVER_XDE = 0,
-        COLLISION_SOLVER_LMD = 1
+        COLLISION_SOLVER_LMD = 1,
+        SOLVER_GJK_EPA = 2,
+        SOLVER_VOXMAP = 3
     }
 
     /// <summary>
@@ -528,7 +530,10 @@ namespace xde_types.core
         RevoluteMapping = 0,
         eRotation = 0,
         PrismaticMapping = 1,
-        eTranslation = 1
+        eTranslation = 1,
+        MAPPED_JOINT_ROTATIONAL = 0,
+        mapped_joint_hinge = 0,
+        mapped_joint_prismatic = 1
     }
 
     /// <summary>

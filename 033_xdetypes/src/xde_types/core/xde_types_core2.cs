@@ -22,7 +22,10 @@ namespace xde_types.core
         ATTACH_BODY_ORIGIN = 0,
         ATTACH_PROJECTION = 1,
         ATTACH_NODE = 2,
-        PREVIOUS_BODY = 2
+        PREVIOUS_BODY = 2,
+        Node = 2,
+        attach_mode_node = 2,
+        nearest_node = 2
     }
 
     /// <summary>
@@ -93,7 +96,12 @@ namespace xde_types.core
         CFG_REFERENCE_POS = 0,
         XDE_ABSOLUTE = 0,
         CFG_REFERENCE_DISPL = 1,
-        REFERENCE_AND_START = 1
+        REFERENCE_AND_START = 1,
+        configuration_noefforts = 0,
+        configuration_displacements = 1,
+        REFERENCE_CONFIGURATION = 1,
+        // the removed reference by the positions of the nodes (converted to displacements where met)
+        configuration_positions = 2
     }
 
     /// <summary>
@@ -275,12 +283,14 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// How the reference of a wire is given: by its two ends or by the position of every node.
+    /// How the reference of a wire is given: by its two ends or by the position of every node (the second names are those of another version).
     /// </summary>
     public enum wire_configuration : int
     {
         ByEnds = 0,
-        ByConfiguration = 1
+        ByConfiguration = 1,
+        wire_pos_config = 0,
+        wire_disp_config = 1
     }
 
     /// <summary>
@@ -336,14 +346,20 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Interaction of two collision groups: the scene default, no contact, or interference only (detected, not solved).
+    /// Interaction of two collision groups: the scene default (contact), no contact, or interference only (detected, not solved) (the other names are those of other versions).
     /// </summary>
     public enum collision_mode : int
     {
         XCM_INFO_DEFAULT = 0,
         XCM_INFO_NO_CONTACT = 1,
         COLLISION_MODE_INTERFERENT = 2,
-        INTERFERE = 2
+        INTERFERE = 2,
+        MODE_CONTACT = 0,
+        MODE_NONE = 1,
+        MODE_INTERFERENCE = 2,
+        @new = 0,
+        none = 1,
+        intersection = 2
     }
 
     /// <summary>
@@ -399,12 +415,15 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Friction law of a contact: on an elliptic surface or at a point.
+    /// Friction law of a contact: on an elliptic surface or at a point (the other names are those of another version, in the order of its popup: no friction, Coulomb, Coulomb-Contensou, which adds the friction from the rotation speed).
     /// </summary>
     public enum contact_friction_law : int
     {
         XCF_ELLIPTIC_SURFACE = 0,
-        CONTACT_FRICTION_POINT = 1
+        CONTACT_FRICTION_POINT = 1,
+        law_none = 0,
+        law_coulomb = 1,
+        law_coulomb_contensou = 2
     }
 
     /// <summary>
@@ -460,12 +479,13 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Normal law of a contact: Hertz condition or normalized.
+    /// Normal law of a contact: Hertz condition or normalized (law_compliant: the name of another version, an elastic reaction to penetration).
     /// </summary>
     public enum contact_normal_law : int
     {
         XCN_HERTZ_CONDITION = 0,
-        CONTACT_NORMAL_NORMALIZE = 1
+        CONTACT_NORMAL_NORMALIZE = 1,
+        law_compliant = 1
     }
 
     /// <summary>
@@ -521,12 +541,23 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Mode of a joint controller.
+    /// Mode of a joint controller: toward a desired position (proportional gain), a desired velocity (derived gain),
+    /// both, or along a trajectory from an initial desired position at a desired velocity (the other names are those of other versions).
     /// </summary>
     public enum coupling_mode : int
     {
         PROPORTIONAL = 0,
-        COMMANDED = 1
+        COMMANDED = 1,
+        PROPORTIONAL_AND_COMMANDED = 2,
+        PROPORTIONAL_SINE_WAVE = 3,
+        COUPLING_MODE_POSITION = 0,
+        COUPLING_MODE_BRAKE = 1,
+        COUPLING_MODE_POSITION_VELOCITY = 2,
+        COUPLING_MODE_SMOOTH = 3,
+        position_servo = 0,
+        vff = 1,
+        pd = 2,
+        trajectory_tracking = 3
     }
 
     /// <summary>
@@ -643,12 +674,14 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Where a grasp manipulator holds a body: at its center or at a given frame (the grasp offset).
+    /// Where a grasp manipulator holds a body: at its center, at a given frame (the grasp offset; fixed_offset in another version), or where it was when attached (attach_offset).
     /// </summary>
     public enum grasp_offset_mode : int
     {
         object_center = 0,
-        gom_centered_at_frame = 1
+        gom_centered_at_frame = 1,
+        fixed_offset = 1,
+        attach_offset = 2
     }
 
     /// <summary>

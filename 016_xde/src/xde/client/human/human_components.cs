@@ -34,9 +34,12 @@ public class UpperBody : Humanoid
   public bool p_startInNPose = xde_types.xde_bool.default_value();
   public bool p_useInternalHands = xde_types.xde_bool.default_value();
 
+  private string op_key_updateMorphology;
+
   public UpperBody(XdeClient client, long id)
     : base(client, id)
   {
+    op_key_updateMorphology = "xsm.human.UpperBody." + getId().ToString() + ".operation.updateMorphology";
   }
 
   public override List<IClientComponent> getSubComponents()
@@ -140,6 +143,14 @@ public class UpperBody : Humanoid
     return 0;
   }
 
+  public async Task<int> call_updateMorphologyAsync(bool arg_1)
+  {
+    m_client.onOperationStarted.Invoke("updateMorphology");
+    var ret = await m_client.XsmClient.call_operation<int, bool>(op_key_updateMorphology, arg_1);
+    m_client.onOperationEnded.Invoke("updateMorphology");
+    return ret;
+  }
+
 }
 
 /// <summary>
@@ -166,9 +177,12 @@ public class LowerBody : Humanoid
   protected long m_morphological_parameters_id = -1;
   public bool p_startInNPose = xde_types.xde_bool.default_value();
 
+  private string op_key_updateMorphology;
+
   public LowerBody(XdeClient client, long id)
     : base(client, id)
   {
+    op_key_updateMorphology = "xsm.human.LowerBody." + getId().ToString() + ".operation.updateMorphology";
   }
 
   public override List<IClientComponent> getSubComponents()
@@ -263,6 +277,14 @@ public class LowerBody : Humanoid
   public override int update_state(byte[] buffer, int offset)
   {
     return 0;
+  }
+
+  public async Task<int> call_updateMorphologyAsync()
+  {
+    m_client.onOperationStarted.Invoke("updateMorphology");
+    var ret = await m_client.XsmClient.call_operation<int>(op_key_updateMorphology);
+    m_client.onOperationEnded.Invoke("updateMorphology");
+    return ret;
   }
 
 }

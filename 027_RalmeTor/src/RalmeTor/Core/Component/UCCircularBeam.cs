@@ -82,9 +82,8 @@ namespace RalmeTor.Core.Component
                 m_icc.p_transverse_shear_stiffness_Z = bm.diagonalStiffness.transverseShearStiffnessZ;
             }
             Displacementd ref_frame = Displacementd.FromTransformWorld(m_behaviour.transform);
-            // An enum value equal to the number of defined names is the removed "positions" type;
-            // it is converted to displacements before the type is sent.
-            if((int)m_behaviour.configurationType == System.Enum.GetNames(typeof(xde_types.core.beam_configuration)).Length)
+            // The removed "positions" type is converted to displacements before the type is sent.
+            if(m_behaviour.configurationType == xde_types.core.beam_configuration.configuration_positions)
             {
                 Debug.LogWarning("Deprecation warning : configuration type positions has been removed, converting it to displacements",
                     m_behaviour.gameObject);

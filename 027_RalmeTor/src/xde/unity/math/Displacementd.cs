@@ -62,6 +62,12 @@ namespace xde.unity.math
             return new Displacementd((Vector3d)d.position, Quaterniond.CastAndNormalize(d.rotation));
         }
 
+        /// <summary>Converts to a float displacement, scaling its rotation to unit length first.</summary>
+        public static Displacement CastAndNormalize(Displacementd d)
+        {
+            return new Displacement((Vector3)d.position, d.rotation.normalized);
+        }
+
         public static explicit operator Displacement(Displacementd d)
         {
             return new Displacement((Vector3)d.position, (Quaternion)d.rotation);

@@ -21,7 +21,7 @@ namespace InteractEditor.SceneChecker.Checks
                 if (beam.EnabledInHierarchy())
                 {
                     // UPDATE
-                    if ((int)beam.configurationType == System.Enum.GetNames(typeof(beam_configuration)).Length)
+                    if (beam.configurationType == beam_configuration.configuration_positions)
                     {
                         if (dryrun)
                         {

@@ -373,9 +373,12 @@ public class ParametricHand : Skeleton
   public HandParameters hand_parameters;
   protected long m_hand_parameters_id = -1;
 
+  private string op_key_updateMorphology;
+
   public ParametricHand(XdeClient client, long id)
     : base(client, id)
   {
+    op_key_updateMorphology = "xsm.hand.ParametricHand." + getId().ToString() + ".operation.updateMorphology";
   }
 
   public override List<IClientComponent> getSubComponents()
@@ -463,6 +466,14 @@ public class ParametricHand : Skeleton
   public override int update_state(byte[] buffer, int offset)
   {
     return 0;
+  }
+
+  public async Task<int> call_updateMorphologyAsync()
+  {
+    m_client.onOperationStarted.Invoke("updateMorphology");
+    var ret = await m_client.XsmClient.call_operation<int>(op_key_updateMorphology);
+    m_client.onOperationEnded.Invoke("updateMorphology");
+    return ret;
   }
 
 }
@@ -490,9 +501,12 @@ public class MittenHand : Skeleton
   public HandParameters hand_parameters;
   protected long m_hand_parameters_id = -1;
 
+  private string op_key_updateMorphology;
+
   public MittenHand(XdeClient client, long id)
     : base(client, id)
   {
+    op_key_updateMorphology = "xsm.hand.MittenHand." + getId().ToString() + ".operation.updateMorphology";
   }
 
   public override List<IClientComponent> getSubComponents()
@@ -580,6 +594,14 @@ public class MittenHand : Skeleton
   public override int update_state(byte[] buffer, int offset)
   {
     return 0;
+  }
+
+  public async Task<int> call_updateMorphologyAsync()
+  {
+    m_client.onOperationStarted.Invoke("updateMorphology");
+    var ret = await m_client.XsmClient.call_operation<int>(op_key_updateMorphology);
+    m_client.onOperationEnded.Invoke("updateMorphology");
+    return ret;
   }
 
 }
