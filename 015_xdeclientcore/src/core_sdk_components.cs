@@ -653,6 +653,28 @@ public class Skeleton : IClientComponent
   public string p_skeleton_material = xde_types.xde_string.default_value();
   public bool p_weightEnabled = xde_types.xde_bool.default_value();
 
+  public async Task<int> call_goToResetPostureAsync()
+  {
+    m_client.onOperationStarted.Invoke("goToResetPosture");
+    var ret = await m_client.XsmClient.call_operation<int>(OperationKey("goToResetPosture"));
+    m_client.onOperationEnded.Invoke("goToResetPosture");
+    return ret;
+  }
+
+  public async Task<int> call_setSkeletonPositionAsync(xde.unity.math.Displacementd arg_1)
+  {
+    m_client.onOperationStarted.Invoke("setSkeletonPosition");
+    var ret = await m_client.XsmClient.call_operation<int, xde.unity.math.Displacementd>(OperationKey("setSkeletonPosition"), arg_1);
+    m_client.onOperationEnded.Invoke("setSkeletonPosition");
+    return ret;
+  }
+
+  // The operations of a skeleton are those of its concrete type (human/UpperBody, hand/MittenHand...).
+  private string OperationKey(string name)
+  {
+    return "xsm." + getType().Replace('/', '.') + "." + getId().ToString() + ".operation." + name;
+  }
+
   public Skeleton(XdeClient client, long id)
   {
     m_client = client;

@@ -126,6 +126,24 @@ namespace RalmeTor.Core
         /// </summary>
         public virtual Task UpdateMorphologyAsync() => Task.CompletedTask;
 
+        /// <summary>
+        /// Puts the skeleton back in its reset posture on the server.
+        /// </summary>
+        public async Task GoToResetPostureAsync()
+        {
+            if (Skeleton != null)
+                await Skeleton.call_goToResetPostureAsync();
+        }
+
+        /// <summary>
+        /// Sends the skeleton's pose in the scene to the server (after its rig moved, e.g. a teleport).
+        /// </summary>
+        public async Task UpdateSkeletonPositionAsync()
+        {
+            if (Skeleton != null)
+                await Skeleton.call_setSkeletonPositionAsync(xde.unity.math.Displacementd.FromTransformWorld(transform));
+        }
+
         public async void UpdateMorphology()
         {
             await UpdateMorphologyAsync();
