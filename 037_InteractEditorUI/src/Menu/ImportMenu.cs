@@ -30,6 +30,8 @@ namespace InteractEditor.UI.Menu
 
         #endregion
     
+        // The point-cloud menu items (same menu paths) are built from 024 PointCloudMenu; these stay out.
+#if INTERACT_037_PCL_MENU
         [MenuItem(MAIN_MENU + "Point Cloud", false, OFFSET + 1)]
         public static async void ImportPointCloudLarge()
         {
@@ -54,6 +56,7 @@ namespace InteractEditor.UI.Menu
                 Debug.LogError("Your file contains unsupported characters. Please, rename it.");
             }
         }
+#endif
         
         
         [MenuItem(MAIN_MENU + "URDF File", false, OFFSET + 102)]

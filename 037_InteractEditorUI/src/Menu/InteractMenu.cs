@@ -500,6 +500,8 @@ namespace InteractEditor.UI.Menu
             Undo.AddComponent<RalmeTor.Assembly.XdeAsbPart>(entityObject);
         }
         
+        // The point-cloud menu items (same menu paths) are built from 024 PointCloudMenu; these stay out.
+#if INTERACT_037_PCL_MENU
         [MenuItem(CONTEXT_MENU + "Point Cloud/Import existing database", false, 1)]
         static async void CreateNewPointCloud()
         {
@@ -587,5 +589,6 @@ namespace InteractEditor.UI.Menu
                 }
             }
         }
+#endif
     }
 }

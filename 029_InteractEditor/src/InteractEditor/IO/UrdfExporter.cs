@@ -1025,7 +1025,7 @@ namespace InteractEditor.IO
                 p_urdfJoint.m_lower       = priJoint.minValue;
                 p_urdfJoint.m_hasUpper    = priJoint.useMax;
                 p_urdfJoint.m_upper       = priJoint.maxValue;
-                p_urdfJoint.m_friction    = p_xdeJoint.dryFriction;
+                p_urdfJoint.m_friction    = priJoint.dryFriction;
                 p_urdfJoint.m_damping     = priJoint.damping;
                 p_urdfJoint.m_mimicJoint  = null;
                 p_urdfJoint.m_mimicMultiplier = 0;
@@ -1047,7 +1047,7 @@ namespace InteractEditor.IO
                 p_urdfJoint.m_lower       = revJoint.minValue * Mathf.Deg2Rad;
                 p_urdfJoint.m_hasUpper    = revJoint.useMax;
                 p_urdfJoint.m_upper       = revJoint.maxValue * Mathf.Deg2Rad;
-                p_urdfJoint.m_friction    = p_xdeJoint.dryFriction;
+                p_urdfJoint.m_friction    = revJoint.dryFriction;
                 p_urdfJoint.m_damping     = revJoint.damping;
                 p_urdfJoint.m_mimicJoint  = null;
                 p_urdfJoint.m_mimicMultiplier = 0;

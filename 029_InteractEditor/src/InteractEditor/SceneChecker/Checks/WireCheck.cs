@@ -13,7 +13,7 @@ namespace InteractEditor.SceneChecker.Checks
             List<string> errorMessages = null;
             for (int i = 0; i < context.WireInteractions.Length; ++i)
             {
-                context.WireInteractions[i].CheckValidity(ref errorMessages);
+                context.WireInteractions[i].CheckValidity(out errorMessages);
                 foreach (string m in errorMessages)
                 {
                     issues.Add(new SceneIssue(m, context.WireInteractions[i].gameObject, SceneIssueLevel.Error));
