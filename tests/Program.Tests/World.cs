@@ -17,11 +17,16 @@ namespace Program.Tests
         {
             System.Reflection.Assembly.Load("Assembly-CSharp"); // loaded at start, as the editor loads the project's scripts
             Directory.CreateDirectory(Path.Combine(Project, "Assets"));
+            // the project's own assets (views of the windows) as they stand in the repository's Assets folder
+            Directory.CreateSymbolicLink(Path.Combine(Project, "Assets", "INTERACT"), Path.Combine(RepositoryRoot(), "Assets", "INTERACT"));
             Environment.SetEnvironmentVariable("UNITY_PROJECT", Project);
             Directory.SetCurrentDirectory(Project);
             PlayLoop.ResetWorld();
             EditorHost.Reset();
         }
+
+        static string RepositoryRoot([System.Runtime.CompilerServices.CallerFilePath] string thisFile = "") =>
+            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
 
         /// <summary>Runs the start (stubs/UnityHost) with these commands and returns what it printed.</summary>
         protected static string Host(params string[] args)
