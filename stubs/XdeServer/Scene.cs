@@ -90,6 +90,19 @@ namespace PhysicsServer
 
         public bool Running { get { lock (m_lock) return m_running; } }
 
+        /// <summary>Stops the simulation (asked by a client, or when the last client has left).</summary>
+        public void StopSimulation()
+        {
+            lock (m_lock)
+            {
+                if (m_running)
+                    Console.WriteLine("simulation stopped at frame " + m_frame);
+                m_running = false;
+                m_paused = false;
+                m_clock.Stop();
+            }
+        }
+
         /// <summary>The components the scene holds, by id.</summary>
         public List<Component> Components { get { lock (m_lock) return m_components.OrderBy(c => c.Key).Select(c => c.Value).ToList(); } }
 
@@ -218,6 +231,10 @@ namespace PhysicsServer
                 if (operation.StartsWith("set", StringComparison.Ordinal))
                 {
                     c.values[ValueName(operation.Substring(3))] = a.Count == 1 ? a.Raw(0) : a.All;
+                    // a free joint puts its child body where it is set (a kinematic set, not physics)
+                    if (c.type == "core/FreeJoint" && operation == "setPosition" && c.references.TryGetValue("child_body", out byte[] child)
+                        && m_components.TryGetValue(new MessagePackReader(child).ReadInt64(), out Component body))
+                        body.values["position"] = a.Raw(0);
                     return Success(resultType);
                 }
                 foreach (string prefix in new[] { "get", "is" })
@@ -265,11 +282,7 @@ namespace PhysicsServer
                         Console.WriteLine("simulation started (" + m_components.Count + " components)");
                         return Int(0);
                     case "STOP_SIMULATION":
-                        if (m_running)
-                            Console.WriteLine("simulation stopped at frame " + m_frame);
-                        m_running = false;
-                        m_paused = false;
-                        m_clock.Stop();
+                        StopSimulation();
                         return Int(0);
                     case "PAUSE_SIMULATION":
                     case "RESUME_SIMULATION":

@@ -121,8 +121,14 @@ namespace PhysicsServer
                 if (!m_cancel.IsCancellationRequested && Verbose)
                     Console.WriteLine("session " + s.id + " lost: " + e.Message);
             }
+            bool last;
             lock (m_sessions)
+            {
                 m_sessions.Remove(s);
+                last = s.open && !m_sessions.Any(o => o.open);
+            }
+            if (last)
+                Scene.StopSimulation(); // no client is left to follow the simulation
             s.outbox.Complete();
             if (s.ws.State == WebSocketState.CloseReceived)
             {

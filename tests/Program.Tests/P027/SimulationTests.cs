@@ -58,13 +58,28 @@ namespace Program.Tests.P027
             var hinge = child.gameObject.AddComponent<XdeHingeJoint>();
             hinge.parentBody = parent;
             hinge.childBody = child;
+            var free = Body("free", new Vector3(3, 0, 0));
+            var freeJoint = free.gameObject.AddComponent<XdeFreeJoint>();
 
             PlayLoop.EnterPlayMode();
             PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             Assert.Equal(SIMULATION_STATE.ACTIVE, scene.SimulationState);
             Assert.True(server.Scene.Running);
-            Assert.Equal(new[] { "core/FixedJoint", "core/HingeJoint", "core/RigidBody", "core/RigidBody" },
+            Assert.Equal(new[] { "core/FixedJoint", "core/FreeJoint", "core/HingeJoint", "core/RigidBody", "core/RigidBody", "core/RigidBody" },
                 server.Scene.Components.Select(c => c.type).Where(t => t.EndsWith("Joint") || t.EndsWith("RigidBody")).OrderBy(t => t));
+
+            // a body the client moves comes back where it was sent, through the state stream
+            var sent = new Vector3(3, 2, 1);
+            _ = freeJoint.SetPositionAsync(new xde.unity.math.Displacement(sent, Quaternion.identity));
+            PlayUntil(() => Vector3.Distance(free.transform.position, sent) < 1e-3f);
+            Assert.Equal(sent, free.transform.position);
+
+            // leaving play mode closes the session, and the simulation stops with it
+            PlayLoop.ExitPlayMode();
+            var watch = Stopwatch.StartNew();
+            while (server.Scene.Running && watch.ElapsedMilliseconds < 5000)
+                Thread.Sleep(10);
+            Assert.False(server.Scene.Running);
         }
     }
 }
