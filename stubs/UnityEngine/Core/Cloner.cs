@@ -205,6 +205,23 @@ namespace UnityEngine
                 }
         }
 
+        // Unity's serializer never leaves a serialized field null: a new component or asset gets empty strings, lists and
+        // arrays, and new instances of its serializable classes (UnityEvents among them).
+        internal static void InitSerializedFields(object obj, int depth = 0)
+        {
+            if (depth > 7) return;
+            for (Type t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != s_Engine; t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(kFields))
+                {
+                    if (!IsSerialized(f) || f.IsDefined(typeof(SerializeReference), false) || f.GetValue(obj) != null) continue;
+                    Type ft = f.FieldType;
+                    if (ft.IsValueType || typeof(Object).IsAssignableFrom(ft)) continue;
+                    object value = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Create(ft);
+                    if (!ft.IsArray && !IsList(ft) && ft != typeof(string)) InitSerializedFields(value, depth + 1);
+                    f.SetValue(obj, value);
+                }
+        }
+
         internal static object Create(Type t)
         {
             if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)

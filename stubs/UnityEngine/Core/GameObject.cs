@@ -143,6 +143,7 @@ namespace UnityEngine
                 }
             }
             var comp = (Component)Activator.CreateInstance(type, true);
+            Cloner.InitSerializedFields(comp);
             comp.m_GameObject = this;
             m_Components.Add(comp);
             if (runMessages) Lifecycle.OnComponentAdded(comp);

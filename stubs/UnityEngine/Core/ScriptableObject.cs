@@ -18,6 +18,7 @@ namespace UnityEngine
                 return null;
             }
             var so = (ScriptableObject)Cloner.Create(type);
+            Cloner.InitSerializedFields(so);
             RunCreationMessages(so);
             return so;
         }

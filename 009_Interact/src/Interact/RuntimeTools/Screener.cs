@@ -73,6 +73,7 @@ namespace Interact.RuntimeTools
         private void SaveAsPng(Texture2D p_texture, string p_path)
         {
             byte[] l_bytes = p_texture.EncodeToPNG();
+            Directory.CreateDirectory(Path.GetDirectoryName(p_path));
             File.WriteAllBytes(p_path, l_bytes);
         }
     }

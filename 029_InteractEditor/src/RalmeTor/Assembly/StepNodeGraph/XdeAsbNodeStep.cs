@@ -16,12 +16,14 @@ namespace RalmeTor.Assembly.StepNodeGraph
     {
         // Legacy Support
         [HideInInspector]
+        [Input]
         public XdeAsbStep dependencies;
 
         // Required for Legacy Xde Asb Steps, to have a reference to the step,
         // now that the step no longer references tthe node.
         [HideInInspector]
         [SerializeField]
+        [Output]
         public XdeAsbStep step;
 
         // Reference to the step node by id.

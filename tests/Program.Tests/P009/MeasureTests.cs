@@ -1,0 +1,75 @@
+using System.Linq;
+using System.Reflection;
+using Interact.Geometry;
+using Interact.Server;
+using Interact.Simulation;
+using Interact.Tools;
+using RalmeTor.Core;
+using UnityEngine;
+using UnityEngine.Host;
+using Xunit;
+
+namespace Program.Tests.P009
+{
+    // J3: the desktop ruler measures between points snapped to a real mesh and labels the distance.
+    public class MeasureTests : World
+    {
+        static RulerTool Ruler(out Camera camera)
+        {
+            var manager = new GameObject("INTERACT").AddComponent<InteractPhysicsManager>();
+            manager.GetComponent<StartServers>().enabled = false;
+            manager.GetComponent<XdeScene>().autoConnect = false;
+            typeof(InteractPhysicsManager).GetField("m_shapeDetectionManager", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(manager, manager.GetComponent<ShapeDetectionManager>());
+
+            var part = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            Object.DestroyImmediate(part.GetComponent<BoxCollider>());
+            part.AddComponent<MeshCollider>().sharedMesh = part.GetComponent<MeshFilter>().sharedMesh;
+
+            camera = new GameObject("Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0, 0, -5);
+            var tool = camera.gameObject.AddComponent<DesktopMeasureTool>();
+            // Unity's serializer gives a component its serialized list empty; the engine stand-in leaves it null.
+            var field = typeof(RulerTool).GetField("m_measures", BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(tool.GetComponent<RulerTool>(), System.Activator.CreateInstance(field.FieldType));
+            PlayLoop.EnterPlayMode();
+            PlayLoop.Frame();
+            return tool.GetComponent<RulerTool>();
+        }
+
+        static UniversalRaycastHit? Click(RulerTool ruler, Camera camera, Vector3 near)
+        {
+            Assert.True(UniversalRaycast.Raycast(camera.ScreenPointToRay(camera.WorldToScreenPoint(near)), out UniversalRaycastHit hit));
+            ruler.OnUpdatePreview(hit);
+            ruler.OnMeasure(hit);
+            return hit;
+        }
+
+        static string[] Labels() =>
+            Object.FindObjectsByType<TextMesh>(FindObjectsSortMode.None).Select(t => t.text).ToArray();
+
+        [Fact]
+        public void TwoClicksNearCornersMeasureTheSnappedEdgeLength()
+        {
+            var ruler = Ruler(out var camera);
+            Click(ruler, camera, new Vector3(0.48f, 0.48f, -0.5f));
+            Click(ruler, camera, new Vector3(-0.48f, 0.48f, -0.5f));
+            Assert.Equal(new[] { "1000 mm" }, Labels());
+        }
+
+        [Fact]
+        public void ASecondClickOnTheSameSnapMakesNoMeasureAndCancelDropsAStartedOne()
+        {
+            var ruler = Ruler(out var camera);
+            Click(ruler, camera, new Vector3(0.48f, 0.48f, -0.5f));
+            Click(ruler, camera, new Vector3(0.49f, 0.49f, -0.5f));
+            Assert.Empty(Labels());
+
+            Click(ruler, camera, new Vector3(0.48f, 0.48f, -0.5f));
+            ruler.OnCancelCurrentMeasure();
+            Click(ruler, camera, new Vector3(-0.48f, -0.48f, -0.5f));
+            Assert.Empty(Labels());
+        }
+    }
+}

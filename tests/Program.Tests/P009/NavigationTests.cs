@@ -1,0 +1,69 @@
+using System.Reflection;
+using Interact.Immersion.DesktopNavigation;
+using UnityEngine;
+using UnityEngine.Host;
+using UnityEngine.InputSystem;
+using Xunit;
+using DesktopNavigation = Interact.DesktopNavigation.DesktopNavigation;
+
+namespace Program.Tests.P009
+{
+    // J1: the desktop player's camera rig orbits, pans, zooms and focuses from the mouse actions (Unity scheme).
+    public class NavigationTests : World
+    {
+        static object Field(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+
+        static (DesktopNavigation, Transform, DesktopNavigationControls.NavigationActions) Rig()
+        {
+            var rig = new GameObject("Player").transform;
+            rig.position = new Vector3(0, 0, -10);
+            new GameObject("Camera").AddComponent<Camera>().transform.SetParent(rig, false);
+            var navigation = rig.gameObject.AddComponent<DesktopNavigation>();
+            typeof(DesktopNavigation).GetField("m_rootCamera", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(navigation, rig);
+            typeof(DesktopNavigation).GetField("m_initialTarget", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(navigation, new GameObject("Part").transform);
+            PlayLoop.EnterPlayMode();
+            var controls = (DesktopNavigationControls)Field(Field(navigation, "m_navigationController"), "m_desktopNavigationControls");
+            return (navigation, rig, controls.Navigation);
+        }
+
+        static void AssertNear(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 1e-3f, $"expected {expected}, got {actual}");
+
+        [Fact]
+        public void MouseDragsOrbitAroundTheTargetPanAndScrollZooms()
+        {
+            var (navigation, rig, actions) = Rig();
+            Assert.Equal(Vector3.zero, navigation.TargetPosition);
+
+            HostInput.Set(actions.Orbit, new Vector2(450, 0));
+            HostInput.Set(actions.Orbit, Vector2.zero);
+            AssertNear(new Vector3(-10, 0, 0), rig.position);
+            AssertNear(Vector3.right, rig.forward);
+
+            HostInput.Set(actions.Pan, new Vector2(0, 100));
+            HostInput.Set(actions.Pan, Vector2.zero);
+            AssertNear(new Vector3(-10, -1, 0), rig.position);
+            AssertNear(new Vector3(0, -1, 0), navigation.TargetPosition);
+
+            HostInput.Set(actions.Zoom, new Vector2(0, 100), Mouse.current.scroll);
+            AssertNear(new Vector3(-9, -1, 0), rig.position);
+            Assert.Equal(9, navigation.TargetDistance, 3);
+        }
+
+        [Fact]
+        public void FocusMovesTheCameraOverFramesOntoTheBoundsCentre()
+        {
+            var (navigation, rig, _) = Rig();
+            navigation.FocusOn(new Bounds(new Vector3(0, 0, 5), Vector3.one), 0.1f);
+            var start = rig.position;
+            PlayLoop.Frame();
+            Assert.NotEqual(start, rig.position);
+            for (int i = 0; i < 10; i++)
+                PlayLoop.Frame();
+
+            AssertNear(new Vector3(0, 0, 5), navigation.TargetPosition);
+            Assert.True(rig.position.z < 5 && rig.position.z > -10, rig.position.ToString());
+            Assert.Equal(5 - rig.position.z, navigation.TargetDistance, 3);
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+using Interact.Server;
+using RalmeTor.Core;
+using UnityEngine;
+using UnityEngine.Host;
+using Xunit;
+using Program.Tests.P027;
+
+namespace Program.Tests.P009
+{
+    // I1, I9: the INTERACT start-up: child servers in order, the licence refusing the local physics server, a replica
+    // client connecting to an external server.
+    public class ServerTests : World
+    {
+        static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
+        static (StartServers, XdeServer) Manager(int port, PhysicsServerMode mode)
+        {
+            var scene = SimulationTests.NewScene(port);
+            scene.autoConnect = false;
+            var starter = scene.gameObject.AddComponent<StartServers>();
+            var xde = new GameObject("XDE").AddComponent<XdeServer>();
+            xde.transform.SetParent(scene.transform, false);
+            Set(starter, "m_xdeServer", xde);
+            starter.PhysicsServerMode = mode;
+            return (starter, xde);
+        }
+
+        static string Logged(Action run)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try { run(); }
+            finally { Console.SetOut(console); }
+            return output.ToString();
+        }
+
+        [Fact]
+        public void StartUpRefusesTheLocalPhysicsServerThenStartsTheOtherServersInOrder()
+        {
+            var (starter, xde) = Manager(5900, PhysicsServerMode.External);
+            var art = new GameObject("ART").AddComponent<ArtServer>();
+            art.transform.SetParent(starter.transform, false);
+
+            var log = Logged(() => { PlayLoop.EnterPlayMode(); SimulationTests.PlayUntil(() => Time.frameCount > 20); });
+
+            int refused = log.IndexOf("[INTERACT] Server XDE is not allowed to run.", StringComparison.Ordinal);
+            int tracking = log.IndexOf("[INTERACT] Server executable of ART not found", StringComparison.Ordinal);
+            Assert.True(refused >= 0, log);
+            Assert.True(tracking > refused, log);
+            Assert.False(xde.IsStarted);
+            Assert.False(xde.IsClientConnected);
+            Assert.True(xde.ClientDescription.isPrimary);
+            Assert.Equal("player_1", xde.ClientDescription.id);
+        }
+
+        [Fact]
+        public void AReplicaClientConnectsToTheExternalServerWithoutLaunchingOne()
+        {
+            using var server = PhysicsServer.Server.Start(5901, "xsm");
+            var (starter, xde) = Manager(5901, PhysicsServerMode.External);
+            xde.AutoStart = false;
+            PlayLoop.EnterPlayMode();
+            PlayLoop.Frame();
+            xde.ClientDescription.isPrimary = false;
+
+            Task<bool> start = starter.StartServer(xde);
+            SimulationTests.PlayUntil(() => start.IsCompleted);
+
+            Assert.True(start.Result);
+            Assert.True(xde.IsClientConnected);
+            Assert.False(xde.IsStarted);
+            var again = Logged(() => { var t = starter.StartServer(xde); SimulationTests.PlayUntil(() => t.IsCompleted); Assert.False(t.Result); });
+            Assert.Contains("[INTERACT] Client XDE is already connected.", again);
+        }
+
+        [Fact]
+        public void StartingTheLocalServerDirectlyIsRefusedByTheLicence()
+        {
+            var (_, xde) = Manager(5902, PhysicsServerMode.External);
+            PlayLoop.EnterPlayMode();
+            bool started = true;
+            var log = Logged(() => { var t = xde.StartLocalServer(); SimulationTests.PlayUntil(() => t.IsCompleted); started = t.Result; });
+
+            Assert.False(started);
+            Assert.Contains("Failed to validate license at start local server", log);
+            Assert.False(xde.IsStarted);
+            Assert.False(LicenseSignature.GetSignature(out var totp));
+            Assert.Null(totp);
+        }
+
+        [Fact]
+        public void StoppingAServerThatIsNotStartedIsAnError()
+        {
+            var (starter, xde) = Manager(5903, PhysicsServerMode.External);
+            var log = Logged(() => Assert.False(starter.StopServer(xde).Result));
+            Assert.Contains("[INTERACT] Server XDE is not started.", log);
+        }
+
+        [Fact]
+        public void TheConnectionStringCarriesRealmAndCredentialsOnlyWithAUserName()
+        {
+            var (_, xde) = Manager(5904, PhysicsServerMode.External);
+            var c = xde.ConnectionSettings;
+            c.serverAddress = "127.0.0.1"; c.serverPort = 5904; c.serverRealm = "xsm"; c.useWss = false;
+            c.userName = ""; c.password = "secret";
+            Assert.Equal("xsm@ws://127.0.0.1:5904/ws", xde.GetConnectionString());
+
+            c.userName = "bob"; c.useWss = true; c.serverRealm = "";
+            Assert.Equal("wss://bob:secret@127.0.0.1:5904/ws", xde.GetConnectionString());
+        }
+    }
+}

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Interact;
+using Interact.Simulation;
+using Interact.XdeExtension;
+using RalmeTor.Core;
+using UnityEngine;
+using UnityEngine.Host;
+using XdeNetwork;
+using Xunit;
+using Program.Tests.P027;
+
+namespace Program.Tests.P009
+{
+    // J14 keyboard teleoperation, J15 bend-radius colouring of a cable, G6 the swept-volume recorder API.
+    public class SimulationHelpersTests : World
+    {
+        static string Logged(Action run)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try { run(); }
+            finally { Console.SetOut(console); }
+            return output.ToString();
+        }
+
+        [Fact]
+        public void ArrowKeysDriveTheBodyVelocityAndDeleteSwitchesToRotation()
+        {
+            var body = new GameObject("Body");
+            var keyboard = body.AddComponent<XdeCustomKeyboard>();
+            keyboard.m_velocityProvider = body.GetComponent<XdeVelocityProvider>();
+            keyboard.m_linearSpeed = 2f;
+            PlayLoop.EnterPlayMode();
+
+            InputState.SetKey(KeyCode.RightArrow, true);
+            InputState.SetKey(KeyCode.PageUp, true);
+            PlayLoop.Frame();
+            Assert.Equal(new Vector3(2, 0, 2), keyboard.m_velocityProvider.velocity.linearVelocity);
+            Assert.Equal(Vector3.zero, keyboard.m_velocityProvider.velocity.angularVelocity);
+
+            InputState.SetKey(KeyCode.Delete, true);
+            PlayLoop.Frame();
+            PlayLoop.Frame();
+            Assert.Equal(new Vector3(Mathf.PI, 0, Mathf.PI), keyboard.m_velocityProvider.velocity.angularVelocity);
+            Assert.Equal(Vector3.zero, keyboard.m_velocityProvider.velocity.linearVelocity);
+        }
+
+        [Fact]
+        public void TheKeyboardOfAnotherClientIsIgnored()
+        {
+            var scene = SimulationTests.NewScene(5999);
+            scene.autoConnect = false;
+            var desc = ClientSettings.getClientSettings().desc;
+            var id = desc.id;
+            desc.id = "player_1";
+            var body = new GameObject("Body");
+            var keyboard = body.AddComponent<XdeCustomKeyboard>();
+            keyboard.m_velocityProvider = body.GetComponent<XdeVelocityProvider>();
+            keyboard.m_clientId = "player_2";
+            PlayLoop.EnterPlayMode();
+            InputState.SetKey(KeyCode.UpArrow, true);
+            PlayLoop.Frame();
+            Assert.Equal(Vector3.zero, keyboard.m_velocityProvider.velocity.linearVelocity);
+
+            keyboard.m_clientId = "player_1";
+            PlayLoop.Frame();
+            desc.id = id;
+            Assert.Equal(Vector3.up, keyboard.m_velocityProvider.velocity.linearVelocity);
+        }
+
+        static List<XdeBeamMeshRenderer.BeamPoint> Arc(float radius, int count, float step) =>
+            Enumerable.Range(0, count).Select(i => new XdeBeamMeshRenderer.BeamPoint
+            {
+                pos = radius * new Vector3(Mathf.Cos(i * step), Mathf.Sin(i * step), 0)
+            }).ToList();
+
+        [Fact]
+        public void ACableBentUnderItsMinimumRadiusTurnsRedOnceAndGreenWhenStraightened()
+        {
+            var cable = new GameObject("Cable").AddComponent<XdeBeamMeshRenderer>();
+            cable.m_minimumBendRadius = 0.2f;
+            int lower = 0, greater = 0;
+            cable.onLowerThanMinimumBendRadius += _ => lower++;
+            cable.onGreaterThanMinimumBendRadius += _ => greater++;
+            var bent = Arc(0.1f, 12, Mathf.PI / 24);
+            var colors = new Color32[12 * XdeBeamMeshRenderer.NB_EDGES];
+
+            Assert.Equal(0.1f, BendingRadius.CalculateOsculatingCircleRadius(bent, 5, out _), 3);
+            cable.ComputeCurvatureAndColors(bent, ref colors);
+            cable.ComputeCurvatureAndColors(bent, ref colors);
+            Assert.Equal((1, 0), (lower, greater));
+            Assert.All(colors, c => Assert.Equal(cable.m_lowerThanMinimumBendRadiusColor, c));
+
+            var wide = Arc(1f, 12, Mathf.PI / 24);
+            cable.ComputeCurvatureAndColors(wide, ref colors);
+            Assert.Equal((1, 1), (lower, greater));
+            Assert.All(colors, c => Assert.Equal(cable.m_greaterThanMinimumBendRadiusColor, c));
+        }
+
+        [Fact]
+        public void ACableGeneratedFromASplineHasNodesAlongItAndAttachedEnds()
+        {
+            var hose = new GameObject("Hose");
+            var container = hose.AddComponent<UnityEngine.Splines.SplineContainer>();
+            container.Spline.Add(new UnityEngine.Splines.BezierKnot(new Unity.Mathematics.float3(0, 0, 0)));
+            container.Spline.Add(new UnityEngine.Splines.BezierKnot(new Unity.Mathematics.float3(2, 0, 0)));
+            var generator = hose.AddComponent<CableGenerator>();
+            generator.NodesPerMeter = 5;
+            generator.InitCableGenerator(CableGenerationMode.FROM_SPLINE, new Cable(), ScriptableObject.CreateInstance<BeamMaterial>(), new Material(Shader.Find("Standard")), false);
+
+            Assert.Equal(0, generator.GenerateCableFromSpline(hose, false));
+
+            var beam = generator.Cable.CircularBeam;
+            Assert.Equal(10, beam.referencePositions.Length);
+            Assert.Equal(2f, Vector3.Distance(beam.referencePositions[0], beam.referencePositions[9]), 3);
+            Assert.Equal(new[] { 0, 9 }, beam.attachPoints.Select(a => a.nodeId));
+            Assert.Equal(new[] { "CableStartAttach", "CableEndAttach" }, beam.attachPoints.Select(a => a.name));
+            Assert.NotNull(beam.GetComponent<XdeBeamMeshRenderer>());
+        }
+
+        [Fact]
+        public void TheSweptVolumeRecorderRecordsTheTargetOnTheServer()
+        {
+            using var server = PhysicsServer.Server.Start(5906, "xsm");
+            var scene = SimulationTests.NewScene(5906);
+            var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            var rigidBody = body.AddComponent<XdeRigidBody>();
+            body.AddComponent<XdeMeshCollider>();
+            var recorder = SweptVolumeRecorderAPI.LoadSVRWindowPrefab().GetComponent<XdeSweptVolume>();
+            recorder.target = rigidBody;
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+
+            Assert.True(SweptVolumeRecorderAPI.Init(recorder));
+            var start = SweptVolumeRecorderAPI.StartRecording();
+            SimulationTests.PlayUntil(() => start.IsCompleted);
+            Assert.True(SweptVolumeRecorderAPI.IsRecording);
+            Assert.True(SweptVolumeRecorderAPI.HasRecord);
+
+            var stop = SweptVolumeRecorderAPI.StopRecording();
+            SimulationTests.PlayUntil(() => stop.IsCompleted);
+            Assert.False(SweptVolumeRecorderAPI.IsRecording);
+            Assert.True(SweptVolumeRecorderAPI.HasRecord);
+        }
+
+        [Fact]
+        public void TheSweptVolumeRecorderRefusesOutsidePlayModeAndASecondInit()
+        {
+            var recorder = SweptVolumeRecorderAPI.LoadSVRWindowPrefab().GetComponent<XdeSweptVolume>();
+            var log = Logged(() => SweptVolumeRecorderAPI.StartRecording().Wait());
+            Assert.Contains("You can only use SweptVolumeRecorderAPI in Play mode.", log);
+
+            PlayLoop.EnterPlayMode();
+            log = Logged(() =>
+            {
+                SweptVolumeRecorderAPI.StartRecording().Wait();
+                Assert.False(SweptVolumeRecorderAPI.Init(null));
+                Assert.True(SweptVolumeRecorderAPI.Init(recorder));
+                Assert.False(SweptVolumeRecorderAPI.Init(recorder));
+                Assert.True(SweptVolumeRecorderAPI.Init(recorder, true));
+            });
+            Assert.Contains("The SweptVolumeAPI is not initialized. Use Init() method first.", log);
+            Assert.Contains("SweptVolumeAPI initialization failed: given XdeSweptVolume is null.", log);
+            Assert.Contains("SweptVolumeAPI is already initialized.", log);
+        }
+    }
+}
