@@ -121,6 +121,9 @@ namespace UnityHost
                         PrintTree(root.transform, 0);
                     break;
                 default:
+                    // a player's own arguments (-client, -id=..., -server=...) stay on the command line for the code to read
+                    if (command.StartsWith("-"))
+                        break;
                     throw new HostError("unknown command " + command + " (commands: " + string.Join(", ", Commands) + ")");
             }
         }
