@@ -65,9 +65,9 @@ namespace RalmeTor.Haptic
 
         private void ButtonChanged(XdeDevice.DeviceType type, int deviceId, int button, XdeDevice.ButtonState state)
         {
-            // Only raptor events from the matched device index pass; while the index is -1 no
+            // Only virtuose events from the matched device index pass; while the index is -1 no
             // event matches, since events carry the device's own index.
-            if (device == null || type != XdeDevice.DeviceType.RAPTOR || deviceId != deviceIndex) return;
+            if (device == null || type != XdeDevice.DeviceType.VIRTUOSE || deviceId != deviceIndex) return;
 
             for (int i = 0; i < callbacks.Length; ++i)
             {

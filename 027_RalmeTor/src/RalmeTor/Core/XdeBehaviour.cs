@@ -23,8 +23,6 @@ namespace RalmeTor.Core
             return mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
         }
 
-        public bool EnabledInHierarchy() => EnabledInHierarchy(this);
-
         private static string GetFullPath(GameObject go)
         {
             // Builds a dot-separated path from the root, e.g. Root.Arm.Tool.
@@ -62,5 +60,13 @@ namespace RalmeTor.Core
                 fullname = GetGameObjectPath()
             };
         }
+    }
+
+    /// <summary>
+    /// behaviour.EnabledInHierarchy(), null-safe like XdeBehaviour.EnabledInHierarchy(mb): callers ask it of optional references.
+    /// </summary>
+    public static class XdeBehaviourExtensions
+    {
+        public static bool EnabledInHierarchy(this MonoBehaviour mb) => XdeBehaviour.EnabledInHierarchy(mb);
     }
 }

@@ -45,6 +45,8 @@ namespace RalmeTor.Core.Collision
         public List<XdeRigidBody> bodies = new List<XdeRigidBody>();
         [Tooltip("Monitor interferences instead of contacts")]
         public bool interferences = false;
+        [Tooltip("The scene's collision monitor reporting the contacts of the bodies")]
+        public Monitoring.XdeCollisionGroupsMonitor groupMonitor;
 
         protected List<XdeBodyColliders> bodyColliders = new List<XdeBodyColliders>();
 
