@@ -17,8 +17,13 @@ namespace Program.Tests
         {
             System.Reflection.Assembly.Load("Assembly-CSharp"); // loaded at start, as the editor loads the project's scripts
             Directory.CreateDirectory(Path.Combine(Project, "Assets"));
-            // the project's own assets (views of the windows) as they stand in the repository's Assets folder
-            Directory.CreateSymbolicLink(Path.Combine(Project, "Assets", "INTERACT"), Path.Combine(RepositoryRoot(), "Assets", "INTERACT"));
+            // the project's own views of the windows, as they stand in the repository's Assets folder
+            foreach (string views in new[] { "UI", "License" })
+            {
+                string link = Path.Combine(Project, "Assets", "INTERACT", "00_CORE", "Editor", views);
+                Directory.CreateDirectory(Path.GetDirectoryName(link));
+                Directory.CreateSymbolicLink(link, Path.Combine(RepositoryRoot(), "Assets", "INTERACT", "00_CORE", "Editor", views));
+            }
             Environment.SetEnvironmentVariable("UNITY_PROJECT", Project);
             Directory.SetCurrentDirectory(Project);
             PlayLoop.ResetWorld();

@@ -70,9 +70,9 @@ static public class BeamResampling
                 {
                     if (attach.nodeId != 0)
                     {
-                        // Node ids are rescaled proportionally; node 0 stays fixed, e.g. node 5 of
-                        // 10 becomes 10 of 20.
-                        var realIndex = ((float)attach.nodeId / (float)oldNbNodes) * newNB;
+                        // Node ids are rescaled proportionally; node 0 stays fixed, e.g. the last
+                        // node of 10 (9) becomes the last of 20 (19).
+                        var realIndex = ((float)attach.nodeId / (float)(oldNbNodes - 1)) * (newNB - 1);
                         attach.nodeId = Mathf.RoundToInt(realIndex);
                     }
                 }

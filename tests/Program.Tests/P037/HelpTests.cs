@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using InteractEditor;
+using InteractEditor.Dependencies;
+using UnityEditor;
+using UnityEditor.Host;
+using Xunit;
+
+namespace Program.Tests.P037
+{
+    // A8-A11: dependencies, help utilities, documentation/About, settings and preferences pages.
+    public class HelpTests : World
+    {
+        static string Out(Action act)
+        {
+            var w = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(w);
+            try { act(); UnityEngine.Host.PlayLoop.Pump(); EditorHost.Tick(); }
+            finally { Console.SetOut(console); }
+            return w.ToString();
+        }
+
+        [Fact]
+        public void InstallDependenciesReportsAMissingFolderAndEachPackageThePackageManagerRefuses()
+        {
+            string output = Out(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Install Dependencies")));
+            Assert.Contains("Dependencies folder not found", output);
+
+            Directory.CreateDirectory("Deps/com.example.tools");
+            File.WriteAllText("Deps/com.example.tools/package.json", "{}");
+            File.WriteAllText("Deps/a.tgz", "");
+            File.WriteAllText("Deps/notes.txt", "");
+            output = Out(() => Assert.True(InteractDependencies.InstallDependencies("Deps").IsCompletedSuccessfully));
+            Assert.Contains("Could not install a.tgz", output);
+            Assert.Contains("Could not install com.example.tools", output);
+            Assert.DoesNotContain("notes.txt", output);
+        }
+
+        [Fact]
+        public void ResetPreferencesRestoresTheDefaults()
+        {
+            Preferences.LogLicenseInfo = true;
+            Preferences.CustomHierarchyEnabled = false;
+            Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Reset preferences"));
+            Assert.False(Preferences.LogLicenseInfo);
+            Assert.True(Preferences.CustomHierarchyEnabled);
+        }
+
+        [Fact]
+        public void ShowXdeVersionShowsTheAboutXdeDialogWithVersionZeroWhenTheSdkFilesAreAbsent()
+        {
+            Directory.CreateDirectory("Packages/com.dalralix.xsm2/bin/assemblies"); // the package folder, without the vendor's DLLs
+            string output = Out(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Show XDE version")));
+            Assert.Contains("Using XDE Version: 0.0", output);
+        }
+
+        [Fact]
+        public void UpdateProjectReferencesRewritesOldScriptGuidsInPrefabsOnly()
+        {
+            Directory.CreateDirectory("Assets/INTERACT/00_CORE/Editor/Tools");
+            File.WriteAllText("Assets/INTERACT/00_CORE/Editor/Tools/InteractScriptsHistory.json",
+                "{\"histories\":[{\"current\":{\"guid\":\"bbbb\",\"fileId\":11500000,\"name\":\"Grip\"}," +
+                "\"previous\":[{\"guid\":\"aaaa\",\"fileId\":11500000,\"name\":\"OldGrip\"}]}]}");
+            string line = "  m_Script: {fileID: 11500000, guid: aaaa, type: 3}\n";
+            string asset = "  m_Mesh: {fileID: 11500000, guid: aaaa, type: 2}\n"; // not a script reference
+            File.WriteAllText("Assets/Robot.prefab", line + asset);
+            File.WriteAllText("Assets/Robot.txt", line);
+
+            Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Update project references"));
+
+            Assert.Equal("  m_Script: {fileID: 11500000, guid: bbbb, type: 3}\n" + asset, File.ReadAllText("Assets/Robot.prefab"));
+            Assert.Equal(line, File.ReadAllText("Assets/Robot.txt"));
+        }
+
+        [Fact]
+        public void UpdateProjectReferencesWithoutTheHistoryFileAborts()
+        {
+            string output = Out(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Update project references")));
+            Assert.Contains("Couldn't find interact scripts history file", output);
+        }
+
+        [Fact]
+        public void DocumentationOpensTheDocsAndAboutShowsTheVersionAndChangelogLink()
+        {
+            string output = Out(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Documentation")));
+            Assert.Contains("OpenURL: https://docs.vendor.example/interact/", output);
+
+            Assert.True(EditorHost.ExecuteMenuItem("INTERACT/About"));
+            EditorHost.PressButton("<a>Changelog</a>");
+            output = Out(() => EditorHost.OpenWindow(typeof(InteractEditor.UI.Menu.InteractMenu).Assembly.GetType("InteractEditor.UI.Menu.AboutMenu")));
+            Assert.Contains(EditorHost.Drawn, d => d.Contains("INTERACT version:"));
+            Assert.Contains("changelog", output);
+        }
+
+        [Fact]
+        public void PreferencesPageEditsTheStoredPreference()
+        {
+            EditorHost.PressButton("Log license info");
+            Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Preferences"));
+            Assert.True(Preferences.LogLicenseInfo);
+        }
+
+        [Fact]
+        public void SettingsPageCreatesTheSettingsAssetOnFirstOpen()
+        {
+            Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Settings"));
+            Assert.True(File.Exists("Assets/INTERACT_DATA/Settings/InteractEditorSettings.asset"));
+            Assert.Contains(EditorHost.Drawn, d => d.Contains("Default avatars outfit color"));
+        }
+    }
+}

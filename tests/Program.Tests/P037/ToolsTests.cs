@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Interact.Simulation;
+using InteractEditor.UI.Menu;
+using InteractEditor.UI.Overlays;
+using RalmeTor.Core;
+using RalmeTor.Core.Collision;
+using UnityEditor;
+using UnityEditor.Host;
+using UnityEditor.Overlays;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+namespace Program.Tests.P037
+{
+    // G1, G4, G5, G7, G8, G9: scene-view overlays, tools menu, scene conformity, inspector helpers and load hooks.
+    public class ToolsTests : World
+    {
+        static Overlay SceneOverlay(string id)
+        {
+            Assert.True(EditorWindow.GetWindow<SceneView>().TryGetOverlay(id, out Overlay overlay));
+            return overlay;
+        }
+
+        static List<string> Labels(VisualElement root) => root.Children().OfType<Label>().Select(l => l.text).ToList();
+
+        [Fact]
+        public void MeasureToolbarTurnsOffTheOtherMeasureToolsAndTheTransformToolWhenOneIsOn()
+        {
+            // Every open scene view shows its toolbar, as the editor builds a displayed overlay's content.
+            EditorWindow.GetWindow<SceneView>();
+            VisualElement panel = null;
+            foreach (SceneView view in SceneView.sceneViews)
+            {
+                Assert.True(view.TryGetOverlay("INTERACT/Toolbar", out Overlay overlay));
+                panel = overlay.CreatePanelContent();
+            }
+            var buttons = panel.Children().OfType<MeasureToolbar.MeasureToolButton>().ToList();
+            Assert.Equal(new[] { "Ruler", "Protractor", "Caliper" }, buttons.Select(b => b.text));
+            Tools.current = Tool.Move;
+
+            buttons[0].value = true;
+            Assert.Equal(Tool.None, Tools.current);
+            buttons[1].value = true;
+
+            Assert.Equal(new[] { false, true, false }, buttons.Select(b => b.value));
+        }
+
+        [Fact]
+        public void SceneStatsOverlayCountsMeshesAndTrianglesOfTheSceneAndTheSelection()
+        {
+            var overlay = SceneOverlay("INTERACT/SceneStats");
+            overlay.displayed = false;
+            overlay.displayed = true;
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/3D Object/Cube"));
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/3D Object/Cube"));
+            Selection.activeGameObject = GameObject.Find("Cube");
+            EditorHost.Tick();
+
+            var labels = Labels(overlay.CreatePanelContent());
+            Assert.Contains("Total meshes:   2", labels);
+            Assert.Contains("Total polygons:   24", labels);
+            Assert.Contains("Meshes in selection:   1", labels);
+            Assert.Contains("Polygons in selection:   12", labels);
+        }
+
+        [Fact]
+        public void SceneStatsOverlayShowsAMillionPolygonsAndMoreInMillions()
+        {
+            var overlay = SceneOverlay("INTERACT/SceneStats");
+            overlay.displayed = false;
+            overlay.displayed = true;
+            var big = new GameObject("Big");
+            big.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new Vector3[3], triangles = new int[4500000] };
+            Undo.RegisterCreatedObjectUndo(big, "Big");
+            EditorHost.Tick();
+
+            Assert.Contains("Total polygons:   1.5M", Labels(overlay.CreatePanelContent()));
+        }
+
+        [Fact]
+        public void SceneStatsOverlayShowsNoPolygonCountInPlayMode()
+        {
+            var overlay = SceneOverlay("INTERACT/SceneStats");
+            overlay.displayed = false;
+            overlay.displayed = true;
+            UnityEngine.Host.PlayLoop.EnterPlayMode();
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/3D Object/Cube"));
+
+            var labels = Labels(overlay.CreatePanelContent());
+            Assert.Contains("Total meshes:   1", labels);
+            Assert.Contains("Total polygons:   --", labels);
+        }
+
+        [Fact]
+        public void DistanceMonitoringAddsAMonitorWithItsLineAndLabel()
+        {
+            Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Tools/Distance Monitoring"));
+            // Selected by the menu; a load hook (XdeHierarchyChecker) may select the server settings asset it creates next.
+            var monitor = GameObject.Find("DistanceMonitor");
+            Assert.NotNull(monitor.GetComponent<DistanceRenderer>());
+            Assert.NotNull(monitor.GetComponent<LineRenderer>());
+            Assert.NotNull(monitor.GetComponent<TextMesh>());
+            Assert.Contains("Add distance monitor", EditorHost.UndoSteps);
+        }
+
+        [Fact]
+        public void SceneConformityReportsAnInvalidSolverToleranceAndCorrectsItWhenNotADryRun()
+        {
+            var scene = new GameObject("Sim").AddComponent<XdeScene>();
+            scene.gaussSeidelAngularPositionTolerance = -1;
+            // CheckScene finds this checker as a plugin in Library/ScriptAssemblies/Assembly-CSharp.dll, which the host doesn't lay down.
+            var check = new CoreChecker();
+            var issues = new List<Issue>();
+            check.CheckScene(true, issues, new List<Component>());
+            var issue = Assert.Single(issues, i => i.message.Contains("angle position GS tolerance invalid"));
+            Assert.Equal(Issue.LEVEL.ERROR, issue.level);
+            Assert.Equal(-1, scene.gaussSeidelAngularPositionTolerance);
+
+            var changed = new List<Component>();
+            check.CheckScene(false, new List<Issue>(), changed);
+            Assert.Equal(0.0001, scene.gaussSeidelAngularPositionTolerance);
+            Assert.Contains(scene, changed);
+        }
+
+        [Fact]
+        public void InvertAxisInTheVector3ContextMenuNegatesTheField()
+        {
+            var body = new GameObject("Arm").AddComponent<XdeHingeJoint>();
+            body.center = new Vector3(1, -2, 3);
+            var property = new SerializedObject(body).FindProperty("center");
+            var menu = new GenericMenu();
+            // The handler EditorApplication.contextualPropertyMenu calls on a right-click on the field.
+            typeof(InteractMenu).Assembly.GetType("InteractEditor.Vector3ContextProperties")
+                .GetMethod("OnPropertyContextMenu", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { menu, property });
+            EditorHost.PressButton("Invert Axis");
+            menu.ShowAsContext();
+            Assert.Equal(new Vector3(-1, 2, -3), body.center);
+        }
+
+        [Fact]
+        public void ANewObjectsCollisionGroupsAreAddedToTheSimulationsCollisionRuleOnce()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(InteractMenu).Assembly.GetType("InteractEditor.ObjectChangeEventsHandler").TypeHandle);
+            var manager = new GameObject("[PhysicsManager]").AddComponent<InteractPhysicsManager>();
+            typeof(InteractPhysicsManager).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, null);
+            var rule = ScriptableObject.CreateInstance<XdeCollisionRule>();
+            manager.GetComponent<XdeCollisionRuleSet>().rules.Add(rule);
+            var group = ScriptableObject.CreateInstance<XdeCollisionGroup>();
+
+            var parent = new GameObject("Parts");
+            foreach (string name in new[] { "A", "B" })
+            {
+                var child = new GameObject(name);
+                child.transform.SetParent(parent.transform);
+                child.AddComponent<XdeRigidBody>().collisionGroups.Add(group);
+            }
+            Undo.RegisterCreatedObjectUndo(parent, "Create parts");
+            EditorHost.Tick();
+
+            Assert.Equal(new[] { group }, rule.groups);
+        }
+
+        [Fact]
+        public void LoadHooksForceTextSerialisationAndTheWindows64Target()
+        {
+            foreach (string hook in new[] { "XdeEditor.Core.XsmBuilder", "xde.unity.editor.OctopclBuilder" })
+                RuntimeHelpers.RunClassConstructor(typeof(InteractMenu).Assembly.GetType(hook).TypeHandle);
+            Assert.Equal(SerializationMode.ForceText, EditorSettings.serializationMode); // also the stand-in's default
+            Assert.Equal(BuildTarget.StandaloneWindows64, EditorUserBuildSettings.selectedStandaloneTarget);
+        }
+    }
+}

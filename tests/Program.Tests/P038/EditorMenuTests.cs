@@ -1,0 +1,174 @@
+using System.IO;
+using System.Linq;
+using RalmeTor.Core;
+using RalmeTor.Core.Editor;
+using RalmeTor.EFlexible;
+using UnityEditor;
+using UnityEditor.Host;
+using UnityEngine;
+using XdeEditor.Core;
+using XdeEditor.EFlexible;
+using Xunit;
+
+namespace Program.Tests.P038
+{
+    // H1, H3, H4, H5, H6: the XDE editor menus (graph, joint change/relax, default colliders, pulley wizard, beam resampling).
+    // The joint menus are called with the clicked object as the hierarchy's context menu passes it (the host's menu path gives none).
+    public class EditorMenuTests : World
+    {
+        static XdeRigidBody Body(string name, Vector3 position)
+        {
+            var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            body.name = name;
+            body.transform.position = position;
+            return body.AddComponent<XdeRigidBody>();
+        }
+
+        [Fact]
+        public void ShowGraphLinksTheChildBodyToItsParentThroughItsJoint()
+        {
+            Directory.CreateDirectory(Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/assemblies/Editor"));
+            var parent = Body("base", Vector3.zero);
+            var child = Body("arm", Vector3.up);
+            var hinge = child.gameObject.AddComponent<XdeHingeJoint>();
+            hinge.parentBody = parent;
+            hinge.childBody = child;
+
+            Assert.True(EditorHost.ExecuteMenuItem("XDE/Show graph"));
+
+            var graph = EditorWindow.GetWindow<XdeGraphWindow>();
+            Assert.Equal(2, graph.DictBody2Node.Count);
+            Assert.Same(hinge, graph.DictBody2Node[child].baseJoint);
+            Assert.Null(graph.DictBody2Node[parent].baseJoint);
+        }
+
+        [Fact]
+        public void RelaxJointTurnsAFixedJointIntoTheFirstSuggestedType()
+        {
+            var parent = Body("base", Vector3.zero);
+            var child = Body("arm", Vector3.up);
+            var fixedJoint = child.gameObject.AddComponent<XdeFixedJoint>();
+            fixedJoint.parentBody = parent;
+            fixedJoint.childBody = child;
+            Selection.activeGameObject = child.gameObject;
+
+            XdeJointSwapWindow.OpenSwapWindowRelax(new MenuCommand(child.gameObject));
+            EditorHost.PressButton("Change joint");
+            EditorHost.OpenWindow(typeof(XdeJointSwapWindow));
+
+            Assert.Null(child.GetComponent<XdeFixedJoint>());
+            Assert.Same(parent, child.GetComponent<XdeBallJoint>().parentBody);
+        }
+
+        [Fact]
+        public void RelaxJointOffersNoChangeForAJointWithoutSuggestions()
+        {
+            var child = Body("arm", Vector3.up);
+            var cardan = child.gameObject.AddComponent<XdeCardanJoint>();
+            Selection.activeGameObject = child.gameObject;
+
+            XdeJointSwapWindow.OpenSwapWindowRelax(new MenuCommand(child.gameObject));
+            EditorHost.OpenWindow(typeof(XdeJointSwapWindow));
+
+            Assert.Contains("Can't relax XdeCardanJoint", EditorHost.Drawn);
+            Assert.DoesNotContain("[Change joint]", EditorHost.Drawn);
+            Assert.Same(cardan, child.GetComponent<XdeJoint>());
+        }
+
+        [Fact]
+        public void DefaultCollidersGoOnEveryMeshOfTheHierarchyOnce()
+        {
+            var root = new GameObject("root");
+            var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            cube.transform.SetParent(root.transform);
+            var sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            sphere.transform.SetParent(cube.transform);
+            sphere.AddComponent<XdeMeshCollider>();
+            Selection.activeGameObject = root;
+
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Create Default Colliders"));
+
+            Assert.Null(root.GetComponent<XdeMeshCollider>());
+            Assert.Single(cube.GetComponents<XdeMeshCollider>());
+            Assert.Single(sphere.GetComponents<XdeMeshCollider>());
+        }
+
+        [Fact]
+        public void DefaultCollidersSkipAnEmptyMesh()
+        {
+            var empty = new GameObject("empty");
+            empty.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "nothing" };
+            Selection.activeGameObject = empty;
+
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Create Default Colliders"));
+
+            Assert.Null(empty.GetComponent<XdeMeshCollider>());
+        }
+
+        [Fact]
+        public void PulleyWizardPlacesAttachPointsOnACircleAndClearsThem()
+        {
+            var pulley = new GameObject("pulley");
+            pulley.AddComponent<XdeWireAttach>().attachPoints = new Vector3[1];
+            Selection.activeGameObject = pulley;
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Winch/Create Pulley Attach Points"));
+            var wizard = EditorWindow.GetWindow<XdeWirePullyHelper>();
+            wizard.diameter = 2;
+            wizard.nbPoints = 4;
+
+            EditorHost.PressButton("Add Points");
+            EditorHost.OpenWindow(typeof(XdeWirePullyHelper));
+
+            var points = pulley.GetComponent<XdeWireAttach>().attachPoints;
+            Assert.Equal(5, points.Length);
+            Assert.True((points[1] - new Vector3(1, 0, 0)).magnitude < 1e-5f);
+            Assert.True((points[2] - new Vector3(0, 1, 0)).magnitude < 1e-5f);
+            Assert.True((points[4] - new Vector3(0, -1, 0)).magnitude < 1e-5f);
+
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Winch/Create Pulley Attach Points"));
+            EditorHost.PressButton("Clear Points");
+            EditorHost.OpenWindow(typeof(XdeWirePullyHelper));
+            Assert.Empty(pulley.GetComponent<XdeWireAttach>().attachPoints);
+        }
+
+        static XdeCircularBeam Beam(int nodes, int attachedNode)
+        {
+            var beam = new GameObject("cable").AddComponent<XdeCircularBeam>();
+            beam.straightBeamNbNodes = nodes;
+            beam.referenceStartPosition = new GameObject("start").transform;
+            beam.referenceEndPosition = new GameObject("end").transform;
+            beam.referenceEndPosition.position = new Vector3(1, 0, 0);
+            var attach = new GameObject("grip").AddComponent<XdeCircularBeamAttach>();
+            attach.mode = xde_types.core.beam_attach_mode.Node;
+            attach.nodeId = attachedNode;
+            beam.attachPoints = new[] { attach };
+            return beam;
+        }
+
+        // The popup's node count field takes no typed value here, so the resampling its button runs is called directly.
+        [Fact]
+        public void ResampleBeamShowsTheNodeCountAndResamplingChangesIt()
+        {
+            var beam = Beam(10, 3);
+            Selection.activeGameObject = beam.gameObject;
+
+            Assert.True(EditorHost.ExecuteMenuItem("CONTEXT/XdeCircularBeam/Resample Beam"));
+            Assert.Contains("Current nb Nodes : 10", EditorHost.Drawn);
+
+            BeamResampling.Resample(beam, 19, 2f);
+            Assert.Equal(19, beam.NbNodes);
+            Assert.Equal(6, beam.attachPoints[0].nodeId);
+        }
+
+        [Fact]
+        public void ResamplingKeepsAnAttachmentOnTheLastNodeOnTheLastNode()
+        {
+            var beam = Beam(10, 9);
+            BeamResampling.Resample(beam, 20, 2f);
+            Assert.Equal(19, beam.attachPoints[0].nodeId);
+
+            BeamResampling.Resample(beam, 10, 2f);
+            Assert.Equal(9, beam.attachPoints[0].nodeId);
+        }
+    }
+}

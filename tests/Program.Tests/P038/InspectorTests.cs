@@ -1,0 +1,122 @@
+using System.IO;
+using RalmeTor.Control;
+using RalmeTor.Core;
+using RalmeTor.Human;
+using UnityEditor.Host;
+using UnityEngine;
+using UnityEngine.Host;
+using Xunit;
+
+namespace Program.Tests.P038
+{
+    // H11 (joint inspectors), the decision tree inspector (026), the robot monitor exporter inspector (002) and the human
+    // manager inspector (011): their buttons act on the component they inspect.
+    public class InspectorTests : World
+    {
+        static void Click(string label, Object target)
+        {
+            EditorHost.PressButton(label);
+            EditorHost.DrawInspector(target);
+        }
+
+        [Fact]
+        public void FillEmptyChildBodyFieldsGivesEveryJointWithoutChildItsOwnBody()
+        {
+            var arm = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            var armBody = arm.AddComponent<XdeRigidBody>();
+            var hinge = arm.AddComponent<XdeHingeJoint>();
+            var hand = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            var handBody = hand.AddComponent<XdeRigidBody>();
+            var ball = hand.AddComponent<XdeBallJoint>();
+
+            Click("Fill Empty Child Body Fields", hinge);
+
+            Assert.Same(armBody, hinge.childBody);
+            Assert.Same(handBody, ball.childBody);
+        }
+
+        [Fact]
+        public void DecisionTreeLearnsLoadedSamplesAndDecides()
+        {
+            var tree = new GameObject("tree").AddComponent<XdeDecisionTree>();
+            tree.categories.AddCategory("low");
+            tree.categories.AddCategory("high");
+            File.WriteAllLines(Path.Combine(Project, "samples.csv"), new[] { "0;0", "1;0", "2;0", "8;1", "9;1", "10;1" });
+
+            Click("Add Variable", tree);
+            EditorHost.NextFilePath = Path.Combine(Project, "samples.csv");
+            Click("Load Samples", tree);
+            Click("Learn", tree);
+            tree.tempInputs.Add(7);
+            Click("Decide", tree);
+
+            Assert.Equal(6, tree.samples.data.Count);
+            Assert.Equal(1, tree.decision);
+        }
+
+        [Fact]
+        public void DecisionTreeSavesItsVariablesAndLoadsThemBack()
+        {
+            var tree = new GameObject("tree").AddComponent<XdeDecisionTree>();
+            Click("Add Variable", tree);
+            tree.variables.data[0].name = "reach";
+            tree.variables.data[0].isContinuous = false;
+            tree.variables.data[0].numClasses = 3;
+            EditorHost.NextFilePath = Path.Combine(Project, "variables.csv");
+            Click("Save Variables", tree);
+            tree.variables.Clear();
+
+            EditorHost.NextFilePath = Path.Combine(Project, "variables.csv");
+            Click("Load Variables", tree);
+
+            var variable = Assert.Single(tree.variables.data);
+            Assert.Equal("reach", variable.name);
+            Assert.False(variable.isContinuous);
+            Assert.Equal(3, variable.numClasses);
+        }
+
+        [Fact]
+        public void RobotMonitorExporterWritesALineOfTheMonitorToTheChosenFile()
+        {
+            var go = new GameObject("robot");
+            var monitor = go.AddComponent<XdeControlRobotMonitor>();
+            monitor.manipulatibilityEigenValues.AddRange(new[] { 0.5, 2.0 });
+            var exporter = go.AddComponent<XdeControlRobotMonitorExporter>();
+            exporter.monitor = monitor;
+            string file = Path.Combine(Project, "monitor.csv");
+            EditorHost.NextFilePath = file;
+            Click("Select File", exporter);
+            Assert.Equal(file, exporter.exportFile);
+
+            PlayLoop.EnterPlayMode();
+            Click("Write Line", exporter);
+
+            string[] lines = File.ReadAllLines(file);
+            Assert.Equal(2, lines.Length);
+            Assert.StartsWith("time;", lines[0]);
+            Assert.Contains("0.5", lines[1]);
+            Assert.False(exporter.IsExporting);
+        }
+
+        [Fact]
+        public void HumanManagerCreatesAUserFromItsPrefabAndConfiguresItsMorphology()
+        {
+            var prefab = new GameObject("Manikin");
+            var parameters = new GameObject("pelvis").AddComponent<XdeMorphologicalParameters>();
+            parameters.transform.SetParent(prefab.transform);
+            var manager = new GameObject("humans").AddComponent<XdeHumanManager>();
+
+            Click("Add User", manager);
+            manager.users[0].prefab = prefab;
+            manager.users[0].height = 1.85;
+            Click("Create User", manager);
+            var instance = manager.users[0].instance;
+            Click("Configure User", manager);
+
+            Assert.Equal("Manikin_0", instance.name);
+            Assert.Same(manager.transform, instance.transform.parent);
+            Assert.Equal(1.85, instance.GetComponentInChildren<XdeMorphologicalParameters>().stature);
+            Assert.Equal(1.7, parameters.stature);
+        }
+    }
+}

@@ -1,0 +1,136 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using RalmeTor.Core;
+using RalmeTor.Core.UI;
+using UnityEditor;
+using UnityEditor.Host;
+using UnityEngine;
+using XdeEditor.Core;
+using XdeEditor.Network;
+using XdeNetwork;
+using Xunit;
+
+namespace Program.Tests.P038
+{
+    // H7, H8, H10, G10: settings assets, the replica cluster commands, beam material assets and the servers copied into a build.
+    public class SettingsAndBuildTests : World
+    {
+        [Fact]
+        public void ServerSettingsMenuCreatesTheAssetUnderResourcesOnceAndSelectsIt()
+        {
+            Assert.True(EditorHost.ExecuteMenuItem("Edit/Xde Settings/Server Settings"));
+            var settings = Assert.IsType<ServerSettings>(Selection.activeObject);
+            Assert.True(File.Exists(Path.Combine(Project, "Assets/Resources/XsmServerSettings.asset")));
+
+            Selection.activeObject = null;
+            Assert.True(EditorHost.ExecuteMenuItem("Edit/Xde Settings/Server Settings"));
+            Assert.Same(settings, Selection.activeObject);
+        }
+
+        [Fact]
+        public void TheXsmSettingsPageCreatesTheEditorSettingsAssetAndShowsItsOptions()
+        {
+            SettingsService.OpenProjectSettings("Project/XsmEditorSettingsIMGUISettings");
+
+            Assert.True(File.Exists(Path.Combine(Project, "Assets/Resources/XsmEditorSettings.asset")));
+            Assert.Contains("Copy Servers in Build: False", EditorHost.Drawn);
+        }
+
+        [Fact]
+        public void NetworkMenuCreatesTheRootWithReplicaKeys()
+        {
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Network"));
+
+            var root = GameObject.Find("XDE Network");
+            Assert.NotNull(root.GetComponent<XdeNetwork.XdeNetwork>());
+            var keys = root.GetComponent<XdeKeyMatcher>().callbacks;
+            Assert.Equal(new[] { KeyCode.L, KeyCode.C, KeyCode.K }, System.Array.ConvertAll(keys, k => k.keyCode));
+            Assert.Equal("KillReplicas", keys[2].caller.targetMethod);
+        }
+
+        // The replica daemon is a listener on this machine's loopback.
+        [Fact]
+        public async Task StartReplicasSendsALaunchLineToTheDaemonOfEachActiveReplica()
+        {
+            var daemon = new TcpListener(IPAddress.Loopback, 5941);
+            daemon.Start();
+            try
+            {
+                var settings = NetworkSettings.getNetworkSettings();
+                settings.daemon_port = 5941;
+                settings.app_folder = "/opt/app";
+                settings.connection = new ConnectionSettings { serverAddress = "127.0.0.1", serverPort = 5942 };
+                settings.replicas.Clear();
+                settings.replicas.Add(new ReplicaDescription { active = false, id = "off", address = "127.0.0.1" });
+                settings.replicas.Add(new ReplicaDescription { id = "wall", role = "display", address = "127.0.0.1" });
+                var accepted = daemon.AcceptTcpClientAsync();
+
+                EditorHost.PressButton("Start Replicas");
+                EditorHost.DrawInspector(settings);
+
+                using var client = await accepted;
+                string line = await new StreamReader(client.GetStream()).ReadLineAsync();
+                Assert.StartsWith("launch \"/opt/app", line);
+                Assert.Contains("-replica -id=wall -role=display -server=127.0.0.1:5942", line);
+                Assert.False(daemon.Pending());
+            }
+            finally
+            {
+                NetworkSettings.getNetworkSettings().replicas.Clear();
+                daemon.Stop();
+            }
+        }
+
+        [Fact]
+        public void CreateMaterialMakesTheBeamMaterialAssetOfAnInspectedBeam()
+        {
+            var beam = new GameObject("My Cable").AddComponent<XdeCircularBeam>();
+
+            EditorHost.PressButton("Create Material");
+            EditorHost.DrawInspector(beam);
+
+            Assert.Equal("MyCableMaterial", beam.beamMaterial.name);
+            Assert.Same(beam.beamMaterial, AssetDatabase.LoadAssetAtPath<BeamMaterial>("Assets/Resources/BeamMaterials/MyCableMaterial.asset"));
+        }
+
+        static string Plugins(string project)
+        {
+            string plugins = Path.Combine(project, "Packages/com.dalralix.xsm2/bin/Plugins/x86_64");
+            Directory.CreateDirectory(plugins);
+            File.WriteAllText(Path.Combine(plugins, "run_server"), "server");
+            File.WriteAllText(Path.Combine(plugins, "libzmq.so.5.1.2"), "zmq");
+            return plugins;
+        }
+
+        [Fact]
+        public void ALinuxBuildGetsTheServersAndLibrariesWhenAsked()
+        {
+            Plugins(Project);
+            XsmEditorSettings.EditorSettings.copyServersInBuild = true;
+
+            BuildPipeline.BuildPlayer(new BuildPlayerOptions { locationPathName = Path.Combine(Project, "Build/game.x86_64"), target = BuildTarget.StandaloneLinux64 });
+
+            Assert.Equal("server", File.ReadAllText(Path.Combine(Project, "Build/game_Data/Plugins/run_server")));
+            Assert.True(File.Exists(Path.Combine(Project, "Build/game_Data/Plugins/libzmq.so.5.1.2")));
+            XsmEditorSettings.EditorSettings.copyServersInBuild = false;
+        }
+
+        [Fact]
+        public void ABuildGetsNoServersUnlessAskedAndWindowsGetsNoLinuxLibraries()
+        {
+            Plugins(Project);
+            File.WriteAllText(Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/Plugins/x86_64/run_server.exe"), "server");
+            XsmEditorSettings.EditorSettings.copyServersInBuild = false;
+            BuildPipeline.BuildPlayer(new BuildPlayerOptions { locationPathName = Path.Combine(Project, "Linux/game.x86_64"), target = BuildTarget.StandaloneLinux64 });
+            Assert.False(File.Exists(Path.Combine(Project, "Linux/game_Data/Plugins/run_server")));
+
+            XsmEditorSettings.EditorSettings.copyServersInBuild = true;
+            BuildPipeline.BuildPlayer(new BuildPlayerOptions { locationPathName = Path.Combine(Project, "Win/game.exe"), target = BuildTarget.StandaloneWindows64 });
+            Assert.True(File.Exists(Path.Combine(Project, "Win/game_Data/Plugins/x86_64/run_server.exe")));
+            Assert.False(File.Exists(Path.Combine(Project, "Win/game_Data/Plugins/x86_64/libzmq.so.5.1.2")));
+            XsmEditorSettings.EditorSettings.copyServersInBuild = false;
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using MessagePack;
+using RalmeTor.Core;
+using RalmeTor.Core.Collision;
+using UnityEditor.Host;
+using UnityEngine;
+using UnityEngine.Host;
+using XdeNetwork;
+using Xunit;
+
+namespace Program.Tests.P038
+{
+    // H12, N1: in a running simulation, a joint controller's inspector sends its gains, the state saver's inspector saves states.
+    public class SimulationInspectorTests : World
+    {
+        static void PlayUntil(System.Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 10000)
+            {
+                PlayLoop.Frame();
+                Thread.Sleep(5);
+            }
+        }
+
+        static XdeScene NewScene(int port)
+        {
+            ClientSettings.getClientSettings().desc.connection.serverPort = port;
+            var root = new GameObject("Xde Scene");
+            var scene = root.AddComponent<XdeScene>();
+            root.AddComponent<XdeCollisionRuleSet>();
+            root.AddComponent<XdeContactRuleSet>();
+            var installers = new GameObject("Installer");
+            installers.transform.SetParent(root.transform, false);
+            var context = installers.AddComponent<Zenject.SceneContext>();
+            context.Installers = new Zenject.MonoInstaller[] { installers.AddComponent<Installer>() };
+            return scene;
+        }
+
+        [Fact]
+        public void UpdateGainsSendsThePDGainsOfTheController()
+        {
+            using var server = PhysicsServer.Server.Start(5944, "xsm");
+            var scene = NewScene(5944);
+            var parent = GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<XdeRigidBody>();
+            parent.gameObject.AddComponent<XdeMeshCollider>();
+            parent.gameObject.AddComponent<XdeFixedJoint>();
+            var child = GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<XdeRigidBody>();
+            child.gameObject.AddComponent<XdeMeshCollider>();
+            var hinge = child.gameObject.AddComponent<XdeHingeJoint>();
+            hinge.parentBody = parent;
+            hinge.childBody = child;
+            var controller = child.gameObject.AddComponent<XdeUnitJointPDController>();
+            controller.targetJoint = hinge;
+
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            controller.proportionalGain = 42;
+            controller.derivedGain = 3;
+            EditorHost.PressButton("Update gains");
+            EditorHost.DrawInspector(controller);
+
+            var uploaded = server.Scene.Components.Single(c => c.type == "core/UnitJointController");
+            PlayUntil(() => server.Scene.Get(uploaded.id).values.ContainsKey("gains"));
+            Assert.Equal(new[] { 42.0, 3.0 }, MessagePackSerializer.Deserialize<double[]>(server.Scene.Get(uploaded.id).values["gains"]));
+        }
+
+        [Fact]
+        public void SaveStateKeepsTheRunningStateInMemoryAndWritesItToTheChosenFile()
+        {
+            using var server = PhysicsServer.Server.Start(5945, "xsm");
+            var scene = NewScene(5945);
+            GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<XdeRigidBody>().gameObject.AddComponent<XdeMeshCollider>();
+            var saver = scene.gameObject.AddComponent<XdeStateSaver>();
+            int before = XdeStateSaver.stateSaves.Count;
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+
+            EditorHost.PressButton("Save state");
+            EditorHost.DrawInspector(saver);
+            PlayUntil(() => XdeStateSaver.stateSaves.Count > before);
+            string file = System.IO.Path.Combine(Project, "Saves", "first.sav");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            EditorHost.NextFilePath = file;
+            EditorHost.PressButton("Save state to file");
+            EditorHost.DrawInspector(saver);
+
+            Assert.Equal(before + 1, XdeStateSaver.stateSaves.Count);
+            Assert.NotNull(XdeStateSaver.LoadStateFromFile(file));
+        }
+    }
+}
