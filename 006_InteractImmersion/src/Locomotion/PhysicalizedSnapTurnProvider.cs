@@ -146,16 +146,16 @@ namespace Interact.Immersion.Locomotion
                 case Cardinal.Left:
                     if (m_enableTurnLeftRight)
                     {
-                        // Left yields a positive angle and Right a negative one, so the sign of
-                        // the configured amount sets the direction.
-                        return m_turnAmount;
+                        // Left turns anticlockwise (a negative yaw) and Right clockwise, as the turn amount's
+                        // tooltip says; the sign of the configured amount sets the direction.
+                        return -m_turnAmount;
                     }
 
                     break;
                 case Cardinal.Right:
                     if (m_enableTurnLeftRight)
                     {
-                        return -m_turnAmount;
+                        return m_turnAmount;
                     }
 
                     break;

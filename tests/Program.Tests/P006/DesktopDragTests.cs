@@ -1,0 +1,127 @@
+using System.Reflection;
+using Interact.Immersion.Interaction;
+using Interact.Simulation;
+using RalmeTor.Core;
+using RalmeTor.Core.Collision;
+using UnityEngine;
+using UnityEngine.Host;
+using UnityEngine.InputSystem;
+using XdeNetwork;
+using Xunit;
+using static Program.Tests.P027.SimulationTests;
+
+namespace Program.Tests.P006
+{
+    // J2: a left click on a body under the cursor attaches it to the position-based manipulator, and dragging carries it along the view ray.
+    public class DesktopDragTests : World
+    {
+        // A serialized field, set as the inspector sets it.
+        internal static void Set(object target, string field, object value)
+        {
+            var type = target.GetType();
+            while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
+                type = type.BaseType;
+            type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).SetValue(target, value);
+        }
+
+        // The [InteractManager] of a scene: its XdeScene connects to the in-process server; the server launcher stays off.
+        internal static XdeScene Manager(int port)
+        {
+            ClientSettings.getClientSettings().desc.connection.serverPort = port;
+            var root = new GameObject("[InteractManager]");
+            var manager = root.AddComponent<InteractPhysicsManager>();
+            Object.DestroyImmediate(root.GetComponent<Interact.Server.StartServers>());
+            manager.enabled = false;
+            var scene = root.GetComponent<XdeScene>();
+            Set(manager, "m_xdeScene", scene);
+            root.GetComponent<Zenject.SceneContext>().Installers = new Zenject.MonoInstaller[] { root.GetComponent<Installer>() };
+            return scene;
+        }
+
+        static XdeRigidBody Body(bool grabbable)
+        {
+            var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            body.transform.position = new Vector3(0, 0, 5);
+            var rigidBody = body.AddComponent<XdeRigidBody>();
+            body.AddComponent<XdeMeshCollider>();
+            body.AddComponent<RalmeTor.Assembly.XdeAsbPart>().Grabbable = grabbable;
+            return rigidBody;
+        }
+
+        // The desktop camera and its dragger: a position-based manipulator whose device is on the same object.
+        static Camera Dragger(out GameObject grip, out XdePositionBasedManipulator manipulator)
+        {
+            var camera = new GameObject("Camera").AddComponent<Camera>();
+            grip = new GameObject("Manipulator");
+            var device = grip.AddComponent<XdeTransform>();
+            manipulator = grip.AddComponent<XdePositionBasedManipulator>();
+            manipulator.device = device;
+            grip.SetActive(false);
+            var dragger = grip.AddComponent<DesktopCameraManipulator>();
+            Set(dragger, "m_manipulator", manipulator);
+            dragger.Camera = camera;
+            grip.SetActive(true);
+            return camera;
+        }
+
+        [Fact]
+        public void LeftClickOnABodyAttachesItAndDraggingMovesTheManipulator()
+        {
+            using var server = PhysicsServer.Server.Start(5980, "xsm");
+            var scene = Manager(5980);
+            var rigidBody = Body(true);
+            var camera = Dragger(out var grip, out var manipulator);
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            var center = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            Assert.True(Physics.Raycast(camera.ScreenPointToRay(center), out var hit));
+            var mouse = Mouse.current;
+            HostInput.Set(mouse.leftButton, 0f); // the mouse outlives the world
+            HostInput.Set(mouse.position, center);
+            HostInput.Set(mouse.leftButton, 1f);
+            PlayLoop.Frame();
+            PlayUntil(() => manipulator.AttachedRigidBody == rigidBody);
+            Assert.Same(rigidBody, manipulator.AttachedRigidBody);
+
+            HostInput.Set(mouse.position, new Vector2(Screen.width, Screen.height / 2f));
+            PlayLoop.Frame();
+            var ray = camera.ScreenPointToRay(new Vector2(Screen.width, Screen.height / 2f));
+            Assert.True(Vector3.Distance(ray.GetPoint(hit.distance), grip.transform.position) < 1e-3f);
+        }
+
+        [Fact]
+        public void NoAttachOnANonGrabbablePartAnInvalidCursorOrBeforeTheSimulationRuns()
+        {
+            using var server = PhysicsServer.Server.Start(5986, "xsm");
+            var scene = Manager(5986);
+            Body(false);
+            var grabbable = Body(true);
+            grabbable.transform.position = new Vector3(0, 0, -5);
+            var camera = Dragger(out _, out var manipulator);
+            var mouse = Mouse.current;
+            HostInput.Set(mouse.leftButton, 0f); // the mouse outlives the world
+            var center = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            PlayLoop.EnterPlayMode();
+
+            camera.transform.rotation = Quaternion.Euler(0, 180, 0);
+            HostInput.Set(mouse.position, center);
+            HostInput.Set(mouse.leftButton, 1f);
+            PlayLoop.Frame(); // the simulation is not running yet
+            HostInput.Set(mouse.leftButton, 0f);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+
+            HostInput.Set(mouse.position, new Vector2(float.NaN, float.NaN));
+            HostInput.Set(mouse.leftButton, 1f);
+            PlayLoop.Frame();
+            HostInput.Set(mouse.leftButton, 0f);
+            PlayLoop.Frame();
+
+            camera.transform.rotation = Quaternion.identity;
+            HostInput.Set(mouse.position, center);
+            HostInput.Set(mouse.leftButton, 1f);
+            for (int i = 0; i < 20; i++)
+                PlayLoop.Frame();
+            Assert.Null(manipulator.AttachedRigidBody);
+        }
+    }
+}

@@ -1,0 +1,106 @@
+using Interact.Immersion;
+using Interact.Immersion.Modes;
+using Interact.Immersion.Tools;
+using Interact.Immersion.VRMenu;
+using UnityEngine;
+using UnityEngine.Host;
+using UnityEngine.InputSystem;
+using UnityEngine.XR.Interaction.Toolkit.Interactors;
+using Xunit;
+using static Program.Tests.P006.DesktopDragTests;
+
+namespace Program.Tests.P006
+{
+    // J6: in the laser grab mode, the grab button of the active hand picks the grab behaviour of what the laser hits; a rotatable turns about world up with the controller's roll.
+    public class LaserModeTests : World
+    {
+        InputAction m_left = new InputAction("Grab left", InputActionType.Button);
+        InputAction m_right = new InputAction("Grab right", InputActionType.Button);
+
+        static InputActionReference Reference(InputAction action)
+        {
+            var reference = ScriptableObject.CreateInstance<InputActionReference>();
+            reference.Set(action);
+            action.Enable();
+            return reference;
+        }
+
+        // A laser grab mode on the right controller (its tracker copies the hand's pose) aimed at a rotatable 3 m ahead.
+        VRLaserGrabMode Mode(out Transform hand, out LaserRotatable rotatable)
+        {
+            var target = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            target.transform.position = new Vector3(0, 0, 3);
+            target.SetActive(false);
+            rotatable = target.AddComponent<LaserRotatable>();
+            Set(rotatable, "m_targetToMove", target.transform);
+            target.SetActive(true);
+
+            hand = new GameObject("Right hand").transform;
+            var controller = new GameObject("Controller");
+            var tracker = controller.AddComponent<TransformControllerTracker>();
+            Set(tracker, "m_rightTracker", hand);
+            tracker.Handedness = InteractorHandedness.Right;
+            var laserObject = new GameObject("Laser");
+            laserObject.transform.SetParent(controller.transform, false);
+            laserObject.SetActive(false);
+            var laser = laserObject.AddComponent<LaserPointer>();
+            Set(laser, "m_laser", laserObject.AddComponent<LineRenderer>());
+            var hitPoint = new GameObject("Hit point");
+            hitPoint.AddComponent<MeshRenderer>();
+            Set(laser, "m_hitPoint", hitPoint);
+            Set(laser, "m_hitPointClouds", false);
+            laserObject.SetActive(true);
+
+            var modeObject = new GameObject("Laser grab");
+            modeObject.SetActive(false);
+            var mode = modeObject.AddComponent<VRLaserGrabMode>();
+            Set(mode, "m_menuController", modeObject.AddComponent<MenuController>());
+            Set(mode, "m_laserPointer", laser);
+            Set(mode, "m_activeController", tracker);
+            Set(mode, "m_grabLeftInput", Reference(m_left));
+            Set(mode, "m_grabRightInput", Reference(m_right));
+            modeObject.SetActive(true);
+            return mode;
+        }
+
+        [Fact]
+        public void GrabbingARotatableTurnsItWithTheControllerRollUntilRelease()
+        {
+            var mode = Mode(out var hand, out var rotatable);
+            PlayLoop.EnterPlayMode();
+            mode.EnableMode();
+            mode.ResumeMode(InteractorHandedness.Right);
+            PlayLoop.Frame();
+
+            HostInput.Set(m_right, 1f);
+            Assert.True(rotatable.IsGrabbed);
+            hand.rotation = Quaternion.Euler(0, 0, 20);
+            PlayLoop.Frame();
+            PlayLoop.Frame();
+            // The roll's quaternion z (sin 10°) times 229.18 gives the turn about up.
+            float expected = 229.18312f * Mathf.Sin(10 * Mathf.Deg2Rad);
+            Assert.True(Quaternion.Angle(Quaternion.AngleAxis(expected, Vector3.up), rotatable.transform.rotation) < 0.01f);
+
+            HostInput.Set(m_right, 0f);
+            Assert.False(rotatable.IsGrabbed);
+        }
+
+        [Fact]
+        public void TheInactiveHandsButtonAndAPausedModeGrabNothing()
+        {
+            var mode = Mode(out _, out var rotatable);
+            PlayLoop.EnterPlayMode();
+            mode.EnableMode();
+            mode.ResumeMode(InteractorHandedness.Right);
+            PlayLoop.Frame();
+
+            HostInput.Set(m_left, 1f);
+            Assert.False(rotatable.IsGrabbed);
+            HostInput.Set(m_left, 0f);
+
+            mode.PauseMode();
+            HostInput.Set(m_right, 1f);
+            Assert.False(rotatable.IsGrabbed);
+        }
+    }
+}

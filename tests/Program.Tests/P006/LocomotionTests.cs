@@ -1,0 +1,163 @@
+using Interact.Immersion.Locomotion;
+using RalmeTor.Core;
+using UnityEngine;
+using UnityEngine.Host;
+using UnityEngine.XR.Interaction.Toolkit.Inputs.Readers;
+using UnityEngine.XR.Interaction.Toolkit.Locomotion;
+using UnityEngine.XR.Interaction.Toolkit.Locomotion.Teleportation;
+using Unity.XR.CoreUtils;
+using Xunit;
+using static Program.Tests.P006.DesktopDragTests;
+using static Program.Tests.P027.SimulationTests;
+
+namespace Program.Tests.P006
+{
+    // J9: a teleport request moves the XR origin inside a physicalized session; continuous move walks the rig in its horizontal plane.
+    public class LocomotionTests : World
+    {
+        // An XR rig: origin, head camera 1.7 m up, a mediator with its body transformer and an avatar renderer.
+        static XROrigin Rig()
+        {
+            var rig = new GameObject("XR Origin");
+            var origin = rig.AddComponent<XROrigin>();
+            var head = new GameObject("Head").AddComponent<Camera>();
+            head.transform.SetParent(rig.transform, false);
+            head.transform.localPosition = new Vector3(0, 1.7f, 0);
+            origin.Camera = head;
+            rig.AddComponent<XRBodyTransformer>().xrOrigin = origin;
+            rig.AddComponent<LocomotionMediator>();
+            return origin;
+        }
+
+        static PhysicalizedTeleportationProvider Teleporter(XROrigin origin, out Renderer avatar)
+        {
+            avatar = GameObject.CreatePrimitive(PrimitiveType.Sphere).GetComponent<Renderer>();
+            avatar.transform.SetParent(origin.transform, false);
+            var holder = new GameObject("Locomotion");
+            holder.transform.SetParent(origin.transform, false);
+            holder.SetActive(false);
+            var locomotion = holder.AddComponent<PhysicalizedLocomotion>();
+            Set(locomotion, "m_avatar", avatar.transform);
+            Set(locomotion, "m_user", origin.transform);
+            var provider = holder.AddComponent<PhysicalizedTeleportationProvider>();
+            Set(provider, "m_physicalizedLocomotion", locomotion);
+            holder.SetActive(true);
+            return provider;
+        }
+
+        [Fact]
+        public void TeleportRequestMovesTheRigAndRefusesASecondWhileItRuns()
+        {
+            using var server = PhysicsServer.Server.Start(5981, "xsm");
+            var scene = Manager(5981);
+            var origin = Rig();
+            var provider = Teleporter(origin, out var avatar);
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+
+            var request = new TeleportRequest { destinationPosition = new Vector3(3, 0, 4), matchOrientation = MatchOrientation.WorldSpaceUp };
+            Assert.True(provider.QueueTeleportRequest(request));
+            Assert.False(provider.QueueTeleportRequest(request));
+            PlayUntil(() => origin.transform.position == new Vector3(3, 0, 4) && avatar.enabled);
+            Assert.Equal(new Vector3(3, 0, 4), origin.transform.position);
+            Assert.True(avatar.enabled);
+            Assert.Equal(LocomotionState.Idle, provider.locomotionState);
+        }
+
+        [Fact]
+        public void SnapTurnRightTurnsClockwiseOncePerPushAndDownTurnsAround()
+        {
+            using var server = PhysicsServer.Server.Start(5987, "xsm");
+            var scene = Manager(5987);
+            var origin = Rig();
+            var locomotion = Teleporter(origin, out _).GetComponent<PhysicalizedLocomotion>();
+            var stick = new XRInputValueReader<Vector2>("Right Hand Snap Turn", XRInputValueReader.InputSourceMode.ManualValue);
+            var holder = new GameObject("Snap turn");
+            holder.SetActive(false);
+            var turn = holder.AddComponent<PhysicalizedSnapTurnProvider>();
+            Set(turn, "m_physicalizedLocomotion", locomotion);
+            Set(turn, "m_rightHandTurnInput", stick);
+            Set(turn, "m_leftHandTurnInput", new XRInputValueReader<Vector2>("Left Hand Snap Turn", XRInputValueReader.InputSourceMode.ManualValue));
+            holder.SetActive(true);
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+
+            stick.manualValue = new Vector2(1, 0);
+            PlayUntil(() => origin.transform.eulerAngles.y > 1f);
+            for (int i = 0; i < 20; i++, System.Threading.Thread.Sleep(5))
+                PlayLoop.Frame(); // the session ends (its short waits) with the stick still held
+            Assert.Equal(45f, origin.transform.eulerAngles.y, 2); // clockwise seen from above, and only once while held
+
+            stick.manualValue = Vector2.zero;
+            PlayLoop.Frame();
+            stick.manualValue = new Vector2(0, -1);
+            PlayUntil(() => origin.transform.eulerAngles.y > 46f);
+            Assert.Equal(225f, origin.transform.eulerAngles.y, 2);
+        }
+
+        [Fact]
+        public void TheRayGivesARequestOnAFloorOrAGentleSlopeAndNoneOnAWallOrWhileTeleportIsOff()
+        {
+            using var server = PhysicsServer.Server.Start(5985, "xsm");
+            Manager(5985);
+            var floor = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            floor.transform.position = new Vector3(0, -0.5f, 0);
+            floor.transform.localScale = new Vector3(20, 1, 20);
+            var wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            wall.transform.position = new Vector3(0, 1, 6.5f);
+            wall.transform.localScale = new Vector3(20, 2, 1);
+            var hand = new GameObject("Hand");
+            hand.transform.position = new Vector3(0, 1, 0);
+            hand.SetActive(false);
+            var source = hand.AddComponent<TeleportationRaycastSource>();
+            Set(source, "m_xrRayInteractor", hand.AddComponent<UnityEngine.XR.Interaction.Toolkit.Interactors.XRRayInteractor>());
+            hand.SetActive(true);
+            PlayLoop.EnterPlayMode();
+
+            hand.transform.rotation = Quaternion.Euler(45, 0, 0);
+            PlayLoop.Frame();
+            Assert.False(source.GetTeleportRequest(out _));
+            source.TeleportationEnabled = true;
+            PlayLoop.Frame();
+            Assert.True(source.GetTeleportRequest(out var request));
+            Assert.True(Vector3.Distance(new Vector3(0, 0, 1), request.destinationPosition) < 1e-4f);
+            Assert.True(Vector3.Angle(Vector3.forward, request.destinationRotation * Vector3.forward) < 0.01f);
+
+            hand.transform.rotation = Quaternion.identity;
+            PlayLoop.Frame();
+            Assert.Equal(TeleportationRaycastSource.TargetState.INVALID, source.targetState);
+            Assert.False(source.GetTeleportRequest(out _));
+            floor.transform.rotation = Quaternion.Euler(30, 0, 0);
+            hand.transform.rotation = Quaternion.Euler(60, 0, 0);
+            PlayLoop.Frame();
+            Assert.Equal(TeleportationRaycastSource.TargetState.COLLIDER, source.targetState);
+        }
+
+        [Fact]
+        public void MoveStaysLevelAndSpeedsUpAfterTheSlowPace()
+        {
+            var origin = Rig();
+            origin.Camera.transform.localRotation = Quaternion.Euler(45, 0, 0);
+            var move = origin.gameObject.AddComponent<MoveProvider>();
+            move.ForwardSource = origin.Camera.transform;
+            move.MoveInput = new XRInputValueReader<Vector2>("Move", XRInputValueReader.InputSourceMode.ManualValue) { manualValue = new Vector2(0, 1) };
+            PlayLoop.EnterPlayMode();
+
+            for (int i = 0; i < 5; i++)
+                PlayLoop.Frame();
+            float before = origin.transform.position.z;
+            PlayLoop.Frame();
+            Assert.Equal(0.02f, origin.transform.position.z - before, 4); // 1 m/s
+            Assert.Equal(0f, origin.transform.position.y);
+            for (int i = 0; i < 30; i++)
+                PlayLoop.Frame();
+            before = origin.transform.position.z;
+            PlayLoop.Frame();
+            Assert.Equal(0.06f, origin.transform.position.z - before, 4); // three times faster after 0.5 s
+
+            move.MoveInput.manualValue = Vector2.zero;
+            PlayLoop.Frame();
+            Assert.Equal(LocomotionState.Ended, move.locomotionState);
+        }
+    }
+}
