@@ -433,7 +433,7 @@ namespace InteractEditor.IO
             else if (p_visual.visualUrdfGeometry == UrdfContext.UrdfGeometry.BOX)
             {
                 AddAttribute(specificGeometry, "size",
-                    ConvertVector3ToString(visualTransformSca));
+                    ConvertVector3ToString(Vector3.Scale(visualTransformSca, new Vector3(1, 1, -1))));
             }
             else if (p_visual.visualUrdfGeometry == UrdfContext.UrdfGeometry.SPHERE)
             {

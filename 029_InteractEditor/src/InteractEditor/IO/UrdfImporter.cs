@@ -1027,9 +1027,8 @@ namespace InteractEditor.IO
         /// </param>
         private Vector3 UrdfToUnityScale(Vector3 p_v)
         {
-            // This uses the same permutation as positions, so the third scale component comes out
-            // negated.
-            return new Vector3(p_v.x, p_v.z, -p_v.y);
+            // This uses the same permutation as positions, without the sign: a size is never negative.
+            return new Vector3(p_v.x, p_v.z, p_v.y);
         }
 
         /// <summary>

@@ -150,6 +150,7 @@ namespace InteractEditor.Simulation
             // the flag is the only record that the object already had one, and AddMeshColliders
             // needs it later.
             var wasRephysicalized = p_gameObject.TryGetComponent(out XdeJoint _);
+            s_isRephysicalizing = wasRephysicalized;
             if (wasRephysicalized)
             {
                 RemoveExistingJoint(p_gameObject);

@@ -1,0 +1,131 @@
+// C1-C5: the INTERACT/Graphics menu (037) and the work behind its licence check (029 ObjectEditor, MergeMesh, AssignMaterial, ResetTransform).
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using InteractEditor;
+using InteractEditor.UI.Windows;
+using UnityEditor;
+using UnityEditor.Host;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+namespace Program.Tests.P029
+{
+    public class GraphicsTests : World
+    {
+        static string Run(Action action)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try { action(); UnityEngine.Host.PlayLoop.Pump(); }
+            finally { Console.SetOut(console); }
+            return output.ToString();
+        }
+
+        static GameObject Cube(string name, Vector3 position)
+        {
+            var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            cube.name = name;
+            cube.transform.position = position;
+            return cube;
+        }
+
+        [Fact]
+        public void GroupPartsReparentsOnlyTheTopMostSelectedObjects()
+        {
+            var a = Cube("A", new Vector3(1, 0, 0));
+            var b = Cube("B", Vector3.zero);
+            b.transform.SetParent(a.transform);
+            var c = Cube("C", Vector3.zero);
+            Selection.objects = new UnityEngine.Object[] { a, b, c };
+
+            Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Graphics/Group Parts #g"));
+            var group = GameObject.Find("A_Grouped");
+            Assert.Equal(new Vector3(1, 0, 0), group.transform.position);
+            Assert.Equal(new[] { a.transform, c.transform }, Enumerable.Range(0, group.transform.childCount).Select(group.transform.GetChild));
+            Assert.Same(a.transform, b.transform.parent);
+        }
+
+        [Fact]
+        public void MergeMeshesWindowMergesTheSelectedMeshesIntoOne()
+        {
+            var a = Cube("A", Vector3.zero);
+            var b = Cube("B", new Vector3(3, 0, 0));
+            Selection.objects = new UnityEngine.Object[] { a, b };
+            EditorHost.PressButton("Merge");
+            EditorHost.OpenWindow(typeof(MergeMeshWindow));
+            var merged = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().Single();
+            Assert.Equal("A_Merged", merged.name);
+            Assert.Equal(2 * 24, merged.GetComponentsInChildren<MeshFilter>().Single().sharedMesh.vertexCount);
+        }
+
+        [Fact]
+        public void MergeByColourKeepsOneMeshPerColour()
+        {
+            var red = new Material(Shader.Find("Standard")) { name = "Red", color = Color.red };
+            var blue = new Material(Shader.Find("Standard")) { name = "Blue", color = Color.blue };
+            Cube("A", Vector3.zero).GetComponent<MeshRenderer>().sharedMaterial = red;
+            Cube("B", new Vector3(2, 0, 0)).GetComponent<MeshRenderer>().sharedMaterial = red;
+            Cube("C", new Vector3(4, 0, 0)).GetComponent<MeshRenderer>().sharedMaterial = blue;
+            Selection.objects = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects();
+            EditorHost.PressButton("Merge by color");
+            EditorHost.PressButton("Merge");
+            EditorHost.OpenWindow(typeof(MergeMeshWindow));
+
+            var merged = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().Single().transform;
+            Assert.Equal(2 * 24, merged.Find("Red").GetComponent<MeshFilter>().sharedMesh.vertexCount);
+            Assert.Same(blue, merged.Find("Blue").GetComponent<MeshRenderer>().sharedMaterial);
+            Assert.Equal(24, merged.Find("Blue").GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        }
+
+        [Fact]
+        public void MergeWarnsThatPhysicalizedMeshesLoseTheirJoints()
+        {
+            var a = Cube("A", Vector3.zero);
+            InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(a, Interact.JointTypes.HINGE);
+            Selection.objects = new UnityEngine.Object[] { a, Cube("B", Vector3.right) };
+            EditorHost.PressButton("Merge");
+            string printed = Run(() => EditorHost.OpenWindow(typeof(MergeMeshWindow)));
+            Assert.Contains("[Dialog] Physicalized Mesh: Selection contains one or more physicalized meshes. This will break existing joints.", printed);
+        }
+
+        [Fact]
+        public void AssignMaterialWindowPutsTheMaterialOnEverySelectedRenderer()
+        {
+            var a = Cube("A", Vector3.zero);
+            var b = Cube("B", Vector3.zero);
+            var material = new Material(Shader.Find("Standard")) { name = "Steel" };
+            Selection.objects = new UnityEngine.Object[] { a, b };
+            var window = EditorHost.OpenWindow(typeof(AssignMaterialWindow));
+            window.rootVisualElement.Q<UnityEditor.UIElements.ObjectField>().value = material;
+            EditorHost.PressButton("Assign");
+            EditorHost.OpenWindow(typeof(AssignMaterialWindow));
+            Assert.Same(material, a.GetComponent<MeshRenderer>().sharedMaterial);
+            Assert.Same(material, b.GetComponent<MeshRenderer>().sharedMaterial);
+        }
+
+        [Fact]
+        public void ExternalCameraMenuRefusesWithoutALicence()
+        {
+            string printed = Run(() => EditorHost.ExecuteMenuItem("INTERACT/Graphics/Create External Camera"));
+            Assert.Contains("No license found", printed);
+            Assert.Null(GameObject.Find("ExternalCamera"));
+        }
+
+        [Fact]
+        public void ResetTransformBakesTheScaleIntoTheMeshAndItsColliders()
+        {
+            var cube = Cube("Box", new Vector3(1, 0, 0));
+            cube.transform.localScale = new Vector3(2, 3, 4);
+            ResetTransform.ResetTransformTo(cube.transform);
+            Assert.Equal(Vector3.one, cube.transform.localScale);
+            var mesh = cube.GetComponent<MeshFilter>().sharedMesh;
+            Assert.Equal(new Vector3(2, 3, 4), mesh.bounds.size);
+            Assert.Same(mesh, cube.GetComponent<MeshCollider>().sharedMesh);
+            Assert.Null(cube.GetComponent<BoxCollider>());
+        }
+    }
+}
