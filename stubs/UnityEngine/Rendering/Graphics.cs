@@ -21,7 +21,11 @@ namespace UnityEngine
     public static class GL
     {
         /// Native render-plugin callbacks are not called: no native renderer runs.
-        public static void IssuePluginEvent(IntPtr callback, int eventID) { }
+        // Calls the native render event function at once (there is no render thread here).
+        public static unsafe void IssuePluginEvent(IntPtr callback, int eventID)
+        {
+            if (callback != IntPtr.Zero) ((delegate* unmanaged[Cdecl]<int, void>)callback)(eventID);
+        }
         public static void IssuePluginEvent(int eventID) { }
     }
 
