@@ -1,0 +1,192 @@
+using System.IO;
+using RalmeTor.Core;
+using RalmeTor.Core.Collision;
+using UnityEditor;
+using UnityEditor.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.P038
+{
+    // H13 (beam inspector), H15 (collision rule matrix), H16 (manipulator inspectors): their buttons act on what they inspect;
+    // then the collision rule's own rules that the matrix rests on.
+    public class Inspector2Tests : World
+    {
+        static void Click(Object target, params string[] labels)
+        {
+            foreach (string label in labels) EditorHost.PressButton(label);
+            EditorHost.DrawInspector(target);
+        }
+
+        [Fact]
+        public void BeamInspectorConvertsDeprecatedPositionsToADisplacementReference()
+        {
+            var beam = new GameObject("My Beam").AddComponent<XdeCircularBeam>();
+            beam.configurationType = xde_types.core.beam_configuration.configuration_positions;
+            beam.referencePositions = new[] { Vector3.zero, new Vector3(1, 0, 0), new Vector3(2, 0, 0) };
+
+            Click(beam, "Convert beam to displacement reference");
+
+            Assert.Equal(xde_types.core.beam_configuration.configuration_displacements, beam.configurationType);
+            Assert.Empty(beam.referencePositions);
+            Assert.Equal(3, beam.referenceConfiguration.Length);
+            Assert.Equal(new Vector3(2, 0, 0), beam.referenceConfiguration[2].position);
+            Assert.Contains("Change Xde Circular Beam", EditorHost.UndoSteps);
+        }
+
+        [Fact]
+        public void BeamInspectorCreatesAMaterialAssetNamedAfterTheBeam()
+        {
+            var beam = new GameObject("My Beam").AddComponent<XdeCircularBeam>();
+
+            Click(beam, "Create Material");
+
+            Assert.NotNull(beam.beamMaterial);
+            Assert.Equal("MyBeamMaterial", beam.beamMaterial.name);
+            Assert.Equal("Assets/Resources/BeamMaterials/MyBeamMaterial.asset", AssetDatabase.GetAssetPath(beam.beamMaterial));
+        }
+
+        [Theory]
+        [InlineData(2, false)]
+        [InlineData(3, true)]
+        public void BeamInspectorFlagsANodeAttachBeyondTheLastReferenceNode(int nodeId, bool flagged)
+        {
+            var beam = new GameObject("beam").AddComponent<XdeCircularBeam>();
+            beam.configurationType = xde_types.core.beam_configuration.configuration_displacements;
+            beam.referenceConfiguration = new xde.unity.math.Displacement[3];
+            var attach = beam.gameObject.AddComponent<XdeCircularBeamAttach>();
+            attach.body = new GameObject("body").AddComponent<XdeRigidBody>();
+            attach.mode = xde_types.core.beam_attach_mode.attach_mode_node;
+            attach.nodeId = nodeId;
+            beam.attachPoints = new[] { attach };
+
+            EditorHost.DrawInspector(beam);
+
+            Assert.Equal(flagged, EditorHost.Drawn.Contains("invalid attach points"));
+        }
+
+        [Fact]
+        public void CollisionRuleInspectorCreatesGroupsAndSetsTheirPairsInTheMatrix()
+        {
+            var rule = ScriptableObject.CreateInstance<XdeCollisionRule>();
+            AssetDatabase.CreateAsset(rule, "Assets/rule.asset");
+            EditorHost.NextFilePath = "Assets/Tools.asset";
+            Click(rule, "Create new group");
+            EditorHost.NextFilePath = "Assets/Parts.asset";
+            Click(rule, "Create new group");
+
+            // cells drawn in order (0,0), (1,0), (1,1): tools-tools none, parts-tools contact
+            Click(rule, "N none", "C contact");
+
+            Assert.Equal(new[] { "Tools", "Parts" }, rule.groups.ConvertAll(g => g.name));
+            Assert.Equal(xde_types.core.collision_mode.MODE_NONE, rule.GetInfo(0, 0).mode);
+            Assert.Equal(xde_types.core.collision_mode.MODE_CONTACT, rule.GetInfo(0, 1).mode);
+            Assert.Same(rule.GetInfo(1, 0), rule.GetInfo(0, 1));
+            Assert.Null(rule.GetInfo(1, 1));
+            Assert.Equal(2, rule.infos.Count);
+        }
+
+        [Fact]
+        public void CollisionRuleCleanUpKeepsTheFirstInfoOfAPairInEitherOrderAndDropsInfosOfNullGroups()
+        {
+            var rule = ScriptableObject.CreateInstance<XdeCollisionRule>();
+            var a = ScriptableObject.CreateInstance<XdeCollisionGroup>();
+            var b = ScriptableObject.CreateInstance<XdeCollisionGroup>();
+            rule.groups.AddRange(new[] { a, b, null });
+            var first = new CGInfo { groupA = a, groupB = b, mode = xde_types.core.collision_mode.MODE_CONTACT };
+            rule.infos.Add(first);
+            rule.infos.Add(new CGInfo { groupA = b, groupB = a, mode = xde_types.core.collision_mode.MODE_INTERFERENCE });
+            rule.infos.Add(new CGInfo { groupA = a, groupB = null });
+
+            rule.CleanUp(true);
+
+            Assert.Equal(2, rule.groups.Count);
+            Assert.Same(first, Assert.Single(rule.infos));
+            Assert.Same(first, rule.GetInfo(1, 0));
+        }
+
+        [Fact]
+        public void CopyingGroupRulesGivesTheNewGroupTheSelfRuleAndTheOthersButSkipsDefaults()
+        {
+            var rule = ScriptableObject.CreateInstance<XdeCollisionRule>();
+            var from = ScriptableObject.CreateInstance<XdeCollisionGroup>();
+            var other = ScriptableObject.CreateInstance<XdeCollisionGroup>();
+            var third = ScriptableObject.CreateInstance<XdeCollisionGroup>();
+            var to = ScriptableObject.CreateInstance<XdeCollisionGroup>();
+            rule.groups.AddRange(new[] { from, other, third, to });
+            rule.infos.Add(new CGInfo { groupA = from, groupB = from, mode = xde_types.core.collision_mode.MODE_NONE });
+            rule.infos.Add(new CGInfo { groupA = other, groupB = from, mode = xde_types.core.collision_mode.MODE_INTERFERENCE });
+            rule.infos.Add(new CGInfo { groupA = from, groupB = third, mode = xde_types.core.collision_mode.XCM_INFO_DEFAULT });
+
+            rule.CopyGroupRules(from, to);
+
+            Assert.Equal(xde_types.core.collision_mode.MODE_NONE, rule.GetInfo(3, 3).mode);
+            Assert.Equal(xde_types.core.collision_mode.MODE_NONE, rule.GetInfo(3, 0).mode);
+            Assert.Equal(xde_types.core.collision_mode.MODE_INTERFERENCE, rule.GetInfo(3, 1).mode);
+            Assert.Null(rule.GetInfo(3, 2));
+            Assert.Equal(6, rule.infos.Count);
+        }
+
+        [Fact]
+        public void ContactMaterialInspectorSelectsOnlyTheBodiesUsingItAndKeepsTheSelectionWhenNoneDoes()
+        {
+            var steel = ScriptableObject.CreateInstance<XdeContactMaterial>();
+            var rubber = ScriptableObject.CreateInstance<XdeContactMaterial>();
+            var unused = ScriptableObject.CreateInstance<XdeContactMaterial>();
+            var a = new GameObject("a").AddComponent<XdeRigidBody>();
+            var b = new GameObject("b").AddComponent<XdeRigidBody>();
+            var c = new GameObject("c").AddComponent<XdeRigidBody>();
+            a.contactMaterial = steel;
+            b.contactMaterial = rubber;
+            c.contactMaterial = steel;
+            EditorHost.Tick();
+
+            Selection.objects = new Object[0];
+            Click(steel, "Select Bodies using this material");
+            Assert.Equal(new Object[] { a.gameObject, c.gameObject }, Selection.objects);
+
+            Selection.objects = new Object[] { b.gameObject };
+            Click(unused, "Select Bodies using this material");
+            Assert.Equal(new Object[] { b.gameObject }, Selection.objects);
+        }
+
+        [Fact]
+        public void VelocityManipulatorInspectorCreatesItsBodyAndAnInputAxisDevice()
+        {
+            var go = new GameObject("manipulator");
+            var manipulator = go.AddComponent<XdeVelocityBasedManipulator>();
+
+            Click(manipulator, "Create a RigidBody here", "Add Input Axis based velocity");
+
+            Assert.Same(go.GetComponent<XdeRigidBody>(), manipulator.targetRigidBody);
+            Assert.NotNull(manipulator.targetRigidBody);
+            Assert.Same(go.GetComponent<XdeVelocityProvider>(), manipulator.device);
+            Assert.NotNull(go.GetComponent<XdeVelocityInput>());
+        }
+
+        [Fact]
+        public void VelocityManipulatorInspectorAssociatesTheBodyAlreadyOnTheObject()
+        {
+            var go = new GameObject("manipulator");
+            var body = go.AddComponent<XdeRigidBody>();
+            var manipulator = go.AddComponent<XdeVelocityBasedManipulator>();
+
+            Click(manipulator, "Associate current RigidBody");
+
+            Assert.Same(body, manipulator.targetRigidBody);
+            Assert.Single(go.GetComponents<XdeRigidBody>());
+        }
+
+        [Fact]
+        public void PositionManipulatorInspectorAddsAnArtDevice()
+        {
+            var go = new GameObject("manipulator");
+            var manipulator = go.AddComponent<XdePositionBasedManipulator>();
+
+            Click(manipulator, "Add Art");
+
+            Assert.NotNull(manipulator.device);
+            Assert.Same(go.GetComponent<XdeART>(), manipulator.device);
+        }
+    }
+}
