@@ -115,6 +115,15 @@ namespace UnityEditor
                     MarkHierarchyChanged();
                     return true;
                 }
+                // Component/<AddComponentMenu path>: adds that component to the selected objects, as the editor's Component menu does
+                Type added = menuItemPath.StartsWith("Component/", StringComparison.Ordinal) ? EditorReflection.AllTypes().FirstOrDefault(t =>
+                    typeof(Component).IsAssignableFrom(t) && t.GetCustomAttribute<AddComponentMenu>()?.componentMenu == menuItemPath.Substring("Component/".Length)) : null;
+                if (added != null && Selection.gameObjects.Length > 0)
+                {
+                    foreach (GameObject go in Selection.gameObjects)
+                        Undo.AddComponent(go, added);
+                    return true;
+                }
                 Console.WriteLine("ExecuteMenuItem failed because there is no menu named '" + menuItemPath + "'");
                 return false;
             }
