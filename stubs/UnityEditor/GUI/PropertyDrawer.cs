@@ -156,11 +156,15 @@ namespace UnityEditor
         }
 
         // Height as the inspector computes it: one line, plus the children's lines when expanded.
+        // A drawer that asks the height of its own property gets the default height, as when it draws it.
         internal static float Height(SerializedProperty property, GUIContent label, bool includeChildren)
         {
-            PropertyDrawer drawer = GetDrawer(property);
-            if (drawer != null) return drawer.GetPropertyHeight(property.Copy(), LabelOf(property, label));
-            return DefaultHeight(property, includeChildren);
+            string key = "height:" + property.serializedObject.targetObject.GetInstanceID() + ":" + property.propertyPath;
+            PropertyDrawer drawer = s_Drawing.Contains(key) ? null : GetDrawer(property);
+            if (drawer == null) return DefaultHeight(property, includeChildren);
+            s_Drawing.Add(key);
+            try { return drawer.GetPropertyHeight(property.Copy(), LabelOf(property, label)); }
+            finally { s_Drawing.Remove(key); }
         }
 
         internal static float DefaultHeight(SerializedProperty property, bool includeChildren)
