@@ -31,6 +31,7 @@ namespace UnityHost
             var project = Environment.GetEnvironmentVariable("UNITY_PROJECT") ?? Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(project);
             Directory.CreateDirectory(Path.Combine(project, "Assets"));
+            LinkViews(project);
 
             PlayLoop.InstallMainThreadContext();
             var scripts = Assembly.Load("Assembly-CSharp");
@@ -50,6 +51,23 @@ namespace UnityHost
                 return 2;
             }
             return 0;
+        }
+
+        // The project's own views (the INTERACT windows' layouts) stand in the repository's Assets folder; another project
+        // folder gets them linked, as a Unity project gets them from the installed package.
+        static void LinkViews(string project, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
+        {
+            string repository = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
+            foreach (string views in new[] { "UI", "License" })
+            {
+                string source = Path.Combine(repository, "Assets", "INTERACT", "00_CORE", "Editor", views);
+                string link = Path.Combine(project, "Assets", "INTERACT", "00_CORE", "Editor", views);
+                if (Directory.Exists(source) && !Directory.Exists(link))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(link));
+                    Directory.CreateSymbolicLink(link, source);
+                }
+            }
         }
 
         static string Next(Queue<string> queue, string command)
