@@ -34,14 +34,19 @@ namespace Program.Tests
             Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
 
         /// <summary>Runs the start (stubs/UnityHost) with these commands and returns what it printed.</summary>
-        protected static string Host(params string[] args)
+        protected static string Host(params string[] args) => Output(() => Assert.Equal(0, UnityHost.HostProgram.Main(args)));
+
+        /// <summary>Runs the action, then the continuations and editor updates it queued, and returns what it printed.</summary>
+        protected static string Output(Action action)
         {
             var output = new StringWriter();
             var console = Console.Out;
             Console.SetOut(output);
             try
             {
-                Assert.Equal(0, UnityHost.HostProgram.Main(args));
+                action();
+                PlayLoop.Pump();
+                EditorHost.Tick();
             }
             finally
             {

@@ -50,12 +50,7 @@ namespace Program.Tests.P009
         [Fact]
         public void PassthroughWithoutAPlayerIsRefused()
         {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try { Passthrough.Enable(); }
-            finally { Console.SetOut(console); }
-            Assert.Contains("Passthrough Enable called without PlayerInfo", output.ToString());
+            Assert.Contains("Passthrough Enable called without PlayerInfo", Output(Passthrough.Enable));
             Assert.False(Passthrough.PassthroughEnabled);
         }
 

@@ -30,16 +30,6 @@ namespace Program.Tests.P009
             return (starter, xde);
         }
 
-        static string Logged(Action run)
-        {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try { run(); }
-            finally { Console.SetOut(console); }
-            return output.ToString();
-        }
-
         [Fact]
         public void StartUpRefusesTheLocalPhysicsServerThenStartsTheOtherServersInOrder()
         {
@@ -47,7 +37,7 @@ namespace Program.Tests.P009
             var art = new GameObject("ART").AddComponent<ArtServer>();
             art.transform.SetParent(starter.transform, false);
 
-            var log = Logged(() => { PlayLoop.EnterPlayMode(); SimulationTests.PlayUntil(() => Time.frameCount > 20); });
+            var log = Output(() => { PlayLoop.EnterPlayMode(); SimulationTests.PlayUntil(() => Time.frameCount > 20); });
 
             int refused = log.IndexOf("[INTERACT] Server XDE is not allowed to run.", StringComparison.Ordinal);
             int tracking = log.IndexOf("[INTERACT] Server executable of ART not found", StringComparison.Ordinal);
@@ -75,7 +65,7 @@ namespace Program.Tests.P009
             Assert.True(start.Result);
             Assert.True(xde.IsClientConnected);
             Assert.False(xde.IsStarted);
-            var again = Logged(() => { var t = starter.StartServer(xde); SimulationTests.PlayUntil(() => t.IsCompleted); Assert.False(t.Result); });
+            var again = Output(() => { var t = starter.StartServer(xde); SimulationTests.PlayUntil(() => t.IsCompleted); Assert.False(t.Result); });
             Assert.Contains("[INTERACT] Client XDE is already connected.", again);
         }
 
@@ -85,7 +75,7 @@ namespace Program.Tests.P009
             var (_, xde) = Manager(5902, PhysicsServerMode.External);
             PlayLoop.EnterPlayMode();
             bool started = true;
-            var log = Logged(() => { var t = xde.StartLocalServer(); SimulationTests.PlayUntil(() => t.IsCompleted); started = t.Result; });
+            var log = Output(() => { var t = xde.StartLocalServer(); SimulationTests.PlayUntil(() => t.IsCompleted); started = t.Result; });
 
             Assert.False(started);
             Assert.Contains("Failed to validate license at start local server", log);
@@ -98,7 +88,7 @@ namespace Program.Tests.P009
         public void StoppingAServerThatIsNotStartedIsAnError()
         {
             var (starter, xde) = Manager(5903, PhysicsServerMode.External);
-            var log = Logged(() => Assert.False(starter.StopServer(xde).Result));
+            var log = Output(() => Assert.False(starter.StopServer(xde).Result));
             Assert.Contains("[INTERACT] Server XDE is not started.", log);
         }
 

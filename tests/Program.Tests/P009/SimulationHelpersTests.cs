@@ -17,16 +17,6 @@ namespace Program.Tests.P009
     // J14 keyboard teleoperation, J15 bend-radius colouring of a cable, G6 the swept-volume recorder API.
     public class SimulationHelpersTests : World
     {
-        static string Logged(Action run)
-        {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try { run(); }
-            finally { Console.SetOut(console); }
-            return output.ToString();
-        }
-
         [Fact]
         public void ArrowKeysDriveTheBodyVelocityAndDeleteSwitchesToRotation()
         {
@@ -151,11 +141,11 @@ namespace Program.Tests.P009
         public void TheSweptVolumeRecorderRefusesOutsidePlayModeAndASecondInit()
         {
             var recorder = SweptVolumeRecorderAPI.LoadSVRWindowPrefab().GetComponent<XdeSweptVolume>();
-            var log = Logged(() => SweptVolumeRecorderAPI.StartRecording().Wait());
+            var log = Output(() => SweptVolumeRecorderAPI.StartRecording().Wait());
             Assert.Contains("You can only use SweptVolumeRecorderAPI in Play mode.", log);
 
             PlayLoop.EnterPlayMode();
-            log = Logged(() =>
+            log = Output(() =>
             {
                 SweptVolumeRecorderAPI.StartRecording().Wait();
                 Assert.False(SweptVolumeRecorderAPI.Init(null));

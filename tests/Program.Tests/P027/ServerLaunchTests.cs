@@ -14,19 +14,12 @@ namespace Program.Tests.P027
         {
             SimulationTests.NewScene(5822);
             new GameObject("server").AddComponent<XdeRunServer>();
-            var output = new StringWriter();
-            var console = System.Console.Out;
-            System.Console.SetOut(output);
-            try
+            string output = Output(() =>
             {
                 PlayLoop.EnterPlayMode();
                 PlayLoop.Frame();
-            }
-            finally
-            {
-                System.Console.SetOut(console);
-            }
-            Assert.Contains("XDE server was not found at " + Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/Plugins/x86_64/run_server"), output.ToString());
+            });
+            Assert.Contains("XDE server was not found at " + Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/Plugins/x86_64/run_server"), output);
         }
     }
 }

@@ -15,6 +15,7 @@ namespace Program.Tests.P029
         public void ExportToStlWritesTheMeshAsBinaryStlInStlAxes()
         {
             var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            EditorHost.Tick();
             Selection.activeGameObject = cube;
             string path = Path.Combine(Project, "box.stl");
             EditorHost.NextFilePath = path;
@@ -76,14 +77,11 @@ namespace Program.Tests.P029
         [Fact]
         public void UrdfExportMenuRefusesWithoutALicence()
         {
+            EditorHost.Tick();
             Selection.activeGameObject = new GameObject("Robot");
             EditorHost.NextFilePath = Path.Combine(Project, "robot.urdf");
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try { EditorHost.ExecuteMenuItem("INTERACT/Export/Export Robot kinematics as URDF"); UnityEngine.Host.PlayLoop.Pump(); }
-            finally { Console.SetOut(console); }
-            Assert.Contains("No license found", output.ToString());
+            string output = Output(() => EditorHost.ExecuteMenuItem("INTERACT/Export/Export Robot kinematics as URDF"));
+            Assert.Contains("No license found", output);
             Assert.False(File.Exists(Path.Combine(Project, "robot.urdf")));
         }
 

@@ -15,16 +15,6 @@ namespace Program.Tests.P029
 {
     public class GraphicsTests : World
     {
-        static string Run(Action action)
-        {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try { action(); UnityEngine.Host.PlayLoop.Pump(); }
-            finally { Console.SetOut(console); }
-            return output.ToString();
-        }
-
         static GameObject Cube(string name, Vector3 position)
         {
             var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -40,6 +30,7 @@ namespace Program.Tests.P029
             var b = Cube("B", Vector3.zero);
             b.transform.SetParent(a.transform);
             var c = Cube("C", Vector3.zero);
+            EditorHost.Tick();
             Selection.objects = new UnityEngine.Object[] { a, b, c };
 
             Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Graphics/Group Parts #g"));
@@ -54,6 +45,7 @@ namespace Program.Tests.P029
         {
             var a = Cube("A", Vector3.zero);
             var b = Cube("B", new Vector3(3, 0, 0));
+            EditorHost.Tick();
             Selection.objects = new UnityEngine.Object[] { a, b };
             EditorHost.PressButton("Merge");
             EditorHost.OpenWindow(typeof(MergeMeshWindow));
@@ -70,6 +62,7 @@ namespace Program.Tests.P029
             Cube("A", Vector3.zero).GetComponent<MeshRenderer>().sharedMaterial = red;
             Cube("B", new Vector3(2, 0, 0)).GetComponent<MeshRenderer>().sharedMaterial = red;
             Cube("C", new Vector3(4, 0, 0)).GetComponent<MeshRenderer>().sharedMaterial = blue;
+            EditorHost.Tick();
             Selection.objects = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects();
             EditorHost.PressButton("Merge by color");
             EditorHost.PressButton("Merge");
@@ -86,9 +79,10 @@ namespace Program.Tests.P029
         {
             var a = Cube("A", Vector3.zero);
             InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(a, Interact.JointTypes.HINGE);
+            EditorHost.Tick();
             Selection.objects = new UnityEngine.Object[] { a, Cube("B", Vector3.right) };
             EditorHost.PressButton("Merge");
-            string printed = Run(() => EditorHost.OpenWindow(typeof(MergeMeshWindow)));
+            string printed = Output(() => EditorHost.OpenWindow(typeof(MergeMeshWindow)));
             Assert.Contains("[Dialog] Physicalized Mesh: Selection contains one or more physicalized meshes. This will break existing joints.", printed);
         }
 
@@ -98,6 +92,7 @@ namespace Program.Tests.P029
             var a = Cube("A", Vector3.zero);
             var b = Cube("B", Vector3.zero);
             var material = new Material(Shader.Find("Standard")) { name = "Steel" };
+            EditorHost.Tick();
             Selection.objects = new UnityEngine.Object[] { a, b };
             var window = EditorHost.OpenWindow(typeof(AssignMaterialWindow));
             window.rootVisualElement.Q<UnityEditor.UIElements.ObjectField>().value = material;
@@ -110,7 +105,7 @@ namespace Program.Tests.P029
         [Fact]
         public void ExternalCameraMenuRefusesWithoutALicence()
         {
-            string printed = Run(() => EditorHost.ExecuteMenuItem("INTERACT/Graphics/Create External Camera"));
+            string printed = Output(() => EditorHost.ExecuteMenuItem("INTERACT/Graphics/Create External Camera"));
             Assert.Contains("No license found", printed);
             Assert.Null(GameObject.Find("ExternalCamera"));
         }

@@ -21,16 +21,6 @@ namespace Program.Tests.P029
     <origin xyz=""0 0 0.5"" rpy=""0 0 0""/><axis xyz=""0 0 1""/><limit lower=""-1.57"" upper=""1.57"" effort=""10"" velocity=""1""/></joint>
 </robot>";
 
-        static string Run(Action action)
-        {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try { action(); UnityEngine.Host.PlayLoop.Pump(); }
-            finally { Console.SetOut(console); }
-            return output.ToString();
-        }
-
         // A simulation scene as the PhysicsManager prefab makes it: one collision rule with its group.
         static void Simulation()
         {
@@ -78,7 +68,7 @@ namespace Program.Tests.P029
             string glb = Path.Combine(Project, "man.glb");
             File.WriteAllBytes(glb, new byte[] { 0x67, 0x6C, 0x54, 0x46 });
             EditorHost.NextFilePath = glb;
-            string printed = Run(() => EditorHost.ExecuteMenuItem("INTERACT/Import/Avatar GLB/Man"));
+            string printed = Output(() => EditorHost.ExecuteMenuItem("INTERACT/Import/Avatar GLB/Man"));
             Assert.Contains("No license found", printed);
             Assert.False(Directory.Exists(Path.Combine(Project, "Assets/INTERACT_DATA/Avatars")));
         }

@@ -36,23 +36,14 @@ namespace Program.Tests.P029
             return manager;
         }
 
-        static string Run(Action action)
-        {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try { action(); UnityEngine.Host.PlayLoop.Pump(); }
-            finally { Console.SetOut(console); }
-            return output.ToString();
-        }
-
         [Fact]
         public void PhysicalizeMenuRefusesWithoutALicence()
         {
             Simulation();
             var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            EditorHost.Tick();
             Selection.activeGameObject = cube;
-            string printed = Run(() => EditorHost.ExecuteMenuItem("INTERACT/Physics/Physicalize Object... #p"));
+            string printed = Output(() => EditorHost.ExecuteMenuItem("INTERACT/Physics/Physicalize Object... #p"));
             Assert.Contains("No license found", printed);
             Assert.Null(cube.GetComponent<XdeRigidBody>());
         }
@@ -63,6 +54,7 @@ namespace Program.Tests.P029
             var sim = Simulation();
             RuntimeHelpers.RunClassConstructor(typeof(PhysicalizeObjectHook).TypeHandle);
             var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            EditorHost.Tick();
             Selection.activeGameObject = cube;
             EditorHost.PressButton("Physicalize");
             EditorHost.OpenWindow(typeof(PhysicalizeObjectWindow));
@@ -134,6 +126,7 @@ namespace Program.Tests.P029
             arm.name = "Arm";
             arm.transform.SetParent(robot.transform);
             var body = arm.AddComponent<XdeRigidBody>();
+            EditorHost.Tick();
             Selection.activeGameObject = arm;
 
             Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Physics/Create Closed Loop"));
@@ -150,11 +143,12 @@ namespace Program.Tests.P029
             InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(hinge, Interact.JointTypes.HINGE);
             var ball = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(ball, Interact.JointTypes.BALL);
+            EditorHost.Tick();
             Selection.activeGameObject = hinge;
             var window = EditorHost.OpenWindow(typeof(AddJointSpringWindow));
             Assert.Same(hinge.GetComponent<XdeRigidBody>(), InteractEditor.AddJointSpring.SelectedGo);
 
-            string printed = Run(() => InteractEditor.AddJointSpring.SelectedGo = ball.GetComponent<XdeRigidBody>());
+            string printed = Output(() => InteractEditor.AddJointSpring.SelectedGo = ball.GetComponent<XdeRigidBody>());
             Assert.Contains("Joint spring can only be applied to hinge or prismatic joints.", printed);
             Assert.Same(hinge.GetComponent<XdeRigidBody>(), InteractEditor.AddJointSpring.SelectedGo);
             window.Close();
@@ -183,6 +177,7 @@ namespace Program.Tests.P029
             var spline = hose.AddComponent<UnityEngine.Splines.SplineContainer>().Spline;
             foreach (var x in new[] { 0f, 1f, 2f })
                 spline.Add(new UnityEngine.Splines.BezierKnot(new Unity.Mathematics.float3(x, x == 1f ? 0.5f : 0f, 0)));
+            EditorHost.Tick();
             Selection.activeGameObject = hose;
             var window = EditorHost.OpenWindow(typeof(CreateCableWindow));
             window.rootVisualElement.Q<IntegerField>("nodesNbField").value = 10;
@@ -213,6 +208,7 @@ namespace Program.Tests.P029
             var far = Attach("Far", 1f, 9);
             first.attachPoints = new[] { a };
             second.attachPoints = new[] { near, far };
+            EditorHost.Tick();
             Selection.objects = new UnityEngine.Object[] { first.gameObject, second.gameObject };
 
             Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Physics/Merge Cables Attach Points"));

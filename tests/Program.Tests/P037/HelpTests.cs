@@ -11,27 +11,17 @@ namespace Program.Tests.P037
     // A8-A11: dependencies, help utilities, documentation/About, settings and preferences pages.
     public class HelpTests : World
     {
-        static string Out(Action act)
-        {
-            var w = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(w);
-            try { act(); UnityEngine.Host.PlayLoop.Pump(); EditorHost.Tick(); }
-            finally { Console.SetOut(console); }
-            return w.ToString();
-        }
-
         [Fact]
         public void InstallDependenciesReportsAMissingFolderAndEachPackageThePackageManagerRefuses()
         {
-            string output = Out(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Install Dependencies")));
+            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Install Dependencies")));
             Assert.Contains("Dependencies folder not found", output);
 
             Directory.CreateDirectory("Deps/com.example.tools");
             File.WriteAllText("Deps/com.example.tools/package.json", "{}");
             File.WriteAllText("Deps/a.tgz", "");
             File.WriteAllText("Deps/notes.txt", "");
-            output = Out(() => Assert.True(InteractDependencies.InstallDependencies("Deps").IsCompletedSuccessfully));
+            output = Output(() => Assert.True(InteractDependencies.InstallDependencies("Deps").IsCompletedSuccessfully));
             Assert.Contains("Could not install a.tgz", output);
             Assert.Contains("Could not install com.example.tools", output);
             Assert.DoesNotContain("notes.txt", output);
@@ -51,7 +41,7 @@ namespace Program.Tests.P037
         public void ShowXdeVersionShowsTheAboutXdeDialogWithVersionZeroWhenTheSdkFilesAreAbsent()
         {
             Directory.CreateDirectory("Packages/com.dalralix.xsm2/bin/assemblies"); // the package folder, without the vendor's DLLs
-            string output = Out(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Show XDE version")));
+            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Show XDE version")));
             Assert.Contains("Using XDE Version: 0.0", output);
         }
 
@@ -76,19 +66,19 @@ namespace Program.Tests.P037
         [Fact]
         public void UpdateProjectReferencesWithoutTheHistoryFileAborts()
         {
-            string output = Out(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Update project references")));
+            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Update project references")));
             Assert.Contains("Couldn't find interact scripts history file", output);
         }
 
         [Fact]
         public void DocumentationOpensTheDocsAndAboutShowsTheVersionAndChangelogLink()
         {
-            string output = Out(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Documentation")));
+            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Documentation")));
             Assert.Contains("OpenURL: https://docs.vendor.example/interact/", output);
 
             Assert.True(EditorHost.ExecuteMenuItem("INTERACT/About"));
             EditorHost.PressButton("<a>Changelog</a>");
-            output = Out(() => EditorHost.OpenWindow(typeof(InteractEditor.UI.Menu.InteractMenu).Assembly.GetType("InteractEditor.UI.Menu.AboutMenu")));
+            output = Output(() => EditorHost.OpenWindow(typeof(InteractEditor.UI.Menu.InteractMenu).Assembly.GetType("InteractEditor.UI.Menu.AboutMenu")));
             Assert.Contains(EditorHost.Drawn, d => d.Contains("INTERACT version:"));
             Assert.Contains("changelog", output);
         }

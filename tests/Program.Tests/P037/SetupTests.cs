@@ -20,16 +20,6 @@ namespace Program.Tests.P037
     // check is run directly.
     public class SetupTests : World
     {
-        static string Out(Action act)
-        {
-            var w = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(w);
-            try { act(); UnityEngine.Host.PlayLoop.Pump(); EditorHost.Tick(); }
-            finally { Console.SetOut(console); }
-            return w.ToString();
-        }
-
         // A prefab asset made by the test where the INTERACT package's own prefab is not in the tree.
         static void MakePrefab(string path, params Type[] components)
         {
@@ -45,7 +35,7 @@ namespace Program.Tests.P037
         [Fact]
         public void CreateNewSimulationMenuRefusesWithoutALicence()
         {
-            string output = Out(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Create New Simulation")));
+            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Create New Simulation")));
             Assert.Contains("No license found", output);
             Assert.Null(GameObject.Find("[PhysicsManager]"));
         }
@@ -53,7 +43,7 @@ namespace Program.Tests.P037
         [Fact]
         public void CreateNewSimulationInBatchModeWithoutThePackagePrefabsLogsTheMissingPrefabAndFails()
         {
-            string output = Out(() => Assert.True(InteractMenu.CreateNewSimulation(true).IsFaulted));
+            string output = Output(() => Assert.True(InteractMenu.CreateNewSimulation(true).IsFaulted));
             Assert.Contains("PhysicsManager prefab not found", output);
             Assert.Null(GameObject.Find("[PhysicsManager]"));
         }
@@ -65,7 +55,7 @@ namespace Program.Tests.P037
             MakePrefab("Assets/INTERACT/00_CORE/Resources/Prefabs/EventSystem.prefab", typeof(Interact.InputManagement.InteractEventSystem));
             MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Lights.prefab");
             MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/FACTORY/Factory.prefab");
-            Out(() => Assert.True(InteractMenu.CreateNewSimulation(true).IsCompletedSuccessfully));
+            Output(() => Assert.True(InteractMenu.CreateNewSimulation(true).IsCompletedSuccessfully));
             var manager = GameObject.Find("[PhysicsManager]");
             Assert.NotNull(manager);
             var rule = Assert.Single(manager.GetComponent<XdeCollisionRuleSet>().rules);
@@ -86,10 +76,10 @@ namespace Program.Tests.P037
             MakePrefab("Assets/INTERACT/00_CORE/Resources/Prefabs/EventSystem.prefab", typeof(Interact.InputManagement.InteractEventSystem));
             MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Lights.prefab");
             MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/FACTORY/Factory.prefab");
-            Out(() => InteractMenu.CreateNewSimulation(true));
+            Output(() => InteractMenu.CreateNewSimulation(true));
             var rule = InteractPhysicsManager.Instance.CollisionRule;
 
-            Out(() => Assert.True(InteractMenu.CreateNewSimulation(true).IsCompletedSuccessfully));
+            Output(() => Assert.True(InteractMenu.CreateNewSimulation(true).IsCompletedSuccessfully));
 
             Assert.Single(UnityEngine.Object.FindObjectsByType<InteractPhysicsManager>(FindObjectsSortMode.None));
             Assert.Single(UnityEngine.Object.FindObjectsByType<Interact.InputManagement.InteractEventSystem>(FindObjectsSortMode.None));
@@ -102,7 +92,7 @@ namespace Program.Tests.P037
         {
             string build = Path.Combine(Project, "Build");
             Directory.CreateDirectory(build);
-            string output = Out(() => InteractBuilder.OnPostprocessBuild1(BuildTarget.StandaloneWindows64, build + "/App.exe"));
+            string output = Output(() => InteractBuilder.OnPostprocessBuild1(BuildTarget.StandaloneWindows64, build + "/App.exe"));
             Assert.Contains("Could not generate the INTERACT build", output);
             Assert.False(Directory.Exists(build + "/App_Data"));
         }
@@ -127,7 +117,7 @@ namespace Program.Tests.P037
         [Fact]
         public void LibraryRobotMenuRefusesWithoutALicence()
         {
-            string output = Out(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Industrial Library/Robots/KUKA/IIWA")));
+            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Industrial Library/Robots/KUKA/IIWA")));
             Assert.Contains("No license found", output);
             Assert.Null(Selection.activeGameObject);
         }
