@@ -9,36 +9,13 @@ using UnityEngine;
 using UnityEngine.Host;
 using XdeNetwork;
 using Xunit;
+using static Program.Tests.P027.SimulationTests;
 
 namespace Program.Tests.P038
 {
     // H12, N1: in a running simulation, a joint controller's inspector sends its gains, the state saver's inspector saves states.
     public class SimulationInspectorTests : World
     {
-        static void PlayUntil(System.Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < 10000)
-            {
-                PlayLoop.Frame();
-                Thread.Sleep(5);
-            }
-        }
-
-        static XdeScene NewScene(int port)
-        {
-            ClientSettings.getClientSettings().desc.connection.serverPort = port;
-            var root = new GameObject("Xde Scene");
-            var scene = root.AddComponent<XdeScene>();
-            root.AddComponent<XdeCollisionRuleSet>();
-            root.AddComponent<XdeContactRuleSet>();
-            var installers = new GameObject("Installer");
-            installers.transform.SetParent(root.transform, false);
-            var context = installers.AddComponent<Zenject.SceneContext>();
-            context.Installers = new Zenject.MonoInstaller[] { installers.AddComponent<Installer>() };
-            return scene;
-        }
-
         [Fact]
         public void UpdateGainsSendsThePDGainsOfTheController()
         {
