@@ -2,13 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Interact;
 using Interact.Library;
 using Interact.Simulation;
 using InteractEditor;
 using InteractEditor.Library;
 using InteractEditor.UI.Menu;
+using InteractEditor.UI.Windows;
 using RalmeTor.Core;
 using RalmeTor.Core.Collision;
+using RalmeTor.Core.Collision.Monitoring;
+using RalmeTor.Core.Device;
 using UnityEditor;
 using UnityEditor.Host;
 using UnityEngine;
@@ -30,6 +35,58 @@ namespace Program.Tests.P037
                 c.GetType().GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)?.Invoke(c, null);
             PrefabUtility.SaveAsPrefabAsset(go, path);
             UnityEngine.Object.DestroyImmediate(go);
+        }
+
+        // The windows draw their background texture first; a blank one stands where the package has its art.
+        static void MakeBackground()
+        {
+            Directory.CreateDirectory("Assets/INTERACT/00_CORE/MenuIcons");
+            AssetDatabase.CreateAsset(new Texture2D(1, 1), "Assets/INTERACT/00_CORE/MenuIcons/INTERACT_Bkg.png");
+        }
+
+        // A player prefab reduced to what Add Player reads: its PlayerInfo (display device, label prefab), the avatar's
+        // "Robot" material under the renderer path of that device, and the Devices node a CAVE is built under.
+        static void MakePlayerPrefab(string path, DisplayDevice device, string rendererPath)
+        {
+            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/PlayerLabel.prefab", typeof(LabelBillboard));
+            var player = new GameObject(Path.GetFileNameWithoutExtension(path), typeof(PlayerInfo));
+            var info = player.GetComponent<PlayerInfo>();
+            typeof(PlayerInfo).GetField("m_displayDevice", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(info, device);
+            typeof(PlayerInfo).GetField("m_labelPrefab", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(info, AssetDatabase.LoadAssetAtPath<GameObject>("Assets/INTERACT/01_IMMERSION/Prefabs/PlayerLabel.prefab"));
+            var avatar = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            avatar.name = Path.GetFileName(rendererPath);
+            avatar.transform.SetParent(new GameObject(Path.GetDirectoryName(rendererPath)).transform);
+            avatar.transform.parent.SetParent(player.transform);
+            avatar.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Robot" };
+            new GameObject("Devices").transform.SetParent(player.transform);
+            PrefabUtility.SaveAsPrefabAsset(player, path);
+            UnityEngine.Object.DestroyImmediate(player);
+        }
+
+        // A simulation scene: the physics manager with its collision rule; and the Add Player hook (030 AddPlayerListener)
+        // registered once, as after a domain reload (the host's earlier starts in this process registered it again).
+        static XdeCollisionRule Simulation()
+        {
+            var manager = new GameObject("[PhysicsManager]").AddComponent<InteractPhysicsManager>();
+            typeof(InteractPhysicsManager).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, null);
+            manager.CollisionRule = ScriptableObject.CreateInstance<XdeCollisionRule>();
+            typeof(AddPlayerWindow).GetField("OnPlayerAdded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(InteractEditor.Immersion.AddPlayerListener).GetMethod("Register", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            return manager.CollisionRule;
+        }
+
+        // Add Player's OK, with the window's choices set as its tiles set them.
+        static void AddPlayerOk(DisplayDevice device, string caveFile = "", HandTracking hands = HandTracking.NONE, BodyTracking body = BodyTracking.NONE)
+        {
+            MakeBackground();
+            var window = (AddPlayerWindow)EditorHost.OpenWindow(typeof(AddPlayerWindow));
+            window.m_displayDevice = device;
+            window.m_caveConfigFile = caveFile;
+            window.m_handTracking = hands;
+            window.m_bodyTracking = body;
+            EditorHost.PressButton("OK");
+            EditorHost.OpenWindow(typeof(AddPlayerWindow));
         }
 
         [Fact]
@@ -150,6 +207,111 @@ namespace Program.Tests.P037
             Assert.Equal(new Vector3(0, 0, 10), anchor.transform.position);
             Assert.Equal(0f, Quaternion.Angle(Quaternion.Euler(0, 180, 0), anchor.transform.rotation), 3);
             Assert.Contains("Add Teleport Anchor", EditorHost.UndoSteps);
+        }
+
+        [Fact]
+        public void EnvironmentWindowOkPutsTheLabInPlaceOfTheFactoryAndTheDefaultCameraThenOpensAddPlayer()
+        {
+            MakeBackground();
+            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Lights.prefab");
+            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/WhiteLab.prefab");
+            new GameObject("Main Camera", typeof(Camera));
+            new GameObject("Factory");
+            var window = (AddEnvironmentWindow)EditorHost.OpenWindow(typeof(AddEnvironmentWindow));
+            window.m_environment = AddEnvironmentWindow.Environment.LAB;
+            EditorHost.PressButton("OK");
+            EditorHost.OpenWindow(typeof(AddEnvironmentWindow));
+
+            Assert.NotNull(GameObject.Find("WhiteLab"));
+            Assert.Null(GameObject.Find("Factory"));
+            Assert.Null(GameObject.Find("Main Camera"));
+            Assert.Equal(new Color(0.863f, 0.863f, 0.863f), RenderSettings.ambientSkyColor);
+            Assert.IsType<AddPlayerWindow>(EditorWindow.focusedWindow);
+        }
+
+        [Fact]
+        public void AddPlayerMakesPlayerOneWithItsCollisionGroupAndAnAvatarMaterialInItsColour()
+        {
+            var rule = Simulation();
+            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Desktop_Camera.prefab", DisplayDevice.DESKTOP, "Avatar/Identity");
+
+            AddPlayerOk(DisplayDevice.DESKTOP);
+
+            var player = GameObject.Find("[Player_1]").GetComponent<PlayerInfo>();
+            Assert.Equal(1, player.PlayerId);
+            Assert.Equal("Player 1", player.CollisionGroup.name);
+            Assert.Contains(player.CollisionGroup, rule.groups);
+            var material = player.transform.Find("Avatar/Identity").GetComponent<MeshRenderer>().sharedMaterial;
+            Assert.Same(AssetDatabase.LoadAssetAtPath<Material>("Assets/INTERACT_DATA/Players/Robot_1.mat"), material);
+            Assert.Equal(new Color(0f, 0.6956f, 1f), material.GetColor("_EmissionColor"));
+        }
+
+        [Fact]
+        public void ASecondPlayerTakesTheNextIdAndStandsBesideTheFirst()
+        {
+            Simulation();
+            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Desktop_Camera.prefab", DisplayDevice.DESKTOP, "Avatar/Identity");
+            AddPlayerOk(DisplayDevice.DESKTOP);
+            GameObject.Find("[Player_1]").transform.position = new Vector3(2, 0, 3);
+
+            AddPlayerOk(DisplayDevice.DESKTOP);
+
+            var second = GameObject.Find("[Player_2]");
+            Assert.Equal(2, second.GetComponent<PlayerInfo>().PlayerId);
+            Assert.Equal(new Vector3(3.2f, 0, 3), second.transform.position);
+            Assert.NotEqual(GameObject.Find("[Player_1]").transform.Find("Avatar/Identity").GetComponent<MeshRenderer>().sharedMaterial.GetColor("_EmissionColor"),
+                second.transform.Find("Avatar/Identity").GetComponent<MeshRenderer>().sharedMaterial.GetColor("_EmissionColor"));
+        }
+
+        [Fact]
+        public void TheFullBodyWithHandsModelIsNotAddedWhenAPlayerOneExists()
+        {
+            Simulation();
+            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Desktop_Camera.prefab", DisplayDevice.DESKTOP, "Avatar/Identity");
+            AddPlayerOk(DisplayDevice.DESKTOP);
+
+            string output = Output(() => AddPlayerOk(DisplayDevice.HMD, hands: HandTracking.COLLIDERS, body: BodyTracking.LSSUIT));
+
+            Assert.Contains("can only be added as Player 1", output);
+            Assert.Single(UnityEngine.Object.FindObjectsByType<PlayerInfo>(FindObjectsSortMode.None));
+        }
+
+        [Fact]
+        public void ACavePlayerGetsItsDevicesBuiltFromTheConfigurationFile()
+        {
+            Simulation();
+            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Avatar_CAVE.prefab", DisplayDevice.CAVE, "Avatar/Armature");
+            string xvm = Path.Combine(Project, "cave.xvm");
+            File.WriteAllText(xvm, "<XdeVirtualRealityFile><Components>"
+                + "<Node Name=\"HeadNode\" Position=\"0,1.7,0\"><Tracker Type=\"ART\" ID=\"3\" /></Node>"
+                + "</Components></XdeVirtualRealityFile>");
+
+            AddPlayerOk(DisplayDevice.CAVE, xvm);
+
+            var head = GameObject.Find("[Player_1]").transform.Find("Devices/HeadNode");
+            Assert.Equal(new Vector3(0, 1.7f, 0), head.localPosition);
+            Assert.Equal(3, head.GetComponent<ArtTransform>().bodyId);
+        }
+
+        [Fact]
+        public void BuildExecutableMenuRefusesWithoutALicence()
+        {
+            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Build Executable")));
+            Assert.Contains("No license found", output);
+        }
+
+        [Fact]
+        public void BuildExecutableBuildsThePlayerAndKeepsTheScenesPointCloudsForTheCopyAfterTheBuild()
+        {
+            new GameObject("scan").AddComponent<xde.unity.OctopclTreeServer>().filePath = Path.Combine(Project, "scan.db");
+            string exe = Path.Combine(Project, "Build", "App.exe");
+
+            string output = Output(() => Assert.True(InteractBuilder.BuildExecutable(exe, new[] { "Assets/Scenes/Main.unity" })));
+
+            Assert.True(File.Exists(exe));
+            Assert.Equal(1, EditorPrefs.GetInt("INTERACT.numberPCL"));
+            Assert.Equal(Path.Combine(Project, "scan.db"), EditorPrefs.GetString("INTERACT.PathPCL1"));
+            Assert.Contains("Could not generate the INTERACT build", output); // the post-build copy is behind the licence
         }
     }
 }
