@@ -61,7 +61,7 @@ namespace UnityEditor
 
         static bool s_HierarchyChanged;
 
-        // One editor tick: the delayed calls (once), the change events, then update.
+        // One editor tick: the delayed calls (once), the change events, then update and the open windows' Update.
         internal static void Tick()
         {
             CallbackFunction calls = delayCall;
@@ -76,6 +76,7 @@ namespace UnityEditor
                 EditorWindow.NotifyAll("OnHierarchyChange");
             }
             update?.Invoke();
+            EditorWindow.NotifyAll("Update");
         }
 
         internal static void MarkHierarchyChanged() => s_HierarchyChanged = true;
@@ -121,25 +122,56 @@ namespace UnityEditor
                 if (added != null && Selection.gameObjects.Length > 0)
                 {
                     foreach (GameObject go in Selection.gameObjects)
-                        Undo.AddComponent(go, added);
+                        EditorReflection.CallMessage(Undo.AddComponent(go, added), "Reset");
+                    return true;
+                }
+                // Assets/Create/<menuName>: a new asset of that [CreateAssetMenu] type, as the Project window's Create menu makes it
+                Type asset = menuItemPath.StartsWith("Assets/Create/", StringComparison.Ordinal) ? EditorReflection.AllTypes().FirstOrDefault(t =>
+                    typeof(ScriptableObject).IsAssignableFrom(t) && t.GetCustomAttribute<CreateAssetMenuAttribute>()?.menuName == menuItemPath.Substring("Assets/Create/".Length)) : null;
+                if (asset != null)
+                {
+                    CreateAssetOf(asset);
                     return true;
                 }
                 Console.WriteLine("ExecuteMenuItem failed because there is no menu named '" + menuItemPath + "'");
                 return false;
             }
-            MenuCommand command = new MenuCommand(ContextFor(menuItemPath));
+            // "GameObject/..." with objects selected runs as the Hierarchy's context menu runs it: once per selected object, with
+            // that object as the command's context (from the main menu, with nothing selected, the context is null)
+            bool perObject = menuItemPath.StartsWith("GameObject/", StringComparison.Ordinal) && run.method.GetParameters().Length == 1 && Selection.gameObjects.Length > 0;
             var validate = items.FirstOrDefault(m => m.attribute.validate);
-            if (validate.method != null)
+            bool ran = false;
+            foreach (Object context in perObject ? Selection.gameObjects : new[] { ContextFor(menuItemPath) })
             {
-                object ok = validate.method.Invoke(null, validate.method.GetParameters().Length == 1 ? new object[] { command } : null);
-                if (ok is bool b && !b)
+                MenuCommand command = new MenuCommand(context);
+                if (validate.method != null)
                 {
-                    Console.WriteLine("Menu item '" + menuItemPath + "' is disabled (its validate function returned false)");
-                    return false;
+                    object ok = validate.method.Invoke(null, validate.method.GetParameters().Length == 1 ? new object[] { command } : null);
+                    if (ok is bool b && !b)
+                    {
+                        Console.WriteLine("Menu item '" + menuItemPath + "' is disabled (its validate function returned false)");
+                        continue;
+                    }
                 }
+                EditorReflection.Invoke(run.method, null, run.method.GetParameters().Length == 1 ? new object[] { command } : null);
+                ran = true;
             }
-            EditorReflection.Invoke(run.method, null, run.method.GetParameters().Length == 1 ? new object[] { command } : null);
-            return true;
+            return ran;
+        }
+
+        // The new asset goes in the selected folder (or the selected asset's folder, else Assets) under the attribute's file name
+        // ("New <Type>" without one), made unique as the Project window does, and is selected.
+        static void CreateAssetOf(Type type)
+        {
+            string selected = AssetDatabase.GetAssetPath(Selection.activeObject), folder = "Assets";
+            if (selected.Length > 0) folder = AssetDatabase.IsValidFolder(selected) ? selected : System.IO.Path.GetDirectoryName(selected).Replace('\\', '/');
+            string name = type.GetCustomAttribute<CreateAssetMenuAttribute>().fileName;
+            if (string.IsNullOrEmpty(name)) name = "New " + type.Name;
+            string path = folder + "/" + name + ".asset";
+            for (int i = 1; AssetDatabase.LoadAssetAtPath(path, typeof(Object)) != null; i++) path = folder + "/" + name + " " + i + ".asset";
+            ScriptableObject created = ScriptableObject.CreateInstance(type);
+            AssetDatabase.CreateAsset(created, path);
+            Selection.activeObject = created;
         }
 
         // "CONTEXT/Type/Item" runs on the selected object's component of that type.

@@ -1,5 +1,5 @@
-// Stand-in for the Unity editor: EditorGUILayout (controls return the values they are given; a pressed label picks a popup option
-// or flips a toggle; labels and values are recorded for the host).
+// Stand-in for the Unity editor: EditorGUILayout (controls return the values they are given, or the value the host entered; a
+// pressed label picks a popup option or flips a toggle; labels and values are recorded for the host).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -16,7 +16,7 @@ namespace UnityEditor
         internal static T DoField<T>(string label, T value)
         {
             GuiHost.Field(label, value is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : (object)value);
-            return value;
+            return Host.EditorHost.TryEntered(label, out string text) ? Changed((T)Host.EditorHost.FromText(typeof(T), text)) : value;
         }
 
         internal static bool DoFoldout(bool foldout, string label)

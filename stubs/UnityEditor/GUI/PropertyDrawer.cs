@@ -110,6 +110,11 @@ namespace UnityEditor
             if (!hasChildren)
             {
                 GuiHost.Field(GUIContent.TextOf(label), ValueText(property));
+                if (Host.EditorHost.TryEntered(GUIContent.TextOf(label), out string text))
+                {
+                    Host.EditorHost.SetFromText(property, text);
+                    GUI.changed = true;
+                }
                 return false;
             }
             GuiHost.Label(GUIContent.TextOf(label));

@@ -46,6 +46,18 @@ namespace UnityEditor.Host
         // ---- what the next draw answers ----
         public static void PressButton(string label) => GuiHost.Press(label);
 
+        // Types a value into the field of this label on the next draw: the field returns it and GUI.changed is set
+        // (the host's `click "LABEL=VALUE"` does the same).
+        public static void EnterValue(string label, string value) => GuiHost.Press(label + "=" + value);
+
+        // The value entered into the field of this label, if any (consumed).
+        internal static bool TryEntered(string label, out string text)
+        {
+            string entry = string.IsNullOrWhiteSpace(label) ? null : GuiHost.Pending.FirstOrDefault(p => p.StartsWith(label.Trim() + "=", StringComparison.Ordinal));
+            text = entry?.Substring(label.Trim().Length + 1);
+            return entry != null && GuiHost.TryPress(entry);
+        }
+
         public static string NextFilePath
         {
             get => EditorUtility.NextFilePath;
@@ -87,25 +99,51 @@ namespace UnityEditor.Host
             catch (Exception e) { Debug.LogException(e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e); }
         }
 
-        // The [CustomEditor] of the target (a GameObject: each of its components) drawn once: OnEnable, OnInspectorGUI (or
-        // CreateInspectorGUI, clicking the pressed button in its tree), OnSceneGUI, OnDisable.
+        // The inspector's editors (with their UI Toolkit trees), kept across draws of the same object as Unity's Inspector keeps
+        // them: made (OnEnable) on the first draw, dropped (OnDisable) when another object is inspected, the selection changes,
+        // their component is removed, or on Reset.
+        static Object s_Inspected, s_InspectedSelection;
+        static readonly List<(Editor editor, VisualElement root)> s_Editors = new List<(Editor, VisualElement)>();
+
+        static void DropEditors(Func<Editor, bool> which)
+        {
+            foreach (var e in s_Editors.Where(e => which(e.editor)).ToList())
+            {
+                s_Editors.Remove(e);
+                if (e.editor != null) Object.DestroyImmediate(e.editor);
+            }
+        }
+
+        // The [CustomEditor] of the target (a GameObject: each of its components) drawn: OnInspectorGUI (or the tree of
+        // CreateInspectorGUI, clicking the pressed button in it), then OnSceneGUI.
         public static void DrawInspector(Object target)
         {
             BeginDraw();
-            IEnumerable<Object> targets = target is GameObject go ? go.GetComponents<Component>() : new[] { target };
+            if (target != s_Inspected || Selection.activeObject != s_InspectedSelection) DropEditors(e => true);
+            s_Inspected = target;
+            s_InspectedSelection = Selection.activeObject;
+            List<Object> targets = target is GameObject go ? go.GetComponents<Component>().ToList<Object>() : new List<Object> { target };
+            DropEditors(e => e == null || !targets.Contains(e.target));
             foreach (Object t in targets)
             {
-                Editor editor = Editor.CreateEditor(t);
-                if (editor == null) continue;
+                int kept = s_Editors.FindIndex(e => e.editor.target == t);
+                if (kept < 0)
+                {
+                    Editor made = Editor.CreateEditor(t);
+                    if (made == null) continue;
+                    VisualElement tree = null;
+                    Guard(() => tree = made.CreateInspectorGUI());
+                    s_Editors.Add((made, tree));
+                    kept = s_Editors.Count - 1;
+                }
+                (Editor editor, VisualElement root) = s_Editors[kept];
                 Guard(() =>
                 {
-                    VisualElement root = editor.CreateInspectorGUI();
                     if (root != null) VisitTree(root);
                     else editor.OnInspectorGUI();
                 });
                 if (editor.GetType().GetMethod("OnSceneGUI", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)
                     Guard(() => EditorReflection.CallMessage(editor, "OnSceneGUI"));
-                Object.DestroyImmediate(editor);
             }
             EndDraw();
         }
@@ -177,6 +215,14 @@ namespace UnityEditor.Host
             var so = new SerializedObject(target);
             SerializedProperty p = so.FindProperty(fieldPath)
                 ?? throw new ArgumentException("No serialized field '" + fieldPath + "' on " + target.GetType().Name + " of '" + target.name + "'");
+            SetFromText(p, value);
+            so.ApplyModifiedProperties();
+            Tick();
+        }
+
+        // The property given its value as text, as typed into its field.
+        internal static void SetFromText(SerializedProperty p, string value)
+        {
             CultureInfo inv = CultureInfo.InvariantCulture;
             string v = value?.Trim() ?? "";
             switch (p.propertyType)
@@ -216,10 +262,17 @@ namespace UnityEditor.Host
                     p.objectReferenceValue = FindObject(v, p.ValueType);
                     break;
                 default:
-                    throw new ArgumentException("The field '" + fieldPath + "' (" + p.ValueType.Name + ") cannot be set from text");
+                    throw new ArgumentException("The field '" + p.propertyPath + "' (" + p.ValueType.Name + ") cannot be set from text");
             }
-            so.ApplyModifiedProperties();
-            Tick();
+        }
+
+        // A plain field's value of type t from text (an object by name or asset path).
+        internal static object FromText(Type t, string text)
+        {
+            if (t == typeof(string)) return text ?? "";
+            if (typeof(Object).IsAssignableFrom(t)) return FindObject(text.Trim(), t);
+            if (t == typeof(Vector2) || t == typeof(Vector3) || t == typeof(Vector4) || t == typeof(Quaternion) || t == typeof(Color)) return ParseFloats(t, text);
+            return Convert.ChangeType(text.Trim(), t, CultureInfo.InvariantCulture);
         }
 
         // "x,y,z" (with or without parentheses) into a Vector2/3/4, Quaternion (x,y,z,w; or euler angles x,y,z) or Color.
@@ -256,10 +309,13 @@ namespace UnityEditor.Host
         // One editor tick: delayCall, change events, hierarchyChanged, update (the host calls it after commands and frames).
         public static void Tick() => EditorApplication.Tick();
 
-        // Clears Selection, Undo, the prefs cache, the pressed buttons and drawn labels, the file panel answer, open windows and
-        // the objects kept as assets, prefabs and saved scenes (between test cases).
+        // Clears the inspector's editors, the active tool, Selection, Undo, the prefs cache, the pressed buttons and drawn labels, the
+        // file panel answer, open windows and the objects kept as assets, prefabs and saved scenes (between test cases).
         public static void Reset()
         {
+            DropEditors(e => true);
+            s_Inspected = s_InspectedSelection = null;
+            EditorTools.ToolManager.Reset();
             EditorWindow.CloseAll();
             Selection.Reset();
             Undo.Reset();

@@ -75,6 +75,15 @@ namespace UnityEditor.EditorTools
         {
             if (s_Active != null && !s_Active.IsAvailable()) RestorePreviousTool();
         }
+
+        // No tool active, none to restore, the Move tool current (between test cases).
+        internal static void Reset()
+        {
+            if (s_Active != null) UnityEngine.Object.DestroyImmediate(s_Active);
+            s_Active = null;
+            s_Previous.Clear();
+            Tools.current = Tool.Move;
+        }
     }
 }
 

@@ -13,7 +13,7 @@ using Xunit;
 namespace Program.Tests.P038
 {
     // H1, H3, H4, H5, H6: the XDE editor menus (graph, joint change/relax, default colliders, pulley wizard, beam resampling).
-    // The joint menus are called with the clicked object as the hierarchy's context menu passes it (the host's menu path gives none).
+    // The joint menus run on the selected object, which the hierarchy's context menu passes them as context.
     public class EditorMenuTests : World
     {
         static XdeRigidBody Body(string name, Vector3 position)
@@ -52,7 +52,7 @@ namespace Program.Tests.P038
             fixedJoint.childBody = child;
             Selection.activeGameObject = child.gameObject;
 
-            XdeJointSwapWindow.OpenSwapWindowRelax(new MenuCommand(child.gameObject));
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Relax Joint"));
             EditorHost.PressButton("Change joint");
             EditorHost.OpenWindow(typeof(XdeJointSwapWindow));
 
@@ -67,7 +67,7 @@ namespace Program.Tests.P038
             var cardan = child.gameObject.AddComponent<XdeCardanJoint>();
             Selection.activeGameObject = child.gameObject;
 
-            XdeJointSwapWindow.OpenSwapWindowRelax(new MenuCommand(child.gameObject));
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Relax Joint"));
             EditorHost.OpenWindow(typeof(XdeJointSwapWindow));
 
             Assert.Contains("Can't relax XdeCardanJoint", EditorHost.Drawn);
