@@ -17,7 +17,8 @@ namespace PhysicsServer
     /// The scene of the server. It keeps each component of the scene the client sent with its values (its parameters,
     /// then whatever set operations and parameter streams give it), answers the scene and component operations, and
     /// while the simulation runs publishes the components' state on xsm.scene.state every publish period (or at each
-    /// STEP). Nothing moves but what the client sets.
+    /// STEP). Nothing moves but what the client sets, the devices a test or the host holds (HoldDevice) and what the
+    /// manipulators and trackers attached to them carry (Follow).
     /// </summary>
     public class Scene : IDisposable
     {
@@ -31,12 +32,38 @@ namespace PhysicsServer
         {
             { "core/RigidBody", new[] { "position" } },
             { "core/PhysicalTimeMonitor", new[] { "ptime", "rtime" } },
+            { "haptic/VirtuoseCartesian", new[] { "alarms", "buttons", "force", "physical_position", "power", "q_adc", "q_additional", "q_analogic", "q_articular", "sphere_position", "state" } },
+            { "haptic/RaptorCartesian", new[] { "alarms", "automaton", "buttons", "force", "power", "q_articular", "state", "trigger" } },
+        };
+
+        /// <summary>
+        /// The state values of a haptic arm at rest, which it has until a test or the host moves it (HoldDevice) or
+        /// presses its buttons (SetButtons): no alarm, its 16 buttons up, no force, powered off, no joint values read,
+        /// at the origin and still.
+        /// </summary>
+        private static readonly Dictionary<string, byte[]> s_rest = new Dictionary<string, byte[]>
+        {
+            { "alarms", Ints() },
+            { "buttons", Ints(new int[16]) },
+            { "force", Wire.Item((ref MessagePackWriter w) => { w.WriteArrayHeader(2); Floats(ref w, 0, 0, 0); Floats(ref w, 0, 0, 0); }) },
+            { "physical_position", Pose(new double[3], new double[] { 0, 0, 0, 1 }) },
+            { "sphere_position", Pose(new double[3], new double[] { 0, 0, 0, 1 }) },
+            { "power", Int(0) },
+            { "automaton", Int(0) },
+            { "q_adc", Doubles() },
+            { "q_additional", Doubles() },
+            { "q_analogic", Doubles() },
+            { "q_articular", Doubles() },
+            { "state", Still(Pose(new double[3], new double[] { 0, 0, 0, 1 })) },
+            { "trigger", Wire.Item((ref MessagePackWriter w) => w.Write(0.0)) },
         };
 
         public class Component
         {
             public long id;
             public string type;
+            /// <summary>The path of its object in the client's scene (root.child.grandchild), from its component_data.</summary>
+            public string fullname;
             /// <summary>Values by name (snake case): the raw msgpack of each.</summary>
             public readonly Dictionary<string, byte[]> values = new Dictionary<string, byte[]>();
             /// <summary>References to other components by name: their raw msgpack (an id, or ids).</summary>
@@ -103,6 +130,114 @@ namespace PhysicsServer
             }
         }
 
+        /// <summary>
+        /// The device stand-in: device id (a haptic arm, or a bone of a tracking device such as a hand's) is held at a
+        /// pose (position x y z, rotation quaternion x y z w), as its hardware would report it from the next step on.
+        /// An arm's pose is its state (still) and its physical position; a tracking device's is that of its bone.
+        /// </summary>
+        public void HoldDevice(long id, double[] position, double[] rotation, int bone = 0)
+        {
+            lock (m_lock)
+            {
+                Component c = m_components[id];
+                byte[] pose = Pose(position, rotation);
+                if (c.type.StartsWith("haptic/", StringComparison.Ordinal))
+                {
+                    c.values["state"] = Still(pose);
+                    if (c.values.ContainsKey("physical_position"))
+                        c.values["physical_position"] = pose;
+                    return;
+                }
+                var bones = Bones(c);
+                bones[bone] = pose;
+                c.values["bones"] = Wire.Item((ref MessagePackWriter w) =>
+                {
+                    w.WriteMapHeader(bones.Count);
+                    foreach (var b in bones)
+                    {
+                        w.Write(b.Key);
+                        w.WriteRaw(b.Value);
+                    }
+                });
+            }
+        }
+
+        /// <summary>Sets the buttons of device id (a haptic arm): one value a button, above 0 while pressed.</summary>
+        public void SetButtons(long id, params int[] buttons)
+        {
+            lock (m_lock)
+                m_components[id].values["buttons"] = Ints(buttons);
+        }
+
+        /// <summary>
+        /// What the manipulators and trackers do in a step, put as a free joint's set puts its body (no dynamics): a
+        /// haptic manipulator puts the body it holds at its device's pose; a skeleton tracker puts the bones of its
+        /// skeleton (the bodies below it, by the names of its bone mapping) at the poses of its device's bones, in its
+        /// base frame; then a grasp manipulator carries the body it holds with its main body.
+        /// </summary>
+        private void Follow()
+        {
+            List<Component> attached = m_components.Values.Where(c => c.values.TryGetValue("attached", out byte[] v) && new MessagePackReader(v).ReadBoolean()).ToList();
+            foreach (Component c in attached)
+            {
+                Component device = Referenced(c, "device"), target = Referenced(c, "target");
+                if (device == null || target == null)
+                    continue;
+                if (c.type == "haptic/HapticManipulator" && device.values.TryGetValue("state", out byte[] state) && target.values.ContainsKey("position"))
+                {
+                    var r = new MessagePackReader(state);
+                    r.ReadArrayHeader();
+                    target.values["position"] = r.ReadRaw().ToArray();
+                }
+                else if (c.type == "core/SkeletonTracker" && c.values.TryGetValue("bone_mapping", out byte[] mapping) && target.fullname != null)
+                {
+                    var frame = c.values.TryGetValue("base_frame", out byte[] f) ? Pose(f) : (new double[3], new double[] { 0, 0, 0, 1 });
+                    var bones = Bones(device);
+                    var r = new MessagePackReader(mapping);
+                    r.ReadArrayHeader();
+                    int n = r.ReadArrayHeader();
+                    for (int i = 0; i < n; i++)
+                    {
+                        r.ReadArrayHeader();
+                        int index = r.ReadInt32();
+                        string name = target.fullname + "." + r.ReadString();
+                        Component bone = m_components.Values.FirstOrDefault(b => b.type == "core/RigidBody" && b.fullname == name);
+                        if (bone != null && bones.TryGetValue(index, out byte[] pose))
+                            bone.values["position"] = Pose(Compose(frame, Pose(pose)));
+                    }
+                }
+            }
+            foreach (Component c in attached.Where(c => c.type == "core/GraspManipulator" && c.values.ContainsKey("attach_offset")))
+            {
+                Component main = Referenced(c, "main_body"), held = Referenced(c, "target");
+                if (main != null && held != null && main.values.ContainsKey("position"))
+                    held.values["position"] = Pose(Compose(Pose(main.values["position"]), Pose(c.values["attach_offset"])));
+            }
+        }
+
+        /// <summary>The component a value or reference of c names by its id (null when none).</summary>
+        private Component Referenced(Component c, string name)
+        {
+            if (!c.values.TryGetValue(name, out byte[] raw) && !c.references.TryGetValue(name, out raw))
+                return null;
+            var r = new MessagePackReader(raw);
+            return r.NextMessagePackType == MessagePackType.Integer && m_components.TryGetValue(r.ReadInt64(), out Component found) ? found : null;
+        }
+
+        /// <summary>The poses of the bones a tracking device holds, by bone index.</summary>
+        private static Dictionary<int, byte[]> Bones(Component device)
+        {
+            var bones = new Dictionary<int, byte[]>();
+            if (device.values.TryGetValue("bones", out byte[] raw))
+            {
+                var r = new MessagePackReader(raw);
+                int n = r.ReadMapHeader();
+                for (int i = 0; i < n; i++)
+                    bones[r.ReadInt32()] = r.ReadRaw().ToArray();
+            }
+            return bones;
+        }
+
         /// <summary>The components the scene holds, by id.</summary>
         public List<Component> Components { get { lock (m_lock) return m_components.OrderBy(c => c.Key).Select(c => c.Value).ToList(); } }
 
@@ -140,6 +275,7 @@ namespace PhysicsServer
                     c.values["ptime"] = ptime;
                     c.values["rtime"] = rtime;
                 }
+                Follow();
                 var states = new List<(long, byte[])>();
                 foreach (Component c in m_components.Values.OrderBy(c => c.id))
                 {
@@ -228,6 +364,23 @@ namespace PhysicsServer
             lock (m_lock)
             {
                 m_operations++;
+                // a manipulator or tracker attaches what its first argument names (a body, a skeleton) until detached;
+                // a grasp keeps where the body was on its main body then
+                if (operation.StartsWith("attach", StringComparison.Ordinal) && a.Count > 0)
+                {
+                    c.values["attached"] = Bool(true);
+                    c.values["target"] = a.Raw(0);
+                    Component main = Referenced(c, "main_body"), held = Referenced(c, "target");
+                    if (c.type == "core/GraspManipulator" && main != null && held != null && main.values.ContainsKey("position") && held.values.ContainsKey("position"))
+                        c.values["attach_offset"] = Pose(Relative(Pose(main.values["position"]), Pose(held.values["position"])));
+                    return Success(resultType);
+                }
+                if (operation == "detach")
+                {
+                    c.values["attached"] = Bool(false);
+                    c.values.Remove("target");
+                    return Success(resultType);
+                }
                 if (operation.StartsWith("set", StringComparison.Ordinal))
                 {
                     c.values[ValueName(operation.Substring(3))] = a.Count == 1 ? a.Raw(0) : a.All;
@@ -423,6 +576,10 @@ namespace PhysicsServer
                             default: r.Skip(); break;
                         }
                     }
+                    if (s_state.TryGetValue(c.type ?? "", out string[] names) && c.type.StartsWith("haptic/", StringComparison.Ordinal))
+                        foreach (string name in names)
+                            if (!c.values.ContainsKey(name))
+                                c.values[name] = s_rest[name];
                     loaded[c.id] = c;
                 }
             }
@@ -450,6 +607,12 @@ namespace PhysicsServer
             {
                 switch (r.ReadString())
                 {
+                    case "component_data":
+                        r.ReadArrayHeader();
+                        r.Skip();
+                        string fullname = r.ReadString();
+                        c.fullname ??= fullname; // the component's own, not its base type's
+                        break;
                     case "parent":
                         ReadData(ref r, c);
                         break;
@@ -553,6 +716,95 @@ namespace PhysicsServer
                 default: return null;
             }
         }
+
+        /// <summary>A displacement: [[x, y, z], [qx, qy, qz, qw]], in doubles.</summary>
+        private static byte[] Pose(double[] position, double[] rotation)
+        {
+            return Wire.Item((ref MessagePackWriter w) =>
+            {
+                w.WriteArrayHeader(2);
+                w.WriteArrayHeader(3);
+                foreach (double v in position) w.Write(v);
+                w.WriteArrayHeader(4);
+                foreach (double v in rotation) w.Write(v);
+            });
+        }
+
+        private static byte[] Pose((double[] p, double[] q) pose) { return Pose(pose.p, pose.q); }
+
+        private static (double[] p, double[] q) Pose(byte[] raw)
+        {
+            var r = new MessagePackReader(raw);
+            r.ReadArrayHeader();
+            var p = new double[r.ReadArrayHeader()];
+            for (int i = 0; i < p.Length; i++) p[i] = r.ReadDouble();
+            var q = new double[r.ReadArrayHeader()];
+            for (int i = 0; i < q.Length; i++) q[i] = r.ReadDouble();
+            return (p, q);
+        }
+
+        /// <summary>b given in the frame a, in a's frame: (a.p + a.q b.p, a.q b.q).</summary>
+        private static (double[] p, double[] q) Compose((double[] p, double[] q) a, (double[] p, double[] q) b)
+        {
+            double[] rb = Rotate(a.q, b.p);
+            return (new[] { a.p[0] + rb[0], a.p[1] + rb[1], a.p[2] + rb[2] }, Multiply(a.q, b.q));
+        }
+
+        /// <summary>b seen from the frame a: (a.q⁻¹ (b.p - a.p), a.q⁻¹ b.q).</summary>
+        private static (double[] p, double[] q) Relative((double[] p, double[] q) a, (double[] p, double[] q) b)
+        {
+            double[] inverse = { -a.q[0], -a.q[1], -a.q[2], a.q[3] };
+            return (Rotate(inverse, new[] { b.p[0] - a.p[0], b.p[1] - a.p[1], b.p[2] - a.p[2] }), Multiply(inverse, b.q));
+        }
+
+        private static double[] Multiply(double[] a, double[] b)
+        {
+            return new[]
+            {
+                a[3] * b[0] + a[0] * b[3] + a[1] * b[2] - a[2] * b[1],
+                a[3] * b[1] - a[0] * b[2] + a[1] * b[3] + a[2] * b[0],
+                a[3] * b[2] + a[0] * b[1] - a[1] * b[0] + a[2] * b[3],
+                a[3] * b[3] - a[0] * b[0] - a[1] * b[1] - a[2] * b[2],
+            };
+        }
+
+        private static double[] Rotate(double[] q, double[] v)
+        {
+            double[] r = Multiply(Multiply(q, new[] { v[0], v[1], v[2], 0 }), new[] { -q[0], -q[1], -q[2], q[3] });
+            return new[] { r[0], r[1], r[2] };
+        }
+
+        /// <summary>A device's state: its pose and no velocity ([angular, linear], floats).</summary>
+        private static byte[] Still(byte[] pose)
+        {
+            return Wire.Item((ref MessagePackWriter w) =>
+            {
+                w.WriteArrayHeader(2);
+                w.WriteRaw(pose);
+                w.WriteArrayHeader(2);
+                Floats(ref w, 0, 0, 0);
+                Floats(ref w, 0, 0, 0);
+            });
+        }
+
+        private static void Floats(ref MessagePackWriter w, params float[] values)
+        {
+            w.WriteArrayHeader(values.Length);
+            foreach (float v in values) w.Write(v);
+        }
+
+        /// <summary>A vector of ints or doubles: [[values...]].</summary>
+        private static byte[] Ints(params int[] values)
+        {
+            return Wire.Item((ref MessagePackWriter w) =>
+            {
+                w.WriteArrayHeader(1);
+                w.WriteArrayHeader(values.Length);
+                foreach (int v in values) w.Write(v);
+            });
+        }
+
+        private static byte[] Doubles() { return Wire.Item((ref MessagePackWriter w) => { w.WriteArrayHeader(1); w.WriteArrayHeader(0); }); }
 
         private static byte[] Int(int v) { return Wire.Item((ref MessagePackWriter w) => w.Write(v)); }
         private static byte[] Bool(bool v) { return Wire.Item((ref MessagePackWriter w) => w.Write(v)); }

@@ -10,7 +10,8 @@ using Xunit;
 
 namespace Program.Tests.P019
 {
-    // K3: a Raptor arm uploaded through HapticInstaller; its button changes call the methods its matcher binds, its info is shown.
+    // K3: a Raptor arm uploaded through HapticInstaller; its button changes call the methods its matcher binds, its info is shown;
+    // a Virtuose arm stand-in (the server's device) attaches a body to its haptic manipulator by a button and moves it.
     public class HapticTests : World
     {
         public class Counter : MonoBehaviour
@@ -80,6 +81,39 @@ namespace Program.Tests.P019
         }
 
         [Fact]
+        public void AVirtuoseButtonAttachesTheBodyToItsManipulatorAndTheBodyFollowsTheArm()
+        {
+            using var server = PhysicsServer.Server.Start(6040, "xsm");
+            var scene = SimulationTests.NewScene(6040);
+            var context = scene.GetComponentInChildren<Zenject.SceneContext>();
+            context.Installers = context.Installers.Append(context.gameObject.AddComponent<HapticInstaller>()).ToArray();
+            var virtuose = new GameObject("virtuose").AddComponent<XdeVirtuose>();
+            var box = SimulationRuleTests.Body("box", Vector3.zero);
+            var manipulator = new GameObject("manipulator").AddComponent<XdeHapticManipulator>();
+            manipulator.device = virtuose;
+            manipulator.targetRigidBody = box;
+            var matcher = virtuose.gameObject.AddComponent<XdeVirtuoseMatcher>();
+            matcher.device = virtuose;
+            matcher.callbacks = new[] { new XdeVirtuoseMatcher.XdeVirtuoseCallback { buttonCode = 1, eventCode = XdeDevice.ButtonState.DOWN,
+                caller = new MethodCaller { targetObject = manipulator.gameObject, targetComponent = manipulator, targetMethod = "Attach", arg_type = "void" } } };
+
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            var index = virtuose.GetDeviceIndexAsync();
+            SimulationTests.PlayUntil(() => index.IsCompleted);
+            long arm = server.Scene.Components.Single(c => c.type == "haptic/VirtuoseCartesian").id;
+            var held = new Vector3(0.5f, 1, 0.25f);
+            server.Scene.HoldDevice(arm, new double[] { held.x, held.y, held.z }, new double[] { 0, 0, 0, 1 });
+            SimulationTests.PlayUntil(() => Vector3.Distance(virtuose.virtuosePosition.position, held) < 1e-4f);
+            Assert.Equal(Vector3.zero, box.transform.position); // not attached yet
+
+            server.Scene.SetButtons(arm, 0, 1);
+            SimulationTests.PlayUntil(() => Vector3.Distance(box.transform.position, held) < 1e-3f);
+            Assert.True(Vector3.Distance(box.transform.position, held) < 1e-3f);
+            Assert.Same(box, manipulator.AttachedRigidBody);
+        }
+
+        [Fact]
         public void TheInfoDisplayShowsTheConnectedArmsVersionsAndButtons()
         {
             using var server = PhysicsServer.Server.Start(5964, "xsm");
@@ -93,12 +127,14 @@ namespace Program.Tests.P019
             var arm = server.Scene.Components.Single(c => c.type == "haptic/RaptorCartesian");
             arm.values["version"] = MessagePackSerializer.Serialize("raptor 2.1");
             arm.values["connected"] = MessagePackSerializer.Serialize(true);
+            arm.values["trigger"] = MessagePackSerializer.Serialize(0.75);
+            server.Scene.SetButtons(arm.id, 0, 0, 1, 0, 1);
             var start = display.StartAsync();
-            SimulationTests.PlayUntil(() => start.IsCompleted && display.localGuiText.text != "");
+            SimulationTests.PlayUntil(() => start.IsCompleted && display.localGuiText.text.Contains("Trigger: 0.750"));
 
             Assert.StartsWith("raptor 2.1\n", display.localGuiText.text);
-            Assert.Contains("No button pressed", display.localGuiText.text);
-            Assert.Contains("Trigger: 0.000", display.localGuiText.text);
+            Assert.Contains("Buttons (DEFAULT): 2, 4, \n", display.localGuiText.text);
+            Assert.Contains("Trigger: 0.750", display.localGuiText.text);
         }
 
         [Fact]

@@ -1,11 +1,16 @@
+using System.Linq;
+using Program.Tests.P027;
+using RalmeTor.Core;
 using RalmeTor.Human;
 using UnityEditor.Host;
 using UnityEngine;
+using UnityEngine.Host;
 using Xunit;
 
 namespace Program.Tests.P022
 {
-    // K6: the human manager's inspector creates a user from its prefab and configures its morphology from the user's height and mass.
+    // K6: the human manager's inspector creates a user from its prefab and configures its morphology from the user's height and mass;
+    // a full-body manikin follows the skeleton device (the server's stand-in) its human tracker attaches it to.
     public class HumanTests : World
     {
         static XdeHumanManager Manager(double height, double mass, out XdeMorphologicalParameters prefabParameters)
@@ -38,6 +43,42 @@ namespace Program.Tests.P022
             Assert.Equal(1.85, parameters.stature);
             Assert.Equal(92, parameters.mass);
             Assert.Equal(1.7, prefabParameters.stature);
+        }
+
+        [Fact]
+        public void TheManikinsBonesFollowTheTrackedBonesOfItsDevice()
+        {
+            using var server = PhysicsServer.Server.Start(6042, "xsm");
+            var scene = SimulationTests.NewScene(6042);
+            var context = scene.GetComponentInChildren<Zenject.SceneContext>();
+            context.Installers = context.Installers.Append(context.gameObject.AddComponent<HumanInstaller>()).ToArray();
+            var manikin = new GameObject("manikin");
+            var body = manikin.AddComponent<XdeFullBody>();
+            body.parameters = manikin.AddComponent<XdeMorphologicalParameters>();
+            var head = SimulationRuleTests.Body("Head", new Vector3(0, 1.7f, 0));
+            var waist = SimulationRuleTests.Body("Waist", new Vector3(0, 1, 0));
+            head.transform.SetParent(manikin.transform, true);
+            waist.transform.SetParent(manikin.transform, true);
+            var device = new GameObject("trackers").AddComponent<XdeTransformSkeletonDevice>();
+            var tracker = manikin.AddComponent<XdeHumanTracker>();
+            tracker.device = device;
+            tracker.targetSkeleton = body;
+            tracker.UpdateBoneMapping(XdeSkeletonDevice.SkeletonDeviceType.Unknown); // 0: Head, 5: Waist...
+            var baseFrame = new GameObject("room").transform;
+            baseFrame.position = new Vector3(2, 0, 0);
+            tracker.baseFrame = baseFrame;
+
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            long trackers = server.Scene.Components.Single(c => c.type == "core/TransformSkeletonDevice").id;
+            server.Scene.HoldDevice(trackers, new double[] { 0.1, 1.6, 0.2 }, new double[] { 0, 0, 0, 1 }, 0);
+            server.Scene.HoldDevice(trackers, new double[] { 0.1, 0.9, 0.1 }, new double[] { 0, 0, 0, 1 }, 5);
+            // the tracked poses are in the tracker's base frame
+            var headThere = new Vector3(2.1f, 1.6f, 0.2f);
+            var waistThere = new Vector3(2.1f, 0.9f, 0.1f);
+            SimulationTests.PlayUntil(() => Vector3.Distance(head.transform.position, headThere) < 1e-3f && Vector3.Distance(waist.transform.position, waistThere) < 1e-3f);
+            Assert.True(Vector3.Distance(head.transform.position, headThere) < 1e-3f);
+            Assert.True(Vector3.Distance(waist.transform.position, waistThere) < 1e-3f);
         }
 
         [Fact]
