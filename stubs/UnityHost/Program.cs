@@ -35,6 +35,7 @@ namespace UnityHost
 
             PlayLoop.InstallMainThreadContext();
             var scripts = Assembly.Load("Assembly-CSharp");
+            ScriptAssemblies.Add(project, scripts);
             EditorHost.RunInitializeOnLoad(scripts);
             try
             {

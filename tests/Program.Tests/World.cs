@@ -15,7 +15,7 @@ namespace Program.Tests
 
         protected World()
         {
-            System.Reflection.Assembly.Load("Assembly-CSharp"); // loaded at start, as the editor loads the project's scripts
+            ScriptAssemblies.Add(Project, System.Reflection.Assembly.Load("Assembly-CSharp")); // loaded at start, as the editor loads the project's scripts from Library/ScriptAssemblies
             Directory.CreateDirectory(Path.Combine(Project, "Assets"));
             // the project's own views of the windows, as they stand in the repository's Assets folder
             foreach (string views in new[] { "UI", "License" })

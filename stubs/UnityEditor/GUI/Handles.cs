@@ -1,4 +1,5 @@
-// Stand-in for the Unity editor: Handles and HandleUtility (scene-view drawing does nothing; handles return the values they are given).
+// Stand-in for the Unity editor: Handles and HandleUtility (scene-view drawing does nothing; handles return the values they are given,
+// but a slider follows a drag).
 using System;
 using UnityEngine;
 
@@ -66,7 +67,15 @@ namespace UnityEditor
         public static Vector3 PositionHandle(Vector3 position, Quaternion rotation) => position;
         public static Quaternion RotationHandle(Quaternion rotation, Vector3 position) => rotation;
         public static void TransformHandle(ref Vector3 position, ref Quaternion rotation) { }
-        public static Vector3 Slider(Vector3 position, Vector3 direction) => position;
+        // A drag in the scene view (SceneViewInput) moves a slider along its line to the point nearest the mouse's ray.
+        public static Vector3 Slider(Vector3 position, Vector3 direction)
+        {
+            if (Event.current.type != EventType.MouseDrag) return position;
+            Ray ray = HandleUtility.GUIPointToWorldRay(Event.current.mousePosition);
+            Vector3 d = direction.normalized, w = position - ray.origin;
+            float b = Vector3.Dot(d, ray.direction), parallel = 1f - b * b;
+            return d == Vector3.zero || parallel < 1e-6f ? position : position + d * ((b * Vector3.Dot(ray.direction, w) - Vector3.Dot(d, w)) / parallel);
+        }
         public static Vector3 Slider(Vector3 position, Vector3 direction, float size, CapFunction capFunction, float snap) => position;
         public static Quaternion Disc(Quaternion rotation, Vector3 position, Vector3 axis, float size, bool cutoffPlane, float snap) => rotation;
     }

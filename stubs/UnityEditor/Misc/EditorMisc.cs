@@ -66,11 +66,15 @@ namespace UnityEditor
             if (m_CameraObject != null) DestroyImmediate(m_CameraObject);
         }
 
-        // One scene GUI pass: the tools and handles registered on duringSceneGui.
+        // One scene GUI pass: the active editor tool, then the tools and handles registered on duringSceneGui.
         void OnGUI()
         {
             currentDrawingSceneView = this;
-            try { duringSceneGui?.Invoke(this); }
+            try
+            {
+                EditorTools.ToolManager.activeTool?.OnToolGUI(this);
+                duringSceneGui?.Invoke(this);
+            }
             finally { currentDrawingSceneView = null; }
         }
 
@@ -110,6 +114,7 @@ namespace UnityEditor
                             {
                                 var o = (Overlay)Activator.CreateInstance(t, true);
                                 o.displayed = a.defaultDisplay;
+                                if (o.displayed) o.CreatePanelContent(); // shown, so its content is built
                                 m_Overlays.Add((a.id, o));
                             }
             }

@@ -39,6 +39,7 @@ namespace UnityEditor.EditorTools
         public static event Action activeToolChanged;
 
         public static Type activeToolType => s_Active != null ? s_Active.GetType() : null;
+        internal static EditorTool activeTool => s_Active;
 
         public static void SetActiveTool<T>() where T : EditorTool => SetActiveTool(typeof(T));
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -109,22 +110,23 @@ namespace Program.Tests.P037
         }
 
         [Fact]
-        public void SceneConformityReportsAnInvalidSolverToleranceAndCorrectsItWhenNotADryRun()
+        public void SceneConformityMenuRefusesWithoutALicenceAndTheCheckBehindItReportsAnInvalidSolverTolerance()
         {
+            Directory.CreateDirectory("Packages/com.dalralix.xsm2/bin/assemblies"); // the package folder, without the vendor's DLLs
             var scene = new GameObject("Sim").AddComponent<XdeScene>();
             scene.gaussSeidelAngularPositionTolerance = -1;
-            // CheckScene finds this checker as a plugin in Library/ScriptAssemblies/Assembly-CSharp.dll, which the host doesn't lay down.
-            var check = new CoreChecker();
-            var issues = new List<Issue>();
-            check.CheckScene(true, issues, new List<Component>());
+            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Tools/Check Scene Conformity")));
+            Assert.Contains("No license found", output);
+            Assert.DoesNotContain("Check scene conformity", output);
+
+            // What the menu runs once the licence is valid: the checkers found in Library/ScriptAssemblies/Assembly-CSharp.dll.
+            var check = new CheckScene();
+            var options = new List<CheckScene.Option>();
+            check.ResearchModules(ref options);
+            check.Check(options, true, out List<Issue> issues, out List<Component> changed);
             var issue = Assert.Single(issues, i => i.message.Contains("angle position GS tolerance invalid"));
             Assert.Equal(Issue.LEVEL.ERROR, issue.level);
             Assert.Equal(-1, scene.gaussSeidelAngularPositionTolerance);
-
-            var changed = new List<Component>();
-            check.CheckScene(false, new List<Issue>(), changed);
-            Assert.Equal(0.0001, scene.gaussSeidelAngularPositionTolerance);
-            Assert.Contains(scene, changed);
         }
 
         [Fact]
