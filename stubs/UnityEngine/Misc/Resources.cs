@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Resources (files under Assets/**/Resources/: images and text; other assets are absent).
+// Stand-in for the Unity engine: Resources (files under Assets/**/Resources/: images and text; other assets, such as prefabs, from the editor's asset database, as in the editor).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,6 +39,9 @@ namespace UnityEngine
             }
         }
 
+        static readonly System.Reflection.MethodInfo s_EditorLoad =
+            Type.GetType("UnityEditor.AssetDatabase, UnityEditor")?.GetMethod("LoadAssetAtPath", new[] { typeof(string), typeof(Type) });
+
         static Object LoadFile(string file, Type type)
         {
             string ext = Path.GetExtension(file).ToLowerInvariant();
@@ -52,6 +55,8 @@ namespace UnityEngine
                 o = new TextAsset(File.ReadAllBytes(file));
             else if (ext == ".shader" && (type == null || type.IsAssignableFrom(typeof(Shader))))
                 o = Shader.Find(Path.GetFileNameWithoutExtension(file));
+            else if (s_EditorLoad != null)
+                o = s_EditorLoad.Invoke(null, new object[] { "Assets/" + Path.GetRelativePath(Application.dataPath, file).Replace('\\', '/'), type ?? typeof(Object) }) as Object;
             if (o != null) o.name = Path.GetFileNameWithoutExtension(file);
             return o;
         }

@@ -134,7 +134,14 @@ namespace UnityEngine
 
     public sealed class LineRenderer : Renderer
     {
-        readonly List<Vector3> m_Positions = new List<Vector3>();
+        static Material s_DefaultLine;
+        /// Like Unity: a new line renderer has the points (0,0,0) and (0,0,1) and the built-in "Default-Line" material.
+        readonly List<Vector3> m_Positions = new List<Vector3> { Vector3.zero, Vector3.forward };
+        public LineRenderer()
+        {
+            if (s_DefaultLine == null) s_DefaultLine = new Material(Shader.Find("Legacy Shaders/Particles/Alpha Blended Premultiply")) { name = "Default-Line" };
+            sharedMaterial = s_DefaultLine;
+        }
 
         public int positionCount
         {

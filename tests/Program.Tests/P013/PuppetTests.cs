@@ -1,19 +1,32 @@
-using System.Reflection;
+using System;
+using System.IO;
 using Interact.Ergonomics;
 using Interact.Ergonomics.Puppet;
+using Interact.Immersion.VRMenu;
+using Interact.RuntimeTools;
+using Interact.Simulation;
 using RalmeTor.Core;
 using RalmeTor.Core.Collision;
+using RalmeTor.Ergo;
 using RalmeTor.Human;
+using UnityEditor;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Host;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
+using static Program.Tests.P006.DesktopDragTests;
+using static Program.Tests.P027.SimulationTests;
+using Object = UnityEngine.Object;
 
 namespace Program.Tests.P013
 {
-    // L3: the puppet manikin shows one representation at a time and puts all its bones in the puppet's collision group alone.
+    // L3: the puppet manikin shows one representation at a time and puts all its bones in the puppet's collision group alone;
+    // the menu's puppet button spawns it and its panel scores its posture; the grasp button welds its hands to the targets; the head looks at its target.
     public class PuppetTests : World
     {
-        static void Set(object target, string field, object value) =>
-            typeof(ManikinManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        static Type Internal(string name) => typeof(PuppetManikinManager).Assembly.GetType("Interact.Ergonomics.Puppet." + name);
 
         static PuppetManikinManager Puppet(out GameObject avatar, out MeshRenderer boneMesh, out XdeRigidBody bone)
         {
@@ -51,6 +64,259 @@ namespace Program.Tests.P013
             bone.collisionGroups.Add(old);
             puppet.SetCollisionGroup(group);
             Assert.Equal(new[] { group }, bone.collisionGroups);
+        }
+
+        static Transform Child(Transform root, string path)
+        {
+            foreach (string name in path.Split('/'))
+                root = root.Find(name) ?? new GameObject(name) { transform = { parent = root } }.transform;
+            return root;
+        }
+
+        static GameObject SavePrefab(GameObject go, string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var prefab = PrefabUtility.SaveAsPrefabAsset(go, path);
+            Object.DestroyImmediate(go);
+            return prefab;
+        }
+
+        // Placeholder prefabs (the art is not in the tree): the cotation panel that Resources loads, its popup carrying the children
+        // the popup's Awake looks up; the puppet, whose cotation rates trunk flexion (posture parameter 0) 1 below 20° and 3 above.
+        static GameObject PuppetPrefabs()
+        {
+            var panel = new GameObject("ErgoPuppetCotation");
+            var popup = Child(panel.transform, "XdePostureCotationPopup");
+            foreach (string path in new[] { "Cotation/StartButton", "Cotation/StopButton", "Export/BeginExportButton", "Export/EndExportButton",
+                "Export/BeginReplayButton", "Export/EndReplayButton", "Export/PauseReplayButton", "Export/ResumeReplayButton" })
+                Child(popup, path);
+            foreach (string path in new[] { "Weight/RightWeightValue", "Weight/LeftWeightValue", "Export/Time", "WarningMessage" })
+                Child(popup, path).gameObject.AddComponent<Text>();
+            for (int i = 1; i <= 14; i++)
+                Child(popup, "Cotation/Images/Image" + i).gameObject.AddComponent<RawImage>();
+            for (int i = 1; i <= 5; i++)
+            {
+                Child(popup, "Cotation/Scores/Score" + i + "/Text").gameObject.AddComponent<Text>();
+                Child(popup, "Cotation/Scores/Score" + i + "/Image").gameObject.AddComponent<Image>();
+            }
+            Child(popup, "Export/FileName").gameObject.AddComponent<InputField>();
+            Child(popup, "Muscle/MuscleToggle").gameObject.AddComponent<Toggle>();
+            Child(popup, "Force/ForceToggle").gameObject.AddComponent<Toggle>();
+            popup.gameObject.AddComponent<XdePostureCotationPopup>();
+            SavePrefab(panel, "Assets/INTERACT/02_ERGONOMICS/Resources/Prefabs/ErgoPuppetCotation.prefab");
+
+            var puppet = new GameObject("ErgoPuppet");
+            puppet.AddComponent<PuppetManikinManager>();
+            var cotation = puppet.AddComponent<XdePostureCotation>();
+            cotation.posture = puppet.AddComponent<XdePosture>();
+            cotation.parameters.Add(new XdeGenericPostureCotation.XdePostureCotationParameter
+            {
+                name = "TrunkFlexion", postureParameter = 0, scoreId = 7, lineThresholds = new[] { 20f },
+                scores = new[] { new XdeGenericPostureCotation.XdePostureCotationParameter.IntArray(new[] { 1 }),
+                    new XdeGenericPostureCotation.XdePostureCotationParameter.IntArray(new[] { 3 }) }
+            });
+            Set(puppet.AddComponent<PuppetCotationInfo>(), "m_postureCotation", cotation);
+            return SavePrefab(puppet, "Assets/INTERACT/02_ERGONOMICS/Prefabs/ErgoPuppet.prefab");
+        }
+
+        // The [InteractManager] with its prefab spawner, the VR menu (its holder open) and the menu's puppet button.
+        static Button PuppetButton(int port, out XdeScene scene, out GameObject menuHolder)
+        {
+            scene = Manager(port);
+            Set(scene.GetComponent<InteractPhysicsManager>(), "m_physicsPrefabSpawner", new PhysicsPrefabSpawner(scene, null));
+            var menu = new GameObject("VR Menu").AddComponent<MenuController>();
+            menuHolder = new GameObject("Menu holder");
+            menuHolder.transform.SetParent(menu.transform);
+            var menuManager = new GameObject("Menu manager");
+            menuManager.SetActive(false);
+            menuManager.transform.SetParent(menu.transform);
+            Set(menuManager.AddComponent<MenuManager>(), "m_menuHolder", menuHolder.transform);
+            var button = new GameObject("Puppet button").AddComponent<Button>();
+            button.gameObject.AddComponent<EventTrigger>();
+            new GameObject("Label").AddComponent<Text>().transform.SetParent(button.transform);
+            var invoker = Internal("PuppetSpawnInvoker");
+            var spawner = new GameObject("Puppet spawn").AddComponent(invoker);
+            Set(spawner, "m_menuController", menu);
+            Set(spawner, "m_ergoPuppetPref", PuppetPrefabs());
+            Set(spawner, "m_button", button);
+            return button;
+        }
+
+        [Fact]
+        public void ThePuppetButtonSpawnsThePuppetClosesTheMenuAndThePanelScoresItsPosture()
+        {
+            using var server = PhysicsServer.Server.Start(6062, "xsm");
+            var button = PuppetButton(6062, out var scene, out var menuHolder);
+            var label = button.GetComponentInChildren<Text>();
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            Assert.Equal("PUPPET", label.text);
+
+            button.onClick.Invoke();
+            PlayUntil(() => !menuHolder.activeSelf);
+            var puppet = Assert.Single(Object.FindObjectsByType<PuppetManikinManager>(FindObjectsSortMode.None));
+            Assert.Equal(new Vector3(0, 0, 2), puppet.transform.position);
+            Assert.Equal(180f, puppet.transform.eulerAngles.y, 3);
+            Assert.Equal("RESET\nPUPPET", label.text);
+            var popup = GameObject.Find("PuppetCotationPanel").GetComponentInChildren<XdePostureCotationPopup>();
+            var cotation = puppet.GetComponent<XdePostureCotation>();
+            Assert.Same(cotation, popup.cotation);
+
+            cotation.posture.parameters[0] = 45; // the trunk flexion the human model reports
+            popup.OnStartCotation();
+            PlayLoop.Frame();
+            PlayLoop.Frame();
+            Assert.Equal(3f, cotation.scores[7]);
+            Assert.Equal("3", popup.transform.Find("Cotation/Scores/Score1/Text").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void ASecondPressReplacesThePuppetAndItsPanel()
+        {
+            using var server = PhysicsServer.Server.Start(6063, "xsm");
+            var button = PuppetButton(6063, out var scene, out var menuHolder);
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            button.onClick.Invoke();
+            PlayUntil(() => !menuHolder.activeSelf);
+            var first = Object.FindFirstObjectByType<PuppetManikinManager>();
+
+            menuHolder.SetActive(true);
+            button.onClick.Invoke();
+            PlayUntil(() => !menuHolder.activeSelf);
+            PlayLoop.Frame();
+            var second = Assert.Single(Object.FindObjectsByType<PuppetManikinManager>(FindObjectsSortMode.None));
+            Assert.NotSame(first, second);
+            Assert.True(first == null);
+            Assert.Single(Object.FindObjectsByType<XdePostureCotationPopup>(FindObjectsSortMode.None));
+            Assert.Same(second.GetComponent<XdePostureCotation>(), Object.FindFirstObjectByType<XdePostureCotationPopup>().cotation);
+        }
+
+        static XdeRigidBody Body(string name, Vector3 position)
+        {
+            var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            body.name = name;
+            body.transform.position = position;
+            body.transform.localScale = 0.1f * Vector3.one;
+            var rigidBody = body.AddComponent<XdeRigidBody>();
+            body.AddComponent<XdeMeshCollider>();
+            return rigidBody;
+        }
+
+        static InputActionReference Button(string name)
+        {
+            var action = new InputAction(name, InputActionType.Button);
+            var reference = ScriptableObject.CreateInstance<InputActionReference>();
+            reference.Set(action);
+            action.Enable();
+            return reference;
+        }
+
+        static void Press(InputActionReference button)
+        {
+            HostInput.Set(button.action, 1f);
+            PlayLoop.Frame();
+            HostInput.Set(button.action, 0f);
+            PlayLoop.Frame();
+        }
+
+        [Fact]
+        public void TheGraspButtonWeldsTheHandTheLaserHoldsToTheTargetsAndThenBackToItsArm()
+        {
+            using var server = PhysicsServer.Server.Start(6064, "xsm");
+            var scene = Manager(6064);
+            var targets = Body("Targets", new Vector3(0, 1, 1));
+            var arm = Body("Right arm", new Vector3(0.3f, 1.2f, 0));
+            var hand = Body("Right hand", new Vector3(0.3f, 1, 0));
+            var weld = hand.gameObject.AddComponent<XdeWeldableJoint>();
+            weld.parentBody = arm;
+            weld.childBody = hand;
+            // the player's laser, whose target is the hand it holds (not in the session here)
+            var player = new GameObject("Player");
+            player.SetActive(false);
+            var laser = player.AddComponent<XdePositionBasedManipulator>();
+            laser.targetRigidBody = hand;
+            var snapping = new GameObject("Hand snapping").AddComponent<PuppetHandSnapping>();
+            Set(snapping, "m_VRLaserManipulator", laser);
+            Set(snapping, "m_rightHandRb", hand);
+            Set(snapping, "m_rightArmRb", arm);
+            Set(snapping, "m_targetRootRb", targets);
+            var left = Button("Grasp left");
+            var right = Button("Grasp right");
+            Set(snapping, "m_leftGraspToggle", left);
+            Set(snapping, "m_rightGraspToggle", right);
+            var snapped = new Material(Shader.Find("Standard")) { name = "Snapped" };
+            var unsnapped = new Material(Shader.Find("Standard")) { name = "Unsnapped" };
+            Set(snapping, "m_snappedMaterial", snapped);
+            Set(snapping, "m_unsnappedMaterial", unsnapped);
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            Assert.Equal(SIMULATION_STATE.RUNNING, scene.SimulationState);
+            // the human model's controller, outside the session here (its targets as the editor made them)
+            var skeleton = new GameObject("Skeleton").AddComponent<XdeSkeletonController>();
+            typeof(XdeSkeletonController).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(skeleton, null);
+            Set(snapping, "m_skeletonController", skeleton);
+
+            Press(right);
+            PlayUntil(() => weld.parentBody == targets);
+            Assert.Same(targets, weld.parentBody);
+            Assert.Same(snapped, hand.GetComponent<MeshRenderer>().sharedMaterial);
+            PlayUntil(() => skeleton.targets[Fingers.spine].weight == 0.2f);
+            Assert.Equal(0.5, skeleton.targets[Fingers.rightHand].weight);
+            Assert.Equal(0.4f, skeleton.targets[Fingers.rightScapula].weight);
+
+            Press(left); // either button toggles the hand the laser holds
+            PlayUntil(() => weld.parentBody == arm);
+            Assert.Same(arm, weld.parentBody);
+            Assert.Same(unsnapped, hand.GetComponent<MeshRenderer>().sharedMaterial);
+            PlayUntil(() => skeleton.targets[Fingers.spine].weight == 1);
+            Assert.Equal(1, skeleton.targets[Fingers.rightHand].weight);
+
+            laser.targetRigidBody = targets; // the laser holds no hand: the buttons do nothing
+            Press(right);
+            for (int i = 0; i < 10; i++)
+                PlayLoop.Frame();
+            Assert.Same(arm, weld.parentBody);
+        }
+
+        [Fact]
+        public void GrabbingTheLookAtTargetTurnsTheHeadToItAndDrawsTheLineUntilReleased()
+        {
+            using var server = PhysicsServer.Server.Start(6065, "xsm");
+            var scene = Manager(6065);
+            var head = Body("Head", new Vector3(0, 1.6f, 0));
+            var headManipulator = new GameObject("Head manipulator").AddComponent<XdePositionBasedManipulator>();
+            headManipulator.device = headManipulator.gameObject.AddComponent<XdeTransform>();
+            headManipulator.targetRigidBody = head;
+            headManipulator.transform.position = head.transform.position;
+            var targetsRoot = new GameObject("Targets").transform;
+            targetsRoot.SetParent(new GameObject("Puppet").transform);
+            var target = Body("Look at", new Vector3(1, 1.6f, 0));
+            target.transform.SetParent(targetsRoot, true);
+            var lookAt = target.gameObject.AddComponent(Internal("PuppetLookAtTarget"));
+            Set(lookAt, "m_puppetHeadManipulator", headManipulator);
+            Set(lookAt, "m_lookAtTarget", target);
+            var lineMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Look at line" };
+            Set(lookAt, "m_lineMaterial", lineMaterial);
+            var laser = new GameObject("Laser").AddComponent<XdePositionBasedManipulator>();
+            laser.device = laser.gameObject.AddComponent<XdeTransform>();
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+
+            _ = laser.AttachRigidBodyAsync(target);
+            var line = target.GetComponent<LineRenderer>();
+            PlayUntil(() => line.enabled);
+            PlayLoop.Frame();
+            Assert.True(Vector3.Angle(Vector3.right, headManipulator.transform.forward) < 0.01f);
+            Assert.Equal(new Vector3(1, 1.6f, 0), line.GetPosition(1));
+            Assert.True(Vector3.Distance(new Vector3(0, 1.7f, 0), line.GetPosition(0)) < 1e-4f);
+            // the line scrolls its own copy of the material, not the one it was given
+            Assert.NotEqual(Vector2.zero, line.sharedMaterial.mainTextureOffset);
+            Assert.Equal(Vector2.zero, lineMaterial.mainTextureOffset);
+
+            _ = laser.DetachAsync();
+            PlayUntil(() => !line.enabled);
+            Assert.False(line.enabled);
         }
     }
 }
