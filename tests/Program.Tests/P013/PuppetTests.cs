@@ -203,7 +203,7 @@ namespace Program.Tests.P013
             return rigidBody;
         }
 
-        static InputActionReference Button(string name)
+        static InputActionReference GraspButton(string name)
         {
             var action = new InputAction(name, InputActionType.Button);
             var reference = ScriptableObject.CreateInstance<InputActionReference>();
@@ -241,8 +241,8 @@ namespace Program.Tests.P013
             Set(snapping, "m_rightHandRb", hand);
             Set(snapping, "m_rightArmRb", arm);
             Set(snapping, "m_targetRootRb", targets);
-            var left = Button("Grasp left");
-            var right = Button("Grasp right");
+            var left = GraspButton("Grasp left");
+            var right = GraspButton("Grasp right");
             Set(snapping, "m_leftGraspToggle", left);
             Set(snapping, "m_rightGraspToggle", right);
             var snapped = new Material(Shader.Find("Standard")) { name = "Snapped" };
