@@ -118,7 +118,7 @@ namespace UnityEditor
                 }
                 // Component/<AddComponentMenu path>: adds that component to the selected objects, as the editor's Component menu does
                 Type added = menuItemPath.StartsWith("Component/", StringComparison.Ordinal) ? EditorReflection.AllTypes().FirstOrDefault(t =>
-                    typeof(Component).IsAssignableFrom(t) && t.GetCustomAttribute<AddComponentMenu>()?.componentMenu == menuItemPath.Substring("Component/".Length)) : null;
+                    typeof(Component).IsAssignableFrom(t) && (t.GetCustomAttribute<AddComponentMenu>()?.componentMenu ?? ScriptsPath(t)) == menuItemPath.Substring("Component/".Length)) : null;
                 if (added != null && Selection.gameObjects.Length > 0)
                 {
                     foreach (GameObject go in Selection.gameObjects)
@@ -173,6 +173,10 @@ namespace UnityEditor
             AssetDatabase.CreateAsset(created, path);
             Selection.activeObject = created;
         }
+
+        // A script without an AddComponentMenu path stands under Component/Scripts/<namespace>/<class>.
+        static string ScriptsPath(Type t) => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType
+            ? "Scripts/" + (string.IsNullOrEmpty(t.Namespace) ? "" : t.Namespace + "/") + t.Name : null;
 
         // "CONTEXT/Type/Item" runs on the selected object's component of that type.
         static Object ContextFor(string path)
