@@ -205,20 +205,26 @@ namespace UnityEngine
                 }
         }
 
-        // Unity's serializer never leaves a serialized field null: a new component or asset gets empty strings, lists and
-        // arrays, and new instances of its serializable classes (UnityEvents among them).
+        // Unity's serializer never leaves a serialized field null: a new component or asset, or a scene read back, gets empty
+        // strings, lists and arrays, and new instances of its serializable classes (UnityEvents among them), at every depth.
         internal static void InitSerializedFields(object obj, int depth = 0)
         {
             if (depth > 7) return;
             for (Type t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != s_Engine; t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(kFields))
                 {
-                    if (!IsSerialized(f) || f.IsDefined(typeof(SerializeReference), false) || f.GetValue(obj) != null) continue;
+                    if (!IsSerialized(f) || f.IsDefined(typeof(SerializeReference), false)) continue;
                     Type ft = f.FieldType;
                     if (ft.IsValueType || typeof(Object).IsAssignableFrom(ft)) continue;
-                    object value = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Create(ft);
-                    if (!ft.IsArray && !IsList(ft) && ft != typeof(string)) InitSerializedFields(value, depth + 1);
-                    f.SetValue(obj, value);
+                    object value = f.GetValue(obj);
+                    if (value == null)
+                        f.SetValue(obj, value = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Create(ft));
+                    if (value is System.Collections.IList items)
+                    {
+                        foreach (object item in items)
+                            if (item != null && !(item is Object) && !(item is string) && !item.GetType().IsValueType) InitSerializedFields(item, depth + 1);
+                    }
+                    else if (ft != typeof(string)) InitSerializedFields(value, depth + 1);
                 }
         }
 

@@ -48,11 +48,12 @@ namespace UnityEngine.Host
             RunRuntimeInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
             // Entering play mode serializes the edited scene and reads it back, as the editor does.
             foreach (SceneData s in SceneManager.LoadedSceneData().ToList())
-                foreach (ISerializationCallbackReceiver r in s.roots.ToList().SelectMany(root => root.SelfAndDescendants(true).ToList())
-                             .SelectMany(g => g.m_Components.OfType<ISerializationCallbackReceiver>().ToList()))
+                foreach (MonoBehaviour mb in s.roots.ToList().SelectMany(root => root.SelfAndDescendants(true).ToList())
+                             .SelectMany(g => g.m_Components.OfType<MonoBehaviour>().ToList()))
                 {
-                    r.OnBeforeSerialize();
-                    r.OnAfterDeserialize();
+                    (mb as ISerializationCallbackReceiver)?.OnBeforeSerialize();
+                    Cloner.InitSerializedFields(mb);
+                    (mb as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 }
             // The objects of a loaded scene wake in script execution order ([DefaultExecutionOrder]), then hierarchy order.
             List<MonoBehaviour> loaded = SceneManager.LoadedSceneData().ToList().SelectMany(s => s.roots.ToList())

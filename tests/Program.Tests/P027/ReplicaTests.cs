@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // I6: in play mode the network root's L key (and the API) send the replica machines' daemon its commands, from the
+    // I6: in play mode the network root's L and K keys send the replica machines' daemon its commands, from the
     // primary client only. The daemon is a listener on this machine's loopback.
     public class ReplicaTests : World
     {
@@ -54,13 +54,13 @@ namespace Program.Tests.P027
 
                 Press(root, KeyCode.L);
                 Assert.Equal("launch \"/opt/app/Plant\" \"-replica -id=wall -role=display -server=127.0.0.1:6103\"", Received(daemon));
-                root.GetComponent<XdeNetwork.XdeNetwork>().KillReplicas();
+                Press(root, KeyCode.K);
                 Assert.Equal("kill \"Plant\"", Received(daemon));
                 Assert.False(daemon.Pending());
 
                 desc.isPrimary = false;
                 Press(root, KeyCode.L);
-                root.GetComponent<XdeNetwork.XdeNetwork>().KillReplicas();
+                Press(root, KeyCode.K);
                 Assert.False(daemon.Pending());
             }
             finally
