@@ -76,6 +76,29 @@ namespace Program.Tests.P038
         }
 
         [Fact]
+        public void ChangeJointReplacesTheChosenJointOfTheObjectByThePickedType()
+        {
+            var parent = Body("base", Vector3.zero);
+            var child = Body("arm", Vector3.up);
+            var fixedJoint = child.gameObject.AddComponent<XdeFixedJoint>();
+            var hinge = child.gameObject.AddComponent<XdeHingeJoint>();
+            hinge.parentBody = parent;
+            hinge.childBody = child;
+            Selection.activeGameObject = child.gameObject;
+
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Change Joint"));
+            EditorHost.PressButton("XdeHingeJoint"); // "Modify joint": the object's second joint
+            EditorHost.OpenWindow(typeof(XdeJointSwapWindow));
+            EditorHost.PressButton("XdePrismaticJoint");
+            EditorHost.PressButton("Change joint");
+            EditorHost.OpenWindow(typeof(XdeJointSwapWindow));
+
+            Assert.Null(child.GetComponent<XdeHingeJoint>());
+            Assert.Same(fixedJoint, child.GetComponent<XdeFixedJoint>());
+            Assert.Same(parent, child.GetComponent<XdePrismaticJoint>().parentBody);
+        }
+
+        [Fact]
         public void DefaultCollidersGoOnEveryMeshOfTheHierarchyOnce()
         {
             var root = new GameObject("root");

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H20: the network settings' inspector edits the replica list.
+    // H20: the network settings' inspector edits the replica list, and opens a replica's extra arguments window (H8).
     public class NetworkInspectorTests : World
     {
         static void Click(string label, Object target)
@@ -37,6 +37,23 @@ namespace Program.Tests.P038
 
             Assert.Empty(settings.replicas);
             Assert.Contains("[+]", EditorHost.Drawn);
+        }
+    
+        [Fact]
+        public void ExtraOpensTheWindowOfThatReplicaAndDoneClosesIt()
+        {
+            var settings = ScriptableObject.CreateInstance<NetworkSettings>();
+            settings.replicas.Add(new ReplicaDescription { id = "left", address = "127.0.0.1" });
+            settings.replicas.Add(new ReplicaDescription { id = "right", address = "127.0.0.2" });
+
+            Click("extra", settings); // the first row's button
+            EditorHost.OpenWindow(typeof(XdeEditor.Network.ReplicaExtraWindow));
+            Assert.Contains("Editing replica left @ 127.0.0.1", EditorHost.Drawn);
+
+            EditorHost.PressButton("Done");
+            EditorHost.OpenWindow(typeof(XdeEditor.Network.ReplicaExtraWindow));
+            EditorHost.OpenWindow(typeof(XdeEditor.Network.ReplicaExtraWindow)); // closed by Done: a new window, of no replica
+            Assert.Contains("Missing replica data", EditorHost.Drawn);
         }
     }
 }

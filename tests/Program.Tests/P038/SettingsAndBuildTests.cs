@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H7, H8, H10, G10: settings assets, the replica cluster commands, beam material assets and the servers copied into a build.
+    // H7, H8, H10, G10: settings assets (each Edit/Xde Settings item), the replica cluster commands, beam material assets and the servers copied into a build.
     public class SettingsAndBuildTests : World
     {
         [Fact]
@@ -27,6 +27,21 @@ namespace Program.Tests.P038
             Selection.activeObject = null;
             Assert.True(EditorHost.ExecuteMenuItem("Edit/Xde Settings/Server Settings"));
             Assert.Same(settings, Selection.activeObject);
+        }
+
+        [Theory]
+        [InlineData("Client Settings", typeof(ClientSettings), "XsmClientSettings")]
+        [InlineData("Network Settings", typeof(NetworkSettings), "XsmNetworkSettings")]
+        [InlineData("ART Settings", typeof(XdeArtSettings), "XsmArtSettings")]
+        [InlineData("Optitrack Settings", typeof(XdeOptitrackSettings), "XsmOptitrackSettings")]
+        public void EachSettingsMenuSelectsItsAssetFromResources(string item, System.Type type, string name)
+        {
+            var asset = ScriptableObject.CreateInstance(type);
+            AssetDatabase.CreateAsset(asset, "Assets/Resources/" + name + ".asset");
+
+            Assert.True(EditorHost.ExecuteMenuItem("Edit/Xde Settings/" + item));
+
+            Assert.Same(asset, Selection.activeObject);
         }
 
         [Fact]
@@ -131,6 +146,29 @@ namespace Program.Tests.P038
             Assert.True(File.Exists(Path.Combine(Project, "Win/game_Data/Plugins/x86_64/run_server.exe")));
             Assert.False(File.Exists(Path.Combine(Project, "Win/game_Data/Plugins/x86_64/libzmq.so.5.1.2")));
             XsmEditorSettings.EditorSettings.copyServersInBuild = false;
+        }
+    
+        [Fact]
+        public void ANetStandardAssemblyInTheXdePackageAbortsTheBuild()
+        {
+            Directory.CreateDirectory(Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/assemblies"));
+            File.WriteAllText(Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/assemblies/netstandard.dll"), "");
+
+            var e = Assert.Throws<System.Exception>(() => BuildPipeline.BuildPlayer(new BuildPlayerOptions { locationPathName = Path.Combine(Project, "Build/game.x86_64"), target = BuildTarget.StandaloneLinux64 }));
+
+            Assert.Contains("netstandard.dll will prevent the build", e.Message);
+            Assert.False(File.Exists(Path.Combine(Project, "Build/game.x86_64")));
+        }
+
+        [Fact]
+        public void ABuildGetsTheStereoShadersOfTheXdePackage()
+        {
+            Directory.CreateDirectory(Path.Combine(Project, "Packages/com.dalralix.xsm2/Stereo"));
+            File.WriteAllText(Path.Combine(Project, "Packages/com.dalralix.xsm2/Stereo/Anaglyph.shader"), "shader");
+
+            BuildPipeline.BuildPlayer(new BuildPlayerOptions { locationPathName = Path.Combine(Project, "Win/game.exe"), target = BuildTarget.StandaloneWindows64 });
+
+            Assert.Equal("shader", File.ReadAllText(Path.Combine(Project, "Win/game_Data/XDE/Stereo/Anaglyph.shader")));
         }
     }
 }
