@@ -43,6 +43,23 @@ namespace Program.Tests.P038
         }
 
         [Fact]
+        public void TheGraphsRefreshTakesANewBodyAndItsBodyButtonSelectsIt()
+        {
+            Directory.CreateDirectory(Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/assemblies/Editor"));
+            Body("base", Vector3.zero);
+            Assert.True(EditorHost.ExecuteMenuItem("XDE/Show graph"));
+            var tool = Body("tool", Vector3.up);
+
+            EditorHost.PressButton("Refresh");
+            var graph = (XdeGraphWindow)EditorHost.OpenWindow(typeof(XdeGraphWindow));
+            Assert.True(graph.DictBody2Node.ContainsKey(tool));
+
+            EditorHost.PressButton("tool");
+            EditorHost.OpenWindow(typeof(XdeGraphWindow));
+            Assert.Same(tool, Selection.activeObject);
+        }
+
+        [Fact]
         public void RelaxJointTurnsAFixedJointIntoTheFirstSuggestedType()
         {
             var parent = Body("base", Vector3.zero);

@@ -13,7 +13,8 @@ using static Program.Tests.P027.SimulationTests;
 
 namespace Program.Tests.P038
 {
-    // H12, N1: in a running simulation, a joint controller's inspector sends its gains, the state saver's inspector saves states.
+    // H12, H18, N1: in a running simulation, a joint controller's inspector sends its gains, the latency monitor's inspector
+    // times echoes to the server, the state saver's inspector saves states.
     public class SimulationInspectorTests : World
     {
         [Fact]
@@ -66,6 +67,26 @@ namespace Program.Tests.P038
 
             Assert.Equal(before + 1, XdeStateSaver.stateSaves.Count);
             Assert.NotNull(XdeStateSaver.LoadStateFromFile(file));
+        }
+    
+        [Fact]
+        public void LatencyMonitoringTimesEchoesToTheServerUntilStopped()
+        {
+            using var server = PhysicsServer.Server.Start(6123, "xsm");
+            var scene = NewScene(6123);
+            var monitor = scene.gameObject.AddComponent<RalmeTor.Core.Monitoring.XdePerformancesTimerMonitor>();
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+
+            EditorHost.PressButton("Start latency monitoring");
+            EditorHost.DrawInspector(monitor);
+            PlayUntil(() => monitor.maxLatency > 0);
+            EditorHost.PressButton("Stop");
+            EditorHost.DrawInspector(monitor);
+
+            Assert.False(monitor.MonitoringInProgress);
+            Assert.InRange(monitor.avgLatency, monitor.minLatency, monitor.maxLatency);
+            Assert.True(server.Scene.Running); // paused for each echo, then resumed
         }
     }
 }
