@@ -54,7 +54,7 @@ namespace Program.Tests.P038
             }
             EditorSceneManager.SaveScene(SceneManager.GetActiveScene(), "Assets/Plant.unity");
 
-            string output = Output(() => EditorSceneManager.OpenScene("Assets/Plant.unity"));
+            string output = Output(() => EditorSceneManager.OpenScene("Assets/Plant.unity", OpenSceneMode.Additive));
 
             Assert.Contains("door: The filter on the culler is null", output);
             Assert.DoesNotContain("lamp: The filter", output);
@@ -96,11 +96,11 @@ namespace Program.Tests.P038
             new GameObject("a").AddComponent<XdeRigidBody>().Id = 5;
             new GameObject("b").AddComponent<XdeRigidBody>().Id = 5; // a pasted copy
             EditorSceneManager.SaveScene(SceneManager.GetActiveScene(), "Assets/Plant.unity");
-            EditorSceneManager.OpenScene("Assets/Plant.unity");
+            var opened = EditorSceneManager.OpenScene("Assets/Plant.unity", OpenSceneMode.Additive);
 
             EditorHost.Tick();
 
-            int[] ids = Object.FindObjectsByType<XdeRigidBody>(FindObjectsSortMode.None).Select(b => b.Id).ToArray();
+            int[] ids = opened.GetRootGameObjects().Select(g => g.GetComponent<XdeRigidBody>().Id).ToArray();
             Assert.Contains(5, ids);
             Assert.Equal(2, ids.Distinct().Count());
         }
