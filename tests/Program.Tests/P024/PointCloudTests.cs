@@ -223,5 +223,16 @@ namespace Program.Tests.P024
                 GraphicsSettings.defaultRenderPipeline = null;
             }
         }
+
+        [Fact]
+        public void TheCollisionSceneInspectorStoresTheResolutionAndMinimumPointsEntered()
+        {
+            var scene = new GameObject("scan").AddComponent<OctopclCollisionScene>();
+            EditorHost.EnterValue("resolution", "0.01");
+            EditorHost.EnterValue("min_point_intersected", "20");
+            EditorHost.DrawInspector(scene);
+            Assert.Equal(0.01f, scene.resolution);
+            Assert.Equal(20, scene.min_point_intersected);
+        }
     }
 }

@@ -105,5 +105,19 @@ namespace Program.Tests.P029
             Assert.Equal("0.000000,1.700000,0.000000", (string)nodes[1].Attribute("Position"));
             Assert.Equal("60", (string)nodes[1].Element("Node").Element("Camera").Attribute("VFOV"));
         }
+
+        // D6: the CAVE export is offered only in a simulation whose screens have a stereo root and a head node.
+        [Fact]
+        public void CaveExportIsOfferedOnlyInASimulationWithScreensUnderARootAndAHeadNode()
+        {
+            new GameObject("PhysicsManager").AddComponent<Interact.Simulation.InteractPhysicsManager>();
+            new GameObject("Screens");
+            new GameObject("HeadNode");
+            Assert.False(EditorHost.ExecuteMenuItem("INTERACT/Export/CAVE Configuration")); // the screens have no stereo root
+
+            GameObject.Find("Screens").transform.SetParent(new GameObject("Stereo").transform);
+            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Export/CAVE Configuration")));
+            Assert.Contains("No license found", output);
+        }
     }
 }

@@ -122,5 +122,48 @@ namespace Program.Tests.P029
             Assert.Same(mesh, cube.GetComponent<MeshCollider>().sharedMesh);
             Assert.Null(cube.GetComponent<BoxCollider>());
         }
+
+        // The scene view of the stand-in looks along +z; a mouse position (x, y) casts its ray at world (x, y).
+        [Fact]
+        public void MoveOriginPutsThePivotOnTheCornerOfTheClickedTriangleAndLeavesTheMeshInPlace()
+        {
+            var cube = Cube("Box", Vector3.zero);
+            UnityEngine.Object.DestroyImmediate(cube.GetComponent<BoxCollider>());
+            cube.AddComponent<MeshCollider>().sharedMesh = cube.GetComponent<MeshFilter>().sharedMesh;
+            EditorHost.Tick();
+            Selection.activeGameObject = cube;
+            Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Graphics/Move Origin"));
+
+            SceneViewInput.Send(new Event { type = EventType.KeyDown, keyCode = KeyCode.T, modifiers = EventModifiers.Shift }); // pick triangles
+            SceneViewInput.Send(new Event { type = EventType.MouseMove, mousePosition = new Vector2(0.45f, 0.45f) });
+            SceneViewInput.Send(new Event { type = EventType.MouseDown, mousePosition = new Vector2(0.45f, 0.45f) });
+
+            Assert.True(Vector3.Distance(new Vector3(0.5f, 0.5f, -0.5f), cube.transform.position) < 1e-4f, cube.transform.position.ToString("F4"));
+            var bounds = cube.GetComponent<MeshFilter>().sharedMesh.bounds;
+            Assert.True(Vector3.Distance(Vector3.zero, cube.transform.TransformPoint(bounds.center)) < 1e-4f);
+            Assert.Contains("Move Pivot", EditorHost.UndoSteps);
+        }
+
+        // The same scene pick from a joint's "Pick Axis" inspector button (the hook ShapeDetectionInteractionTool registers at load).
+        [Fact]
+        public void PickAxisSetsTheHingeCentreAndAxisFromTheClickedTriangle()
+        {
+            var cube = Cube("Lid", Vector3.zero);
+            UnityEngine.Object.DestroyImmediate(cube.GetComponent<BoxCollider>());
+            cube.AddComponent<MeshCollider>().sharedMesh = cube.GetComponent<MeshFilter>().sharedMesh;
+            var hinge = cube.AddComponent<RalmeTor.Core.XdeHingeJoint>();
+            typeof(InteractEditor.CustomTools.ShapeDetectionInteractionTool).GetMethod("InitializeOnLoad", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+            EditorHost.PressButton("Pick Axis");
+            EditorHost.DrawInspector(hinge);
+
+            SceneViewInput.Send(new Event { type = EventType.KeyDown, keyCode = KeyCode.T, modifiers = EventModifiers.Shift });
+            SceneViewInput.Send(new Event { type = EventType.MouseMove, mousePosition = new Vector2(0.45f, 0.45f) });
+            SceneViewInput.Send(new Event { type = EventType.MouseDown, mousePosition = new Vector2(0.45f, 0.45f) });
+
+            Assert.Same(cube.transform, hinge.configurationTransform);
+            Assert.Equal(new Vector3(0.5f, 0.5f, -0.5f), hinge.center);
+            Assert.Equal(1f, Mathf.Abs(hinge.axis.z), 4);
+            Assert.Contains("Change joint axis", EditorHost.UndoSteps);
+        }
     }
 }

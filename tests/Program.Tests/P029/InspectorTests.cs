@@ -14,7 +14,7 @@ using DesktopNavigation = Interact.DesktopNavigation.DesktopNavigation;
 namespace Program.Tests.P029
 {
     // H21: the INTERACT inspectors (desktop navigation, cable generator, beam mesh renderer, cable attach point,
-    // button controller), driven through their drawn buttons, toggles and menus.
+    // button controller, server path), driven through their drawn buttons, toggles and menus.
     public class InspectorTests : World
     {
         static void Click(string label, Object target)
@@ -170,6 +170,15 @@ namespace Program.Tests.P029
 
             Click("-", button);
             Assert.Single(callbacks);
+        }
+
+        [Fact]
+        public void TheServersPathIsDrawnAsOneFilePathField()
+        {
+            var server = new GameObject("Server").AddComponent<Interact.Server.XdeServer>();
+            EditorHost.DrawInspector(server);
+            Assert.Contains(EditorHost.Drawn, d => d.StartsWith("File Path"));
+            Assert.DoesNotContain(EditorHost.Drawn, d => d.StartsWith("Server Path"));
         }
     }
 }

@@ -10,6 +10,7 @@ using InteractEditor.UI.Windows;
 using RalmeTor.Assembly;
 using RalmeTor.Core;
 using RalmeTor.Core.Collision;
+using RalmeTor.Core.Device;
 using UnityEditor;
 using UnityEditor.Host;
 using UnityEngine;
@@ -218,6 +219,62 @@ namespace Program.Tests.P029
             Assert.Same(a.gameObject, moved.gameObject);
             Assert.Equal(7, moved.nodeId);
             Assert.Same(a, first.attachPoints.Single());
+        }
+
+        [Fact]
+        public void JointEffortWindowPutsTheEffortOnTheSelectedHingeWithItsParentBody()
+        {
+            var stand = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(stand, Interact.JointTypes.FIXED);
+            var arm = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            var hinge = (XdeHingeJoint)InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(arm, Interact.JointTypes.HINGE);
+            hinge.parentBody = stand.GetComponent<XdeRigidBody>();
+            EditorHost.Tick();
+            Selection.activeGameObject = arm;
+            // The effort component added first from the Component menu, which resets it onto the joint: the stand-in's
+            // Undo.AddComponent (which the window uses) does not call Reset() as the editor does.
+            Assert.True(EditorHost.ExecuteMenuItem("Component/XDE/Joints/Xde Joint Effort"));
+            var window = EditorHost.OpenWindow(typeof(AddJointEffortWindow));
+            window.rootVisualElement.Q<FloatField>().value = 12f;
+            EditorHost.PressButton("Add");
+            EditorHost.OpenWindow(typeof(AddJointEffortWindow));
+
+            var effort = arm.GetComponent<XdeJointEffort>();
+            Assert.Equal(12.0, effort.effort);
+            Assert.Same(stand.GetComponent<XdeRigidBody>(), effort.targetJoint.parentBody);
+        }
+
+        [Fact]
+        public void ManipulatorWindowEnablesAddForAnArtBodyOnlyOnceItHasAnId()
+        {
+            var arm = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            arm.name = "Arm";
+            InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(arm, Interact.JointTypes.WELDABLE);
+            EditorHost.Tick();
+            Selection.activeGameObject = arm;
+            var root = EditorHost.OpenWindow(typeof(AddManipulatorWindow)).rootVisualElement;
+            root.Q<EnumField>("deviceType").value = InteractEditor.AddManipulator.DeviceTypes.ART_BODY;
+            var add = root.Query<Button>().ToList().Single(b => b.text == "Add");
+            Assert.False(add.enabledSelf);
+
+            root.Q<IntegerField>("deviceId").value = 4;
+            Assert.True(add.enabledSelf);
+            EditorHost.PressButton("Add");
+            EditorHost.OpenWindow(typeof(AddManipulatorWindow));
+            Assert.Equal(4, GameObject.Find("Arm_ARTTracker").GetComponent<ArtTransform>().bodyId);
+            Assert.NotNull(arm.GetComponent<XdeNetwork.XdeIdentity>());
+        }
+
+        [Fact]
+        public void AddCableAttachPointMenuAddsAnAttachToEachSelectedObject()
+        {
+            var a = new GameObject("A");
+            var b = new GameObject("B");
+            EditorHost.Tick();
+            Selection.objects = new UnityEngine.Object[] { a, b };
+            Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Physics/Add Cable Attach Point"));
+            Assert.NotNull(a.GetComponent<XdeCircularBeamAttach>());
+            Assert.NotNull(b.GetComponent<XdeCircularBeamAttach>());
         }
     }
 }

@@ -98,5 +98,12 @@ namespace Program.Tests.P037
             Assert.True(File.Exists("Assets/INTERACT_DATA/Settings/InteractEditorSettings.asset"));
             Assert.Contains(EditorHost.Drawn, d => d.Contains("Default avatars outfit color"));
         }
+
+        [Fact]
+        public void InstallOpenXrSettingsWithoutTheSettingsPackageSaysWhereItLooked()
+        {
+            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Install OpenXR Settings")));
+            Assert.Contains("Could not find OpenXR settings package at " + Project + "/Assets/INTERACT/00_CORE/Drivers/OpenXR/OpenXR_Settings.unitypackage", output);
+        }
     }
 }

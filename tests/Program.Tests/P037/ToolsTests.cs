@@ -18,7 +18,8 @@ using Xunit;
 
 namespace Program.Tests.P037
 {
-    // G1, G4, G5, G7, G8, G9: scene-view overlays, tools menu, scene conformity, inspector helpers and load hooks.
+    // G1, G4-G9: scene-view overlays, tools menu (distance monitor, swept volume recorder), scene conformity, inspector and
+    // hierarchy helpers and load hooks.
     public class ToolsTests : World
     {
         static Overlay SceneOverlay(string id)
@@ -174,6 +175,82 @@ namespace Program.Tests.P037
                 RuntimeHelpers.RunClassConstructor(typeof(InteractMenu).Assembly.GetType(hook).TypeHandle);
             Assert.Equal(SerializationMode.ForceText, EditorSettings.serializationMode); // also the stand-in's default
             Assert.Equal(BuildTarget.StandaloneWindows64, EditorUserBuildSettings.selectedStandaloneTarget);
+        }
+
+        [Fact]
+        public void RecordSweptVolumeOpensTheRecorderOnTheSelectedBody()
+        {
+            var recorder = new GameObject("SweptVolumeRecorder", typeof(XdeSweptVolume), typeof(Interact.SweptVolumeTrajectory)).GetComponent<XdeSweptVolume>();
+            var arm = GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<XdeRigidBody>();
+            EditorHost.Tick();
+            Selection.activeGameObject = arm.gameObject;
+
+            Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Tools/Record Swept Volume..."));
+
+            Assert.Same(arm, recorder.target);
+            Assert.True(recorder.interpolateTrajectory);
+            var window = (InteractEditor.SweptVolumeRecorderWindow)EditorHost.OpenWindow(typeof(InteractEditor.SweptVolumeRecorderWindow));
+            Assert.Same(arm, window.rootVisualElement.Q<UnityEditor.UIElements.ObjectField>("TargetField").value);
+        }
+
+        [Fact]
+        public void SweptVolumeInspectorFixReplacesASetUpWithoutTrajectoryByACompleteRecorder()
+        {
+            var incomplete = new GameObject("Volume").AddComponent<XdeSweptVolume>();
+            EditorHost.PressButton("Fix");
+            EditorHost.DrawInspector(incomplete);
+
+            Assert.True(incomplete == null);
+            var recorder = (GameObject)Selection.activeObject;
+            Assert.NotNull(recorder.GetComponent<Interact.SweptVolumeTrajectory>());
+            EditorHost.DrawInspector(recorder); // the trajectory's inspector shows nothing; the volume's, only its window button
+            Assert.Contains("[Open Swept Volume Recorder Window]", EditorHost.Drawn);
+            Assert.DoesNotContain(EditorHost.Drawn, d => d.StartsWith("Time Step"));
+        }
+
+        [Fact]
+        public void ClickingTheHierarchyIconOfASelectedObjectTogglesItsActiveState()
+        {
+            var drawer = typeof(InteractMenu).Assembly.GetType("InteractEditor.GuiDrawer");
+            RuntimeHelpers.RunClassConstructor(drawer.TypeHandle);
+            var part = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            Selection.activeGameObject = part;
+            drawer.GetMethod("OnSelectionChanged", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null); // as Selection.selectionChanged calls it
+
+            // the hierarchy window draws the object's row and the click falls on its icon
+            Event.current = new Event { type = EventType.MouseDown, mousePosition = new Vector2(5, 5) };
+            EditorApplication.hierarchyWindowItemOnGUI(part.GetInstanceID(), new Rect(0, 0, 200, 16));
+            Event.current = null;
+
+            Assert.False(part.activeSelf);
+            Assert.Contains("Toggle Active State", EditorHost.UndoSteps);
+        }
+
+        // G6: once a swept volume is computed in play mode, saving it writes the mesh and a prefab under
+        // Assets/INTERACT_DATA/SweptVolumes (029 SweptVolumeSaver), which is placed back in the scene after play.
+        [Fact]
+        public void ASavedSweptVolumeBecomesAMeshAssetAndAPrefabPlacedBackAfterPlay()
+        {
+            var recorder = new GameObject("SweptVolumeRecorder", typeof(XdeSweptVolume), typeof(Interact.SweptVolumeTrajectory), typeof(MeshFilter), typeof(MeshRenderer)).GetComponent<XdeSweptVolume>();
+            recorder.sweptVolumeMeshFilter = recorder.GetComponent<MeshFilter>();
+            recorder.sweptVolumeMeshRenderer = recorder.GetComponent<MeshRenderer>();
+            recorder.sweptVolumeMeshFilter.sharedMesh = GameObject.CreatePrimitive(PrimitiveType.Cube).GetComponent<MeshFilter>().sharedMesh;
+            recorder.target = new GameObject("Arm/1").AddComponent<XdeRigidBody>();
+            var saver = typeof(InteractMenu).Assembly.GetType("InteractEditor.SweptVolumeSaver");
+            RuntimeHelpers.RunClassConstructor(saver.TypeHandle);
+            saver.GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            string saved = null;
+            InteractEditor.SweptVolumeSaver.PrefabSaved += path => saved = path;
+
+            EditorApplication.EnterPlaymode();
+            Interact.SweptVolumeRecorderAPI.Init(recorder, true);
+            Interact.SweptVolumeRecorderAPI.SaveSweptVolumeMeshAsPrefab();
+            EditorApplication.ExitPlaymode();
+
+            Assert.EndsWith("_Arm1.prefab", saved);
+            Assert.True(File.Exists(saved));
+            Assert.True(File.Exists(Path.ChangeExtension(saved, ".asset")));
+            Assert.Equal(Path.GetFileNameWithoutExtension(saved), recorder.transform.GetChild(0).name);
         }
     }
 }

@@ -1,0 +1,23 @@
+// A4, H21: the industrial library's button callbacks, laid out by their drawer.
+using Interact.Library;
+using UnityEditor.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.P020
+{
+    public class LibraryInspectorTests : World
+    {
+        [Fact]
+        public void AButtonCallbackIsDrawnAsItsEventCodeAndItsMatchCallback()
+        {
+            var button = new GameObject("Button").AddComponent<ButtonController>();
+            EditorHost.PressButton("+");
+            EditorHost.DrawInspector(button);
+            EditorHost.DrawInspector(button);
+            Assert.Contains("PRESSED", EditorHost.Drawn); // the event code, on the first line without a label
+            Assert.Contains("Target: None", EditorHost.Drawn); // the match callback below it
+            Assert.DoesNotContain(EditorHost.Drawn, d => d.StartsWith("Event Code"));
+        }
+    }
+}

@@ -1,0 +1,83 @@
+// A7, G9, G10: the editor's load hooks of 029 (licence check at start-up and release at quit, the local server around
+// edit-mode commands) and its asset post-processor, run as the editor runs them.
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using InteractEditor.LicenseManager;
+using RalmeTor.Core;
+using UnityEditor;
+using UnityEditor.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.P029
+{
+    public class LoadHooksTests : World
+    {
+        static readonly Assembly Scripts = typeof(EditorLicenseManager).Assembly;
+
+        static void Hook(string type, string method, params object[] args) =>
+            Scripts.GetType(type).GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
+
+        [Fact]
+        public void WithoutALicenceTheStartUpCheckOffersTheLicenseManagerOncePerSession()
+        {
+            string output = Output(() => Hook("InteractEditor.LicenseManager.EditorLicenseManager", "CheckLicenseOnStart"));
+            Assert.Contains("No INTERACT license", output);
+            Assert.IsType<LicenseManagerWindow>(EditorWindow.focusedWindow);
+
+            output = Output(() => Hook("InteractEditor.LicenseManager.EditorLicenseManager", "CheckLicenseOnStart"));
+            Assert.DoesNotContain("No INTERACT license", output);
+        }
+
+        [Fact]
+        public void QuittingTheEditorReleasesTheLicence()
+        {
+            RuntimeHelpers.RunClassConstructor(Scripts.GetType("InteractEditor.EditorQuit").TypeHandle);
+            string output = Output(EditorHost.Quit);
+            Assert.Contains("[License] Quitting.", output);
+        }
+
+        [Fact]
+        public void AnEditModeServerCommandIsCancelledWhenTheLocalServerIsRefusedItsLicence()
+        {
+            Hook("InteractEditor.Server.RunLocalServerHandler", "RegisterServerCallbacks"); // what its load hook queues for the first editor update
+            new GameObject("Server").AddComponent<Interact.Server.XdeServer>();
+            var body = GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<XdeRigidBody>();
+            bool done = true;
+            string output = Output(() => done = body.GenerateCompositePersistenceFileAsync().Result);
+            Assert.False(done);
+            Assert.Contains("Failed to validate license at start local server", output);
+        }
+
+        [Fact]
+        public void DeletingAPointCloudPrefabOffersToDeleteItsDatabase()
+        {
+            Directory.CreateDirectory("Assets/Clouds");
+            File.WriteAllText("Assets/Clouds/.scan.db", "0 0 0 255 255 255\n");
+            string output = Output(() => Hook("InteractEditor.InteractAssetPostProcessor", "OnPostprocessAllAssets",
+                new string[0], new[] { "Assets/Clouds/scan.prefab" }, new string[0], new string[0]));
+            Assert.Contains("Do you want to destroy the point cloud database file", output);
+            Assert.False(File.Exists("Assets/Clouds/.scan.db"));
+        }
+
+        [Fact]
+        public void ImportingTheServerExecutableSetsTheServerFolder()
+        {
+            Hook("InteractEditor.InteractAssetPostProcessor", "OnPostprocessAllAssets",
+                new[] { "Assets/INTERACT/00_CORE/XDE/bin/Plugins/x86_64/run_server.exe" }, new string[0], new string[0], new string[0]);
+            Assert.Equal(".\\Assets\\INTERACT\\00_CORE\\XDE\\bin\\Plugins\\x86_64", XdeEditor.Network.ServerSettings.GetServerSettings().serverDir);
+        }
+
+        [Fact]
+        public void AnImportedModelIsMadeReadable()
+        {
+            Directory.CreateDirectory("Assets/Models");
+            File.WriteAllText("Assets/Models/arm.obj", "v 0 0 0\n");
+            var processor = (AssetPostprocessor)System.Activator.CreateInstance(Scripts.GetType("InteractEditor.InteractAssetPostProcessor"), true);
+            typeof(AssetPostprocessor).GetProperty("assetPath").SetValue(processor, "Assets/Models/arm.obj"); // as the import pipeline gives it
+            processor.GetType().GetMethod("OnPreprocessModel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(processor, null);
+            Assert.True(((ModelImporter)AssetImporter.GetAtPath("Assets/Models/arm.obj")).isReadable);
+        }
+    }
+}

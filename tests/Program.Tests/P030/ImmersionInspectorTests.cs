@@ -1,0 +1,32 @@
+// H21: 030's inspectors of the VR interaction components: the hand grab settings and the interactable's ray toggle.
+using System.Reflection;
+using Interact.Immersion;
+using Interact.Immersion.Interaction;
+using UnityEditor.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.P030
+{
+    public class ImmersionInspectorTests : World
+    {
+        [Fact]
+        public void AGrabDistanceEnteredInTheHandGrabInspectorIsStored()
+        {
+            var events = new GameObject("Hand").AddComponent<HandGrabEvents>();
+            EditorHost.EnterValue("Grab Distance Threshold", "0.02");
+            EditorHost.DrawInspector(events);
+            Assert.Equal(0.02f, (float)typeof(HandGrabEvents).GetField("m_grabDistanceThreshold", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(events));
+        }
+
+        [Fact]
+        public void TheInteractableInspectorTogglesRayInteraction()
+        {
+            var interactable = GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<ManipulatorInteractable>();
+            bool before = interactable.AllowRayInteraction;
+            EditorHost.PressButton("Allow Ray Interaction");
+            EditorHost.DrawInspector(interactable);
+            Assert.NotEqual(before, interactable.AllowRayInteraction);
+        }
+    }
+}
