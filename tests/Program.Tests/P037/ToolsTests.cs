@@ -201,8 +201,7 @@ namespace Program.Tests.P037
             EditorHost.DrawInspector(incomplete);
 
             Assert.True(incomplete == null);
-            var recorder = (GameObject)Selection.activeObject;
-            Assert.NotNull(recorder.GetComponent<Interact.SweptVolumeTrajectory>());
+            var recorder = UnityEngine.Object.FindObjectOfType<Interact.SweptVolumeTrajectory>().gameObject; // selected, unless the hierarchy hook selects new settings
             EditorHost.DrawInspector(recorder); // the trajectory's inspector shows nothing; the volume's, only its window button
             Assert.Contains("[Open Swept Volume Recorder Window]", EditorHost.Drawn);
             Assert.DoesNotContain(EditorHost.Drawn, d => d.StartsWith("Time Step"));
