@@ -82,14 +82,15 @@ namespace XdeGeometry
             Manager l_m = Get(p_manager);
             int l_triangleCount = l_m.triangles.Length / 3;
 
-            // one index per position, so split vertices share their edges
-            var l_index = new Dictionary<UnityEngine.Vector3, int>();
+            // one index per position (to 1e-5, so a seam's rounding-split vertices weld), so split vertices share their edges
+            var l_index = new Dictionary<(int, int, int), int>();
             var l_points = new List<UnityEngine.Vector3>();
             var l_tri = new int[l_m.triangles.Length];
             for (int i = 0; i < l_tri.Length; i++)
             {
                 UnityEngine.Vector3 l_p = l_m.vertices[l_m.triangles[i]];
-                if (!l_index.TryGetValue(l_p, out int l_id)) { l_id = l_points.Count; l_index[l_p] = l_id; l_points.Add(l_p); }
+                var l_key = ((int)Math.Round(l_p.x * 1e5), (int)Math.Round(l_p.y * 1e5), (int)Math.Round(l_p.z * 1e5));
+                if (!l_index.TryGetValue(l_key, out int l_id)) { l_id = l_points.Count; l_index[l_key] = l_id; l_points.Add(l_p); }
                 l_tri[i] = l_id;
             }
 

@@ -81,6 +81,7 @@ namespace UnityEditor
 
         internal static void MarkHierarchyChanged() => s_HierarchyChanged = true;
         internal static void RaiseQuitting() => quitting?.Invoke();
+        internal static void RaisePropertyMenu(GenericMenu menu, SerializedProperty property) => contextualPropertyMenu?.Invoke(menu, property);
         internal static void ClearDelayCalls() => delayCall = null;
 
         // ---- menu items ----
@@ -122,7 +123,7 @@ namespace UnityEditor
                 if (added != null && Selection.gameObjects.Length > 0)
                 {
                     foreach (GameObject go in Selection.gameObjects)
-                        EditorReflection.CallMessage(Undo.AddComponent(go, added), "Reset");
+                        Undo.AddComponent(go, added);
                     return true;
                 }
                 // Assets/Create/<menuName>: a new asset of that [CreateAssetMenu] type, as the Project window's Create menu makes it

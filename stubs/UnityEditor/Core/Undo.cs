@@ -153,6 +153,7 @@ namespace UnityEditor
         {
             Component c = gameObject.AddComponent(type);
             if (c != null) Add(new UndoOperation { kind = "Create", name = "Add " + type.Name, target = c });
+            if (!Application.isPlaying) EditorReflection.CallMessage(c, "Reset"); // the editor resets a component it adds in edit mode
             return c;
         }
 

@@ -34,10 +34,11 @@ namespace UnityEditor
 
         public class ChangeCheckScope : GUI.Scope
         {
-            bool m_Changed;
-            public bool changed => m_Changed;
+            bool m_Changed, m_Ended;
+            // The first read of changed ends the check and keeps its result; closing ends it if not read.
+            public bool changed { get { CloseScope(); return m_Changed; } }
             public ChangeCheckScope() { BeginChangeCheck(); }
-            protected override void CloseScope() => m_Changed = EndChangeCheck();
+            protected override void CloseScope() { if (!m_Ended) { m_Ended = true; m_Changed = EndChangeCheck(); } }
         }
 
         public class IndentLevelScope : GUI.Scope

@@ -90,9 +90,18 @@ namespace UnityEditor
         // No scene camera: handles keep their world size.
         public static float GetHandleSize(Vector3 position) => 1f;
 
-        public static float DistanceToLine(Vector3 p1, Vector3 p2) => float.PositiveInfinity;
+        // The GUI distance from the mouse to the segment as the view projects it.
+        public static float DistanceToLine(Vector3 p1, Vector3 p2)
+        {
+            Vector2 a = WorldToGUIPoint(p1), ab = WorldToGUIPoint(p2) - a, m = Event.current.mousePosition - a;
+            float t = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector2.Dot(m, ab) / ab.sqrMagnitude) : 0f;
+            return (m - ab * t).magnitude;
+        }
         public static Vector2 WorldToGUIPoint(Vector3 world) => new Vector2(world.x, world.y);
         public static Ray GUIPointToWorldRay(Vector2 position) => new Ray(new Vector3(position.x, position.y, -10f), Vector3.forward);
+        // The editor's internal ray-mesh test (the project calls it by reflection): the nearest front face of the mesh placed by the matrix.
+        static bool IntersectRayMesh(Ray ray, Mesh mesh, Matrix4x4 matrix, out RaycastHit hit) =>
+            PhysicsQueries.RayMesh(null, mesh, ray, float.PositiveInfinity, false, out hit, matrix);
         public static GameObject PickGameObject(Vector2 position, bool selectPrefabRoot) => null;
         public static object RaySnap(Ray ray) => null;
     }

@@ -143,8 +143,17 @@ namespace UnityEditor.Host
                     else editor.OnInspectorGUI();
                 });
                 if (editor.GetType().GetMethod("OnSceneGUI", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)
-                    Guard(() => EditorReflection.CallMessage(editor, "OnSceneGUI"));
+                    Guard(() => EditorWindow.GetWindow<SceneView>().Pass(() => EditorReflection.CallMessage(editor, "OnSceneGUI")));
             }
+            EndDraw();
+        }
+
+        // A right-click on a serialized field of the target: its context menu (contextualPropertyMenu's entries), clicking the pressed entry.
+        public static void PropertyContextMenu(Object target, string propertyPath)
+        {
+            var menu = new GenericMenu();
+            Guard(() => EditorApplication.RaisePropertyMenu(menu, new SerializedObject(target).FindProperty(propertyPath)));
+            menu.ShowAsContext();
             EndDraw();
         }
 

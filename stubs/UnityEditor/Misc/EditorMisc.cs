@@ -67,15 +67,19 @@ namespace UnityEditor
         }
 
         // One scene GUI pass: the active editor tool, then the tools and handles registered on duringSceneGui.
-        void OnGUI()
+        void OnGUI() => Pass(() =>
+        {
+            EditorTools.ToolManager.activeTool?.OnToolGUI(this);
+            duringSceneGui?.Invoke(this);
+        });
+
+        // Runs a scene GUI pass's work (also an inspector's OnSceneGUI) with this view and its camera current.
+        internal void Pass(Action work)
         {
             currentDrawingSceneView = this;
-            try
-            {
-                EditorTools.ToolManager.activeTool?.OnToolGUI(this);
-                duringSceneGui?.Invoke(this);
-            }
-            finally { currentDrawingSceneView = null; }
+            Camera.current = camera;
+            try { work(); }
+            finally { currentDrawingSceneView = null; Camera.current = null; }
         }
 
         public void LookAt(Vector3 point, Quaternion direction, float newSize) => LookAt(point, direction, newSize, false, false);

@@ -63,7 +63,7 @@ namespace UnityEditor.SceneManagement
                 d.name = Path.GetFileNameWithoutExtension(path);
                 d.isDirty = false;
             }
-            sceneSaved?.Invoke(scene);
+            Raise(sceneSaved, scene);
             return true;
         }
 
@@ -101,9 +101,9 @@ namespace UnityEditor.SceneManagement
                     Scene s = SceneManager.GetSceneAt(i);
                     if (s != scene) SceneManager.UnloadSceneAsync(s);
                 }
-                activeSceneChangedInEditMode?.Invoke(old, scene);
+                Raise(activeSceneChangedInEditMode, old, scene);
             }
-            sceneOpened?.Invoke(scene, mode);
+            Raise(sceneOpened, scene, mode);
             EditorApplication.MarkHierarchyChanged();
             return scene;
         }
@@ -130,10 +130,19 @@ namespace UnityEditor.SceneManagement
                     if (s != scene) SceneManager.UnloadSceneAsync(s);
                 }
             }
-            newSceneCreated?.Invoke(scene, setup, mode);
-            if (mode == NewSceneMode.Single) activeSceneChangedInEditMode?.Invoke(old, scene);
+            Raise(newSceneCreated, scene, setup, mode);
+            if (mode == NewSceneMode.Single) Raise(activeSceneChangedInEditMode, old, scene);
             EditorApplication.MarkHierarchyChanged();
             return scene;
+        }
+
+        // Each handler of a scene event runs; one that throws is logged and the others still run, as the editor does.
+        static void Raise(Delegate handlers, params object[] args)
+        {
+            if (handlers == null) return;
+            foreach (Delegate h in handlers.GetInvocationList())
+                try { h.DynamicInvoke(args); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
 
         internal static void Reset()

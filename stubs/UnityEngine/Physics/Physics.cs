@@ -299,10 +299,11 @@ namespace UnityEngine
             return a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / l);
         }
 
-        static bool RayMesh(Collider c, Mesh mesh, Ray ray, float maxDistance, bool backfaces, out RaycastHit hit)
+        // The mesh placed by the collider's transform (or, with no collider, by the matrix given: the editor's ray-mesh test).
+        internal static bool RayMesh(Collider c, Mesh mesh, Ray ray, float maxDistance, bool backfaces, out RaycastHit hit, Matrix4x4 matrix = default)
         {
             hit = default;
-            Matrix4x4 l2w = c.transform.localToWorldMatrix;
+            Matrix4x4 l2w = c != null ? c.transform.localToWorldMatrix : matrix;
             Vector3[] v = mesh.RawVertices;
             var wv = new Vector3[v.Length];
             for (int i = 0; i < v.Length; i++) wv[i] = l2w.MultiplyPoint3x4(v[i]);

@@ -26,7 +26,7 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static Camera current => null;
+        public static Camera current { get; internal set; } // the camera rendering now (the editor: the scene view's, in its GUI pass)
         public static Camera[] allCameras => Object.FindObjectsByType<Camera>(FindObjectsSortMode.None).Where(c => c.enabled).ToArray();
 
         public float fieldOfView { get; set; } = 60f;

@@ -9,7 +9,7 @@ namespace UnityEngine
     [DisallowMultipleComponent]
     public sealed class MeshFilter : Component
     {
-        Mesh m_Mesh;
+        [SerializeField] Mesh m_Mesh;
         public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
         /// Like Unity: the first read of mesh gives this filter its own copy of the shared mesh.
         public Mesh mesh

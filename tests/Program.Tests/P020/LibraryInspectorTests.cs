@@ -19,5 +19,18 @@ namespace Program.Tests.P020
             Assert.Contains("Target: None", EditorHost.Drawn); // the match callback below it
             Assert.DoesNotContain(EditorHost.Drawn, d => d.StartsWith("Event Code"));
         }
+
+        [Fact]
+        public void ConveyorInspectorRegeneratesTheElementsWhenTheLengthChanges()
+        {
+            var conveyor = new GameObject("Belt").AddComponent<Conveyor>();
+            conveyor.BaseElement = new GameObject("Roller");
+            EditorHost.DrawInspector(conveyor);
+            Assert.Equal(0, conveyor.transform.childCount); // nothing changed: no generation
+
+            EditorHost.EnterValue("Conveyor Length", "4");
+            EditorHost.DrawInspector(conveyor);
+            Assert.Equal(4, conveyor.transform.childCount); // one roller every gap of 1
+        }
     }
 }

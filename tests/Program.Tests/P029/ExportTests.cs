@@ -31,6 +31,17 @@ namespace Program.Tests.P029
         }
 
         [Fact]
+        public void MeshPropertyContextMenuOfAMeshFilterExportsItsMeshToStl()
+        {
+            var filter = GameObject.CreatePrimitive(PrimitiveType.Cube).GetComponent<MeshFilter>();
+            EditorHost.DrawInspector(filter); // its inspector (MeshExporterCustomEditor) adds the entry while open
+            EditorHost.NextFilePath = Path.Combine(Project, "box.stl");
+            EditorHost.PressButton("Export to STL");
+            EditorHost.PropertyContextMenu(filter, "m_Mesh");
+            Assert.True(File.Exists(Path.Combine(Project, "box.stl")));
+        }
+
+        [Fact]
         public void StlExportRefusesAMeshThatIsNotMadeOfTriangles()
         {
             var mesh = new Mesh { name = "Wire", vertices = new[] { Vector3.zero, Vector3.right } };

@@ -6,6 +6,7 @@ using System.Reflection;
 using Interact.Geometry;
 using Interact.Simulation;
 using ProtractorTool = InteractEditor.CustomTools.ProtractorTool;
+using RalmeTor.Core;
 using UnityEditor.EditorTools;
 using UnityEditor.Host;
 using UnityEngine;
@@ -57,6 +58,73 @@ namespace Program.Tests.P029
             var measures = (IList)Field(Field(ActiveTool(), "m_protractor"), "m_measures");
             object measure = Assert.Single(measures.Cast<object>());
             Assert.Equal(90f, Vector3.Angle((Vector3)measure.GetType().GetField("firstDir").GetValue(measure), (Vector3)measure.GetType().GetField("secondDir").GetValue(measure)), 2);
+        }
+
+        // a cable of 5 nodes along x, 1 apart, drawn by its mesh renderer
+        static XdeCircularBeam Cable()
+        {
+            var cable = new GameObject("Cable", typeof(MeshFilter), typeof(XdeCircularBeam));
+            cable.AddComponent<XdeBeamMeshRenderer>();
+            var beam = cable.GetComponent<XdeCircularBeam>();
+            beam.configurationType = xde_types.core.beam_configuration.Straight;
+            beam.UpdateNodes(Enumerable.Range(0, 5).Select(i => new xde.unity.math.Displacement(new Vector3(i, 0, 0), Quaternion.identity)).ToArray());
+            return beam;
+        }
+
+        [Fact]
+        public void PickNodeGivesTheClickedCableAndNodeAndListsTheAttachOnIt()
+        {
+            var beam = Cable();
+            var attach = new GameObject("Grip").AddComponent<XdeCircularBeamAttach>();
+            XdeCircularBeam picked = null;
+            int node = -1;
+            InteractEditor.CustomTools.PickNode.Activate(attach, null, c => picked = c, n => node = n);
+
+            SceneViewInput.Send(new Event { type = EventType.MouseMove, mousePosition = new Vector2(2.9f, 0.05f) });
+            SceneViewInput.Send(new Event { type = EventType.MouseDown, mousePosition = new Vector2(2.9f, 0.05f) });
+            Assert.Same(beam, picked);
+            Assert.Equal(3, node);
+            Assert.Same(attach, beam.attachPoints.Single());
+        }
+
+        [Fact]
+        public void InspectCableToolPicksTheCableNodeNearestTheMouse()
+        {
+            UnityEditor.Selection.activeGameObject = Cable().gameObject;
+            ToolManager.SetActiveTool<InteractEditor.CustomTools.InspectToolEditor>();
+
+            SceneViewInput.Send(new Event { type = EventType.MouseMove, mousePosition = new Vector2(2.9f, 0.5f) });
+            Assert.Equal(3, ((InteractEditor.CustomTools.InspectToolEditor)ActiveTool()).selectedNodeIndex);
+        }
+
+        [Fact]
+        public void CaliperPinsTheCylinderClickedOnItsSide()
+        {
+            Part(PrimitiveType.Cylinder);
+            UnityEditor.EditorWindow.GetWindow<UnityEditor.SceneView>().LookAt(Vector3.zero, Quaternion.identity, 0.1f);
+            ToolManager.SetActiveTool<InteractEditor.CustomTools.CaliperTool>();
+            Click(0f, 0f); // the middle of its side, facing the view
+
+            var shape = (Shape)Field(Field(ActiveTool(), "m_caliper"), "m_shape");
+            Assert.Equal(Shape.Type.Cylinder, shape.m_type);
+            Assert.Equal(0.5f, shape.m_radius, 3);
+        }
+
+        [Fact]
+        public void RulerMeasuresTheDistanceBetweenTwoPointsOfAFace()
+        {
+            Part(PrimitiveType.Cube);
+            var view = UnityEditor.EditorWindow.GetWindow<UnityEditor.SceneView>();
+            ToolManager.SetActiveTool<InteractEditor.CustomTools.RulerTool>();
+            // the ruler casts from the scene camera (Camera.current): the view is moved over each point of the face
+            view.LookAt(new Vector3(-0.2f, 0f, 0f), Quaternion.identity, 0.1f);
+            Click(0f, 0f);
+            view.LookAt(new Vector3(0.2f, 0f, 0f), Quaternion.identity, 0.1f);
+            Click(0f, 0f);
+
+            var measures = (System.Collections.Generic.List<(Vector3, Vector3)>)Field(Field(ActiveTool(), "m_ruler"), "m_measures");
+            (Vector3 a, Vector3 b) = Assert.Single(measures);
+            Assert.Equal(0.4f, Vector3.Distance(a, b), 3);
         }
     }
 }

@@ -231,9 +231,6 @@ namespace Program.Tests.P029
             hinge.parentBody = stand.GetComponent<XdeRigidBody>();
             EditorHost.Tick();
             Selection.activeGameObject = arm;
-            // The effort component added first from the Component menu, which resets it onto the joint: the stand-in's
-            // Undo.AddComponent (which the window uses) does not call Reset() as the editor does.
-            Assert.True(EditorHost.ExecuteMenuItem("Component/XDE/Joints/Xde Joint Effort"));
             var window = EditorHost.OpenWindow(typeof(AddJointEffortWindow));
             window.rootVisualElement.Q<FloatField>().value = 12f;
             EditorHost.PressButton("Add");

@@ -43,6 +43,8 @@ namespace Program.Tests.P038
         public void OpeningASceneWarnsOfACullerWithoutFilterAndOfABodyInSeveralCollisionGroups()
         {
             Load(typeof(CheckDeprecatedScene));
+            // as in the editor, where every load hook is in: the native-library preloader's scene handler throws here (no native server)
+            Load(typeof(SteppingMode).Assembly.GetType("InteractEditor.DllImporterHotfixEditor"));
             new GameObject("door").AddComponent<XdeNetworkCuller>().filter = " ";
             new GameObject("lamp").AddComponent<XdeNetworkCuller>().filter = "lamp";
             var body = new GameObject("part").AddComponent<XdeRigidBody>();
@@ -54,7 +56,7 @@ namespace Program.Tests.P038
             }
             EditorSceneManager.SaveScene(SceneManager.GetActiveScene(), "Assets/Plant.unity");
 
-            string output = Output(() => EditorSceneManager.OpenScene("Assets/Plant.unity", OpenSceneMode.Additive));
+            string output = Output(() => EditorSceneManager.OpenScene("Assets/Plant.unity"));
 
             Assert.Contains("door: The filter on the culler is null", output);
             Assert.DoesNotContain("lamp: The filter", output);
@@ -96,7 +98,7 @@ namespace Program.Tests.P038
             new GameObject("a").AddComponent<XdeRigidBody>().Id = 5;
             new GameObject("b").AddComponent<XdeRigidBody>().Id = 5; // a pasted copy
             EditorSceneManager.SaveScene(SceneManager.GetActiveScene(), "Assets/Plant.unity");
-            var opened = EditorSceneManager.OpenScene("Assets/Plant.unity", OpenSceneMode.Additive);
+            var opened = EditorSceneManager.OpenScene("Assets/Plant.unity");
 
             EditorHost.Tick();
 
