@@ -123,10 +123,6 @@ namespace Program.Tests.P014
             foreach (var type in types)
             {
                 var component = new GameObject(type.Name).AddComponent(type);
-                // a joint keypoint draws no scene handles: the stand-in calls OnSceneGUI outside a scene view's pass
-                // (SceneView.currentDrawingSceneView null)
-                if (component is XdeAsbKeypoint keypoint)
-                    keypoint.validationTarget = XdeAsbKeypoint.ValidationTarget.Joint;
                 string output = Output(() => EditorHost.DrawInspector(component));
                 Assert.True(!output.Contains("Error") && EditorHost.Drawn.Count > 0, type.Name + ": " + output);
             }

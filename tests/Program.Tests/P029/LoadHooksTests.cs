@@ -33,8 +33,9 @@ namespace Program.Tests.P029
         [Fact]
         public void QuittingTheEditorReleasesTheLicence()
         {
-            RuntimeHelpers.RunClassConstructor(Scripts.GetType("InteractEditor.EditorQuit").TypeHandle);
-            string output = Output(EditorHost.Quit);
+            // its load hook puts this on the editor's quitting event (raising the whole event here would unhook the other
+            // load hooks for the rest of this test process)
+            string output = Output(() => Hook("InteractEditor.EditorQuit", "Quitting"));
             Assert.Contains("[License] Quitting.", output);
         }
 

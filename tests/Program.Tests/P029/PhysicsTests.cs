@@ -53,7 +53,7 @@ namespace Program.Tests.P029
         public void PhysicalizeWindowAddsBodyJointCollidersAndTheVrInteractable()
         {
             var sim = Simulation();
-            typeof(PhysicalizeObjectHook).TypeInitializer.Invoke(null, null); // its load hook, run again (a host run before may have quit the editor)
+            RuntimeHelpers.RunClassConstructor(typeof(PhysicalizeObjectHook).TypeHandle);
             var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
             EditorHost.Tick();
             Selection.activeGameObject = cube;
@@ -74,7 +74,7 @@ namespace Program.Tests.P029
         [Fact]
         public void DephysicalizeRemovesThePhysicsComponentsAndTheVrInteractable()
         {
-            typeof(PhysicalizeObjectHook).TypeInitializer.Invoke(null, null); // its load hook, run again (a host run before may have quit the editor)
+            RuntimeHelpers.RunClassConstructor(typeof(PhysicalizeObjectHook).TypeHandle);
             var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
             InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(cube, Interact.JointTypes.HINGE);
             Assert.NotNull(cube.GetComponent<ManipulatorInteractable>());
@@ -87,7 +87,7 @@ namespace Program.Tests.P029
         [Fact]
         public void RephysicalizingAsFixedReplacesTheJointAndDropsTheVrInteractable()
         {
-            typeof(PhysicalizeObjectHook).TypeInitializer.Invoke(null, null); // its load hook, run again (a host run before may have quit the editor)
+            RuntimeHelpers.RunClassConstructor(typeof(PhysicalizeObjectHook).TypeHandle);
             var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
             InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(cube, Interact.JointTypes.HINGE);
             Assert.True(cube.GetComponent<XdeAsbPart>().Grabbable);
