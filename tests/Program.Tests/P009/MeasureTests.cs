@@ -71,5 +71,22 @@ namespace Program.Tests.P009
             Click(ruler, camera, new Vector3(-0.48f, -0.48f, -0.5f));
             Assert.Empty(Labels());
         }
+
+        // J3: the protractor picks two edges meeting at a corner, then a third click sets the arc: the label gives the
+        // angle at their intersection (the cube turned by 45 degrees shows two faces: a top edge and the front edge).
+        [Fact]
+        public void TwoEdgesMeetingAtACornerGiveTheirAngle()
+        {
+            Ruler(out var camera);
+            Object.FindAnyObjectByType<MeshCollider>().transform.rotation = Quaternion.Euler(0, 45, 0);
+            var protractor = camera.GetComponent<ProtractorTool>();
+            foreach (var near in new[] { new Vector3(-0.354f, 0.49f, -0.354f), new Vector3(0.01f, 0f, -0.697f), new Vector3(0.2f, 0.3f, -0.507f) })
+            {
+                Assert.True(UniversalRaycast.Raycast(camera.ScreenPointToRay(camera.WorldToScreenPoint(near)), out UniversalRaycastHit hit));
+                protractor.OnUpdatePreview(hit);
+                protractor.OnMeasure(hit);
+            }
+            Assert.Equal(new[] { "90\u00b0" }, Labels());
+        }
     }
 }

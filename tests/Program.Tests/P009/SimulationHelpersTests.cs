@@ -157,5 +157,36 @@ namespace Program.Tests.P009
             Assert.Contains("SweptVolumeAPI initialization failed: given XdeSweptVolume is null.", log);
             Assert.Contains("SweptVolumeAPI is already initialized.", log);
         }
+
+        // J14: a body with a collision sound loops its clip from its first contact to the end of its last one; the
+        // scene's collision monitor reports the contacts (the server's contact events carry no field yet, so the
+        // test reports them as the monitor's adapter would).
+        [Fact]
+        public void TheCollisionSoundLoopsFromTheFirstContactToTheEndOfTheLast()
+        {
+            var scene = SimulationTests.NewScene(6160);
+            var monitor = scene.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeCollisionGroupsMonitor>();
+            var tool = SimulationRuleTests.Body("tool", Vector3.zero);
+            var a = SimulationRuleTests.Body("a", Vector3.right);
+            var b = SimulationRuleTests.Body("b", Vector3.left);
+            var sound = tool.gameObject.AddComponent<XDECollisionSound>();
+            typeof(XDECollisionSound).GetField("m_collisionSound", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(sound, new AudioClip());
+            PlayLoop.EnterPlayMode();
+            PlayLoop.Frame();
+            var audio = tool.GetComponent<AudioSource>();
+            void Contact(XdeRigidBody x, XdeRigidBody y, bool started) =>
+                monitor.GetType().GetMethod("ReportContact", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(monitor, new object[] { x, y, started });
+
+            Contact(a, b, true);
+            Assert.False(audio.isPlaying);
+            Contact(tool, a, true);
+            Contact(b, tool, true);
+            Contact(tool, a, false);
+            Assert.True(audio.isPlaying && audio.loop);
+            Contact(b, tool, false);
+            Assert.False(audio.isPlaying);
+        }
     }
 }

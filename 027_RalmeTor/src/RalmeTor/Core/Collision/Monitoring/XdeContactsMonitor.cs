@@ -79,6 +79,9 @@ namespace RalmeTor.Core.Collision.Monitoring
         {
             if (m_listened != null)
                 m_listened.RemoveListener(this);
+            // Mended: a monitor added with none given (XDECollisionSound) listened to nothing; it takes the scene's one.
+            if (monitor == null)
+                monitor = FindAnyObjectByType<XdeCollisionGroupsMonitor>();
             m_listened = monitor;
             if (m_listened != null)
                 m_listened.AddListener(this);
