@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // I8: an identified object's RPC, sent by another peer through the server, runs on this client.
+    // I8: an identified object's RPC, sent by another peer through the server, runs on this client; sync vars go both ways.
     public class NetworkObjectTests : World
     {
         [Fact]
@@ -33,6 +33,46 @@ namespace Program.Tests.P027
 
             SimulationTests.PlayUntil(() => identity.clientId == "peer");
             Assert.Equal("peer", identity.clientId);
+        }
+
+        // I8: a networked transform owned by this client publishes its moves to the other peers through the server;
+        // once another peer owns it, the values that peer publishes move it here.
+        [Fact]
+        public void ANetworkTransformPublishesItsMovesAndThenFollowsThePeerThatOwnsIt()
+        {
+            using var server = PhysicsServer.Server.Start(6161, "xsm");
+            var scene = SimulationTests.NewScene(6161);
+            var shared = new GameObject("shared");
+            shared.AddComponent<XdeNetworkTransform>();
+            var identity = shared.GetComponent<XdeIdentity>();
+            identity.ResetId();
+            identity.clientId = "player_1"; // this client, as INTERACT's Assembly menu gives a shared part
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+
+            var peer = new xsm2.XsmClient("peer");
+            peer.TransportConnect("ws://127.0.0.1:6161/ws", null, false, true);
+            var watch = Stopwatch.StartNew();
+            while (!peer.ConnectedToTransport && watch.ElapsedMilliseconds < 5000)
+                Thread.Sleep(5);
+            var session = peer.OpenSession("xsm", "peer", "", "", "");
+            while (!session.IsCompleted && watch.ElapsedMilliseconds < 5000)
+                peer.Update();
+            string topic = "XDESYNCVAR." + identity.networkID + ".px";
+            float seen = 0;
+            var bound = peer.bind_rpc(topic, (float x) => seen = x);
+            while (!bound.IsCompleted && watch.ElapsedMilliseconds < 5000)
+                peer.Update();
+
+            shared.transform.position = new Vector3(2, 0, 0);
+            SimulationTests.PlayUntil(() => { peer.Update(); return seen == 2f; });
+            Assert.Equal(2f, seen);
+
+            peer.send_rpc("XDERPC." + identity.networkID + ".SetSyncPrimary", false, "peer");
+            SimulationTests.PlayUntil(() => identity.clientId == "peer");
+            peer.send_rpc(topic, false, 5f);
+            SimulationTests.PlayUntil(() => shared.transform.localPosition.x == 5f);
+            Assert.Equal(5f, shared.transform.localPosition.x);
         }
     }
 }
