@@ -10,7 +10,8 @@ using static Program.Tests.P006.DesktopDragTests;
 
 namespace Program.Tests.P006
 {
-    // J8: hovering UI that carries a haptic trigger pulses the controller (the stand-in player records the pulses).
+    // J8: hovering UI that carries a haptic trigger, or a contact of a watched hand, pulses the controller (the stand-in
+    // player records the pulses).
     public class HapticTests : World
     {
         static UIHapticFeedback Feedback(out XRRayInteractor ray, out HapticImpulsePlayer player, float enterAmplitude, bool playExit)
@@ -61,6 +62,37 @@ namespace Program.Tests.P006
             ray.uiHoverEntered.Invoke(new UIHoverEventArgs { uiObject = panel });
 
             Assert.Empty(player.sentImpulses);
+        }
+
+        // J8: a contact of the hand a contact monitor watches pulses the controller once, when the first contact starts.
+        [Fact]
+        public void TheFirstContactOfTheWatchedHandPulsesTheControllerOnce()
+        {
+            var scene = P027.SimulationTests.NewScene(6162);
+            var monitor = scene.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeCollisionGroupsMonitor>();
+            var hand = P027.SimulationRuleTests.Body("hand", Vector3.zero);
+            var box = P027.SimulationRuleTests.Body("box", Vector3.right);
+            var wall = P027.SimulationRuleTests.Body("wall", Vector3.left);
+            var contacts = hand.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeContactsMonitor>();
+            contacts.bodyA = hand;
+            var controller = new GameObject("Controller");
+            controller.SetActive(false);
+            var player = controller.AddComponent<HapticImpulsePlayer>();
+            var haptics = controller.AddComponent<XdeContactHaptics>();
+            Set(haptics, "m_contactMonitors", new System.Collections.Generic.List<RalmeTor.Core.Collision.Monitoring.XdeContactsMonitor> { contacts });
+            Set(haptics, "m_hapticImpulsePlayer", player);
+            controller.SetActive(true);
+            PlayLoop.EnterPlayMode();
+            PlayLoop.Frame();
+            // The server's contact events carry no field yet: the contacts are reported as the monitor's adapter would.
+            void Contact(RalmeTor.Core.XdeRigidBody a, bool started) =>
+                monitor.GetType().GetMethod("ReportContact", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(monitor, new object[] { hand, a, started });
+
+            Contact(box, true);
+            Contact(wall, true);
+            var pulse = Assert.Single(player.sentImpulses);
+            Assert.Equal(0.1f, pulse.amplitude);
         }
     }
 }
