@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N5: a winch (drum, hinge and cable) is uploaded through the eflexible plugin, its angles in radians.
+    // N5: a winch (drum, hinge and cable) and a tabulated tether are uploaded through the eflexible plugin.
     public class EFlexibleTests : World
     {
         [Fact]
@@ -39,6 +39,38 @@ namespace Program.Tests.P027
             var uploaded = components.Single(c => c.type == "eflexible/Winch");
             Assert.Equal(Mathf.PI / 2, MessagePackSerializer.Deserialize<double>(uploaded.values["welding_angle"]), 5);
             Assert.Equal(components.Single(c => c.type == "core/Beam").id, MessagePackSerializer.Deserialize<long>(uploaded.references["beam"]));
+        }
+
+        // N5: a tabulated tether is uploaded with its application points in its bodies' frames and its force table.
+        [Fact]
+        public void ATabulatedTetherIsUploadedWithItsPointsInBodyFrameAndItsForceTable()
+        {
+            using var server = PhysicsServer.Server.Start(6163, "xsm");
+            var scene = SimulationTests.NewScene(6163);
+            var context = scene.GetComponentInChildren<Zenject.SceneContext>();
+            context.Installers = context.Installers.Append(context.gameObject.AddComponent<EFlexibleInstaller>()).ToArray();
+            var ship = SimulationRuleTests.Body("ship", Vector3.zero);
+            ship.transform.rotation = Quaternion.Euler(0, 90, 0);
+            var robot = SimulationRuleTests.Body("robot", new Vector3(0, -5, 0));
+            var tether = new GameObject("tether").AddComponent<XdeTabulatedTether>();
+            tether.bodyA = ship;
+            tether.applicationPointA = new GameObject("winch").transform;
+            tether.applicationPointA.position = new Vector3(1, 0, 0);
+            tether.bodyB = robot;
+            tether.field = ScriptableObject.CreateInstance<XdeTabulationField>();
+            tether.field.parameters = new TGridParams { horizontalResolution = 2, verticalResolution = 1, far_bound = 10 };
+            tether.field.values = new System.Collections.Generic.List<TGridValue> { new TGridValue { forceA = new Vector2(3, 4), hIndex = 1 } };
+
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            var uploaded = server.Scene.Components.Single(c => c.type == "eflexible/TabulatedTether");
+            var offset = MessagePackSerializer.Deserialize<double[]>(uploaded.values["offsetA"]);
+            Assert.Equal(new[] { 0.0, 0.0, 1.0 }, offset.Select(v => System.Math.Round(v, 5)));
+            var field = xde_types.eflexible.xde_tabulated_field.default_value();
+            xsm.serialization.msgpack.Registry.Read(new System.IO.MemoryStream(uploaded.values["field"]), ref field);
+            Assert.Equal((2, 1, 10.0), (field.horizontal_resolution, field.vertical_resolution, field.far_bound));
+            var cell = Assert.Single(field.values);
+            Assert.Equal((1, 3.0, 4.0), (cell.i, cell.force_A.x, cell.force_A.y));
         }
     }
 }
