@@ -11,7 +11,7 @@ using static Program.Tests.P006.DesktopDragTests;
 
 namespace Program.Tests.P006
 {
-    // J6: in the laser grab mode, the grab button of the active hand picks the grab behaviour of what the laser hits; a rotatable turns about world up with the controller's roll.
+    // J6: in the laser grab mode, the grab button of the active hand picks the grab behaviour of what the laser hits; a rotatable turns about world up with the controller's roll, a snappable lands on the laser hit.
     public class LaserModeTests : World
     {
         InputAction m_left = new InputAction("Grab left", InputActionType.Button);
@@ -25,13 +25,13 @@ namespace Program.Tests.P006
             return reference;
         }
 
-        // A laser grab mode on the right controller (its tracker copies the hand's pose) aimed at a rotatable 3 m ahead.
-        VRLaserGrabMode Mode(out Transform hand, out LaserRotatable rotatable)
+        // A laser grab mode on the right controller (its tracker copies the hand's pose) aimed at a grabbable 3 m ahead.
+        VRLaserGrabMode Mode<T>(out Transform hand, out T rotatable) where T : AGrabbable
         {
             var target = GameObject.CreatePrimitive(PrimitiveType.Cube);
             target.transform.position = new Vector3(0, 0, 3);
             target.SetActive(false);
-            rotatable = target.AddComponent<LaserRotatable>();
+            rotatable = target.AddComponent<T>();
             Set(rotatable, "m_targetToMove", target.transform);
             target.SetActive(true);
 
@@ -66,7 +66,7 @@ namespace Program.Tests.P006
         [Fact]
         public void GrabbingARotatableTurnsItWithTheControllerRollUntilRelease()
         {
-            var mode = Mode(out var hand, out var rotatable);
+            var mode = Mode(out var hand, out LaserRotatable rotatable);
             PlayLoop.EnterPlayMode();
             mode.EnableMode();
             mode.ResumeMode(InteractorHandedness.Right);
@@ -88,7 +88,7 @@ namespace Program.Tests.P006
         [Fact]
         public void TheInactiveHandsButtonAndAPausedModeGrabNothing()
         {
-            var mode = Mode(out _, out var rotatable);
+            var mode = Mode(out _, out LaserRotatable rotatable);
             PlayLoop.EnterPlayMode();
             mode.EnableMode();
             mode.ResumeMode(InteractorHandedness.Right);
@@ -101,6 +101,32 @@ namespace Program.Tests.P006
             mode.PauseMode();
             HostInput.Set(m_right, 1f);
             Assert.False(rotatable.IsGrabbed);
+        }
+
+        // J6: a snappable grabbed by the laser lets the laser through and lands, by the point the laser first hit, on what
+        // the laser now hits, raised by its snap offset; released, it takes the laser again.
+        [Fact]
+        public void AGrabbedSnappableLandsOnTheLaserHitRaisedByItsOffset()
+        {
+            var mode = Mode(out var hand, out LaserSnappable snappable);
+            Set(snappable, "m_ySnapOffset", 0.5f);
+            var floor = GameObject.CreatePrimitive(PrimitiveType.Plane);
+            floor.transform.position = new Vector3(0, -1, 0);
+            PlayLoop.EnterPlayMode();
+            mode.EnableMode();
+            mode.ResumeMode(InteractorHandedness.Right);
+            PlayLoop.Frame();
+
+            HostInput.Set(m_right, 1f);
+            Assert.True(snappable.IsGrabbed);
+            Assert.False(snappable.GetComponent<Collider>().enabled);
+            hand.rotation = Quaternion.Euler(45, 0, 0);
+            PlayLoop.Frame();
+            PlayLoop.Frame();
+            Assert.True(Vector3.Distance(new Vector3(0, -0.5f, 1.5f), snappable.transform.position) < 0.01f);
+
+            HostInput.Set(m_right, 0f);
+            Assert.True(snappable.GetComponent<Collider>().enabled);
         }
     }
 }
