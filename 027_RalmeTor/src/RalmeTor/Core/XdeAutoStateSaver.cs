@@ -214,7 +214,9 @@ namespace RalmeTor.Core
             string template = TemplatePath;
             if (numSaves > 0)
             {
-                string last = nthpath(template, numSaves - 1);
+                // Mended: this took index numSaves - 1 and shifted from numSaves - 2, so until maxSaves saves were
+                // kept the newest one was deleted instead of shifted (the second save lost the first).
+                string last = nthpath(template, maxSaves - 1);
                 if (File.Exists(last))
                 {
                     // The oldest kept file is deleted first so the move below does not find its
@@ -222,7 +224,7 @@ namespace RalmeTor.Core
                     File.Delete(last);
                 }
                 // Goes from highest to lowest so no file is moved onto one that has not yet moved.
-                for (int i = numSaves - 2; i >= 0; i--)
+                for (int i = System.Math.Min(numSaves, maxSaves - 1) - 1; i >= 0; i--)
                 {
                     string f = nthpath(template, i);
                     string moved = nthpath(template,i+1);
