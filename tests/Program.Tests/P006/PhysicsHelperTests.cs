@@ -1,0 +1,96 @@
+using System.Reflection;
+using Interact.Immersion;
+using Program.Tests.P027;
+using RalmeTor.Core;
+using RalmeTor.Core.Collision.Monitoring;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Host;
+using UnityEngine.InputSystem;
+using Xunit;
+using static Program.Tests.P006.DesktopDragTests;
+
+namespace Program.Tests.P006
+{
+    // J14: the small run-time helpers of 006: a trigger with hysteresis on an input, the angle of a hand about an axis,
+    // the body a touch device touches.
+    public class PhysicsHelperTests : World
+    {
+        [Fact]
+        public void TheTriggerGoesOnAtItsOnThresholdAndOffOnlyBelowItsOffThresholdOrWhenDisabled()
+        {
+            var action = new InputAction("Trigger", InputActionType.Value);
+            var reference = ScriptableObject.CreateInstance<InputActionReference>();
+            reference.Set(action);
+            action.Enable();
+            var go = new GameObject("Trigger");
+            go.SetActive(false);
+            var trigger = go.AddComponent<InputThresholdTrigger>();
+            string log = "";
+            var on = new UnityEvent();
+            on.AddListener(() => log += "on ");
+            var off = new UnityEvent();
+            off.AddListener(() => log += "off ");
+            Set(trigger, "m_triggerAction", reference);
+            Set(trigger, "m_triggerOn", on);
+            Set(trigger, "m_triggerOff", off);
+            go.SetActive(true);
+            PlayLoop.EnterPlayMode();
+
+            foreach (float value in new[] { 0.79f, 0.8f, 0.9f, 0.76f, 0.74f, 0.85f })
+            {
+                HostInput.Set(action, value);
+                PlayLoop.Frame();
+            }
+            go.SetActive(false);
+            Assert.Equal("on off on off ", log);
+        }
+
+        [Fact]
+        public void TheHandAngleIsMeasuredAboutTheRotationAxisSignedOrNot()
+        {
+            var reference = new GameObject("Palm").transform;
+            reference.rotation = Quaternion.Euler(0, 90, 0);
+            // The class is internal: it is added by type, as the editor's Component menu does.
+            var finger = new GameObject("Finger").AddComponent(typeof(TouchDevice).Assembly.GetType("Interact.Immersion.HandComputeAngle"));
+            Set(finger, "refTransform", reference);
+            finger.transform.rotation = reference.rotation * Quaternion.Euler(30, 0, 0);
+            float Angle() => (float)finger.GetType().GetField("angle").GetValue(finger);
+            PlayLoop.EnterPlayMode();
+            PlayLoop.Frame();
+            Assert.Equal(30f, Angle(), 3);
+
+            Set(finger, "signedMethod", true);
+            PlayLoop.Frame();
+            Assert.Equal(-30f, Angle(), 3);
+        }
+
+        [Fact]
+        public void ATouchDeviceHoldsTheLastBodyWhoseContactStartedUntilAContactEnds()
+        {
+            var scene = SimulationTests.NewScene(6167);
+            var monitor = scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
+            var finger = SimulationRuleTests.Body("finger", Vector3.zero);
+            var box = SimulationRuleTests.Body("box", Vector3.right);
+            var wall = SimulationRuleTests.Body("wall", Vector3.left);
+            finger.gameObject.SetActive(false);
+            var device = finger.gameObject.AddComponent<TouchDevice>();
+            var contacts = finger.GetComponent<XdeContactsMonitor>();
+            contacts.bodyA = finger;
+            Set(device, "m_contactMonitor", contacts);
+            finger.gameObject.SetActive(true);
+            PlayLoop.EnterPlayMode();
+            PlayLoop.Frame();
+            // The server's contact events carry no field yet: the contacts are reported as the monitor's adapter would.
+            void Contact(XdeRigidBody other, bool started) =>
+                typeof(XdeCollisionGroupsMonitor).GetMethod("ReportContact", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(monitor, new object[] { finger, other, started });
+
+            Contact(box, true);
+            Contact(wall, true);
+            Assert.Same(wall.gameObject, device.TouchedObject);
+            Contact(box, false);
+            Assert.Null(device.TouchedObject);
+        }
+    }
+}
