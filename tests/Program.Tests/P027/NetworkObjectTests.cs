@@ -46,7 +46,7 @@ namespace Program.Tests.P027
             shared.AddComponent<XdeNetworkTransform>();
             var identity = shared.GetComponent<XdeIdentity>();
             identity.ResetId();
-            identity.clientId = "player_1"; // this client, as INTERACT's Assembly menu gives a shared part
+            identity.clientId = ClientSettings.getClientSettings().desc.id; // owned by this client
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
