@@ -88,5 +88,22 @@ namespace Program.Tests.P009
             }
             Assert.Equal(new[] { "90\u00b0" }, Labels());
         }
+
+        // J3: a click on a face (no edge under it) while the protractor waits for its second edge is ignored.
+        [Fact]
+        public void AFaceClickWhileChoosingTheSecondEdgeIsIgnored()
+        {
+            Ruler(out var camera);
+            Object.FindAnyObjectByType<MeshCollider>().transform.rotation = Quaternion.Euler(0, 45, 0);
+            var protractor = camera.GetComponent<ProtractorTool>();
+            foreach (var near in new[] { new Vector3(-0.354f, 0.49f, -0.354f), new Vector3(0.2f, 0f, -0.507f),
+                         new Vector3(0.01f, 0f, -0.697f), new Vector3(0.2f, 0.3f, -0.507f) })
+            {
+                Assert.True(UniversalRaycast.Raycast(camera.ScreenPointToRay(camera.WorldToScreenPoint(near)), out UniversalRaycastHit hit));
+                protractor.OnUpdatePreview(hit);
+                protractor.OnMeasure(hit);
+            }
+            Assert.Equal(new[] { "90\u00b0" }, Labels());
+        }
     }
 }

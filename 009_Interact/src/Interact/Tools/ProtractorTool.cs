@@ -181,7 +181,8 @@ namespace Interact.Tools
       var l_secondLineRenderer = m_secondLine.GetComponent<LineRenderer>();
       m_endSnap = Snap.GetSnapPoint(p_hit, m_startSnap, m_mainCam);
 
-      if (m_endSnap != null)
+      // Mended: a snap with no shape (a face's inside) threw here, and the click then went unhandled.
+      if (m_endSnap != null && m_endSnap.m_shape != null)
       {
         m_secondLine.SetActive(true);
         l_secondLineRenderer.SetPosition(0, p_hit.transform.TransformPoint(m_endSnap.m_shape.m_lines[0]));
