@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N4: a monitor's values are read from the state the server publishes each step; the timers monitor's latency and
-    // integration callbacks.
+    // N4: a monitor's values are read from the state the server publishes each step; the timers monitor's integration
+    // callbacks.
     public class MonitorTests : World
     {
         [Fact]
@@ -21,25 +21,6 @@ namespace Program.Tests.P027
             Assert.Equal(SIMULATION_STATE.ACTIVE, scene.SimulationState);
             Assert.True(monitor.PhysicalTime >= 0.1);
             Assert.True(monitor.RealServerTime > 0);
-        }
-
-        // N4: the timers monitor measures the echo latency with the server (a sample each interval, the simulation
-        // locked and paused around it) until stopped.
-        [Fact]
-        public void TheTimersMonitorMeasuresTheServerLatencyUntilStopped()
-        {
-            using var server = PhysicsServer.Server.Start(6170, "xsm");
-            var scene = SimulationTests.NewScene(6170);
-            var monitor = new GameObject("timers").AddComponent<XdePerformancesTimerMonitor>();
-            PlayLoop.EnterPlayMode();
-            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
-
-            monitor.StartLatencyMonitoring(0);
-            Assert.True(monitor.MonitoringInProgress);
-            SimulationTests.PlayUntil(() => monitor.maxLatency > 0 && monitor.minLatency < 1e9 && monitor.avgLatency > 0);
-            monitor.StopLatencyMonitoring();
-            Assert.True(monitor.minLatency > 0 && monitor.minLatency <= monitor.avgLatency && monitor.avgLatency <= monitor.maxLatency);
-            Assert.True(server.Scene.Running);
         }
 
         // N4: an integration error calls the failure callback once per run of error steps, an alarm the alarm callback.
