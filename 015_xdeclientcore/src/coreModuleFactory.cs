@@ -87,7 +87,6 @@ namespace xde.client.core
             case "core/PhysicsLogManager": return new PhysicsLogManager(client, id);
             case "core/LocalInputRecorder": return new LocalInputRecorder(client, id);
             case "core/RemoteInputRecorder": return new RemoteInputRecorder(client, id);
-            // Mended: missing, so a scene with a mesh collider updater failed its start.
             case "core/ColliderUpdater": return new property.ColliderUpdater(client, id);
             }
             return null;

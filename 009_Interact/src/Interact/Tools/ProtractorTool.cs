@@ -181,7 +181,7 @@ namespace Interact.Tools
       var l_secondLineRenderer = m_secondLine.GetComponent<LineRenderer>();
       m_endSnap = Snap.GetSnapPoint(p_hit, m_startSnap, m_mainCam);
 
-      // Mended: a snap with no shape (a face's inside) threw here, and the click then went unhandled.
+      // A snap with no shape (inside a face) gives no second edge.
       if (m_endSnap != null && m_endSnap.m_shape != null)
       {
         m_secondLine.SetActive(true);

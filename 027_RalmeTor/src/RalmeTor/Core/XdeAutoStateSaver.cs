@@ -214,8 +214,6 @@ namespace RalmeTor.Core
             string template = TemplatePath;
             if (numSaves > 0)
             {
-                // Mended: this took index numSaves - 1 and shifted from numSaves - 2, so until maxSaves saves were
-                // kept the newest one was deleted instead of shifted (the second save lost the first).
                 string last = nthpath(template, maxSaves - 1);
                 if (File.Exists(last))
                 {

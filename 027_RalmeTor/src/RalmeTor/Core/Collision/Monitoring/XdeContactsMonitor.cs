@@ -79,7 +79,7 @@ namespace RalmeTor.Core.Collision.Monitoring
         {
             if (m_listened != null)
                 m_listened.RemoveListener(this);
-            // Mended: a monitor added with none given (XDECollisionSound) listened to nothing; it takes the scene's one.
+            // With none given (as XDECollisionSound adds it), the scene's monitor is listened to.
             if (monitor == null)
                 monitor = FindAnyObjectByType<XdeCollisionGroupsMonitor>();
             m_listened = monitor;
