@@ -319,13 +319,14 @@ namespace UnityEditor.Host
         public static void Tick() => EditorApplication.Tick();
 
         // Clears the inspector's editors, the active tool, Selection, Undo, the prefs cache, the pressed buttons and drawn labels, the
-        // file panel answer, open windows and the objects kept as assets, prefabs and saved scenes (between test cases).
+        // file panel answer, open windows (and their scene GUI handlers) and the objects kept as assets, prefabs and saved scenes (between test cases).
         public static void Reset()
         {
             DropEditors(e => true);
             s_Inspected = s_InspectedSelection = null;
             EditorTools.ToolManager.Reset();
             EditorWindow.CloseAll();
+            SceneView.Reset();
             Selection.Reset();
             Undo.Reset();
             EditorPrefs.Reload();

@@ -19,6 +19,7 @@ namespace UnityEditor
         List<(string id, Overlay overlay)> m_Overlays;
 
         public static event Action<SceneView> duringSceneGui;
+        internal static void Reset() => duringSceneGui = null; // the handlers of the closed scene views' tools
         public static SceneView lastActiveSceneView { get; private set; }
         public static SceneView currentDrawingSceneView { get; private set; }
         public static ArrayList sceneViews => s_SceneViews;

@@ -15,6 +15,9 @@ namespace Program.Tests.P029
 {
     public class GraphicsTests : World
     {
+        // the hierarchy hook makes the server settings (and selects them) on a new project's first change: made first
+        public GraphicsTests() => XdeEditor.Network.ServerSettings.GetServerSettings();
+
         static GameObject Cube(string name, Vector3 position)
         {
             var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);

@@ -16,6 +16,9 @@ namespace Program.Tests.P029
     // (x, y) casts its ray at world (x, y).
     public class ManipulatorToolTests : World
     {
+        // the hierarchy hook makes the server settings (and selects them) on a new project's first change: made first
+        public ManipulatorToolTests() => XdeEditor.Network.ServerSettings.GetServerSettings();
+
         static XdeRigidBody Body(string name, Vector3 position)
         {
             var body = GameObject.CreatePrimitive(PrimitiveType.Cube);

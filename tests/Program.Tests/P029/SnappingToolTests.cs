@@ -29,6 +29,7 @@ namespace Program.Tests.P029
 
         public SnappingToolTests()
         {
+            XdeEditor.Network.ServerSettings.GetServerSettings(); // the hierarchy hook makes (and selects) them on a new project's first change
             var manager = new GameObject("INTERACT").AddComponent<InteractPhysicsManager>();
             typeof(InteractPhysicsManager).GetField("m_shapeDetectionManager", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(manager, manager.GetComponent<ShapeDetectionManager>());
