@@ -11,6 +11,20 @@ namespace Program.Tests.P027
     // I8: an identified object's RPC, sent by another peer through the server, runs on this client; sync vars go both ways.
     public class NetworkObjectTests : World
     {
+        // another peer's session on the server at this port
+        static xsm2.XsmClient Peer(int port, out Stopwatch watch)
+        {
+            var peer = new xsm2.XsmClient("peer");
+            peer.TransportConnect("ws://127.0.0.1:" + port + "/ws", null, false, true);
+            watch = Stopwatch.StartNew();
+            while (!peer.ConnectedToTransport && watch.ElapsedMilliseconds < 5000)
+                Thread.Sleep(5);
+            var session = peer.OpenSession("xsm", "peer", "", "", "");
+            while (!session.IsCompleted && watch.ElapsedMilliseconds < 5000)
+                peer.Update();
+            return peer;
+        }
+
         [Fact]
         public void AnRpcFromAnotherPeerRunsOnTheIdentifiedObject()
         {
@@ -21,14 +35,7 @@ namespace Program.Tests.P027
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
-            var peer = new xsm2.XsmClient("peer");
-            peer.TransportConnect("ws://127.0.0.1:5816/ws", null, false, true);
-            var watch = Stopwatch.StartNew();
-            while (!peer.ConnectedToTransport && watch.ElapsedMilliseconds < 5000)
-                Thread.Sleep(5);
-            var session = peer.OpenSession("xsm", "peer", "", "", "");
-            while (!session.IsCompleted && watch.ElapsedMilliseconds < 5000)
-                peer.Update();
+            var peer = Peer(5816, out _);
             peer.send_rpc("XDERPC." + identity.networkID + ".SetSyncPrimary", false, "peer");
 
             SimulationTests.PlayUntil(() => identity.clientId == "peer");
@@ -50,14 +57,7 @@ namespace Program.Tests.P027
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
-            var peer = new xsm2.XsmClient("peer");
-            peer.TransportConnect("ws://127.0.0.1:6161/ws", null, false, true);
-            var watch = Stopwatch.StartNew();
-            while (!peer.ConnectedToTransport && watch.ElapsedMilliseconds < 5000)
-                Thread.Sleep(5);
-            var session = peer.OpenSession("xsm", "peer", "", "", "");
-            while (!session.IsCompleted && watch.ElapsedMilliseconds < 5000)
-                peer.Update();
+            var peer = Peer(6161, out var watch);
             string topic = "XDESYNCVAR." + identity.networkID + ".px";
             float seen = 0;
             var bound = peer.bind_rpc(topic, (float x) => seen = x);
