@@ -96,7 +96,7 @@ namespace XdeNetwork
     [Serializable]
     public class ClientDescription
     {
-        public string id = "player_1";
+        public string id = "primary";
         public string role = "";
         public string appName = "";
         public bool isPrimary = true;

@@ -53,7 +53,6 @@ namespace Program.Tests.P027
             shared.AddComponent<XdeNetworkTransform>();
             var identity = shared.GetComponent<XdeIdentity>();
             identity.ResetId();
-            identity.clientId = ClientSettings.getClientSettings().desc.id; // owned by this client
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
