@@ -26,7 +26,7 @@ namespace Program.Tests.P006
         }
 
         // A laser grab mode on the right controller (its tracker copies the hand's pose) aimed at a grabbable 3 m ahead.
-        VRLaserGrabMode Mode<T>(out Transform hand, out T rotatable) where T : AGrabbable
+        VRLaserGrabMode Mode<T>(out Transform hand, out T rotatable, System.Action<GameObject> addModes = null) where T : AGrabbable
         {
             var target = GameObject.CreatePrimitive(PrimitiveType.Cube);
             target.transform.position = new Vector3(0, 0, 3);
@@ -59,6 +59,7 @@ namespace Program.Tests.P006
             Set(mode, "m_activeController", tracker);
             Set(mode, "m_grabLeftInput", Reference(m_left));
             Set(mode, "m_grabRightInput", Reference(m_right));
+            addModes?.Invoke(modeObject);
             modeObject.SetActive(true);
             return mode;
         }
@@ -127,6 +128,54 @@ namespace Program.Tests.P006
 
             HostInput.Set(m_right, 0f);
             Assert.True(snappable.GetComponent<Collider>().enabled);
+        }
+    
+
+        // J6: the manipulate mode grabs a laser-manipulable where the laser hits it; the push button moves it away along
+        // the ray at the pull speed, the pull button brings it back, and release hands the laser back its 10 m reach.
+        [Fact]
+        public void AManipulatedObjectIsPushedThenPulledAlongTheLaser()
+        {
+            InputAction push = new InputAction("Push right", InputActionType.Button), pull = new InputAction("Pull right", InputActionType.Button);
+            ManipulateMode manipulate = null;
+            var mode = Mode(out _, out LaserManipulable manipulable, modeObject =>
+            {
+                var manipulator = new GameObject("LaserManipulator").AddComponent<RalmeTor.Core.XdePositionBasedManipulator>();
+                manipulator.device = new GameObject("Device").AddComponent<RalmeTor.Core.XdeTransform>();
+                manipulate = modeObject.AddComponent<ManipulateMode>();
+                Set(manipulate, "m_manipulator", manipulator);
+                Set(manipulate, "m_dragLine", modeObject.AddComponent<LineRenderer>());
+                Set(manipulate, "m_pushRightInput", Reference(push));
+                Set(manipulate, "m_pullRightInput", Reference(pull));
+                Set(manipulate, "m_pushLeftInput", Reference(new InputAction("Push left", InputActionType.Button)));
+                Set(manipulate, "m_pullLeftInput", Reference(new InputAction("Pull left", InputActionType.Button)));
+            });
+            var laser = (LaserPointer)typeof(VRLaserGrabMode).GetField("m_laserPointer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(mode);
+            PlayLoop.EnterPlayMode();
+            mode.EnableMode();
+            mode.ResumeMode(InteractorHandedness.Right);
+            PlayLoop.Frame();
+
+            HostInput.Set(m_right, 1f);
+            PlayLoop.Frame();
+            Assert.True(manipulate.IsGrabbing && manipulable.IsGrabbed);
+            Assert.Equal(2.5f, laser.MaxLength, 3); // the cube's near face
+
+            HostInput.Set(push, 1f);
+            for (int i = 0; i < 25; i++)
+                PlayLoop.Frame();
+            HostInput.Set(push, 0f);
+            Assert.Equal(3.5f, laser.MaxLength, 3); // 2 m/s for 0.5 s
+            Assert.True(Vector3.Distance(new Vector3(0, 0, 4), manipulable.transform.position) < 1e-3f, manipulable.transform.position.ToString());
+
+            HostInput.Set(pull, 1f);
+            for (int i = 0; i < 50; i++)
+                PlayLoop.Frame();
+            Assert.True(Vector3.Distance(new Vector3(0, 0, 2), manipulable.transform.position) < 1e-3f, manipulable.transform.position.ToString());
+
+            HostInput.Set(m_right, 0f);
+            Assert.False(manipulable.IsGrabbed);
+            Assert.Equal(10f, laser.MaxLength);
         }
     }
 }

@@ -6,6 +6,7 @@ using UnityEngine.XR.Interaction.Toolkit.Inputs.Readers;
 using UnityEngine.XR.Interaction.Toolkit.Locomotion;
 using UnityEngine.XR.Interaction.Toolkit.Locomotion.Teleportation;
 using Unity.XR.CoreUtils;
+using UnityEngine.InputSystem;
 using Xunit;
 using static Program.Tests.P006.DesktopDragTests;
 using static Program.Tests.P027.SimulationTests;
@@ -158,6 +159,68 @@ namespace Program.Tests.P006
             move.MoveInput.manualValue = Vector2.zero;
             PlayLoop.Frame();
             Assert.Equal(LocomotionState.Ended, move.locomotionState);
+        }
+    
+
+        // J9 (older navigation): once the simulation stops, only the first strategy's map (Walk) listens, so the stick walks
+        // the rig level along the controller; cycling enables Fly alone, which moves it along the controller's full aim.
+        [Fact]
+        public void CyclingFromWalkToFlyHandsTheStickToTheFlyStrategy()
+        {
+            using var server = PhysicsServer.Server.Start(6200, "xsm");
+            var scene = Manager(6200);
+            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+            InputActionReference Stick(string strategy)
+            {
+                var map = asset.FindActionMap(strategy) ?? asset.AddActionMap(strategy);
+                var reference = ScriptableObject.CreateInstance<InputActionReference>();
+                reference.Set(map.AddAction("Move " + map.actions.Count));
+                return reference;
+            }
+            var rig = new GameObject("Player");
+            rig.SetActive(false);
+            rig.AddComponent<XdeNetwork.XdeIdentity>();
+            var navigation = rig.AddComponent<Interact.Immersion.Navigation.NavigationController>();
+            Set(navigation, "m_navigationInputs", asset);
+            Set(navigation, "m_navigationStrategies", new[] { "Walk", "Fly" });
+            var hand = new GameObject("Controller").transform;
+            hand.SetParent(rig.transform, false);
+            hand.localRotation = Quaternion.Euler(-30, 0, 0);
+            Interact.Immersion.Navigation.MoveController Strategy<T>(string name) where T : Interact.Immersion.Navigation.MoveController
+            {
+                var move = rig.AddComponent<T>();
+                Set(move, "m_user", rig.transform);
+                Set(move, "m_head", hand);
+                Set(move, "m_activeController", hand);
+                foreach (var input in new[] { "m_moveLeftInput", "m_moveRightInput", "m_flyWinMRLeftInput", "m_flyWinMRRightInput" })
+                    Set(move, input, Stick(name));
+                return move;
+            }
+            var walk = Strategy<Interact.Immersion.Navigation.WalkController>("Walk");
+            Set(walk, "m_followGroundLevel", false);
+            var fly = Strategy<Interact.Immersion.Navigation.FlyController>("Fly");
+            var walkStick = asset.FindActionMap("Walk").FindAction("Move 1");
+            var flyStick = asset.FindActionMap("Fly").FindAction("Move 1");
+            rig.SetActive(true);
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            scene.SetSimulationState(SIMULATION_STATE.STOPPED);
+
+            HostInput.Set(flyStick, new Vector2(0, 1));
+            HostInput.Set(walkStick, new Vector2(0, 1));
+            for (int i = 0; i < 50; i++)
+                PlayLoop.Frame();
+            HostInput.Set(walkStick, Vector2.zero);
+            Assert.True(Vector3.Distance(new Vector3(0, 0, Mathf.Cos(30 * Mathf.Deg2Rad)), rig.transform.position) < 1e-3f, rig.transform.position.ToString());
+
+            navigation.CycleNavigation();
+            Assert.Equal("Fly", navigation.ActiveNavigationStrategy);
+            rig.transform.position = Vector3.zero;
+            HostInput.Set(walkStick, new Vector2(0, 1));
+            HostInput.Set(flyStick, new Vector2(0, 1));
+            for (int i = 0; i < 50; i++)
+                PlayLoop.Frame();
+            Assert.True(Vector3.Distance(hand.forward, rig.transform.position) < 1e-3f, rig.transform.position.ToString());
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using Interact.Immersion.DesktopNavigation;
 using UnityEngine;
@@ -64,6 +65,34 @@ namespace Program.Tests.P009
             AssertNear(new Vector3(0, 0, 5), navigation.TargetPosition);
             Assert.True(rig.position.z < 5 && rig.position.z > -10, rig.position.ToString());
             Assert.Equal(5 - rig.position.z, navigation.TargetDistance, 3);
+        }
+    
+
+        // J1: a CAD preset masks the controls to its own scheme (CATIA orbits with middle + right buttons, Inventor/Revit
+        // with Shift + middle, SolidWorks/SketchUp with the middle button alone where Unity pans); switched in the
+        // inspector while playing, the old preset's handlers go, so one drag orbits once.
+        [Theory]
+        [InlineData(1, "Catia", "<Mouse>/middleButton <Mouse>/rightButton <Mouse>/delta", "<Mouse>/middleButton <Mouse>/delta")]
+        [InlineData(2, "Inventor", "<Keyboard>/shift <Mouse>/middleButton <Mouse>/delta", "<Mouse>/middleButton <Mouse>/delta")]
+        [InlineData(3, "Revit", "<Keyboard>/shift <Mouse>/middleButton <Mouse>/delta", "<Mouse>/middleButton <Mouse>/delta")]
+        [InlineData(4, "Solidworks", "<Mouse>/middleButton <Mouse>/delta", "<Keyboard>/ctrl <Mouse>/middleButton <Mouse>/delta")]
+        [InlineData(5, "Sketchup", "<Mouse>/middleButton <Mouse>/delta", "<Keyboard>/shift <Mouse>/middleButton <Mouse>/delta")]
+        public void ACadPresetBindsItsOwnOrbitAndPanGesturesAndReplacesThePrevious(int preset, string scheme, string orbit, string pan)
+        {
+            var (navigation, rig, actions) = Rig();
+            var software = typeof(DesktopNavigation).GetField("m_navigation", BindingFlags.NonPublic | BindingFlags.Instance);
+            software.SetValue(navigation, System.Enum.ToObject(software.FieldType, preset));
+            typeof(DesktopNavigation).GetMethod("OnValidate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(navigation, null);
+
+            string Paths(InputAction action) => string.Join(" ", action.bindings
+                .Where(b => b.groups == action.bindingMask?.groups).Select(b => b.path));
+            Assert.Equal(scheme, actions.Orbit.bindingMask?.groups);
+            Assert.Equal(orbit, Paths(actions.Orbit));
+            Assert.Equal(pan, Paths(actions.Pan));
+
+            HostInput.Set(actions.Orbit, new Vector2(450, 0));
+            HostInput.Set(actions.Orbit, Vector2.zero);
+            AssertNear(new Vector3(-10, 0, 0), rig.position);
         }
     }
 }
