@@ -117,6 +117,11 @@ namespace PhysicsServer
 
         public bool Running { get { lock (m_lock) return m_running; } }
 
+        /// <summary>Whether the client paused the simulation, holds the physics lock, and the steps run since the scene was cleared.</summary>
+        public bool Paused { get { lock (m_lock) return m_paused; } }
+        public bool Locked { get { lock (m_lock) return m_locked; } }
+        public long Frame { get { lock (m_lock) return m_frame; } }
+
         /// <summary>Stops the simulation (asked by a client, or when the last client has left).</summary>
         public void StopSimulation()
         {
