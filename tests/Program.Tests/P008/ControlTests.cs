@@ -81,5 +81,49 @@ namespace Program.Tests.P008
             Assert.Equal(0, force.y, 3);
             Assert.Equal(Vector3.zero, efforts.extWrench[0].wrench.torque);
         }
+    
+
+        // K1: a wrench manager puts an arrow (the ControlArrow prefab; a plain placeholder here) on the body and its viewer
+        // aims and sizes it by the force set; removing a wrench renumbers the ones after it.
+        [Fact]
+        public void AWrenchArrowShowsTheForceSetAndRemovalRenumbersTheRest()
+        {
+            Directory.CreateDirectory("Assets/Resources");
+            var arrow = new GameObject("ControlArrow", typeof(MeshRenderer));
+            arrow.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            UnityEditor.PrefabUtility.SaveAsPrefabAsset(arrow, "Assets/Resources/ControlArrow.prefab");
+            Object.DestroyImmediate(arrow);
+            using var server = PhysicsServer.Server.Start(6213, "xsm");
+            var scene = SimulationTests.NewScene(6213);
+            var context = scene.GetComponentInChildren<Zenject.SceneContext>();
+            context.Installers = context.Installers.Append(context.gameObject.AddComponent<ControlInstaller>()).ToArray();
+            var robot = SimulationRuleTests.Body("base", Vector3.zero);
+            robot.gameObject.AddComponent<XdeFixedJoint>();
+            var model = robot.gameObject.AddComponent<XdeControlModel>();
+            model.rootBody = robot;
+            var efforts = robot.gameObject.AddComponent<XdeControlEfforts>();
+            efforts.model = model;
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            var manager = robot.gameObject.AddComponent<XdeControlExternalWrenchManager>();
+            manager.efforts = efforts;
+
+            manager.AddExternalWrench(robot, Vector3.up);
+            manager.AddExternalWrench(robot, Vector3.right);
+            manager.SetEffortForce(1, new Vector3(25, 0, 0));
+            PlayLoop.Frame();
+            var viewers = robot.GetComponents<XdeControlExternalWrenchViewer>();
+            Assert.Equal(new Vector3(-25, 0, 0), efforts.extWrench[1].wrench.force);
+            Assert.Equal(Vector3.right, viewers[1].forceDisplay.position);
+            Assert.True(Vector3.Distance(Vector3.right, viewers[1].forceDisplay.forward) < 1e-4f);
+            Assert.Equal(0.2f, viewers[1].forceDisplay.localScale.x, 4);
+            Assert.Equal(new Color(0.5f, 0.5f, 0), viewers[1].forceDisplay.GetComponent<MeshRenderer>().material.color);
+
+            manager.RemoveExternalWrench(0);
+            Assert.Equal(1, manager.ExternalWrenchesCount);
+            Assert.Equal(0, viewers[1].extWrenchId);
+            Assert.Equal(new Vector3(25, 0, 0), manager.GetEffortForce(0));
+            Assert.Equal(Vector3.right, manager.GetEffortCenter(0));
+        }
     }
 }
