@@ -13,23 +13,30 @@ namespace Program.Tests.P008
     // an external load sets its wrench.
     public class ControlTests : World
     {
+        // a fixed robot base with its control model and efforts, in a scene with the control installer
+        static XdeControlEfforts Robot(XdeScene scene, out XdeRigidBody robot)
+        {
+            var context = scene.GetComponentInChildren<Zenject.SceneContext>();
+            context.Installers = context.Installers.Append(context.gameObject.AddComponent<ControlInstaller>()).ToArray();
+            robot = SimulationRuleTests.Body("base", Vector3.zero);
+            robot.gameObject.AddComponent<XdeFixedJoint>();
+            var model = robot.gameObject.AddComponent<XdeControlModel>();
+            model.rootBody = robot;
+            var efforts = robot.gameObject.AddComponent<XdeControlEfforts>();
+            efforts.model = model;
+            return efforts;
+        }
+
         [Fact]
         public void EffortsAreExportedToACsvInTheExportFolder()
         {
             using var server = PhysicsServer.Server.Start(5821, "xsm");
             var scene = SimulationTests.NewScene(5821);
-            var context = scene.GetComponentInChildren<Zenject.SceneContext>();
-            context.Installers = context.Installers.Append(context.gameObject.AddComponent<ControlInstaller>()).ToArray();
-            var robot = SimulationRuleTests.Body("base", Vector3.zero);
-            robot.gameObject.AddComponent<XdeFixedJoint>();
+            var efforts = Robot(scene, out var robot);
             var arm = SimulationRuleTests.Body("arm", Vector3.up);
             var hinge = arm.gameObject.AddComponent<XdeHingeJoint>();
             hinge.parentBody = robot;
             hinge.childBody = arm;
-            var model = robot.gameObject.AddComponent<XdeControlModel>();
-            model.rootBody = robot;
-            var efforts = robot.gameObject.AddComponent<XdeControlEfforts>();
-            efforts.model = model;
             var exporter = robot.gameObject.AddComponent<XdeControlEffortsExporter>();
             exporter.efforts = efforts;
             exporter.exportFolder = Path.Combine(Project, "efforts");
@@ -56,14 +63,7 @@ namespace Program.Tests.P008
         {
             using var server = PhysicsServer.Server.Start(6164, "xsm");
             var scene = SimulationTests.NewScene(6164);
-            var context = scene.GetComponentInChildren<Zenject.SceneContext>();
-            context.Installers = context.Installers.Append(context.gameObject.AddComponent<ControlInstaller>()).ToArray();
-            var robot = SimulationRuleTests.Body("base", Vector3.zero);
-            robot.gameObject.AddComponent<XdeFixedJoint>();
-            var model = robot.gameObject.AddComponent<XdeControlModel>();
-            model.rootBody = robot;
-            var efforts = robot.gameObject.AddComponent<XdeControlEfforts>();
-            efforts.model = model;
+            var efforts = Robot(scene, out var robot);
             var frame = new GameObject("tool frame").transform;
             frame.rotation = Quaternion.Euler(0, 0, 90);
             efforts.extWrench.Add(new XdeControlEfforts.XdeControlWrench(robot, default, frame));
@@ -95,14 +95,7 @@ namespace Program.Tests.P008
             Object.DestroyImmediate(arrow);
             using var server = PhysicsServer.Server.Start(6213, "xsm");
             var scene = SimulationTests.NewScene(6213);
-            var context = scene.GetComponentInChildren<Zenject.SceneContext>();
-            context.Installers = context.Installers.Append(context.gameObject.AddComponent<ControlInstaller>()).ToArray();
-            var robot = SimulationRuleTests.Body("base", Vector3.zero);
-            robot.gameObject.AddComponent<XdeFixedJoint>();
-            var model = robot.gameObject.AddComponent<XdeControlModel>();
-            model.rootBody = robot;
-            var efforts = robot.gameObject.AddComponent<XdeControlEfforts>();
-            efforts.model = model;
+            var efforts = Robot(scene, out var robot);
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             var manager = robot.gameObject.AddComponent<XdeControlExternalWrenchManager>();
