@@ -29,58 +29,6 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Encodes beam_attach_mode as its underlying int.
-    /// </summary>
-    public class xde_beam_attach_mode : ISerializer<beam_attach_mode>
-    {
-        public static int size(ref beam_attach_mode value)
-        {
-            int temp = (int)value;
-            return xde_types.xde_int.size(ref temp);
-        }
-
-        public static bool fixedSize { get { return xde_types.xde_int.fixedSize; } }
-
-        public static int serialize(byte[] dest, beam_attach_mode value, int offset)
-        {
-            return xde_types.xde_int.serialize(dest, (int)value, offset);
-        }
-
-        public static int deserialize(byte[] src, ref beam_attach_mode value, int offset)
-        {
-            int temp = 0;
-            int res = xde_types.xde_int.deserialize(src, ref temp, offset);
-            value = (beam_attach_mode)temp;
-            return res;
-        }
-
-        public void Write(Stream dest, beam_attach_mode value)
-        {
-            Registry.WriteEnum<beam_attach_mode>(dest, value);
-        }
-
-        public void Read(Stream src, ref beam_attach_mode value)
-        {
-            Registry.ReadEnum<beam_attach_mode>(src, ref value);
-        }
-
-        public beam_attach_mode DefaultValue()
-        {
-            return default_value();
-        }
-
-        public static beam_attach_mode default_value()
-        {
-            return beam_attach_mode.Start;
-        }
-
-        public static beam_attach_mode random_value()
-        {
-            return beam_attach_mode.End;
-        }
-    }
-
-    /// <summary>
     /// How the reference of a beam is given: by its two end positions (straight) or by the displacement of every node (the other names are those of other versions).
     /// </summary>
     public enum beam_configuration : int
@@ -363,58 +311,6 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Encodes collision_mode as its underlying int.
-    /// </summary>
-    public class xde_collision_mode : ISerializer<collision_mode>
-    {
-        public static int size(ref collision_mode value)
-        {
-            int temp = (int)value;
-            return xde_types.xde_int.size(ref temp);
-        }
-
-        public static bool fixedSize { get { return xde_types.xde_int.fixedSize; } }
-
-        public static int serialize(byte[] dest, collision_mode value, int offset)
-        {
-            return xde_types.xde_int.serialize(dest, (int)value, offset);
-        }
-
-        public static int deserialize(byte[] src, ref collision_mode value, int offset)
-        {
-            int temp = 0;
-            int res = xde_types.xde_int.deserialize(src, ref temp, offset);
-            value = (collision_mode)temp;
-            return res;
-        }
-
-        public void Write(Stream dest, collision_mode value)
-        {
-            Registry.WriteEnum<collision_mode>(dest, value);
-        }
-
-        public void Read(Stream src, ref collision_mode value)
-        {
-            Registry.ReadEnum<collision_mode>(src, ref value);
-        }
-
-        public collision_mode DefaultValue()
-        {
-            return default_value();
-        }
-
-        public static collision_mode default_value()
-        {
-            return collision_mode.XCM_INFO_DEFAULT;
-        }
-
-        public static collision_mode random_value()
-        {
-            return collision_mode.XCM_INFO_NO_CONTACT;
-        }
-    }
-
-    /// <summary>
     /// Friction law of a contact: on an elliptic surface or at a point (the other names are those of another version, in the order of its popup: no friction, Coulomb, Coulomb-Contensou, which adds the friction from the rotation speed).
     /// </summary>
     public enum contact_friction_law : int
@@ -622,58 +518,6 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Encodes persistence_mode as its underlying int.
-    /// </summary>
-    public class xde_persistence_mode : ISerializer<persistence_mode>
-    {
-        public static int size(ref persistence_mode value)
-        {
-            int temp = (int)value;
-            return xde_types.xde_int.size(ref temp);
-        }
-
-        public static bool fixedSize { get { return xde_types.xde_int.fixedSize; } }
-
-        public static int serialize(byte[] dest, persistence_mode value, int offset)
-        {
-            return xde_types.xde_int.serialize(dest, (int)value, offset);
-        }
-
-        public static int deserialize(byte[] src, ref persistence_mode value, int offset)
-        {
-            int temp = 0;
-            int res = xde_types.xde_int.deserialize(src, ref temp, offset);
-            value = (persistence_mode)temp;
-            return res;
-        }
-
-        public void Write(Stream dest, persistence_mode value)
-        {
-            Registry.WriteEnum<persistence_mode>(dest, value);
-        }
-
-        public void Read(Stream src, ref persistence_mode value)
-        {
-            Registry.ReadEnum<persistence_mode>(src, ref value);
-        }
-
-        public persistence_mode DefaultValue()
-        {
-            return default_value();
-        }
-
-        public static persistence_mode default_value()
-        {
-            return persistence_mode.scene;
-        }
-
-        public static persistence_mode random_value()
-        {
-            return persistence_mode.scene_cascade;
-        }
-    }
-
-    /// <summary>
     /// Where a grasp manipulator holds a body: at its center, at a given frame (the grasp offset; fixed_offset in another version), or where it was when attached (attach_offset).
     /// </summary>
     public enum grasp_offset_mode : int
@@ -682,58 +526,6 @@ namespace xde_types.core
         gom_centered_at_frame = 1,
         fixed_offset = 1,
         attach_offset = 2
-    }
-
-    /// <summary>
-    /// Encodes grasp_offset_mode as its underlying int.
-    /// </summary>
-    public class xde_grasp_offset_mode : ISerializer<grasp_offset_mode>
-    {
-        public static int size(ref grasp_offset_mode value)
-        {
-            int temp = (int)value;
-            return xde_types.xde_int.size(ref temp);
-        }
-
-        public static bool fixedSize { get { return xde_types.xde_int.fixedSize; } }
-
-        public static int serialize(byte[] dest, grasp_offset_mode value, int offset)
-        {
-            return xde_types.xde_int.serialize(dest, (int)value, offset);
-        }
-
-        public static int deserialize(byte[] src, ref grasp_offset_mode value, int offset)
-        {
-            int temp = 0;
-            int res = xde_types.xde_int.deserialize(src, ref temp, offset);
-            value = (grasp_offset_mode)temp;
-            return res;
-        }
-
-        public void Write(Stream dest, grasp_offset_mode value)
-        {
-            Registry.WriteEnum<grasp_offset_mode>(dest, value);
-        }
-
-        public void Read(Stream src, ref grasp_offset_mode value)
-        {
-            Registry.ReadEnum<grasp_offset_mode>(src, ref value);
-        }
-
-        public grasp_offset_mode DefaultValue()
-        {
-            return default_value();
-        }
-
-        public static grasp_offset_mode default_value()
-        {
-            return grasp_offset_mode.object_center;
-        }
-
-        public static grasp_offset_mode random_value()
-        {
-            return grasp_offset_mode.gom_centered_at_frame;
-        }
     }
 
     /// <summary>
