@@ -27,7 +27,7 @@ public class HandTrackingStateAttach : MonoBehaviour, IXdePermissionUser
 
     private void Awake()
     {
-        m_xdeScene = InteractManager.Instance.XdeScene;
+        m_xdeScene = InteractPhysicsManager.Instance.XdeScene;
         UpdatePermission();
     }
 

@@ -33,7 +33,7 @@ namespace Interact.Immersion.Interaction
         {
             // Fetched once; a missing ruler makes later calls throw despite the nullable
             // annotation.
-            m_ruler = InteractManager.Instance.Ruler;
+            m_ruler = InteractPhysicsManager.Instance.Ruler;
         }
 
         /// <inheritdoc />

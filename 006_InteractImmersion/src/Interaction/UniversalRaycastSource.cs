@@ -67,7 +67,7 @@ namespace Interact.Immersion.Interaction
 
         protected virtual void Awake()
         {
-            m_raycastScene = InteractManager.Instance.RaycastScene;
+            m_raycastScene = InteractPhysicsManager.Instance.RaycastScene;
             // The fixed 200-entry buffer is passed by ref to GetLinePoints.
             m_curveSamplePoints = new Vector3[200];
             m_hitNormalFilter = new OneEuroFilterVector3(Vector3.up, 0.1f, 0.02f);

@@ -16,7 +16,7 @@ namespace Interact.Immersion.Modes
         /// </summary>
         protected void Awake()
         {
-            m_ruler = InteractManager.Instance.Ruler;
+            m_ruler = InteractPhysicsManager.Instance.Ruler;
         }
 
         protected override void OnDisableMode() {

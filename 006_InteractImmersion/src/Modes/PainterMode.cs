@@ -21,7 +21,7 @@ namespace Interact.Immersion.Modes
 
         protected override void OnEnableMode()
         {
-            m_painter = InteractManager.Instance.Painter;
+            m_painter = InteractPhysicsManager.Instance.Painter;
         }
 
         protected override void OnResume()

@@ -35,7 +35,7 @@ namespace Interact.Immersion.Modes
 
         protected override void OnPerformed()
         {
-            InteractManager.Instance.Screener.TakeScreenshot(m_camera, m_flash, "");
+            InteractPhysicsManager.Instance.Screener.TakeScreenshot(m_camera, m_flash, "");
         }
     }
 }

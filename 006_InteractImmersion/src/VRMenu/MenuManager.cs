@@ -77,7 +77,7 @@ namespace Interact.Immersion.VRMenu
         {
             base.Awake();
 
-            InteractManager.Instance.XdeScene.SimulationStateChangedEvent += this.OnSimulationStateChanged;
+            InteractPhysicsManager.Instance.XdeScene.SimulationStateChangedEvent += this.OnSimulationStateChanged;
             // Closing here raises OnOpenChanged(false) during Awake, before any subscriber that
             // registers later.
             CloseMenu();

@@ -1,6 +1,6 @@
 namespace Interact {
     public enum MeasureUnit
     {
-        METRIC, IMPERIAL, Metric = METRIC
+        METRIC, IMPERIAL
     }
 }

@@ -257,7 +257,7 @@ namespace Interact
             SetCollisionGroup(p_collisionGroup);
 
             // Configure XDE Collision Detection
-            XdeCollisionGroupsMonitor collisionGroupsMonitor = InteractManager.Instance.CollisionGroupsMonitor;
+            XdeCollisionGroupsMonitor collisionGroupsMonitor = InteractPhysicsManager.Instance.CollisionGroupsMonitor;
             // Every contacts monitor under the player reports to the shared manager monitor, so
             // player collisions are visible to the whole simulation.
             foreach (XdeContactsMonitor monitor in GetComponentsInChildren<XdeContactsMonitor>())

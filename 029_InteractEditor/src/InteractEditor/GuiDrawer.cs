@@ -69,7 +69,7 @@ namespace InteractEditor {
       { "XdeCircularBeamAttach",     6},
       { "XdeWireAttach",     6},
       { "XdeMeshCollider",  3 },
-      { "InteractManager",  3 },
+      { "InteractPhysicsManager",  3 },
       { "PlayerInfo",       3 },
       { "PlayerInfoErgo",   3 },
       { "CableGenerator",   3 },
@@ -125,7 +125,7 @@ namespace InteractEditor {
       { "Transform",        "Assets/INTERACT/00_CORE/MenuIcons/ComponentsIcons/Transform-tarnished.png" },
       { "EventSystem",      "Assets/INTERACT/00_CORE/MenuIcons/ComponentsIcons/event_system_light.png" },
       { "TeleportationAnchor", "Assets/INTERACT/00_CORE/MenuIcons/ComponentsIcons/teleportation_anchor.png" },
-      { "InteractManager",  "Assets/INTERACT/00_CORE/MenuIcons/ComponentsIcons/interact.png" },
+      { "InteractPhysicsManager",  "Assets/INTERACT/00_CORE/MenuIcons/ComponentsIcons/interact.png" },
     };
 
     private static readonly Dictionary<Type, int>    s_typePriorities  = new Dictionary<Type, int>();

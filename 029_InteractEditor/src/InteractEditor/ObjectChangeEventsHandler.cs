@@ -56,7 +56,7 @@ namespace InteractEditor
                 var l_groups = p_newGameObject.GetComponentsInChildren<XdeRigidBody>().SelectMany(p_body => p_body.collisionGroups).Distinct();
                 foreach (var l_group in l_groups)
                 {
-                    PhysicsEditorUtility.AddCollisionGroupToRule(InteractManager.Instance.CollisionRule, l_group);
+                    PhysicsEditorUtility.AddCollisionGroupToRule(InteractPhysicsManager.Instance.CollisionRule, l_group);
                 }
             }
         }

@@ -195,7 +195,7 @@ namespace InteractEditor
 			AttachPointMergingTolerance = 0.0001f;
 			// This also resizes the signal arrays of every window in the open scene.
 			RenderingMode = ClusterRendering.Stereo;
-			MeasureUnit = MeasureUnit.Metric;
+			MeasureUnit = MeasureUnit.METRIC;
 			SnapMask = Interact.Tools.Snap.SnapType.DEFAULT;
 			EnableTutorials = true;
 			CustomTools.FeedbackBannerDrawer.ResetAllBanners();

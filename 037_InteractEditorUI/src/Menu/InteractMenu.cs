@@ -283,6 +283,7 @@ namespace InteractEditor.UI.Menu
                     Debug.LogWarning(p_message, p_go);
                     break;
                 case Issue.LEVEL.ERROR:
+                case Issue.LEVEL.FATAL:
                     Debug.LogError(p_message, p_go);
                     break;
             }

@@ -129,7 +129,7 @@ namespace InteractEditor.UI.Menu
             else
                 InteractMenu.LogIssue(l_issues.OrderBy(p_issue => p_issue.level).First().level,
                                       $"Check scene conformity: {l_issues.Count} issues found. " +
-                                      $"[{l_issues.Count(p_issue => p_issue.level == Issue.LEVEL.ERROR)} errors, " +
+                                      $"[{l_issues.Count(p_issue => p_issue.level == Issue.LEVEL.ERROR || p_issue.level == Issue.LEVEL.BUG)} errors, " +
                                       $"{l_issues.Count(p_issue => p_issue.level == Issue.LEVEL.WARNING)} warnings, " +
                                       $"{l_issues.Count(p_issue => p_issue.level == Issue.LEVEL.INFO)} infos]",
                                       null);

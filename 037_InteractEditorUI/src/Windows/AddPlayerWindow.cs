@@ -34,16 +34,6 @@ namespace InteractEditor.UI.Windows
             Color.green, Color.blue, new Color(1f, 0.6f, 0f), new Color(1f, 0f, 0.9148f), Color.red
         };
 
-        /// <summary>
-        /// Kind of player given to the OnPlayerAdded hooks; a CAVE built from a configuration file is CAVE_Custom.
-        /// </summary>
-        public enum PlayerType { HMD, Desktop, CAVE_6_Faces, CAVE_8_Faces_With_Ceiling, CAVE_Custom, Online }
-
-        /// <summary>
-        /// Raised once a player is in the scene, with its type, object, id, PlayerInfo and CAVE configuration file.
-        /// </summary>
-        public static event Action<PlayerType, GameObject, int, PlayerInfo, string> OnPlayerAdded;
-
         public DisplayDevice m_displayDevice = DisplayDevice.HMD;
         public HandTracking m_handTracking = HandTracking.NONE;
         public BodyTracking m_bodyTracking = BodyTracking.NONE;
@@ -830,11 +820,16 @@ namespace InteractEditor.UI.Windows
             }
 
             // The CAVE setup runs after Configure so the player id passed in matches the one
-            // already assigned to the player. The avatar colour and the CAVE setup are done by the
-            // OnPlayerAdded hook (030 AddPlayerListener, the newer copy of SetTexturePlayer/SetCAVEPlayer).
-            OnPlayerAdded?.Invoke(playerInfo.DisplayDevice == DisplayDevice.CAVE ? PlayerType.CAVE_Custom
-                : playerInfo.DisplayDevice == DisplayDevice.DESKTOP ? PlayerType.Desktop : PlayerType.HMD,
-                newPlayer, l_playerId, playerInfo, p_caveConfigFile);
+            // already assigned to the player.
+            if (playerInfo.DisplayDevice == DisplayDevice.CAVE)
+            {
+                SetCAVEPlayer(newPlayer, p_caveConfigFile, l_playerId);
+            }
+
+            if (p_setTexture)
+            {
+                SetTexturePlayer(newPlayer, l_playerId, playerInfo);
+            }
 
             if (playerInfo.DisplayDevice == DisplayDevice.HMD)
             {

@@ -51,8 +51,8 @@ namespace XdeEditor.Core
             switch (level)
             {
                 // Deprecated issues are shown with the same error styling as critical ones.
-                case Issue.LEVEL.DEPRECATED:
-                case Issue.LEVEL.CRITICAL:
+                case Issue.LEVEL.DEPRECATION:
+                case Issue.LEVEL.ERROR:
                     EditorGUI.HelpBox(new Rect(position.xMin, position.y, position.width - linkWidth - buttonWidth, EditorGUIUtility.singleLineHeight * 2), property.FindPropertyRelative("message").stringValue, MessageType.Error);
                     break;
 

@@ -179,10 +179,10 @@ namespace XdeEditor.Core
             {
                 switch(issue.level)
                 {
-                    case Issue.LEVEL.DEPRECATED:
+                    case Issue.LEVEL.DEPRECATION:
                         deprecation.Add(issue);
                         break;
-                    case Issue.LEVEL.CRITICAL:
+                    case Issue.LEVEL.ERROR:
                         errors.Add(issue);
                         break;
                     case Issue.LEVEL.WARNING:

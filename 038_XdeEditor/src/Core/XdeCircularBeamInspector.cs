@@ -136,11 +136,11 @@ namespace XdeEditor.Core
                 // The count depends on the configuration type: node count for straight beams,
                 // reference displacement entries, otherwise the deprecated reference positions.
                 int nbSegments = 0;
-                if (cm.configurationType == xde_types.core.beam_configuration.configuration_noefforts)
+                if (cm.configurationType == xde_types.core.beam_configuration.Straight)
                 {
                     nbSegments = cm.straightBeamNbNodes;
                 }
-                else if (cm.configurationType == xde_types.core.beam_configuration.configuration_displacements)
+                else if (cm.configurationType == xde_types.core.beam_configuration.NonOriented)
                 {
                     nbSegments = cm.referenceConfiguration.Length;
                 }
@@ -173,11 +173,11 @@ namespace XdeEditor.Core
             {
                 GUILayout.Label("invalid attach points", Styles.FailedLabelStyle);
             }
-            if (cm.straightBeamNbNodes < 2 && cm.configurationType == xde_types.core.beam_configuration.configuration_noefforts)
+            if (cm.straightBeamNbNodes < 2 && cm.configurationType == xde_types.core.beam_configuration.Straight)
             {
                 GUILayout.Label("needs at least 2 nodes", Styles.FailedLabelStyle);
             }
-            if (cm.configurationType == xde_types.core.beam_configuration.configuration_noefforts)
+            if (cm.configurationType == xde_types.core.beam_configuration.Straight)
             {
                 if (cm.referenceStartPosition == null || cm.referenceEndPosition == null)
                 {
@@ -188,11 +188,11 @@ namespace XdeEditor.Core
             {
                 // check number of nodes
                 int nbNodes = cm.startConfiguration.Length;
-                if (cm.configurationType == xde_types.core.beam_configuration.configuration_noefforts && cm.straightBeamNbNodes != nbNodes)
+                if (cm.configurationType == xde_types.core.beam_configuration.Straight && cm.straightBeamNbNodes != nbNodes)
                 {
                     GUILayout.Label("number of nodes in start configuration is incorrect.", Styles.FailedLabelStyle);
                 }
-                if (cm.configurationType == xde_types.core.beam_configuration.configuration_displacements && cm.referenceConfiguration.Length != nbNodes)
+                if (cm.configurationType == xde_types.core.beam_configuration.NonOriented && cm.referenceConfiguration.Length != nbNodes)
                 {
                     GUILayout.Label("number of nodes in start configuration is incorrect.", Styles.FailedLabelStyle);
                 }
@@ -246,14 +246,14 @@ namespace XdeEditor.Core
                 GUILayout.Label("deprecated positions configuration has been converted to displacements", Styles.InfoLabelStyle);
             }
             EditorGUILayout.PropertyField(configurationTypeProp, new GUIContent("Configuration Type"));
-            if (cm.configurationType == xde_types.core.beam_configuration.configuration_noefforts)
+            if (cm.configurationType == xde_types.core.beam_configuration.Straight)
             {
                 // uniformStart configuration
                 EditorGUILayout.PropertyField(straightBeamNbNodesProp, new GUIContent("Number of Nodes"));
                 EditorGUILayout.PropertyField(referenceStartPositionProp, new GUIContent("Reference Start Position"));
                 EditorGUILayout.PropertyField(referenceEndPositionProp, new GUIContent("Reference End Position"));
             }
-            else if (cm.configurationType == xde_types.core.beam_configuration.configuration_displacements)
+            else if (cm.configurationType == xde_types.core.beam_configuration.NonOriented)
             {
                 EditorGUILayout.BeginHorizontal();
                 {

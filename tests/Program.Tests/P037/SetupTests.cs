@@ -64,15 +64,12 @@ namespace Program.Tests.P037
             UnityEngine.Object.DestroyImmediate(player);
         }
 
-        // A simulation scene: the physics manager with its collision rule; and the Add Player hook (030 AddPlayerListener)
-        // registered once, as after a domain reload (the host's earlier starts in this process registered it again).
+        // A simulation scene: the physics manager with its collision rule.
         static XdeCollisionRule Simulation()
         {
             var manager = new GameObject("[PhysicsManager]").AddComponent<InteractPhysicsManager>();
             typeof(InteractPhysicsManager).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, null);
             manager.CollisionRule = ScriptableObject.CreateInstance<XdeCollisionRule>();
-            typeof(AddPlayerWindow).GetField("OnPlayerAdded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            typeof(InteractEditor.Immersion.AddPlayerListener).GetMethod("Register", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             return manager.CollisionRule;
         }
 

@@ -27,7 +27,7 @@ namespace Program.Tests.P038
 
             Click(beam, "Convert beam to displacement reference");
 
-            Assert.Equal(xde_types.core.beam_configuration.configuration_displacements, beam.configurationType);
+            Assert.Equal(xde_types.core.beam_configuration.NonOriented, beam.configurationType);
             Assert.Empty(beam.referencePositions);
             Assert.Equal(3, beam.referenceConfiguration.Length);
             Assert.Equal(new Vector3(2, 0, 0), beam.referenceConfiguration[2].position);
@@ -52,7 +52,7 @@ namespace Program.Tests.P038
         public void BeamInspectorFlagsANodeAttachBeyondTheLastReferenceNode(int nodeId, bool flagged)
         {
             var beam = new GameObject("beam").AddComponent<XdeCircularBeam>();
-            beam.configurationType = xde_types.core.beam_configuration.configuration_displacements;
+            beam.configurationType = xde_types.core.beam_configuration.NonOriented;
             beam.referenceConfiguration = new xde.unity.math.Displacement[3];
             var attach = beam.gameObject.AddComponent<XdeCircularBeamAttach>();
             attach.body = new GameObject("body").AddComponent<XdeRigidBody>();

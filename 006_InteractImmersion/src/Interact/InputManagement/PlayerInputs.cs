@@ -18,7 +18,7 @@ namespace Interact.InputManagement
         protected override void Awake()
         {
             base.Awake();
-            InteractManager.Instance.XdeScene.SimulationStateChangedEvent += OnSimulationStateChanged;
+            InteractPhysicsManager.Instance.XdeScene.SimulationStateChangedEvent += OnSimulationStateChanged;
         }
 
         private void OnSimulationStateChanged(SIMULATION_STATE p_state)

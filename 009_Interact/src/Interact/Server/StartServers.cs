@@ -52,8 +52,8 @@ namespace Interact.Server
 
         public void OnDisable()
         {
-            if (InteractManager.Instance != null)
-                InteractManager.Instance.StartServers.XdeServer.BeforeStartPhysics -= BeforeStartPhysics;
+            if (InteractPhysicsManager.Instance != null)
+                InteractPhysicsManager.Instance.StartServers.XdeServer.BeforeStartPhysics -= BeforeStartPhysics;
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace Interact.Server
 
         private async Task ActivateXdeObjects()
         {
-            XdeScene l_xdeScene = InteractManager.Instance.XdeScene;
+            XdeScene l_xdeScene = InteractPhysicsManager.Instance.XdeScene;
 
             XdeRigidBody[] l_bodies = FindObjectsByType<XdeRigidBody>(FindObjectsInactive.Include, FindObjectsSortMode.None);
             foreach (XdeRigidBody i_body in l_bodies)

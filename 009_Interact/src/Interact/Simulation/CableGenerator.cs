@@ -501,7 +501,7 @@ namespace Interact.Simulation
             var l_length = GetCableLength();
             m_cable.NumberOfNodes = Mathf.Max((int)(l_length * m_nodesPerMeter), 2);
 
-            m_cable.CircularBeam.configurationType = xde_types.core.beam_configuration.REFERENCE_AND_START;
+            m_cable.CircularBeam.configurationType = xde_types.core.beam_configuration.NonOriented;
             m_cable.CircularBeam.referencePositions = p_bd.positions;
 
             switch (m_generationMode)

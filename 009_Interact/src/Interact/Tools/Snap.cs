@@ -412,7 +412,7 @@ namespace Interact.Tools
             int closestCloudId = -1;
             if (p_hit.triangleIndex != -1)
             {
-                InteractManager.TryGetInstance(out InteractManager interactManager);
+                InteractPhysicsManager.TryGetInstance(out InteractPhysicsManager interactManager);
                 ShapeDetectionManager shapeDetectionManager = interactManager.ShapeDetectionManager;
                 // Shape detection runs on every snap query. Any caching of the per-mesh results is
                 // left to the manager.

@@ -1116,7 +1116,7 @@ namespace RalmeTor.Core
                         string message = "'" + b.gameObject.name + "' CircularBeam's material must have at least one layer in its composition";
                         issues.Add(new Issue(message, b.gameObject, Issue.LEVEL.ERROR));
                     }
-                    if (b.configurationType == xde_types.core.beam_configuration.BEAM_REFERENCE_IS_POSITION)
+                    if (b.configurationType == xde_types.core.beam_configuration.Straight)
                     {
                         if (b.referenceStartPosition == null)
                         {
@@ -1129,7 +1129,7 @@ namespace RalmeTor.Core
                             issues.Add(new Issue(message, b.gameObject, Issue.LEVEL.ERROR));
                         }
                     }
-                    else if (b.configurationType == xde_types.core.beam_configuration.BEAM_REFERENCE_IS_DISPLACEMENTS)
+                    else if (b.configurationType == xde_types.core.beam_configuration.NonOriented)
                     {
                         // Consecutive equal displacements are rejected. An empty or single-entry
                         // configuration performs no comparison.

@@ -11,13 +11,13 @@ namespace RalmeTor.Core
     {
         public enum LEVEL
         {
+            // a lower level is the more severe: these two come before the others
+            FATAL = -2,
+            BUG = -1,
             DEPRECATION = 0,
             ERROR = 1,
             WARNING = 2,
-            INFO = 3,
-            // names the scene check window of another version uses
-            DEPRECATED = DEPRECATION,
-            CRITICAL = ERROR
+            INFO = 3
         };
 
         public string message;

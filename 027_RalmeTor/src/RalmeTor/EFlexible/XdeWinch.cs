@@ -69,7 +69,7 @@ namespace RalmeTor.EFlexible {
                 referencePosition = beam.transform.TransformPoint(beam.startConfiguration[0].position);
             }
             else {
-                if (beam.configurationType == beam_configuration.REFERENCE_CFG) {
+                if (beam.configurationType == beam_configuration.NonOriented) {
                     referencePosition = beam.referenceConfiguration[0].position;
                 }
                 else {

@@ -902,7 +902,7 @@ namespace RalmeTor.EFlexible {
             } 
             else 
             {
-                if (beam.configurationType == beam_configuration.BC_REFERENCE) 
+                if (beam.configurationType == beam_configuration.NonOriented) 
                 {
                     beamEnd = IsReverse ? beam.referenceConfiguration[last].position : beam.referenceConfiguration[0].position;
                 } 

@@ -228,7 +228,7 @@ namespace InteractEditor.CustomTools
             int id = -1;
             int shapeId = -1;
 
-            if (p_hit.triangleIndex != -1 && InteractManager.TryGetInstance(out var simulation))
+            if (p_hit.triangleIndex != -1 && InteractPhysicsManager.TryGetInstance(out var simulation))
             {
                 var sdm = simulation.ShapeDetectionManager;
                 // Shape detection is run for the whole mesh on each call, before the hit triangle

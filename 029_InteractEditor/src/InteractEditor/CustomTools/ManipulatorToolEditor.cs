@@ -61,7 +61,7 @@ namespace InteractEditor.CustomTools
             EditorApplication.playModeStateChanged += Refresh;
 
             // Activation throws if the InteractManager has no child named "Manipulator".
-            var manipulator = InteractManager.Instance.transform.Find("Manipulator")?.gameObject;
+            var manipulator = InteractPhysicsManager.Instance.transform.Find("Manipulator")?.gameObject;
     
             if(!manipulator)
             {

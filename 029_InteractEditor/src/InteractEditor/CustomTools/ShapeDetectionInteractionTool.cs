@@ -323,8 +323,8 @@ namespace InteractEditor.CustomTools
                     else
                     {
                         // Get physics manager
-                        InteractManager interactManager;
-                        InteractManager.TryGetInstance(out interactManager);
+                        InteractPhysicsManager interactManager;
+                        InteractPhysicsManager.TryGetInstance(out interactManager);
                         if(interactManager == null) {
                             Debug.LogError("Physics manager was not found in scene. Simulation may be invalid.");
                             return;

@@ -91,7 +91,7 @@ namespace InteractEditor.CustomTools
             Reset();
 
             // Retries to fetch the physics manager
-            InteractManager.TryGetInstance(out var pm);
+            InteractPhysicsManager.TryGetInstance(out var pm);
             // With no manager the shape manager stays unset, and OnToolGUI retries the lookup on
             // each GUI event.
             if (!pm)
@@ -260,7 +260,7 @@ namespace InteractEditor.CustomTools
 
             if (!m_shapeManager)
             {
-                InteractManager.TryGetInstance(out var pm);
+                InteractPhysicsManager.TryGetInstance(out var pm);
                 if (!pm)
                 {
                     Debug.LogWarning("No physics Manager was found in the scene");

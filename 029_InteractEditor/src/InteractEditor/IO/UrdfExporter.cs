@@ -840,39 +840,26 @@ namespace InteractEditor.IO
             urdfLink.m_transform     = childTransform;
             if (body != null)
             {
-                // The mass counts as provided only when the body has weight enabled at start. The
-                // value is still copied either way.
-                urdfLink.m_massProvided      = body.weightEnabledOnStart;
+                // The importer always sets the mass (1 when the file gives none), so it is always
+                // written.
+                urdfLink.m_massProvided      = true;
                 urdfLink.m_mass              = body.mass;
                 urdfLink.m_inertiaProvided   = body.customMomentsOfInertia;
                 if (urdfLink.m_inertiaProvided)
                 {
                     urdfLink.m_inertia       = new double[6];
-                    if (body.defineFullInertiaMatrix)
-                    {
-                        //body.inertiaAxes is the transpose of the inertiaTensor in world !! carefull
-                        urdfLink.m_inertia[0] = body.inertiaAxes.m11;
-                        // The off-diagonal terms are read across (m13 for ixy, m12 for ixz, m33
-                        // for iyy, m22 for izz) so that the tensor follows the same y/z swap that
-                        // ConvertVector3ToString applies to vectors.
-                        urdfLink.m_inertia[1] = body.inertiaAxes.m13;
-                        urdfLink.m_inertia[2] = body.inertiaAxes.m12;
-                        urdfLink.m_inertia[3] = body.inertiaAxes.m33;
-                        urdfLink.m_inertia[4] = body.inertiaAxes.m23;
-                        urdfLink.m_inertia[5] = body.inertiaAxes.m22;
-                    }
-                    else
-                    {
-                        //body.inertiaMatrix needs to be multipled by the direct matrix of the identity to be in world coordinate
-                        urdfLink.m_inertia[0] = body.inertiaMatrix.m11;
-                        // This uses the same y/z swapped reading as the full-matrix branch, so
-                        // both inertia sources give the URDF order ixx, ixy, ixz, iyy, iyz, izz.
-                        urdfLink.m_inertia[1] = body.inertiaMatrix.m13;
-                        urdfLink.m_inertia[2] = body.inertiaMatrix.m12;
-                        urdfLink.m_inertia[3] = body.inertiaMatrix.m33;
-                        urdfLink.m_inertia[4] = body.inertiaMatrix.m23;
-                        urdfLink.m_inertia[5] = body.inertiaMatrix.m22;
-                    }
+                    // The full matrix when one is defined, else the one the moments and axes give,
+                    // as the body's upload to the server reads them.
+                    var inertia = RalmeTor.Core.Component.UCRigidBody.InertiaMatrix(body);
+                    urdfLink.m_inertia[0] = inertia.m11;
+                    // The off-diagonal terms are read across (m13 for ixy, m12 for ixz, m33
+                    // for iyy, m22 for izz) so that the tensor follows the same y/z swap that
+                    // ConvertVector3ToString applies to vectors.
+                    urdfLink.m_inertia[1] = inertia.m13;
+                    urdfLink.m_inertia[2] = inertia.m12;
+                    urdfLink.m_inertia[3] = inertia.m33;
+                    urdfLink.m_inertia[4] = inertia.m23;
+                    urdfLink.m_inertia[5] = inertia.m22;
                 }
             }
             

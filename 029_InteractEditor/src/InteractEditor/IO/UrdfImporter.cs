@@ -567,10 +567,10 @@ namespace InteractEditor.IO
                     }
                     else if (type == "revolute" || type == "continuous")
                     {
-                        jointType = JointTypes.REVOLUTE;
+                        jointType = JointTypes.HINGE;
                     }else if (type == "floating")
                     {
-                        jointType = JointTypes.FLOATING;
+                        jointType = JointTypes.FREE;
                     }
                     else if (type == "planar")
                     {
@@ -1060,10 +1060,10 @@ namespace InteractEditor.IO
                         PhysicsEditorUtility.Physicalize(child, urdfJoint.m_mimicJoint == null ? urdfJoint.m_type : JointTypes.MAPPED);
                         break;
 
-                    case JointTypes.REVOLUTE:
+                    case JointTypes.HINGE:
                         PhysicsEditorUtility.Physicalize(child, urdfJoint.m_mimicJoint == null ? urdfJoint.m_type : JointTypes.MAPPED);
                         break;
-                    case JointTypes.FLOATING:
+                    case JointTypes.FREE:
                         PhysicsEditorUtility.Physicalize(child, urdfJoint.m_type);
                         break;
 
@@ -1103,7 +1103,7 @@ namespace InteractEditor.IO
             XdeCollisionGroup collGr;
             if (!string.IsNullOrEmpty(robotName))
             {
-                collGr = PhysicsEditorUtility.CreateCollisionGroup(robotName, InteractManager.Instance.CollisionRule);
+                collGr = PhysicsEditorUtility.CreateCollisionGroup(robotName, InteractPhysicsManager.Instance.CollisionRule);
             }
             else
             {
@@ -1369,7 +1369,7 @@ namespace InteractEditor.IO
                 UrdfUtils.SetCurrentTargetAxisMaxUse(urdfJoint.m_child, urdfJoint.m_hasUpper);
                 
                 //Si c'est un revolute joint
-                if (urdfJoint.m_type == JointTypes.REVOLUTE)
+                if (urdfJoint.m_type == JointTypes.HINGE)
                 {
                     // Angles constraints
                     if (urdfJoint.m_hasLower)
@@ -1429,7 +1429,7 @@ namespace InteractEditor.IO
                 UrdfUtils.SetCurrentTargetMappingOffset(urdfJoint.m_child, urdfJoint.m_mimicOffset);
 
                 // on change le type de joint une fois que ses axes sont configurés
-                UrdfUtils.SetCurrentTargetMappingType(urdfJoint.m_child, urdfJoint.m_type == JointTypes.REVOLUTE ? mapped_joint_type.RevoluteMapping : mapped_joint_type.PrismaticMapping);
+                UrdfUtils.SetCurrentTargetMappingType(urdfJoint.m_child, urdfJoint.m_type == JointTypes.HINGE ? mapped_joint_type.RevoluteMapping : mapped_joint_type.PrismaticMapping);
 
             }
 

@@ -149,11 +149,11 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_target))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     return (float)p_target.GetComponent<XdeHingeJoint>().minValue;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     return (float)p_target.GetComponent<XdePrismaticJoint>().minValue;
-                case JointTypes.XDE_MAP:
+                case JointTypes.MAPPED:
                     XdeMappedJoint joint = p_target.GetComponent<XdeMappedJoint>();
                     Transform child = joint.controllingJoint.transform;
                     // Recurses through chained mappings; a mapped joint without a controlling
@@ -168,11 +168,11 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_target))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     return p_target.GetComponent<XdeHingeJoint>().useMin;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     return p_target.GetComponent<XdePrismaticJoint>().useMin;
-                case JointTypes.XDE_MAP:
+                case JointTypes.MAPPED:
                     // Whether a mapped limit is active follows the controlling joint; with a
                     // negative scale this still reads the controlling min flag, not the max one.
                     return GetPartAxisMinUse(p_target.GetComponent<XdeMappedJoint>().controllingJoint.transform);
@@ -185,11 +185,11 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_target))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     return (float)p_target.GetComponent<XdeHingeJoint>().maxValue;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     return (float)p_target.GetComponent<XdePrismaticJoint>().maxValue;
-                case JointTypes.XDE_MAP:
+                case JointTypes.MAPPED:
                     XdeMappedJoint joint = p_target.GetComponent<XdeMappedJoint>();
                     Transform child = joint.controllingJoint.transform;
                     // Mirror of the min case: a negative scale maps the controlling min to this
@@ -204,11 +204,11 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_target))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     return p_target.GetComponent<XdeHingeJoint>().useMax;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     return p_target.GetComponent<XdePrismaticJoint>().useMax;
-                case JointTypes.XDE_MAP:
+                case JointTypes.MAPPED:
                     return GetPartAxisMaxUse(p_target.GetComponent<XdeMappedJoint>().controllingJoint.transform);
             }
 
@@ -219,11 +219,11 @@ namespace InteractEditor.IO
         {
             switch(GetJointTypeFromTarget(p_target))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     return p_target.GetComponent<XdeHingeJoint>().configurationTransform;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     return p_target.GetComponent<XdePrismaticJoint>().configurationTransform;
-                case JointTypes.XDE_MAP:
+                case JointTypes.MAPPED:
                     return p_target.GetComponent<XdeMappedJoint>().configurationTransform;
             }
 
@@ -235,9 +235,9 @@ namespace InteractEditor.IO
             JointTypes? jointType = GetJointTypeFromTarget(p_target);
             if (jointType.HasValue)
             {
-                // Relies on the enum order, so every joint type declared up to XDE_PRISMATIC
+                // Relies on the enum order, so every joint type declared up to PRISMATIC
                 // counts as having a modifiable parent; reordering JointTypes changes this.
-                if (jointType.Value <= JointTypes.XDE_PRISMATIC || jointType.Value == JointTypes.XDE_MAP || jointType.Value == JointTypes.XDE_CYLINDRICAL)
+                if (jointType.Value <= JointTypes.PRISMATIC || jointType.Value == JointTypes.MAPPED || jointType.Value == JointTypes.CYLINDRICAL)
                     return true;
             }
 
@@ -263,10 +263,10 @@ namespace InteractEditor.IO
         public static Displacement GetPartAxisCenter(Transform p_target)
         {
             JointTypes? jointType = GetJointTypeFromTarget(p_target);
-            if (jointType != JointTypes.XDE_HINGE && jointType != JointTypes.XDE_MAP)
+            if (jointType != JointTypes.HINGE && jointType != JointTypes.MAPPED)
                 return Displacement.FromTransformWorld(p_target);
 
-            Vector3 center = jointType == JointTypes.XDE_HINGE ? p_target.GetComponent<XdeHingeJoint>().center : p_target.GetComponent<XdeMappedJoint>().center;
+            Vector3 center = jointType == JointTypes.HINGE ? p_target.GetComponent<XdeHingeJoint>().center : p_target.GetComponent<XdeMappedJoint>().center;
 
             Transform referential = GetPartAxisReferential(p_target);
 
@@ -303,9 +303,9 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_currentTarget))
             {
-                case JointTypes.XDE_HINGE:
-                case JointTypes.XDE_PRISMATIC:
-                case JointTypes.XDE_MAP:
+                case JointTypes.HINGE:
+                case JointTypes.PRISMATIC:
+                case JointTypes.MAPPED:
 
                     Vector3 axis = p_axis;
                     if (GetPartAxisReferential(p_currentTarget) == null)
@@ -319,12 +319,12 @@ namespace InteractEditor.IO
                             axis = Displacement.FromTransformWorld(p_currentTarget).rotation * axis;
                     }
 
-                    if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.XDE_HINGE)
+                    if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.HINGE)
                     {
                         p_currentTarget.GetComponent<XdeHingeJoint>().axis = axis;
                         return;
                     }
-                    else if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.XDE_PRISMATIC)
+                    else if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.PRISMATIC)
                     {
                         p_currentTarget.GetComponent<XdePrismaticJoint>().axis = axis;
                         return;
@@ -348,15 +348,15 @@ namespace InteractEditor.IO
             Vector3 axis;
             switch (GetJointTypeFromTarget(p_target))
             {
-                case JointTypes.XDE_HINGE:
-                case JointTypes.XDE_PRISMATIC:
-                case JointTypes.XDE_MAP:
+                case JointTypes.HINGE:
+                case JointTypes.PRISMATIC:
+                case JointTypes.MAPPED:
 
-                    if (GetJointTypeFromTarget(p_target) == JointTypes.XDE_HINGE)
+                    if (GetJointTypeFromTarget(p_target) == JointTypes.HINGE)
                     {
                         axis = p_target.GetComponent<XdeHingeJoint>().axis;
                     }
-                    else if (GetJointTypeFromTarget(p_target) == JointTypes.XDE_PRISMATIC)
+                    else if (GetJointTypeFromTarget(p_target) == JointTypes.PRISMATIC)
                     {
                         axis = p_target.GetComponent<XdePrismaticJoint>().axis;
                     }
@@ -386,8 +386,8 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_target))
             {
-                case JointTypes.XDE_HINGE:
-                case JointTypes.XDE_MAP:
+                case JointTypes.HINGE:
+                case JointTypes.MAPPED:
                     return true;
             }
 
@@ -402,19 +402,19 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_currentTarget))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     p_currentTarget.GetComponent<XdeHingeJoint>().center = p_center;
                     break;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     p_currentTarget.GetComponent<XdePrismaticJoint>().center = p_center;
                     break;
-                case JointTypes.XDE_BALL:
+                case JointTypes.BALL:
                     p_currentTarget.GetComponent<XdeBallJoint>().center = p_center;
                     break;
-                case JointTypes.XDE_HELICAL:
+                case JointTypes.HELICAL:
                     p_currentTarget.GetComponent<XdeHelicalJoint>().center = p_center;
                     break;
-                case JointTypes.XDE_MAP:
+                case JointTypes.MAPPED:
                     p_currentTarget.GetComponent<XdeMappedJoint>().center = p_center;
                     break;
             }
@@ -427,10 +427,10 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_currentTarget))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     p_currentTarget.GetComponent<XdeHingeJoint>().minValue = p_min;
                     break;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     p_currentTarget.GetComponent<XdePrismaticJoint>().minValue = p_min;
                     break;
             }
@@ -440,10 +440,10 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_currentTarget))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     p_currentTarget.GetComponent<XdeHingeJoint>().useMin = p_use;
                     break;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     p_currentTarget.GetComponent<XdePrismaticJoint>().useMin = p_use;
                     break;
             }
@@ -453,10 +453,10 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_currentTarget))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     p_currentTarget.GetComponent<XdeHingeJoint>().maxValue = p_max;
                     break;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     p_currentTarget.GetComponent<XdePrismaticJoint>().maxValue = p_max;
                     break;
             }
@@ -466,10 +466,10 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_currentTarget))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     p_currentTarget.GetComponent<XdeHingeJoint>().useMax = p_use;
                     break;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     p_currentTarget.GetComponent<XdePrismaticJoint>().useMax = p_use;
                     break;
             }
@@ -479,10 +479,10 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_target))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     p_target.GetComponent<XdeHingeJoint>().damping = p_damping;
                     break;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     p_target.GetComponent<XdePrismaticJoint>().damping = p_damping;
                     break;
             }
@@ -492,10 +492,10 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_currentTarget))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     p_currentTarget.GetComponent<XdeHingeJoint>().useDamping = p_use;
                     break;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     p_currentTarget.GetComponent<XdePrismaticJoint>().useDamping = p_use;
                     break;
             }
@@ -505,10 +505,10 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_currentTarget))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     p_currentTarget.GetComponent<XdeHingeJoint>().dryFriction = p_friction;
                     break;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     p_currentTarget.GetComponent<XdePrismaticJoint>().dryFriction = p_friction;
                     break;
             }
@@ -518,10 +518,10 @@ namespace InteractEditor.IO
         {
             switch (GetJointTypeFromTarget(p_currentTarget))
             {
-                case JointTypes.XDE_HINGE:
+                case JointTypes.HINGE:
                     p_currentTarget.GetComponent<XdeHingeJoint>().useDryFriction = p_use;
                     break;
-                case JointTypes.XDE_PRISMATIC:
+                case JointTypes.PRISMATIC:
                     p_currentTarget.GetComponent<XdePrismaticJoint>().useDryFriction = p_use;
                     break;
             }
@@ -531,9 +531,9 @@ namespace InteractEditor.IO
         {
             // Only hinge or prismatic joints can control a mapping; any other target, including
             // null, clears the controlling joint.
-            if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.XDE_MAP)
+            if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.MAPPED)
             {
-                if (GetJointTypeFromTarget(p_joint) == JointTypes.XDE_HINGE || GetJointTypeFromTarget(p_joint) == JointTypes.XDE_PRISMATIC)
+                if (GetJointTypeFromTarget(p_joint) == JointTypes.HINGE || GetJointTypeFromTarget(p_joint) == JointTypes.PRISMATIC)
                     p_currentTarget.GetComponent<XdeMappedJoint>().controllingJoint = p_joint.GetComponent<XdeUnitJoint>();
                 else
                     p_currentTarget.GetComponent<XdeMappedJoint>().controllingJoint = null;
@@ -542,19 +542,19 @@ namespace InteractEditor.IO
 
         public static void SetCurrentTargetMappingType(Transform p_currentTarget, xde_types.core.mapped_joint_type p_type)
         {
-            if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.XDE_MAP)
+            if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.MAPPED)
                 p_currentTarget.GetComponent<XdeMappedJoint>().mappedType = p_type;
         }
 
         public static void SetCurrentTargetMappingScale(Transform p_currentTarget, float p_scale)
         {
-            if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.XDE_MAP)
+            if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.MAPPED)
                 p_currentTarget.GetComponent<XdeMappedJoint>().scale = p_scale;
         }
 
         public static void SetCurrentTargetMappingOffset(Transform p_currentTarget, float p_offset)
         {
-            if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.XDE_MAP)
+            if (GetJointTypeFromTarget(p_currentTarget) == JointTypes.MAPPED)
                 p_currentTarget.GetComponent<XdeMappedJoint>().offset = p_offset;
         }
 

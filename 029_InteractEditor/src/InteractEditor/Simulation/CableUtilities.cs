@@ -97,7 +97,7 @@ namespace InteractEditor.Simulation
             // local to the cable object and is converted to world space.
             Vector3 center =
                 cableGameObject.GetComponent<RalmeTor.Core.XdeCircularBeam>().configurationType ==
-                xde_types.core.beam_configuration.XDE_ABSOLUTE
+                xde_types.core.beam_configuration.Straight
                     ? position
                     : cableGameObject.transform.TransformPoint(position);
 

@@ -417,9 +417,9 @@ namespace InteractEditor.Simulation
 
                 // The scene's collision rule takes priority over the one on the cable settings
                 // passed in.
-                if (InteractManager.Instance != null)
+                if (InteractPhysicsManager.Instance != null)
                 {
-                    p_cable.CollisionRule = InteractManager.Instance.CollisionRule;
+                    p_cable.CollisionRule = InteractPhysicsManager.Instance.CollisionRule;
                 }
 
                 p_generator.CollisionRule = p_cable.CollisionRule;

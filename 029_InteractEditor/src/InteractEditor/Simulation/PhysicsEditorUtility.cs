@@ -48,7 +48,7 @@ namespace InteractEditor.Simulation
             { JointTypes.HELICAL, typeof(XdeHelicalJoint) },
             { JointTypes.CYLINDRICAL, typeof(XdeCylindricalJoint) },
             { JointTypes.PLANAR, typeof(XdePlanarJoint) },
-            { JointTypes.POINT_ON_LINE, typeof(XdePointOnLineJoint) },
+            { JointTypes.POINTONLINE, typeof(XdePointOnLineJoint) },
         };
 
         private static List<XdeMappedJoint> s_previousMappedJoint = new List<XdeMappedJoint>();
@@ -574,7 +574,7 @@ namespace InteractEditor.Simulation
                         hj.damping = 1f;
                     }
 
-                    if (InteractManager.TryGetInstance(out var interact))
+                    if (InteractPhysicsManager.TryGetInstance(out var interact))
                     {
                         ShapeDetectionManager shapeDetection = interact.ShapeDetectionManager;
 

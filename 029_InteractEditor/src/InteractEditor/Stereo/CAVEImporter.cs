@@ -844,8 +844,8 @@ namespace InteractEditor.Stereo
 					ArtTransform art = p_go.AddComponent<ArtTransform>();
 
                     // Check if ART server is active when using ART trackers
-                    InteractManager manager;
-                    InteractManager.TryGetInstance(out manager);
+                    InteractPhysicsManager manager;
+                    InteractPhysicsManager.TryGetInstance(out manager);
                     if (manager)
                     {
                         StartServers serverStarter = manager.StartServers;
@@ -878,8 +878,8 @@ namespace InteractEditor.Stereo
 					OptitrackTransform optitrack = p_go.AddComponent<OptitrackTransform>();
 
                     // Check if Optitrack server is active when using Optitrack trackers
-                    InteractManager manager;
-                    InteractManager.TryGetInstance(out manager);
+                    InteractPhysicsManager manager;
+                    InteractPhysicsManager.TryGetInstance(out manager);
                     if (manager)
                     {
                         StartServers serverStarter = manager.StartServers;

@@ -29,25 +29,12 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// How the reference of a beam is given: by its two end positions (straight) or by the displacement of every node (the other names are those of other versions).
+    /// How the reference of a beam is given: by its two end positions (straight) or by the displacement of every node.
     /// </summary>
     public enum beam_configuration : int
     {
         Straight = 0,
         NonOriented = 1,
-        by_positions = 0,
-        complete = 1,
-        BEAM_REFERENCE_IS_POSITION = 0,
-        BEAM_REFERENCE_IS_DISPLACEMENTS = 1,
-        BC_REFERENCE = 1,
-        REFERENCE_CFG = 1,
-        CFG_REFERENCE_POS = 0,
-        XDE_ABSOLUTE = 0,
-        CFG_REFERENCE_DISPL = 1,
-        REFERENCE_AND_START = 1,
-        configuration_noefforts = 0,
-        configuration_displacements = 1,
-        REFERENCE_CONFIGURATION = 1,
         // the removed reference by the positions of the nodes (converted to displacements where met)
         configuration_positions = 2
     }

@@ -55,7 +55,7 @@ public class XdeAsbHandsSmartAttach : MonoBehaviour
     {
         // Fields are read here and event subscription happens in OnEnable, so the scene reference
         // must exist before OnEnable runs.
-        xdeScene = InteractManager.Instance.XdeScene;
+        xdeScene = InteractPhysicsManager.Instance.XdeScene;
         GetValueAttached();
         UpdatePermission();
     }

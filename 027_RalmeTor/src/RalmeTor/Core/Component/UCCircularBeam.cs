@@ -90,13 +90,13 @@ namespace RalmeTor.Core.Component
                 m_behaviour.ConvertPositionsConfig();
             }
             m_icc.p_configuration_type = beamBehaviour.configurationType;
-            if (beamBehaviour.configurationType == xde_types.core.beam_configuration.by_positions)
+            if (beamBehaviour.configurationType == xde_types.core.beam_configuration.Straight)
             {
                 m_icc.p_reference_start = beamBehaviour.referenceStartPosition.position;
                 m_icc.p_reference_end = beamBehaviour.referenceEndPosition.position;
                 m_icc.p_nb_nodes = beamBehaviour.straightBeamNbNodes;
             }
-            else if (beamBehaviour.configurationType == xde_types.core.beam_configuration.complete)
+            else if (beamBehaviour.configurationType == xde_types.core.beam_configuration.NonOriented)
             {
                 m_icc.p_reference_displacements.positions.Clear();
                 for (int i = 0; i < beamBehaviour.referenceConfiguration.Length; i++)
@@ -117,13 +117,13 @@ namespace RalmeTor.Core.Component
             bool startConfOk = true;
             if (beamBehaviour.customStartConfiguration)
             {
-                if (beamBehaviour.configurationType == xde_types.core.beam_configuration.by_positions &&
+                if (beamBehaviour.configurationType == xde_types.core.beam_configuration.Straight &&
                     beamBehaviour.straightBeamNbNodes != beamBehaviour.startConfiguration.Length)
                 {
                     Debug.LogError("XdeBeam : Start configuration should have " + beamBehaviour.straightBeamNbNodes + " nodes. Ignoring");
                     startConfOk = false;
                 }
-                if (beamBehaviour.configurationType == xde_types.core.beam_configuration.complete &&
+                if (beamBehaviour.configurationType == xde_types.core.beam_configuration.NonOriented &&
                     beamBehaviour.referenceConfiguration.Length != beamBehaviour.startConfiguration.Length)
                 {
                     Debug.LogError("XdeBeam : Start configuration should have " + beamBehaviour.referenceConfiguration.Length + " nodes. Ignoring");

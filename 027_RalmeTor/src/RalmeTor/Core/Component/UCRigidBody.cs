@@ -100,7 +100,7 @@ namespace RalmeTor.Core.Component
         /// The inertia at the center of gravity in the body frame: the full matrix given, or
         /// A diag(moments) Aᵀ from the principal moments and axes.
         /// </summary>
-        private static Matrix3s InertiaMatrix(XdeRigidBody b)
+        internal static Matrix3s InertiaMatrix(XdeRigidBody b)
         {
             if (b.defineFullInertiaMatrix)
                 return b.inertiaMatrix;

@@ -66,7 +66,7 @@ namespace InteractEditor.SceneChecker.Checks
                     
                     
                     // CHECK
-                    if (beam.configurationType == beam_configuration.CFG_REFERENCE_POS)
+                    if (beam.configurationType == beam_configuration.Straight)
                     {
                         if (beam.referenceStartPosition == null)
                         {
@@ -84,7 +84,7 @@ namespace InteractEditor.SceneChecker.Checks
                             ));
                         }
                     }
-                    else if (beam.configurationType == beam_configuration.CFG_REFERENCE_DISPL && beam.referenceConfiguration != null)
+                    else if (beam.configurationType == beam_configuration.NonOriented && beam.referenceConfiguration != null)
                     {
                         // Only neighbouring displacements are compared, so equal entries that are
                         // not adjacent pass. An array of 0 or 1 entries runs no loop.

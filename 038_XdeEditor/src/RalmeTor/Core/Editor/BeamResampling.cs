@@ -27,7 +27,7 @@ static public class BeamResampling
         double[] distances = new double[oldNbNodes];
 
         distances[0] = 0f;
-        if (beam.configurationType == beam_configuration.REFERENCE_CONFIGURATION)
+        if (beam.configurationType == beam_configuration.NonOriented)
         {
             Displacement[] refConfig = beam.referenceConfiguration;
             for (int i = 1; i < oldNbNodes; ++i)

@@ -1,2 +1,0 @@
-// InteractManager is the name most callers use for InteractPhysicsManager: one class, two names.
-global using InteractManager = Interact.Simulation.InteractPhysicsManager;
