@@ -16,7 +16,7 @@ namespace Program.Tests.P029
         const string Arm = @"<robot name=""arm"">
   <material name=""red""><color rgba=""1 0 0 1""/></material>
   <link name=""base""><visual><geometry><box size=""1 1 0.2""/></geometry><material name=""red""/></visual></link>
-  <link name=""upper""><inertial><mass value=""2.5""/></inertial><visual><geometry><cylinder radius=""0.1"" length=""1""/></geometry></visual></link>
+  <link name=""upper""><inertial><mass value=""2.5""/><inertia ixx=""0.02"" ixy=""0.001"" ixz=""0.002"" iyy=""0.03"" iyz=""0.003"" izz=""0.004""/></inertial><visual><geometry><cylinder radius=""0.1"" length=""1""/></geometry></visual></link>
   <joint name=""shoulder"" type=""revolute""><parent link=""base""/><child link=""upper""/>
     <origin xyz=""0 0 0.5"" rpy=""0 0 0""/><axis xyz=""0 0 1""/><limit lower=""-1.57"" upper=""1.57"" effort=""10"" velocity=""1""/></joint>
 </robot>";
@@ -60,6 +60,22 @@ namespace Program.Tests.P029
             new UrdfImporter().ImportUrdfFile(file);
             var box = GameObject.Find("arm").transform.Find("base/cube");
             Assert.Equal(new Vector3(1, 0.2f, 1), box.localScale);
+        }
+
+        // D2 after D1: the exported link keeps the imported inertia and mass.
+        [Fact]
+        public void AnImportedUrdfExportedAgainKeepsItsInertiaAndMass()
+        {
+            Simulation();
+            string file = Path.Combine(Project, "arm.urdf"), exported = Path.Combine(Project, "out.urdf");
+            File.WriteAllText(file, Arm);
+            new UrdfImporter().ImportUrdfFile(file);
+            UrdfExporter.ExportUrdfFile(exported, GameObject.Find("arm"));
+
+            var inertial = System.Xml.Linq.XDocument.Load(exported).Root.Elements("link").Single(l => (string)l.Attribute("name") == "upper").Element("inertial");
+            Assert.Equal("2.5", (string)inertial.Element("mass").Attribute("value"));
+            Assert.Equal(new[] { "0.02", "0.001", "0.002", "0.03", "0.003", "0.004" },
+                new[] { "ixx", "ixy", "ixz", "iyy", "iyz", "izz" }.Select(a => (string)inertial.Element("inertia").Attribute(a)));
         }
 
         [Fact]

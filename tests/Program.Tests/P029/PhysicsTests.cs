@@ -71,6 +71,26 @@ namespace Program.Tests.P029
             Assert.True(cube.GetComponent<ManipulatorInteractable>().AllowRayInteraction);
         }
 
+        // B1: each entry of the window's joint list, picked as its number key picks it, physicalizes as that joint.
+        [Fact]
+        public void EachJointTypeOfThePhysicalizeWindowsListPhysicalizesAsThatType()
+        {
+            Simulation();
+            var joints = new[] { typeof(XdeWeldableJoint), typeof(XdeFixedJoint), typeof(XdeHingeJoint), typeof(XdePrismaticJoint), typeof(XdeBallJoint),
+                typeof(XdeHelicalJoint), typeof(XdeMappedJoint), typeof(XdeCylindricalJoint), typeof(XdePlanarJoint), typeof(XdePointOnLineJoint), typeof(XdeFreeJoint) };
+            for (int i = 0; i < joints.Length; i++)
+            {
+                var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                Selection.activeGameObject = cube;
+                var list = EditorHost.OpenWindow(typeof(PhysicalizeObjectWindow)).rootVisualElement.Q<VisualElement>("jointTypeFieldContainer").Q<DropdownField>();
+                Assert.Equal(joints.Length, list.choices.Count);
+                list.index = i;
+                EditorHost.PressButton("Physicalize");
+                EditorHost.OpenWindow(typeof(PhysicalizeObjectWindow));
+                Assert.IsType(joints[i], cube.GetComponent<XdeJoint>());
+            }
+        }
+
         [Fact]
         public void DephysicalizeRemovesThePhysicsComponentsAndTheVrInteractable()
         {

@@ -84,7 +84,18 @@ namespace RalmeTor.Core.Collision
 
         public bool InvalidMaterials => invalidMat;
 
-        public List<XdeContactMaterial> UniqueMaterials => materialList;
+        /// <summary>
+        /// Prepared on first use, as the collision rule set's UniqueGroups.
+        /// </summary>
+        public List<XdeContactMaterial> UniqueMaterials
+        {
+            get
+            {
+                if (materialList == null)
+                    PrepareInteractionData();
+                return materialList;
+            }
+        }
         
         public XdeContactRule CreateNewRule(int index, bool loadDefaultMaterial = false)
         {
