@@ -1,5 +1,5 @@
 // Stand-in for the Unity editor and player as a host: loads the Assembly-CSharp build and runs the commands given
-// (menu, select, set, inspect, window, click, file, play, tree) the way the editor and the player would.
+// (menu, select, set, inspect, window, click, file, play, tree, parent) the way the editor and the player would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +16,7 @@ namespace UnityHost
 {
     public static class HostProgram
     {
-        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "play", "tree" };
+        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "play", "tree", "parent" };
 
         public static int Main(string[] args)
         {
@@ -46,7 +46,7 @@ namespace UnityHost
                     EditorHost.Tick();
                 }
             }
-            catch (HostError e)
+            catch (Exception e) when (e is HostError || e is ArgumentException || e is FormatException)
             {
                 Console.WriteLine("host: " + e.Message);
                 return 2;
@@ -100,10 +100,12 @@ namespace UnityHost
                     int slash = target.LastIndexOf('/'), dot = target.IndexOf('.', slash + 1);
                     if (slash < 0 || dot < 0)
                         throw new HostError("set: expected NAME/Component.field, got " + target);
-                    EditorHost.SetSerializedField(FindComponent(target.Substring(0, slash), target.Substring(slash + 1, dot - slash - 1)), target.Substring(dot + 1), value);
+                    EditorHost.SetSerializedField(FindTarget(target.Substring(0, slash), target.Substring(slash + 1, dot - slash - 1)), target.Substring(dot + 1), value);
                     break;
                 case "inspect":
-                    var inspected = FindComponent(Next(queue, command), Next(queue, command));
+                    var inspectedName = Next(queue, command);
+                    // an asset path: the asset selected in the Project window
+                    var inspected = IsAssetPath(inspectedName) ? FindTarget(inspectedName, null) : FindTarget(inspectedName, Next(queue, command));
                     Console.WriteLine("> inspect " + inspected.name + " " + inspected.GetType().Name);
                     EditorHost.DrawInspector(inspected);
                     PrintDrawn();
@@ -133,6 +135,11 @@ namespace UnityHost
                         EditorHost.Tick();
                     }
                     EditorApplication.ExitPlaymode();
+                    break;
+                case "parent":
+                    // dragging CHILD onto PARENT in the Hierarchy window: the world pose is kept
+                    var child = FindObject(Next(queue, command)).transform;
+                    Undo.SetTransformParent(child, FindObject(Next(queue, command)).transform, "Parent " + child.name);
                     break;
                 case "tree":
                     Console.WriteLine("> tree");
@@ -171,9 +178,22 @@ namespace UnityHost
             return found ?? throw new HostError("no object named " + name);
         }
 
-        static Component FindComponent(string objectName, string componentName)
+        static bool IsAssetPath(string name) => name.StartsWith("Assets/", StringComparison.Ordinal) || name.StartsWith("ProjectSettings/", StringComparison.Ordinal) || name.StartsWith("Packages/", StringComparison.Ordinal);
+
+        // The component of that type on the named object, the object itself ("GameObject"), or the asset at that path.
+        static UnityEngine.Object FindTarget(string objectName, string componentName)
         {
-            return FindObject(objectName).GetComponents<Component>().FirstOrDefault(c => c != null && (c.GetType().Name == componentName || c.GetType().FullName == componentName))
+            if (IsAssetPath(objectName))
+            {
+                var asset = AssetDatabase.LoadAssetAtPath<UnityEngine.Object>(objectName) ?? throw new HostError("no asset at " + objectName);
+                if (componentName == null || asset.GetType().Name == componentName || asset.GetType().FullName == componentName)
+                    return asset;
+                throw new HostError(objectName + " is a " + asset.GetType().Name + ", not a " + componentName);
+            }
+            var go = FindObject(objectName);
+            if (componentName == "GameObject")
+                return go;
+            return go.GetComponents<Component>().FirstOrDefault(c => c != null && (c.GetType().Name == componentName || c.GetType().FullName == componentName))
                 ?? throw new HostError(objectName + " has no component " + componentName);
         }
 

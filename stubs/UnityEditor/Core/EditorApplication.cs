@@ -101,10 +101,35 @@ namespace UnityEditor
 
         internal static IEnumerable<string> BuiltInPaths => s_BuiltIn.Keys;
 
+        // The engine's own components, at their Component menu paths.
+        static readonly Dictionary<string, Type> s_BuiltInComponents = new Dictionary<string, Type>
+        {
+            { "Physics/Rigidbody", typeof(Rigidbody) },
+            { "Physics/Box Collider", typeof(BoxCollider) },
+            { "Physics/Sphere Collider", typeof(SphereCollider) },
+            { "Physics/Capsule Collider", typeof(CapsuleCollider) },
+            { "Physics/Mesh Collider", typeof(MeshCollider) },
+            { "Mesh/Mesh Filter", typeof(MeshFilter) },
+            { "Mesh/Mesh Renderer", typeof(MeshRenderer) },
+            { "Rendering/Camera", typeof(Camera) },
+            { "Rendering/Light", typeof(Light) },
+            { "Audio/Audio Source", typeof(AudioSource) },
+            { "Effects/Line Renderer", typeof(LineRenderer) },
+        };
+
+        // A menu path without its shortcut suffix (" #g", " %&x", " _g"...): ExecuteMenuItem takes the path without it.
+        internal static string WithoutShortcut(string path)
+        {
+            int space = path.LastIndexOf(' ');
+            if (space < 0 || space + 1 >= path.Length || "%#&^_".IndexOf(path[space + 1]) < 0) return path;
+            string key = path.Substring(space + 1).TrimStart('%', '#', '&', '^', '_');
+            return key.Length > 0 && key.IndexOf('/') < 0 ? path.Substring(0, space) : path;
+        }
+
         // Runs the [MenuItem] with this path (its validate function first) or one of the built-in GameObject items.
         public static bool ExecuteMenuItem(string menuItemPath)
         {
-            List<(MethodInfo method, MenuItem attribute)> items = MenuItems().Where(m => m.attribute.menuItem == menuItemPath).ToList();
+            List<(MethodInfo method, MenuItem attribute)> items = MenuItems().Where(m => m.attribute.menuItem == menuItemPath || WithoutShortcut(m.attribute.menuItem) == menuItemPath).ToList();
             var run = items.FirstOrDefault(m => !m.attribute.validate);
             if (run.method == null)
             {
@@ -120,6 +145,7 @@ namespace UnityEditor
                 // Component/<AddComponentMenu path>: adds that component to the selected objects, as the editor's Component menu does
                 Type added = menuItemPath.StartsWith("Component/", StringComparison.Ordinal) ? EditorReflection.AllTypes().FirstOrDefault(t =>
                     typeof(Component).IsAssignableFrom(t) && (t.GetCustomAttribute<AddComponentMenu>()?.componentMenu ?? ScriptsPath(t)) == menuItemPath.Substring("Component/".Length)) : null;
+                if (added == null && menuItemPath.StartsWith("Component/", StringComparison.Ordinal)) s_BuiltInComponents.TryGetValue(menuItemPath.Substring("Component/".Length), out added);
                 if (added != null && Selection.gameObjects.Length > 0)
                 {
                     foreach (GameObject go in Selection.gameObjects)
@@ -164,15 +190,19 @@ namespace UnityEditor
         // ("New <Type>" without one), made unique as the Project window does, and is selected.
         static void CreateAssetOf(Type type)
         {
+            string name = type.GetCustomAttribute<CreateAssetMenuAttribute>().fileName;
+            ScriptableObject created = ScriptableObject.CreateInstance(type);
+            AssetDatabase.CreateAsset(created, NewAssetPath(string.IsNullOrEmpty(name) ? "New " + type.Name : name));
+            Selection.activeObject = created;
+        }
+
+        internal static string NewAssetPath(string name)
+        {
             string selected = AssetDatabase.GetAssetPath(Selection.activeObject), folder = "Assets";
             if (selected.Length > 0) folder = AssetDatabase.IsValidFolder(selected) ? selected : System.IO.Path.GetDirectoryName(selected).Replace('\\', '/');
-            string name = type.GetCustomAttribute<CreateAssetMenuAttribute>().fileName;
-            if (string.IsNullOrEmpty(name)) name = "New " + type.Name;
             string path = folder + "/" + name + ".asset";
             for (int i = 1; AssetDatabase.LoadAssetAtPath(path, typeof(Object)) != null; i++) path = folder + "/" + name + " " + i + ".asset";
-            ScriptableObject created = ScriptableObject.CreateInstance(type);
-            AssetDatabase.CreateAsset(created, path);
-            Selection.activeObject = created;
+            return path;
         }
 
         // A script without an AddComponentMenu path stands under Component/Scripts/<namespace>/<class>.

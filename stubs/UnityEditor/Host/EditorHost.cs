@@ -122,6 +122,14 @@ namespace UnityEditor.Host
             if (target != s_Inspected || Selection.activeObject != s_InspectedSelection) DropEditors(e => true);
             s_Inspected = target;
             s_InspectedSelection = Selection.activeObject;
+            // the header of a GameObject or an asset (its name, then finishedDefaultHeaderGUI), above the components' editors
+            if (target is GameObject || AssetDatabase.Contains(target))
+                Guard(() =>
+                {
+                    Editor header = Editor.CreateEditor(target, typeof(Editor));
+                    try { header.DrawHeader(); }
+                    finally { Object.DestroyImmediate(header); }
+                });
             List<Object> targets = target is GameObject go ? go.GetComponents<Component>().ToList<Object>() : new List<Object> { target };
             DropEditors(e => e == null || !targets.Contains(e.target));
             foreach (Object t in targets)

@@ -89,7 +89,10 @@ namespace UnityEditor.SceneManagement
                     GameObject copy = Object.Instantiate(g);
                     copy.name = g.name;
                     foreach (MonoBehaviour mb in copy.GetComponentsInChildren<MonoBehaviour>(true)) // read back from the file
+                    {
+                        Cloner.InitSerializedFields(mb);
                         (mb as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+                    }
                     SceneManager.MoveGameObjectToScene(copy, scene);
                 }
             else Console.WriteLine("OpenScene: " + path + " was not saved in this run; it opens empty");

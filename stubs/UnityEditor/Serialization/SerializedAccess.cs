@@ -103,6 +103,7 @@ namespace UnityEditor
 
         public static Slot Step(Slot parent, string part)
         {
+            if (parent.set == null && parent.name == "" && NativeSlot(parent.get() as Object, part) is Slot native) return native;
             if (parent.isArrayNode)
             {
                 if (part == "size") return SizeSlot(parent);
@@ -138,6 +139,26 @@ namespace UnityEditor
             return null;
         }
 
+        // The engine's own serialized properties (Unity's names) of a Transform, a GameObject and the graphics settings, kept by
+        // the engine rather than in script fields: read and written through its API.
+        static Slot NativeSlot(Object o, string part)
+        {
+            Slot Native<T>(Func<T> get, Action<T> set) => new Slot { type = typeof(T), name = part, get = () => get(), set = v => set((T)v) };
+            switch (o)
+            {
+                case Transform t when part == "m_LocalPosition": return Native(() => t.localPosition, v => t.localPosition = v);
+                case Transform t when part == "m_LocalRotation": return Native(() => t.localRotation, v => t.localRotation = v);
+                case Transform t when part == "m_LocalScale": return Native(() => t.localScale, v => t.localScale = v);
+                case GameObject go when part == "m_Name": return Native(() => go.name, v => go.name = v);
+                case GameObject go when part == "m_TagString": return Native(() => go.tag, v => go.tag = v);
+                case GameObject go when part == "m_Layer": return Native(() => go.layer, v => go.layer = v);
+                case GameObject go when part == "m_IsActive": return Native(() => go.activeSelf, go.SetActive);
+                case UnityEngine.Rendering.GraphicsSettings when part == "m_CustomRenderPipeline":
+                    return Native(() => UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline, v => UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline = v);
+                default: return null;
+            }
+        }
+
         static Slot FieldSlot(Slot parent, FieldInfo f)
         {
             var slot = new Slot { type = f.FieldType, field = f, name = f.Name };
@@ -170,7 +191,9 @@ namespace UnityEditor
         {
             if (t == typeof(string)) return string.Empty;
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
-            return Activator.CreateInstance(t, true);
+            object made = Activator.CreateInstance(t, true);
+            if (!IsList(t)) Cloner.InitSerializedFields(made); // its own serializable fields are made too, as Unity's serializer does
+            return made;
         }
 
         static IList ListValue(Slot listSlot) => listSlot.get() as IList;
@@ -280,6 +303,7 @@ namespace UnityEditor
             if (t.IsArray)
             {
                 var src = (Array)v;
+                if (src.Rank > 1) return src.Clone(); // not serialized by Unity: a shallow copy keeps its shape
                 Array arr = Array.CreateInstance(t.GetElementType(), src.Length);
                 for (int i = 0; i < src.Length; i++) arr.SetValue(CloneValue(src.GetValue(i), depth + 1), i);
                 return arr;

@@ -206,7 +206,8 @@ namespace UnityEngine
         }
 
         // Unity's serializer never leaves a serialized field null: a new component or asset, or a scene read back, gets empty
-        // strings, lists and arrays, and new instances of its serializable classes (UnityEvents among them), at every depth.
+        // strings, lists and arrays, and new instances of its serializable classes (UnityEvents among them, and the elements
+        // of their arrays and lists), at every depth.
         internal static void InitSerializedFields(object obj, int depth = 0)
         {
             if (depth > 7) return;
@@ -221,8 +222,14 @@ namespace UnityEngine
                         f.SetValue(obj, value = ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Create(ft));
                     if (value is System.Collections.IList items)
                     {
-                        foreach (object item in items)
+                        Type et = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
+                        bool instance = !et.IsValueType && !typeof(Object).IsAssignableFrom(et);
+                        for (int i = 0; i < items.Count; i++)
+                        {
+                            object item = items[i];
+                            if (item == null && instance) items[i] = item = et == typeof(string) ? "" : Create(et);
                             if (item != null && !(item is Object) && !(item is string) && !item.GetType().IsValueType) InitSerializedFields(item, depth + 1);
+                        }
                     }
                     else if (ft != typeof(string)) InitSerializedFields(value, depth + 1);
                 }

@@ -145,6 +145,7 @@ namespace UnityEngine
             var comp = (Component)Activator.CreateInstance(type, true);
             Cloner.InitSerializedFields(comp);
             comp.m_GameObject = this;
+            if (comp is MeshCollider mc) mc.sharedMesh = GetComponent<MeshFilter>()?.sharedMesh; // as the engine does: the object's mesh
             m_Components.Add(comp);
             if (runMessages) Lifecycle.OnComponentAdded(comp);
             return comp;

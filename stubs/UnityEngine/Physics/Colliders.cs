@@ -70,6 +70,13 @@ namespace UnityEngine
         internal override Bounds? LocalShapeBounds() => sharedMesh?.bounds;
     }
 
+    public class Rigidbody : Component
+    {
+        public float mass { get; set; } = 1f;
+        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; set; }
+    }
+
     public class CharacterController : Collider
     {
         public float radius { get; set; } = 0.5f;

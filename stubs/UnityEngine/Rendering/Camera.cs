@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Camera (projection math from its transform; renders nothing), Screen, Display.
+// Stand-in for the Unity engine: Camera (projection math from its transform; renders nothing), Light (its settings only), Screen, Display.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -138,5 +138,14 @@ namespace UnityEngine
     public class Display
     {
         public static Display main { get; } = new Display();
+    }
+
+    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+
+    public sealed class Light : Behaviour
+    {
+        public LightType type = LightType.Point;
+        public Color color = Color.white;
+        public float intensity = 1f;
     }
 }

@@ -229,6 +229,10 @@ namespace UnityEngine.Rendering.Universal
         public new void SetDirty() { }
     }
 
+    public class UniversalRendererData : ScriptableRendererData
+    {
+    }
+
     public class UniversalRenderPipelineAsset : RenderPipelineAsset
     {
         [SerializeField] internal ScriptableRendererData[] m_RendererDataList = new ScriptableRendererData[1];
