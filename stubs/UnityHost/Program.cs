@@ -91,7 +91,7 @@ namespace UnityHost
                 case "select":
                     var selected = new List<UnityEngine.Object>();
                     while (queue.Count > 0 && !Commands.Contains(queue.Peek()))
-                        selected.Add(FindObject(queue.Dequeue()));
+                        selected.Add(IsAssetPath(queue.Peek()) ? FindTarget(queue.Dequeue(), null) : FindObject(queue.Dequeue()));
                     Selection.objects = selected.ToArray();
                     break;
                 case "set":
@@ -106,6 +106,8 @@ namespace UnityHost
                     var inspectedName = Next(queue, command);
                     // an asset path: the asset selected in the Project window
                     var inspected = IsAssetPath(inspectedName) ? FindTarget(inspectedName, null) : FindTarget(inspectedName, Next(queue, command));
+                    if (IsAssetPath(inspectedName))
+                        Selection.activeObject = inspected;
                     Console.WriteLine("> inspect " + inspected.name + " " + inspected.GetType().Name);
                     EditorHost.DrawInspector(inspected);
                     PrintDrawn();
