@@ -192,10 +192,12 @@ namespace UnityHost
                     return asset;
                 throw new HostError(objectName + " is a " + asset.GetType().Name + ", not a " + componentName);
             }
-            var go = FindObject(objectName);
-            if (componentName == "GameObject")
-                return go;
-            return go.GetComponents<Component>().FirstOrDefault(c => c != null && (c.GetType().Name == componentName || c.GetType().FullName == componentName))
+            return componentName == "GameObject" ? FindObject(objectName) : FindComponent(objectName, componentName);
+        }
+
+        static Component FindComponent(string objectName, string componentName)
+        {
+            return FindObject(objectName).GetComponents<Component>().FirstOrDefault(c => c != null && (c.GetType().Name == componentName || c.GetType().FullName == componentName))
                 ?? throw new HostError(objectName + " has no component " + componentName);
         }
 
