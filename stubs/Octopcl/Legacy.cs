@@ -61,7 +61,7 @@ namespace xde.unity.legacy.octopcl.bindings
                 Debug.LogError("octopcl: file not found: " + file_path);
                 return;
             }
-            SetCloud(PointSet.Read(path));
+            Read(path);
         }
 
         public void Build()

@@ -27,23 +27,29 @@ namespace xde.unity
         public ulong pointCount;
 
         [NonSerialized] internal PointSet cloud;
+        /// <summary>File the points held were read from.</summary>
+        [NonSerialized] string m_readFrom;
 
         /// <summary>File the cloud is read from, when it has one.</summary>
         internal virtual string SourcePath { get { return null; } }
 
-        /// <summary>The points, read from the source file the first time they are asked for.</summary>
+        /// <summary>The points, read from the source file the first time they are asked for, and again when the tree is
+        /// given another file (as the inspector's Import Database does).</summary>
         internal PointSet Cloud
         {
             get
             {
-                if (cloud == null)
-                {
-                    string path = ResolvePath(SourcePath);
-                    if (path != null && File.Exists(path))
-                        SetCloud(PointSet.Read(path));
-                }
+                string path = ResolvePath(SourcePath);
+                if ((cloud == null || path != m_readFrom) && path != null && File.Exists(path))
+                    Read(path);
                 return cloud;
             }
+        }
+
+        internal void Read(string path)
+        {
+            SetCloud(PointSet.Read(path));
+            m_readFrom = path;
         }
 
         internal static string ResolvePath(string path)
@@ -161,7 +167,7 @@ namespace xde.unity
                 Debug.LogError("octopcl: database not found: " + filePath);
                 return;
             }
-            SetCloud(PointSet.Read(path));
+            Read(path);
         }
 
         /// <summary>Rewrites the database with the points held.</summary>

@@ -69,6 +69,17 @@ namespace UnityHost
                     Directory.CreateSymbolicLink(link, source);
                 }
             }
+            // the physics package as installed (Packages/com.dalralix.xsm2: run_server, the point-cloud encoder, its
+            // resources): its folders made and each of its files linked, so what the project adds there stays its own
+            string package = Path.Combine(repository, "Packages", "com.dalralix.xsm2");
+            if (Directory.Exists(package))
+                foreach (string file in Directory.GetFiles(package, "*", SearchOption.AllDirectories))
+                {
+                    string link = Path.Combine(project, Path.GetRelativePath(repository, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(link));
+                    if (!File.Exists(link) && new FileInfo(link).LinkTarget == null)
+                        File.CreateSymbolicLink(link, file);
+                }
         }
 
         static string Next(Queue<string> queue, string command)

@@ -60,14 +60,19 @@ namespace Program.Tests.P024
         }
 
         [Fact]
-        public void ImportPointCloudOfAnE57NeedsTheEncoderAndMakesNoObject()
+        public void ImportPointCloudEncodesAPtsFileAndFailsOnABinaryE57()
         {
+            var pts = Path.Combine(Project, "site.pts");
+            File.WriteAllLines(pts, new[] { "2", "0 0 0 0.5 255 0 0", "1 2 3 0.5 0 255 0" });
             var e57 = Path.Combine(Project, "scan.e57");
-            File.WriteAllText(e57, "not encoded");
+            File.WriteAllText(e57, "binary");
 
-            var output = Host("file", e57, "menu", "INTERACT/Import/Point Cloud");
+            var output = Host("file", pts, "menu", "INTERACT/Import/Point Cloud", "file", e57, "menu", "INTERACT/Import/Point Cloud");
 
-            Assert.Contains("octopclenc.exe", output); // the encoder is started, and is not there
+            var site = GameObject.Find("site").GetComponent<OctopclTreeServer>(); // the package's encoder wrote its database
+            Assert.Equal(Path.Combine(Project, "Assets", "3DPointClouds", ".site.db"), site.filePath);
+            Assert.Equal(new Vector3(1, 2, 3), site.pc_top);
+            Assert.Contains("Pointcloud import has failed with error code - 1", output);
             Assert.Null(GameObject.Find("scan"));
             Assert.False(File.Exists(Path.Combine(Project, "Assets", "3DPointClouds", ".scan.db")));
         }
