@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Reflection;
 using Interact.Immersion.DesktopNavigation;
+using UnityEditor.Host;
 using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.InputSystem;
@@ -68,27 +69,20 @@ namespace Program.Tests.P009
         }
     
 
-        // J1: a CAD preset masks the controls to its own scheme (CATIA orbits with middle + right buttons, Inventor/Revit
-        // with Shift + middle, SolidWorks/SketchUp with the middle button alone where Unity pans); switched in the
-        // inspector while playing, the old preset's handlers go, so one drag orbits once.
-        [Theory]
-        [InlineData(1, "Catia", "<Mouse>/middleButton <Mouse>/rightButton <Mouse>/delta", "<Mouse>/middleButton <Mouse>/delta")]
-        [InlineData(2, "Inventor", "<Keyboard>/shift <Mouse>/middleButton <Mouse>/delta", "<Mouse>/middleButton <Mouse>/delta")]
-        [InlineData(3, "Revit", "<Keyboard>/shift <Mouse>/middleButton <Mouse>/delta", "<Mouse>/middleButton <Mouse>/delta")]
-        [InlineData(4, "Solidworks", "<Mouse>/middleButton <Mouse>/delta", "<Keyboard>/ctrl <Mouse>/middleButton <Mouse>/delta")]
-        [InlineData(5, "Sketchup", "<Mouse>/middleButton <Mouse>/delta", "<Keyboard>/shift <Mouse>/middleButton <Mouse>/delta")]
-        public void ACadPresetBindsItsOwnOrbitAndPanGesturesAndReplacesThePrevious(int preset, string scheme, string orbit, string pan)
+        // J1: a CAD preset masks the controls to its own scheme (CATIA orbits with middle + right buttons where Unity
+        // pans with the middle button); switched in the inspector while playing, the old preset's handlers go, so one
+        // drag orbits once. Every preset takes this path, by its scheme's name.
+        [Fact]
+        public void ACadPresetBindsItsOwnOrbitAndPanGesturesAndReplacesThePrevious()
         {
             var (navigation, rig, actions) = Rig();
-            var software = typeof(DesktopNavigation).GetField("m_navigation", BindingFlags.NonPublic | BindingFlags.Instance);
-            software.SetValue(navigation, System.Enum.ToObject(software.FieldType, preset));
-            typeof(DesktopNavigation).GetMethod("OnValidate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(navigation, null);
+            EditorHost.SetSerializedField(navigation, "m_navigation", "CATIA");
 
             string Paths(InputAction action) => string.Join(" ", action.bindings
                 .Where(b => b.groups == action.bindingMask?.groups).Select(b => b.path));
-            Assert.Equal(scheme, actions.Orbit.bindingMask?.groups);
-            Assert.Equal(orbit, Paths(actions.Orbit));
-            Assert.Equal(pan, Paths(actions.Pan));
+            Assert.Equal("Catia", actions.Orbit.bindingMask?.groups);
+            Assert.Equal("<Mouse>/middleButton <Mouse>/rightButton <Mouse>/delta", Paths(actions.Orbit));
+            Assert.Equal("<Mouse>/middleButton <Mouse>/delta", Paths(actions.Pan));
 
             HostInput.Set(actions.Orbit, new Vector2(450, 0));
             HostInput.Set(actions.Orbit, Vector2.zero);

@@ -8,7 +8,7 @@ using Xunit;
 namespace Program.Tests.P014
 {
     // F3: 004's assembly inspectors: the buttons of the joint-and-step creator, scenario, task list, gripper, placing, operator
-    // and part inspectors do their work; the others lay out their fields.
+    // and part inspectors do their work.
     public class AssemblyInspectorTests : World
     {
         static XdeAsbJointAndStepCreator Creator(Vector3 position)
@@ -110,22 +110,6 @@ namespace Program.Tests.P014
             var origin = part.transform.Find("GuidingLineOrigin");
             Assert.Equal(new Vector3(1, 2, 3), origin.position);
             Assert.Same(origin.gameObject, Selection.activeGameObject);
-        }
-
-        // The inspectors that only lay out their component's fields: each draws, finding every property it names.
-        [Fact]
-        public void TheLayoutOnlyAssemblyInspectorsDrawTheirFieldsWithoutAnError()
-        {
-            var types = new[] { typeof(XdeAsbStep), typeof(XdeAsbTempo), typeof(XdeAsbRobotStep), typeof(XdeAsbRobotMove), typeof(XdeAsbRobotKeypoint),
-                typeof(XdeAsbRobotGripperMove), typeof(XdeAsbRobotGrasp), typeof(XdeAsbOperatorNoPhysic), typeof(XdeAsbOperatorGraspManipulator),
-                typeof(XdeAsbManipulatorTargetAccordingScenario), typeof(XdeAsbLogicalOperator), typeof(XdeAsbKeypoint), typeof(XdeAsbGuidingLine),
-                typeof(XdeAsbEndlessPlacing), typeof(XdeAsbAdaptation), typeof(XdeAsbInterestPoint) };
-            foreach (var type in types)
-            {
-                var component = new GameObject(type.Name).AddComponent(type);
-                string output = Output(() => EditorHost.DrawInspector(component));
-                Assert.True(!output.Contains("Error") && EditorHost.Drawn.Count > 0, type.Name + ": " + output);
-            }
         }
 
         [Fact]

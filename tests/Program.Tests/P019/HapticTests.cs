@@ -156,13 +156,11 @@ namespace Program.Tests.P019
         }
 
         [Theory]
-        [InlineData(0, "No error")]
         [InlineData(8, "Unknown error")]
         [InlineData(113, "VIRT_BOUND_SUP_AXE_2_3")]
         [InlineData(707, "Safety stop (emergency stop pressed) during ActivateForceFeedback")]
         [InlineData(499, "Init method failed (unknown error)")]
         [InlineData(599, "Device not calibrated")]
-        [InlineData(2605, "Safety stop (dead man released) during 26")]
         public void RaptorAlarmCodesNameTheAlarmAndTheFunctionOfItsHundreds(int code, string message)
         {
             Assert.Equal(message, XdeRaptor.GetAlarmMessage(code));

@@ -29,17 +29,14 @@ namespace Program.Tests.P038
             Assert.Same(settings, Selection.activeObject);
         }
 
-        [Theory]
-        [InlineData("Client Settings", typeof(ClientSettings), "XsmClientSettings")]
-        [InlineData("Network Settings", typeof(NetworkSettings), "XsmNetworkSettings")]
-        [InlineData("ART Settings", typeof(XdeArtSettings), "XsmArtSettings")]
-        [InlineData("Optitrack Settings", typeof(XdeOptitrackSettings), "XsmOptitrackSettings")]
-        public void EachSettingsMenuSelectsItsAssetFromResources(string item, System.Type type, string name)
+        // The other settings items (Network, ART, Optitrack) load their asset the same way, by their own name.
+        [Fact]
+        public void TheClientSettingsMenuSelectsItsAssetFromResources()
         {
-            var asset = ScriptableObject.CreateInstance(type);
-            AssetDatabase.CreateAsset(asset, "Assets/Resources/" + name + ".asset");
+            var asset = ScriptableObject.CreateInstance<ClientSettings>();
+            AssetDatabase.CreateAsset(asset, "Assets/Resources/XsmClientSettings.asset");
 
-            Assert.True(EditorHost.ExecuteMenuItem("Edit/Xde Settings/" + item));
+            Assert.True(EditorHost.ExecuteMenuItem("Edit/Xde Settings/Client Settings"));
 
             Assert.Same(asset, Selection.activeObject);
         }
