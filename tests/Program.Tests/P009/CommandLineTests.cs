@@ -51,8 +51,9 @@ namespace Program.Tests.P009
         public void RunAtStartFalseKeepsTheServerLauncherFromLaunching()
         {
             string[] launcher = { "menu", "Component/Scripts/RalmeTor.Core/XdeRunServer" };
-            Assert.Contains("XDE server was not found at", Player(launcher, "play", "1"));
-            Assert.DoesNotContain("XDE server was not found at", Player(launcher, "play", "1", "-runAtStart=false"));
+            // the package's run_server is found and launched through a terminal (/usr/bin/gnome-terminal, not on this machine)
+            Assert.Contains("/usr/bin/gnome-terminal", Player(launcher, "play", "1"));
+            Assert.DoesNotContain("/usr/bin/gnome-terminal", Player(launcher, "play", "1", "-runAtStart=false"));
         }
     }
 }
