@@ -169,11 +169,10 @@ namespace Program.Tests.P037
         }
 
         [Fact]
-        public void LoadHooksForceTextSerialisationAndTheWindows64Target()
+        public void ThePointCloudLoadHookSelectsTheWindows64Target()
         {
-            foreach (string hook in new[] { "XdeEditor.Core.XsmBuilder", "xde.unity.editor.OctopclBuilder" })
-                RuntimeHelpers.RunClassConstructor(typeof(InteractMenu).Assembly.GetType(hook).TypeHandle);
-            Assert.Equal(SerializationMode.ForceText, EditorSettings.serializationMode); // also the stand-in's default
+            // (its text serialisation, and XsmBuilder's, is also the stand-in's default: no test can see it)
+            RuntimeHelpers.RunClassConstructor(typeof(InteractMenu).Assembly.GetType("xde.unity.editor.OctopclBuilder").TypeHandle);
             Assert.Equal(BuildTarget.StandaloneWindows64, EditorUserBuildSettings.selectedStandaloneTarget);
         }
 
