@@ -15,8 +15,7 @@ namespace Program.Tests.P027
     {
         public CheckSceneTests()
         {
-            Directory.CreateDirectory("Packages/com.dalralix.xsm2/bin/assemblies"); // the package folder, without the vendor's DLLs
-            Assert.True(EditorHost.ExecuteMenuItem("XDE/Check Scene"));
+            Host("menu", "XDE/Check Scene"); // on the physics package's folders, which the host gives the project
         }
 
         // Presses the window's button, lets the editor update run what it asked for, and draws the window again.

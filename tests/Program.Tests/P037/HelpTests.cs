@@ -40,8 +40,7 @@ namespace Program.Tests.P037
         [Fact]
         public void ShowXdeVersionShowsTheAboutXdeDialogWithVersionZeroWhenTheSdkFilesAreAbsent()
         {
-            Directory.CreateDirectory("Packages/com.dalralix.xsm2/bin/assemblies"); // the package folder, without the vendor's DLLs
-            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Show XDE version")));
+            string output = Host("menu", "Help/INTERACT/Show XDE version"); // on the physics package's folders, which the host gives the project
             Assert.Contains("Using XDE Version: 0.0", output);
         }
 

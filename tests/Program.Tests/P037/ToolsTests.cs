@@ -113,10 +113,9 @@ namespace Program.Tests.P037
         [Fact]
         public void SceneConformityMenuRefusesWithoutALicenceAndTheCheckBehindItReportsAnInvalidSolverTolerance()
         {
-            Directory.CreateDirectory("Packages/com.dalralix.xsm2/bin/assemblies"); // the package folder, without the vendor's DLLs
             var scene = new GameObject("Sim").AddComponent<XdeScene>();
             scene.gaussSeidelAngularPositionTolerance = -1;
-            string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Tools/Check Scene Conformity")));
+            string output = Host("menu", "INTERACT/Tools/Check Scene Conformity"); // on the physics package's folders, which the host gives the project
             Assert.Contains("No license found", output);
             Assert.DoesNotContain("Check scene conformity", output);
 

@@ -27,14 +27,13 @@ namespace Program.Tests.P038
         [Fact]
         public void ShowGraphLinksTheChildBodyToItsParentThroughItsJoint()
         {
-            Directory.CreateDirectory(Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/assemblies/Editor"));
             var parent = Body("base", Vector3.zero);
             var child = Body("arm", Vector3.up);
             var hinge = child.gameObject.AddComponent<XdeHingeJoint>();
             hinge.parentBody = parent;
             hinge.childBody = child;
 
-            Assert.True(EditorHost.ExecuteMenuItem("XDE/Show graph"));
+            Host("menu", "XDE/Show graph"); // on the physics package's folders, which the host gives the project
 
             var graph = EditorWindow.GetWindow<XdeGraphWindow>();
             Assert.Equal(2, graph.DictBody2Node.Count);
@@ -45,9 +44,8 @@ namespace Program.Tests.P038
         [Fact]
         public void TheGraphsRefreshTakesANewBodyAndItsBodyButtonSelectsIt()
         {
-            Directory.CreateDirectory(Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/assemblies/Editor"));
             Body("base", Vector3.zero);
-            Assert.True(EditorHost.ExecuteMenuItem("XDE/Show graph"));
+            Host("menu", "XDE/Show graph");
             var tool = Body("tool", Vector3.up);
 
             EditorHost.PressButton("Refresh");
