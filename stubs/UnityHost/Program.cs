@@ -1,5 +1,5 @@
 // Stand-in for the Unity editor and player as a host: loads the Assembly-CSharp build and runs the commands given
-// (menu, select, set, inspect, window, click, file, play, tree) the way the editor and the player would.
+// (menu, select, set, inspect, window, click, file, place, play, tree) the way the editor and the player would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +16,7 @@ namespace UnityHost
 {
     public static class HostProgram
     {
-        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "play", "tree" };
+        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "place", "play", "tree" };
 
         public static int Main(string[] args)
         {
@@ -54,20 +54,22 @@ namespace UnityHost
             return 0;
         }
 
-        // The project's own views (the INTERACT windows' layouts) stand in the repository's Assets folder; another project
-        // folder gets them linked, as a Unity project gets them from the installed package.
-        static void LinkViews(string project, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
+        // The project's own assets (the INTERACT windows' layouts, its prefabs, materials and placeholder art) stand in the
+        // repository's Assets folder; another project folder gets each file linked where it has none of its own, as a Unity
+        // project gets them from the installed package.
+        public static void LinkViews(string project) => LinkViews(project, null);
+
+        static void LinkViews(string project, string _, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
         {
-            string repository = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
-            foreach (string views in new[] { "UI", "License" })
+            string assets = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Assets"));
+            if (Path.GetFullPath(Path.Combine(project, "Assets")) == assets)
+                return;
+            foreach (string source in Directory.EnumerateFiles(assets, "*", SearchOption.AllDirectories))
             {
-                string source = Path.Combine(repository, "Assets", "INTERACT", "00_CORE", "Editor", views);
-                string link = Path.Combine(project, "Assets", "INTERACT", "00_CORE", "Editor", views);
-                if (Directory.Exists(source) && !Directory.Exists(link))
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(link));
-                    Directory.CreateSymbolicLink(link, source);
-                }
+                string link = Path.Combine(project, "Assets", Path.GetRelativePath(assets, source));
+                Directory.CreateDirectory(Path.GetDirectoryName(link));
+                if (!File.Exists(link))
+                    File.CreateSymbolicLink(link, source);
             }
         }
 
@@ -121,6 +123,15 @@ namespace UnityHost
                     break;
                 case "file":
                     EditorHost.NextFilePath = Path.GetFullPath(Next(queue, command));
+                    break;
+                case "place":
+                    // a prefab dragged from the Project window into the Hierarchy: an instance in the scene, selected
+                    var prefabPath = Next(queue, command);
+                    var prefab = AssetDatabase.LoadAssetAtPath<GameObject>(prefabPath) ?? throw new HostError("place: no prefab at " + prefabPath);
+                    var placed = (GameObject)PrefabUtility.InstantiatePrefab(prefab);
+                    Undo.RegisterCreatedObjectUndo(placed, "Create " + placed.name);
+                    Selection.activeGameObject = placed;
+                    Console.WriteLine("> place " + prefabPath);
                     break;
                 case "play":
                     if (!int.TryParse(Next(queue, command), out var frames))

@@ -17,21 +17,12 @@ namespace Program.Tests
         {
             ScriptAssemblies.Add(Project, System.Reflection.Assembly.Load("Assembly-CSharp")); // loaded at start, as the editor loads the project's scripts from Library/ScriptAssemblies
             Directory.CreateDirectory(Path.Combine(Project, "Assets"));
-            // the project's own views of the windows, as they stand in the repository's Assets folder
-            foreach (string views in new[] { "UI", "License" })
-            {
-                string link = Path.Combine(Project, "Assets", "INTERACT", "00_CORE", "Editor", views);
-                Directory.CreateDirectory(Path.GetDirectoryName(link));
-                Directory.CreateSymbolicLink(link, Path.Combine(RepositoryRoot(), "Assets", "INTERACT", "00_CORE", "Editor", views));
-            }
+            UnityHost.HostProgram.LinkViews(Project); // the project's own assets (views, prefabs, art), as they stand in the repository's Assets folder
             Environment.SetEnvironmentVariable("UNITY_PROJECT", Project);
             Directory.SetCurrentDirectory(Project);
             PlayLoop.ResetWorld();
             EditorHost.Reset();
         }
-
-        static string RepositoryRoot([System.Runtime.CompilerServices.CallerFilePath] string thisFile = "") =>
-            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
 
         /// <summary>Runs the start (stubs/UnityHost) with these commands and returns what it printed.</summary>
         protected static string Host(params string[] args) => Output(() => Assert.Equal(0, UnityHost.HostProgram.Main(args)));

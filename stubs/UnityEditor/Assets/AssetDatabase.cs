@@ -73,9 +73,8 @@ namespace UnityEditor
         {
             string full = FullPath(path);
             Directory.CreateDirectory(Path.GetDirectoryName(full));
-            var sb = new StringBuilder("%YAML 1.1 (Unity editor stand-in: objects kept in memory)\n");
-            foreach (Object o in s_Assets[path]) sb.Append("--- ").Append(o.GetType().FullName).Append(" \"").Append(o.name).Append("\"\n");
-            File.WriteAllText(full, sb.ToString());
+            if (new FileInfo(full).LinkTarget != null) File.Delete(full); // a shipped asset linked into the project is replaced, not written through
+            File.WriteAllText(full, AssetText.Write(s_Assets[path]));
         }
 
         internal static void KeepAsset(Object obj, string path)
@@ -193,7 +192,7 @@ namespace UnityEditor
             }
         }
 
-        // Files not created in this run: text files as TextAsset (when the engine has it), images as Texture2D, layouts and style sheets by name.
+        // Files not created in this run: assets in their text form (AssetText), text files as TextAsset (when the engine has it), images as Texture2D, layouts and style sheets by name.
         static void LoadFile(string path)
         {
             if (path.StartsWith("ProjectSettings/", StringComparison.Ordinal))
@@ -204,6 +203,13 @@ namespace UnityEditor
             }
             string full = FullPath(path);
             if (!File.Exists(full)) return;
+            if (File.ReadAllText(full).StartsWith(AssetText.Header, StringComparison.Ordinal))
+            {
+                List<Object> objects = AssetText.Read(File.ReadAllText(full), path);
+                if (objects.Count > 0 && string.IsNullOrEmpty(objects[0].name)) objects[0].name = Path.GetFileNameWithoutExtension(path);
+                for (int i = 0; i < objects.Count; i++) Register(objects[i], path, i == 0);
+                return;
+            }
             Type t = TypeForExtension(path);
             Object obj = null;
             if (t != null && t.FullName == "UnityEngine.TextAsset") obj = (Object)Activator.CreateInstance(t, File.ReadAllText(full));

@@ -100,6 +100,7 @@ namespace Program.Tests.P037
         [Fact]
         public void CreateNewSimulationInBatchModeWithoutThePackagePrefabsLogsTheMissingPrefabAndFails()
         {
+            File.Delete("Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab");
             string output = Output(() => Assert.True(InteractMenu.CreateNewSimulation(true).IsFaulted));
             Assert.Contains("PhysicsManager prefab not found", output);
             Assert.Null(GameObject.Find("[PhysicsManager]"));
