@@ -76,11 +76,14 @@ namespace Interact
 
         #region API Methods
         /// <summary>
-        /// Places the swept volume recorder set-up in the scene: an object holding the swept volume and its trajectory.
+        /// Places the swept volume recorder set-up in the scene: the shipped prefab holding the swept volume, its
+        /// trajectory and the trajectory's line renderers.
         /// </summary>
         public static GameObject LoadSVRWindowPrefab()
         {
-            return new GameObject("SweptVolumeRecorder", typeof(XdeSweptVolume), typeof(SweptVolumeTrajectory));
+            GameObject l_recorder = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/SweptVolumeRecorder"));
+            l_recorder.name = "SweptVolumeRecorder";
+            return l_recorder;
         }
 
         /// <summary>
