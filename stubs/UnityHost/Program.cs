@@ -54,23 +54,33 @@ namespace UnityHost
             return 0;
         }
 
-        // The project's own assets (the INTERACT windows' layouts, its prefabs, materials and placeholder art) stand in the
-        // repository's Assets folder; another project folder gets each file linked where it has none of its own, as a Unity
-        // project gets them from the installed package.
+        // The project's own views (the INTERACT windows' layouts) stand in the repository's Assets folder; another project
+        // folder gets them linked, as a Unity project gets them from the installed package.
         public static void LinkViews(string project) => LinkViews(project, null);
 
         static void LinkViews(string project, string _, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
         {
-            string assets = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Assets"));
-            if (Path.GetFullPath(Path.Combine(project, "Assets")) == assets)
-                return;
-            foreach (string source in Directory.EnumerateFiles(assets, "*", SearchOption.AllDirectories))
+            string repository = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
+            foreach (string views in new[] { "UI", "License" })
             {
-                string link = Path.Combine(project, "Assets", Path.GetRelativePath(assets, source));
-                Directory.CreateDirectory(Path.GetDirectoryName(link));
-                if (!File.Exists(link))
-                    File.CreateSymbolicLink(link, source);
+                string source = Path.Combine(repository, "Assets", "INTERACT", "00_CORE", "Editor", views);
+                string link = Path.Combine(project, "Assets", "INTERACT", "00_CORE", "Editor", views);
+                if (Directory.Exists(source) && !Directory.Exists(link))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(link));
+                    Directory.CreateSymbolicLink(link, source);
+                }
             }
+            // the project's shipped assets (prefabs, materials, placeholder art): each file linked where the project has none
+            string assets = Path.Combine(repository, "Assets");
+            if (Path.GetFullPath(Path.Combine(project, "Assets")) != assets)
+                foreach (string source in Directory.EnumerateFiles(assets, "*", SearchOption.AllDirectories))
+                {
+                    string link = Path.Combine(project, "Assets", Path.GetRelativePath(assets, source));
+                    Directory.CreateDirectory(Path.GetDirectoryName(link));
+                    if (!File.Exists(link))
+                        File.CreateSymbolicLink(link, source);
+                }
         }
 
         static string Next(Queue<string> queue, string command)

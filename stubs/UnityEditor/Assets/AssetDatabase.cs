@@ -187,12 +187,12 @@ namespace UnityEditor
             {
                 case ".uxml": return EngineType("UnityEngine.UIElements.VisualTreeAsset");
                 case ".uss": return EngineType("UnityEngine.UIElements.StyleSheet");
-                case ".prefab": case ".fbx": case ".obj": return typeof(GameObject);
+                case ".prefab": case ".fbx": case ".obj": case ".3ds": return typeof(GameObject);
                 default: return typeof(Object);
             }
         }
 
-        // Files not created in this run: assets in their text form (AssetText), text files as TextAsset (when the engine has it), images as Texture2D, layouts and style sheets by name.
+        // Files not created in this run: assets in their text form (AssetText), text files as TextAsset (when the engine has it), images as Texture2D, models as their root object, layouts and style sheets by name.
         static void LoadFile(string path)
         {
             if (path.StartsWith("ProjectSettings/", StringComparison.Ordinal))
@@ -220,6 +220,7 @@ namespace UnityEditor
                 obj = tex;
             }
             else if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) obj = ScriptableObject.CreateInstance(t);
+            else if (t == typeof(GameObject) && !path.EndsWith(".prefab", StringComparison.Ordinal)) obj = new GameObject(true, "", null); // a model: its root (nothing is drawn)
             if (obj is UnityEngine.UIElements.VisualTreeAsset layout) layout.uxml = File.ReadAllText(full);
             if (obj == null) return;
             obj.name = Path.GetFileNameWithoutExtension(path);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Resources (files under Assets/**/Resources/: images and text; other assets, such as prefabs, from the editor's asset database, as in the editor).
+// Stand-in for the Unity engine: Resources (files under Assets/**/Resources/ and Packages/**/Resources/: images and text; other assets, such as prefabs, from the editor's asset database, as in the editor).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,11 +24,18 @@ namespace UnityEngine
         static readonly string[] s_TextExt = { ".txt", ".json", ".xml", ".bytes", ".csv", ".yaml", ".html", ".md" };
         static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
 
+        // The Resources folders of the project's assets and of its installed packages.
+        static IEnumerable<string> ResourceFolders()
+        {
+            foreach (string top in new[] { Application.dataPath, Path.Combine(Application.dataPath, "..", "Packages") })
+                if (Directory.Exists(top))
+                    foreach (string dir in Directory.EnumerateDirectories(top, "Resources", SearchOption.AllDirectories))
+                        yield return dir;
+        }
+
         static IEnumerable<string> Candidates(string path)
         {
-            string assets = Application.dataPath;
-            if (!Directory.Exists(assets)) yield break;
-            foreach (string dir in Directory.EnumerateDirectories(assets, "Resources", SearchOption.AllDirectories))
+            foreach (string dir in ResourceFolders())
             {
                 string full = Path.Combine(dir, path.Replace('/', Path.DirectorySeparatorChar));
                 string folder = Path.GetDirectoryName(full);
@@ -49,14 +56,15 @@ namespace UnityEngine
             if (s_ImageExt.Contains(ext) && (type == null || type.IsAssignableFrom(typeof(Texture2D))))
             {
                 var tex = new Texture2D(2, 2);
-                if (tex.LoadImage(File.ReadAllBytes(file))) o = tex;
+                tex.LoadImage(File.ReadAllBytes(file)); // a blank placeholder image stays a blank texture, as the editor's asset database gives it
+                o = tex;
             }
             else if (s_TextExt.Contains(ext) && (type == null || type.IsAssignableFrom(typeof(TextAsset))))
                 o = new TextAsset(File.ReadAllBytes(file));
             else if (ext == ".shader" && (type == null || type.IsAssignableFrom(typeof(Shader))))
                 o = Shader.Find(Path.GetFileNameWithoutExtension(file));
             else if (s_EditorLoad != null)
-                o = s_EditorLoad.Invoke(null, new object[] { "Assets/" + Path.GetRelativePath(Application.dataPath, file).Replace('\\', '/'), type ?? typeof(Object) }) as Object;
+                o = s_EditorLoad.Invoke(null, new object[] { Path.GetRelativePath(Path.Combine(Application.dataPath, ".."), file).Replace('\\', '/'), type ?? typeof(Object) }) as Object;
             if (o != null) o.name = Path.GetFileNameWithoutExtension(file);
             return o;
         }
@@ -87,9 +95,7 @@ namespace UnityEngine
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             var list = new List<Object>();
-            string assets = Application.dataPath;
-            if (!Directory.Exists(assets)) return list.ToArray();
-            foreach (string dir in Directory.EnumerateDirectories(assets, "Resources", SearchOption.AllDirectories))
+            foreach (string dir in ResourceFolders())
             {
                 string folder = Path.Combine(dir, path ?? string.Empty);
                 if (!Directory.Exists(folder)) continue;

@@ -113,7 +113,7 @@ namespace Program.Tests.P024
             Assert.Equal(new Vector3(2, 0, 0), remove.size);
             Assert.Equal(Tool.None, Tools.current);
 
-            EditorHost.PressButton(""); // the toolbar's first button (Cut); its icon asset is missing, so it has no name
+            EditorHost.PressButton("CutIcon"); // the toolbar's Cut button, named by its icon
             EditorHost.OpenWindow(typeof(SceneView));
             Assert.Equal(0ul, cloud.pointCount);
             Assert.Equal(21, File.ReadAllLines(cloud.filePath).Length); // the database keeps them until vacuumed
