@@ -83,16 +83,11 @@ namespace Program.Tests.P008
         }
     
 
-        // K1: a wrench manager puts an arrow (the ControlArrow prefab; a plain placeholder here) on the body and its viewer
+        // K1: a wrench manager puts an arrow (the shipped ControlArrow prefab) on the body and its viewer
         // aims and sizes it by the force set; removing a wrench renumbers the ones after it.
         [Fact]
         public void AWrenchArrowShowsTheForceSetAndRemovalRenumbersTheRest()
         {
-            Directory.CreateDirectory("Assets/Resources");
-            var arrow = new GameObject("ControlArrow", typeof(MeshRenderer));
-            arrow.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-            UnityEditor.PrefabUtility.SaveAsPrefabAsset(arrow, "Assets/Resources/ControlArrow.prefab");
-            Object.DestroyImmediate(arrow);
             using var server = PhysicsServer.Server.Start(6213, "xsm");
             var scene = SimulationTests.NewScene(6213);
             var efforts = Robot(scene, out var robot);

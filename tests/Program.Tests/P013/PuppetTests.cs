@@ -66,80 +66,14 @@ namespace Program.Tests.P013
             Assert.Equal(new[] { group }, bone.collisionGroups);
         }
 
-        static Transform Child(Transform root, string path)
-        {
-            foreach (string name in path.Split('/'))
-                root = root.Find(name) ?? new GameObject(name) { transform = { parent = root } }.transform;
-            return root;
-        }
-
-        static GameObject SavePrefab(GameObject go, string path)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var prefab = PrefabUtility.SaveAsPrefabAsset(go, path);
-            Object.DestroyImmediate(go);
-            return prefab;
-        }
-
-        // Placeholder prefabs (the art is not in the tree): the cotation panel that Resources loads, its popup carrying the children
-        // the popup's Awake looks up; the puppet, whose cotation rates trunk flexion (posture parameter 0) 1 below 20° and 3 above.
-        static GameObject PuppetPrefabs()
-        {
-            var panel = new GameObject("ErgoPuppetCotation");
-            var popup = Child(panel.transform, "XdePostureCotationPopup");
-            foreach (string path in new[] { "Cotation/StartButton", "Cotation/StopButton", "Export/BeginExportButton", "Export/EndExportButton",
-                "Export/BeginReplayButton", "Export/EndReplayButton", "Export/PauseReplayButton", "Export/ResumeReplayButton" })
-                Child(popup, path);
-            foreach (string path in new[] { "Weight/RightWeightValue", "Weight/LeftWeightValue", "Export/Time", "WarningMessage" })
-                Child(popup, path).gameObject.AddComponent<Text>();
-            for (int i = 1; i <= 14; i++)
-                Child(popup, "Cotation/Images/Image" + i).gameObject.AddComponent<RawImage>();
-            for (int i = 1; i <= 5; i++)
-            {
-                Child(popup, "Cotation/Scores/Score" + i + "/Text").gameObject.AddComponent<Text>();
-                Child(popup, "Cotation/Scores/Score" + i + "/Image").gameObject.AddComponent<Image>();
-            }
-            Child(popup, "Export/FileName").gameObject.AddComponent<InputField>();
-            Child(popup, "Muscle/MuscleToggle").gameObject.AddComponent<Toggle>();
-            Child(popup, "Force/ForceToggle").gameObject.AddComponent<Toggle>();
-            popup.gameObject.AddComponent<XdePostureCotationPopup>();
-            SavePrefab(panel, "Assets/INTERACT/02_ERGONOMICS/Resources/Prefabs/ErgoPuppetCotation.prefab");
-
-            var puppet = new GameObject("ErgoPuppet");
-            puppet.AddComponent<PuppetManikinManager>();
-            var cotation = puppet.AddComponent<XdePostureCotation>();
-            cotation.posture = puppet.AddComponent<XdePosture>();
-            cotation.parameters.Add(new XdeGenericPostureCotation.XdePostureCotationParameter
-            {
-                name = "TrunkFlexion", postureParameter = 0, scoreId = 7, lineThresholds = new[] { 20f },
-                scores = new[] { new XdeGenericPostureCotation.XdePostureCotationParameter.IntArray(new[] { 1 }),
-                    new XdeGenericPostureCotation.XdePostureCotationParameter.IntArray(new[] { 3 }) }
-            });
-            Set(puppet.AddComponent<PuppetCotationInfo>(), "m_postureCotation", cotation);
-            return SavePrefab(puppet, "Assets/INTERACT/02_ERGONOMICS/Prefabs/ErgoPuppet.prefab");
-        }
-
-        // The [InteractManager] with its prefab spawner, the VR menu (its holder open) and the menu's puppet button.
+        // The [InteractManager] with its prefab spawner, and the shipped VR menu (its holder open) with the puppet button.
         static Button PuppetButton(int port, out XdeScene scene, out GameObject menuHolder)
         {
             scene = Manager(port);
             Set(scene.GetComponent<InteractPhysicsManager>(), "m_physicsPrefabSpawner", new PhysicsPrefabSpawner(scene, null));
-            var menu = new GameObject("VR Menu").AddComponent<MenuController>();
-            menuHolder = new GameObject("Menu holder");
-            menuHolder.transform.SetParent(menu.transform);
-            var menuManager = new GameObject("Menu manager");
-            menuManager.SetActive(false);
-            menuManager.transform.SetParent(menu.transform);
-            Set(menuManager.AddComponent<MenuManager>(), "m_menuHolder", menuHolder.transform);
-            var button = new GameObject("Puppet button").AddComponent<Button>();
-            button.gameObject.AddComponent<EventTrigger>();
-            new GameObject("Label").AddComponent<Text>().transform.SetParent(button.transform);
-            var invoker = Internal("PuppetSpawnInvoker");
-            var spawner = new GameObject("Puppet spawn").AddComponent(invoker);
-            Set(spawner, "m_menuController", menu);
-            Set(spawner, "m_ergoPuppetPref", PuppetPrefabs());
-            Set(spawner, "m_button", button);
-            return button;
+            var menu = (GameObject)PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>("Assets/INTERACT/01_IMMERSION/Prefabs/VRMenu.prefab"));
+            menuHolder = menu.transform.Find("Menu holder").gameObject;
+            return menuHolder.GetComponentInChildren<Button>();
         }
 
         [Fact]

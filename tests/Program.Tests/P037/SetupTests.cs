@@ -25,61 +25,20 @@ namespace Program.Tests.P037
     // check is run directly.
     public class SetupTests : World
     {
-        // A prefab asset made by the test where the INTERACT package's own prefab is not in the tree.
-        static void MakePrefab(string path, params Type[] components)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var go = new GameObject(Path.GetFileNameWithoutExtension(path), components);
-            // The editor calls Reset() on a component added in edit mode; the stand-in doesn't, so the test does.
-            foreach (var c in go.GetComponents<MonoBehaviour>())
-                c.GetType().GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)?.Invoke(c, null);
-            PrefabUtility.SaveAsPrefabAsset(go, path);
-            UnityEngine.Object.DestroyImmediate(go);
-        }
-
-        // The windows draw their background texture first; a blank one stands where the package has its art.
-        static void MakeBackground()
-        {
-            Directory.CreateDirectory("Assets/INTERACT/00_CORE/MenuIcons");
-            AssetDatabase.CreateAsset(new Texture2D(1, 1), "Assets/INTERACT/00_CORE/MenuIcons/INTERACT_Bkg.png");
-        }
-
-        // A player prefab reduced to what Add Player reads: its PlayerInfo (display device, label prefab), the avatar's
-        // "Robot" material under the renderer path of that device, and the Devices node a CAVE is built under.
-        static void MakePlayerPrefab(string path, DisplayDevice device, string rendererPath)
-        {
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/PlayerLabel.prefab", typeof(LabelBillboard));
-            var player = new GameObject(Path.GetFileNameWithoutExtension(path), typeof(PlayerInfo));
-            var info = player.GetComponent<PlayerInfo>();
-            typeof(PlayerInfo).GetField("m_displayDevice", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(info, device);
-            typeof(PlayerInfo).GetField("m_labelPrefab", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(info, AssetDatabase.LoadAssetAtPath<GameObject>("Assets/INTERACT/01_IMMERSION/Prefabs/PlayerLabel.prefab"));
-            var avatar = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            avatar.name = Path.GetFileName(rendererPath);
-            avatar.transform.SetParent(new GameObject(Path.GetDirectoryName(rendererPath)).transform);
-            avatar.transform.parent.SetParent(player.transform);
-            avatar.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Robot" };
-            new GameObject("Devices").transform.SetParent(player.transform);
-            PrefabUtility.SaveAsPrefabAsset(player, path);
-            UnityEngine.Object.DestroyImmediate(player);
-        }
-
-        // A simulation scene: the physics manager with its collision rule; and the Add Player hook (030 AddPlayerListener)
-        // registered once, as after a domain reload (the host's earlier starts in this process registered it again).
+        // A simulation scene, made by Create New Simulation's work behind the licence check from the shipped prefabs; and the
+        // Add Player hook (030 AddPlayerListener) registered once, as after a domain reload (the host's earlier starts in this
+        // process registered it again).
         static XdeCollisionRule Simulation()
         {
-            var manager = new GameObject("[PhysicsManager]").AddComponent<InteractPhysicsManager>();
-            typeof(InteractPhysicsManager).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, null);
-            manager.CollisionRule = ScriptableObject.CreateInstance<XdeCollisionRule>();
+            Output(() => InteractMenu.CreateNewSimulation(true));
             typeof(AddPlayerWindow).GetField("OnPlayerAdded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(InteractEditor.Immersion.AddPlayerListener).GetMethod("Register", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-            return manager.CollisionRule;
+            return InteractPhysicsManager.Instance.CollisionRule;
         }
 
         // Add Player's OK, with the window's choices set as its tiles set them.
         static void AddPlayerOk(DisplayDevice device, string caveFile = "", HandTracking hands = HandTracking.NONE, BodyTracking body = BodyTracking.NONE)
         {
-            MakeBackground();
             var window = (AddPlayerWindow)EditorHost.OpenWindow(typeof(AddPlayerWindow));
             window.m_displayDevice = device;
             window.m_caveConfigFile = caveFile;
@@ -106,13 +65,20 @@ namespace Program.Tests.P037
             Assert.Null(GameObject.Find("[PhysicsManager]"));
         }
 
+        // A scene holding the shipped PhysicsManager, placed as from the Project window, plays up to the licence's refusal.
+        [Fact]
+        public void APlacedPhysicsManagerPlaysUpToTheLicenceRefusalOfItsPhysicsServer()
+        {
+            XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort = 6370; // no server listens there
+            string output = Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "play", "3", "tree");
+            Assert.Contains("[INTERACT] Server PhysicsManager is not allowed to run.", output);
+            Assert.DoesNotContain("Exception", output);
+            Assert.Contains("  Manipulator (0, 0, 0) [Transform, XdePositionBasedManipulator]", output);
+        }
+
         [Fact]
         public void CreateNewSimulationInBatchModeMakesThePhysicsManagerWithOneRuleOfEachKindNamedForTheScene()
         {
-            MakePrefab("Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", typeof(InteractPhysicsManager));
-            MakePrefab("Assets/INTERACT/00_CORE/Resources/Prefabs/EventSystem.prefab", typeof(Interact.InputManagement.InteractEventSystem));
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Lights.prefab");
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/FACTORY/Factory.prefab");
             Output(() => Assert.True(InteractMenu.CreateNewSimulation(true).IsCompletedSuccessfully));
             var manager = GameObject.Find("[PhysicsManager]");
             Assert.NotNull(manager);
@@ -130,10 +96,6 @@ namespace Program.Tests.P037
         [Fact]
         public void CreateNewSimulationRunTwiceKeepsOneManagerOneEventSystemAndOneRuleOfEachKind()
         {
-            MakePrefab("Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", typeof(InteractPhysicsManager));
-            MakePrefab("Assets/INTERACT/00_CORE/Resources/Prefabs/EventSystem.prefab", typeof(Interact.InputManagement.InteractEventSystem));
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Lights.prefab");
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/FACTORY/Factory.prefab");
             Output(() => InteractMenu.CreateNewSimulation(true));
             var rule = InteractPhysicsManager.Instance.CollisionRule;
 
@@ -183,7 +145,6 @@ namespace Program.Tests.P037
         [Fact]
         public void ConveyorConfiguratorOkLaysTheBaseElementAlongTheLengthAtTheGap()
         {
-            MakePrefab("Assets/INTERACT/09_LIBRARY/Prefabs/Conveyor.prefab", typeof(Conveyor));
             var roller = new GameObject("Roller");
             Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Industrial Library/Production/Conveyor"));
             Selection.activeGameObject = roller;
@@ -201,7 +162,6 @@ namespace Program.Tests.P037
         [Fact]
         public void TeleportAnchorIsPlacedTenMetresAheadFacingTheOrigin()
         {
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Content/XRITK/Anchor/TeleportAnchor.prefab");
             Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Locomotion/Add Teleport Anchor"));
             // Selected by the menu; in a project without XsmServerSettings a load hook (XdeHierarchyChecker) selects the one it creates next.
             var anchor = GameObject.Find("TeleportAnchor");
@@ -213,9 +173,6 @@ namespace Program.Tests.P037
         [Fact]
         public void EnvironmentWindowOkPutsTheLabInPlaceOfTheFactoryAndTheDefaultCameraThenOpensAddPlayer()
         {
-            MakeBackground();
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Lights.prefab");
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/WhiteLab.prefab");
             new GameObject("Main Camera", typeof(Camera));
             new GameObject("Factory");
             var window = (AddEnvironmentWindow)EditorHost.OpenWindow(typeof(AddEnvironmentWindow));
@@ -234,7 +191,6 @@ namespace Program.Tests.P037
         public void AddPlayerMakesPlayerOneWithItsCollisionGroupAndAnAvatarMaterialInItsColour()
         {
             var rule = Simulation();
-            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Desktop_Camera.prefab", DisplayDevice.DESKTOP, "Avatar/Identity");
 
             AddPlayerOk(DisplayDevice.DESKTOP);
 
@@ -251,7 +207,6 @@ namespace Program.Tests.P037
         public void ASecondPlayerTakesTheNextIdAndStandsBesideTheFirst()
         {
             Simulation();
-            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Desktop_Camera.prefab", DisplayDevice.DESKTOP, "Avatar/Identity");
             AddPlayerOk(DisplayDevice.DESKTOP);
             GameObject.Find("[Player_1]").transform.position = new Vector3(2, 0, 3);
 
@@ -268,7 +223,6 @@ namespace Program.Tests.P037
         public void TheFullBodyWithHandsModelIsNotAddedWhenAPlayerOneExists()
         {
             Simulation();
-            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Desktop_Camera.prefab", DisplayDevice.DESKTOP, "Avatar/Identity");
             AddPlayerOk(DisplayDevice.DESKTOP);
 
             string output = Output(() => AddPlayerOk(DisplayDevice.HMD, hands: HandTracking.COLLIDERS, body: BodyTracking.LSSUIT));
@@ -281,7 +235,6 @@ namespace Program.Tests.P037
         public void ACavePlayerGetsItsDevicesBuiltFromTheConfigurationFile()
         {
             Simulation();
-            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Avatar_CAVE.prefab", DisplayDevice.CAVE, "Avatar/Armature");
             string xvm = Path.Combine(Project, "cave.xvm");
             File.WriteAllText(xvm, "<XdeVirtualRealityFile><Components>"
                 + "<Node Name=\"HeadNode\" Position=\"0,1.7,0\"><Tracker Type=\"ART\" ID=\"3\" /></Node>"
