@@ -142,6 +142,16 @@ namespace Program.Tests.P037
             Assert.Null(Selection.activeGameObject);
         }
 
+        // A4, C4: what the library and external camera menus instantiate after the licence check is shipped where they load it.
+        [Fact]
+        public void TheLibraryItemsAndTheExternalCameraAreShippedWhereTheirMenusLoadThem()
+        {
+            foreach (string item in new[] { "IIWA", "ABB_IRB6700_175_305", "FANUC_M20iA35M", "FANUC_M900iA400L", "UR3", "UR5", "UR10", "STAUBLI_TX2_90L", "ISYBOT", "Sawyer", "Button", "OperatorPanel" })
+                Assert.Equal(item, ((GameObject)PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath("Assets/INTERACT/09_LIBRARY/Prefabs/" + item + ".prefab", typeof(GameObject)))).name);
+            var camera = (GameObject)UnityEngine.Object.Instantiate(AssetDatabase.LoadAssetAtPath("Assets/INTERACT/01_IMMERSION/Prefabs/ExternalCamera.prefab", typeof(GameObject)));
+            Assert.NotNull(camera.GetComponent<Camera>());
+        }
+
         [Fact]
         public void ConveyorConfiguratorOkLaysTheBaseElementAlongTheLengthAtTheGap()
         {
@@ -201,6 +211,10 @@ namespace Program.Tests.P037
             var material = player.transform.Find("Avatar/Identity").GetComponent<MeshRenderer>().sharedMaterial;
             Assert.Same(AssetDatabase.LoadAssetAtPath<Material>("Assets/INTERACT_DATA/Players/Robot_1.mat"), material);
             Assert.Equal(new Color(0f, 0.6956f, 1f), material.GetColor("_EmissionColor"));
+
+            UnityEngine.Host.PlayLoop.ResetWorld(); // the editor's next run reads the saved variant back
+            EditorHost.Reset();
+            Assert.Equal(new Color(0f, 0.6956f, 1f), AssetDatabase.LoadAssetAtPath<Material>("Assets/INTERACT_DATA/Players/Robot_1.mat").GetColor("_EmissionColor"));
         }
 
         [Fact]
