@@ -73,21 +73,21 @@ namespace UnityEditor
             if (o is Behaviour b) yield return ("m_Enabled", b.m_Enabled ? "1" : "0");
             if (o is Transform t)
             {
-                yield return ("m_LocalPosition", Value(t.m_LocalPosition, reference));
-                yield return ("m_LocalRotation", Value(t.m_LocalRotation, reference));
-                yield return ("m_LocalScale", Value(t.m_LocalScale, reference));
+                yield return ("m_LocalPosition", Value(t.m_LocalPosition, reference, 0));
+                yield return ("m_LocalRotation", Value(t.m_LocalRotation, reference, 0));
+                yield return ("m_LocalScale", Value(t.m_LocalScale, reference, 0));
             }
             if (o is Material m)
             {
                 yield return ("m_Shader", Scalar(m.shader != null ? m.shader.name : "", false));
-                yield return ("m_Floats", Map(m.m_Props.floats, v => Value(v, reference)));
-                yield return ("m_Colors", Map(m.m_Props.colors, v => Value(v, reference)));
-                yield return ("m_Vectors", Map(m.m_Props.vectors, v => Value(v, reference)));
+                yield return ("m_Floats", Map(m.m_Props.floats, v => Value(v, reference, 0)));
+                yield return ("m_Colors", Map(m.m_Props.colors, v => Value(v, reference, 0)));
+                yield return ("m_Vectors", Map(m.m_Props.vectors, v => Value(v, reference, 0)));
                 yield return ("m_TexEnvs", Map(m.m_Props.textures, v => reference(v)));
                 yield break;
             }
             foreach (FieldInfo f in SerializedFieldsOf(o.GetType()))
-                if (Writable(f.FieldType)) yield return (f.Name, Value(f.GetValue(o), reference));
+                if (Writable(f.FieldType)) yield return (f.Name, Value(f.GetValue(o), reference, 0));
         }
 
         static string Map<T>(Dictionary<int, T> values, Func<T, string> value) =>
@@ -113,8 +113,9 @@ namespace UnityEditor
                        && (t.IsSerializable || (t.Assembly == s_Engine && t.IsValueType)));
         }
 
-        static string Value(object v, Func<Object, string> reference)
+        static string Value(object v, Func<Object, string> reference, int depth)
         {
+            if (depth > 10) return "{}"; // as Unity's serializer, no deeper than its depth limit
             switch (v)
             {
                 case null: return "{fileID: 0}";
@@ -125,13 +126,13 @@ namespace UnityEditor
                 case float f: return f.ToString("R", Inv);
                 case double d: return d.ToString("R", Inv);
                 case IConvertible n when v.GetType().IsPrimitive: return n.ToString(Inv);
-                case IList list: return "[" + string.Join(", ", list.Cast<object>().Select(x => Value(x, reference))) + "]";
+                case IList list: return "[" + string.Join(", ", list.Cast<object>().Select(x => Value(x, reference, depth + 1))) + "]";
             }
             Type t = v.GetType();
             IEnumerable<FieldInfo> fields = t.Assembly == s_Engine && t.IsValueType
                 ? t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 : SerializedFieldsOf(t).Where(f => Writable(f.FieldType));
-            return "{" + string.Join(", ", fields.Select(f => f.Name + ": " + Value(f.GetValue(v), reference))) + "}";
+            return "{" + string.Join(", ", fields.Select(f => f.Name + ": " + Value(f.GetValue(v), reference, depth + 1))) + "}";
         }
 
         // Plain text as it stands; text that the flow style would misread, quoted.
