@@ -169,7 +169,7 @@ namespace UnityEditor
         {
             string path = Normalize(assetPath);
             if (s_Assets.TryGetValue(path, out List<Object> list) && list.Count > 0) return list[0].GetType();
-            return File.Exists(FullPath(path)) ? TypeForExtension(path) : null;
+            return File.Exists(FullPath(path)) ? FileType(path) : null;
         }
 
         static Type EngineType(string fullName) =>
@@ -191,6 +191,8 @@ namespace UnityEditor
                 default: return typeof(Object);
             }
         }
+
+        static Type FileType(string path) => AssetText.MainType(FullPath(path)) ?? TypeForExtension(path);
 
         // Files not created in this run: assets in their text form (AssetText), text files as TextAsset (when the engine has it), images as Texture2D, models as their root object, layouts and style sheets by name.
         static void LoadFile(string path)
@@ -262,7 +264,7 @@ namespace UnityEditor
                 {
                     IEnumerable<Type> types = s_Assets.TryGetValue(path, out List<Object> list)
                         ? list.Where(o => o != null).Select(o => o.GetType())
-                        : Directory.Exists(FullPath(path)) ? Enumerable.Empty<Type>() : new[] { TypeForExtension(path) };
+                        : Directory.Exists(FullPath(path)) ? Enumerable.Empty<Type>() : new[] { FileType(path) };
                     if (!types.Any(t => typeNames.Any(n => IsOrDerives(t, n)))) continue;
                 }
                 result.Add(GuidOf(path));

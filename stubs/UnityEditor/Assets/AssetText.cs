@@ -153,6 +153,18 @@ namespace UnityEditor
             public Object obj;
         }
 
+        // The type of an asset file's main object, read from its first entry (null for a file in another form).
+        internal static Type MainType(string file)
+        {
+            using (var reader = new System.IO.StreamReader(file))
+            {
+                if (reader.ReadLine()?.StartsWith(Header, StringComparison.Ordinal) != true) return null;
+                for (string line; (line = reader.ReadLine()) != null;)
+                    if (line.StartsWith("--- &", StringComparison.Ordinal)) return FindType(line.Substring(line.IndexOf(' ', 5) + 1).Trim());
+            }
+            return null;
+        }
+
         static Type FindType(string name) =>
             s_Engine.GetType(name) ?? s_Engine.GetType("UnityEngine." + name) ?? EditorReflection.AllTypes().FirstOrDefault(t => t.FullName == name);
 
