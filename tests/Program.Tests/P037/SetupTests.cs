@@ -73,7 +73,7 @@ namespace Program.Tests.P037
             string output = Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "play", "3", "tree");
             Assert.Contains("[INTERACT] Server PhysicsManager is not allowed to run.", output);
             Assert.DoesNotContain("Exception", output);
-            Assert.Contains("  Manipulator (0, 0, 0) [Transform, XdePositionBasedManipulator]", output);
+            Assert.Contains("  Manipulator (0, 0, 0) [Transform, XdeTransform, XdePositionBasedManipulator]", output);
         }
 
         [Fact]
