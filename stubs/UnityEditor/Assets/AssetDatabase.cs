@@ -73,9 +73,8 @@ namespace UnityEditor
         {
             string full = FullPath(path);
             Directory.CreateDirectory(Path.GetDirectoryName(full));
-            var sb = new StringBuilder("%YAML 1.1 (Unity editor stand-in: objects kept in memory)\n");
-            foreach (Object o in s_Assets[path]) sb.Append("--- ").Append(o.GetType().FullName).Append(" \"").Append(o.name).Append("\"\n");
-            File.WriteAllText(full, sb.ToString());
+            if (new FileInfo(full).LinkTarget != null) File.Delete(full); // a shipped asset linked into the project is replaced, not written through
+            File.WriteAllText(full, AssetText.Write(s_Assets[path]));
         }
 
         internal static void KeepAsset(Object obj, string path)
@@ -170,7 +169,7 @@ namespace UnityEditor
         {
             string path = Normalize(assetPath);
             if (s_Assets.TryGetValue(path, out List<Object> list) && list.Count > 0) return list[0].GetType();
-            return File.Exists(FullPath(path)) ? TypeForExtension(path) : null;
+            return File.Exists(FullPath(path)) ? FileType(path) : null;
         }
 
         static Type EngineType(string fullName) =>
@@ -188,12 +187,14 @@ namespace UnityEditor
             {
                 case ".uxml": return EngineType("UnityEngine.UIElements.VisualTreeAsset");
                 case ".uss": return EngineType("UnityEngine.UIElements.StyleSheet");
-                case ".prefab": case ".fbx": case ".obj": return typeof(GameObject);
+                case ".prefab": case ".fbx": case ".obj": case ".3ds": return typeof(GameObject);
                 default: return typeof(Object);
             }
         }
 
-        // Files not created in this run: text files as TextAsset (when the engine has it), images as Texture2D, layouts and style sheets by name.
+        static Type FileType(string path) => AssetText.MainType(FullPath(path)) ?? TypeForExtension(path);
+
+        // Files not created in this run: assets in their text form (AssetText), text files as TextAsset (when the engine has it), images as Texture2D, models as their root object, layouts and style sheets by name.
         static void LoadFile(string path)
         {
             if (path.StartsWith("ProjectSettings/", StringComparison.Ordinal))
@@ -204,6 +205,13 @@ namespace UnityEditor
             }
             string full = FullPath(path);
             if (!File.Exists(full)) return;
+            if (File.ReadAllText(full).StartsWith(AssetText.Header, StringComparison.Ordinal))
+            {
+                List<Object> objects = AssetText.Read(File.ReadAllText(full), path);
+                if (objects.Count > 0 && string.IsNullOrEmpty(objects[0].name)) objects[0].name = Path.GetFileNameWithoutExtension(path);
+                for (int i = 0; i < objects.Count; i++) Register(objects[i], path, i == 0);
+                return;
+            }
             Type t = TypeForExtension(path);
             Object obj = null;
             if (t != null && t.FullName == "UnityEngine.TextAsset") obj = (Object)Activator.CreateInstance(t, File.ReadAllText(full));
@@ -214,6 +222,7 @@ namespace UnityEditor
                 obj = tex;
             }
             else if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) obj = ScriptableObject.CreateInstance(t);
+            else if (t == typeof(GameObject) && !path.EndsWith(".prefab", StringComparison.Ordinal)) obj = new GameObject(true, "", null); // a model: its root (nothing is drawn)
             if (obj is UnityEngine.UIElements.VisualTreeAsset layout) layout.uxml = File.ReadAllText(full);
             if (obj == null) return;
             obj.name = Path.GetFileNameWithoutExtension(path);
@@ -255,7 +264,7 @@ namespace UnityEditor
                 {
                     IEnumerable<Type> types = s_Assets.TryGetValue(path, out List<Object> list)
                         ? list.Where(o => o != null).Select(o => o.GetType())
-                        : Directory.Exists(FullPath(path)) ? Enumerable.Empty<Type>() : new[] { TypeForExtension(path) };
+                        : Directory.Exists(FullPath(path)) ? Enumerable.Empty<Type>() : new[] { FileType(path) };
                     if (!types.Any(t => typeNames.Any(n => IsOrDerives(t, n)))) continue;
                 }
                 result.Add(GuidOf(path));
