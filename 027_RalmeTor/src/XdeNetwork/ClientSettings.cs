@@ -143,7 +143,8 @@ namespace XdeNetwork
 
     /// <summary>
     /// The configuration a running client uses, bound once in the core installer: the
-    /// description of the client settings, which connection calls may replace.
+    /// description of the client settings with what the command line sets (a replica's id),
+    /// which connection calls may replace.
     /// </summary>
     public class ClientConfig
     {
@@ -152,6 +153,7 @@ namespace XdeNetwork
         public ClientConfig()
         {
             desc = ClientSettings.getClientSettings().desc;
+            RalmeTor.Core.CommandLine.SetupClient(Environment.GetCommandLineArgs(), desc);
         }
 
         public bool isPrimary => desc != null && desc.isPrimary;

@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.InteropServices;
 using UnityEngine;
 
 namespace XdeStereo
@@ -49,7 +51,7 @@ namespace XdeStereo
 
     /// <summary>
     /// A camera whose image goes to a native stereo window: `type` is the signal kind of the VR file (mono, left, right),
-    /// `myRTT` the render texture handed to the window.
+    /// `myRTT` the render texture handed to the window's display library for that signal.
     /// </summary>
     [AddComponentMenu("XDE/Stereo/Camera Signal")]
     public class XdeCameraSignal : MonoBehaviour
@@ -59,12 +61,18 @@ namespace XdeStereo
 
         private int m_windowId = -1;
 
+        [DllImport("XdeQuadDisplay")]
+        private static extern void SetTextureFromUnity(int win, int type, IntPtr texture, int w, int h);
+
         public void SetWindowId(int windowId)
         {
             m_windowId = windowId;
         }
 
-        /// <summary>Makes the render texture the camera draws into, at the window's size when none was given.</summary>
+        /// <summary>
+        /// Makes the render texture the camera draws into, at the window's size when none was given, and hands it to
+        /// the display library as this signal of the window.
+        /// </summary>
         public void PassRTTToPlugin(int width, int height)
         {
             if (myRTT == null)
@@ -75,6 +83,7 @@ namespace XdeStereo
             Camera cam = GetComponent<Camera>();
             if (cam != null)
                 cam.targetTexture = myRTT;
+            SetTextureFromUnity(m_windowId, type, myRTT.GetNativeTexturePtr(), myRTT.width, myRTT.height);
         }
     }
 

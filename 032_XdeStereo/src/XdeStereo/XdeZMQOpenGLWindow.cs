@@ -189,10 +189,27 @@ namespace XdeStereo
 			started = true;
 		}
 
+		/// <summary>
+		/// Frames the display library has shown, read after each frame's render event.
+		/// </summary>
+		public int nbFrames { get; private set; }
+
+		// Event 0 closes the library's windows; any other id renders a frame of them.
+		void LateUpdate ()
+		{
+			if(started) {
+				GL.IssuePluginEvent(GetRenderEventFunc(), windowID + 1);
+				nbFrames = GetNbFrames();
+			}
+		}
+
 		void Quit ()
 		{
 			if(started) {
 				GL.IssuePluginEvent(GetRenderEventFunc(), 0);
+				if(showDebugConsole) {
+					Debug.Log("stereo window " + windowID + ": " + nbFrames + " frames shown");
+				}
 			}
 		}
 

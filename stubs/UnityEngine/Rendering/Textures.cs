@@ -25,6 +25,8 @@ namespace UnityEngine
         public int anisoLevel { get; set; } = 1;
         public bool isReadable => true;
         internal override bool IsAsset => true;
+        /// <summary>No graphics device here: the texture's instance id stands for its native handle.</summary>
+        public IntPtr GetNativeTexturePtr() => (IntPtr)GetInstanceID();
     }
 
     public sealed class Texture2D : Texture
