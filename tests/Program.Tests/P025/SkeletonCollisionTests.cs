@@ -1,5 +1,8 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Program.Tests.P027;
+using RalmeTor.Core.Collision.Monitoring;
 using System.Threading;
 using RalmeTor.Core;
 using RalmeTor.Ergo;
@@ -31,6 +34,28 @@ namespace Program.Tests.P025
             EditorHost.DrawInspector(monitor);
             Assert.Equal(new[] { "waist", "head", "left_toes" }, monitor.bodies.Select(b => b.name));
             Assert.Equal(monitor.bodies, monitor.BodyColliders.Select(c => c.body));
+            Assert.Equal(monitor.bodies, monitor.GetComponents<XdeContactsMonitor>().Select(m => m.bodyA));
+        }
+
+        [Fact]
+        public void AContactOfABoneReportedByTheScenesMonitorShowsInTheBonesColliders()
+        {
+            var scene = SimulationTests.NewScene(6173);
+            var groups = scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
+            var monitor = Monitor("waist", "head");
+            var wall = new GameObject("wall").AddComponent<XdeRigidBody>();
+            PlayLoop.EnterPlayMode();
+            PlayLoop.Frame();
+            var head = monitor.bodies[1];
+            // The server's contact events carry no field yet: the contacts are reported as the monitor's adapter would.
+            void Contact(bool started) => typeof(XdeCollisionGroupsMonitor).GetMethod("ReportContact", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(groups, new object[] { head, wall, started });
+
+            Contact(true);
+            Assert.Equal(new XdeBody[] { wall }, monitor.BodyColliders[1].colliders);
+            Assert.Empty(monitor.BodyColliders[0].colliders);
+            Contact(false);
+            Assert.Empty(monitor.BodyColliders[1].colliders);
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace RalmeTor.Core
 
     /// <summary>
     /// A 3D mouse giving a velocity; it has no client component here, so it is not sent to the
-    /// server as a device.
+    /// server as a device. Its axes and buttons are read from the driver each frame.
     /// </summary>
     [AddComponentMenu("XDE/Devices/Xde Space Mouse")]
     public class XdeSpaceMouse : XdeVelocityDevice
@@ -75,6 +75,10 @@ namespace RalmeTor.Core
             RIGHT
         }
 
+        [ReadOnly] public Vector3 translation;
+        [ReadOnly] public Vector3 rotation;
+        [ReadOnly] public int buttons;
+
         public override RalmeTor.Core.Component.IUnityComponent UnityComponent => null;
 
         /// <summary>
@@ -84,20 +88,45 @@ namespace RalmeTor.Core
         {
             return System.Threading.Tasks.Task.FromResult(XdeSpaceMouseBridge.SpacemouseCount() > 0 ? XdeSpaceMouseBridge.GetSpacemouseInfo(0) : "");
         }
+
+        void Update()
+        {
+            buttons = XdeSpaceMouseBridge.GetState(0, out translation, out rotation);
+        }
     }
 
     /// <summary>
-    /// The 3D mouse driver of this machine: no driver is installed here, so no 3D mouse is seen.
+    /// The 3D mouse driver of this machine: the 3D mice plugged, their model, axes and buttons.
     /// </summary>
     public static class XdeSpaceMouseBridge
     {
-        public static int SpacemouseCount() => 0;
+        [System.Runtime.InteropServices.DllImport("spacemouse")]
+        public static extern int SpacemouseCount();
 
-        public static string GetSpacemouseInfo(int index) => "";
+        [System.Runtime.InteropServices.DllImport("spacemouse", EntryPoint = "GetSpacemouseInfo")]
+        private static extern IntPtr GetSpacemouseInfoPtr(int index);
+
+        [System.Runtime.InteropServices.DllImport("spacemouse")]
+        private static extern int GetSpacemouseState(int index, [System.Runtime.InteropServices.Out] float[] axes);
+
+        public static string GetSpacemouseInfo(int index) => System.Runtime.InteropServices.Marshal.PtrToStringAnsi(GetSpacemouseInfoPtr(index)) ?? "";
+
+        /// <summary>
+        /// The translation and rotation axes of a 3D mouse; returns its buttons, a bit each.
+        /// </summary>
+        public static int GetState(int index, out Vector3 translation, out Vector3 rotation)
+        {
+            float[] axes = new float[6];
+            int buttons = GetSpacemouseState(index, axes);
+            translation = new Vector3(axes[0], axes[1], axes[2]);
+            rotation = new Vector3(axes[3], axes[4], axes[5]);
+            return buttons;
+        }
     }
 
     /// <summary>
-    /// Calls methods when a 3D mouse button is pressed (see XdeKeyMatcher for keys).
+    /// Calls methods when a 3D mouse button is pressed or released (see XdeKeyMatcher for keys):
+    /// the button code is the button's bit.
     /// </summary>
     [AddComponentMenu("XDE/UI/Xde Space Mouse Matcher")]
     public class XdeSpaceMouseMatcher : MonoBehaviour
@@ -109,6 +138,25 @@ namespace RalmeTor.Core
 
         public XdeSpaceMouse device;
         public XdeSpaceMouseCallback[] callbacks;
+
+        private int m_buttons;
+
+        void Update()
+        {
+            if (!device || callbacks == null)
+                return;
+            int changed = device.buttons ^ m_buttons;
+            m_buttons = device.buttons;
+            for (int button = 0; changed != 0; button++, changed >>= 1)
+            {
+                if ((changed & 1) == 0)
+                    continue;
+                var state = (m_buttons >> button & 1) != 0 ? XdeDevice.ButtonState.DOWN : XdeDevice.ButtonState.UP;
+                foreach (var c in callbacks)
+                    if (c.buttonCode == button && c.eventCode == state)
+                        c.caller.Call();
+            }
+        }
     }
 }
 
