@@ -1023,10 +1023,12 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Sent to and from the server as is (its fields are not read by the code).
+    /// The contacts a collision monitor reports at a step: for each pair of bodies touching, body i and the contact
+    /// points on body j.
     /// </summary>
     public class group_contact_events
     {
+        public System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<long, contact_bodypair>> contacts = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<long, contact_bodypair>>();
 
         public override bool Equals(Object other)
         {
@@ -1064,20 +1066,42 @@ namespace xde_types.core
             res += xsm_headers.serializeArrayHeader(dest, 0, offset + res);
             return res;
         }
+        /// <summary>[[body_i, [body_j, [[gap, a_j, n_j]...]]]...]</summary>
         public static int deserialize(byte[] src, ref xde_types.core.group_contact_events _value, int offset)
         {
             int res = 0;
             int n = 0;
-            if (_value == null)
-                _value = default_value();
+            _value = default_value();
             res += xsm_headers.deserializeArrayHeader(src, offset + res, ref n);
+            for (int i = 0; i < n; i++)
+            {
+                int k = 0;
+                long body_i = -1;
+                var pair = new contact_bodypair();
+                res += xsm_headers.deserializeArrayHeader(src, offset + res, ref k);
+                res += xde_types.xde_ref.deserialize(src, ref body_i, offset + res);
+                res += xsm_headers.deserializeArrayHeader(src, offset + res, ref k);
+                res += xde_types.xde_ref.deserialize(src, ref pair.body_j, offset + res);
+                int points = 0;
+                res += xsm_headers.deserializeArrayHeader(src, offset + res, ref points);
+                for (int j = 0; j < points; j++)
+                {
+                    var point = new contact_point();
+                    res += xsm_headers.deserializeArrayHeader(src, offset + res, ref k);
+                    res += xde_types.xde_double.deserialize(src, ref point.gap, offset + res);
+                    res += xde_types.xde_vector3d.deserialize(src, ref point.a_j, offset + res);
+                    res += xde_types.xde_vector3d.deserialize(src, ref point.n_j, offset + res);
+                    pair.points.Add(point);
+                }
+                _value.contacts.Add(new System.Collections.Generic.KeyValuePair<long, contact_bodypair>(body_i, pair));
+            }
             return res;
         }
         public static bool fixedSize
         {
             get
             {
-                return true;
+                return false;
             }
         }
         public static xde_types.core.group_contact_events default_value()
@@ -1102,10 +1126,11 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Sent to and from the server as is (its fields are not read by the code).
+    /// The pairs of bodies (ids i, j) a collision monitor reports interfering at a step.
     /// </summary>
     public class interference_list
     {
+        public System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<long, long>> pairs = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<long, long>>();
 
         public override bool Equals(Object other)
         {
@@ -1143,20 +1168,29 @@ namespace xde_types.core
             res += xsm_headers.serializeArrayHeader(dest, 0, offset + res);
             return res;
         }
+        /// <summary>[[body_i, body_j]...]</summary>
         public static int deserialize(byte[] src, ref xde_types.core.interference_list _value, int offset)
         {
             int res = 0;
             int n = 0;
-            if (_value == null)
-                _value = default_value();
+            _value = default_value();
             res += xsm_headers.deserializeArrayHeader(src, offset + res, ref n);
+            for (int i = 0; i < n; i++)
+            {
+                int k = 0;
+                long body_i = -1, body_j = -1;
+                res += xsm_headers.deserializeArrayHeader(src, offset + res, ref k);
+                res += xde_types.xde_ref.deserialize(src, ref body_i, offset + res);
+                res += xde_types.xde_ref.deserialize(src, ref body_j, offset + res);
+                _value.pairs.Add(new System.Collections.Generic.KeyValuePair<long, long>(body_i, body_j));
+            }
             return res;
         }
         public static bool fixedSize
         {
             get
             {
-                return true;
+                return false;
             }
         }
         public static xde_types.core.interference_list default_value()

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using RalmeTor.Core.Collision;
 using RalmeTor.Core.Collision.Monitoring;
 using xde.client.core;
@@ -12,6 +13,7 @@ namespace RalmeTor.Core.Component
     internal class UCCollisionGroupsMonitor : UnityComponent<CollisionMonitor, XdeCollisionGroupsMonitor>
     {
         private group_contact_events m_events = new group_contact_events();
+        private Dictionary<(XdeRigidBody, XdeRigidBody), contact_bodypair> m_touching = new Dictionary<(XdeRigidBody, XdeRigidBody), contact_bodypair>();
 
         public override void Configure()
         {
@@ -37,11 +39,32 @@ namespace RalmeTor.Core.Component
             return new monitored_elements();
         }
 
+        /// <summary>
+        /// The pairs of bodies touching at the last step: a pair that was not touching before
+        /// starts a contact (with its points), a pair no more reported ends it.
+        /// </summary>
         public override void Read()
         {
-            // group_contact_events carries no field in the generated types yet, so no contact can
-            // be dispatched from it (XdeCollisionGroupsMonitor.ReportContact does the dispatch).
             m_icc.read_contactPoints(ref m_events);
+            var touching = new Dictionary<(XdeRigidBody, XdeRigidBody), contact_bodypair>();
+            foreach (var contact in m_events.contacts)
+            {
+                XdeRigidBody a = Body(contact.Key), b = Body(contact.Value.body_j);
+                if (a != null && b != null)
+                    touching[(a, b)] = contact.Value;
+            }
+            foreach (var pair in m_touching.Keys)
+                if (!touching.ContainsKey(pair))
+                    m_behaviour.ReportContact(pair.Item1, pair.Item2, false);
+            foreach (var pair in touching)
+                if (!m_touching.ContainsKey(pair.Key))
+                    m_behaviour.ReportContactPoints(pair.Key.Item1, pair.Key.Item2, pair.Value);
+            m_touching = touching;
+        }
+
+        private XdeRigidBody Body(long id)
+        {
+            return m_manager.ComponentMap.TryGetValue(id, out IUnityComponent c) ? (c as UCRigidBody)?.RigidBody : null;
         }
     }
 }

@@ -113,5 +113,16 @@ namespace RalmeTor.Core.Collision.Monitoring
                 if (monitor != null)
                     monitor.Contact(a, b, started);
         }
+
+        /// <summary>
+        /// A contact between two bodies started, with its points on b (as the server reports
+        /// them): each listening monitor that watches it raises its events with them.
+        /// </summary>
+        internal void ReportContactPoints(XdeRigidBody a, XdeRigidBody b, contact_bodypair points)
+        {
+            foreach (XdeContactsMonitor monitor in m_listeners.ToArray())
+                if (monitor != null)
+                    monitor.Contact(a, b, true, points);
+        }
     }
 }

@@ -110,7 +110,7 @@ namespace RalmeTor.Core.Collision.Monitoring
             }
         }
 
-        internal void Contact(XdeRigidBody a, XdeRigidBody b, bool started)
+        internal void Contact(XdeRigidBody a, XdeRigidBody b, bool started, xde_types.core.contact_bodypair points = null)
         {
             if (!isActiveAndEnabled || a == null || b == null)
                 return;
@@ -125,7 +125,7 @@ namespace RalmeTor.Core.Collision.Monitoring
                 if (m_touching.Count == 1)
                     OnCollisionStart?.Invoke();
                 OnBodyCollisionStart?.Invoke(other);
-                OnBodyCollision?.Invoke(new xde_types.core.contact_bodypair());
+                OnBodyCollision?.Invoke(points ?? new xde_types.core.contact_bodypair());
             }
             else
             {
