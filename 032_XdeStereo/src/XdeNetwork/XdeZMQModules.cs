@@ -171,8 +171,8 @@ namespace XdeNetwork
     }
 
     /// <summary>
-    /// Last-value cache client of the replicas: asks the primary's interconnection (description's unityPort at the
-    /// frame lock's serverAddress) for the last value of a topic, as [topic][this replica's id].
+    /// Last-value cache client of the replicas: asks the primary's interconnection (description's unityPort) for the
+    /// last value of a topic, as [topic][this replica's id].
     /// </summary>
     public class XdeZMQLVC : IInitializable, IDisposable
     {
@@ -185,12 +185,14 @@ namespace XdeNetwork
         /// <summary>Waiting time of an answer, in milliseconds.</summary>
         public int timeout = 5000;
 
+        /// <summary>The primary is first looked for at the server address the replica was started with (-server=).</summary>
         public void Initialize()
         {
-            m_address = "127.0.0.1";
+            if (m_config != null)
+                m_address = m_config.desc.connection.serverAddress;
         }
 
-        /// <summary>The primary's address (the frame lock's serverAddress) and connection.</summary>
+        /// <summary>Asks the primary at this address from now on (the frame lock's serverAddress).</summary>
         public void Connect(string address)
         {
             m_address = address;
