@@ -110,6 +110,14 @@ namespace RalmeTor.Core.Collision.Monitoring
             }
         }
 
+        private static xde_types.core.contact_bodypair Turned(xde_types.core.contact_bodypair pair, XdeRigidBody a)
+        {
+            var turned = new xde_types.core.contact_bodypair { body_j = a.UnityComponent?.ICComponent != null ? a.UnityComponent.ICComponent.getId() : -1 };
+            foreach (var p in pair.points)
+                turned.points.Add(new xde_types.core.contact_point { gap = p.gap, a_j = (Vector3)p.a_j + (float)p.gap * (Vector3)p.n_j, n_j = -(Vector3)p.n_j });
+            return turned;
+        }
+
         internal void Contact(XdeRigidBody a, XdeRigidBody b, bool started, xde_types.core.contact_bodypair points = null)
         {
             if (!isActiveAndEnabled || a == null || b == null)
@@ -118,6 +126,9 @@ namespace RalmeTor.Core.Collision.Monitoring
             if (other == null)
                 return;
 
+            // the points are given on b, the pair's body j: seen from b, they are turned onto a
+            if (points != null && other == a)
+                points = Turned(points, a);
             if (started)
             {
                 if (!m_touching.Add(other))
