@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using UnityEditor.SceneManagement;
 using UnityEditor.UIElements;
 using UnityEngine;
@@ -172,7 +173,9 @@ namespace UnityEditor.Host
             return w;
         }
 
-        // Records the tree's labels, buttons and fields, clicking pressed buttons and flipping pressed toggles.
+        // Records the tree's labels, buttons and fields; enters the values typed into its fields (found by label or element name),
+        // then clicks the pressed buttons (by text, tooltip or element name) and flips pressed toggles. A disabled or hidden element
+        // takes nothing: the click is reported and dropped.
         static void VisitTree(VisualElement root)
         {
             var all = new List<VisualElement>();
@@ -186,33 +189,85 @@ namespace UnityEditor.Host
             {
                 switch (e)
                 {
-                    case Button b:
-                        GuiHost.Drawn.Add("[" + b.text + "]");
-                        if (GuiHost.TryPress(b.text)) b.clickable?.SimulateClick();
-                        break;
-                    case Toggle t:
-                        string tl = !string.IsNullOrEmpty(t.label) ? t.label : t.text;
-                        GuiHost.Field(tl, t.value);
-                        if (!string.IsNullOrEmpty(tl) && GuiHost.TryPress(tl)) t.value = !t.value;
+                    case Button _:
                         break;
                     case Label l:
                         GuiHost.Label(l.text);
                         break;
                     case PropertyField pf when pf.m_Property != null:
                         string pl = pf.label ?? pf.m_Property.displayName;
-                        GuiHost.Field(pl, PropertyGUI.ValueText(pf.m_Property));
-                        if (pf.m_Property.propertyType == SerializedPropertyType.Boolean && GuiHost.TryPress(pl))
+                        if (Usable(pf, pl) && (TryEntered(pl, out string typed) || pf.m_Property.propertyType == SerializedPropertyType.Boolean && GuiHost.TryPress(pl)))
                         {
-                            pf.m_Property.boolValue = !pf.m_Property.boolValue;
+                            if (typed != null) SetFromText(pf.m_Property, typed);
+                            else pf.m_Property.boolValue = !pf.m_Property.boolValue;
                             pf.m_Property.serializedObject.ApplyModifiedProperties();
                         }
+                        GuiHost.Field(pl, PropertyGUI.ValueText(pf.m_Property));
                         break;
                     default:
                         PropertyInfo label = e.GetType().GetProperty("label"), value = e.GetType().GetProperty("value");
-                        if (label != null && value != null && label.PropertyType == typeof(string))
-                            GuiHost.Field((string)label.GetValue(e), value.GetValue(e));
+                        if (label == null || value == null || label.PropertyType != typeof(string)) break;
+                        string fl = (string)label.GetValue(e);
+                        if (e is Toggle t && string.IsNullOrEmpty(fl)) fl = t.text;
+                        foreach (string key in new[] { fl, e.name })
+                        {
+                            if (!Usable(e, key)) break;
+                            if (TryEntered(key, out string text)) EnterInto(e, value, text);
+                            else if (e is Toggle toggle && !string.IsNullOrEmpty(key) && GuiHost.TryPress(key)) toggle.value = !toggle.value;
+                            else continue;
+                            break;
+                        }
+                        GuiHost.Field(fl, value.GetValue(e));
                         break;
                 }
+            }
+            foreach (Button b in all.OfType<Button>())
+            {
+                string shown = !string.IsNullOrEmpty(b.text) ? b.text : !string.IsNullOrEmpty(b.tooltip) ? b.tooltip : b.name;
+                GuiHost.Drawn.Add("[" + shown + "]" + (b.enabledInHierarchy ? "" : " (disabled)"));
+                foreach (string key in new[] { b.text, b.tooltip, b.name })
+                    if (!string.IsNullOrEmpty(key) && Usable(b, key) && GuiHost.TryPress(key))
+                    {
+                        b.clickable?.SimulateClick();
+                        break;
+                    }
+            }
+        }
+
+        // False (and the click on it dropped with a message) when the host pressed or typed into this element while it is
+        // disabled or not displayed, as the user can't reach it.
+        static bool Usable(VisualElement e, string key)
+        {
+            bool shown = e.displayedInHierarchy;
+            for (VisualElement p = e; p != null && shown; p = p.hierarchy.parent) shown = p.visible;
+            if (e.enabledInHierarchy && shown) return true;
+            if (string.IsNullOrWhiteSpace(key)) return false;
+            string k = key.Trim(), pressed = GuiHost.Pending.FirstOrDefault(p => p.Trim() == k || p.StartsWith(k + "=", StringComparison.Ordinal));
+            if (pressed != null && GuiHost.TryPress(pressed))
+                Console.WriteLine("click: \"" + k + "\" is " + (e.enabledInHierarchy ? "not shown" : "disabled"));
+            return false;
+        }
+
+        // The text typed into a UI Toolkit field: the field's value as the field parses it (a choice by its text, an enum value
+        // by name, an object by name or asset path); its change event follows.
+        static void EnterInto(VisualElement field, PropertyInfo value, string text)
+        {
+            try
+            {
+                object v;
+                if (field is ObjectField of) v = FindObject(text.Trim(), of.objectType ?? typeof(Object));
+                else if (field is EnumField ef)
+                    v = ef.value != null ? Enum.Parse(ef.value.GetType(), text.Trim(), true) : throw new ArgumentException("the field has no enum type");
+                else if (field.GetType().GetProperty("choices")?.GetValue(field) is System.Collections.IList choices)
+                    v = choices.Cast<object>().FirstOrDefault(c => string.Equals(c is Object o ? o.name : c?.ToString(), text.Trim(), StringComparison.OrdinalIgnoreCase))
+                        ?? choices.Cast<object>().FirstOrDefault(c => string.Equals(Regex.Replace(c?.ToString() ?? "", @"\s[%#&_]+\w+$", ""), text.Trim(), StringComparison.OrdinalIgnoreCase)) // shown without its menu shortcut
+                        ?? throw new ArgumentException("'" + text + "' is not a choice (" + string.Join(", ", choices.Cast<object>()) + ")");
+                else v = FromText(value.PropertyType, text);
+                value.SetValue(field, v);
+            }
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                Console.WriteLine("click: " + e.Message);
             }
         }
 

@@ -97,8 +97,9 @@ namespace Program.Tests.P029
             var material = new Material(Shader.Find("Standard")) { name = "Steel" };
             EditorHost.Tick();
             Selection.objects = new UnityEngine.Object[] { a, b };
-            var window = EditorHost.OpenWindow(typeof(AssignMaterialWindow));
-            window.rootVisualElement.Q<UnityEditor.UIElements.ObjectField>().value = material;
+            AssetDatabase.CreateAsset(material, "Assets/Steel.mat");
+            EditorHost.OpenWindow(typeof(AssignMaterialWindow));
+            EditorHost.EnterValue("Material", "Assets/Steel.mat");
             EditorHost.PressButton("Assign");
             EditorHost.OpenWindow(typeof(AssignMaterialWindow));
             Assert.Same(material, a.GetComponent<MeshRenderer>().sharedMaterial);

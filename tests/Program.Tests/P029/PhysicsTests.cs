@@ -57,6 +57,7 @@ namespace Program.Tests.P029
             var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
             EditorHost.Tick();
             Selection.activeGameObject = cube;
+            EditorHost.EnterValue("Joint Type", "Hinge"); // shown without its shortcut (_3)
             EditorHost.PressButton("Physicalize");
             EditorHost.OpenWindow(typeof(PhysicalizeObjectWindow));
             var body = cube.GetComponent<XdeRigidBody>();
@@ -64,7 +65,7 @@ namespace Program.Tests.P029
             Assert.False(body.weightEnabledOnStart);
             Assert.Same(sim.CollisionRule.groups[0], body.collisionGroups.Single());
             Assert.NotNull(body.contactMaterial);
-            Assert.Same(body, cube.GetComponent<XdeWeldableJoint>().childBody);
+            Assert.Same(body, cube.GetComponent<XdeHingeJoint>().childBody);
             Assert.NotNull(cube.GetComponent<XdeMeshCollider>());
             Assert.NotNull(cube.GetComponent<MeshCollider>());
             Assert.True(cube.GetComponent<XdeAsbPart>().Grabbable);
@@ -180,9 +181,14 @@ namespace Program.Tests.P029
                 spline.Add(new UnityEngine.Splines.BezierKnot(new Unity.Mathematics.float3(x, x == 1f ? 0.5f : 0f, 0)));
             EditorHost.Tick();
             Selection.activeGameObject = hose;
-            var window = EditorHost.OpenWindow(typeof(CreateCableWindow));
-            window.rootVisualElement.Q<IntegerField>("nodesNbField").value = 10;
-            window.rootVisualElement.Q<DoubleField>("radiusField").value = 0.01;
+            EditorHost.OpenWindow(typeof(CreateCableWindow));
+            EditorHost.EnterValue("Number of nodes", "0");
+            EditorHost.PressButton("Create"); // disabled at 0 nodes: nothing is made
+            string printed = Output(() => EditorHost.OpenWindow(typeof(CreateCableWindow)));
+            Assert.Contains("click: \"Create\" is disabled", printed);
+            Assert.Null(hose.GetComponent<CableGenerator>());
+            EditorHost.EnterValue("Number of nodes", "10");
+            EditorHost.EnterValue("Radius (m)", "0.01");
             EditorHost.PressButton("Create");
             EditorHost.OpenWindow(typeof(CreateCableWindow));
 

@@ -1,7 +1,5 @@
-using System.Reflection;
 using InteractEditor.LicenseManager;
 using UnityEditor.Host;
-using UnityEngine.UIElements;
 using Xunit;
 
 namespace Program.Tests.P037
@@ -13,15 +11,14 @@ namespace Program.Tests.P037
         [Fact]
         public void AWellFormedProductKeyIsSubmittedAndTheRefusalIsShown()
         {
+            EditorHost.EnterValue("Mode0ProductKeyField", "ABCD");
+            EditorHost.PressButton("Mode0SubmitButton"); // disabled: the key is not well formed
             var window = (LicenseManagerWindow)EditorHost.OpenWindow(typeof(LicenseManagerWindow));
-            var root = window.rootVisualElement;
-            var submit = root.Q<Button>("Mode0SubmitButton");
-            root.Q<TextField>("Mode0ProductKeyField").value = "ABCD";
-            Assert.False(submit.enabledSelf);
+            Assert.True(string.IsNullOrEmpty(window.ErrorMessage));
 
-            root.Q<TextField>("Mode0ProductKeyField").value = "ABCD-EFGH-IJKL-MNOP-QRST-UVWX-YZ12";
-            Assert.True(submit.enabledSelf);
-            typeof(Clickable).GetMethod("SimulateClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(submit.clickable, null);
+            EditorHost.EnterValue("Mode0ProductKeyField", "ABCD-EFGH-IJKL-MNOP-QRST-UVWX-YZ12");
+            EditorHost.PressButton("Mode0SubmitButton");
+            EditorHost.OpenWindow(typeof(LicenseManagerWindow));
 
             Assert.Contains("always refuses", window.ErrorMessage);
         }

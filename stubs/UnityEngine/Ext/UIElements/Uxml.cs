@@ -92,7 +92,7 @@ namespace UnityEngine.UIElements
     }
 
     // A UXML layout asset: cloning it builds its elements (types found by their xml namespace and name, made through their
-    // UxmlFactory when they have one, else with their name, classes, tooltip, text and label) under the target.
+    // UxmlFactory when they have one, else with their name, classes, tooltip, text, label and binding path) under the target.
     public class VisualTreeAsset : ScriptableObject
     {
         internal string uxml; // the file's text, set by the asset database
@@ -124,6 +124,7 @@ namespace UnityEngine.UIElements
             foreach (string property in new[] { "text", "label" })
                 if (bag.TryGetAttributeValue(property, out string value))
                     type.GetProperty(property)?.SetValue(element, value);
+            if (element is BindableElement bindable && bag.TryGetAttributeValue("binding-path", out string path)) bindable.bindingPath = path;
             foreach (XElement child in xml.Elements())
                 Build(child, element);
             parent.Add(element);
