@@ -16,7 +16,7 @@ namespace UnityHost
 {
     public static class HostProgram
     {
-        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "play", "tree" };
+        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "play", "tree", "tool", "overlay", "frame", "mouse", "key" };
 
         public static int Main(string[] args)
         {
@@ -36,6 +36,7 @@ namespace UnityHost
             PlayLoop.InstallMainThreadContext();
             var scripts = Assembly.Load("Assembly-CSharp");
             ScriptAssemblies.Add(project, scripts);
+            SceneViewInput.Open(); // the default layout's scene view
             EditorHost.RunInitializeOnLoad(scripts);
             try
             {
@@ -139,6 +140,57 @@ namespace UnityHost
                     foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
                         PrintTree(root.transform, 0);
                     break;
+                case "tool":
+                    var tool = Next(queue, command);
+                    Console.WriteLine("> tool " + tool);
+                    var refused = SceneViewInput.ChooseTool(tool);
+                    Console.WriteLine(refused != null ? "tool: " + refused : "  | active tool: " + (UnityEditor.EditorTools.ToolManager.activeToolType?.Name ?? Tools.current.ToString()));
+                    break;
+                case "overlay":
+                    var overlay = Next(queue, command);
+                    var action = Next(queue, command);
+                    Console.WriteLine("> overlay " + overlay + " " + action);
+                    var answer = SceneViewInput.Overlay(overlay, action, out var shown, out var toggles);
+                    if (answer != null)
+                        Console.WriteLine("overlay: " + answer);
+                    else
+                        Console.WriteLine("  | " + (shown ? "shown" : "hidden") + (toggles.Count > 0 ? "; " + string.Join(", ", toggles) : ""));
+                    break;
+                case "frame":
+                    var framed = FindObject(Next(queue, command));
+                    SceneViewInput.Frame(framed);
+                    Console.WriteLine("> frame " + framed.name + ": pivot " + SceneView.lastActiveSceneView.pivot + ", size " + SceneView.lastActiveSceneView.size);
+                    break;
+                case "mouse":
+                    var pressed = Next(queue, command);
+                    var mouseEvent = pressed switch
+                    {
+                        "down" => EventType.MouseDown,
+                        "drag" => EventType.MouseDrag,
+                        "up" => EventType.MouseUp,
+                        "move" => EventType.MouseMove,
+                        var other => throw new HostError("mouse: expected down, drag, up or move, got " + other)
+                    };
+                    var where = Next(queue, command);
+                    var xy = where.Split(',');
+                    var point = xy.Length == 2 && float.TryParse(xy[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x)
+                        && float.TryParse(xy[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y)
+                        ? new Vector2(x, y) : SceneViewInput.PointOf(FindObject(where));
+                    Console.WriteLine(FormattableString.Invariant($"> mouse {pressed} ({point.x:0.###}, {point.y:0.###})"));
+                    SceneViewInput.Mouse(mouseEvent, point);
+                    PrintSceneView();
+                    break;
+                case "key":
+                    var keys = Next(queue, command).Split('+');
+                    var modifiers = EventModifiers.None;
+                    foreach (var m in keys.Take(keys.Length - 1))
+                        modifiers |= Enum.TryParse<EventModifiers>(m == "ctrl" ? "Control" : m, true, out var mod) ? mod : throw new HostError("key: no modifier " + m);
+                    if (!Enum.TryParse<KeyCode>(keys[^1], true, out var key))
+                        throw new HostError("key: no key " + keys[^1]);
+                    Console.WriteLine("> key " + string.Join("+", keys));
+                    SceneViewInput.Key(key, modifiers);
+                    PrintSceneView();
+                    break;
                 default:
                     // a player's own arguments (-client, -id=..., -server=...) stay on the command line for the code to read
                     if (command.StartsWith("-"))
@@ -150,6 +202,13 @@ namespace UnityHost
         static void PrintDrawn()
         {
             foreach (var line in EditorHost.Drawn)
+                Console.WriteLine("  | " + line);
+        }
+
+        // What the scene view shows after an input event (its labels and measures).
+        static void PrintSceneView()
+        {
+            foreach (var line in SceneViewInput.Repaint())
                 Console.WriteLine("  | " + line);
         }
 

@@ -1,5 +1,6 @@
-// Stand-in for the Unity editor: Handles and HandleUtility (scene-view drawing does nothing; handles return the values they are given,
-// but a slider follows a drag).
+// Stand-in for the Unity editor: Handles and HandleUtility (scene-view drawing does nothing). The handles take the mouse as
+// Unity's do: the Layout pass finds the control nearest the mouse, a mouse down on it makes it the hot control, and drags move
+// that one handle (sliders along their line, discs about their axis) until the mouse goes up.
 using System;
 using UnityEngine;
 
@@ -60,32 +61,136 @@ namespace UnityEditor
         public static void DrawWireDisc(Vector3 center, Vector3 normal, float radius, float thickness) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
 
-        public static void Label(Vector3 position, string text) { }
-        public static void Label(Vector3 position, string text, GUIStyle style) { }
-        public static void Label(Vector3 position, GUIContent content, GUIStyle style) { }
+        public static void Label(Vector3 position, string text) => UnityEngine.Host.GuiHost.Label(text);
+        public static void Label(Vector3 position, string text, GUIStyle style) => UnityEngine.Host.GuiHost.Label(text);
+        public static void Label(Vector3 position, GUIContent content, GUIStyle style) => UnityEngine.Host.GuiHost.Label(GUIContent.TextOf(content));
 
-        public static Vector3 PositionHandle(Vector3 position, Quaternion rotation) => position;
-        public static Quaternion RotationHandle(Quaternion rotation, Vector3 position) => rotation;
-        public static void TransformHandle(ref Vector3 position, ref Quaternion rotation) { }
-        // A drag in the scene view (SceneViewInput) moves a slider along its line to the point nearest the mouse's ray.
-        public static Vector3 Slider(Vector3 position, Vector3 direction)
+        // The position handle's three arrows, the rotation handle's three discs (in the frame of the rotation given).
+        public static Vector3 PositionHandle(Vector3 position, Quaternion rotation)
         {
-            if (Event.current.type != EventType.MouseDrag) return position;
-            Ray ray = HandleUtility.GUIPointToWorldRay(Event.current.mousePosition);
-            Vector3 d = direction.normalized, w = position - ray.origin;
-            float b = Vector3.Dot(d, ray.direction), parallel = 1f - b * b;
-            return d == Vector3.zero || parallel < 1e-6f ? position : position + d * ((b * Vector3.Dot(ray.direction, w) - Vector3.Dot(d, w)) / parallel);
+            float size = HandleUtility.GetHandleSize(position);
+            foreach (Vector3 axis in new[] { Vector3.right, Vector3.up, Vector3.forward }) position = Slider(position, rotation * axis, size, ArrowHandleCap, 0f);
+            return position;
         }
-        public static Vector3 Slider(Vector3 position, Vector3 direction, float size, CapFunction capFunction, float snap) => position;
-        public static Quaternion Disc(Quaternion rotation, Vector3 position, Vector3 axis, float size, bool cutoffPlane, float snap) => rotation;
+
+        public static Quaternion RotationHandle(Quaternion rotation, Vector3 position)
+        {
+            Quaternion start = rotation;
+            foreach (Vector3 axis in new[] { Vector3.right, Vector3.up, Vector3.forward }) rotation = Disc(rotation, position, start * axis, HandleUtility.GetHandleSize(position), true, 0f);
+            return rotation;
+        }
+
+        public static void TransformHandle(ref Vector3 position, ref Quaternion rotation)
+        {
+            position = PositionHandle(position, rotation);
+            rotation = RotationHandle(rotation, position);
+        }
+
+        public static Vector3 Slider(Vector3 position, Vector3 direction) => Slider(position, direction, HandleUtility.GetHandleSize(position), ArrowHandleCap, 0f);
+
+        // A drag moves the slider along its line as far as the point nearest the mouse's ray moved since the last event.
+        public static Vector3 Slider(Vector3 position, Vector3 direction, float size, CapFunction capFunction, float snap)
+        {
+            Vector3 d = direction.normalized;
+            if (!Control(HandleUtility.DistanceToLine(position, position + d * size), position, out Vector2 from)) return position;
+            float Along(Vector2 mouse)
+            {
+                Ray ray = HandleUtility.GUIPointToWorldRay(mouse);
+                Vector3 w = position - ray.origin;
+                float b = Vector3.Dot(d, ray.direction), parallel = 1f - b * b;
+                return parallel < 1e-6f ? 0f : (b * Vector3.Dot(ray.direction, w) - Vector3.Dot(d, w)) / parallel;
+            }
+            return d == Vector3.zero ? position : position + d * (Along(Event.current.mousePosition) - Along(from));
+        }
+
+        // A drag turns the disc about its axis by the angle the mouse went round its centre (on the disc's plane; seen edge-on, by
+        // the mouse's travel along the circle's tangent at the grabbed point).
+        public static Quaternion Disc(Quaternion rotation, Vector3 position, Vector3 axis, float size, bool cutoffPlane, float snap)
+        {
+            Vector3 n = axis.normalized, u = Vector3.Cross(n, Mathf.Abs(n.x) < 0.9f ? Vector3.right : Vector3.up).normalized, v = Vector3.Cross(n, u);
+            float distance = float.MaxValue;
+            Vector3 grabbed = position + u * size;
+            for (int i = 0; i < 36; i++)
+            {
+                Vector3 a = position + (u * Mathf.Cos(i * 10f * Mathf.Deg2Rad) + v * Mathf.Sin(i * 10f * Mathf.Deg2Rad)) * size;
+                Vector3 b = position + (u * Mathf.Cos((i + 1) * 10f * Mathf.Deg2Rad) + v * Mathf.Sin((i + 1) * 10f * Mathf.Deg2Rad)) * size;
+                float di = HandleUtility.DistanceToLine(a, b);
+                if (di < distance) (distance, grabbed) = (di, a);
+            }
+            if (!Control(distance, grabbed, out Vector2 from)) return rotation;
+            Ray now = HandleUtility.GUIPointToWorldRay(Event.current.mousePosition), before = HandleUtility.GUIPointToWorldRay(from);
+            var plane = new Plane(n, position);
+            float angle;
+            if (Mathf.Abs(Vector3.Dot(n, now.direction)) > 0.05f && plane.Raycast(now, out float tn) && plane.Raycast(before, out float tb))
+                angle = Vector3.SignedAngle(before.GetPoint(tb) - position, now.GetPoint(tn) - position, n);
+            else
+            {
+                Vector3 tangent = Vector3.Cross(n, s_Grabbed - position).normalized;
+                Vector2 onScreen = HandleUtility.WorldToGUIPoint(s_Grabbed + tangent) - HandleUtility.WorldToGUIPoint(s_Grabbed);
+                angle = onScreen.sqrMagnitude < 1e-12f ? 0f : Vector2.Dot(Event.current.mousePosition - from, onScreen) / onScreen.sqrMagnitude / size * Mathf.Rad2Deg;
+            }
+            return Quaternion.AngleAxis(angle, n) * rotation;
+        }
+
+        static Vector2 s_From;
+        static Vector3 s_Grabbed;
+
+        // One handle control in this pass: registered in Layout at its distance from the mouse, made hot by a mouse down on it,
+        // released by the mouse up. True on a drag of the hot control, with the mouse position of the previous event of the drag.
+        static bool Control(float distance, Vector3 grabbed, out Vector2 from)
+        {
+            int id = GUIUtility.GetControlID(FocusType.Passive);
+            Event e = Event.current;
+            from = s_From;
+            switch (e.type)
+            {
+                case EventType.Layout:
+                    HandleUtility.AddControl(id, distance);
+                    break;
+                case EventType.MouseDown when HandleUtility.nearestControl == id && e.button == 0:
+                    GUIUtility.hotControl = id;
+                    s_From = e.mousePosition;
+                    s_Grabbed = grabbed;
+                    e.Use();
+                    break;
+                case EventType.MouseDrag when GUIUtility.hotControl == id:
+                    s_From = e.mousePosition;
+                    e.Use();
+                    GUI.changed = true;
+                    return true;
+                case EventType.MouseUp when GUIUtility.hotControl == id:
+                    GUIUtility.hotControl = 0;
+                    e.Use();
+                    break;
+            }
+            return false;
+        }
     }
 
     public sealed class HandleUtility
     {
+        // How near the mouse a control is picked, in the view's GUI units (a handle of size 1 spans about 80 pixels: some 5 pixels).
+        const float k_PickDistance = 0.05f;
+        static float s_NearestDistance = float.MaxValue;
+
         public static int nearestControl { get; set; }
 
-        public static void AddControl(int controlId, float distance) { }
-        public static void AddDefaultControl(int controlId) { }
+        // Before a Layout pass: no control is near yet.
+        internal static void BeginLayout()
+        {
+            nearestControl = 0;
+            s_NearestDistance = float.MaxValue;
+        }
+
+        public static void AddControl(int controlId, float distance)
+        {
+            if (Event.current.type != EventType.Layout || distance > k_PickDistance || distance >= s_NearestDistance) return;
+            nearestControl = controlId;
+            s_NearestDistance = distance;
+        }
+
+        // The control that takes the mouse when no other is near it.
+        public static void AddDefaultControl(int controlId) => AddControl(controlId, k_PickDistance);
 
         // No scene camera: handles keep their world size.
         public static float GetHandleSize(Vector3 position) => 1f;

@@ -382,6 +382,7 @@ namespace UnityEditor.Host
             EditorTools.ToolManager.Reset();
             EditorWindow.CloseAll();
             SceneView.Reset();
+            SceneViewInput.Reset();
             Selection.Reset();
             Undo.Reset();
             EditorPrefs.Reload();

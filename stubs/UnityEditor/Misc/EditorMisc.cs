@@ -50,10 +50,12 @@ namespace UnityEditor
             m_CameraObject.transform.position = pivot - rotation * Vector3.forward * size * 2f;
         }
 
+        // Shown with the overlays declared for it (those displayed by default have their content built).
         void OnEnable()
         {
             if (!s_SceneViews.Contains(this)) s_SceneViews.Add(this);
             lastActiveSceneView = this;
+            TryGetOverlay(null, out _);
         }
 
         void OnDisable()
@@ -77,6 +79,8 @@ namespace UnityEditor
         // Runs a scene GUI pass's work (also an inspector's OnSceneGUI) with this view and its camera current.
         internal void Pass(Action work)
         {
+            GUIUtility.BeginPass();
+            if (Event.current.type == EventType.Layout) HandleUtility.BeginLayout();
             currentDrawingSceneView = this;
             Camera.current = camera;
             try { work(); }
@@ -119,12 +123,20 @@ namespace UnityEditor
                             {
                                 var o = (Overlay)Activator.CreateInstance(t, true);
                                 o.displayed = a.defaultDisplay;
-                                if (o.displayed) o.CreatePanelContent(); // shown, so its content is built
                                 m_Overlays.Add((a.id, o));
                             }
             }
             match = m_Overlays.FirstOrDefault(o => o.id == id).overlay;
             return match != null;
+        }
+
+        internal IEnumerable<(string id, Overlay overlay)> Overlays
+        {
+            get
+            {
+                TryGetOverlay(null, out _);
+                return m_Overlays;
+            }
         }
     }
 

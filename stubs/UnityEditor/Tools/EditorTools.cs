@@ -63,6 +63,14 @@ namespace UnityEditor.EditorTools
             activeToolChanged?.Invoke();
         }
 
+        // A built-in tool (Move, Rotate...) chosen in the Tools overlay: the custom tool goes.
+        internal static void SetBuiltInTool(Tool tool)
+        {
+            if (s_Active != null) s_Previous.Push(activeToolType);
+            Activate(null);
+            Tools.current = tool;
+        }
+
         public static void RestorePreviousTool() => Activate(s_Previous.Count > 0 ? s_Previous.Pop() : null);
 
         public static void RestorePreviousPersistentTool()
@@ -115,9 +123,11 @@ namespace UnityEditor.Overlays
     public abstract class Overlay
     {
         bool m_Displayed;
+        VisualElement m_Content;
 
         public event Action<bool> displayedChanged;
 
+        // Shown, its panel content is built (once, as the overlay keeps it).
         public bool displayed
         {
             get => m_Displayed;
@@ -125,9 +135,12 @@ namespace UnityEditor.Overlays
             {
                 if (m_Displayed == value) return;
                 m_Displayed = value;
+                if (value) m_Content ??= CreatePanelContent();
                 displayedChanged?.Invoke(value);
             }
         }
+
+        internal VisualElement content => m_Content;
 
         public abstract VisualElement CreatePanelContent();
     }

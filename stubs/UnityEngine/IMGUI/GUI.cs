@@ -82,6 +82,9 @@ namespace UnityEngine
         public static int GetControlID(FocusType focus) => s_NextControlID++;
         public static int GetControlID(int hint, FocusType focus) => s_NextControlID++;
 
+        // The ids restart with each GUI pass (event), so that a control keeps its id across the events of a view.
+        internal static void BeginPass() => s_NextControlID = 1;
+
         public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
         {
             Vector3 p = new Vector3(pivotPoint.x, pivotPoint.y, 0f);

@@ -30,7 +30,15 @@ namespace Program.Tests.P029
 
         // A slide on a stand along x, centred half-way between them, under the [InteractManager] and its "Manipulator",
         // running on the in-process server; the slide selected and the tool picked.
-        static XdePositionBasedManipulator Slide(int port, out XdeRigidBody stand, out XdeRigidBody slide)
+        static XdePositionBasedManipulator Slide(int port, out XdeRigidBody stand, out XdeRigidBody slide) =>
+            Joint<XdePrismaticJoint>(port, out stand, out slide, j =>
+            {
+                j.center = new Vector3(0, 0.5f, 0); // in the stand's frame
+                j.axis = Vector3.right;
+            });
+
+        // The same with a joint of type T (set up further by setUp) between the stand and the body.
+        static XdePositionBasedManipulator Joint<T>(int port, out XdeRigidBody stand, out XdeRigidBody slide, System.Action<T> setUp = null) where T : XdeJoint
         {
             var scene = P006.DesktopDragTests.Manager(port);
             var grip = new GameObject("Manipulator");
@@ -40,11 +48,10 @@ namespace Program.Tests.P029
             stand = Body("stand", new Vector3(2, 0, 0));
             stand.gameObject.AddComponent<XdeFixedJoint>();
             slide = Body("slide", new Vector3(2, 1, 0));
-            var joint = slide.gameObject.AddComponent<XdePrismaticJoint>();
+            var joint = slide.gameObject.AddComponent<T>();
             joint.parentBody = stand;
             joint.childBody = slide;
-            joint.center = new Vector3(0, 0.5f, 0); // in the stand's frame
-            joint.axis = Vector3.right;
+            setUp?.Invoke(joint);
             PlayLoop.EnterPlayMode();
             PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
 
@@ -75,9 +82,44 @@ namespace Program.Tests.P029
             using var server = PhysicsServer.Server.Start(6031, "xsm");
             var manipulator = Slide(6031, out _, out _);
 
-            SceneViewInput.Send(new Event { type = EventType.MouseDrag, mousePosition = new Vector2(5, 3) });
+            SceneViewInput.Mouse(EventType.MouseDown, new Vector2(2.5f, 0.5f)); // on the slider's arrow
+            SceneViewInput.Mouse(EventType.MouseDrag, new Vector2(5.5f, 3));
 
             Assert.True(Vector3.Distance(new Vector3(5, 0.5f, 0), manipulator.transform.position) < 1e-4f, manipulator.transform.position.ToString("F4"));
+            ToolManager.RestorePreviousTool();
+        }
+
+        [Fact]
+        public void AHingesDiscTurnsTheManipulatorAboutTheJointAxisAsTheMouseGoesRound()
+        {
+            using var server = PhysicsServer.Server.Start(6032, "xsm");
+            var manipulator = Joint<XdeHingeJoint>(6032, out _, out _, j =>
+            {
+                j.center = new Vector3(0, 0.5f, 0);
+                j.axis = Vector3.forward;
+            });
+
+            SceneViewInput.Mouse(EventType.MouseDown, new Vector2(3, 0.5f)); // on the disc of radius 1 about the centre (2, 0.5)
+            SceneViewInput.Mouse(EventType.MouseDrag, new Vector2(2, 1.5f)); // a quarter turn round it
+            SceneViewInput.Mouse(EventType.MouseUp, new Vector2(2, 1.5f));
+
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0, 0, 90), manipulator.transform.rotation) < 0.1f, manipulator.transform.rotation.eulerAngles.ToString("F2"));
+            Assert.Equal(new Vector3(2, 0.5f, 0), manipulator.transform.position);
+            ToolManager.RestorePreviousTool();
+        }
+
+        [Fact]
+        public void AFreeJointsTransformHandleMovesTheManipulatorAlongTheGrabbedArrowOnly()
+        {
+            using var server = PhysicsServer.Server.Start(6033, "xsm");
+            var manipulator = Joint<XdeFreeJoint>(6033, out _, out _);
+            Vector3 start = manipulator.transform.position;
+
+            SceneViewInput.Mouse(EventType.MouseDown, new Vector2(start.x, start.y + 0.5f)); // on the y arrow
+            SceneViewInput.Mouse(EventType.MouseDrag, new Vector2(start.x + 2, start.y + 1.5f));
+
+            Assert.True(Vector3.Distance(start + Vector3.up, manipulator.transform.position) < 1e-4f, manipulator.transform.position.ToString("F4"));
+            Assert.Equal(Quaternion.identity, manipulator.transform.rotation);
             ToolManager.RestorePreviousTool();
         }
     }
