@@ -111,7 +111,7 @@ namespace UnityHost
                     break;
                 case "window":
                     var typeName = Next(queue, command);
-                    var type = scripts.GetTypes().FirstOrDefault(t => t.FullName == typeName || t.Name == typeName)
+                    var type = scripts.GetTypes().Concat(typeof(SceneView).Assembly.GetTypes()).FirstOrDefault(t => (t.FullName == typeName || t.Name == typeName) && typeof(EditorWindow).IsAssignableFrom(t))
                         ?? throw new HostError("window: no type " + typeName);
                     Console.WriteLine("> window " + type.FullName);
                     EditorHost.OpenWindow(type);

@@ -22,11 +22,14 @@ namespace UnityEditor.Host
         // The scene view of the default layout (opened at the editor's start).
         public static SceneView Open() => EditorWindow.GetWindow<SceneView>();
 
-        public static void Send(Event e)
+        public static void Send(Event e) => Send(e, null);
+
+        static void Send(Event e, Action beforeEvent)
         {
             SceneView view = Open();
             foreach (Event pass in new[] { new Event { type = EventType.Layout, mousePosition = e.mousePosition, modifiers = e.modifiers }, e })
             {
+                if (pass == e) beforeEvent?.Invoke();
                 Event.current = pass;
                 try { view.DrawGUI(); }
                 finally { Event.current = null; }
@@ -37,8 +40,7 @@ namespace UnityEditor.Host
         // The view repainted, as after each input event: what its GUI pass shows (labels, measures, buttons).
         public static List<string> Repaint()
         {
-            GuiHost.Drawn.Clear();
-            Send(new Event { type = EventType.Repaint, mousePosition = s_Mouse });
+            Send(new Event { type = EventType.Repaint, mousePosition = s_Mouse }, GuiHost.Drawn.Clear);
             return GuiHost.Drawn;
         }
 

@@ -121,6 +121,24 @@ namespace Program.Tests.P024
         }
 
         [Fact]
+        public void DraggingTheBoxsRightConeInShrinksItSoCutLeavesThePointsBeyond()
+        {
+            var cloud = Cloud("scan");
+            Selection.activeGameObject = cloud.gameObject;
+            EditorHost.ExecuteMenuItem("INTERACT/Graphics/Edit PointCloud"); // the box spans x 0..2; its right cone lies from x 2.075 to 2.225
+
+            SceneViewInput.Mouse(EventType.MouseDown, new Vector2(2.15f, 0));
+            SceneViewInput.Mouse(EventType.MouseDrag, new Vector2(1.6f, 0.3f));
+            SceneViewInput.Mouse(EventType.MouseUp, new Vector2(1.6f, 0.3f));
+            Assert.Equal(1.45f, cloud.GetComponent<OctopclBoxRemove>().size.x, 3);
+
+            EditorHost.PressButton(""); // Cut
+            EditorHost.OpenWindow(typeof(SceneView));
+            Assert.Equal(6ul, cloud.pointCount); // the box spans 0..1.45 now: 1.5 to 2 are left
+            PointCloudTools.Deactivate();
+        }
+
+        [Fact]
         public void EditPointCloudRefusesAnObjectThatIsNotAServerCloud()
         {
             var other = new GameObject("cube");

@@ -56,7 +56,7 @@ namespace Program.Tests.P029
             PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
 
             Selection.activeGameObject = slide.gameObject;
-            ToolManager.SetActiveTool<ManipulatorToolEditor>();
+            Assert.Null(SceneViewInput.ChooseTool("Manipulator"));
             var held = slide;
             PlayUntil(() => manipulator.AttachedRigidBody == held);
             return manipulator;

@@ -1,11 +1,9 @@
-// G1: the scene-view protractor of 029, driven by clicks in the scene view. The scene view of
+// G1: the scene-view measure tools of 029 (from the overlay or the Tools overlay), driven by clicks in the scene view. The scene view of
 // the stand-in looks along +z; a mouse position (x, y) casts its ray at world (x, y).
-using System.Collections;
 using System.Linq;
 using System.Reflection;
 using Interact.Geometry;
 using Interact.Simulation;
-using ProtractorTool = InteractEditor.CustomTools.ProtractorTool;
 using RalmeTor.Core;
 using UnityEditor.EditorTools;
 using UnityEditor.Host;
@@ -42,22 +40,19 @@ namespace Program.Tests.P029
         static object ActiveTool() =>
             typeof(ToolManager).GetProperty("activeTool", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
-        static object Field(object owner, string name) =>
-            owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-
+        // The measure tools' toolbar overlay (shown by default): its Protractor toggle turns the protractor on.
         [Fact]
         public void ProtractorMeasuresTheRightAngleBetweenTwoEdgesOfAFace()
         {
             Part(PrimitiveType.Cube);
             // the view brought close, so that an edge lies farther from the corners on screen than the snapping threshold
-            UnityEditor.EditorWindow.GetWindow<UnityEditor.SceneView>().LookAt(Vector3.zero, Quaternion.identity, 0.1f);
-            ToolManager.SetActiveTool<ProtractorTool>();
+            SceneViewInput.Open().LookAt(Vector3.zero, Quaternion.identity, 0.1f);
+            Assert.Null(SceneViewInput.Overlay("INTERACT/Toolbar", "Protractor", out _, out var toggles));
+            Assert.Contains("Protractor: on", toggles);
             Click(0.499f, 0.1f); // the right edge of the face towards the view
             Click(0.1f, 0.499f); // its top edge
 
-            var measures = (IList)Field(Field(ActiveTool(), "m_protractor"), "m_measures");
-            object measure = Assert.Single(measures.Cast<object>());
-            Assert.Equal(90f, Vector3.Angle((Vector3)measure.GetType().GetField("firstDir").GetValue(measure), (Vector3)measure.GetType().GetField("secondDir").GetValue(measure)), 2);
+            Assert.Contains("90.0°", SceneViewInput.Repaint());
         }
 
         // a cable of 5 nodes along x, 1 apart, drawn by its mesh renderer
@@ -102,12 +97,10 @@ namespace Program.Tests.P029
         {
             Part(PrimitiveType.Cylinder);
             UnityEditor.EditorWindow.GetWindow<UnityEditor.SceneView>().LookAt(Vector3.zero, Quaternion.identity, 0.1f);
-            ToolManager.SetActiveTool<InteractEditor.CustomTools.CaliperTool>();
+            Assert.Null(SceneViewInput.ChooseTool("Caliper"));
             Click(0f, 0f); // the middle of its side, facing the view
 
-            var shape = (Shape)Field(Field(ActiveTool(), "m_caliper"), "m_shape");
-            Assert.Equal(Shape.Type.Cylinder, shape.m_type);
-            Assert.Equal(0.5f, shape.m_radius, 3);
+            Assert.Contains("ø 1000.00 mm", SceneViewInput.Repaint());
         }
 
         [Fact]
@@ -115,16 +108,14 @@ namespace Program.Tests.P029
         {
             Part(PrimitiveType.Cube);
             var view = UnityEditor.EditorWindow.GetWindow<UnityEditor.SceneView>();
-            ToolManager.SetActiveTool<InteractEditor.CustomTools.RulerTool>();
+            Assert.Null(SceneViewInput.ChooseTool("Ruler"));
             // the ruler casts from the scene camera (Camera.current): the view is moved over each point of the face
             view.LookAt(new Vector3(-0.2f, 0f, 0f), Quaternion.identity, 0.1f);
             Click(0f, 0f);
             view.LookAt(new Vector3(0.2f, 0f, 0f), Quaternion.identity, 0.1f);
             Click(0f, 0f);
 
-            var measures = (System.Collections.Generic.List<(Vector3, Vector3)>)Field(Field(ActiveTool(), "m_ruler"), "m_measures");
-            (Vector3 a, Vector3 b) = Assert.Single(measures);
-            Assert.Equal(0.4f, Vector3.Distance(a, b), 3);
+            Assert.Contains("400.00 mm", SceneViewInput.Repaint());
         }
     }
 }

@@ -41,7 +41,7 @@ namespace Program.Tests.P029
             var fixture = Part("Fixture", Vector3.zero);
             var part = Part("Part", new Vector3(3, 0, 0));
             Editor.Selection.activeGameObject = part;
-            ToolManager.SetActiveTool<SnappingToolEditor>();
+            Assert.Null(SceneViewInput.ChooseTool("Snapping"));
 
             Mouse(EventType.MouseMove, 3, 0); // the selection's face towards the view (z = -0.5)
             Mouse(EventType.MouseUp, 3, 0);
@@ -62,7 +62,7 @@ namespace Program.Tests.P029
             var part = Part("Part", new Vector3(3, 0, 0));
             Part("Fixture", Vector3.zero);
             Editor.Selection.activeGameObject = part;
-            ToolManager.SetActiveTool<SnappingToolEditor>();
+            Assert.Null(SceneViewInput.ChooseTool("Snapping"));
 
             Mouse(EventType.MouseMove, 3, 0);
             Mouse(EventType.MouseUp, 3, 0);
@@ -80,7 +80,7 @@ namespace Program.Tests.P029
             var part = Part("Part", new Vector3(3, 0, 0));
             Part("Fixture", Vector3.zero);
             Editor.Selection.activeGameObject = part;
-            ToolManager.SetActiveTool<SnappingToolEditor>();
+            Assert.Null(SceneViewInput.ChooseTool("Snapping"));
 
             Mouse(EventType.MouseMove, 3, 0);
             Mouse(EventType.MouseDrag, 3, 0.1f); // orbiting the view
