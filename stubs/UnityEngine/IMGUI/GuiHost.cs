@@ -35,12 +35,17 @@ namespace UnityEngine.Host
             Drawn.Add((string.IsNullOrEmpty(label) ? "" : label.Trim() + ": ") + (value is Object o ? (o == null ? "None" : o.name) : value?.ToString() ?? ""));
         }
 
-        // Records a button; true (and GUI.changed) when the host pressed it.
+        // Records a button; true (and GUI.changed) when the host pressed it, unless it is disabled (GUI.enabled off).
         public static bool Button(string text, string tooltip = null)
         {
             string shown = !string.IsNullOrEmpty(text) ? text : tooltip ?? "";
             Drawn.Add("[" + shown + "]");
             bool pressed = TryPress(text) || (!string.IsNullOrEmpty(tooltip) && string.IsNullOrWhiteSpace(text) && TryPress(tooltip));
+            if (pressed && !GUI.enabled)
+            {
+                System.Console.WriteLine("click: \"" + shown + "\" is disabled");
+                return false;
+            }
             if (pressed) GUI.changed = true;
             return pressed;
         }
