@@ -120,21 +120,17 @@ namespace Program.Tests.P024
             PointCloudTools.Deactivate();
         }
 
+        // From the host: the box of Edit PointCloud (in the scene view open from the start) spans x 0..2; its right cone lies
+        // from x 2.075 to 2.225. Dragged in, it shrinks the box, and the toolbar's first button (Cut, unnamed: its icon asset is
+        // missing) removes the points inside.
         [Fact]
         public void DraggingTheBoxsRightConeInShrinksItSoCutLeavesThePointsBeyond()
         {
-            var cloud = Cloud("scan");
-            Selection.activeGameObject = cloud.gameObject;
-            EditorHost.ExecuteMenuItem("INTERACT/Graphics/Edit PointCloud"); // the box spans x 0..2; its right cone lies from x 2.075 to 2.225
+            var output = Host("file", Database("scan.db"), "menu", "INTERACT/Import/Point Cloud", "select", "scan", "menu", "INTERACT/Graphics/Edit PointCloud",
+                "mouse", "down", "2.15,0", "mouse", "drag", "1.6,0.3", "mouse", "up", "1.6,0.3", "click", "", "window", "SceneView");
 
-            SceneViewInput.Mouse(EventType.MouseDown, new Vector2(2.15f, 0));
-            SceneViewInput.Mouse(EventType.MouseDrag, new Vector2(1.6f, 0.3f));
-            SceneViewInput.Mouse(EventType.MouseUp, new Vector2(1.6f, 0.3f));
-            Assert.Equal(1.45f, cloud.GetComponent<OctopclBoxRemove>().size.x, 3);
-
-            EditorHost.PressButton(""); // Cut
-            EditorHost.OpenWindow(typeof(SceneView));
-            Assert.Equal(6ul, cloud.pointCount); // the box spans 0..1.45 now: 1.5 to 2 are left
+            Assert.Contains("  | 1.45m x 0m x 0m", output);
+            Assert.Equal(6ul, GameObject.Find("scan").GetComponent<OctopclTreeServer>().pointCount); // 1.5 to 2 are left
             PointCloudTools.Deactivate();
         }
 
