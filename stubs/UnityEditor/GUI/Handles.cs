@@ -175,6 +175,9 @@ namespace UnityEditor
 
         public static int nearestControl { get; set; }
 
+        // Whether a control (a handle, or a tool's default control) took the mouse in the last Layout pass.
+        internal static bool mouseTaken => s_NearestDistance <= k_PickDistance;
+
         // Before a Layout pass: no control is near yet.
         internal static void BeginLayout()
         {
@@ -207,7 +210,18 @@ namespace UnityEditor
         // The editor's internal ray-mesh test (the project calls it by reflection): the nearest front face of the mesh placed by the matrix.
         static bool IntersectRayMesh(Ray ray, Mesh mesh, Matrix4x4 matrix, out RaycastHit hit) =>
             PhysicsQueries.RayMesh(null, mesh, ray, float.PositiveInfinity, false, out hit, matrix);
-        public static GameObject PickGameObject(Vector2 position, bool selectPrefabRoot) => null;
+        // The object whose rendered mesh the ray through the GUI point meets first (its outermost prefab instance when asked).
+        public static GameObject PickGameObject(Vector2 position, bool selectPrefabRoot)
+        {
+            Ray ray = GUIPointToWorldRay(position);
+            GameObject picked = null;
+            float nearest = float.PositiveInfinity;
+            foreach (MeshFilter f in UnityEngine.Object.FindObjectsByType<MeshFilter>(FindObjectsSortMode.None))
+                if (f.sharedMesh != null && f.GetComponent<Renderer>() is Renderer r && r.enabled
+                    && IntersectRayMesh(ray, f.sharedMesh, f.transform.localToWorldMatrix, out RaycastHit hit) && hit.distance < nearest)
+                    (picked, nearest) = (f.gameObject, hit.distance);
+            return picked != null && selectPrefabRoot ? PrefabUtility.GetOutermostPrefabInstanceRoot(picked) ?? picked : picked;
+        }
         public static object RaySnap(Ray ray) => null;
     }
 

@@ -10,7 +10,6 @@ using UnityEditor.Overlays;
 using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.UIElements;
-using Object = UnityEngine.Object;
 
 namespace UnityEditor.Host
 {

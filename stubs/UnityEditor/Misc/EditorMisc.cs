@@ -69,12 +69,35 @@ namespace UnityEditor
             if (m_CameraObject != null) DestroyImmediate(m_CameraObject);
         }
 
-        // One scene GUI pass: the active editor tool, then the tools and handles registered on duringSceneGui.
+        // One scene GUI pass: the active editor tool, then the tools and handles registered on duringSceneGui, then the view's own
+        // picking.
         void OnGUI() => Pass(() =>
         {
             EditorTools.ToolManager.activeTool?.OnToolGUI(this);
             duringSceneGui?.Invoke(this);
+            Pick(Event.current);
         });
+
+        bool m_Clicking;
+
+        // A click (down and up without a drag) that no handle or tool took selects the object under the mouse, or nothing.
+        void Pick(Event e)
+        {
+            switch (e.type)
+            {
+                case EventType.MouseDown:
+                    m_Clicking = e.button == 0 && !e.alt && !HandleUtility.mouseTaken;
+                    break;
+                case EventType.MouseDrag:
+                    m_Clicking = false;
+                    break;
+                case EventType.MouseUp when m_Clicking:
+                    m_Clicking = false;
+                    Selection.activeGameObject = HandleUtility.PickGameObject(e.mousePosition, true);
+                    e.Use();
+                    break;
+            }
+        }
 
         // Runs a scene GUI pass's work (also an inspector's OnSceneGUI) with this view and its camera current.
         internal void Pass(Action work)
