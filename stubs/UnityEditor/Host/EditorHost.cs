@@ -56,6 +56,11 @@ namespace UnityEditor.Host
         {
             string entry = string.IsNullOrWhiteSpace(label) ? null : GuiHost.Pending.FirstOrDefault(p => p.StartsWith(label.Trim() + "=", StringComparison.Ordinal));
             text = entry?.Substring(label.Trim().Length + 1);
+            if (entry != null && !GUI.enabled && GuiHost.TryPress(entry)) // an IMGUI field drawn disabled takes nothing
+            {
+                Console.WriteLine("click: \"" + label.Trim() + "\" is disabled");
+                return false;
+            }
             return entry != null && GuiHost.TryPress(entry);
         }
 
