@@ -115,7 +115,10 @@ namespace UnityEditor
                 Vector3 a = position + (u * Mathf.Cos(i * 10f * Mathf.Deg2Rad) + v * Mathf.Sin(i * 10f * Mathf.Deg2Rad)) * size;
                 Vector3 b = position + (u * Mathf.Cos((i + 1) * 10f * Mathf.Deg2Rad) + v * Mathf.Sin((i + 1) * 10f * Mathf.Deg2Rad)) * size;
                 float di = HandleUtility.DistanceToLine(a, b);
-                if (di < distance) (distance, grabbed) = (di, a);
+                if (di >= distance) continue;
+                Vector2 sa = HandleUtility.WorldToGUIPoint(a), sab = HandleUtility.WorldToGUIPoint(b) - sa;
+                float t = sab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector2.Dot(Event.current.mousePosition - sa, sab) / sab.sqrMagnitude) : 0f;
+                (distance, grabbed) = (di, position + (Vector3.Lerp(a, b, t) - position).normalized * size);
             }
             if (!Control(distance, grabbed, out Vector2 from)) return rotation;
             Ray now = HandleUtility.GUIPointToWorldRay(Event.current.mousePosition), before = HandleUtility.GUIPointToWorldRay(from);

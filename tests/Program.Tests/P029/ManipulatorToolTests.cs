@@ -109,6 +109,31 @@ namespace Program.Tests.P029
         }
 
         [Fact]
+        public void ACylindricalJointsHandlesSlideAlongAndTurnAboutTheJointAxis()
+        {
+            using var server = PhysicsServer.Server.Start(6034, "xsm");
+            var manipulator = Joint<XdeCylindricalJoint>(6034, out _, out _, j =>
+            {
+                j.center = new Vector3(0, 0.5f, 0);
+                j.axis = Vector3.right;
+            });
+
+            SceneViewInput.Mouse(EventType.MouseDown, new Vector2(2.5f, 0.5f)); // on the slider's arrow along x
+            SceneViewInput.Mouse(EventType.MouseDrag, new Vector2(3.5f, 0.9f));
+            SceneViewInput.Mouse(EventType.MouseUp, new Vector2(3.5f, 0.9f));
+            Assert.True(Vector3.Distance(new Vector3(3, 0.5f, 0), manipulator.transform.position) < 1e-4f, manipulator.transform.position.ToString("F4"));
+
+            // the disc about x, seen edge-on: the segment x = 3, y -0.5..1.5; grabbed half-way up, dragged along it
+            SceneViewInput.Mouse(EventType.MouseDown, new Vector2(3, 1));
+            SceneViewInput.Mouse(EventType.MouseDrag, new Vector2(3, 1.0866f));
+            manipulator.transform.rotation.ToAngleAxis(out float angle, out Vector3 axis);
+            Assert.Equal(5.73f, angle, 1);
+            Assert.Equal(1f, Mathf.Abs(axis.x), 3);
+            Assert.True(Vector3.Distance(new Vector3(3, 0.5f, 0), manipulator.transform.position) < 1e-4f, manipulator.transform.position.ToString("F4"));
+            ToolManager.RestorePreviousTool();
+        }
+
+        [Fact]
         public void AFreeJointsTransformHandleMovesTheManipulatorAlongTheGrabbedArrowOnly()
         {
             using var server = PhysicsServer.Server.Start(6033, "xsm");
