@@ -31,11 +31,7 @@ namespace Program.Tests.P029
         // A slide on a stand along x, centred half-way between them, under the [InteractManager] and its "Manipulator",
         // running on the in-process server; the slide selected and the tool picked.
         static XdePositionBasedManipulator Slide(int port, out XdeRigidBody stand, out XdeRigidBody slide) =>
-            Joint<XdePrismaticJoint>(port, out stand, out slide, j =>
-            {
-                j.center = new Vector3(0, 0.5f, 0); // in the stand's frame
-                j.axis = Vector3.right;
-            });
+            Joint<XdePrismaticJoint>(port, out stand, out slide, j => (j.center, j.axis) = (new Vector3(0, 0.5f, 0), Vector3.right));
 
         // The same with a joint of type T (set up further by setUp) between the stand and the body.
         static XdePositionBasedManipulator Joint<T>(int port, out XdeRigidBody stand, out XdeRigidBody slide, System.Action<T> setUp = null) where T : XdeJoint
@@ -93,11 +89,7 @@ namespace Program.Tests.P029
         public void AHingesDiscTurnsTheManipulatorAboutTheJointAxisAsTheMouseGoesRound()
         {
             using var server = PhysicsServer.Server.Start(6032, "xsm");
-            var manipulator = Joint<XdeHingeJoint>(6032, out _, out _, j =>
-            {
-                j.center = new Vector3(0, 0.5f, 0);
-                j.axis = Vector3.forward;
-            });
+            var manipulator = Joint<XdeHingeJoint>(6032, out _, out _, j => (j.center, j.axis) = (new Vector3(0, 0.5f, 0), Vector3.forward));
 
             SceneViewInput.Mouse(EventType.MouseDown, new Vector2(3, 0.5f)); // on the disc of radius 1 about the centre (2, 0.5)
             SceneViewInput.Mouse(EventType.MouseDrag, new Vector2(2, 1.5f)); // a quarter turn round it
@@ -112,11 +104,7 @@ namespace Program.Tests.P029
         public void ACylindricalJointsHandlesSlideAlongAndTurnAboutTheJointAxis()
         {
             using var server = PhysicsServer.Server.Start(6034, "xsm");
-            var manipulator = Joint<XdeCylindricalJoint>(6034, out _, out _, j =>
-            {
-                j.center = new Vector3(0, 0.5f, 0);
-                j.axis = Vector3.right;
-            });
+            var manipulator = Joint<XdeCylindricalJoint>(6034, out _, out _, j => (j.center, j.axis) = (new Vector3(0, 0.5f, 0), Vector3.right));
 
             SceneViewInput.Mouse(EventType.MouseDown, new Vector2(2.5f, 0.5f)); // on the slider's arrow along x
             SceneViewInput.Mouse(EventType.MouseDrag, new Vector2(3.5f, 0.9f));
