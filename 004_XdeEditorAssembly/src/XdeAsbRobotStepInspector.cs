@@ -35,7 +35,7 @@ namespace XdeEditor.Assembly
 			EditorGUILayout.PropertyField(robotMode);
 			// Coupling applies only to modes other than Free; the check reads the component, so a
 			// mode change shows or hides the field on the next repaint.
-			if (robotStep.robotMode != XdeAsbRobotStep.RobotMode.Free)
+			if (robotStep.robotMode != XdeAsbRobotStep.RobotMode.Standby)
 			{
 				EditorGUILayout.PropertyField(robotCoupling);
 			}

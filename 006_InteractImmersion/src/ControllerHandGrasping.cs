@@ -65,7 +65,7 @@ namespace Interact.Immersion
         {
             // Grasp parts are refreshed only when the simulation starts running. Other state
             // changes are ignored.
-            if (m_graspManipulator != null && p_state == SIMULATION_STATE.SIMULATION_RUNNING)
+            if (m_graspManipulator != null && p_state == SIMULATION_STATE.ACTIVE)
                 m_graspManipulator.UpdateParts();
         }
 

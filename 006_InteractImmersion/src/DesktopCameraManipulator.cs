@@ -182,7 +182,7 @@ namespace Interact.Immersion
 
 		public void Update()
 		{
-			if (m_xdeScene.SimulationState != SIMULATION_STATE.RUNNING)
+			if (m_xdeScene.SimulationState != SIMULATION_STATE.ACTIVE)
 			{
 				return;
 			}

@@ -55,7 +55,7 @@ public class HandTrackingStateAttach : MonoBehaviour, IXdePermissionUser
         {
             return;
         }
-        if (p_state == SIMULATION_STATE.RUNNING)
+        if (p_state == SIMULATION_STATE.ACTIVE)
         {
             if (m_handDevice.IsTracked)
             {
@@ -76,7 +76,7 @@ public class HandTrackingStateAttach : MonoBehaviour, IXdePermissionUser
         }
         // The guard only blocks a duplicate attach. An attach and a detach can still overlap if
         // tracking flickers.
-        if (!m_isAttaching && m_xdeScene.SimulationState == SIMULATION_STATE.RUNNING)
+        if (!m_isAttaching && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
         {
             await Attach();
         }
@@ -88,7 +88,7 @@ public class HandTrackingStateAttach : MonoBehaviour, IXdePermissionUser
         {
             return;
         }
-        if (!m_isDetaching && m_xdeScene.SimulationState == SIMULATION_STATE.RUNNING)
+        if (!m_isDetaching && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
         {
             await Detach();
         }

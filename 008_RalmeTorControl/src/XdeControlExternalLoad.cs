@@ -52,7 +52,7 @@ namespace RalmeTor.Control
 
             // Only written while the simulation runs. xdeScene is null when there was no scene at
             // Awake.
-            if (xdeScene.SimulationState != SIMULATION_STATE.RUNNING) {
+            if (xdeScene.SimulationState != SIMULATION_STATE.ACTIVE) {
                 return;
             }
 

@@ -80,7 +80,7 @@ namespace RalmeTor.Control
             int wrenchId = efforts.extWrench.Count - 1;
             // While running, the engine must be told about the new body list; when stopped, this
             // happens at start.
-            if (xdeScene.SimulationState == SIMULATION_STATE.RUNNING)
+            if (xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 efforts.UpdateExtWrenchBodies();
             } 
@@ -134,7 +134,7 @@ namespace RalmeTor.Control
             DestroyImmediate(viewer);
             RefreshWrenchIds();
 
-            if (xdeScene.SimulationState == SIMULATION_STATE.RUNNING)
+            if (xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 efforts.UpdateExtWrenchBodies();
             }
@@ -162,7 +162,7 @@ namespace RalmeTor.Control
             forceDisplay.parent = body.transform;
 
             //re-register the wrenches with the control manager 
-            if (xdeScene.SimulationState == SIMULATION_STATE.RUNNING)
+            if (xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 efforts.UpdateExtWrenchBodies();
             }

@@ -73,9 +73,9 @@ namespace XdeEditor.Human
         public static string[] _devicePresets = new string[]
         {
             XdeSkeletonDevice.SkeletonDeviceType.Unknown.ToString(),
-            XdeSkeletonDevice.SkeletonDeviceType.HTCViveController.ToString(),
+            XdeSkeletonDevice.SkeletonDeviceType.OPENVR.ToString(),
             XdeSkeletonDevice.SkeletonDeviceType.XboxKinect.ToString(),
-            XdeSkeletonDevice.SkeletonDeviceType.Perception3.ToString()
+            XdeSkeletonDevice.SkeletonDeviceType.NEURON.ToString()
         };
 
         public override void OnInspectorGUI()

@@ -51,7 +51,7 @@ namespace XdeEditor.Human
             // picker; any other mode shows no extra fields.
             switch (morphoParams.generatorMode)
             {
-                case xde_types.human.morpho_parameters_generator.MORPHO_PARAMETERS_GENERATOR_POPULATION:
+                case xde_types.human.morpho_parameters_generator.basic:
                     EditorGUI.indentLevel = 1;
                     {
                         EditorGUILayout.PropertyField(statureProp);
@@ -59,7 +59,7 @@ namespace XdeEditor.Human
                     }
                     EditorGUI.indentLevel = 0;
                     break;
-                case xde_types.human.morpho_parameters_generator.MORPHO_PARAMETERS_GENERATOR_FILE:
+                case xde_types.human.morpho_parameters_generator.xml:
                     EditorGUI.indentLevel = 1;
                     {
                         EditorGUILayout.BeginHorizontal();

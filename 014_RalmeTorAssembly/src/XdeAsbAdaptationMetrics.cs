@@ -467,21 +467,21 @@ namespace RalmeTor.Assembly
         {
             if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Orientation)
             {
-                if(keypoint.mainAxis == XdeAsbKeypoint.MainAxis.ForwardAndUp)
+                if(keypoint.mainAxis == XdeAsbKeypoint.MainAxis.Forward)
                 {
                     List<float> diff = new List<float>();
                     diff.Add(Vector3.Angle(part.transform.forward, keypoint.transform.forward));
                     diff.Add(Vector3.Angle(part.transform.up, keypoint.transform.up));
                     return diff;
                 }
-                else if (keypoint.mainAxis == XdeAsbKeypoint.MainAxis.RightAndForward)
+                else if (keypoint.mainAxis == XdeAsbKeypoint.MainAxis.Right)
                 {
                     List<float> diff = new List<float>();
                     diff.Add(Vector3.Angle(part.transform.right, keypoint.transform.right));
                     diff.Add(Vector3.Angle(part.transform.forward, keypoint.transform.forward));
                     return diff;
                 }
-                else if(keypoint.mainAxis == XdeAsbKeypoint.MainAxis.UpAndRight)
+                else if(keypoint.mainAxis == XdeAsbKeypoint.MainAxis.Up)
                 {
                     List<float> diff = new List<float>();
                     diff.Add(Vector3.Angle(part.transform.up, keypoint.transform.up));

@@ -18,7 +18,7 @@ namespace RalmeTor.Assembly
                 return;
 
             //Handling of intpoint :
-            if (simulationState == SIMULATION_STATE.RUNNING && isActive)
+            if (simulationState == SIMULATION_STATE.ACTIVE && isActive)
             {
                 for (int i = 0; i < interestPoints.Count; i++)
                     SetToNearestKeypoint(interestPoints[i]);

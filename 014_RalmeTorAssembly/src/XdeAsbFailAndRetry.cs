@@ -68,7 +68,7 @@ namespace RalmeTor.Assembly
             {
                 // While the simulation is not running, monitors are (re)built and the contact
                 // markers and retry count are cleared.
-                if(scene.SimulationState != SIMULATION_STATE.RUNNING)
+                if(scene.SimulationState != SIMULATION_STATE.ACTIVE)
                 {
                     CreateContactsMonitors();
                     DestroyContactPointInstances();

@@ -23,9 +23,9 @@ namespace RalmeTor.Assembly
         /// </summary>
         public enum MainAxis
         {
-            Forward = 0, ForwardAndUp = Forward,
-            Right = 1, RightAndForward = Right,
-            Up = 2, UpAndRight = Up,
+            Forward = 0,
+            Right = 1,
+            Up = 2,
         }
 
         /// <summary>

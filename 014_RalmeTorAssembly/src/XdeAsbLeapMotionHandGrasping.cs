@@ -83,7 +83,7 @@ namespace RalmeTor.Assembly
             // are still found.
             foreach (LeapMotionTransform t in transform.GetComponentsInChildren<LeapMotionTransform>(true))
             {
-                if (t.handSide == xde_types.leap_hands.xleap_hand_right)
+                if (t.handSide == xde_types.leap_hands.RIGHT)
                 {
                     if (t.boneId == xde_types.leap_bones.xleap_bone_plam)
                     {

@@ -195,7 +195,7 @@ namespace RalmeTor.Assembly
 
             // Only a primary client in play mode takes the scene lock and restores interactions;
             // other cases only reset positions, one part at a time.
-            if (clientConfig != null && clientConfig.isPrimary && scene != null && scene.SimulationState == SIMULATION_STATE.PLAY)
+            if (clientConfig != null && clientConfig.isPrimary && scene != null && scene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 List<Task> tasks = new List<Task>();
                 await scene.AcquireLock();

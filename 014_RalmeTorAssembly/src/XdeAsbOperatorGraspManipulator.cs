@@ -63,7 +63,7 @@ namespace RalmeTor.Assembly
                 }
                 // Targets are pushed to the grasp manipulator only while simulating; otherwise the
                 // list alone is updated.
-                if (scene && scene.SimulationState == SIMULATION_STATE.PLAY)
+                if (scene && scene.SimulationState == SIMULATION_STATE.ACTIVE)
                 {
                     graspManipulatorLeft.UpdateTargets();
                 }
@@ -78,7 +78,7 @@ namespace RalmeTor.Assembly
                         graspManipulatorRight.targetBodies.Add(part.Body);
                     }
                 }
-                if (scene && scene.SimulationState == SIMULATION_STATE.PLAY)
+                if (scene && scene.SimulationState == SIMULATION_STATE.ACTIVE)
                 {
                     graspManipulatorRight.UpdateTargets();
                 }
@@ -94,7 +94,7 @@ namespace RalmeTor.Assembly
                     // A part that is no longer grabbable is taken off the hand's list, then the
                     // targets are refreshed.
                     graspManipulatorLeft.targetBodies.Remove(part.Body);
-                    if (scene && scene.SimulationState == SIMULATION_STATE.PLAY)
+                    if (scene && scene.SimulationState == SIMULATION_STATE.ACTIVE)
                     {
                         graspManipulatorLeft.UpdateTargets();
                     }
@@ -102,7 +102,7 @@ namespace RalmeTor.Assembly
                 else
                 {
                     if (!graspManipulatorLeft.targetBodies.Contains(part.Body)) { graspManipulatorLeft.targetBodies.Add(part.Body); }
-                    if (scene && scene.SimulationState == SIMULATION_STATE.PLAY)
+                    if (scene && scene.SimulationState == SIMULATION_STATE.ACTIVE)
                     {
                         graspManipulatorLeft.UpdateTargets();
                     }
@@ -113,7 +113,7 @@ namespace RalmeTor.Assembly
                 if (!part.Grabbable)
                 {
                     graspManipulatorRight.targetBodies.Remove(part.Body);
-                    if (scene && scene.SimulationState == SIMULATION_STATE.PLAY)
+                    if (scene && scene.SimulationState == SIMULATION_STATE.ACTIVE)
                     {
                         graspManipulatorRight.UpdateTargets();
                     }
@@ -121,7 +121,7 @@ namespace RalmeTor.Assembly
                 else
                 {
                     if (!graspManipulatorRight.targetBodies.Contains(part.Body)) { graspManipulatorRight.targetBodies.Add(part.Body); }
-                    if (scene && scene.SimulationState == SIMULATION_STATE.PLAY)
+                    if (scene && scene.SimulationState == SIMULATION_STATE.ACTIVE)
                     {
                         graspManipulatorRight.UpdateTargets();
                     }

@@ -171,7 +171,7 @@ namespace RalmeTor.Assembly
         {
             base.FixedUpdate();
 
-            if (UpdateForbidden || !isActive || simulationState != SIMULATION_STATE.RUNNING)
+            if (UpdateForbidden || !isActive || simulationState != SIMULATION_STATE.ACTIVE)
                 return;
 
             CheckGraspedParts();

@@ -33,7 +33,7 @@ namespace RalmeTor.Assembly
         protected override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (UpdateForbidden || !isActive || isCompleted || gripper == null || simulationState != SIMULATION_STATE.RUNNING)
+            if (UpdateForbidden || !isActive || isCompleted || gripper == null || simulationState != SIMULATION_STATE.ACTIVE)
                 return;
 
             if (!commandSent)

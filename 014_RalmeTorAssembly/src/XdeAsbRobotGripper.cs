@@ -148,7 +148,7 @@ namespace RalmeTor.Assembly
                 {
                     initialGripperPositionId = gripper.CurrentPostureId;
                 }
-                if (clientConfig != null && clientConfig.isPrimary && simulationState == XdeCore.SIMULATION_STATE.SIMULATION_STARTED)
+                if (clientConfig != null && clientConfig.isPrimary && simulationState == XdeCore.SIMULATION_STATE.ACTIVE)
                 {
                     if (gripperPosture == XdeAsbRobotGripperBase.GripperPosture.Close)
                     {
@@ -188,7 +188,7 @@ namespace RalmeTor.Assembly
         /// </summary>
         private void UpdateState()
         {
-            if (clientConfig != null && clientConfig.isPrimary && simulationState == XdeCore.SIMULATION_STATE.SIMULATION_STARTED
+            if (clientConfig != null && clientConfig.isPrimary && simulationState == XdeCore.SIMULATION_STATE.ACTIVE
                 && isActive && !isCompleted && gripper != null)
             {
                 var gripperState = gripper.State;

@@ -64,7 +64,7 @@ namespace RalmeTor.Assembly
             }
 
             // to be executed by every client
-            if (simulationState == SIMULATION_STATE.SIMULATION_STARTED && isActive)
+            if (simulationState == SIMULATION_STATE.ACTIVE && isActive)
             {
                 if (currentKeypoint < keypoints.Count)
                 {
@@ -146,14 +146,14 @@ namespace RalmeTor.Assembly
             Vector3 refFwd;
             Vector3 effectorAxisN1;
             Vector3 refAxisN1;
-            if (keypoint.mainAxis == XdeAsbKeypoint.MainAxis.ForwardAndUp)
+            if (keypoint.mainAxis == XdeAsbKeypoint.MainAxis.Forward)
             {
                 effectorFwd = effector.forward;
                 refFwd = keypoint.transform.forward;
                 effectorAxisN1 = effector.up;
                 refAxisN1 = keypoint.transform.up;
             }
-            else if (keypoint.mainAxis == XdeAsbKeypoint.MainAxis.RightAndForward)
+            else if (keypoint.mainAxis == XdeAsbKeypoint.MainAxis.Right)
             {
                 effectorFwd = effector.up;
                 refFwd = keypoint.transform.up;
@@ -262,7 +262,7 @@ namespace RalmeTor.Assembly
                     return;
                 }
 
-                if (simulationState == SIMULATION_STATE.SIMULATION_STARTED)
+                if (simulationState == SIMULATION_STATE.ACTIVE)
                 {
                     if (clientConfig != null && clientConfig.isPrimary)
                     {

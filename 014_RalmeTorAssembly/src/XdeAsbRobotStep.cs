@@ -14,7 +14,6 @@ namespace RalmeTor.Assembly
         public enum RobotMode
         {
             Standby,
-            Free = Standby,
             CouplingEnabled,
             CouplingDisabled,
         }
@@ -34,7 +33,7 @@ namespace RalmeTor.Assembly
             }
             base.FixedUpdate();
 
-            if (isActive && !isCompleted && simulationState == SIMULATION_STATE.SIMULATION_STARTED)
+            if (isActive && !isCompleted && simulationState == SIMULATION_STATE.ACTIVE)
             {
                 if (robotCoupling != null)
                 {

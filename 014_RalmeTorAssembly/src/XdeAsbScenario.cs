@@ -384,7 +384,7 @@ namespace RalmeTor.Assembly
         {
             if (!delayed)
             {
-                if (simulationState == SIMULATION_STATE.RUNNING)
+                if (simulationState == SIMULATION_STATE.ACTIVE)
                 {
                     StartUpdate();
                     foreach (XdeAsbStep step in steps)
@@ -404,7 +404,7 @@ namespace RalmeTor.Assembly
         protected override void OnSimulationStateChanged(SIMULATION_STATE state)
         {
             simulationState = state;
-            if (simulationState == SIMULATION_STATE.RUNNING && enabled)
+            if (simulationState == SIMULATION_STATE.ACTIVE && enabled)
             {
                 Initialise();
                 this.Activate(false);
@@ -519,7 +519,7 @@ namespace RalmeTor.Assembly
         public override async Task ReinitialiseAsync()
         {
             // Move objects to their initial position
-            if (XdeAsbStep.scene != null && simulationState == SIMULATION_STATE.RUNNING)
+            if (XdeAsbStep.scene != null && simulationState == SIMULATION_STATE.ACTIVE)
             {
                 // When in auto mode, deactivate to reset state
                 Deactivate();
@@ -545,7 +545,7 @@ namespace RalmeTor.Assembly
 
             // Only the primary client moves parts under the scene lock, all positions first and
             // then interactions; other clients just reset positions locally one at a time.
-            if (this.clientConfig != null && this.clientConfig.isPrimary && XdeAsbStep.scene != null && simulationState == SIMULATION_STATE.RUNNING)
+            if (this.clientConfig != null && this.clientConfig.isPrimary && XdeAsbStep.scene != null && simulationState == SIMULATION_STATE.ACTIVE)
             {
                 List<Task> tasks = new List<Task>();
 
@@ -579,7 +579,7 @@ namespace RalmeTor.Assembly
             // Completion is cleared directly, so no uncompleted event is raised for the scenario
             // itself.
             isCompleted = false;
-            if (activateAfterReset && XdeAsbStep.scene != null && XdeAsbStep.scene.SimulationState == SIMULATION_STATE.RUNNING)
+            if (activateAfterReset && XdeAsbStep.scene != null && XdeAsbStep.scene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 enabled = true;
                 Activate(true);
@@ -612,7 +612,7 @@ namespace RalmeTor.Assembly
 
         public async Task GoToNextStepAsync()
         {
-            if (XdeAsbStep.scene == null || simulationState != SIMULATION_STATE.RUNNING)
+            if (XdeAsbStep.scene == null || simulationState != SIMULATION_STATE.ACTIVE)
             {
                 return;
             }
@@ -683,7 +683,7 @@ namespace RalmeTor.Assembly
         /// </summary>
         public async Task GoToPreviousStepAsync(XdeAsbStep step)
         {     
-            if (XdeAsbStep.scene == null || simulationState != SIMULATION_STATE.RUNNING)
+            if (XdeAsbStep.scene == null || simulationState != SIMULATION_STATE.ACTIVE)
             {
                 return;
             }
@@ -767,7 +767,7 @@ namespace RalmeTor.Assembly
 
         public async Task GoToPreviousStepAsync(int nbStepBack = 1)
         {            
-            if (XdeAsbStep.scene == null || simulationState != SIMULATION_STATE.RUNNING)
+            if (XdeAsbStep.scene == null || simulationState != SIMULATION_STATE.ACTIVE)
             {
                 return;
             }

@@ -220,7 +220,7 @@ namespace RalmeTor.Assembly
         }
         protected virtual void FixedUpdate()
         {
-            if (simulationState != SIMULATION_STATE.RUNNING)
+            if (simulationState != SIMULATION_STATE.ACTIVE)
                 return;
 
             if (UpdateForbidden)

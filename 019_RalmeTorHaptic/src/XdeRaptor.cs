@@ -61,7 +61,7 @@ namespace RalmeTor.Haptic
         [Header("Configuration")]
         public double speedFactor = 1.0;
 
-        public button_mode buttonMode = button_mode.BUTTON_MODE_ARRAY;
+        public button_mode buttonMode = button_mode.DEFAULT;
 
         [Header("Status"), ReadOnly] public PowerStatus power;
         [ReadOnly] public AutomatonStatus automaton;

@@ -111,7 +111,7 @@ namespace RalmeTor.Haptic
         /// </summary>
         void Update()
         {
-            if (scene.SimulationState != Core.SIMULATION_STATE.SIMULATION_RUNNING)
+            if (scene.SimulationState != Core.SIMULATION_STATE.ACTIVE)
                 return;
 
             timeleft -= Time.deltaTime;

@@ -91,7 +91,7 @@ namespace RalmeTor.Haptic
         #endregion
 
         #region interface
-        [InspectorButton(nameof(StartAsync), BUTTON_CONDITION.ONLY_ON_PLAY_MODE)]
+        [InspectorButton(nameof(StartAsync), BUTTON_CONDITION.PLAY_MODE)]
         public bool _start;
         /// <summary>
         /// Caches the version and device strings once; they are not read again on each refresh.
@@ -134,7 +134,7 @@ namespace RalmeTor.Haptic
         /// </summary>
         void ReadButtonPort(ref StringBuilder sb)
         {
-            if (device.buttonMode == xde_types.haptic.button_mode.UNSUPPORTED)
+            if (device.buttonMode == xde_types.haptic.button_mode.NONE)
                 return;
             sb.Append("Buttons (").Append(device.buttonMode).Append("): ");
             int[] buttons = device.GetButtons();

@@ -51,7 +51,7 @@ namespace RalmeTor.Haptic
         {
             // ButtonChanged is static and fires for every device, so events from other types or
             // indices are dropped here.
-            if (!device || type != XdeDevice.DeviceType.HAPTIC_DEVICE_RAPTOR || deviceId != deviceIndex)
+            if (!device || type != XdeDevice.DeviceType.RAPTOR || deviceId != deviceIndex)
                 return;
             foreach (var c in callbacks)
                 if (c.buttonCode == button && c.eventCode == state)

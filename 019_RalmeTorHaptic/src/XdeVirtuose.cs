@@ -80,7 +80,7 @@ namespace RalmeTor.Haptic
         [SerializeField, HideInInspector, Min(0)] public double speedControlAngle = 30;
         [SerializeField, HideInInspector] public double speedControlFactor = 1.0;
 
-        public button_mode buttonMode = button_mode.BUTTON_MODE_ARRAY;
+        public button_mode buttonMode = button_mode.DEFAULT;
         /// <summary>
         /// UNKNOWN means the mode has not been read from the device yet; SetIndexingModeAsync
         /// refuses to send it.

@@ -128,7 +128,7 @@ namespace RalmeTor.Haptic
         /// </summary>
         void ReadButtonPort(ref StringBuilder sb)
         {
-            if (virtuose.buttonMode == xde_types.haptic.button_mode.UNSUPPORTED)
+            if (virtuose.buttonMode == xde_types.haptic.button_mode.NONE)
                 return;
             sb.Append("Buttons (").Append(virtuose.buttonMode).Append("): ");
             int[] buttons = virtuose.GetButtons();
@@ -163,7 +163,7 @@ namespace RalmeTor.Haptic
 
             // VIRTUOSE_TRIGGER_ADDITIONAL
 
-            sb.Append(xde_types.haptic.trigger_input.TRIGGER_ADDITIONAL).Append(": ");
+            sb.Append(xde_types.haptic.trigger_input.ADDITIONAL_AXIS).Append(": ");
             values = virtuose.GetAdditionalData();
             N = values == null ? 0 : values.Length;
             sb.Append('[').Append(N).Append("] ");
@@ -175,7 +175,7 @@ namespace RalmeTor.Haptic
 
             // VIRTUOSE_TRIGGER_ANALOGIC
 
-            sb.Append(xde_types.haptic.trigger_input.TRIGGER_ANALOGIC).Append(": ");
+            sb.Append(xde_types.haptic.trigger_input.ANALOGIC_INPUT).Append(": ");
             values = virtuose.GetAnalogicData();
             N = values == null ? 0 : values.Length;
             sb.Append('[').Append(N).Append("] ");
@@ -187,7 +187,7 @@ namespace RalmeTor.Haptic
 
             // VIRTUOSE_TRIGGER_ADC
 
-            sb.Append(xde_types.haptic.trigger_input.TRIGGER_ADC).Append(": ");
+            sb.Append(xde_types.haptic.trigger_input.ADC_INPUT).Append(": ");
             values = virtuose.GetADCData();
             N = values == null ? 0 : values.Length;
             sb.Append('[').Append(N).Append("] ");

@@ -89,7 +89,7 @@ namespace RalmeTor.Hand
         /// </summary>
         private void SimulationStateChanged(Core.SIMULATION_STATE state)
         {
-            if(state == Core.SIMULATION_STATE.THREAD_OFF)
+            if(state == Core.SIMULATION_STATE.INACTIVE)
             {
                 isAttached = false;
                 isAttaching = false;
@@ -126,7 +126,7 @@ namespace RalmeTor.Hand
 
             // The timer only advances while the simulation is running; time spent paused never
             // counts toward attaching.
-            if (xdeScene.SimulationState != Core.SIMULATION_STATE.RUNNING)
+            if (xdeScene.SimulationState != Core.SIMULATION_STATE.ACTIVE)
                 return;
 
             if (!detachWhenOutOfField)

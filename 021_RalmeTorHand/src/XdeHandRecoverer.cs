@@ -120,7 +120,7 @@ namespace RalmeTor.Hand
                             LeapMotionTransform[] trackers = lsd.transform.parent.GetComponentsInChildren<LeapMotionTransform>();
                             foreach (LeapMotionTransform lmt in trackers)
                             {
-                                if (lmt.handSide == lsd.handSide && lmt.boneId == xde_types.leap_bones.eLeapBone_Palm)
+                                if (lmt.handSide == lsd.handSide && lmt.boneId == xde_types.leap_bones.xleap_bone_plam)
                                 {
                                     trackedBodyPart = lmt.transform;
                                 }
@@ -163,7 +163,7 @@ namespace RalmeTor.Hand
             
             // Recovery is only evaluated while the simulation runs, so a paused scene never
             // toggles collisions.
-            if (trackedBodyPart != null && physicalBodyPart != null && scene != null && scene.SimulationState == SIMULATION_STATE.RUNNING)
+            if (trackedBodyPart != null && physicalBodyPart != null && scene != null && scene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 float distance = Vector3.Distance(trackedBodyPart.position, physicalBodyPart.position);
 

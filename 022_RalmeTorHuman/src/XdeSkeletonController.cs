@@ -23,7 +23,7 @@ namespace RalmeTor.Human {
         public class TargetParameters {
             public bool enabled;
             public UnityEngine.Transform position;
-            public xde_types.human.controller_mode mode = xde_types.human.controller_mode.CT_POSITION;
+            public xde_types.human.controller_mode mode = xde_types.human.controller_mode.pos;
             public double weight = 1.0;
 
             /// <summary>
@@ -32,7 +32,7 @@ namespace RalmeTor.Human {
             /// </summary>
             public void Clear() {
                 enabled = false;
-                mode = xde_types.human.controller_mode.CT_DISABLED;
+                mode = xde_types.human.controller_mode.none;
                 weight = 1;
             }
         }

@@ -2,13 +2,11 @@ namespace InteractEditor.PointCloud
 {
     /// <summary>
     /// Kind of object an import makes. The loader builds one kind, a scene object streaming the cloud from its
-    /// database; Large (024's menu) and Classic (037's menu) are older names for it.
+    /// database.
     /// </summary>
     public enum PclType
     {
         GameObject,
-        Large = GameObject,
-        Classic = GameObject,
     }
 
     /// <summary>

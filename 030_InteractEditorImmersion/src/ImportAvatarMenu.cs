@@ -130,7 +130,7 @@ namespace InteractEditor.Immersion
                 out PlayerInfo playerInfo);
 
             // Only players using the Simulation display device accept a new avatar.
-            if (!avatar || (playerInfo && playerInfo.DisplayDevice != DisplayDevice.Simulation))
+            if (!avatar || (playerInfo && playerInfo.DisplayDevice != DisplayDevice.HMD))
             {
                 Debug.LogWarning("You need to add a VR Player to change your avatar.");
                 return;

@@ -49,7 +49,7 @@ namespace Interact.Immersion.Interaction
         {
             get
             {
-                return m_xdeScene && m_xdeScene.SimulationState == SIMULATION_STATE.RUNNING;
+                return m_xdeScene && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE;
             }
         }
 

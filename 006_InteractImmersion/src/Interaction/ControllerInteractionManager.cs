@@ -185,11 +185,11 @@ namespace Interact.Immersion.Interaction
         private void UpdateLocomotionActions()
         {
             var locomotionMode = m_locomotionController.CurrentMode;
-            InteractionUtils.SetEnabled(m_teleportMode, locomotionMode == LocomotionMode.Teleport);
-            InteractionUtils.SetEnabled(m_teleportModeCancel, locomotionMode == LocomotionMode.Teleport);
+            InteractionUtils.SetEnabled(m_teleportMode, locomotionMode == LocomotionMode.TELEPORT);
+            InteractionUtils.SetEnabled(m_teleportModeCancel, locomotionMode == LocomotionMode.TELEPORT);
             // Snap turn stays available in every locomotion mode.
             InteractionUtils.SetEnabled(m_snapTurn, true);
-            InteractionUtils.SetEnabled(m_move, locomotionMode is LocomotionMode.Move or LocomotionMode.Free);
+            InteractionUtils.SetEnabled(m_move, locomotionMode is LocomotionMode.WALK or LocomotionMode.FLY);
         }
 
         private void DisableAllLocomotionActions()

@@ -111,9 +111,9 @@ namespace Interact.Immersion.Locomotion
                 //avoid having teleport available when in passthrough
                 CurrentMode = m_mode switch
                 {
-                    LocomotionMode.STRICT_FLOOR => LocomotionMode.HORIZONTAL,
-                    LocomotionMode.HORIZONTAL => LocomotionMode.AIR,
-                    _ => LocomotionMode.HORIZONTAL
+                    LocomotionMode.TELEPORT => LocomotionMode.WALK,
+                    LocomotionMode.WALK => LocomotionMode.FLY,
+                    _ => LocomotionMode.WALK
                 };
                 return;
             }
@@ -122,9 +122,9 @@ namespace Interact.Immersion.Locomotion
             // value goes to STRICT_FLOOR.
             CurrentMode = m_mode switch
             {
-                LocomotionMode.STRICT_FLOOR => LocomotionMode.HORIZONTAL,
-                LocomotionMode.HORIZONTAL => LocomotionMode.AIR,
-                _ => LocomotionMode.STRICT_FLOOR
+                LocomotionMode.TELEPORT => LocomotionMode.WALK,
+                LocomotionMode.WALK => LocomotionMode.FLY,
+                _ => LocomotionMode.TELEPORT
             };
         }
 
@@ -138,9 +138,9 @@ namespace Interact.Immersion.Locomotion
                 if (!m_locomotionModeCache.HasValue)
                 {
                     m_locomotionModeCache = CurrentMode;
-                    if (CurrentMode == LocomotionMode.STRICT_FLOOR)
+                    if (CurrentMode == LocomotionMode.TELEPORT)
                     {
-                        CurrentMode = LocomotionMode.HORIZONTAL;
+                        CurrentMode = LocomotionMode.WALK;
                     }
                 }
             }
@@ -165,10 +165,10 @@ namespace Interact.Immersion.Locomotion
 
             //enforce fly if specified 
             m_characterController.excludeLayers =
-                m_mode == LocomotionMode.AIR ? (LayerMask)~0 : m_characterExcludeLayers;
+                m_mode == LocomotionMode.FLY ? (LayerMask)~0 : m_characterExcludeLayers;
             // Gravity is on only in HORIZONTAL. STRICT_FLOOR and AIR run without it.
-            m_gravityProvider.useGravity = m_mode == LocomotionMode.HORIZONTAL;
-            m_moveProvider.EnableFly = m_mode == LocomotionMode.AIR;
+            m_gravityProvider.useGravity = m_mode == LocomotionMode.WALK;
+            m_moveProvider.EnableFly = m_mode == LocomotionMode.FLY;
         }
 
         private void ApplyMoveSpeed()

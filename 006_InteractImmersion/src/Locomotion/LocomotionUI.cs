@@ -54,8 +54,8 @@ namespace Interact.Immersion.Locomotion
                 // In passthrough, AIR reads as "FREE". Other modes use their enum name.
                 string modeString = m_controller.CurrentMode switch
                 {
-                    LocomotionMode.HORIZONTAL => "HORIZONTAL",
-                    LocomotionMode.AIR => "FREE",
+                    LocomotionMode.WALK => "HORIZONTAL",
+                    LocomotionMode.FLY => "FREE",
                     _ => m_controller.CurrentMode.ToString()
                 };
                 m_text.text = $"DRAG MODE : {modeString}";

@@ -40,7 +40,7 @@ public class NavigationController: Interact.XdeExtension.XdePermissionUser
     {
         if(!CheckPermission())
             return;
-        if(p_state == SIMULATION_STATE.SIMULATION_STATE_STOPPED)
+        if(p_state == SIMULATION_STATE.INACTIVE)
         {
             // When the simulation stops, the cycle goes back to the first strategy and the inputs
             // are enabled again. While it runs, all navigation inputs are off.
@@ -48,7 +48,7 @@ public class NavigationController: Interact.XdeExtension.XdePermissionUser
             m_navigationInputs.Enable();
             EnableOnlyCurrentStrategy();
         }
-        else if (p_state == SIMULATION_STATE.SIMULATION_STATE_RUNNING)
+        else if (p_state == SIMULATION_STATE.ACTIVE)
             m_navigationInputs.Disable();
     }
 

@@ -24,8 +24,8 @@ namespace Interact.Immersion.VRMenu
         private void CalibrateHeight()
         {
             // Calibration is sent as an RPC through the avatar's XdeIdentity with
-            // XdeRPCMode.TOUTLEMONDE, not called locally.
-            m_avatarIk.GetComponent<XdeIdentity>().CallRPC(m_avatarIk.CalibrateAvatar, XdeRPCMode.TOUTLEMONDE);
+            // XdeRPCMode.All, not called locally.
+            m_avatarIk.GetComponent<XdeIdentity>().CallRPC(m_avatarIk.CalibrateAvatar, XdeRPCMode.All);
         }
     }
 }

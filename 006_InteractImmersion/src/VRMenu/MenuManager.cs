@@ -186,7 +186,7 @@ namespace Interact.Immersion.VRMenu
                 m_menuInputs.FindActionMap("Menu").Enable();
                 m_menuInputs.FindActionMap("Calibrate").Enable();
             }
-            else if (p_state == SIMULATION_STATE.IDLE)
+            else if (p_state == SIMULATION_STATE.INACTIVE)
             {
                 m_menuInputs.FindActionMap("Menu").Disable();
                 m_menuInputs.FindActionMap("Calibrate").Disable();

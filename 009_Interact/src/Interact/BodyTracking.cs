@@ -2,7 +2,6 @@ namespace Interact {
     public enum BodyTracking
     {
         LSSUIT,
-        NONE,
-        BODY = LSSUIT // name PlayerItem uses
+        NONE
     }
 }

@@ -3,8 +3,6 @@ namespace Interact {
     {
         CONTROLLER,
         HAND,
-        NONE,
-        // names other parts use for the same modes
-        DEVICE = CONTROLLER, COLLIDERS = HAND
+        NONE
     }
 }

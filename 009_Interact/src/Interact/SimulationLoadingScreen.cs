@@ -48,10 +48,10 @@ namespace Interact
         {
             switch (p_newState)
             {
-                case RalmeTor.Core.SIMULATION_STATE.RUNNING:
+                case RalmeTor.Core.SIMULATION_STATE.ACTIVE:
                     m_updater = UpdateActive;
                     break;
-                case RalmeTor.Core.SIMULATION_STATE.STOPPED:
+                case RalmeTor.Core.SIMULATION_STATE.INACTIVE:
                     m_updater = UpdateInactive;
                     break;
                 case RalmeTor.Core.SIMULATION_STATE.LOADING:

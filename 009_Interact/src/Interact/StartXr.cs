@@ -13,7 +13,7 @@ namespace Interact
             // then the local one.
             if (players.Length == 1)
             {
-                if (players[0].DisplayDevice == DisplayDevice.XR)
+                if (players[0].DisplayDevice == DisplayDevice.HMD)
                 {
                     await StartOpenXr(players[0]);
                 }
@@ -39,7 +39,7 @@ namespace Interact
             XRGeneralSettings.Instance.Manager.InitializeLoaderSync();
             XRGeneralSettings.Instance.Manager.StartSubsystems();
 
-            if (p_playerInfo.DisplayDevice == DisplayDevice.XR)
+            if (p_playerInfo.DisplayDevice == DisplayDevice.HMD)
             {
                 Passthrough.PlayerInfo = p_playerInfo;
                 if (p_playerInfo.XRPassthrough)

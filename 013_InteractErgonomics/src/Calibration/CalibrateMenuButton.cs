@@ -43,7 +43,7 @@ namespace Interact.Ergonomics.Calibration
             {
                 // Runs the avatar calibration as a LOCAL RPC through the avatar's XdeIdentity.
                 XdeIdentity id = m_avatarIk.GetComponent<XdeIdentity>();
-                id.CallRPC(m_avatarIk.CalibrateAvatar, XdeRPCMode.LOCAL);
+                id.CallRPC(m_avatarIk.CalibrateAvatar, XdeRPCMode.Server);
             }
         }
     }

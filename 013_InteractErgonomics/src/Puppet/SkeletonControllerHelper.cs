@@ -34,7 +34,7 @@ namespace Interact.Ergonomics.Puppet
             LeftFootTarget = 13
         }
 
-        [SerializeField] private xde_types.human.controller_mode m_tipMode = xde_types.human.controller_mode.POS;
+        [SerializeField] private xde_types.human.controller_mode m_tipMode = xde_types.human.controller_mode.pos;
         [SerializeField] private XdeSkeletonController m_controller;
         [SerializeField] private XdeWeldableJoint m_waistTarget;
         [SerializeField] private XdeWeldableJoint m_leftKneeTarget;
@@ -295,10 +295,10 @@ namespace Interact.Ergonomics.Puppet
             // of POS, only the waist ends up different.
             for (int i = 0; i < m_controller.targets.Length; i++)
             {
-                m_controller.SetTargetMode(i, xde_types.human.controller_mode.POS);
+                m_controller.SetTargetMode(i, xde_types.human.controller_mode.pos);
             }
 
-            m_controller.SetTargetMode((int) SkeletonTarget.WaistTarget, xde_types.human.controller_mode.IK);
+            m_controller.SetTargetMode((int) SkeletonTarget.WaistTarget, xde_types.human.controller_mode.disp);
 
             m_controller.SetTargetMode((int) SkeletonTarget.RightHandTarget, m_tipMode);
             m_controller.SetTargetMode((int) SkeletonTarget.LeftHandTarget, m_tipMode);

@@ -106,7 +106,7 @@ namespace RalmeTor.Haptic.Component
         {
             bool success = this.m_icc != null
                 && this.m_behaviour.targetRigidBody != null
-                && this.m_manager.SimulationState == SIMULATION_STATE.SIMULATION_STATE_RUNNING;
+                && this.m_manager.SimulationState == SIMULATION_STATE.ACTIVE;
             if (success)
             {
                 long bodyId = this.m_behaviour.targetRigidBody.Component.getId();
@@ -145,7 +145,7 @@ namespace RalmeTor.Haptic.Component
         {
             bool canAttach = this.m_icc != null
                 && this.m_behaviour.targetRigidBody != null
-                && this.m_manager.SimulationState == SIMULATION_STATE.SIMULATION_STATE_RUNNING;
+                && this.m_manager.SimulationState == SIMULATION_STATE.ACTIVE;
             bool success = canAttach
                 && await this.m_icc.call_attachAutoGainsAsync(this.m_behaviour.targetRigidBody.Component.getId(), attachAtCenterOfmass);
 
@@ -180,7 +180,7 @@ namespace RalmeTor.Haptic.Component
 
         public async Task<bool> Detach()
         {
-            if (this.m_icc == null || this.m_manager.SimulationState != SIMULATION_STATE.SIMULATION_STATE_RUNNING) return false;
+            if (this.m_icc == null || this.m_manager.SimulationState != SIMULATION_STATE.ACTIVE) return false;
 
             // remove manipulator on rb
             if (status == MANIPULATOR_STATUS.QUASI_STATICALLY_ATTACHED)

@@ -28,7 +28,7 @@ namespace RalmeTor.Haptic.Component
         /// </summary>
         public long GetDeviceId()
         {
-            if (this.m_manager == null || this.m_manager.SimulationState != SIMULATION_STATE.SIMULATION_STATE_RUNNING) return -1;
+            if (this.m_manager == null || this.m_manager.SimulationState != SIMULATION_STATE.ACTIVE) return -1;
             return this.m_icc.getId();
         }
 
@@ -99,7 +99,7 @@ namespace RalmeTor.Haptic.Component
         /// </summary>
         public async Task<int> GetVirtuoseIndex()
         {
-            if (this.virtuoseIndex == -1 && this.m_icc != null && this.m_manager != null && this.m_manager.SimulationState == SIMULATION_STATE.SIMULATION_STATE_RUNNING)
+            if (this.virtuoseIndex == -1 && this.m_icc != null && this.m_manager != null && this.m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
                 this.virtuoseIndex = await this.m_icc.call_get_indexAsync();
 
             return this.virtuoseIndex;

@@ -19,7 +19,7 @@ namespace RalmeTor.Haptic.Component
         public long GetDeviceId()
         {
             // Returns -1 until the simulation is running, so callers must treat -1 as "no id yet".
-            if (m_manager == null || m_manager.SimulationState != SIMULATION_STATE.RUNNING)
+            if (m_manager == null || m_manager.SimulationState != SIMULATION_STATE.ACTIVE)
             {
                 return -1;
             }
@@ -112,7 +112,7 @@ namespace RalmeTor.Haptic.Component
             // retried next time.
             if (virtuoseIndex == -1)
             {
-                if (m_icc != null && m_manager != null && m_manager.SimulationState == SIMULATION_STATE.RUNNING)
+                if (m_icc != null && m_manager != null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
                 {
                     virtuoseIndex = await m_icc.call_get_indexAsync();
                 }
@@ -253,13 +253,13 @@ namespace RalmeTor.Haptic.Component
                     if (buttons.data[i] > 0 && previousButtons.data[i] <= 0)
                     {
                         previousButtons.data[i] = buttons.data[i];
-                        m_behaviour.OnButtonChanged(XdeDevice.DeviceType.VIRTUOSE, virtuoseIndex, i, XdeDevice.ButtonState.DOWN);
+                        m_behaviour.OnButtonChanged(XdeDevice.DeviceType.VIRTUOSE, virtuoseIndex, i, XdeDevice.ButtonState.PRESSED);
                     }
 
                     if (buttons.data[i] == 0 && previousButtons.data[i] != 0)
                     {
                         previousButtons.data[i] = buttons.data[i];
-                        m_behaviour.OnButtonChanged(XdeDevice.DeviceType.VIRTUOSE, virtuoseIndex, i, XdeDevice.ButtonState.UP);
+                        m_behaviour.OnButtonChanged(XdeDevice.DeviceType.VIRTUOSE, virtuoseIndex, i, XdeDevice.ButtonState.RELEASED);
                     }
                 }
             }

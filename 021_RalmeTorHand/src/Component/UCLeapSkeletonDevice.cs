@@ -76,7 +76,7 @@ namespace RalmeTor.Hand.Component
         {
             // The file can only be generated from live tracking data, so the call is skipped
             // unless the simulation is running.
-            if (m_leap != null && m_manager.SimulationState == SIMULATION_STATE.RUNNING)
+            if (m_leap != null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 await m_leap.call_generateHandXmlFileAsync(fileName);
             }
@@ -84,7 +84,7 @@ namespace RalmeTor.Hand.Component
 
         public async Task UpdateHandSide()
         {
-            if (m_leap != null && m_manager.SimulationState == SIMULATION_STATE.RUNNING)
+            if (m_leap != null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 // Uses the same left/right rule as Configure so the live value matches the
                 // configured one.

@@ -36,7 +36,7 @@ namespace RalmeTor.Hand.Component
         {
             // Calls made before creation or while the simulation is not running are dropped, not
             // queued.
-            if (m_icc != null && m_manager.SimulationState == SIMULATION_STATE.RUNNING)
+            if (m_icc != null && m_manager.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 await m_icc.call_enableAsync(enable);
             }

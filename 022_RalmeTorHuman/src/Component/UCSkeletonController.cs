@@ -162,19 +162,19 @@ internal class UCSkeletonController : UnityComponent<xde.client.human.SkeletonCo
 		// Targets are placed one bone at a time in this fixed sequence, each awaited. Bones not
 		// listed are never repositioned here.
 		await SetTargetPosAsync(controller_bone.MID_STANCE_BOTH, targetDisp);
-		await SetTargetPosAsync(controller_bone.PELV, targetDisp);
+		await SetTargetPosAsync(controller_bone.waist, targetDisp);
 		await SetTargetPosAsync(controller_bone.GROIN, targetDisp);
 		await SetTargetPosAsync(controller_bone.PELV_INTERNAL, targetDisp);
 		await SetTargetPosAsync(controller_bone.SPINE_MID, targetDisp);
 		await SetTargetPosAsync(controller_bone.BACK, targetDisp);
-		await SetTargetPosAsync(controller_bone.HEAD, targetDisp);
+		await SetTargetPosAsync(controller_bone.head, targetDisp);
 		await SetTargetPosAsync(controller_bone.HEAD_INTERNAL, targetDisp);
-		await SetTargetPosAsync(controller_bone.WRIST_R, targetDisp);
-		await SetTargetPosAsync(controller_bone.ELBOW_R, targetDisp);
-		await SetTargetPosAsync(controller_bone.ELBOW_L, targetDisp);
-		await SetTargetPosAsync(controller_bone.WRIST_L, targetDisp);
-		await SetTargetPosAsync(controller_bone.FOOT_R, targetDisp);
-		await SetTargetPosAsync(controller_bone.FOOT_L, targetDisp);
+		await SetTargetPosAsync(controller_bone.right_hand, targetDisp);
+		await SetTargetPosAsync(controller_bone.right_arm, targetDisp);
+		await SetTargetPosAsync(controller_bone.left_arm, targetDisp);
+		await SetTargetPosAsync(controller_bone.left_hand, targetDisp);
+		await SetTargetPosAsync(controller_bone.right_foot, targetDisp);
+		await SetTargetPosAsync(controller_bone.left_foot, targetDisp);
 	}
 
 	private async Task SetTargetPosAsync(controller_bone targetId, Dictionary<int, Displacementd> targetDisp)

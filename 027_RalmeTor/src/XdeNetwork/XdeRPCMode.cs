@@ -8,9 +8,6 @@ namespace XdeNetwork
         All,
         Others,
         Client,
-        Server,
-        // names the older callers use: everyone, and the local invocation
-        TOUTLEMONDE = All,
-        LOCAL = Server
+        Server
     }
 }

@@ -60,7 +60,7 @@ namespace InteractEditor
             // Desktop.
             GUI.enabled = false;
                 EditorGUILayout.PropertyField(m_displayDevice, m_displayDeviceContent);
-                if (l_component.DisplayDevice == DisplayDevice.Desktop)
+                if (l_component.DisplayDevice == DisplayDevice.DESKTOP)
                 {
                     EditorGUILayout.PropertyField(m_handTracking, m_handTrackingContent);
                     EditorGUILayout.PropertyField(m_bodyTracking, m_bodyTrackingContent);
@@ -68,7 +68,7 @@ namespace InteractEditor
             
             GUI.enabled = true;
             // The collision group field is hidden for InteractZeroV3_0 devices.
-            if (l_component.DisplayDevice != DisplayDevice.InteractZeroV3_0)
+            if (l_component.DisplayDevice != DisplayDevice.CAVE)
             {
                 EditorGUI.BeginChangeCheck();
                     EditorGUILayout.PropertyField(m_collisionGroupProperty, m_collisionGroupContent);
@@ -90,7 +90,7 @@ namespace InteractEditor
                     EditorUtility.SetDirty(l_component);
                 }
 
-            if (l_component.DisplayDevice == DisplayDevice.Desktop)
+            if (l_component.DisplayDevice == DisplayDevice.DESKTOP)
             {
                 EditorGUILayout.PropertyField(m_passthroughProperty, m_passthroughContent);
             }

@@ -1,15 +1,12 @@
 namespace xde_types
 {
     /// <summary>
-    /// Kind of device an ART tracker gives: a tracked body, a flystick, or a glove tracking the hand and its fingers (the other names are those of other versions).
+    /// Kind of device an ART tracker gives: a tracked body, a flystick, or a glove tracking the hand and its fingers.
     /// </summary>
     public enum art_device : int
     {
         XDE_DEVICE_DTRACK_BODY = 0,
         XDE_DEVICE_FLYSTICK = 1,
-        CAVE_DEVICE_GLOVE = 2,
-        ART_FLYSTICK2 = 1,
-        ADT_XDE_FLYSTICK = 1,
         ART_FINGER = 2
     }
 
@@ -23,25 +20,23 @@ namespace xde_types
     }
 
     /// <summary>
-    /// Side of a Leap Motion hand; a hand's 23 joints come after those of the hands of lower value (the plain names are those of another version).
+    /// Side of a Leap Motion hand; a hand's 23 joints come after those of the hands of lower value.
     /// </summary>
     public enum leap_hands : int
     {
-        xleap_hand_right = 0,
-        xleap_hand_left = 1,
         RIGHT = 0,
         LEFT = 1
     }
 
     /// <summary>
-    /// Joints of a Leap Motion hand in the order of a frame: wrist, palm, the 4 joints of each finger from thumb to pinky (4: the tip), elbow (the other names are those of other versions).
+    /// Joints of a Leap Motion hand in the order of a frame: wrist, palm, the 4 joints of each finger from thumb to pinky (4: the tip), elbow.
     /// </summary>
     public enum leap_bones : int
     {
-        xleap_bone_wrist = 0,
+        WRIST = 0,
         xleap_bone_plam = 1,
         xleap_bone_thumb1 = 2,
-        xleap_bone_thumb2 = 3,
+        PROXIMAL = 3,
         xleap_bone_thumb3 = 4,
         xleap_bone_thumb4 = 5,
         xleap_bone_index1 = 6,
@@ -60,9 +55,6 @@ namespace xde_types
         xleap_bone_pinky2 = 19,
         xleap_bone_pinky3 = 20,
         xleap_bone_pinky4 = 21,
-        xleap_bone_elbow = 22,
-        WRIST = 0,
-        eLeapBone_Palm = 1,
-        PROXIMAL = 3
+        xleap_bone_elbow = 22
     }
 }

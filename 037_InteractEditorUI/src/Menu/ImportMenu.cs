@@ -49,7 +49,7 @@ namespace InteractEditor.UI.Menu
             var regexItem = new Regex("[ÀÁÂÃÄÅÆÇÈÉÊËÌÍÎÏÐÑÒÓÔÕÖÙÚÛÜÝÞßàáâãäåæçèéêëìíîïðñòóôõöùúûüýþÿ]");
             if (!regexItem.IsMatch(Path.GetFileNameWithoutExtension(filePath)))
             {
-                PointCloudLoader.LoadFile(new PointCloudSettings {m_filePath = filePath, m_type = PclType.Classic}, true);
+                PointCloudLoader.LoadFile(new PointCloudSettings {m_filePath = filePath, m_type = PclType.GameObject}, true);
             }
             else
             {
@@ -149,7 +149,7 @@ namespace InteractEditor.UI.Menu
             // Only players on the default display device get a new avatar. A selected object with
             // a skeleton controller but no PlayerInfo leaves player null, so this check passes for
             // it.
-            if (!playerGo || (player && player.DisplayDevice != DisplayDevice.Default))
+            if (!playerGo || (player && player.DisplayDevice != DisplayDevice.HMD))
             {
                 Debug.LogWarning("You need to add a VR Player to change your avatar.");
                 return;

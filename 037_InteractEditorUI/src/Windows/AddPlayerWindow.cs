@@ -310,7 +310,7 @@ namespace InteractEditor.UI.Windows
             {
                 m_displayDevice = DisplayDevice.DESKTOP;
                 // On PC, hand tracking is forced to DEVICE and body tracking is cleared.
-                m_handTracking = HandTracking.DEVICE;
+                m_handTracking = HandTracking.CONTROLLER;
                 m_bodyTracking = BodyTracking.NONE;
             }
 
@@ -342,7 +342,7 @@ namespace InteractEditor.UI.Windows
                 if (!String.IsNullOrEmpty(m_caveConfigFile))
                 {
                     m_displayDevice = DisplayDevice.CAVE;
-                    m_handTracking = HandTracking.DEVICE;
+                    m_handTracking = HandTracking.CONTROLLER;
                     // The body suit is cleared when CAVE is chosen, and any other body tracking
                     // value is kept.
                     if (m_bodyTracking is BodyTracking.LSSUIT) 
@@ -396,7 +396,7 @@ namespace InteractEditor.UI.Windows
             GUILayout.BeginVertical();
             GUILayout.BeginHorizontal();
             GUILayout.FlexibleSpace();
-            m_trackingToggleStyle.normal.background = m_handTracking is HandTracking.COLLIDERS
+            m_trackingToggleStyle.normal.background = m_handTracking is HandTracking.HAND
                 ? m_handSelected
                 : m_handUnselected;
             m_trackingToggleStyle.hover.background = m_handHovered;
@@ -404,10 +404,10 @@ namespace InteractEditor.UI.Windows
             {
                 // The hand button toggles between colliders and none, and turning it on forces the
                 // headset.
-                m_handTracking = m_handTracking is HandTracking.COLLIDERS
+                m_handTracking = m_handTracking is HandTracking.HAND
                     ? HandTracking.NONE
-                    : HandTracking.COLLIDERS;
-                if (m_handTracking is HandTracking.COLLIDERS && m_displayDevice is not DisplayDevice.HMD)
+                    : HandTracking.HAND;
+                if (m_handTracking is HandTracking.HAND && m_displayDevice is not DisplayDevice.HMD)
                     m_displayDevice = DisplayDevice.HMD;
                 // Any body tracking value other than the suit is cleared, and an active suit is
                 // kept alongside hand tracking.
@@ -419,7 +419,7 @@ namespace InteractEditor.UI.Windows
             GUILayout.EndHorizontal();
 
 
-            m_subLabelStyle.fontStyle = m_handTracking is HandTracking.COLLIDERS ? FontStyle.Bold : FontStyle.Normal;
+            m_subLabelStyle.fontStyle = m_handTracking is HandTracking.HAND ? FontStyle.Bold : FontStyle.Normal;
             GUILayout.Label("Hand & Finger Tracking", m_subLabelStyle);
             GUILayout.EndVertical();
 
@@ -442,7 +442,7 @@ namespace InteractEditor.UI.Windows
                 {
                     switch (m_handTracking)
                     {
-                        case HandTracking.COLLIDERS:
+                        case HandTracking.HAND:
                             m_bodyTracking = BodyTracking.LSSUIT;
                             break;
                         default:
@@ -528,7 +528,7 @@ namespace InteractEditor.UI.Windows
             BodyTracking p_bodyTracking)
         {
             // Check WITH or WITHOUT hand-tracking
-            var handString = p_handTracking == HandTracking.COLLIDERS ? "_HANDS" : "";
+            var handString = p_handTracking == HandTracking.HAND ? "_HANDS" : "";
             var bodyString = p_bodyTracking == BodyTracking.LSSUIT ? "_LSSUIT" : "";
          
             UnityEngine.Object returnedAvatar = null; 
@@ -567,7 +567,7 @@ namespace InteractEditor.UI.Windows
 
         private bool SelectedLsSuitHandsModel()
         {
-            return m_handTracking == HandTracking.COLLIDERS && m_bodyTracking == BodyTracking.LSSUIT;
+            return m_handTracking == HandTracking.HAND && m_bodyTracking == BodyTracking.LSSUIT;
         }
         private bool CanAddLsSuitHandsModel()
         {
@@ -592,7 +592,7 @@ namespace InteractEditor.UI.Windows
             foreach (var player in allPlayers)
                 if (player.PlayerId is 1 && !player.gameObject.activeInHierarchy &&
                     player.BodyTracking is BodyTracking.LSSUIT &&
-                    player.HandTracking is HandTracking.COLLIDERS)
+                    player.HandTracking is HandTracking.HAND)
                 {
                     Debug.Log(
                         "You have an inactive Player 1 with the Full Body Hand Tracking model. \n Please make Player 1 active or delete it in order to add a new Player 1.");
@@ -629,7 +629,7 @@ namespace InteractEditor.UI.Windows
             // here.
             foreach (var device in devices)
             {
-                if (device.type == xde_types.art_device.ADT_XDE_FLYSTICK)
+                if (device.type == xde_types.art_device.XDE_DEVICE_FLYSTICK)
                 {
                     // The "Hand" suffix is added only once, so running this again on the same
                     // device does not repeat it.

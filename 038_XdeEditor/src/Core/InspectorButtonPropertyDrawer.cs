@@ -26,11 +26,11 @@ namespace XdeEditor.Core
             switch (cond)
             {
                 case BUTTON_CONDITION.ALWAYS: return true;
-                case BUTTON_CONDITION.EDITOR_ONLY: return !Application.isPlaying;
-                case BUTTON_CONDITION.PLAY_ONLY: return Application.isPlaying;
+                case BUTTON_CONDITION.EDIT_MODE: return !Application.isPlaying;
+                case BUTTON_CONDITION.PLAY_MODE: return Application.isPlaying;
                 case BUTTON_CONDITION.IF_NOT_RUNNING: return !XdeSceneInspector.IsPhysicActive;
                 case BUTTON_CONDITION.RUNNING: return XdeSceneInspector.IsPhysicActive;
-                case BUTTON_CONDITION.METHOD_RETURNS_TRUE: return InvokeTest(obj, conditionMethod);
+                case BUTTON_CONDITION.CUSTOM: return InvokeTest(obj, conditionMethod);
             }
             // Any condition value not listed hides the button.
             return false;

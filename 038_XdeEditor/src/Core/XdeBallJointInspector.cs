@@ -127,7 +127,7 @@ namespace XdeEditor.Core
             }
 
             // Colour tells reduced from unreduced joints apart at a glance in the scene.
-            Handles.color = joint.reductionMode != ReductionMode.Unreduced ? XdeJointEditor.ReducedColor : XdeJointEditor.UnReducedColor;
+            Handles.color = joint.reductionMode != ReductionMode.NOT_REDUCED ? XdeJointEditor.ReducedColor : XdeJointEditor.UnReducedColor;
 
             // Three discs on world X, Y and Z sized from the handle size, so the marker keeps a
             // constant screen size at any zoom.

@@ -194,13 +194,13 @@ namespace XdeEditor.Core {
 					var newg = body.collisionGroups[0];
 					if (newg != null) {
 						if (oldgroups[i] == null) {
-							operations.Add(new BodyGroupOperation(BodyGroupOperation.Type.Add, body, newg));
+							operations.Add(new BodyGroupOperation(BodyGroupOperation.Type.Adding, body, newg));
 						} else {
-							operations.Add(new BodyGroupOperation(BodyGroupOperation.Type.Remove, body, oldgroups[i]));
-							operations.Add(new BodyGroupOperation(BodyGroupOperation.Type.Add, body, newg));
+							operations.Add(new BodyGroupOperation(BodyGroupOperation.Type.Removing, body, oldgroups[i]));
+							operations.Add(new BodyGroupOperation(BodyGroupOperation.Type.Adding, body, newg));
 						}
 					} else if (oldgroups[i] != null) {
-						operations.Add(new BodyGroupOperation(BodyGroupOperation.Type.Remove, body, oldgroups[i]));
+						operations.Add(new BodyGroupOperation(BodyGroupOperation.Type.Removing, body, oldgroups[i]));
 					}
 				}
 				ruleSet.GroupChangeOperation(operations);

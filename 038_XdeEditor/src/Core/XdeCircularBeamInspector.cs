@@ -158,7 +158,7 @@ namespace XdeEditor.Core
                         hasInvalidPoints = true;
                         break;
                     }
-                    else if (attach.mode == xde_types.core.beam_attach_mode.attach_mode_node)
+                    else if (attach.mode == xde_types.core.beam_attach_mode.BEAM_ATTACH_BY_INDEX)
                     {
                         // Node ids are zero-based, so with 10 nodes the valid ids are 0 to 9.
                         if (attach.nodeId < 0 || attach.nodeId >= nbSegments)

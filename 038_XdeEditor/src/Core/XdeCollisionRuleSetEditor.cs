@@ -502,12 +502,12 @@ namespace XdeEditor.Core
                                 collision_mode val = matrix[selectedGroup,X];
                                 // The popup is tinted by the current mode; GUI.color is restored
                                 // after each popup.
-                                if(val==collision_mode.@new)
+                                if(val==collision_mode.MODE_CONTACT)
                                 {
                                     GUI.color = contactColor;
                                     mode = 1;
                                 }
-                                else if(val==collision_mode.intersection)
+                                else if(val==collision_mode.MODE_INTERFERENCE)
                                 {
                                     GUI.color = interferenceColor;     
                                     mode = 2;
@@ -531,11 +531,11 @@ namespace XdeEditor.Core
                                 if (changed >= 0)
                                 {
                                     if (changed == 0)
-                                        val = collision_mode.none;
+                                        val = collision_mode.MODE_NONE;
                                     else if (changed == 1)
-                                        val = collision_mode.@new;
+                                        val = collision_mode.MODE_CONTACT;
                                     else if (changed == 2)
-                                        val = collision_mode.intersection;
+                                        val = collision_mode.MODE_INTERFERENCE;
 
                                     ruleSet.SetInteractionMode(selectedGroup, X, val);
                                 }                               
@@ -623,12 +623,12 @@ namespace XdeEditor.Core
                                     collision_mode val = matrix[Y, X];
 
                                     int mode = 0;
-                                    if (val == collision_mode.@new)
+                                    if (val == collision_mode.MODE_CONTACT)
                                     {
                                         GUI.color = contactColor;
                                         mode = 1;
                                     }
-                                    else if (val == collision_mode.intersection)
+                                    else if (val == collision_mode.MODE_INTERFERENCE)
                                     {
                                         GUI.color = interferenceColor;
                                         mode = 2;
@@ -639,11 +639,11 @@ namespace XdeEditor.Core
                                     if(EditorGUI.EndChangeCheck())
                                     {
                                         if (mode == 0)
-                                            val = collision_mode.none;
+                                            val = collision_mode.MODE_NONE;
                                         else if (mode == 1)
-                                            val = collision_mode.@new;
+                                            val = collision_mode.MODE_CONTACT;
                                         else if (mode == 2)
-                                            val = collision_mode.intersection;
+                                            val = collision_mode.MODE_INTERFERENCE;
 
                                         ruleSet.SetInteractionMode(Y, X, val);
 

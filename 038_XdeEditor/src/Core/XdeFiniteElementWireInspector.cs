@@ -167,7 +167,7 @@ namespace XdeEditor.Core
 						showFailedAttachPoint = true;
 						break;
 					}
-					else if(attach.mode == beam_attach_mode.nearest_node)
+					else if(attach.mode == beam_attach_mode.BEAM_ATTACH_BY_INDEX)
 					{
 						// Node ids are zero-based and must stay below the node count; e.g. with 10
 						// nodes, 0 to 9 are valid.

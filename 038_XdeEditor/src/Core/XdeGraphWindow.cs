@@ -1238,11 +1238,11 @@ namespace XdeEditor.Core{
             else if (baseJoint as XdeMappedJoint != null)
             {
                 XdeMappedJoint mapped = baseJoint as XdeMappedJoint;
-                if (mapped.mappedType == mapped_joint_type.mapped_joint_prismatic)
+                if (mapped.mappedType == mapped_joint_type.mj_translational)
                 {
                     type = NodeType.MAPPED_JOINT_PRISMATIC;
                 }
-                else if (mapped.mappedType == mapped_joint_type.mapped_joint_hinge)
+                else if (mapped.mappedType == mapped_joint_type.mj_rotational)
                 {
                     type = NodeType.MAPPED_JOINT_HINGE;
                 }

@@ -174,7 +174,7 @@ namespace XdeEditor.Core
                 GUILayout.EndHorizontal();
 
                 // The offset field only matters for the fixed-offset mode.
-                if (msp.graspOffsetMode == grasp_offset_mode.fixed_offset)
+                if (msp.graspOffsetMode == grasp_offset_mode.gom_centered_at_frame)
                 {
                     EditorGUI.indentLevel = 1;
                     EditorGUILayout.PropertyField(graspOffsetProp, new GUIContent("Offset"));

@@ -448,7 +448,7 @@ namespace XdeEditor.Core
 	        }
 
 	        // Any mode other than Locked counts as reduced and uses the reduced color.
-	        var isReduced = (joint.reductionMode != ReductionMode.Locked);
+	        var isReduced = (joint.reductionMode != ReductionMode.NOT_REDUCED);
 	        if (isReduced)
 	        {
 	            Handles.color = XdeJointEditor.ReducedColor;

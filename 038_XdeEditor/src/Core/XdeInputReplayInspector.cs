@@ -87,7 +87,7 @@ namespace XdeEditor.Core
 						tBeh.ReplayPositions();
 					}
 				}
-				if( tBeh.state == RecordState.Replaying)
+				if( tBeh.state == RecordState.Playing)
 				{
 					if (GUILayout.Button("Stop Replay", XdeEditorStyles.HelperButton))
 					{

@@ -18,7 +18,7 @@ namespace XdeEditor.Core
 
             // Friction control needs a reduced joint, so a forced-unreduced target gets a warning;
             // a missing target gets none.
-            if (control.targetJoint != null && control.targetJoint.reductionMode == ReductionMode.FORCED_UNREDUCED)
+            if (control.targetJoint != null && control.targetJoint.reductionMode == ReductionMode.NOT_REDUCED)
             {
                 EditorGUILayout.LabelField(new GUIContent("Target Joint must be reduced!"), XdeEditorStyles.WarningStyle);
             }

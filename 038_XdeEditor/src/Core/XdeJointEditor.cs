@@ -158,7 +158,7 @@ namespace XdeEditor.Core
         {
             // With alwaysDisplayJointFeatures on this returns true whatever the mode, so callers
             // show reduced-only features anyway.
-            return XsmEditorSettings.EditorSettings.alwaysDisplayJointFeatures || reductionModeProp.enumValueIndex == (int)ReductionMode.FORCED_REDUCED;
+            return XsmEditorSettings.EditorSettings.alwaysDisplayJointFeatures || reductionModeProp.enumValueIndex == (int)ReductionMode.REDUCED;
         }
 
         private static void DisplayJointBodies(SerializedObject serializedObject)
@@ -217,7 +217,7 @@ namespace XdeEditor.Core
         {
             SerializedProperty reductionModeProp = serializedObject.FindProperty("reductionMode");
             if (XsmEditorSettings.EditorSettings.alwaysDisplayJointFeatures
-                || reductionModeProp.enumValueIndex == (int)ReductionMode.FORCED_UNREDUCED)
+                || reductionModeProp.enumValueIndex == (int)ReductionMode.NOT_REDUCED)
             {
                 SerializedProperty transStiffnessProp = serializedObject.FindProperty("transStiffness");
                 // The foldout state is stored on transStiffness's isExpanded flag, so it stays per
@@ -287,7 +287,7 @@ namespace XdeEditor.Core
                                                  SerializedProperty rotDampingProp)
         {
             if (XsmEditorSettings.EditorSettings.alwaysDisplayJointFeatures
-                || reductionModeProp.enumValueIndex == (int)ReductionMode.FORCED_UNREDUCED) 
+                || reductionModeProp.enumValueIndex == (int)ReductionMode.NOT_REDUCED) 
             {
                 transStiffnessProp.isExpanded = EditorGUILayout.Foldout(transStiffnessProp.isExpanded, "Constraint Relaxation");
                 if (transStiffnessProp.isExpanded)
@@ -318,7 +318,7 @@ namespace XdeEditor.Core
                     DisplayJointReduction(serializedObject);
                     // The stiffness and damping fields apply only to unreduced joints, unless the
                     // setting to always show them is on.
-                    if (alwaysDisplay || reductionModeProp.enumValueIndex == (int)ReductionMode.FORCED_UNREDUCED)
+                    if (alwaysDisplay || reductionModeProp.enumValueIndex == (int)ReductionMode.NOT_REDUCED)
                     {
                         EditorGUILayout.PropertyField(serializedObject.FindProperty("transStiffness"));
                         EditorGUILayout.PropertyField(serializedObject.FindProperty("rotStiffness"));
@@ -344,7 +344,7 @@ namespace XdeEditor.Core
                 EditorGUI.indentLevel += 1;
                 {
                     DisplayJointReduction(serializedObject, reductionModeProp);
-                    if (alwaysDisplay || reductionModeProp.enumValueIndex == (int)ReductionMode.FORCED_UNREDUCED)
+                    if (alwaysDisplay || reductionModeProp.enumValueIndex == (int)ReductionMode.NOT_REDUCED)
                     {
                         EditorGUILayout.PropertyField(transStiffnessProp);
                         EditorGUILayout.PropertyField(rotStiffnessProp);
@@ -368,7 +368,7 @@ namespace XdeEditor.Core
                 EditorGUI.indentLevel += 1;
                 {
                     DisplayJointReduction(serializedObject, reductionModeProp);
-                    if (alwaysDisplay || reductionModeProp.enumValueIndex == (int)ReductionMode.FORCED_UNREDUCED)
+                    if (alwaysDisplay || reductionModeProp.enumValueIndex == (int)ReductionMode.NOT_REDUCED)
                     {
                         EditorGUILayout.PropertyField(transDampingProp);
                         EditorGUILayout.PropertyField(rotDampingProp);

@@ -16,7 +16,7 @@ namespace XdeEditor.Core
             XdeJointEffort effort = this.target as XdeJointEffort;
 
             // Effort needs a reduced joint; a forced-unreduced target gets a warning.
-            if (effort.targetJoint != null && effort.targetJoint.reductionMode == ReductionMode.FORCED_UNREDUCED)
+            if (effort.targetJoint != null && effort.targetJoint.reductionMode == ReductionMode.NOT_REDUCED)
             {
                 EditorGUILayout.LabelField(new GUIContent("Target Joint must be reduced!"), XdeEditorStyles.WarningStyle);
             }

@@ -21,7 +21,7 @@ namespace XdeEditor.Core
             if(scene == null) scene = XdeScene.Instance;
             // The button shows in play mode, or when the scene simulation is in PLAY state outside
             // play mode.
-            if((Application.isPlaying || (scene != null && scene.SimulationState == SIMULATION_STATE.PLAY)) && GUILayout.Button("Update LMD Value")) joint.WriteDesiredValue();
+            if((Application.isPlaying || (scene != null && scene.SimulationState == SIMULATION_STATE.ACTIVE)) && GUILayout.Button("Update LMD Value")) joint.WriteDesiredValue();
         }
     }
 }

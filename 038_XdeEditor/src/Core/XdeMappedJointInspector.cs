@@ -116,7 +116,7 @@ namespace XdeEditor.Core
 
             // Rotational mappings reuse the hinge guide. Every other mapped type uses the
             // prismatic guide.
-            if (joint.mappedType == xde_types.core.mapped_joint_type.MAPPED_JOINT_ROTATIONAL)
+            if (joint.mappedType == xde_types.core.mapped_joint_type.mj_rotational)
             {
                 XdeHingeJointInspector.DrawHandles(joint, joint.configurationTransform, joint.center, joint.axis, useMin, jointMin, useMax, jointMax, mappedJointValue, jointValue);
             }

@@ -383,7 +383,7 @@ namespace XdeEditor.Core {
 	    float vMax = jointMaxValue - jointReferenceValue;
 	    float radius = 1;
 
-	    bool isReduced = joint.reductionMode != ReductionMode.Unreduced;
+	    bool isReduced = joint.reductionMode != ReductionMode.NOT_REDUCED;
 	    
 	    // Color
 	    Handles.color = isReduced ? XdeJointEditor.ReducedColor : XdeJointEditor.UnReducedColor;

@@ -35,7 +35,7 @@ namespace XdeEditor.Core
 
                 // Recording and every replay start only from StandBy; Stop is shown only in the
                 // matching Recording or Playing state.
-                if (rem.state == RecordState.StandBy)
+                if (rem.state == RecordState.Idle)
                 {
                     if (GUILayout.Button("Record...", XdeEditorStyles.HelperButton))
                     {
@@ -51,7 +51,7 @@ namespace XdeEditor.Core
                     }
                 }
 
-                if (rem.state == RecordState.StandBy)
+                if (rem.state == RecordState.Idle)
                 {
                     // The false/true argument is the only difference between the two input-replay
                     // buttons, as their labels show.
@@ -61,7 +61,7 @@ namespace XdeEditor.Core
                     }
                 }
 
-                if (rem.state == RecordState.StandBy)
+                if (rem.state == RecordState.Idle)
                 {
                     if (GUILayout.Button("Replay inputs - restore", XdeEditorStyles.HelperButton))
                     {
@@ -69,7 +69,7 @@ namespace XdeEditor.Core
                     }
                 }
 
-                if (rem.state == RecordState.StandBy)
+                if (rem.state == RecordState.Idle)
                 {
                     if (GUILayout.Button("Replay positions", XdeEditorStyles.HelperButton))
                     {

@@ -37,7 +37,7 @@ namespace XdeEditor.Core
                     return false;
                 }
                 var scene = XdeScene.Instance;
-                return scene != null && scene.SimulationState == SIMULATION_STATE.STARTED;
+                return scene != null && scene.SimulationState == SIMULATION_STATE.ACTIVE;
             }
         }
     
@@ -103,7 +103,7 @@ namespace XdeEditor.Core
                 LMDmax = EditorGUILayout.DoubleField(lmdMaxGUIContent, LMDmax);
                 angleTolerance = EditorGUILayout.DoubleField(angleToleranceGUIContent, angleTolerance);
             }
-            else if (constraint.engine == collision_solver.SOLVER_VOXMAP)
+            else if (constraint.engine == collision_solver.VOXELS)
             {
                 LMDmax = EditorGUILayout.DoubleField(lmdMaxGUIContent, LMDmax);
                 voxelSize = EditorGUILayout.DoubleField(voxelSizeGUIContent, voxelSize);
@@ -210,7 +210,7 @@ namespace XdeEditor.Core
                                 constraint.angleTolerance = angleTolerance;
                             }
                         }
-                        else if (constraint.engine == collision_solver.SOLVER_VOXMAP)
+                        else if (constraint.engine == collision_solver.VOXELS)
                         {
                             if (constraint.LMDmax != LMDmax)
                             {

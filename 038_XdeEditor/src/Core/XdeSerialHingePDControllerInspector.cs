@@ -81,19 +81,19 @@ namespace XdeEditor.Core
                 // back unchanged.
                 switch (constraint.mode)
                 {
-                    case coupling_mode.COUPLING_MODE_BRAKE:
+                    case coupling_mode.COMMANDED:
                         newDesiredVelocity[index] =
                             EditorGUILayout.DoubleField("Desired Velocity", newDesiredVelocity[index]);
                         newDerivedGain[index] =
                             EditorGUILayout.DoubleField("Derived Gain", newDerivedGain[index]);
                         break;
-                    case coupling_mode.COUPLING_MODE_POSITION:
+                    case coupling_mode.PROPORTIONAL:
                         newDesiredPosition[index] =
                             EditorGUILayout.DoubleField("Desired Position", newDesiredPosition[index]);
                         newProportionalGain[index] =
                             EditorGUILayout.DoubleField("Proportional Gain", newProportionalGain[index]);
                         break;
-                    case coupling_mode.COUPLING_MODE_POSITION_VELOCITY:
+                    case coupling_mode.PROPORTIONAL_AND_COMMANDED:
                         newDesiredPosition[index] =
                             EditorGUILayout.DoubleField("Desired Position", newDesiredPosition[index]);
                         newDesiredVelocity[index] =
@@ -103,7 +103,7 @@ namespace XdeEditor.Core
                         newDerivedGain[index] =
                             EditorGUILayout.DoubleField("Derived Gain", newDerivedGain[index]);
                         break;
-                    case coupling_mode.COUPLING_MODE_SMOOTH:
+                    case coupling_mode.PROPORTIONAL_SINE_WAVE:
                         newInitDesiredPosition[index] =
                             EditorGUILayout.DoubleField("Initial Desired Position", newInitDesiredPosition[index]);
                         newDesiredVelocity[index] =

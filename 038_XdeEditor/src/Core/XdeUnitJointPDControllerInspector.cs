@@ -15,7 +15,7 @@ namespace XdeEditor.Core
             // are. Edits are then pushed to every selected target.
             XdeUnitJointPDController script = target as XdeUnitJointPDController;
             // The warning is shown when reductionMode equals reduce.
-            if (script.targetJoint != null && script.targetJoint.reductionMode == ReductionMode.reduce)
+            if (script.targetJoint != null && script.targetJoint.reductionMode == ReductionMode.REDUCED)
             {
 				EditorGUILayout.LabelField(new GUIContent("Target Joint must be reduced!"), XdeEditorStyles.WarningStyle);
 			}
@@ -39,21 +39,21 @@ namespace XdeEditor.Core
             // fields appear on the next repaint.
             switch (script.mode)
             {
-                case coupling_mode.vff:
+                case coupling_mode.COMMANDED:
                     newDesiredVelocity = EditorGUILayout.DoubleField("Desired Velocity", newDesiredVelocity);
                     newDerivedGain = EditorGUILayout.DoubleField("Derived Gain", newDerivedGain);
                     break;
-                case coupling_mode.position_servo:
+                case coupling_mode.PROPORTIONAL:
                     newDesiredPosition = EditorGUILayout.DoubleField("Desired Position", newDesiredPosition);
                     newProportionalGain = EditorGUILayout.DoubleField("Proportional Gain", newProportionalGain);
                     break;
-                case coupling_mode.pd:
+                case coupling_mode.PROPORTIONAL_AND_COMMANDED:
                     newDesiredPosition = EditorGUILayout.DoubleField("Desired Position", newDesiredPosition);
                     newDesiredVelocity = EditorGUILayout.DoubleField("Desired Velocity", newDesiredVelocity);
                     newProportionalGain = EditorGUILayout.DoubleField("Proportional Gain", newProportionalGain);
                     newDerivedGain = EditorGUILayout.DoubleField("Derived Gain", newDerivedGain);
                     break;
-                case coupling_mode.trajectory_tracking:
+                case coupling_mode.PROPORTIONAL_SINE_WAVE:
                     newInitialDesiredPosition = EditorGUILayout.DoubleField("Initial Desired Position", newInitialDesiredPosition);
                     newDesiredVelocity = EditorGUILayout.DoubleField("Desired Velocity", newDesiredVelocity);
                     newProportionalGain = EditorGUILayout.DoubleField("Proportional Gain", newProportionalGain);

@@ -72,7 +72,7 @@ namespace Program.Tests.P006
             var rigidBody = Body(true);
             var camera = Dragger(out var grip, out var manipulator);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             var center = new Vector2(Screen.width / 2f, Screen.height / 2f);
             Assert.True(Physics.Raycast(camera.ScreenPointToRay(center), out var hit));
             var mouse = Mouse.current;
@@ -108,7 +108,7 @@ namespace Program.Tests.P006
             HostInput.Set(mouse.leftButton, 1f);
             PlayLoop.Frame(); // the simulation is not running yet
             HostInput.Set(mouse.leftButton, 0f);
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
             HostInput.Set(mouse.position, new Vector2(float.NaN, float.NaN));
             HostInput.Set(mouse.leftButton, 1f);

@@ -54,7 +54,7 @@ namespace Program.Tests.P006
             var origin = Rig();
             var provider = Teleporter(origin, out var avatar);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
             var request = new TeleportRequest { destinationPosition = new Vector3(3, 0, 4), matchOrientation = MatchOrientation.WorldSpaceUp };
             Assert.True(provider.QueueTeleportRequest(request));
@@ -81,7 +81,7 @@ namespace Program.Tests.P006
             Set(turn, "m_leftHandTurnInput", new XRInputValueReader<Vector2>("Left Hand Snap Turn", XRInputValueReader.InputSourceMode.ManualValue));
             holder.SetActive(true);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
             stick.manualValue = new Vector2(1, 0);
             PlayUntil(() => origin.transform.eulerAngles.y > 1f);
@@ -203,8 +203,8 @@ namespace Program.Tests.P006
             var flyStick = asset.FindActionMap("Fly").FindAction("Move 1");
             rig.SetActive(true);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
-            scene.SetSimulationState(SIMULATION_STATE.STOPPED);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            scene.SetSimulationState(SIMULATION_STATE.INACTIVE);
 
             HostInput.Set(flyStick, new Vector2(0, 1));
             HostInput.Set(walkStick, new Vector2(0, 1));

@@ -149,7 +149,7 @@ namespace Program.Tests.P013
             var button = PuppetButton(6062, out var scene, out var menuHolder);
             var label = button.GetComponentInChildren<Text>();
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             Assert.Equal("PUPPET", label.text);
 
             button.onClick.Invoke();
@@ -176,7 +176,7 @@ namespace Program.Tests.P013
             using var server = PhysicsServer.Server.Start(6063, "xsm");
             var button = PuppetButton(6063, out var scene, out var menuHolder);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             button.onClick.Invoke();
             PlayUntil(() => !menuHolder.activeSelf);
             var first = Object.FindFirstObjectByType<PuppetManikinManager>();
@@ -250,8 +250,8 @@ namespace Program.Tests.P013
             Set(snapping, "m_snappedMaterial", snapped);
             Set(snapping, "m_unsnappedMaterial", unsnapped);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
-            Assert.Equal(SIMULATION_STATE.RUNNING, scene.SimulationState);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            Assert.Equal(SIMULATION_STATE.ACTIVE, scene.SimulationState);
             // the human model's controller, outside the session here (its targets as the editor made them)
             var skeleton = new GameObject("Skeleton").AddComponent<XdeSkeletonController>();
             typeof(XdeSkeletonController).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(skeleton, null);
@@ -301,7 +301,7 @@ namespace Program.Tests.P013
             var laser = new GameObject("Laser").AddComponent<XdePositionBasedManipulator>();
             laser.device = laser.gameObject.AddComponent<XdeTransform>();
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
             _ = laser.AttachRigidBodyAsync(target);
             var line = target.GetComponent<LineRenderer>();

@@ -30,8 +30,8 @@ namespace Program.Tests.P014
         public void ClosingAndOpeningTheRightHandRaisesItsEvents()
         {
             var rig = new GameObject("Hands");
-            var right = Hand(rig.transform, leap_hands.xleap_hand_right);
-            Hand(rig.transform, leap_hands.xleap_hand_left);
+            var right = Hand(rig.transform, leap_hands.RIGHT);
+            Hand(rig.transform, leap_hands.LEFT);
             var grasping = rig.AddComponent<XdeAsbLeapMotionHandGrasping>();
             grasping.echoDuration = 0;
             string log = "";

@@ -67,16 +67,16 @@ namespace Program.Tests.P019
             var counter = new GameObject("target").AddComponent<Counter>();
             var matcher = virtuose.gameObject.AddComponent<XdeVirtuoseMatcher>();
             matcher.device = virtuose;
-            matcher.callbacks = new[] { new XdeVirtuoseMatcher.XdeVirtuoseCallback { buttonCode = (int)XdeVirtuose.Button.Button1, eventCode = XdeDevice.ButtonState.DOWN,
+            matcher.callbacks = new[] { new XdeVirtuoseMatcher.XdeVirtuoseCallback { buttonCode = (int)XdeVirtuose.Button.Button1, eventCode = XdeDevice.ButtonState.PRESSED,
                 caller = new MethodCaller { targetObject = counter.gameObject, targetComponent = counter, targetMethod = "Hit", arg_type = "void" } } };
 
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             Assert.Contains(server.Scene.Components, c => c.type == "haptic/VirtuoseCartesian");
             // the Virtuose's own adapter raises its buttons as VIRTUOSE events (UCVirtuose.UpdateButtons)
-            SimulationTests.PlayUntil(() => { virtuose.OnButtonChanged(XdeDevice.DeviceType.VIRTUOSE, 0, 1, XdeDevice.ButtonState.DOWN); return counter.calls > 0; });
+            SimulationTests.PlayUntil(() => { virtuose.OnButtonChanged(XdeDevice.DeviceType.VIRTUOSE, 0, 1, XdeDevice.ButtonState.PRESSED); return counter.calls > 0; });
             Assert.Equal(1, counter.calls);
-            virtuose.OnButtonChanged(XdeDevice.DeviceType.RAPTOR, 0, 1, XdeDevice.ButtonState.DOWN);
+            virtuose.OnButtonChanged(XdeDevice.DeviceType.RAPTOR, 0, 1, XdeDevice.ButtonState.PRESSED);
             Assert.Equal(1, counter.calls);
         }
 
@@ -94,7 +94,7 @@ namespace Program.Tests.P019
             manipulator.targetRigidBody = box;
             var matcher = virtuose.gameObject.AddComponent<XdeVirtuoseMatcher>();
             matcher.device = virtuose;
-            matcher.callbacks = new[] { new XdeVirtuoseMatcher.XdeVirtuoseCallback { buttonCode = 1, eventCode = XdeDevice.ButtonState.DOWN,
+            matcher.callbacks = new[] { new XdeVirtuoseMatcher.XdeVirtuoseCallback { buttonCode = 1, eventCode = XdeDevice.ButtonState.PRESSED,
                 caller = new MethodCaller { targetObject = manipulator.gameObject, targetComponent = manipulator, targetMethod = "Attach", arg_type = "void" } } };
 
             PlayLoop.EnterPlayMode();

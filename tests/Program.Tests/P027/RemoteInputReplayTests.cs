@@ -44,7 +44,7 @@ namespace Program.Tests.P027
             Assert.Equal((1, RecordState.Recording), (handler.starts, replay.state));
             SimulationTests.PlayUntil(() => handler.recorded.Count >= 2);
             Run(replay.StopRecordingAsync());
-            Assert.Equal(RecordState.None, replay.state);
+            Assert.Equal(RecordState.Idle, replay.state);
             Assert.All(handler.recorded, d => Assert.Equal(new byte[] { 1, 2, 3 }, d));
             int frames = handler.recorded.Count;
 

@@ -46,7 +46,7 @@ namespace Program.Tests.P029
             joint.center = new Vector3(0, 0.5f, 0); // in the stand's frame
             joint.axis = Vector3.right;
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
             Selection.activeGameObject = slide.gameObject;
             ToolManager.SetActiveTool<ManipulatorToolEditor>();

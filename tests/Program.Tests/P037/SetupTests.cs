@@ -267,7 +267,7 @@ namespace Program.Tests.P037
             MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Desktop_Camera.prefab", DisplayDevice.DESKTOP, "Avatar/Identity");
             AddPlayerOk(DisplayDevice.DESKTOP);
 
-            string output = Output(() => AddPlayerOk(DisplayDevice.HMD, hands: HandTracking.COLLIDERS, body: BodyTracking.LSSUIT));
+            string output = Output(() => AddPlayerOk(DisplayDevice.HMD, hands: HandTracking.HAND, body: BodyTracking.LSSUIT));
 
             Assert.Contains("can only be added as Player 1", output);
             Assert.Single(UnityEngine.Object.FindObjectsByType<PlayerInfo>(FindObjectsSortMode.None));

@@ -179,7 +179,7 @@ namespace Program.Tests.P038
             beam.referenceEndPosition = new GameObject("end").transform;
             beam.referenceEndPosition.position = new Vector3(1, 0, 0);
             var attach = new GameObject("grip").AddComponent<XdeCircularBeamAttach>();
-            attach.mode = xde_types.core.beam_attach_mode.Node;
+            attach.mode = xde_types.core.beam_attach_mode.BEAM_ATTACH_BY_INDEX;
             attach.nodeId = attachedNode;
             beam.attachPoints = new[] { attach };
             return beam;

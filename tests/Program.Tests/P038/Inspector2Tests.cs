@@ -56,7 +56,7 @@ namespace Program.Tests.P038
             beam.referenceConfiguration = new xde.unity.math.Displacement[3];
             var attach = beam.gameObject.AddComponent<XdeCircularBeamAttach>();
             attach.body = new GameObject("body").AddComponent<XdeRigidBody>();
-            attach.mode = xde_types.core.beam_attach_mode.attach_mode_node;
+            attach.mode = xde_types.core.beam_attach_mode.BEAM_ATTACH_BY_INDEX;
             attach.nodeId = nodeId;
             beam.attachPoints = new[] { attach };
 
@@ -116,7 +116,7 @@ namespace Program.Tests.P038
             rule.groups.AddRange(new[] { from, other, third, to });
             rule.infos.Add(new CGInfo { groupA = from, groupB = from, mode = xde_types.core.collision_mode.MODE_NONE });
             rule.infos.Add(new CGInfo { groupA = other, groupB = from, mode = xde_types.core.collision_mode.MODE_INTERFERENCE });
-            rule.infos.Add(new CGInfo { groupA = from, groupB = third, mode = xde_types.core.collision_mode.XCM_INFO_DEFAULT });
+            rule.infos.Add(new CGInfo { groupA = from, groupB = third, mode = xde_types.core.collision_mode.MODE_CONTACT });
 
             rule.CopyGroupRules(from, to);
 

@@ -10,10 +10,7 @@ namespace xde_types.haptic
     {
         NONE = 0,
         DEFAULT = 1,
-        ADVANCED = 2,
-        // the names of another version: no button read, and the buttons read as an array
-        UNSUPPORTED = 0,
-        BUTTON_MODE_ARRAY = 1
+        ADVANCED = 2
     }
 
 

@@ -10,11 +10,7 @@ namespace xde_types.haptic
     {
         ADDITIONAL_AXIS = 0,
         ANALOGIC_INPUT = 1,
-        ADC_INPUT = 2,
-        // the names of another version
-        TRIGGER_ADDITIONAL = 0,
-        TRIGGER_ANALOGIC = 1,
-        TRIGGER_ADC = 2
+        ADC_INPUT = 2
     }
 
 

@@ -53,7 +53,7 @@ namespace Interact.InputManagement
 
         private void OnSimulationStateChanged(SIMULATION_STATE p_state)
         {
-            if (p_state == SIMULATION_STATE.RUNNING)
+            if (p_state == SIMULATION_STATE.ACTIVE)
             {
                 // The client id is expected to contain an underscore followed by an integer, for
                 // example "player_2" gives 2. A different format makes Parse or the index throw.

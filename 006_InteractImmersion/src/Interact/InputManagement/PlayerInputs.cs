@@ -28,11 +28,11 @@ namespace Interact.InputManagement
             {
                 return;
             }
-            if (p_state == SIMULATION_STATE.RUNNING)
+            if (p_state == SIMULATION_STATE.ACTIVE)
             {
                 m_playerInputs.Enable();
             }
-            else if (p_state == SIMULATION_STATE.IDLE)
+            else if (p_state == SIMULATION_STATE.INACTIVE)
             {
                 m_playerInputs.Disable();
             }

@@ -11,19 +11,15 @@ namespace Interact.Geometry
     public class Shape
     {
         /// <summary>
-        /// The values are the native shape detection's numbering. Other parts use the second names
-        /// for the same kinds.
+        /// The values are the native shape detection's numbering.
         /// </summary>
         public enum Type
         {
             CIRCLE = 0,
-            AXIS = 1,
+            Segment = 1,
             PLANE = 2,
             Cylinder = 3,
             Triangle = 4,
-            Disk = CIRCLE,
-            Segment = AXIS,
-            Section = PLANE,
         }
 
         public Type m_type;

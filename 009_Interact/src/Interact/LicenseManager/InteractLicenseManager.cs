@@ -139,9 +139,9 @@ namespace Interact.LicenseManager
                     var licType = "";
                     if (Service.LicenseType == LicenseType.Floating)
                         licType = "Floating";
-                    else if(Service.LicenseType == LicenseType.MachineOnline)
+                    else if(Service.LicenseType == LicenseType.NodelockOnline)
                         licType = "Node-locked online";
-                    else if (Service.LicenseType == LicenseType.MachineOffline)
+                    else if (Service.LicenseType == LicenseType.NodelockOffline)
                         licType = "Node-locked offline";
                     
                     Debug.Log($"<color=green>License activated and valid ({licType})</color>");

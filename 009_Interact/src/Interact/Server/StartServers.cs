@@ -168,7 +168,7 @@ namespace Interact.Server
             SetupXdeMultiplayer(m_xdeServer, p_playerInfo, p_settings);
             AutoStartServers();
             
-            if (p_playerInfo.DisplayDevice == DisplayDevice.VR)
+            if (p_playerInfo.DisplayDevice == DisplayDevice.HMD)
                 await m_startXr.StartOpenXr(p_playerInfo);
         }
 

@@ -26,7 +26,7 @@ namespace Interact.Server
 
         public bool IsClientConnected { get; private set; }
         
-        public bool IsPhysicsStarted => m_xdeScene.SimulationState == SIMULATION_STATE.STARTED;
+        public bool IsPhysicsStarted => m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE;
 
         [Zenject.Inject]
         private XsmSceneManager m_sceneManager;
@@ -305,7 +305,7 @@ namespace Interact.Server
             do
             {
                 await Task.Delay(100);
-            } while(m_sceneManager == null || m_sceneManager.SimulationState != SIMULATION_STATE.STOPPED);
+            } while(m_sceneManager == null || m_sceneManager.SimulationState != SIMULATION_STATE.INACTIVE);
         }
 
         private void CreateLoadingScreen()

@@ -5,6 +5,5 @@ namespace Interact.Simulation {
     {
         [InspectorName("From 3D model")] FROM_3D_MODEL = 1,
         [InspectorName("From spline")] FROM_SPLINE = 2,
-        MODEL_3D = FROM_3D_MODEL, SPLINE_2D = FROM_SPLINE,
     }
 }

@@ -610,7 +610,7 @@ namespace Interact.Simulation
 
             // Both extremities attach to their own object. The attach body is whatever
             // XdeRigidBody PhysicalizeExtremity put there.
-            attach.mode = xde_types.core.beam_attach_mode.PREVIOUS_BODY;
+            attach.mode = xde_types.core.beam_attach_mode.BEAM_ATTACH_BY_INDEX;
             attach.nodeId = p_nodeId;
             attach.body = p_attachPoint.GetComponent<XdeRigidBody>();
         }

@@ -12,7 +12,6 @@ namespace Interact.Simulation {
         [InspectorName("Zinc")] ZINC,
         [InspectorName("Iron")] IRON,
         [InspectorName("Aluminium")] ALUMINIUM,
-        [InspectorName("Custom")] CUSTOM,
-        Custom = CUSTOM
+        [InspectorName("Custom")] CUSTOM
     };
 }

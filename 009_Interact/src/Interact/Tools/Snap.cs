@@ -137,7 +137,7 @@ namespace Interact.Tools
 
                 if (closestShape != null)
                 {
-                    if (closestShape.m_type == Shape.Type.AXIS)
+                    if (closestShape.m_type == Shape.Type.Segment)
                     {
                         if (p_snapType.HasFlag(SnapType.EDGE) || p_snapType.HasFlag(SnapType.VERTEX))
                         {
@@ -309,7 +309,7 @@ namespace Interact.Tools
         {
             // Axis shapes always use their own two line points and ignore any edge passed in.
             // Other shapes need both edge ends supplied.
-            if (p_targetShape.m_type == Shape.Type.AXIS)
+            if (p_targetShape.m_type == Shape.Type.Segment)
             {
                 p_edgeStart = p_targetShape.m_lines[0];
                 p_edgeEnd = p_targetShape.m_lines[1];
@@ -489,8 +489,7 @@ namespace Interact.Tools
             /// <summary>
             /// ALL sets every bit, including flags that are not defined yet.
             /// </summary>
-            ALL = ~0,
-            Edge = EDGE, Vertex = VERTEX, Plane = PLANE, Point = VERTEX, Guess = DEFAULT
+            ALL = ~0
         }
 
 

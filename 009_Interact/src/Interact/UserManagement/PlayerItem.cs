@@ -128,7 +128,7 @@ namespace Interact.UserManagement
         {
             return p_body switch
             {
-                BodyTracking.BODY => m_bodyTrackingIcon,
+                BodyTracking.LSSUIT => m_bodyTrackingIcon,
                 _ => null
             };
         }

@@ -151,7 +151,7 @@ namespace Interact.XdeExtension
                 return;
             }
 
-            if (trackedBodyPart != null && physicalBodyPart != null && scene != null && scene.SimulationState == SIMULATION_STATE.PLAY)
+            if (trackedBodyPart != null && physicalBodyPart != null && scene != null && scene.SimulationState == SIMULATION_STATE.ACTIVE)
             {
                 float bodyPartDistance = Vector3.Distance(trackedBodyPart.position, physicalBodyPart.position);
                 // Each branch checks the current state, so disable and restore run only on the

@@ -55,8 +55,7 @@ namespace LicenseManager.Core
 		{
 			None = 0,
 			Nodelock = 1,
-			Server = 2,
-			Undefined = None // name LicenseService uses
+			Server = 2
 		}
 		public enum LicenseInstallationMode
 		{

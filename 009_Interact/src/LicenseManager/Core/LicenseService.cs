@@ -229,7 +229,7 @@ namespace LicenseManager.Core
             // Floating maps to Server, Undefined to Undefined, and every other type (Nodelock,
             // Offline) to Nodelock mode.
             LicenseBase.LicenseMode licenseMode = (p_type == LicenseType.Floating) ? LicenseBase.LicenseMode.Server :
-                        (p_type == LicenseType.Undefined) ? LicenseBase.LicenseMode.Undefined : LicenseBase.LicenseMode.Nodelock;
+                        (p_type == LicenseType.Undefined) ? LicenseBase.LicenseMode.None : LicenseBase.LicenseMode.Nodelock;
             int errCode = m_licenseBase.Init(licenseMode, p_callback);
             if (errCode == 0)
             {
@@ -526,7 +526,7 @@ namespace LicenseManager.Core
                 int errCode = m_licenseBase.GetExtraData(out LicenseBase.LicenseInstallationMode licenseInstallationMode, out string _, out string _);
                 if (errCode == 0)
                 {
-                    LicenseType = licenseInstallationMode == LicenseBase.LicenseInstallationMode.Online ? LicenseType.Nodelock : LicenseType.Offline;
+                    LicenseType = licenseInstallationMode == LicenseBase.LicenseInstallationMode.Online ? LicenseType.NodelockOnline : LicenseType.NodelockOffline;
                 }
                 else
                 {
@@ -693,7 +693,7 @@ namespace LicenseManager.Core
             ClearErrorMessage();
             // Only online-activated nodelock licences can be verified online; Floating, Offline
             // and Undefined are rejected with local code 8.
-            if (LicenseType != LicenseType.Nodelock) //Server Offline activation can not be checked online
+            if (LicenseType != LicenseType.NodelockOnline) //Server Offline activation can not be checked online
             {
                 SetErrorMessage(8);
                 return false;

@@ -8,11 +8,8 @@ namespace LicenseManager.Core
         Undefined = -1,
         Floating = 0,
         /// <summary>Node-locked, activated online.</summary>
-        Nodelock = 1,
+        NodelockOnline = 1,
         /// <summary>Node-locked, activated from a file.</summary>
-        Offline = 2,
-        // names other callers use for the same types
-        NodelockOnline = Nodelock, MachineOnline = Nodelock,
-        NodelockOffline = Offline, MachineOffline = Offline
+        NodelockOffline = 2
     }
 }

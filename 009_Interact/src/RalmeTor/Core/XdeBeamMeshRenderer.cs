@@ -54,8 +54,7 @@ namespace RalmeTor.Core {
         {
             [InspectorName("Raw material")] RAW_MATERIAL = 0,
             [InspectorName("Curvature")] CURVATURE = 1,
-            [InspectorName("Strain")] STRAIN = 2,
-            HOMOGENEOUS = CURVATURE
+            [InspectorName("Strain")] STRAIN = 2
         };
 
         /// <summary>

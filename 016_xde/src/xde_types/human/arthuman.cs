@@ -31,16 +31,7 @@ namespace xde_types.human
         /// right.
         /// </summary>
         max,
-        // The names of another version: the same bones under other names, and bones this model has
-        // not (after max, so they index no target).
-        HEAD = head,
-        WRIST_R = right_hand,
-        ELBOW_R = right_arm,
-        WRIST_L = left_hand,
-        ELBOW_L = left_arm,
-        PELV = waist,
-        FOOT_R = right_foot,
-        FOOT_L = left_foot,
+        // Bones of another version that this model has not (after max, so they index no target).
         MID_STANCE_BOTH = max + 1,
         GROIN,
         PELV_INTERNAL,
@@ -88,11 +79,6 @@ namespace xde_types.human
         pos,
         rot,
         none,
-        // the names of other versions: position, disabled, and the full displacement an IK target follows
-        POS = pos,
-        CT_POSITION = pos,
-        CT_DISABLED = none,
-        IK = disp,
     }
 
     public class xde_controller_mode : ISerializer<controller_mode>
@@ -125,9 +111,6 @@ namespace xde_types.human
         basic,
         intern,
         xml,
-        // the names of another version: from stature and mass (population), from an xml file
-        MORPHO_PARAMETERS_GENERATOR_POPULATION = basic,
-        MORPHO_PARAMETERS_GENERATOR_FILE = xml,
     }
 
     public class xde_morpho_parameters_generator : ISerializer<morpho_parameters_generator>

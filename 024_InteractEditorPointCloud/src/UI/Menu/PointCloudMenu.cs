@@ -45,7 +45,7 @@ namespace InteractEditor.PointCloud.UI.Menu {
                 if (!accentRegex.IsMatch(Path.GetFileNameWithoutExtension(path))) {
                     PointCloudLoader.LoadFile(new PointCloudSettings() {
                         m_filePath = path,
-                        m_type = PclType.Large
+                        m_type = PclType.GameObject
                     }, true);
                 }
                 else {

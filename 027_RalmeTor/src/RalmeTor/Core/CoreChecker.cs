@@ -260,7 +260,7 @@ namespace RalmeTor.Core
 
             // Interference mode and circular beams are only checked when the engine is not the XDE
             // collision solver.
-            if (scene.engine != xde_types.core.collision_solver.COLLISION_SOLVER_XDE)
+            if (scene.engine != xde_types.core.collision_solver.XDE_NOT_SET)
             {
                 var rules = Collision.XdeCollisionRuleSet.Instance;
                 if (rules != null)
@@ -269,7 +269,7 @@ namespace RalmeTor.Core
                     {
                         foreach (var i in r.infos)
                         {
-                            if (i.mode == xde_types.core.collision_mode.COLLISION_MODE_INTERFERENT)
+                            if (i.mode == xde_types.core.collision_mode.MODE_INTERFERENCE)
                             {
                                 this.issues.Add(new Issue(String.Format("'{0}' Interferences are not supported for {1} engine.", scene.name, scene.engine), rules.gameObject, Issue.LEVEL.WARNING));
                                 // The break only leaves the inner infos loop, so one warning can
@@ -281,7 +281,7 @@ namespace RalmeTor.Core
                     }
                     foreach (var i in rules.overrideRules)
                     {
-                        if (i.mode == xde_types.core.collision_mode.COLLISION_MODE_INTERFERENT)
+                        if (i.mode == xde_types.core.collision_mode.MODE_INTERFERENCE)
                         {
                             this.issues.Add(new Issue(String.Format("'{0}' Interferences are not supported for {1} engine.", scene.name, scene.engine), rules.gameObject, Issue.LEVEL.WARNING));
                             break;
@@ -308,7 +308,7 @@ namespace RalmeTor.Core
                         // The scene is recorded before it is changed, so undo or dirty tracking by
                         // the caller can capture the previous state.
                         modifiedComponents.Add(scene);
-                        scene.engine = xde_types.core.collision_solver.COLLISION_SOLVER_LMD;
+                        scene.engine = xde_types.core.collision_solver.LMD;
                     }
                 }
             }
@@ -1110,7 +1110,7 @@ namespace RalmeTor.Core
                         string message = "'" + b.gameObject.name + "' CircularBeam has no material";
                         issues.Add(new Issue(message, b.gameObject, Issue.LEVEL.ERROR));
                     }
-                    else if (b.beamMaterial.stiffnessComputationMode == xde_types.core.beam_stiffness_computation_mode.COMPUTE_STIFFNESSES
+                    else if (b.beamMaterial.stiffnessComputationMode == xde_types.core.beam_stiffness_computation_mode.TIMOSHENKO
                             && (b.beamMaterial.composition == null || b.beamMaterial.composition.Length == 0))
                     {
                         string message = "'" + b.gameObject.name + "' CircularBeam's material must have at least one layer in its composition";
@@ -1168,8 +1168,8 @@ namespace RalmeTor.Core
                     }
 
                     // Check unicity of attach point. Two attach points must not target the same node.
-                    var MODE_EXTREMITY = xde_types.core.beam_attach_mode.BEAM_ATTACH_TO_EXTREMITY;
-                    var MODE_FREE = xde_types.core.beam_attach_mode.BEAM_ATTACH_TO_FREE_EXTREMITY;
+                    var MODE_EXTREMITY = xde_types.core.beam_attach_mode.Start;
+                    var MODE_FREE = xde_types.core.beam_attach_mode.End;
                     var MODE_INDEX = xde_types.core.beam_attach_mode.BEAM_ATTACH_BY_INDEX;
                     for (int i = 0; i < b.attachPoints.Length; i++)
                     {

@@ -11,12 +11,7 @@ namespace RalmeTor.Core
         CUSTOM,
         // shown while the physics runs / does not run
         RUNNING,
-        IF_NOT_RUNNING,
-        // names of other versions
-        ONLY_ON_PLAY_MODE = PLAY_MODE,
-        PLAY_ONLY = PLAY_MODE,
-        EDITOR_ONLY = EDIT_MODE,
-        METHOD_RETURNS_TRUE = CUSTOM
+        IF_NOT_RUNNING
     }
 
 	/// <summary>

@@ -554,7 +554,7 @@ namespace RalmeTor.Core
             // Information returned by this function is used by GetCurrentBeamPositionsAsync rpc (supposed to be forwarded to the server)
             switch (attach.mode)
             {
-                case xde_types.core.beam_attach_mode.Id:
+                case xde_types.core.beam_attach_mode.BEAM_ATTACH_BY_INDEX:
                     return attach.nodeId;
                 case xde_types.core.beam_attach_mode.Start:
                     return 0;

@@ -101,6 +101,6 @@ namespace RalmeTor.Core
         /// <summary>
         /// Defaults to coordinate mode; nodeId is only read in node_index mode.
         /// </summary>
-        public xde_types.core.beam_attach_mode mode = xde_types.core.beam_attach_mode.ATTACH_POINT_COORDS;
+        public xde_types.core.beam_attach_mode mode = xde_types.core.beam_attach_mode.Pos;
     }
 }

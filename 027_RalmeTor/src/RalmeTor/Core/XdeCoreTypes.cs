@@ -3,14 +3,11 @@ using RalmeTor.Core.Component;
 namespace RalmeTor.Core
 {
     /// <summary>
-    /// Lifecycle of the server simulation as XsmSceneManager and XdeScene report it. The second
-    /// names are the ones other parts of the code use for the same states.
+    /// Lifecycle of the server simulation as XsmSceneManager and XdeScene report it.
     /// </summary>
     public enum SIMULATION_STATE
     {
         INACTIVE, LOADING, ACTIVE, FAILED, UNKNOWN,
-        DEACTIVATED = INACTIVE, STOPPED = INACTIVE, IDLE = INACTIVE, SIMULATION_STATE_STOPPED = INACTIVE, THREAD_OFF = INACTIVE,
-        STARTED = ACTIVE, RUNNING = ACTIVE, PLAY = ACTIVE, SIMULATION_RUNNING = ACTIVE, SIMULATION_STARTED = ACTIVE, SIMULATION_STATE_RUNNING = ACTIVE,
     }
 
     /// <summary>
@@ -18,8 +15,7 @@ namespace RalmeTor.Core
     /// </summary>
     public enum RecordState
     {
-        None, Recording, Playing,
-        Idle = None, Stopped = None, StandBy = None, Replaying = Playing,
+        Idle, Recording, Playing,
     }
 
     /// <summary>

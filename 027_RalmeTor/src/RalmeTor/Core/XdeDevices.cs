@@ -30,17 +30,13 @@ namespace RalmeTor.Core
         public enum DeviceType
         {
             VIRTUOSE,
-            RAPTOR,
-            HAPTIC_DEVICE_VIRTUOSE = VIRTUOSE,
-            HAPTIC_DEVICE_RAPTOR = RAPTOR
+            RAPTOR
         }
 
         public enum ButtonState
         {
-            DOWN,
-            UP,
-            PRESSED = DOWN,
-            RELEASED = UP
+            PRESSED,
+            RELEASED
         }
 
         /// <summary>

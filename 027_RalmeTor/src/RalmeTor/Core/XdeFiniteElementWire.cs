@@ -19,7 +19,7 @@ namespace RalmeTor.Core
         UCFiniteElementWire m_component;
 
         public BeamMaterial beamMaterial;
-        public xde_types.core.wire_configuration configurationType = xde_types.core.wire_configuration.ByEnds;
+        public xde_types.core.wire_configuration configurationType = xde_types.core.wire_configuration.wire_pos_config;
         public double translationAmbientDamping;
         public int nbNodes = 20;
         public Transform referenceStartPosition;
@@ -51,7 +51,7 @@ namespace RalmeTor.Core
                 m_component.RegisterBehaviour(this);
         }
 
-        public int NbNodes => configurationType == xde_types.core.wire_configuration.ByConfiguration ? referenceConfiguration.Length : nbNodes;
+        public int NbNodes => configurationType == xde_types.core.wire_configuration.wire_disp_config ? referenceConfiguration.Length : nbNodes;
 
         /// <summary>
         /// Length of the wire along its reference nodes, and length of one segment.
@@ -60,7 +60,7 @@ namespace RalmeTor.Core
         {
             get
             {
-                if (configurationType == xde_types.core.wire_configuration.ByEnds)
+                if (configurationType == xde_types.core.wire_configuration.wire_pos_config)
                     return referenceStartPosition != null && referenceEndPosition != null ? Vector3.Distance(referenceStartPosition.position, referenceEndPosition.position) : 0;
                 float length = 0;
                 for (int i = 1; i < referenceConfiguration.Length; i++)
@@ -95,7 +95,7 @@ namespace RalmeTor.Core
             int last = NbNodes - 1;
             switch (attach.mode)
             {
-                case xde_types.core.beam_attach_mode.Id:
+                case xde_types.core.beam_attach_mode.BEAM_ATTACH_BY_INDEX:
                     return attach.nodeId;
                 case xde_types.core.beam_attach_mode.Start:
                     return 0;
@@ -107,7 +107,7 @@ namespace RalmeTor.Core
                     if (attach.body == null)
                         return -1;
                     Vector3 p = attach.body.transform.position;
-                    if (configurationType == xde_types.core.wire_configuration.ByEnds && !customStartConfiguration)
+                    if (configurationType == xde_types.core.wire_configuration.wire_pos_config && !customStartConfiguration)
                     {
                         if (referenceStartPosition == null || referenceEndPosition == null)
                             return 0;

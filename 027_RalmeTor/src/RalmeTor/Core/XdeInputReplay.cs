@@ -80,7 +80,7 @@ namespace RalmeTor.Core
         public async Task StopRecordingAsync()
         {
             await m_component.StopRecording();
-            state = RecordState.None;
+            state = RecordState.Idle;
         }
 
         public async void Replay(bool restore_configuration) { await ReplayAsync(restore_configuration); }
@@ -106,7 +106,7 @@ namespace RalmeTor.Core
         public async Task StopReplayAsync()
         {
             await m_component.StopReplay();
-            state = RecordState.None;
+            state = RecordState.Idle;
         }
 
         public async Task<int> SaveReplayDataAsync(string path)

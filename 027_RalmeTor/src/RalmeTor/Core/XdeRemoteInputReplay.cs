@@ -61,7 +61,7 @@ namespace RalmeTor.Core
         public bool recordAtStartup = false;
 
         [ReadOnly]
-        public RecordState state = RecordState.None;
+        public RecordState state = RecordState.Idle;
 
         [ReadOnly]
         public float replayCompletion = 0.0f;
@@ -146,7 +146,7 @@ namespace RalmeTor.Core
             await m_component.StopRecording();
             // The state is reset only after the server stop completes; if it throws, the state
             // stays as it was.
-            state = RecordState.None;
+            state = RecordState.Idle;
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace RalmeTor.Core
             // Without a data handler this is a no-op, even if a replay is running.
             if (dataHandler == null) return;
             await m_component.StopReplay();
-            state = RecordState.None;
+            state = RecordState.Idle;
 
         }
 

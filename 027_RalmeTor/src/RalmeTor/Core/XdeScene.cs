@@ -460,7 +460,7 @@ namespace RalmeTor.Core
         {
             switch (engine)
             {
-                case collision_solver.GJK:
+                case collision_solver.SOLVER_GJK_EPA:
                     contactMode = contact_restitution_mode.COLLINEAR_IMPULSES;
                     LMDmax = 0.05;
                     angleTolerance = 0.05;
@@ -525,7 +525,7 @@ namespace RalmeTor.Core
         {
             if (newState == SIMULATION_STATE.ACTIVE)
                 StartPhysic();
-            else if (newState == SIMULATION_STATE.DEACTIVATED)
+            else if (newState == SIMULATION_STATE.INACTIVE)
                 StopPhysic();
         }
 
@@ -566,7 +566,7 @@ namespace RalmeTor.Core
         public async Task StartPhysicAsync()
         {
             // Starting only happens from DEACTIVATED, so a second call while active does nothing.
-            if (SimulationState == SIMULATION_STATE.DEACTIVATED)
+            if (SimulationState == SIMULATION_STATE.INACTIVE)
             {
                 await m_component.StartPhysic();
             }

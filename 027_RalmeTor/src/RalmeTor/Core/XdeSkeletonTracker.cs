@@ -179,10 +179,7 @@ namespace RalmeTor.Core
             NEURON,
             VIVE_HANDTRACKING,
             Unknown,
-            XboxKinect,
-            // names the human tracker inspector of another version lists
-            HTCViveController = OPENVR,
-            Perception3 = NEURON
+            XboxKinect
         }
 
         /// <summary>

@@ -12,10 +12,7 @@ namespace RalmeTor.Core
      */
     public enum ReductionMode
     {
-        AUTO, REDUCED, NOT_REDUCED,
-        // names the editor of another version uses
-        FORCED_REDUCED = REDUCED, reduce = REDUCED,
-        FORCED_UNREDUCED = NOT_REDUCED, Unreduced = NOT_REDUCED, Locked = NOT_REDUCED
+        AUTO, REDUCED, NOT_REDUCED
     }
 
     /*! \brief Abstract joint class for actuated and passive joints.

@@ -89,10 +89,10 @@ namespace InteractEditor.CustomTools
                 }
 
                 l_currentPoint = Snap.GetSnapPoint(m_currentHit, m_firstSnapPoint, l_sceneView.camera,
-                    SnapType.Guess);
+                    SnapType.DEFAULT);
 
 
-                if (l_currentPoint is { m_snapType: SnapType.Edge })
+                if (l_currentPoint is { m_snapType: SnapType.EDGE })
                 {
                     HighlightHoveredEdge(l_currentPoint);
                 }
@@ -172,7 +172,7 @@ namespace InteractEditor.CustomTools
         {
             if (m_firstSnapPoint is null)
             {
-                if (p_snapPoint.m_snapType == SnapType.Edge)
+                if (p_snapPoint.m_snapType == SnapType.EDGE)
                 {
                     m_firstSnapPoint = p_snapPoint;
                     m_firstEdge = new Edge
@@ -184,7 +184,7 @@ namespace InteractEditor.CustomTools
             }
             else
             {
-                if (p_snapPoint.m_snapType == SnapType.Edge)
+                if (p_snapPoint.m_snapType == SnapType.EDGE)
                 {
                     m_secondSnapPoint = p_snapPoint;
                     m_secondEdge = new Edge
@@ -193,7 +193,7 @@ namespace InteractEditor.CustomTools
                         end = m_currentHit.transform.TransformPoint(m_secondSnapPoint.m_shape.m_lines[1])
                     };
                 }
-                else if (p_snapPoint.m_snapType == SnapType.Point)
+                else if (p_snapPoint.m_snapType == SnapType.VERTEX)
                 {
                     // For a point, the second edge runs from the first edge's endpoint nearer that
                     // point to the point itself, so the two edges share a vertex.
@@ -420,7 +420,7 @@ namespace InteractEditor.CustomTools
             Edge l_secondEdge;
             if (p_snapPoint?.m_shape is not null)
             {
-                if (p_snapPoint.m_snapType == SnapType.Edge)
+                if (p_snapPoint.m_snapType == SnapType.EDGE)
                 {
                     l_secondEdge = new Edge
                     {

@@ -86,7 +86,7 @@ namespace InteractEditor.CustomTools
             Event currentEvent = Event.current;
             bool combineSnap = currentEvent.control || currentEvent.command;
 
-            Snap.SnapType snapMask = combineSnap ? Snap.SnapType.Vertex | Snap.SnapType.Edge | Snap.SnapType.Plane :
+            Snap.SnapType snapMask = combineSnap ? Snap.SnapType.VERTEX | Snap.SnapType.EDGE | Snap.SnapType.PLANE :
                                                Preferences.SnapMask;
             Snap.SnapPoint snapPoint = null;
 
@@ -124,7 +124,7 @@ namespace InteractEditor.CustomTools
                 Color snapColor = SnapColor(snapPoint);
                 // A plane snap disc lies in the plane, using its normal; other snap types face the
                 // camera.
-                Vector3 snapPointAxis = snapPoint.m_snapType == Snap.SnapType.Plane ? snapPoint.m_axis : p_sceneView.camera.transform.forward;
+                Vector3 snapPointAxis = snapPoint.m_snapType == Snap.SnapType.PLANE ? snapPoint.m_axis : p_sceneView.camera.transform.forward;
 
                 using (var scope = new Handles.DrawingScope(snapColor))
                 {
@@ -223,9 +223,9 @@ namespace InteractEditor.CustomTools
         {
             switch (p_snapPoint?.m_snapType)
             {
-                case Snap.SnapType.Edge:
+                case Snap.SnapType.EDGE:
                     return Color.blue;
-                case Snap.SnapType.Plane:
+                case Snap.SnapType.PLANE:
                     return k_PlaneColor;
                 default:
                     return Color.yellow;
@@ -239,9 +239,9 @@ namespace InteractEditor.CustomTools
             // vertices get the neutral outline.
             bool isHighlightable = p_snapPoint?.m_snapType switch
             {
-                Snap.SnapType.Edge => true,
-                Snap.SnapType.Vertex => p_snapPoint.m_shape?.m_type == Interact.Geometry.Shape.Type.Section,
-                Snap.SnapType.Plane => true,
+                Snap.SnapType.EDGE => true,
+                Snap.SnapType.VERTEX => p_snapPoint.m_shape?.m_type == Interact.Geometry.Shape.Type.PLANE,
+                Snap.SnapType.PLANE => true,
                 _ => false,
             };
 
@@ -369,14 +369,14 @@ namespace InteractEditor.CustomTools
                 return;
             }
 
-            bool isEdgeToEdge = p_first.m_snapType == Snap.SnapType.Edge && p_second.m_snapType == Snap.SnapType.Edge;
+            bool isEdgeToEdge = p_first.m_snapType == Snap.SnapType.EDGE && p_second.m_snapType == Snap.SnapType.EDGE;
             // Parallel means collinear axis directions, so antiparallel edges also count.
             bool isParallelEdges = isEdgeToEdge && AreVectorsCollinear(p_first.m_axis.normalized, p_second.m_axis.normalized);
 
             // These names only say which side is a plane snap: the first for isTopToTop, the
             // second for isBottomToBottom.
-            bool isTopToTop = p_first.m_snapType == Snap.SnapType.Plane;
-            bool isBottomToBottom = p_second.m_snapType == Snap.SnapType.Plane;
+            bool isTopToTop = p_first.m_snapType == Snap.SnapType.PLANE;
+            bool isBottomToBottom = p_second.m_snapType == Snap.SnapType.PLANE;
 
             // Ctrl or Cmd forces a straight point-to-point measure, but only when the points are
             // more than k_MinMeasure apart; otherwise the typed cases below still run.

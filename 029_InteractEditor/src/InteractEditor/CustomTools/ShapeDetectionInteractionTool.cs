@@ -430,7 +430,7 @@ namespace InteractEditor.CustomTools
             // gets written.
             Vector3 axis = m_inverted ? -p_shape.m_shape.m_axis.normalized : p_shape.m_shape.m_axis.normalized;
 
-            if (p_shape.m_shape.m_type == Shape.Type.Disk)
+            if (p_shape.m_shape.m_type == Shape.Type.CIRCLE)
             {
                 Handles.color = Color.green;
                 Handles.DrawAAPolyLine(5f, worldLines);

@@ -730,7 +730,7 @@ namespace InteractEditor.IO
             mappedJoint.axis                   = helicalJoint.axis;
             mappedJoint.center                 = helicalJoint.center;
             
-            mappedJoint.mappedType = xde_types.core.mapped_joint_type.eTranslation;
+            mappedJoint.mappedType = xde_types.core.mapped_joint_type.mj_translational;
             
             mappedJoint.controllingJoint = virtualRevJoint;
             // The helical lead becomes the mimic multiplier of the translation joint driven by the
@@ -953,7 +953,7 @@ namespace InteractEditor.IO
 
             if (jointComponent is XdeMappedJoint mappedJoint)
             {
-                if (mappedJoint.mappedType == xde_types.core.mapped_joint_type.eRotation)
+                if (mappedJoint.mappedType == xde_types.core.mapped_joint_type.mj_rotational)
                 {
                     return "revolute";
                 }

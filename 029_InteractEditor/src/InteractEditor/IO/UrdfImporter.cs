@@ -1429,7 +1429,7 @@ namespace InteractEditor.IO
                 UrdfUtils.SetCurrentTargetMappingOffset(urdfJoint.m_child, urdfJoint.m_mimicOffset);
 
                 // on change le type de joint une fois que ses axes sont configurés
-                UrdfUtils.SetCurrentTargetMappingType(urdfJoint.m_child, urdfJoint.m_type == JointTypes.HINGE ? mapped_joint_type.RevoluteMapping : mapped_joint_type.PrismaticMapping);
+                UrdfUtils.SetCurrentTargetMappingType(urdfJoint.m_child, urdfJoint.m_type == JointTypes.HINGE ? mapped_joint_type.mj_rotational : mapped_joint_type.mj_translational);
 
             }
 

@@ -167,7 +167,7 @@ namespace InteractEditor.Simulation
             EditorGUILayout.PropertyField(m_material, new GUIContent("Material"));
             // Density, Young modulus and Poisson ratio can only be edited for the Custom material
             // type; presets keep their own values.
-            if (m_material.enumValueIndex != (int)CableMaterialTypes.Custom)
+            if (m_material.enumValueIndex != (int)CableMaterialTypes.CUSTOM)
             {
                 GUI.enabled = false;
             }
@@ -184,9 +184,9 @@ namespace InteractEditor.Simulation
                 var cable = (CableGenerator)targets[0];
                 // For a preset the -1 values are passed in place of density, Young modulus and
                 // Poisson ratio; Custom keeps the values entered in the fields.
-                cable.Cable.Material = cable.Cable.Material.m_type != CableMaterialTypes.Custom
+                cable.Cable.Material = cable.Cable.Material.m_type != CableMaterialTypes.CUSTOM
                                            ? new Interact.Simulation.Cable.PhysicsMaterial(cable.Cable.Material.m_type, -1d, -1d, -1f)
-                                           : new Interact.Simulation.Cable.PhysicsMaterial(CableMaterialTypes.Custom,
+                                           : new Interact.Simulation.Cable.PhysicsMaterial(CableMaterialTypes.CUSTOM,
                                                                              cable.Cable.Material.m_young,
                                                                              cable.Cable.Material.m_poissonRatio,
                                                                              cable.Cable.Material.m_density);

@@ -133,7 +133,7 @@ namespace InteractEditor.Simulation
 
             // Generates fresh beam and render material assets, because this is not a rephysicalize
             // call.
-            InitCableGenerator(scriptCableGenerator, CableGenerationMode.SPLINE_2D, p_cable);
+            InitCableGenerator(scriptCableGenerator, CableGenerationMode.FROM_SPLINE, p_cable);
 
             scriptCableGenerator.m_cancellationSource = new CancellationTokenSource();
             scriptCableGenerator.NodesPerMeter = p_nodePerMeter;
@@ -179,7 +179,7 @@ namespace InteractEditor.Simulation
 
             scriptCableGenerator.ContactMaterial = p_cable.ContactMaterial;
 
-            InitCableGenerator(scriptCableGenerator, CableGenerationMode.MODEL_3D, p_cable);
+            InitCableGenerator(scriptCableGenerator, CableGenerationMode.FROM_3D_MODEL, p_cable);
 
             // Set up on the mesh before the spline container exists; the spline is added
             // afterwards.
@@ -354,12 +354,12 @@ namespace InteractEditor.Simulation
             Material generatedMaterial = null;
             switch (p_mode)
             {
-                case CableGenerationMode.MODEL_3D:
+                case CableGenerationMode.FROM_3D_MODEL:
                     // 3D models keep the material of their first child renderer, and that material
                     // is never copied or saved as an asset.
                     generatedMaterial = p_generator.GetComponentInChildren<Renderer>().sharedMaterial;
                     break;
-                case CableGenerationMode.SPLINE_2D:
+                case CableGenerationMode.FROM_SPLINE:
                     generatedMaterial = AssetDatabase.LoadAssetAtPath<Material>(MATERIAL_PATH);
 
                     if (generatedMaterial == null)
@@ -378,7 +378,7 @@ namespace InteractEditor.Simulation
                     throw new ArgumentOutOfRangeException(nameof(p_mode), p_mode, null);
             }
 
-            if (p_mode != CableGenerationMode.MODEL_3D)
+            if (p_mode != CableGenerationMode.FROM_3D_MODEL)
             {
                 if (string.IsNullOrEmpty(generatedMaterial.name))
                 {

@@ -914,7 +914,7 @@ namespace InteractEditor.Stereo
 					//--- this time I choose the ART this time because it has more options than OptitrackTransform (absolute)
 					ArtTransform flystick = p_go.AddComponent<ArtTransform>();
 					// The flystick reuses ArtTransform with only its device type changed.
-					flystick.type = xde_types.art_device.ART_FLYSTICK2;
+					flystick.type = xde_types.art_device.XDE_DEVICE_FLYSTICK;
 					attr = child.Attributes["ID"];
 					if (attr != null) { flystick.bodyId = int.Parse(attr.Value); }
 					attr = child.Attributes["AbsolutePos"];

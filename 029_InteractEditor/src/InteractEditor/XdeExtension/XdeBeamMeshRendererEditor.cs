@@ -43,7 +43,7 @@ namespace InteractEditor.XdeExtension
 			if (meshRenderer == null) return;
 			
 			EditorGUILayout.PropertyField(serializedObject.FindProperty("m_renderingMode"));
-			if (meshRenderer.RenderingMode == XdeBeamMeshRenderer.Rendering.HOMOGENEOUS)
+			if (meshRenderer.RenderingMode == XdeBeamMeshRenderer.Rendering.CURVATURE)
 				EditorGUILayout.PropertyField(serializedObject.FindProperty("m_minimumBendRadius"));
 			
 			// Without this, edits made through the property fields above would not be written back

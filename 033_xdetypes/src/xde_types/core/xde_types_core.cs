@@ -287,13 +287,8 @@ namespace xde_types.core
     {
         XDE_NOT_SET = 0,
         LMD = 1,
-        GJK = 2,
-        VOXELS = 3,
-        // the names of another version: the scene's own (XDE) solver and LMD
-        COLLISION_SOLVER_XDE = 0,
-        COLLISION_SOLVER_LMD = 1,
         SOLVER_GJK_EPA = 2,
-        SOLVER_VOXMAP = 3
+        VOXELS = 3
     }
 
     /// <summary>
@@ -524,16 +519,7 @@ namespace xde_types.core
     public enum mapped_joint_type : int
     {
         mj_rotational = 0,
-        mj_translational = 1,
-        // the name of another version
-        trans = 1,
-        RevoluteMapping = 0,
-        eRotation = 0,
-        PrismaticMapping = 1,
-        eTranslation = 1,
-        MAPPED_JOINT_ROTATIONAL = 0,
-        mapped_joint_hinge = 0,
-        mapped_joint_prismatic = 1
+        mj_translational = 1
     }
 
     /// <summary>

@@ -6,26 +6,15 @@ using xsm.serialization.msgpack;
 namespace xde_types.core
 {
     /// <summary>
-    /// Where an attach point holds a beam: at its start or end node, at a node index, at a proportion of its length, or at the node nearest a position (the second names are those of another version).
+    /// Where an attach point holds a beam: at its start or end node, at a node index, at a proportion of its length, or at the node nearest a position.
     /// </summary>
     public enum beam_attach_mode : int
     {
         Start = 0,
         End = 1,
-        Id = 2,
-        Proportion = 3,
-        Pos = 4,
-        BEAM_ATTACH_TO_EXTREMITY = 0,
-        BEAM_ATTACH_TO_FREE_EXTREMITY = 1,
         BEAM_ATTACH_BY_INDEX = 2,
-        ATTACH_POINT_COORDS = 4,
-        ATTACH_BODY_ORIGIN = 0,
-        ATTACH_PROJECTION = 1,
-        ATTACH_NODE = 2,
-        PREVIOUS_BODY = 2,
-        Node = 2,
-        attach_mode_node = 2,
-        nearest_node = 2
+        Proportion = 3,
+        Pos = 4
     }
 
     /// <summary>
@@ -97,11 +86,7 @@ namespace xde_types.core
     public enum beam_stiffness_computation_mode : int
     {
         diagonal = 0,
-        composition = 1,
-        Composition = 1,
-        TIMOSHENKO = 1,
-        COMPUTE_STIFFNESSES = 1,
-        MODE_MATERIAL = 1
+        TIMOSHENKO = 1
     }
 
     /// <summary>
@@ -152,7 +137,7 @@ namespace xde_types.core
 
         public static beam_stiffness_computation_mode random_value()
         {
-            return beam_stiffness_computation_mode.composition;
+            return beam_stiffness_computation_mode.TIMOSHENKO;
         }
     }
 
@@ -218,12 +203,10 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// How the reference of a wire is given: by its two ends or by the position of every node (the second names are those of another version).
+    /// How the reference of a wire is given: by its two ends or by the position of every node.
     /// </summary>
     public enum wire_configuration : int
     {
-        ByEnds = 0,
-        ByConfiguration = 1,
         wire_pos_config = 0,
         wire_disp_config = 1
     }
@@ -271,39 +254,30 @@ namespace xde_types.core
 
         public static wire_configuration default_value()
         {
-            return wire_configuration.ByEnds;
+            return wire_configuration.wire_pos_config;
         }
 
         public static wire_configuration random_value()
         {
-            return wire_configuration.ByConfiguration;
+            return wire_configuration.wire_disp_config;
         }
     }
 
     /// <summary>
-    /// Interaction of two collision groups: the scene default (contact), no contact, or interference only (detected, not solved) (the other names are those of other versions).
+    /// Interaction of two collision groups: the scene default (contact), no contact, or interference only (detected, not solved).
     /// </summary>
     public enum collision_mode : int
     {
-        XCM_INFO_DEFAULT = 0,
-        XCM_INFO_NO_CONTACT = 1,
-        COLLISION_MODE_INTERFERENT = 2,
-        INTERFERE = 2,
         MODE_CONTACT = 0,
         MODE_NONE = 1,
-        MODE_INTERFERENCE = 2,
-        @new = 0,
-        none = 1,
-        intersection = 2
+        MODE_INTERFERENCE = 2
     }
 
     /// <summary>
-    /// Friction law of a contact: on an elliptic surface or at a point (the other names are those of another version, in the order of its popup: no friction, Coulomb, Coulomb-Contensou, which adds the friction from the rotation speed).
+    /// Friction law of a contact, in the order of its popup: no friction, Coulomb, Coulomb-Contensou, which adds the friction from the rotation speed.
     /// </summary>
     public enum contact_friction_law : int
     {
-        XCF_ELLIPTIC_SURFACE = 0,
-        CONTACT_FRICTION_POINT = 1,
         law_none = 0,
         law_coulomb = 1,
         law_coulomb_contensou = 2
@@ -352,22 +326,21 @@ namespace xde_types.core
 
         public static contact_friction_law default_value()
         {
-            return contact_friction_law.XCF_ELLIPTIC_SURFACE;
+            return contact_friction_law.law_none;
         }
 
         public static contact_friction_law random_value()
         {
-            return contact_friction_law.CONTACT_FRICTION_POINT;
+            return contact_friction_law.law_coulomb;
         }
     }
 
     /// <summary>
-    /// Normal law of a contact: Hertz condition or normalized (law_compliant: the name of another version, an elastic reaction to penetration).
+    /// Normal law of a contact: Hertz condition or normalized (law_compliant: an elastic reaction to penetration).
     /// </summary>
     public enum contact_normal_law : int
     {
         XCN_HERTZ_CONDITION = 0,
-        CONTACT_NORMAL_NORMALIZE = 1,
         law_compliant = 1
     }
 
@@ -419,28 +392,20 @@ namespace xde_types.core
 
         public static contact_normal_law random_value()
         {
-            return contact_normal_law.CONTACT_NORMAL_NORMALIZE;
+            return contact_normal_law.law_compliant;
         }
     }
 
     /// <summary>
     /// Mode of a joint controller: toward a desired position (proportional gain), a desired velocity (derived gain),
-    /// both, or along a trajectory from an initial desired position at a desired velocity (the other names are those of other versions).
+    /// both, or along a trajectory from an initial desired position at a desired velocity.
     /// </summary>
     public enum coupling_mode : int
     {
         PROPORTIONAL = 0,
         COMMANDED = 1,
         PROPORTIONAL_AND_COMMANDED = 2,
-        PROPORTIONAL_SINE_WAVE = 3,
-        COUPLING_MODE_POSITION = 0,
-        COUPLING_MODE_BRAKE = 1,
-        COUPLING_MODE_POSITION_VELOCITY = 2,
-        COUPLING_MODE_SMOOTH = 3,
-        position_servo = 0,
-        vff = 1,
-        pd = 2,
-        trajectory_tracking = 3
+        PROPORTIONAL_SINE_WAVE = 3
     }
 
     /// <summary>
@@ -505,13 +470,12 @@ namespace xde_types.core
     }
 
     /// <summary>
-    /// Where a grasp manipulator holds a body: at its center, at a given frame (the grasp offset; fixed_offset in another version), or where it was when attached (attach_offset).
+    /// Where a grasp manipulator holds a body: at its center, at a given frame (the grasp offset), or where it was when attached (attach_offset).
     /// </summary>
     public enum grasp_offset_mode : int
     {
         object_center = 0,
         gom_centered_at_frame = 1,
-        fixed_offset = 1,
         attach_offset = 2
     }
 

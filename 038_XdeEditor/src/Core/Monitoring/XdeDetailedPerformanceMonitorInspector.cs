@@ -84,7 +84,7 @@ namespace XdeEditor.Core.Monitoring
 
             // Register order shows the timers list as registered; any other order shows the
             // sortedTimers list.
-            XdeString field = (target as XdeDetailedPerformancesMonitor).displayOrder == XdeDetailedPerformancesMonitor.Order.Register ? "timers" : "sortedTimers";
+            XdeString field = (target as XdeDetailedPerformancesMonitor).displayOrder == XdeDetailedPerformancesMonitor.Order.Alphabetical ? "timers" : "sortedTimers";
 
             // Misc info
 

@@ -72,7 +72,7 @@ public class XdeAsbHandsSmartAttach : MonoBehaviour
 
     void SimulationStateChanged(SIMULATION_STATE p_state)
     {
-        if (p_state == SIMULATION_STATE.IDLE)
+        if (p_state == SIMULATION_STATE.INACTIVE)
         {
             // An idle simulation has no attached trackers, so the cached flags are cleared to let
             // the next run attach again.
@@ -89,7 +89,7 @@ public class XdeAsbHandsSmartAttach : MonoBehaviour
         }
 
         // Tracker calls are only issued while the simulation runs.
-        if (skeletonNode == null || !(xdeScene.SimulationState == SIMULATION_STATE.RUNNING))
+        if (skeletonNode == null || !(xdeScene.SimulationState == SIMULATION_STATE.ACTIVE))
             return;
 
         float dist = Vector3.Distance(headNode.position, skeletonNode.position);

@@ -8,7 +8,7 @@ namespace RalmeTor.Core.Collision
 	{
 		public ContactInfo()
 		{
-			frictionLaw = contact_friction_law.XCF_ELLIPTIC_SURFACE;
+			frictionLaw = contact_friction_law.law_none;
 			normalLaw = contact_normal_law.XCN_HERTZ_CONDITION;
 		}
 		/// <summary>

@@ -88,7 +88,7 @@ namespace RalmeTor.Core.Collision
 			{
 				// Default-mode entries are skipped because they add nothing over the default
 				// behaviour.
-				if (cgi.mode == collision_mode.XCM_INFO_DEFAULT)
+				if (cgi.mode == collision_mode.MODE_CONTACT)
 					continue;
 				XdeCollisionGroup cgother = null;
 				if (cgi.groupA == from)

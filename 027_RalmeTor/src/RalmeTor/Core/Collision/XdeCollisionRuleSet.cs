@@ -11,7 +11,7 @@ namespace RalmeTor.Core.Collision
 {
 	public struct BodyGroupOperation
 	{
-		public enum Type { Adding, Removing, Add = Adding, Remove = Removing };
+		public enum Type { Adding, Removing };
 		/// <summary>
 		/// The operation type (adding or removing a body from a group).
 		/// </summary>
@@ -159,7 +159,7 @@ namespace RalmeTor.Core.Collision
 				CGInfo cgi = new CGInfo();
 				cgi.groupA = g;
 				cgi.groupB = g;
-				cgi.mode = collision_mode.XCM_INFO_NO_CONTACT;
+				cgi.mode = collision_mode.MODE_NONE;
 				r.infos = new List<CGInfo>();
 				r.infos.Add(cgi);
 			}
@@ -315,7 +315,7 @@ namespace RalmeTor.Core.Collision
 			if (InteractionMatrix != null)
 				return InteractionMatrix[I, J];
 			else
-				return collision_mode.XCM_INFO_DEFAULT;
+				return collision_mode.MODE_CONTACT;
 		}
 
 
@@ -336,7 +336,7 @@ namespace RalmeTor.Core.Collision
 				int iB = GroupId(groupB);
 				if (iA >= 0 && iB >= 0)
 					return GetMode(iA, iB);
-				return collision_mode.XCM_INFO_DEFAULT;
+				return collision_mode.MODE_CONTACT;
 			}
 			else
 			{
@@ -354,7 +354,7 @@ namespace RalmeTor.Core.Collision
 						return cgi.mode;
 				}
 			}
-			return collision_mode.XCM_INFO_DEFAULT;
+			return collision_mode.MODE_CONTACT;
 		}
 
 		/// <summary>

@@ -127,8 +127,8 @@ namespace RalmeTor.Core.Collision
                 var info = new ContactInfo();
                 info.materialA = defaultMaterial as XdeContactMaterial;
                 info.materialB = defaultMaterial as XdeContactMaterial;
-                info.frictionLaw = contact_friction_law.CONTACT_FRICTION_POINT;
-                info.normalLaw = contact_normal_law.CONTACT_NORMAL_NORMALIZE;
+                info.frictionLaw = contact_friction_law.law_coulomb;
+                info.normalLaw = contact_normal_law.law_compliant;
                 info.frictionFactor = 0.2f;
                 info.radius = 0;
                 info.customNormalTolerance = false;

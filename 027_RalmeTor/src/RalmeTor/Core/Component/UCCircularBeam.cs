@@ -52,7 +52,7 @@ namespace RalmeTor.Core.Component
 
             m_icc.p_stiffness_computation_mode = bm.stiffnessComputationMode;
 
-            if (bm.stiffnessComputationMode == xde_types.core.beam_stiffness_computation_mode.composition)
+            if (bm.stiffnessComputationMode == xde_types.core.beam_stiffness_computation_mode.TIMOSHENKO)
             {
                 m_icc.p_linear_mass = bm.LinearMass;
 

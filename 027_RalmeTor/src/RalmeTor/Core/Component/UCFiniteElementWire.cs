@@ -42,7 +42,7 @@ namespace RalmeTor.Core.Component
                 throw new System.Exception("Finite Element Wire  <" + m_behaviour.name + "> doesn't have any material");
             }
             m_icc.p_damping_coeff = bMat.damping;
-            var mode = bMat.stiffnessComputationMode == xde_types.core.beam_stiffness_computation_mode.Composition ? xde_types.core.wire_stiffness_computation_mode.Composition : xde_types.core.wire_stiffness_computation_mode.Diagonal;
+            var mode = bMat.stiffnessComputationMode == xde_types.core.beam_stiffness_computation_mode.TIMOSHENKO ? xde_types.core.wire_stiffness_computation_mode.Composition : xde_types.core.wire_stiffness_computation_mode.Diagonal;
             m_icc.p_stiffness_computation_mode = mode;
             m_icc.p_radius = bMat.Radius;
 
@@ -79,13 +79,13 @@ namespace RalmeTor.Core.Component
             m_icc.p_configuration_type = m_behaviour.configurationType;
             // ByEnds sends world end positions unchanged. ByConfiguration nodes are multiplied by
             // worldToDescription.
-            if (m_behaviour.configurationType == xde_types.core.wire_configuration.ByEnds)
+            if (m_behaviour.configurationType == xde_types.core.wire_configuration.wire_pos_config)
             {
                 m_icc.p_reference_start = m_behaviour.referenceStartPosition.position;
                 m_icc.p_reference_end = m_behaviour.referenceEndPosition.position;
                 m_icc.p_nb_nodes = m_behaviour.nbNodes;
             }
-            else if (m_behaviour.configurationType == xde_types.core.wire_configuration.ByConfiguration)
+            else if (m_behaviour.configurationType == xde_types.core.wire_configuration.wire_disp_config)
             {
                 m_icc.p_reference_positions.positions.Clear();
                 for (int j = 0; j < m_behaviour.referenceConfiguration.Length; j++)
@@ -105,7 +105,7 @@ namespace RalmeTor.Core.Component
             if (m_behaviour.customStartConfiguration)
             {
                 // Checking custom configuration params
-                if (m_behaviour.configurationType == xde_types.core.wire_configuration.ByEnds)
+                if (m_behaviour.configurationType == xde_types.core.wire_configuration.wire_pos_config)
                 {
                     if (m_behaviour.nbNodes != m_behaviour.startConfiguration.Length)
                     {
@@ -114,7 +114,7 @@ namespace RalmeTor.Core.Component
                         startConfigOk = false;
                     }
                 }
-                if (m_behaviour.configurationType == xde_types.core.wire_configuration.ByConfiguration)
+                if (m_behaviour.configurationType == xde_types.core.wire_configuration.wire_disp_config)
                 {
                     if (m_behaviour.referenceConfiguration.Length != m_behaviour.startConfiguration.Length)
                     {

@@ -18,7 +18,7 @@ namespace RalmeTor.Core.Component
         public override void Configure()
         {
             m_icc.p_record_at_startup = m_behaviour.recordAtStartup;
-            m_behaviour.state = m_behaviour.recordAtStartup ? RecordState.Recording : RecordState.Stopped;
+            m_behaviour.state = m_behaviour.recordAtStartup ? RecordState.Recording : RecordState.Idle;
         }
 
         public override void Read()

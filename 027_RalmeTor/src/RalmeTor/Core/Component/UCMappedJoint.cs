@@ -22,7 +22,7 @@ namespace RalmeTor.Core.Component
         /// Converts editor units to simulation units: 1 for translation, and degrees to radians for
         /// rotation. For example, an offset of 90 is sent as about 1.571.
         /// </summary>
-        public float JointScale => m_behaviour.mappedType == mapped_joint_type.trans ? 1 : Mathf.Deg2Rad;
+        public float JointScale => m_behaviour.mappedType == mapped_joint_type.mj_translational ? 1 : Mathf.Deg2Rad;
 
         #endregion
 

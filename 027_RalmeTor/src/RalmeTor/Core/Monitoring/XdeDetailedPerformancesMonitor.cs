@@ -46,8 +46,6 @@ namespace RalmeTor.Core.Monitoring
         {
             Alphabetical,
             Time,
-            // the name the inspector uses for the registration (timers list) order
-            Register = Alphabetical,
         }
         /// <summary>
         /// the not-timer data

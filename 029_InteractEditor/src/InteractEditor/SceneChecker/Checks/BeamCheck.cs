@@ -51,7 +51,7 @@ namespace InteractEditor.SceneChecker.Checks
                     {
                         // Only the material stiffness mode needs composition layers, and a null
                         // composition and an empty one are both reported.
-                        if (beam.beamMaterial.stiffnessComputationMode == beam_stiffness_computation_mode.MODE_MATERIAL)
+                        if (beam.beamMaterial.stiffnessComputationMode == beam_stiffness_computation_mode.TIMOSHENKO)
                         {
                             if (beam.beamMaterial.composition == null || beam.beamMaterial.composition.Length == 0)
                             {
@@ -112,7 +112,7 @@ namespace InteractEditor.SceneChecker.Checks
                             continue;
                         }
                         
-                        if (point.mode == beam_attach_mode.ATTACH_NODE)
+                        if (point.mode == beam_attach_mode.BEAM_ATTACH_BY_INDEX)
                         {
                             // Valid indices run from 0 to NbNodes-1. For example, with NbNodes 10
                             // that is [0, 9].
@@ -138,9 +138,9 @@ namespace InteractEditor.SceneChecker.Checks
                         }
                     }
 
-                    var ATTACH_BODY_ORIGIN = beam_attach_mode.ATTACH_BODY_ORIGIN;
-                    var ATTACH_PROJECTION = beam_attach_mode.ATTACH_PROJECTION;
-                    var ATTACH_NODE = beam_attach_mode.ATTACH_NODE;
+                    var ATTACH_BODY_ORIGIN = beam_attach_mode.Start;
+                    var ATTACH_PROJECTION = beam_attach_mode.End;
+                    var ATTACH_NODE = beam_attach_mode.BEAM_ATTACH_BY_INDEX;
                     for (int j = 0; j < attachPoints.Length; j++)
                     {
                         var pj = attachPoints[j];

@@ -128,7 +128,7 @@ namespace InteractEditor.SceneChecker.Checks
                         continue;
 
                     for (int j = 0; j < rule.infos.Count; j++)
-                        if (rule.infos[j].mode == xde_types.core.collision_mode.INTERFERE)
+                        if (rule.infos[j].mode == xde_types.core.collision_mode.MODE_INTERFERENCE)
                         {
                             issues.Add(new SceneIssue(string.Format("'{0}' Interferences are not supported for {1} engine.", mainScene.name, mainScene.engine), activeRuleSet.gameObject, SceneIssueLevel.Warning));
                             break;
@@ -137,7 +137,7 @@ namespace InteractEditor.SceneChecker.Checks
 
                 for (int i = 0; i < activeRuleSet.overrideRules.Count; i++)
                 {
-                    if (activeRuleSet.overrideRules[i].mode == xde_types.core.collision_mode.INTERFERE)
+                    if (activeRuleSet.overrideRules[i].mode == xde_types.core.collision_mode.MODE_INTERFERENCE)
                     {
                         issues.Add(new SceneIssue(string.Format("'{0}' Interferences are not supported for {1} engine.", mainScene.name, mainScene.engine), activeRuleSet.gameObject, SceneIssueLevel.Warning));
                         break;

@@ -66,7 +66,7 @@ static public class BeamResampling
         {
             if (attach != null)
             {
-                if (attach.mode == beam_attach_mode.Node)
+                if (attach.mode == beam_attach_mode.BEAM_ATTACH_BY_INDEX)
                 {
                     if (attach.nodeId != 0)
                     {
