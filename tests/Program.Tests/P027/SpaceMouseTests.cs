@@ -27,7 +27,7 @@ namespace Program.Tests.P027
             var counter = mouse.gameObject.AddComponent<Counter>();
             var matcher = mouse.gameObject.AddComponent<XdeSpaceMouseMatcher>();
             matcher.device = mouse;
-            matcher.callbacks = new[] { new XdeSpaceMouseMatcher.XdeSpaceMouseCallback { buttonCode = 1, eventCode = XdeDevice.ButtonState.DOWN,
+            matcher.callbacks = new[] { new XdeSpaceMouseMatcher.XdeSpaceMouseCallback { buttonCode = 1, eventCode = XdeDevice.ButtonState.PRESSED,
                 caller = new MethodCaller { targetObject = counter.gameObject, targetComponent = counter, targetMethod = "Hit", arg_type = "void" } } };
             try
             {

@@ -235,7 +235,7 @@ namespace Program.Tests.P037
             Simulation();
             AddPlayerOk(DisplayDevice.DESKTOP);
 
-            string output = Output(() => AddPlayerOk(DisplayDevice.HMD, hands: HandTracking.COLLIDERS, body: BodyTracking.LSSUIT));
+            string output = Output(() => AddPlayerOk(DisplayDevice.HMD, hands: HandTracking.HAND, body: BodyTracking.LSSUIT));
 
             Assert.Contains("can only be added as Player 1", output);
             Assert.Single(UnityEngine.Object.FindObjectsByType<PlayerInfo>(FindObjectsSortMode.None));

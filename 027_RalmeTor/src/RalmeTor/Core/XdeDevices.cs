@@ -30,17 +30,13 @@ namespace RalmeTor.Core
         public enum DeviceType
         {
             VIRTUOSE,
-            RAPTOR,
-            HAPTIC_DEVICE_VIRTUOSE = VIRTUOSE,
-            HAPTIC_DEVICE_RAPTOR = RAPTOR
+            RAPTOR
         }
 
         public enum ButtonState
         {
-            DOWN,
-            UP,
-            PRESSED = DOWN,
-            RELEASED = UP
+            PRESSED,
+            RELEASED
         }
 
         /// <summary>
@@ -151,7 +147,7 @@ namespace RalmeTor.Core
             {
                 if ((changed & 1) == 0)
                     continue;
-                var state = (m_buttons >> button & 1) != 0 ? XdeDevice.ButtonState.DOWN : XdeDevice.ButtonState.UP;
+                var state = (m_buttons >> button & 1) != 0 ? XdeDevice.ButtonState.PRESSED : XdeDevice.ButtonState.RELEASED;
                 foreach (var c in callbacks)
                     if (c.buttonCode == button && c.eventCode == state)
                         c.caller.Call();
