@@ -196,12 +196,12 @@ namespace UnityEditor
             Selection.activeObject = created;
         }
 
-        internal static string NewAssetPath(string name)
+        internal static string NewAssetPath(string name, string extension = ".asset")
         {
             string selected = AssetDatabase.GetAssetPath(Selection.activeObject), folder = "Assets";
             if (selected.Length > 0) folder = AssetDatabase.IsValidFolder(selected) ? selected : System.IO.Path.GetDirectoryName(selected).Replace('\\', '/');
-            string path = folder + "/" + name + ".asset";
-            for (int i = 1; AssetDatabase.LoadAssetAtPath(path, typeof(Object)) != null; i++) path = folder + "/" + name + " " + i + ".asset";
+            string path = folder + "/" + name + extension;
+            for (int i = 1; AssetDatabase.LoadAssetAtPath(path, typeof(Object)) != null; i++) path = folder + "/" + name + " " + i + extension;
             return path;
         }
 

@@ -32,18 +32,19 @@ namespace UnityEngine
         public static void SetNextControlName(string name) { }
         public static string GetNameOfFocusedControl() => string.Empty;
 
-        // An icon button without text is named by its tooltip, else by its texture's name.
-        internal static bool DoButton(GUIContent content)
+        // An icon button without text is named by its tooltip, else by its image's name (the asset's file name): the content's image, else the style's background.
+        internal static bool DoButton(GUIContent content, GUIStyle style = null)
         {
             string text = GUIContent.TextOf(content);
-            if (text.Length == 0 && string.IsNullOrEmpty(content?.tooltip) && content?.image != null) text = content.image.name;
+            Texture image = content?.image != null ? content.image : style?.normal.background;
+            if (text.Length == 0 && string.IsNullOrEmpty(content?.tooltip) && image != null) text = image.name;
             return GuiHost.Button(text, content?.tooltip);
         }
 
         public static bool Button(Rect position, string text) => DoButton(new GUIContent(text));
         public static bool Button(Rect position, GUIContent content) => DoButton(content);
-        public static bool Button(Rect position, string text, GUIStyle style) => DoButton(new GUIContent(text));
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) => DoButton(content);
+        public static bool Button(Rect position, string text, GUIStyle style) => DoButton(new GUIContent(text), style);
+        public static bool Button(Rect position, GUIContent content, GUIStyle style) => DoButton(content, style);
 
         public static void Label(Rect position, string text) => GuiHost.Label(text);
         public static void Label(Rect position, GUIContent content) => GuiHost.Label(GUIContent.TextOf(content));

@@ -25,8 +25,8 @@ namespace UnityEngine
         public static bool Button(string text, params GUILayoutOption[] options) => GUI.DoButton(new GUIContent(text));
         public static bool Button(GUIContent content, params GUILayoutOption[] options) => GUI.DoButton(content);
         public static bool Button(Texture image, params GUILayoutOption[] options) => GUI.DoButton(new GUIContent(image));
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.DoButton(new GUIContent(text));
-        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUI.DoButton(content);
+        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.DoButton(new GUIContent(text), style);
+        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUI.DoButton(content, style);
         public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) => GUI.DoButton(new GUIContent(image));
 
         public static void Label(string text, params GUILayoutOption[] options) => GuiHost.Label(text);
