@@ -16,7 +16,7 @@ namespace UnityHost
 {
     public static class HostProgram
     {
-        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "place", "play", "tree", "parent", "tool", "overlay", "frame", "mouse", "key" };
+        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "place", "play", "tree", "parent", "tool", "overlay", "frame", "mouse", "key", "wait" };
 
         public static int Main(string[] args)
         {
@@ -175,6 +175,17 @@ namespace UnityHost
                     // dragging CHILD onto PARENT in the Hierarchy window: the world pose is kept
                     var child = FindObject(Next(queue, command)).transform;
                     Undo.SetTransformParent(child, FindObject(Next(queue, command)).transform, "Parent " + child.name);
+                    break;
+                case "wait":
+                    // the editor left idle: background work ends, its continuations and the editor's updates run on the main thread
+                    if (!double.TryParse(Next(queue, command), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds))
+                        throw new HostError("wait: expected seconds");
+                    Console.WriteLine("> wait " + seconds);
+                    for (var until = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < until; System.Threading.Thread.Sleep(10))
+                    {
+                        PlayLoop.Pump();
+                        EditorHost.Tick();
+                    }
                     break;
                 case "tree":
                     Console.WriteLine("> tree");

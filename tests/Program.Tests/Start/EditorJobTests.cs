@@ -1,3 +1,4 @@
+using RalmeTor.Core;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +22,18 @@ namespace Program.Tests.Start
             Host("--project", Project, "menu", "GameObject/3D Object/Cube", "menu", "GameObject/3D Object/Sphere", "menu", "Assets/Create/Material",
                 "select", "Cube", "Sphere", "click", "Material=Assets/New Material.mat", "click", "Assign", "window", "AssignMaterialWindow");
             Assert.Equal("New Material", GameObject.Find("Sphere").GetComponent<Renderer>().sharedMaterial.name);
+        }
+
+        // The radius is entered while the spline mode shows its field, then the mode goes back to the 3D model (B4);
+        // the medial axes are computed in the background while the editor waits.
+        [Fact]
+        public void ACableIsMadeFromACylinderOnceTheEditorHasWaitedForItsMedialAxes()
+        {
+            string output = Host("--project", Project, "menu", "GameObject/3D Object/Cylinder", "select", "Cylinder",
+                "click", "Generation mode=FROM_SPLINE", "window", "CreateCableWindow", "click", "Radius (m)=0.01", "click", "Number of nodes=20",
+                "window", "CreateCableWindow", "click", "Generation mode=FROM_3D_MODEL", "click", "Create", "window", "CreateCableWindow", "wait", "2");
+            Assert.Contains("[Cable generation] Cable successfully generated for Cylinder", output);
+            Assert.NotNull(GameObject.Find("Cylinder").transform.Find("Cable").GetComponent<XdeCircularBeam>());
         }
     }
 }
