@@ -26,7 +26,7 @@ namespace UnityEditor
 
         public bool drawGizmos { get; set; } = true;
         public Vector3 pivot { get; set; }
-        public Quaternion rotation { get; set; } = Quaternion.Euler(30f, -45f, 0f);
+        public Quaternion rotation { get; set; } = Quaternion.identity; // the stand-in's view looks along +z (its GUI points cast their rays so)
         public float size { get; set; } = 10f;
 
         public Camera camera

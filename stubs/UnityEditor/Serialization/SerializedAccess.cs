@@ -139,7 +139,7 @@ namespace UnityEditor
             return null;
         }
 
-        // The engine's own serialized properties (Unity's names) of a Transform, a GameObject and the graphics settings, kept by
+        // The engine's own serialized properties (Unity's names) of a Transform, a GameObject, a component's enabled box and the graphics settings, kept by
         // the engine rather than in script fields: read and written through its API.
         static Slot NativeSlot(Object o, string part)
         {
@@ -153,6 +153,8 @@ namespace UnityEditor
                 case GameObject go when part == "m_TagString": return Native(() => go.tag, v => go.tag = v);
                 case GameObject go when part == "m_Layer": return Native(() => go.layer, v => go.layer = v);
                 case GameObject go when part == "m_IsActive": return Native(() => go.activeSelf, go.SetActive);
+                case Behaviour b when part == "m_Enabled": return Native(() => b.enabled, v => b.enabled = v);
+                case Collider c when part == "m_Enabled": return Native(() => c.enabled, v => c.enabled = v);
                 case UnityEngine.Rendering.GraphicsSettings when part == "m_CustomRenderPipeline":
                     return Native(() => UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline, v => UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline = v);
                 default: return null;

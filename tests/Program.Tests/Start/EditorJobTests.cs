@@ -35,5 +35,17 @@ namespace Program.Tests.Start
             Assert.Contains("[Cable generation] Cable successfully generated for Cylinder", output);
             Assert.NotNull(GameObject.Find("Cylinder").transform.Find("Cable").GetComponent<XdeCircularBeam>());
         }
+
+        // G1: the ruler casts from the scene camera, so the view is framed on each object in turn (colliders other than the mesh's switched off).
+        [Fact]
+        public void TheRulerMeasuresBetweenTheFramedObjectsOnTheirMeshColliders()
+        {
+            string output = Host("--project", Project, "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab",
+                "menu", "GameObject/3D Object/Cube", "menu", "GameObject/3D Object/Sphere", "set", "Sphere/Transform.m_LocalPosition", "3,0,0",
+                "select", "Cube", "Sphere", "menu", "Component/Physics/Mesh Collider", "set", "Cube/BoxCollider.m_Enabled", "false",
+                "set", "Sphere/SphereCollider.m_Enabled", "false", "overlay", "INTERACT/Toolbar", "Ruler",
+                "frame", "Cube", "mouse", "down", "0,0", "mouse", "up", "0,0", "frame", "Sphere", "mouse", "down", "3,0", "mouse", "up", "3,0");
+            Assert.Contains("  | 3000.00 mm", output);
+        }
     }
 }
