@@ -36,8 +36,8 @@ namespace UnityEngine
         internal static bool DoButton(GUIContent content, GUIStyle style = null)
         {
             string text = GUIContent.TextOf(content);
-            Texture image = content?.image != null ? content.image : style?.normal.background;
-            if (text.Length == 0 && string.IsNullOrEmpty(content?.tooltip) && image != null) text = image.name;
+            Texture image = content?.image is Texture shown ? shown : style?.normal.background; // an icon kept in a static field stays an asset across the tests' world resets
+            if (text.Length == 0 && string.IsNullOrEmpty(content?.tooltip) && image is Texture) text = image.name;
             return GuiHost.Button(text, content?.tooltip);
         }
 

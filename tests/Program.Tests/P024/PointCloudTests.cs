@@ -126,13 +126,13 @@ namespace Program.Tests.P024
         }
 
         // From the host: the box of Edit PointCloud (in the scene view open from the start) spans x 0..2; its right cone lies
-        // from x 2.075 to 2.225. Dragged in, it shrinks the box, and the toolbar's first button (Cut, unnamed: its icon asset is
-        // missing) removes the points inside.
+        // from x 2.075 to 2.225. Dragged in, it shrinks the box, and the toolbar's first button (Cut, named by its
+        // icon) removes the points inside.
         [Fact]
         public void DraggingTheBoxsRightConeInShrinksItSoCutLeavesThePointsBeyond()
         {
             var output = Host("file", Database("scan.db"), "menu", "INTERACT/Import/Point Cloud", "select", "scan", "menu", "INTERACT/Graphics/Edit PointCloud",
-                "mouse", "down", "2.15,0", "mouse", "drag", "1.6,0.3", "mouse", "up", "1.6,0.3", "click", "", "window", "SceneView");
+                "mouse", "down", "2.15,0", "mouse", "drag", "1.6,0.3", "mouse", "up", "1.6,0.3", "click", "CutIcon", "window", "SceneView");
 
             Assert.Contains("  | 1.45m x 0m x 0m", output);
             Assert.Equal(6ul, GameObject.Find("scan").GetComponent<OctopclTreeServer>().pointCount); // 1.5 to 2 are left
