@@ -1,5 +1,6 @@
 // Stand-in for the Unity editor and player as a host: loads the Assembly-CSharp build and runs the commands given
-// (menu, select, set, inspect, window, click, file, play, tree) the way the editor and the player would.
+// (menu, select, set, inspect, window, click, file, play, stop, pause, step, tree; the user's keyboard, mouse and XR devices:
+// press, release, mouse, scroll, xr) the way the editor and the player would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +17,8 @@ namespace UnityHost
 {
     public static class HostProgram
     {
-        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "play", "tree" };
+        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "play", "tree",
+            "stop", "pause", "step", "press", "release", "mouse", "scroll", "xr" };
 
         public static int Main(string[] args)
         {
@@ -45,6 +47,8 @@ namespace UnityHost
                     PlayLoop.Pump();
                     EditorHost.Tick();
                 }
+                // closing the editor in play mode leaves play mode first
+                EditorApplication.ExitPlaymode();
             }
             catch (HostError e)
             {
@@ -129,10 +133,67 @@ namespace UnityHost
                     EditorApplication.EnterPlaymode();
                     for (int i = 0; i < frames; i++)
                     {
-                        PlayLoop.Frame();
+                        if (!EditorApplication.isPaused)
+                            PlayLoop.Frame();
                         EditorHost.Tick();
                     }
+                    break;
+                case "stop":
+                    Console.WriteLine("> stop");
                     EditorApplication.ExitPlaymode();
+                    break;
+                case "pause":
+                    EditorApplication.isPaused = !EditorApplication.isPaused;
+                    Console.WriteLine("> pause (" + (EditorApplication.isPaused ? "paused" : "playing") + ")");
+                    break;
+                case "step":
+                    Console.WriteLine("> step");
+                    EditorApplication.Step();
+                    EditorHost.Tick();
+                    break;
+                case "press":
+                case "release":
+                    var key = Next(queue, command);
+                    var code = InputState.KeyFromName(key);
+                    if (code == KeyCode.None)
+                        throw new HostError(command + ": no key " + key);
+                    InputState.SetKey(code, command == "press");
+                    break;
+                case "mouse":
+                    var at = Next(queue, command);
+                    if (float.TryParse(at, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x))
+                        InputState.SetMousePosition(new Vector3(x, Number(Next(queue, command), command), 0));
+                    else
+                    {
+                        var onto = FindObject(at);
+                        var renderer = onto.GetComponent<Renderer>();
+                        var camera = Camera.main ?? throw new HostError("mouse: no main camera to see " + at + " through");
+                        InputState.SetMousePosition(camera.WorldToScreenPoint(renderer != null ? renderer.bounds.center : onto.transform.position));
+                    }
+                    Console.WriteLine(FormattableString.Invariant($"> mouse ({Input.mousePosition.x:0.#}, {Input.mousePosition.y:0.#})"));
+                    break;
+                case "scroll":
+                    InputState.Scroll(new Vector2(0, Number(Next(queue, command), command)));
+                    break;
+                case "xr":
+                    var device = Next(queue, command);
+                    try
+                    {
+                        if (device == "connect")
+                            HostXr.Connect(Next(queue, command));
+                        else if (queue.Count > 0 && queue.Peek() == "pose")
+                        {
+                            queue.Dequeue();
+                            float[] p = Numbers(Next(queue, command), command), e = Numbers(Next(queue, command), command);
+                            HostXr.SetPose(device, new Vector3(p[0], p[1], p[2]), Quaternion.Euler(e[0], e[1], e[2]));
+                        }
+                        else
+                            HostXr.SetControl(device, Next(queue, command), Next(queue, command));
+                    }
+                    catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+                    {
+                        throw new HostError("xr: " + e.Message);
+                    }
                     break;
                 case "tree":
                     Console.WriteLine("> tree");
@@ -146,6 +207,11 @@ namespace UnityHost
                     throw new HostError("unknown command " + command + " (commands: " + string.Join(", ", Commands) + ")");
             }
         }
+
+        static float Number(string text, string command) =>
+            float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : throw new HostError(command + ": expected a number, got " + text);
+
+        static float[] Numbers(string text, string command) => text.Split(',').Select(n => Number(n, command)).ToArray();
 
         static void PrintDrawn()
         {

@@ -124,7 +124,7 @@ namespace InteractEditor
 			
 			// Save new prefab
 			PrefabUtility.SaveAsPrefabAsset(tempObject, p_path);
-			s_prefabsToLoad.Add(new PrefabData { parent = p_parent, prefab = p_path });
+			s_prefabsToLoad.Add(new PrefabData { parent = PathOf(p_parent), prefab = p_path });
 			
 			// The temporary object is only needed to build the prefab, so it is destroyed once the
 			// asset is written.
@@ -140,16 +140,19 @@ namespace InteractEditor
 				return;
 
 			foreach (var prefabData in s_prefabsToLoad)
-				PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>(prefabData.prefab), prefabData.parent);
+				PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>(prefabData.prefab), GameObject.Find(prefabData.parent)?.transform);
 			
 			// Marks the scene dirty so the added instances get saved.
 			PrefabStageEditorUtility.MarkCurrentSceneDirty();
 			s_prefabsToLoad.Clear(); 
 		}
 
+		// The parent's path in the hierarchy: leaving play mode puts the scene back, so the play-mode parent is gone by then.
+		private static string PathOf(Transform p_transform) => (p_transform.parent == null ? "" : PathOf(p_transform.parent)) + "/" + p_transform.name;
+
 		private struct PrefabData
 		{
-			public Transform parent;
+			public string parent;
 			public string prefab;
 		}
 	}

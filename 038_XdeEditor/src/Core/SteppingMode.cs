@@ -22,6 +22,7 @@ namespace XdeEditor.Core
         static SteppingMode()
         {
             EditorApplication.playModeStateChanged += StateChange;
+            EditorApplication.pauseStateChanged += state => StateChange(PlayModeStateChange.EnteredPlayMode);
             EditorApplication.update += Update;
         }
 

@@ -10,6 +10,7 @@ using Object = UnityEngine.Object;
 namespace UnityEditor
 {
     public enum PlayModeStateChange { EnteredEditMode = 0, ExitingEditMode = 1, EnteredPlayMode = 2, ExitingPlayMode = 3 }
+    public enum PauseState { Paused = 0, Unpaused = 1 }
 
     public sealed class EditorApplication
     {
@@ -21,6 +22,7 @@ namespace UnityEditor
         public static HierarchyWindowItemCallback hierarchyWindowItemOnGUI;
         public static event Action hierarchyChanged;
         public static event Action<PlayModeStateChange> playModeStateChanged;
+        public static event Action<PauseState> pauseStateChanged;
         public static event Action quitting;
         public static event Action<GenericMenu, SerializedProperty> contextualPropertyMenu;
 
@@ -32,7 +34,27 @@ namespace UnityEditor
             set { if (value) EnterPlaymode(); else ExitPlaymode(); }
         }
 
-        public static bool isPaused { get; set; }
+        static bool s_Paused;
+
+        // The toolbar's Pause: while paused the player runs no frame (the editor still updates).
+        public static bool isPaused
+        {
+            get => s_Paused;
+            set
+            {
+                if (s_Paused == value) return;
+                s_Paused = value;
+                pauseStateChanged?.Invoke(value ? PauseState.Paused : PauseState.Unpaused);
+            }
+        }
+
+        // The toolbar's Step: pauses, and runs the player one frame.
+        public static void Step()
+        {
+            if (!Application.isPlaying) return;
+            isPaused = true;
+            PlayLoop.Frame();
+        }
         public static bool isPlayingOrWillChangePlaymode => Application.isPlaying || s_WillChange;
 
         // Play mode through the engine's loop, with the editor's state events around it.

@@ -49,6 +49,27 @@ namespace UnityEngine
             return map[original];
         }
 
+        // The editor's backup of the edited scene on entering play mode: a copy of these roots with references between them
+        // remapped, kept out of the world (Restore puts it back on leaving play mode).
+        internal static List<GameObject> Backup(List<GameObject> roots)
+        {
+            var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+            List<GameObject> copies = roots.Select(r => CopyHierarchy(r, map)).ToList();
+            foreach (KeyValuePair<Object, Object> kv in map.ToList())
+                if (kv.Key is Component sc) CopyComponent(sc, (Component)kv.Value, map);
+            foreach (Object o in map.Values) o.MarkDestroyed();
+            return copies;
+        }
+
+        internal static void Restore(GameObject root)
+        {
+            foreach (GameObject g in root.SelfAndDescendants(true).ToList())
+            {
+                g.Register();
+                foreach (Component c in g.m_Components) c.Register();
+            }
+        }
+
         static GameObject CopyHierarchy(GameObject src, Dictionary<Object, Object> map)
         {
             var go = new GameObject(true, src.name, src.transform.GetType());

@@ -12,6 +12,7 @@ namespace UnityEngine.Host
     public static class PlayLoop
     {
         static readonly List<(Object obj, float time)> s_PendingDestroy = new List<(Object, float)>();
+        static readonly List<(SceneData scene, List<GameObject> roots)> s_Backup = new List<(SceneData, List<GameObject>)>();
         static SynchronizationContext s_Previous;
         static bool s_Restore;
 
@@ -34,6 +35,9 @@ namespace UnityEngine.Host
             if (Application.isPlaying) return;
             s_Restore = SynchronizationContext.Current != Context;
             InstallMainThreadContext();
+            s_Backup.Clear();
+            foreach (SceneData s in SceneManager.LoadedSceneData().Where(s => !s.isDontDestroyOnLoad).ToList())
+                s_Backup.Add((s, Cloner.Backup(s.roots.Where(r => !r.m_Destroyed).ToList())));
             foreach (MonoBehaviour mb in AllBehaviours(true))
             {
                 Lifecycle.Deactivate(mb);
@@ -70,6 +74,8 @@ namespace UnityEngine.Host
         public static void Frame()
         {
             if (!Application.isPlaying) EnterPlayMode();
+            InputState.BeginFrame();
+            InputSystem.InputSystem.Update();
             List<MonoBehaviour> list = AllBehaviours(false);
 
             foreach (MonoBehaviour mb in list)
@@ -92,6 +98,7 @@ namespace UnityEngine.Host
 
             foreach (MonoBehaviour mb in list)
                 if (Runs(mb)) Lifecycle.Call(mb, "LateUpdate");
+            SendGuiEvents(list);
 
             ProcessDestroys(false);
             StepCoroutines(list, CoroutineWait.Phase.EndOfFrame);
@@ -118,6 +125,7 @@ namespace UnityEngine.Host
             foreach (MonoBehaviour mb in all) Lifecycle.ResetState(mb);
             Pump();
             Application.SetPlaying(false);
+            RestoreScenes();
             if (s_Restore && SynchronizationContext.Current == Context) SynchronizationContext.SetSynchronizationContext(s_Previous);
         }
 
@@ -125,13 +133,54 @@ namespace UnityEngine.Host
         public static void ResetWorld()
         {
             s_PendingDestroy.Clear();
+            s_Backup.Clear();
             foreach (Object o in Object.LiveObjects()) o.MarkDestroyed();
             SceneManager.ResetScenes();
             Time.ResetForPlay();
             InputState.Reset();
+            HostXr.Disconnect();
+            InputSystem.InputSystem.ResetActions();
             Context.Clear();
             Application.SetPlaying(false);
             if (SynchronizationContext.Current == Context) SynchronizationContext.SetSynchronizationContext(s_Previous);
+        }
+
+        // Leaving play mode puts the edited scenes back as they were before play (their backup), as the editor reloads them;
+        // what play left in the DontDestroyOnLoad scene goes.
+        static void RestoreScenes()
+        {
+            foreach (SceneData s in SceneManager.LoadedSceneData().ToList())
+            {
+                foreach (GameObject root in s.roots.ToList())
+                    foreach (GameObject g in root.SelfAndDescendants(true).ToList())
+                    {
+                        foreach (Component c in g.m_Components) c.MarkDestroyed();
+                        g.MarkDestroyed();
+                    }
+                if (s.isDontDestroyOnLoad || s_Backup.Any(b => b.scene == s)) s.roots.Clear();
+            }
+            foreach ((SceneData scene, List<GameObject> roots) in s_Backup)
+                foreach (GameObject root in roots)
+                {
+                    Cloner.Restore(root);
+                    scene.AddRoot(root);
+                    if (root.activeInHierarchy) Lifecycle.OnBecameActive(root);
+                }
+            s_Backup.Clear();
+        }
+
+        // The player's OnGUI: the key and mouse events of the frame, each its own call, then the repaint.
+        static void SendGuiEvents(List<MonoBehaviour> list)
+        {
+            List<MonoBehaviour> gui = list.Where(mb => Lifecycle.FindMethod(mb.GetType(), "OnGUI", 0) != null).ToList();
+            foreach (Event e in InputState.TakeGuiEvents().Append(new Event { type = EventType.Repaint }))
+                foreach (MonoBehaviour mb in gui)
+                {
+                    if (!Runs(mb) || e.type == EventType.Used) continue;
+                    Event.current = e;
+                    Lifecycle.Call(mb, "OnGUI");
+                }
+            Event.current = null;
         }
 
         static bool Runs(MonoBehaviour mb) => !mb.m_Destroyed && mb.m_Started && mb.isActiveAndEnabled;

@@ -249,7 +249,7 @@ namespace Program.Tests.P037
             Assert.EndsWith("_Arm1.prefab", saved);
             Assert.True(File.Exists(saved));
             Assert.True(File.Exists(Path.ChangeExtension(saved, ".asset")));
-            Assert.Equal(Path.GetFileNameWithoutExtension(saved), recorder.transform.GetChild(0).name);
+            Assert.Equal(Path.GetFileNameWithoutExtension(saved), GameObject.Find("SweptVolumeRecorder").transform.GetChild(0).name); // in the scene put back after play
         }
     }
 }

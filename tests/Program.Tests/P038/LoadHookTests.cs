@@ -88,7 +88,7 @@ namespace Program.Tests.P038
 
             EditorApplication.EnterPlaymode();
             EditorApplication.ExitPlaymode();
-            Assert.False(body.deprecatedPersistence);
+            Assert.False(GameObject.Find("Cube").GetComponent<XdeRigidBody>().deprecatedPersistence); // the scene put back after play
         }
 
         [Fact]

@@ -17,6 +17,8 @@ namespace UnityEngine.InputSystem
         public string path { get; set; }
         public string groups { get; set; }
         public string action { get; set; }
+        public bool isComposite { get; set; }
+        public bool isPartOfComposite { get; set; }
 
         public static InputBinding MaskByGroup(string group) => new InputBinding { groups = group };
 
@@ -42,7 +44,9 @@ namespace UnityEngine.InputSystem
     [Serializable]
     public sealed class InputAction
     {
+        internal static readonly List<InputAction> s_Enabled = new List<InputAction>();
         object m_Value;
+        object m_BoundValue;
         int m_PerformedFrame = -1;
         int m_ReleasedFrame = -1;
 
@@ -73,6 +77,7 @@ namespace UnityEngine.InputSystem
             if (enabled) return;
             enabled = true;
             phase = InputActionPhase.Waiting;
+            s_Enabled.Add(this);
         }
 
         public void Disable()
@@ -86,6 +91,7 @@ namespace UnityEngine.InputSystem
             }
             enabled = false;
             phase = InputActionPhase.Disabled;
+            s_Enabled.Remove(this);
         }
 
         public TValue ReadValue<TValue>() where TValue : struct
@@ -152,6 +158,58 @@ namespace UnityEngine.InputSystem
                 if (wasPressed) m_ReleasedFrame = Time.frameCount;
                 activeControl = null;
                 phase = InputActionPhase.Waiting;
+            }
+        }
+
+        // The value of the bound controls (under the binding mask), the most actuated binding winning, taken when it changed.
+        internal void ReadBindings()
+        {
+            InputBinding? mask = bindingMask ?? actionMap?.asset?.bindingMask;
+            bool Masked(InputBinding b) => mask?.groups == null || (b.groups ?? "").Split(';').Contains(mask.Value.groups);
+            (object value, InputControl control) best = (null, null);
+            for (int i = 0; i < bindings.Count; i++)
+            {
+                InputBinding b = bindings[i];
+                (object value, InputControl control) read = (null, null);
+                if (b.isComposite)
+                {
+                    var parts = new Dictionary<string, (object value, InputControl control)>(StringComparer.OrdinalIgnoreCase);
+                    for (; i + 1 < bindings.Count && bindings[i + 1].isPartOfComposite; i++)
+                        if (Masked(bindings[i + 1])) parts[bindings[i + 1].name] = Read(bindings[i + 1].path);
+                    if (parts.Count > 0) read = Composite(b.path, parts);
+                }
+                else if (!b.isPartOfComposite && Masked(b)) read = Read(b.path);
+                if (read.value != null && (best.value == null || Magnitude(read.value) > Magnitude(best.value))) best = read;
+            }
+            if (best.value == null || Equals(best.value, m_BoundValue)) return;
+            m_BoundValue = best.value;
+            SetValue(type == InputActionType.Button && best.value is float f ? f : best.value, best.control);
+        }
+
+        static (object, InputControl) Read(string path)
+        {
+            (object value, InputControl control) best = (null, null);
+            foreach (InputControl c in InputSystem.FindControls(path))
+                if (best.value == null || Magnitude(c.ReadValueAsObject()) > Magnitude(best.value)) best = (c.ReadValueAsObject(), c);
+            return best;
+        }
+
+        // The composites the project binds: modifiers over a binding, and four buttons making a direction.
+        static (object, InputControl) Composite(string kind, Dictionary<string, (object value, InputControl control)> parts)
+        {
+            bool Pressed(string part) => parts.TryGetValue(part, out var p) && Magnitude(p.value) >= 0.5f;
+            parts.TryGetValue("binding", out var binding);
+            switch (kind)
+            {
+                case "OneModifier":
+                    return binding.value == null ? (null, null) : Pressed("modifier") ? binding : (Activator.CreateInstance(binding.value.GetType()), binding.control);
+                case "TwoModifiers":
+                    return binding.value == null ? (null, null) : Pressed("modifier1") && Pressed("modifier2") ? binding : (Activator.CreateInstance(binding.value.GetType()), binding.control);
+                case "2DVector":
+                    var v = new Vector2((Pressed("right") ? 1 : 0) - (Pressed("left") ? 1 : 0), (Pressed("up") ? 1 : 0) - (Pressed("down") ? 1 : 0));
+                    return (v.normalized, parts.Values.FirstOrDefault(p => Magnitude(p.value) >= 0.5f).control);
+                default:
+                    return (null, null);
             }
         }
 
@@ -289,7 +347,8 @@ namespace UnityEngine.InputSystem
                             foreach (JsonElement b in bindings.EnumerateArray())
                             {
                                 InputAction action = map.FindAction(Str(b, "action"));
-                                action?.bindings.Add(new InputBinding { name = Str(b, "name"), path = Str(b, "path"), groups = Str(b, "groups"), action = action.name });
+                                action?.bindings.Add(new InputBinding { name = Str(b, "name"), path = Str(b, "path"), groups = Str(b, "groups"), action = action.name,
+                                    isComposite = Bool(b, "isComposite"), isPartOfComposite = Bool(b, "isPartOfComposite") });
                             }
                         }
                     }
@@ -300,6 +359,8 @@ namespace UnityEngine.InputSystem
             }
             return asset;
         }
+
+        static bool Bool(JsonElement e, string property) => e.TryGetProperty(property, out JsonElement v) && v.ValueKind == JsonValueKind.True;
 
         static string Str(JsonElement e, string property) =>
             e.TryGetProperty(property, out JsonElement v) && v.ValueKind == JsonValueKind.String ? v.GetString() : null;

@@ -56,6 +56,8 @@ namespace UnityEngine.InputSystem
 
     public class IntegerControl : InputControl<int> { }
     public class Vector2Control : InputControl<Vector2> { }
+    public class Vector3Control : InputControl<Vector3> { }
+    public class QuaternionControl : InputControl<Quaternion> { }
 
     public class InputDevice : InputControl
     {
@@ -70,6 +72,71 @@ namespace UnityEngine.InputSystem
         public override object ReadValueAsObject() => null;
 
         public virtual void MakeCurrent() { }
+
+        // The control at this name (a path's part after the device), by its name among the device's control properties.
+        internal virtual InputControl FindControl(string controlName) => GetType().GetProperties()
+            .Where(p => typeof(InputControl).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0)
+            .Select(p => (InputControl)p.GetValue(this)).FirstOrDefault(c => c != null && string.Equals(c.name, controlName, StringComparison.OrdinalIgnoreCase));
+    }
+
+    // The keyboard: a button per key, named as the Input System names them (upArrow, leftAlt, f, 1…), and alt, shift and ctrl,
+    // pressed while either side is.
+    public class Keyboard : InputDevice
+    {
+        readonly Dictionary<string, ButtonControl> m_Keys = new Dictionary<string, ButtonControl>(StringComparer.OrdinalIgnoreCase);
+        static Keyboard s_Current;
+
+        public Keyboard()
+        {
+            layout = "Keyboard";
+            name = "Keyboard";
+            displayName = "Keyboard";
+        }
+
+        public static Keyboard current
+        {
+            get
+            {
+                InputSystem.EnsureInitialized();
+                return s_Current;
+            }
+        }
+
+        public override void MakeCurrent() => s_Current = this;
+
+        internal override InputControl FindControl(string controlName)
+        {
+            if (!m_Keys.TryGetValue(controlName, out ButtonControl key))
+                m_Keys[controlName] = key = Make<ButtonControl>(this, controlName, controlName, "Key");
+            return key;
+        }
+
+        static string KeyName(KeyCode key)
+        {
+            if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return ((int)(key - KeyCode.Alpha0)).ToString();
+            switch (key)
+            {
+                case KeyCode.Return: return "enter";
+                case KeyCode.KeypadEnter: return "numpadEnter";
+                case KeyCode.LeftControl: return "leftCtrl";
+                case KeyCode.RightControl: return "rightCtrl";
+            }
+            string n = key.ToString();
+            return char.ToLowerInvariant(n[0]) + n.Substring(1);
+        }
+
+        internal void SetKey(KeyCode key, bool pressed)
+        {
+            string keyName = KeyName(key);
+            HostInput.Set((ButtonControl)FindControl(keyName), pressed ? 1f : 0f);
+            foreach (string side in new[] { "alt", "shift", "ctrl" })
+                if (keyName.EndsWith(side, StringComparison.OrdinalIgnoreCase) && keyName.Length > side.Length)
+                {
+                    bool either = ((ButtonControl)FindControl("left" + char.ToUpperInvariant(side[0]) + side.Substring(1))).isPressed
+                        || ((ButtonControl)FindControl("right" + char.ToUpperInvariant(side[0]) + side.Substring(1))).isPressed;
+                    HostInput.Set((ButtonControl)FindControl(side), either ? 1f : 0f);
+                }
+        }
     }
 
     public class Pointer : InputDevice
@@ -127,10 +194,14 @@ namespace UnityEngine.InputSystem
         {
             isTracked = Make<ButtonControl>(this, "isTracked", "Is Tracked", "Button");
             trackingState = Make<IntegerControl>(this, "trackingState", "Tracking State", "Integer");
+            devicePosition = Make<Vector3Control>(this, "devicePosition", "Device Position", "Vector3");
+            deviceRotation = Make<QuaternionControl>(this, "deviceRotation", "Device Rotation", "Quaternion");
         }
 
         public ButtonControl isTracked { get; }
         public IntegerControl trackingState { get; }
+        public Vector3Control devicePosition { get; }
+        public QuaternionControl deviceRotation { get; }
     }
 
     public static class CommonUsages
@@ -143,8 +214,12 @@ namespace UnityEngine.InputSystem
     {
         static readonly List<InputDevice> s_Devices = new List<InputDevice>();
 
-        // The desktop this runs on has a mouse; XR devices come only when added.
-        static InputSystem() => AddDevice<Mouse>();
+        // The desktop this runs on has a mouse and a keyboard; XR devices come only when added.
+        static InputSystem()
+        {
+            AddDevice<Mouse>();
+            AddDevice<Keyboard>();
+        }
 
         internal static void EnsureInitialized() { }
 
@@ -173,6 +248,35 @@ namespace UnityEngine.InputSystem
         {
             device.m_Usages.Clear();
             if (usage != null) device.m_Usages.Add(usage);
+        }
+
+        // Between test worlds: the actions of the last one stay out of the input update.
+        internal static void ResetActions() => InputAction.s_Enabled.Clear();
+
+        // The input update at the start of each player frame: the enabled actions take the values of their bound controls.
+        public static void Update()
+        {
+            foreach (InputAction action in InputAction.s_Enabled.ToList()) action.ReadBindings();
+        }
+
+        // The controls a binding path ("<Layout>{Usage}/control", "<Layout>/control") names on the devices present.
+        internal static IEnumerable<InputControl> FindControls(string path)
+        {
+            if (string.IsNullOrEmpty(path) || path[0] != '<') yield break;
+            int close = path.IndexOf('>'), slash = path.IndexOf('/', close);
+            if (close < 0 || slash < 0) yield break;
+            string layoutName = path.Substring(1, close - 1), usage = null;
+            string middle = path.Substring(close + 1, slash - close - 1);
+            if (middle.StartsWith("{") && middle.EndsWith("}")) usage = middle.Substring(1, middle.Length - 2);
+            foreach (InputDevice device in s_Devices.ToList())
+            {
+                bool layoutMatches = false;
+                for (Type t = device.GetType(); t != null && t != typeof(InputControl); t = t.BaseType)
+                    layoutMatches |= t.Name == layoutName;
+                if (!layoutMatches || (usage != null && !device.m_Usages.Contains(usage))) continue;
+                InputControl control = device.FindControl(path.Substring(slash + 1));
+                if (control != null) yield return control;
+            }
         }
 
         public static TDevice GetDevice<TDevice>() where TDevice : InputDevice => s_Devices.OfType<TDevice>().LastOrDefault();

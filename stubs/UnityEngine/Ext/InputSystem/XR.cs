@@ -4,10 +4,48 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.InputSystem.XR
 {
+    // A controller with the controls of the OpenXR controller profiles (Oculus Touch, Valve Index…): trigger and grip with
+    // their pressed buttons, two face buttons, the menu button and the thumbstick.
     public class XRController : TrackedDevice
     {
+        public XRController()
+        {
+            trigger = Make<AxisControl>(this, "trigger", "Trigger", "Axis");
+            grip = Make<AxisControl>(this, "grip", "Grip", "Axis");
+            triggerPressed = Make<ButtonControl>(this, "triggerPressed", "Trigger Pressed", "Button");
+            gripPressed = Make<ButtonControl>(this, "gripPressed", "Grip Pressed", "Button");
+            primaryButton = Make<ButtonControl>(this, "primaryButton", "Primary Button", "Button");
+            secondaryButton = Make<ButtonControl>(this, "secondaryButton", "Secondary Button", "Button");
+            menu = Make<ButtonControl>(this, "menu", "Menu", "Button");
+            thumbstick = Make<Vector2Control>(this, "thumbstick", "Thumbstick", "Vector2");
+            thumbstickClicked = Make<ButtonControl>(this, "thumbstickClicked", "Thumbstick Clicked", "Button");
+        }
+
         public static XRController leftHand => InputSystem.GetDevice<XRController>(CommonUsages.LeftHand);
         public static XRController rightHand => InputSystem.GetDevice<XRController>(CommonUsages.RightHand);
+
+        public AxisControl trigger { get; }
+        public AxisControl grip { get; }
+        public ButtonControl triggerPressed { get; }
+        public ButtonControl gripPressed { get; }
+        public ButtonControl primaryButton { get; }
+        public ButtonControl secondaryButton { get; }
+        public ButtonControl menu { get; }
+        public Vector2Control thumbstick { get; }
+        public ButtonControl thumbstickClicked { get; }
+    }
+
+    // A headset: its centre eye's pose besides the device's.
+    public class XRHMD : TrackedDevice
+    {
+        public XRHMD()
+        {
+            centerEyePosition = Make<Vector3Control>(this, "centerEyePosition", "Center Eye Position", "Vector3");
+            centerEyeRotation = Make<QuaternionControl>(this, "centerEyeRotation", "Center Eye Rotation", "Quaternion");
+        }
+
+        public Vector3Control centerEyePosition { get; }
+        public QuaternionControl centerEyeRotation { get; }
     }
 
     // Drives its transform from the position and rotation actions.

@@ -1,4 +1,5 @@
-// Stand-in for Unity's XR modules and packages (UnityEngine.XR, UnityEngine.XR.Management, UnityEngine.XR.OpenXR): no headset or runtime is present unless a test adds one.
+// Stand-in for Unity's XR modules and packages (UnityEngine.XR, UnityEngine.XR.Management, UnityEngine.XR.OpenXR): no headset
+// is present until the host connects one (UnityEngine.Host.HostXr); the OpenXR loader initializes only with a headset.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -184,15 +185,27 @@ namespace UnityEngine.XR.Management
 
 namespace UnityEngine.XR.OpenXR
 {
+    using System.Collections.Generic;
     using UnityEngine.XR.Management;
 
     public class OpenXRLoaderBase : XRLoaderHelper
     {
-        // No OpenXR runtime is installed on this machine.
-        public override bool Initialize() => false;
-        public override bool Start() => false;
-        public override bool Stop() => false;
-        public override bool Deinitialize() => true;
+        bool m_Initialized;
+
+        // The runtime initializes with a headset connected (the host's `xr connect`), and fails without one.
+        public override bool Initialize()
+        {
+            var headsets = new List<InputDevice>();
+            InputDevices.GetDevicesWithCharacteristics(InputDeviceCharacteristics.HeadMounted, headsets);
+            return m_Initialized = headsets.Count > 0;
+        }
+        public override bool Start() => m_Initialized;
+        public override bool Stop() => m_Initialized;
+        public override bool Deinitialize()
+        {
+            m_Initialized = false;
+            return true;
+        }
     }
 
     public class OpenXRLoader : OpenXRLoaderBase { }
