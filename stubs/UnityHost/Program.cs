@@ -167,7 +167,8 @@ namespace UnityHost
                     {
                         var onto = FindObject(at);
                         var renderer = onto.GetComponent<Renderer>();
-                        var camera = Camera.main ?? throw new HostError("mouse: no main camera to see " + at + " through");
+                        // the game view shows the main camera, else the deepest one
+                        var camera = Camera.main ?? Camera.allCameras.OrderByDescending(c => c.depth).FirstOrDefault() ?? throw new HostError("mouse: no camera to see " + at + " through");
                         InputState.SetMousePosition(camera.WorldToScreenPoint(renderer != null ? renderer.bounds.center : onto.transform.position));
                     }
                     Console.WriteLine(FormattableString.Invariant($"> mouse ({Input.mousePosition.x:0.#}, {Input.mousePosition.y:0.#})"));

@@ -8,6 +8,7 @@ namespace UnityEngine
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2, DeferredShading = 3 }
 
+    [AddComponentMenu("Rendering/Camera")]
     public sealed partial class Camera : Behaviour
     {
         public enum MonoOrStereoscopicEye { Left = 0, Right = 1, Mono = 2 }

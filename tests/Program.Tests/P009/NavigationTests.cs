@@ -36,17 +36,27 @@ namespace Program.Tests.P009
             var (navigation, rig, actions) = Rig();
             Assert.Equal(Vector3.zero, navigation.TargetPosition);
 
-            HostInput.Set(actions.Orbit, new Vector2(450, 0));
-            HostInput.Set(actions.Orbit, Vector2.zero);
+            // the host's keyboard and mouse: Alt + left drag orbits, a middle drag pans, the wheel zooms
+            InputState.SetMousePosition(new Vector3(100, 100));
+            PlayLoop.Frame();
+            InputState.SetKey(KeyCode.LeftAlt, true);
+            InputState.SetMouseButton(0, true);
+            InputState.SetMousePosition(new Vector3(550, 100));
+            PlayLoop.Frame();
+            InputState.SetMouseButton(0, false);
+            InputState.SetKey(KeyCode.LeftAlt, false);
             AssertNear(new Vector3(-10, 0, 0), rig.position);
             AssertNear(Vector3.right, rig.forward);
 
-            HostInput.Set(actions.Pan, new Vector2(0, 100));
-            HostInput.Set(actions.Pan, Vector2.zero);
+            InputState.SetMouseButton(2, true);
+            InputState.SetMousePosition(new Vector3(550, 200));
+            PlayLoop.Frame();
+            InputState.SetMouseButton(2, false);
             AssertNear(new Vector3(-10, -1, 0), rig.position);
             AssertNear(new Vector3(0, -1, 0), navigation.TargetPosition);
 
-            HostInput.Set(actions.Zoom, new Vector2(0, 100), Mouse.current.scroll);
+            InputState.Scroll(new Vector2(0, 100));
+            PlayLoop.Frame();
             AssertNear(new Vector3(-9, -1, 0), rig.position);
             Assert.Equal(9, navigation.TargetDistance, 3);
         }

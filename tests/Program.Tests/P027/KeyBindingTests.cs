@@ -9,10 +9,12 @@ namespace Program.Tests.P027
     // K7: a key bound in an XdeKeyMatcher calls a scene method with its argument (here: turn the ART origin Y-up).
     public class KeyBindingTests : World
     {
-        static void Press(GameObject go, KeyCode key, EventModifiers modifiers)
+        // The host's keys: a frame's OnGUI gets their KeyDown events.
+        static void Press(params KeyCode[] keys)
         {
-            Event.current = new Event { type = EventType.KeyDown, keyCode = key, modifiers = modifiers };
-            go.SendMessage("OnGUI");
+            foreach (KeyCode key in keys) InputState.SetKey(key, true);
+            PlayLoop.Frame();
+            foreach (KeyCode key in keys) InputState.SetKey(key, false);
         }
 
         [Fact]
@@ -26,9 +28,9 @@ namespace Program.Tests.P027
             matcher.callbacks = new[] { new KeyCallback { keyCode = KeyCode.Y, hotkey = KeyCallback.HOTKEY.NONE, caller = caller } };
             PlayLoop.EnterPlayMode();
 
-            Press(matcher.gameObject, KeyCode.Y, EventModifiers.Control);
+            Press(KeyCode.LeftControl, KeyCode.Y);
             Assert.False(origin.YUp);
-            Press(matcher.gameObject, KeyCode.Y, EventModifiers.None);
+            Press(KeyCode.Y);
             Assert.True(origin.YUp);
             Assert.True(Quaternion.Angle(Quaternion.Euler(-90, 0, 0), origin.transform.localRotation) < 0.01f);
         }

@@ -217,7 +217,12 @@ namespace UnityEngine.InputSystem
         {
             phase = newPhase;
             var context = new CallbackContext(this, activeControl, newPhase, Time.realtimeSinceStartup);
-            callbacks?.Invoke(context);
+            // each callback's exception is logged, as the Input System does, and the others still run
+            foreach (Action<CallbackContext> callback in callbacks?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                try { callback(context); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         public override string ToString() => actionMap != null ? actionMap.name + "/" + name : name;
