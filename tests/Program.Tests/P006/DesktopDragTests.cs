@@ -75,15 +75,13 @@ namespace Program.Tests.P006
             PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
             var center = new Vector2(Screen.width / 2f, Screen.height / 2f);
             Assert.True(Physics.Raycast(camera.ScreenPointToRay(center), out var hit));
-            var mouse = Mouse.current;
-            HostInput.Set(mouse.leftButton, 0f); // the mouse outlives the world
-            HostInput.Set(mouse.position, center);
-            HostInput.Set(mouse.leftButton, 1f);
+            InputState.SetMousePosition(center);
+            InputState.SetMouseButton(0, true);
             PlayLoop.Frame();
             PlayUntil(() => manipulator.AttachedRigidBody == rigidBody);
             Assert.Same(rigidBody, manipulator.AttachedRigidBody);
 
-            HostInput.Set(mouse.position, new Vector2(Screen.width, Screen.height / 2f));
+            InputState.SetMousePosition(new Vector2(Screen.width, Screen.height / 2f));
             PlayLoop.Frame();
             var ray = camera.ScreenPointToRay(new Vector2(Screen.width, Screen.height / 2f));
             Assert.True(Vector3.Distance(ray.GetPoint(hit.distance), grip.transform.position) < 1e-3f);
@@ -98,27 +96,25 @@ namespace Program.Tests.P006
             var grabbable = Body(true);
             grabbable.transform.position = new Vector3(0, 0, -5);
             var camera = Dragger(out _, out var manipulator);
-            var mouse = Mouse.current;
-            HostInput.Set(mouse.leftButton, 0f); // the mouse outlives the world
             var center = new Vector2(Screen.width / 2f, Screen.height / 2f);
             PlayLoop.EnterPlayMode();
 
             camera.transform.rotation = Quaternion.Euler(0, 180, 0);
-            HostInput.Set(mouse.position, center);
-            HostInput.Set(mouse.leftButton, 1f);
+            InputState.SetMousePosition(center);
+            InputState.SetMouseButton(0, true);
             PlayLoop.Frame(); // the simulation is not running yet
-            HostInput.Set(mouse.leftButton, 0f);
+            InputState.SetMouseButton(0, false);
             PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
 
-            HostInput.Set(mouse.position, new Vector2(float.NaN, float.NaN));
-            HostInput.Set(mouse.leftButton, 1f);
+            InputState.SetMousePosition(new Vector2(float.NaN, float.NaN));
+            InputState.SetMouseButton(0, true);
             PlayLoop.Frame();
-            HostInput.Set(mouse.leftButton, 0f);
+            InputState.SetMouseButton(0, false);
             PlayLoop.Frame();
 
             camera.transform.rotation = Quaternion.identity;
-            HostInput.Set(mouse.position, center);
-            HostInput.Set(mouse.leftButton, 1f);
+            InputState.SetMousePosition(center);
+            InputState.SetMouseButton(0, true);
             for (int i = 0; i < 20; i++)
                 PlayLoop.Frame();
             Assert.Null(manipulator.AttachedRigidBody);
