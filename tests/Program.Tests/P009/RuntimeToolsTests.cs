@@ -47,6 +47,20 @@ namespace Program.Tests.P009
             Assert.True(main.allowHDR);
         }
 
+        // J11 from the host: with a headset connected (`xr connect`), StartXr initializes the OpenXR loader and switches on
+        // the passthrough of the scene's one XR player.
+        [Fact]
+        public void AConnectedHeadsetStartsXrWithThePlayersPassthrough()
+        {
+            var output = Host("--project", Project, "menu", "GameObject/3D Object/Cube", "select", "Cube", "menu", "Component/Scripts/Interact/EnvironmentRoot",
+                "menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/Rendering/Camera", "menu", "Component/Scripts/Interact/PlayerInfo",
+                "menu", "Component/Scripts/Interact/StartXr", "set", "GameObject/PlayerInfo.m_displayDevice", "HMD", "set", "GameObject/PlayerInfo.m_passthrough", "true",
+                "set", "GameObject/PlayerInfo.m_mainCamera", "GameObject", "xr", "connect", "XR-3", "play", "1", "tree");
+            Assert.Contains("Cube (inactive)", output);
+            Assert.True(Passthrough.PassthroughEnabled);
+            Passthrough.Disable();
+        }
+
         [Fact]
         public void PassthroughWithoutAPlayerIsRefused()
         {

@@ -27,16 +27,20 @@ namespace Program.Tests.P038
             Load(typeof(SteppingMode));
             using var server = PhysicsServer.Server.Start(6121, "xsm");
             var scene = NewScene(6121);
-            PlayLoop.EnterPlayMode();
+            EditorApplication.EnterPlaymode();
             PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
-            EditorApplication.isPaused = true;
+            EditorApplication.isPaused = true; // the toolbar's Pause pauses the server's simulation too
             EditorHost.Tick();
             Assert.True(scene.ApplicationIsPaused);
+            PlayUntil(() => server.Scene.Paused);
+            Assert.True(server.Scene.Paused);
 
             EditorApplication.isPaused = false;
             EditorHost.Tick();
             Assert.False(scene.ApplicationIsPaused);
+            PlayUntil(() => !server.Scene.Paused);
+            Assert.False(server.Scene.Paused);
         }
 
         [Fact]
