@@ -1,6 +1,6 @@
 // Stand-in for the Unity editor and player as a host: loads the Assembly-CSharp build and runs the commands given
-// (menu, select, set, inspect, window, click, file, play, stop, pause, step, tree; the user's keyboard, mouse and XR devices:
-// press, release, mouse, scroll, xr) the way the editor and the player would.
+// (menu, select, set, inspect, window, click, file, play, stop, pause, step, tree, parent; the user's keyboard, mouse and XR
+// devices: press, release, mouse, scroll, xr) the way the editor and the player would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,7 @@ namespace UnityHost
 {
     public static class HostProgram
     {
-        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "play", "tree",
+        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "play", "tree", "parent",
             "stop", "pause", "step", "press", "release", "mouse", "scroll", "xr" };
 
         public static int Main(string[] args)
@@ -50,7 +50,7 @@ namespace UnityHost
                 // closing the editor in play mode leaves play mode first
                 EditorApplication.ExitPlaymode();
             }
-            catch (HostError e)
+            catch (Exception e) when (e is HostError || e is ArgumentException || e is FormatException)
             {
                 Console.WriteLine("host: " + e.Message);
                 return 2;
@@ -73,6 +73,17 @@ namespace UnityHost
                     Directory.CreateSymbolicLink(link, source);
                 }
             }
+            // the physics package as installed (Packages/com.dalralix.xsm2: run_server, the point-cloud encoder, its
+            // resources): its folders made and each of its files linked, so what the project adds there stays its own
+            string package = Path.Combine(repository, "Packages", "com.dalralix.xsm2");
+            if (Directory.Exists(package))
+                foreach (string file in Directory.GetFiles(package, "*", SearchOption.AllDirectories))
+                {
+                    string link = Path.Combine(project, Path.GetRelativePath(repository, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(link));
+                    if (!File.Exists(link) && new FileInfo(link).LinkTarget == null)
+                        File.CreateSymbolicLink(link, file);
+                }
         }
 
         static string Next(Queue<string> queue, string command)
@@ -95,7 +106,7 @@ namespace UnityHost
                 case "select":
                     var selected = new List<UnityEngine.Object>();
                     while (queue.Count > 0 && !Commands.Contains(queue.Peek()))
-                        selected.Add(FindObject(queue.Dequeue()));
+                        selected.Add(IsAssetPath(queue.Peek()) ? FindTarget(queue.Dequeue(), null) : FindObject(queue.Dequeue()));
                     Selection.objects = selected.ToArray();
                     break;
                 case "set":
@@ -104,10 +115,14 @@ namespace UnityHost
                     int slash = target.LastIndexOf('/'), dot = target.IndexOf('.', slash + 1);
                     if (slash < 0 || dot < 0)
                         throw new HostError("set: expected NAME/Component.field, got " + target);
-                    EditorHost.SetSerializedField(FindComponent(target.Substring(0, slash), target.Substring(slash + 1, dot - slash - 1)), target.Substring(dot + 1), value);
+                    EditorHost.SetSerializedField(FindTarget(target.Substring(0, slash), target.Substring(slash + 1, dot - slash - 1)), target.Substring(dot + 1), value);
                     break;
                 case "inspect":
-                    var inspected = FindComponent(Next(queue, command), Next(queue, command));
+                    var inspectedName = Next(queue, command);
+                    // an asset path: the asset selected in the Project window
+                    var inspected = IsAssetPath(inspectedName) ? FindTarget(inspectedName, null) : FindTarget(inspectedName, Next(queue, command));
+                    if (IsAssetPath(inspectedName))
+                        Selection.activeObject = inspected;
                     Console.WriteLine("> inspect " + inspected.name + " " + inspected.GetType().Name);
                     EditorHost.DrawInspector(inspected);
                     PrintDrawn();
@@ -196,6 +211,11 @@ namespace UnityHost
                         throw new HostError("xr: " + e.Message);
                     }
                     break;
+                case "parent":
+                    // dragging CHILD onto PARENT in the Hierarchy window: the world pose is kept
+                    var child = FindObject(Next(queue, command)).transform;
+                    Undo.SetTransformParent(child, FindObject(Next(queue, command)).transform, "Parent " + child.name);
+                    break;
                 case "tree":
                     Console.WriteLine("> tree");
                     foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
@@ -236,6 +256,21 @@ namespace UnityHost
         {
             var found = GameObject.Find(name) ?? UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault(g => g.name == name);
             return found ?? throw new HostError("no object named " + name);
+        }
+
+        static bool IsAssetPath(string name) => name.StartsWith("Assets/", StringComparison.Ordinal) || name.StartsWith("ProjectSettings/", StringComparison.Ordinal) || name.StartsWith("Packages/", StringComparison.Ordinal);
+
+        // The component of that type on the named object, the object itself ("GameObject"), or the asset at that path.
+        static UnityEngine.Object FindTarget(string objectName, string componentName)
+        {
+            if (IsAssetPath(objectName))
+            {
+                var asset = AssetDatabase.LoadAssetAtPath<UnityEngine.Object>(objectName) ?? throw new HostError("no asset at " + objectName);
+                if (componentName == null || asset.GetType().Name == componentName || asset.GetType().FullName == componentName)
+                    return asset;
+                throw new HostError(objectName + " is a " + asset.GetType().Name + ", not a " + componentName);
+            }
+            return componentName == "GameObject" ? FindObject(objectName) : FindComponent(objectName, componentName);
         }
 
         static Component FindComponent(string objectName, string componentName)

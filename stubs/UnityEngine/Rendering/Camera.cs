@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Camera (projection math from its transform; renders nothing), Screen, Display.
+// Stand-in for the Unity engine: Camera (projection math from its transform; renders nothing), Light (its settings only), Screen, Display.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2, DeferredShading = 3 }
 
-    [AddComponentMenu("Rendering/Camera")]
     public sealed partial class Camera : Behaviour
     {
         public enum MonoOrStereoscopicEye { Left = 0, Right = 1, Mono = 2 }
@@ -139,5 +138,14 @@ namespace UnityEngine
     public class Display
     {
         public static Display main { get; } = new Display();
+    }
+
+    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+
+    public sealed class Light : Behaviour
+    {
+        public LightType type = LightType.Point;
+        public Color color = Color.white;
+        public float intensity = 1f;
     }
 }
