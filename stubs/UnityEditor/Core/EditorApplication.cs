@@ -44,7 +44,7 @@ namespace UnityEditor
             {
                 if (s_Paused == value) return;
                 s_Paused = value;
-                pauseStateChanged?.Invoke(value ? PauseState.Paused : PauseState.Unpaused);
+                Raise(pauseStateChanged, value ? PauseState.Paused : PauseState.Unpaused);
             }
         }
 
@@ -62,19 +62,29 @@ namespace UnityEditor
         {
             if (Application.isPlaying) return;
             s_WillChange = true;
-            playModeStateChanged?.Invoke(PlayModeStateChange.ExitingEditMode);
+            Raise(playModeStateChanged, PlayModeStateChange.ExitingEditMode);
             PlayLoop.EnterPlayMode();
             s_WillChange = false;
-            playModeStateChanged?.Invoke(PlayModeStateChange.EnteredPlayMode);
+            Raise(playModeStateChanged, PlayModeStateChange.EnteredPlayMode);
         }
 
         public static void ExitPlaymode()
         {
             if (!Application.isPlaying) return;
-            playModeStateChanged?.Invoke(PlayModeStateChange.ExitingPlayMode);
+            Raise(playModeStateChanged, PlayModeStateChange.ExitingPlayMode);
             PlayLoop.ExitPlayMode();
             isPaused = false;
-            playModeStateChanged?.Invoke(PlayModeStateChange.EnteredEditMode);
+            Raise(playModeStateChanged, PlayModeStateChange.EnteredEditMode);
+        }
+
+        // Each handler's exception is logged, as the editor does, and the others still run.
+        static void Raise<T>(Action<T> handlers, T state)
+        {
+            foreach (Action<T> handler in handlers?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                try { handler(state); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         public static void LockReloadAssemblies() { }

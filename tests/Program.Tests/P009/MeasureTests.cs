@@ -46,6 +46,17 @@ namespace Program.Tests.P009
             return hit;
         }
 
+        // The host's mouse: onto the point, then a left click; the desktop measure tool hands the tool (the protractor) the hit.
+        static void ClickOn(Camera camera, Vector3 near)
+        {
+            InputState.SetMousePosition(camera.WorldToScreenPoint(near));
+            PlayLoop.Frame();
+            InputState.SetMouseButton(0, true);
+            PlayLoop.Frame();
+            InputState.SetMouseButton(0, false);
+            PlayLoop.Frame();
+        }
+
         static string[] Labels() =>
             Object.FindObjectsByType<TextMesh>(FindObjectsSortMode.None).Select(t => t.text).ToArray();
 
@@ -79,13 +90,8 @@ namespace Program.Tests.P009
         {
             Ruler(out var camera);
             Object.FindAnyObjectByType<MeshCollider>().transform.rotation = Quaternion.Euler(0, 45, 0);
-            var protractor = camera.GetComponent<ProtractorTool>();
             foreach (var near in new[] { new Vector3(-0.354f, 0.49f, -0.354f), new Vector3(0.01f, 0f, -0.697f), new Vector3(0.2f, 0.3f, -0.507f) })
-            {
-                Assert.True(UniversalRaycast.Raycast(camera.ScreenPointToRay(camera.WorldToScreenPoint(near)), out UniversalRaycastHit hit));
-                protractor.OnUpdatePreview(hit);
-                protractor.OnMeasure(hit);
-            }
+                ClickOn(camera, near);
             Assert.Equal(new[] { "90\u00b0" }, Labels());
         }
 
@@ -95,14 +101,9 @@ namespace Program.Tests.P009
         {
             Ruler(out var camera);
             Object.FindAnyObjectByType<MeshCollider>().transform.rotation = Quaternion.Euler(0, 45, 0);
-            var protractor = camera.GetComponent<ProtractorTool>();
             foreach (var near in new[] { new Vector3(-0.354f, 0.49f, -0.354f), new Vector3(0.2f, 0f, -0.507f),
                          new Vector3(0.01f, 0f, -0.697f), new Vector3(0.2f, 0.3f, -0.507f) })
-            {
-                Assert.True(UniversalRaycast.Raycast(camera.ScreenPointToRay(camera.WorldToScreenPoint(near)), out UniversalRaycastHit hit));
-                protractor.OnUpdatePreview(hit);
-                protractor.OnMeasure(hit);
-            }
+                ClickOn(camera, near);
             Assert.Equal(new[] { "90\u00b0" }, Labels());
         }
     }
