@@ -14,8 +14,18 @@ namespace Program.Tests.P006
     // J6: in the laser grab mode, the grab button of the active hand picks the grab behaviour of what the laser hits; a rotatable turns about world up with the controller's roll, a snappable lands on the laser hit.
     public class LaserModeTests : World
     {
-        InputAction m_left = new InputAction("Grab left", InputActionType.Button);
-        InputAction m_right = new InputAction("Grab right", InputActionType.Button);
+        // bound as the XR Interaction Toolkit's default actions bind them: the grab to the grips, push and pull to the face buttons
+        InputAction m_left = new InputAction("Grab left", InputActionType.Button, "<XRController>{LeftHand}/gripPressed");
+        InputAction m_right = new InputAction("Grab right", InputActionType.Button, "<XRController>{RightHand}/gripPressed");
+
+        // The host's controllers (`xr right grip 1`): a grab or release shows on the next frame.
+        static void Press(string hand, string control, float value) => HostXr.SetControl(hand, control, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+
+        static void Grab(string hand, float value)
+        {
+            Press(hand, "grip", value);
+            PlayLoop.Frame();
+        }
 
         static InputActionReference Reference(InputAction action)
         {
@@ -28,6 +38,7 @@ namespace Program.Tests.P006
         // A laser grab mode on the right controller (its tracker copies the hand's pose) aimed at a grabbable 3 m ahead.
         VRLaserGrabMode Mode<T>(out Transform hand, out T rotatable, System.Action<GameObject> addModes = null) where T : AGrabbable
         {
+            HostXr.Connect("Headset");
             var target = GameObject.CreatePrimitive(PrimitiveType.Cube);
             target.transform.position = new Vector3(0, 0, 3);
             target.SetActive(false);
@@ -73,7 +84,7 @@ namespace Program.Tests.P006
             mode.ResumeMode(InteractorHandedness.Right);
             PlayLoop.Frame();
 
-            HostInput.Set(m_right, 1f);
+            Grab("right", 1);
             Assert.True(rotatable.IsGrabbed);
             hand.rotation = Quaternion.Euler(0, 0, 20);
             PlayLoop.Frame();
@@ -82,7 +93,7 @@ namespace Program.Tests.P006
             float expected = 229.18312f * Mathf.Sin(10 * Mathf.Deg2Rad);
             Assert.True(Quaternion.Angle(Quaternion.AngleAxis(expected, Vector3.up), rotatable.transform.rotation) < 0.01f);
 
-            HostInput.Set(m_right, 0f);
+            Grab("right", 0);
             Assert.False(rotatable.IsGrabbed);
         }
 
@@ -95,12 +106,12 @@ namespace Program.Tests.P006
             mode.ResumeMode(InteractorHandedness.Right);
             PlayLoop.Frame();
 
-            HostInput.Set(m_left, 1f);
+            Grab("left", 1);
             Assert.False(rotatable.IsGrabbed);
-            HostInput.Set(m_left, 0f);
+            Grab("left", 0);
 
             mode.PauseMode();
-            HostInput.Set(m_right, 1f);
+            Grab("right", 1);
             Assert.False(rotatable.IsGrabbed);
         }
 
@@ -118,7 +129,7 @@ namespace Program.Tests.P006
             mode.ResumeMode(InteractorHandedness.Right);
             PlayLoop.Frame();
 
-            HostInput.Set(m_right, 1f);
+            Grab("right", 1);
             Assert.True(snappable.IsGrabbed);
             Assert.False(snappable.GetComponent<Collider>().enabled);
             hand.rotation = Quaternion.Euler(45, 0, 0);
@@ -126,7 +137,7 @@ namespace Program.Tests.P006
             PlayLoop.Frame();
             Assert.True(Vector3.Distance(new Vector3(0, -0.5f, 1.5f), snappable.transform.position) < 0.01f);
 
-            HostInput.Set(m_right, 0f);
+            Grab("right", 0);
             Assert.True(snappable.GetComponent<Collider>().enabled);
         }
     
@@ -136,7 +147,8 @@ namespace Program.Tests.P006
         [Fact]
         public void AManipulatedObjectIsPushedThenPulledAlongTheLaser()
         {
-            InputAction push = new InputAction("Push right", InputActionType.Button), pull = new InputAction("Pull right", InputActionType.Button);
+            InputAction push = new InputAction("Push right", InputActionType.Button, "<XRController>{RightHand}/primaryButton"),
+                pull = new InputAction("Pull right", InputActionType.Button, "<XRController>{RightHand}/secondaryButton");
             ManipulateMode manipulate = null;
             var mode = Mode(out _, out LaserManipulable manipulable, modeObject =>
             {
@@ -156,24 +168,24 @@ namespace Program.Tests.P006
             mode.ResumeMode(InteractorHandedness.Right);
             PlayLoop.Frame();
 
-            HostInput.Set(m_right, 1f);
+            Grab("right", 1);
             PlayLoop.Frame();
             Assert.True(manipulate.IsGrabbing && manipulable.IsGrabbed);
             Assert.Equal(2.5f, laser.MaxLength, 3); // the cube's near face
 
-            HostInput.Set(push, 1f);
+            Press("right", "primaryButton", 1);
             for (int i = 0; i < 25; i++)
                 PlayLoop.Frame();
-            HostInput.Set(push, 0f);
+            Press("right", "primaryButton", 0);
             Assert.Equal(3.5f, laser.MaxLength, 3); // 2 m/s for 0.5 s
             Assert.True(Vector3.Distance(new Vector3(0, 0, 4), manipulable.transform.position) < 1e-3f, manipulable.transform.position.ToString());
 
-            HostInput.Set(pull, 1f);
+            Press("right", "secondaryButton", 1);
             for (int i = 0; i < 50; i++)
                 PlayLoop.Frame();
             Assert.True(Vector3.Distance(new Vector3(0, 0, 2), manipulable.transform.position) < 1e-3f, manipulable.transform.position.ToString());
 
-            HostInput.Set(m_right, 0f);
+            Grab("right", 0);
             Assert.False(manipulable.IsGrabbed);
             Assert.Equal(10f, laser.MaxLength);
         }

@@ -174,7 +174,7 @@ namespace Program.Tests.P006
             {
                 var map = asset.FindActionMap(strategy) ?? asset.AddActionMap(strategy);
                 var reference = ScriptableObject.CreateInstance<InputActionReference>();
-                reference.Set(map.AddAction("Move " + map.actions.Count));
+                reference.Set(map.AddAction("Move " + map.actions.Count, binding: "<XRController>{RightHand}/thumbstick"));
                 return reference;
             }
             var rig = new GameObject("Player");
@@ -199,25 +199,22 @@ namespace Program.Tests.P006
             var walk = Strategy<Interact.Immersion.Navigation.WalkController>("Walk");
             Set(walk, "m_followGroundLevel", false);
             var fly = Strategy<Interact.Immersion.Navigation.FlyController>("Fly");
-            var walkStick = asset.FindActionMap("Walk").FindAction("Move 1");
-            var flyStick = asset.FindActionMap("Fly").FindAction("Move 1");
             rig.SetActive(true);
             PlayLoop.EnterPlayMode();
             PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
             scene.SetSimulationState(SIMULATION_STATE.STOPPED);
 
-            HostInput.Set(flyStick, new Vector2(0, 1));
-            HostInput.Set(walkStick, new Vector2(0, 1));
+            HostXr.Connect("Headset"); // the host's right stick (`xr right thumbstick 0,1`), bound in both maps
+            HostXr.SetControl("right", "thumbstick", "0,1");
             for (int i = 0; i < 50; i++)
                 PlayLoop.Frame();
-            HostInput.Set(walkStick, Vector2.zero);
+            HostXr.SetControl("right", "thumbstick", "0,0");
             Assert.True(Vector3.Distance(new Vector3(0, 0, Mathf.Cos(30 * Mathf.Deg2Rad)), rig.transform.position) < 1e-3f, rig.transform.position.ToString());
 
             navigation.CycleNavigation();
             Assert.Equal("Fly", navigation.ActiveNavigationStrategy);
             rig.transform.position = Vector3.zero;
-            HostInput.Set(walkStick, new Vector2(0, 1));
-            HostInput.Set(flyStick, new Vector2(0, 1));
+            HostXr.SetControl("right", "thumbstick", "0,1");
             for (int i = 0; i < 50; i++)
                 PlayLoop.Frame();
             Assert.True(Vector3.Distance(hand.forward, rig.transform.position) < 1e-3f, rig.transform.position.ToString());

@@ -19,7 +19,7 @@ namespace Program.Tests.P006
         [Fact]
         public void TheTriggerGoesOnAtItsOnThresholdAndOffOnlyBelowItsOffThresholdOrWhenDisabled()
         {
-            var action = new InputAction("Trigger", InputActionType.Value);
+            var action = new InputAction("Trigger", InputActionType.Value, "<XRController>{RightHand}/trigger");
             var reference = ScriptableObject.CreateInstance<InputActionReference>();
             reference.Set(action);
             action.Enable();
@@ -37,9 +37,10 @@ namespace Program.Tests.P006
             go.SetActive(true);
             PlayLoop.EnterPlayMode();
 
-            foreach (float value in new[] { 0.79f, 0.8f, 0.9f, 0.76f, 0.74f, 0.85f })
+            HostXr.Connect("Headset"); // the host's right trigger (`xr right trigger 0.8`)
+            foreach (string value in new[] { "0.79", "0.8", "0.9", "0.76", "0.74", "0.85" })
             {
-                HostInput.Set(action, value);
+                HostXr.SetControl("right", "trigger", value);
                 PlayLoop.Frame();
             }
             go.SetActive(false);

@@ -203,20 +203,21 @@ namespace Program.Tests.P013
             return rigidBody;
         }
 
-        static InputActionReference GraspButton(string name)
+        static InputActionReference GraspButton(string hand)
         {
-            var action = new InputAction(name, InputActionType.Button);
+            var action = new InputAction("Grasp " + hand, InputActionType.Button, "<XRController>{" + (hand == "left" ? "LeftHand" : "RightHand") + "}/triggerPressed");
             var reference = ScriptableObject.CreateInstance<InputActionReference>();
             reference.Set(action);
             action.Enable();
             return reference;
         }
 
-        static void Press(InputActionReference button)
+        // The host's trigger of that hand pulled and let go (`xr right trigger 1`, `xr right trigger 0`).
+        static void Press(string hand)
         {
-            HostInput.Set(button.action, 1f);
+            HostXr.SetControl(hand, "trigger", "1");
             PlayLoop.Frame();
-            HostInput.Set(button.action, 0f);
+            HostXr.SetControl(hand, "trigger", "0");
             PlayLoop.Frame();
         }
 
@@ -241,10 +242,9 @@ namespace Program.Tests.P013
             Set(snapping, "m_rightHandRb", hand);
             Set(snapping, "m_rightArmRb", arm);
             Set(snapping, "m_targetRootRb", targets);
-            var left = GraspButton("Grasp left");
-            var right = GraspButton("Grasp right");
-            Set(snapping, "m_leftGraspToggle", left);
-            Set(snapping, "m_rightGraspToggle", right);
+            HostXr.Connect("Headset");
+            Set(snapping, "m_leftGraspToggle", GraspButton("left"));
+            Set(snapping, "m_rightGraspToggle", GraspButton("right"));
             var snapped = new Material(Shader.Find("Standard")) { name = "Snapped" };
             var unsnapped = new Material(Shader.Find("Standard")) { name = "Unsnapped" };
             Set(snapping, "m_snappedMaterial", snapped);
@@ -257,7 +257,7 @@ namespace Program.Tests.P013
             typeof(XdeSkeletonController).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(skeleton, null);
             Set(snapping, "m_skeletonController", skeleton);
 
-            Press(right);
+            Press("right");
             PlayUntil(() => weld.parentBody == targets);
             Assert.Same(targets, weld.parentBody);
             Assert.Same(snapped, hand.GetComponent<MeshRenderer>().sharedMaterial);
@@ -265,7 +265,7 @@ namespace Program.Tests.P013
             Assert.Equal(0.5, skeleton.targets[Fingers.rightHand].weight);
             Assert.Equal(0.4f, skeleton.targets[Fingers.rightScapula].weight);
 
-            Press(left); // either button toggles the hand the laser holds
+            Press("left"); // either button toggles the hand the laser holds
             PlayUntil(() => weld.parentBody == arm);
             Assert.Same(arm, weld.parentBody);
             Assert.Same(unsnapped, hand.GetComponent<MeshRenderer>().sharedMaterial);
@@ -273,7 +273,7 @@ namespace Program.Tests.P013
             Assert.Equal(1, skeleton.targets[Fingers.rightHand].weight);
 
             laser.targetRigidBody = targets; // the laser holds no hand: the buttons do nothing
-            Press(right);
+            Press("right");
             for (int i = 0; i < 10; i++)
                 PlayLoop.Frame();
             Assert.Same(arm, weld.parentBody);
