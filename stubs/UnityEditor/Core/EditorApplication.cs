@@ -72,7 +72,9 @@ namespace UnityEditor
         {
             if (!Application.isPlaying) return;
             Raise(playModeStateChanged, PlayModeStateChange.ExitingPlayMode);
+            Object[] selected = Selection.objects;
             PlayLoop.ExitPlayMode();
+            Selection.objects = selected.Select(o => PlayLoop.Restored(o) ?? o).Where(o => o != null).ToArray();
             isPaused = false;
             Raise(playModeStateChanged, PlayModeStateChange.EnteredEditMode);
         }

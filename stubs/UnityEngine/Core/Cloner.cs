@@ -51,9 +51,8 @@ namespace UnityEngine
 
         // The editor's backup of the edited scene on entering play mode: a copy of these roots with references between them
         // remapped, kept out of the world (Restore puts it back on leaving play mode).
-        internal static List<GameObject> Backup(List<GameObject> roots)
+        internal static List<GameObject> Backup(List<GameObject> roots, Dictionary<Object, Object> map)
         {
-            var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             List<GameObject> copies = roots.Select(r => CopyHierarchy(r, map)).ToList();
             foreach (KeyValuePair<Object, Object> kv in map.ToList())
                 if (kv.Key is Component sc) CopyComponent(sc, (Component)kv.Value, map);

@@ -13,6 +13,7 @@ namespace UnityEngine.Host
     {
         static readonly List<(Object obj, float time)> s_PendingDestroy = new List<(Object, float)>();
         static readonly List<(SceneData scene, List<GameObject> roots)> s_Backup = new List<(SceneData, List<GameObject>)>();
+        static readonly Dictionary<Object, Object> s_BackupOf = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
         static SynchronizationContext s_Previous;
         static bool s_Restore;
 
@@ -36,8 +37,9 @@ namespace UnityEngine.Host
             s_Restore = SynchronizationContext.Current != Context;
             InstallMainThreadContext();
             s_Backup.Clear();
+            s_BackupOf.Clear();
             foreach (SceneData s in SceneManager.LoadedSceneData().Where(s => !s.isDontDestroyOnLoad).ToList())
-                s_Backup.Add((s, Cloner.Backup(s.roots.Where(r => !r.m_Destroyed).ToList())));
+                s_Backup.Add((s, Cloner.Backup(s.roots.Where(r => !r.m_Destroyed).ToList(), s_BackupOf)));
             foreach (MonoBehaviour mb in AllBehaviours(true))
             {
                 Lifecycle.Deactivate(mb);
@@ -108,6 +110,9 @@ namespace UnityEngine.Host
             Time.EndFrame();
         }
 
+        /// The object put back on leaving play mode for this edit-mode object (the editor keeps its selection so), else null.
+        public static Object Restored(Object original) => !ReferenceEquals(original, null) && s_BackupOf.TryGetValue(original, out Object copy) && !copy.m_Destroyed ? copy : null;
+
         /// Runs the queued main-thread continuations (SynchronizationContext posts).
         public static void Pump() => Context.Pump();
 
@@ -134,6 +139,7 @@ namespace UnityEngine.Host
         {
             s_PendingDestroy.Clear();
             s_Backup.Clear();
+            s_BackupOf.Clear();
             foreach (Object o in Object.LiveObjects()) o.MarkDestroyed();
             SceneManager.ResetScenes();
             Time.ResetForPlay();
