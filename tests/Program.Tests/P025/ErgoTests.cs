@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Program.Tests.P027;
 using RalmeTor.Core;
 using RalmeTor.Ergo;
@@ -95,10 +94,7 @@ namespace Program.Tests.P025
             posture.parameters[0] = 70;
             exporter.StartRecording();
             for (int i = 0; i < 5; i++)
-            {
-                Thread.Sleep(15);
                 PlayLoop.Frame();
-            }
             exporter.StopRecording();
             var row = File.ReadAllLines(exporter.recordFile).Last().Split(';');
             Assert.Equal(70f, float.Parse(row[1], System.Globalization.CultureInfo.InvariantCulture));
@@ -109,10 +105,7 @@ namespace Program.Tests.P025
             exporter.ReplayEnded += () => ended = true;
             exporter.StartReplaying();
             for (int i = 0; i < 100 && !ended; i++)
-            {
-                Thread.Sleep(15);
                 PlayLoop.Frame();
-            }
             PlayLoop.Frame();
             Assert.True(ended);
             Assert.Equal(70, posture.parameters[0]);

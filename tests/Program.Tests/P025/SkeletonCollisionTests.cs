@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using RalmeTor.Core;
 using RalmeTor.Ergo;
 using UnityEditor.Host;
@@ -49,10 +48,7 @@ namespace Program.Tests.P025
             monitor.BodyColliders[1].colliders.Add(wall);
             exporter.StartRecording();
             for (int i = 0; i < 5; i++)
-            {
-                Thread.Sleep(15);
                 PlayLoop.Frame();
-            }
             exporter.StopRecording();
             Assert.Contains("wall/", File.ReadAllLines(exporter.recordFile).Last());
 
@@ -62,10 +58,7 @@ namespace Program.Tests.P025
             exporter.ReplayEnded += () => ended = true;
             exporter.StartReplaying();
             for (int i = 0; i < 100 && !ended; i++)
-            {
-                Thread.Sleep(15);
                 PlayLoop.Frame();
-            }
             Assert.True(ended);
             Assert.Equal(new Vector3(0, 1.7f, 0.2f), head.position);
             Assert.Equal(new XdeBody[] { null }, monitor.BodyColliders[1].colliders);

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using RalmeTor.Core.Utils;
 using UnityEngine;
 using UnityEngine.Host;
@@ -20,10 +19,7 @@ namespace Program.Tests.P027
             PlayLoop.EnterPlayMode();
             exporter.StartRecording();
             for (int i = 0; i < 10; i++)
-            {
-                Thread.Sleep(15);
                 PlayLoop.Frame();
-            }
             exporter.StopRecording();
 
             var lines = File.ReadAllLines(exporter.recordFile);
@@ -36,10 +32,7 @@ namespace Program.Tests.P027
             exporter.ReplayEnded += () => ended = true;
             exporter.StartReplaying();
             for (int i = 0; i < 100 && !ended; i++)
-            {
-                Thread.Sleep(15);
                 PlayLoop.Frame();
-            }
             Assert.True(ended);
         }
     }

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using RalmeTor.Core;
 using RalmeTor.Core.Utils;
 using UnityEngine;
@@ -46,10 +45,7 @@ namespace Program.Tests.P027
             Assert.True(arm.IsRecording && hand.IsRecording && multi.IsRecording);
             Assert.Equal(1, started);
             for (int i = 0; i < 5; i++)
-            {
-                Thread.Sleep(15);
                 PlayLoop.Frame();
-            }
             multi.StopRecording();
             Assert.Equal(new[] { "arm.csv", "hand.csv" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
             Assert.All(new[] { arm, hand }, e => Assert.True(File.ReadAllLines(e.recordFile).Length > 2));
