@@ -1,6 +1,7 @@
 // Stand-in for the Unity editor and player as a host: loads the Assembly-CSharp build and runs the commands given
-// (menu, select, set, inspect, window, click, file, play, stop, pause, step, tree, parent; the user's keyboard, mouse and XR
-// devices: press, release, mouse, scroll, xr) the way the editor and the player would.
+// (menu, select, set, inspect, window, click, file, place, play, stop, pause, step, tree, parent; the scene view's tool, overlay,
+// frame, mouse, key; the player's keyboard, mouse and XR devices: press, release, cursor, scroll, xr) the way the editor and the
+// player would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,8 +18,8 @@ namespace UnityHost
 {
     public static class HostProgram
     {
-        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "play", "tree", "parent",
-            "stop", "pause", "step", "press", "release", "mouse", "scroll", "xr" };
+        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "place", "play", "tree", "parent", "tool", "overlay", "frame", "mouse", "key",
+            "stop", "pause", "step", "press", "release", "cursor", "scroll", "xr" };
 
         public static int Main(string[] args)
         {
@@ -38,6 +39,7 @@ namespace UnityHost
             PlayLoop.InstallMainThreadContext();
             var scripts = Assembly.Load("Assembly-CSharp");
             ScriptAssemblies.Add(project, scripts);
+            SceneViewInput.Open(); // the default layout's scene view
             EditorHost.RunInitializeOnLoad(scripts);
             try
             {
@@ -60,7 +62,9 @@ namespace UnityHost
 
         // The project's own views (the INTERACT windows' layouts) stand in the repository's Assets folder; another project
         // folder gets them linked, as a Unity project gets them from the installed package.
-        static void LinkViews(string project, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
+        public static void LinkViews(string project) => LinkViews(project, null);
+
+        static void LinkViews(string project, string _, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
         {
             string repository = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
             foreach (string views in new[] { "UI", "License" })
@@ -83,6 +87,16 @@ namespace UnityHost
                     Directory.CreateDirectory(Path.GetDirectoryName(link));
                     if (!File.Exists(link) && new FileInfo(link).LinkTarget == null)
                         File.CreateSymbolicLink(link, file);
+                }
+            // the project's shipped assets (prefabs, materials, placeholder art): each file linked where the project has none
+            string assets = Path.Combine(repository, "Assets");
+            if (Path.GetFullPath(Path.Combine(project, "Assets")) != assets)
+                foreach (string source in Directory.EnumerateFiles(assets, "*", SearchOption.AllDirectories))
+                {
+                    string link = Path.Combine(project, "Assets", Path.GetRelativePath(assets, source));
+                    Directory.CreateDirectory(Path.GetDirectoryName(link));
+                    if (!File.Exists(link))
+                        File.CreateSymbolicLink(link, source);
                 }
         }
 
@@ -129,7 +143,7 @@ namespace UnityHost
                     break;
                 case "window":
                     var typeName = Next(queue, command);
-                    var type = scripts.GetTypes().FirstOrDefault(t => t.FullName == typeName || t.Name == typeName)
+                    var type = scripts.GetTypes().Concat(typeof(SceneView).Assembly.GetTypes()).FirstOrDefault(t => (t.FullName == typeName || t.Name == typeName) && typeof(EditorWindow).IsAssignableFrom(t))
                         ?? throw new HostError("window: no type " + typeName);
                     Console.WriteLine("> window " + type.FullName);
                     EditorHost.OpenWindow(type);
@@ -140,6 +154,15 @@ namespace UnityHost
                     break;
                 case "file":
                     EditorHost.NextFilePath = Path.GetFullPath(Next(queue, command));
+                    break;
+                case "place":
+                    // a prefab dragged from the Project window into the Hierarchy: an instance in the scene, selected
+                    var prefabPath = Next(queue, command);
+                    var prefab = AssetDatabase.LoadAssetAtPath<GameObject>(prefabPath) ?? throw new HostError("place: no prefab at " + prefabPath);
+                    var placed = (GameObject)PrefabUtility.InstantiatePrefab(prefab);
+                    Undo.RegisterCreatedObjectUndo(placed, "Create " + placed.name);
+                    Selection.activeGameObject = placed;
+                    Console.WriteLine("> place " + prefabPath);
                     break;
                 case "play":
                     if (!int.TryParse(Next(queue, command), out var frames))
@@ -168,25 +191,25 @@ namespace UnityHost
                     break;
                 case "press":
                 case "release":
-                    var key = Next(queue, command);
-                    var code = InputState.KeyFromName(key);
+                    var keyName = Next(queue, command);
+                    var code = InputState.KeyFromName(keyName);
                     if (code == KeyCode.None)
-                        throw new HostError(command + ": no key " + key);
+                        throw new HostError(command + ": no key " + keyName);
                     InputState.SetKey(code, command == "press");
                     break;
-                case "mouse":
+                case "cursor":
                     var at = Next(queue, command);
-                    if (float.TryParse(at, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x))
-                        InputState.SetMousePosition(new Vector3(x, Number(Next(queue, command), command), 0));
+                    if (float.TryParse(at, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var cx))
+                        InputState.SetMousePosition(new Vector3(cx, Number(Next(queue, command), command), 0));
                     else
                     {
                         var onto = FindObject(at);
                         var renderer = onto.GetComponent<Renderer>();
                         // the game view shows the main camera, else the deepest one
-                        var camera = Camera.main ?? Camera.allCameras.OrderByDescending(c => c.depth).FirstOrDefault() ?? throw new HostError("mouse: no camera to see " + at + " through");
+                        var camera = Camera.main ?? Camera.allCameras.OrderByDescending(c => c.depth).FirstOrDefault() ?? throw new HostError("cursor: no camera to see " + at + " through");
                         InputState.SetMousePosition(camera.WorldToScreenPoint(renderer != null ? renderer.bounds.center : onto.transform.position));
                     }
-                    Console.WriteLine(FormattableString.Invariant($"> mouse ({Input.mousePosition.x:0.#}, {Input.mousePosition.y:0.#})"));
+                    Console.WriteLine(FormattableString.Invariant($"> cursor ({Input.mousePosition.x:0.#}, {Input.mousePosition.y:0.#})"));
                     break;
                 case "scroll":
                     InputState.Scroll(new Vector2(0, Number(Next(queue, command), command)));
@@ -221,6 +244,57 @@ namespace UnityHost
                     foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
                         PrintTree(root.transform, 0);
                     break;
+                case "tool":
+                    var tool = Next(queue, command);
+                    Console.WriteLine("> tool " + tool);
+                    var refused = SceneViewInput.ChooseTool(tool);
+                    Console.WriteLine(refused != null ? "tool: " + refused : "  | active tool: " + (UnityEditor.EditorTools.ToolManager.activeToolType?.Name ?? Tools.current.ToString()));
+                    break;
+                case "overlay":
+                    var overlay = Next(queue, command);
+                    var action = Next(queue, command);
+                    Console.WriteLine("> overlay " + overlay + " " + action);
+                    var answer = SceneViewInput.Overlay(overlay, action, out var shown, out var toggles);
+                    if (answer != null)
+                        Console.WriteLine("overlay: " + answer);
+                    else
+                        Console.WriteLine("  | " + (shown ? "shown" : "hidden") + (toggles.Count > 0 ? "; " + string.Join(", ", toggles) : ""));
+                    break;
+                case "frame":
+                    var framed = FindObject(Next(queue, command));
+                    SceneViewInput.Frame(framed);
+                    Console.WriteLine("> frame " + framed.name + ": pivot " + SceneView.lastActiveSceneView.pivot + ", size " + SceneView.lastActiveSceneView.size);
+                    break;
+                case "mouse":
+                    var pressed = Next(queue, command);
+                    var mouseEvent = pressed switch
+                    {
+                        "down" => EventType.MouseDown,
+                        "drag" => EventType.MouseDrag,
+                        "up" => EventType.MouseUp,
+                        "move" => EventType.MouseMove,
+                        var other => throw new HostError("mouse: expected down, drag, up or move, got " + other)
+                    };
+                    var where = Next(queue, command);
+                    var xy = where.Split(',');
+                    var point = xy.Length == 2 && float.TryParse(xy[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x)
+                        && float.TryParse(xy[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y)
+                        ? new Vector2(x, y) : SceneViewInput.PointOf(FindObject(where));
+                    Console.WriteLine(FormattableString.Invariant($"> mouse {pressed} ({point.x:0.###}, {point.y:0.###})"));
+                    SceneViewInput.Mouse(mouseEvent, point);
+                    PrintSceneView();
+                    break;
+                case "key":
+                    var keys = Next(queue, command).Split('+');
+                    var modifiers = EventModifiers.None;
+                    foreach (var m in keys.Take(keys.Length - 1))
+                        modifiers |= Enum.TryParse<EventModifiers>(m == "ctrl" ? "Control" : m, true, out var mod) ? mod : throw new HostError("key: no modifier " + m);
+                    if (!Enum.TryParse<KeyCode>(keys[^1], true, out var key))
+                        throw new HostError("key: no key " + keys[^1]);
+                    Console.WriteLine("> key " + string.Join("+", keys));
+                    SceneViewInput.Key(key, modifiers);
+                    PrintSceneView();
+                    break;
                 default:
                     // a player's own arguments (-client, -id=..., -server=...) stay on the command line for the code to read
                     if (command.StartsWith("-"))
@@ -237,6 +311,13 @@ namespace UnityHost
         static void PrintDrawn()
         {
             foreach (var line in EditorHost.Drawn)
+                Console.WriteLine("  | " + line);
+        }
+
+        // What the scene view shows after an input event (its labels and measures).
+        static void PrintSceneView()
+        {
+            foreach (var line in SceneViewInput.Repaint())
                 Console.WriteLine("  | " + line);
         }
 

@@ -50,10 +50,12 @@ namespace UnityEditor
             m_CameraObject.transform.position = pivot - rotation * Vector3.forward * size * 2f;
         }
 
+        // Shown with the overlays declared for it (those displayed by default have their content built).
         void OnEnable()
         {
             if (!s_SceneViews.Contains(this)) s_SceneViews.Add(this);
             lastActiveSceneView = this;
+            TryGetOverlay(null, out _);
         }
 
         void OnDisable()
@@ -67,16 +69,41 @@ namespace UnityEditor
             if (m_CameraObject != null) DestroyImmediate(m_CameraObject);
         }
 
-        // One scene GUI pass: the active editor tool, then the tools and handles registered on duringSceneGui.
+        // One scene GUI pass: the active editor tool, then the tools and handles registered on duringSceneGui, then the view's own
+        // picking.
         void OnGUI() => Pass(() =>
         {
             EditorTools.ToolManager.activeTool?.OnToolGUI(this);
             duringSceneGui?.Invoke(this);
+            Pick(Event.current);
         });
+
+        bool m_Clicking;
+
+        // A click (down and up without a drag) that no handle or tool took selects the object under the mouse, or nothing.
+        void Pick(Event e)
+        {
+            switch (e.type)
+            {
+                case EventType.MouseDown:
+                    m_Clicking = e.button == 0 && !e.alt && !HandleUtility.mouseTaken;
+                    break;
+                case EventType.MouseDrag:
+                    m_Clicking = false;
+                    break;
+                case EventType.MouseUp when m_Clicking:
+                    m_Clicking = false;
+                    Selection.activeGameObject = HandleUtility.PickGameObject(e.mousePosition, true);
+                    e.Use();
+                    break;
+            }
+        }
 
         // Runs a scene GUI pass's work (also an inspector's OnSceneGUI) with this view and its camera current.
         internal void Pass(Action work)
         {
+            GUIUtility.BeginPass();
+            if (Event.current.type == EventType.Layout) HandleUtility.BeginLayout();
             currentDrawingSceneView = this;
             Camera.current = camera;
             try { work(); }
@@ -119,12 +146,20 @@ namespace UnityEditor
                             {
                                 var o = (Overlay)Activator.CreateInstance(t, true);
                                 o.displayed = a.defaultDisplay;
-                                if (o.displayed) o.CreatePanelContent(); // shown, so its content is built
                                 m_Overlays.Add((a.id, o));
                             }
             }
             match = m_Overlays.FirstOrDefault(o => o.id == id).overlay;
             return match != null;
+        }
+
+        internal IEnumerable<(string id, Overlay overlay)> Overlays
+        {
+            get
+            {
+                TryGetOverlay(null, out _);
+                return m_Overlays;
+            }
         }
     }
 

@@ -6,13 +6,14 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // I3: the server launcher looks for run_server in the XDE package's plugins; none there: an error, no process.
+    // I3: the server launcher looks for run_server in the XDE package's plugins; taken out of them: an error, no process.
     public class ServerLaunchTests : World
     {
         [Fact]
         public void AMissingServerExecutableIsReportedAndNothingIsLaunched()
         {
             SimulationTests.NewScene(5822);
+            File.Delete(Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/Plugins/x86_64/run_server"));
             new GameObject("server").AddComponent<XdeRunServer>();
             string output = Output(() =>
             {

@@ -25,58 +25,16 @@ namespace Program.Tests.P037
     // check is run directly.
     public class SetupTests : World
     {
-        // A prefab asset made by the test where the INTERACT package's own prefab is not in the tree.
-        static void MakePrefab(string path, params Type[] components)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var go = new GameObject(Path.GetFileNameWithoutExtension(path), components);
-            // The editor calls Reset() on a component added in edit mode; the stand-in doesn't, so the test does.
-            foreach (var c in go.GetComponents<MonoBehaviour>())
-                c.GetType().GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)?.Invoke(c, null);
-            PrefabUtility.SaveAsPrefabAsset(go, path);
-            UnityEngine.Object.DestroyImmediate(go);
-        }
-
-        // The windows draw their background texture first; a blank one stands where the package has its art.
-        static void MakeBackground()
-        {
-            Directory.CreateDirectory("Assets/INTERACT/00_CORE/MenuIcons");
-            AssetDatabase.CreateAsset(new Texture2D(1, 1), "Assets/INTERACT/00_CORE/MenuIcons/INTERACT_Bkg.png");
-        }
-
-        // A player prefab reduced to what Add Player reads: its PlayerInfo (display device, label prefab), the avatar's
-        // "Robot" material under the renderer path of that device, and the Devices node a CAVE is built under.
-        static void MakePlayerPrefab(string path, DisplayDevice device, string rendererPath)
-        {
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/PlayerLabel.prefab", typeof(LabelBillboard));
-            var player = new GameObject(Path.GetFileNameWithoutExtension(path), typeof(PlayerInfo));
-            var info = player.GetComponent<PlayerInfo>();
-            typeof(PlayerInfo).GetField("m_displayDevice", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(info, device);
-            typeof(PlayerInfo).GetField("m_labelPrefab", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(info, AssetDatabase.LoadAssetAtPath<GameObject>("Assets/INTERACT/01_IMMERSION/Prefabs/PlayerLabel.prefab"));
-            var avatar = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            avatar.name = Path.GetFileName(rendererPath);
-            avatar.transform.SetParent(new GameObject(Path.GetDirectoryName(rendererPath)).transform);
-            avatar.transform.parent.SetParent(player.transform);
-            avatar.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Robot" };
-            new GameObject("Devices").transform.SetParent(player.transform);
-            PrefabUtility.SaveAsPrefabAsset(player, path);
-            UnityEngine.Object.DestroyImmediate(player);
-        }
-
-        // A simulation scene: the physics manager with its collision rule.
+        // A simulation scene, made by Create New Simulation's work behind the licence check from the shipped prefabs.
         static XdeCollisionRule Simulation()
         {
-            var manager = new GameObject("[PhysicsManager]").AddComponent<InteractPhysicsManager>();
-            typeof(InteractPhysicsManager).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, null);
-            manager.CollisionRule = ScriptableObject.CreateInstance<XdeCollisionRule>();
-            return manager.CollisionRule;
+            Output(() => InteractMenu.CreateNewSimulation(true));
+            return InteractPhysicsManager.Instance.CollisionRule;
         }
 
         // Add Player's OK, with the window's choices set as its tiles set them.
         static void AddPlayerOk(DisplayDevice device, string caveFile = "", HandTracking hands = HandTracking.NONE, BodyTracking body = BodyTracking.NONE)
         {
-            MakeBackground();
             var window = (AddPlayerWindow)EditorHost.OpenWindow(typeof(AddPlayerWindow));
             window.m_displayDevice = device;
             window.m_caveConfigFile = caveFile;
@@ -97,18 +55,26 @@ namespace Program.Tests.P037
         [Fact]
         public void CreateNewSimulationInBatchModeWithoutThePackagePrefabsLogsTheMissingPrefabAndFails()
         {
+            File.Delete("Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab");
             string output = Output(() => Assert.True(InteractMenu.CreateNewSimulation(true).IsFaulted));
             Assert.Contains("PhysicsManager prefab not found", output);
             Assert.Null(GameObject.Find("[PhysicsManager]"));
         }
 
+        // A scene holding the shipped PhysicsManager, placed as from the Project window, plays up to the licence's refusal.
+        [Fact]
+        public void APlacedPhysicsManagerPlaysUpToTheLicenceRefusalOfItsPhysicsServer()
+        {
+            XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort = 6370; // no server listens there
+            string output = Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "play", "3", "tree");
+            Assert.Contains("[INTERACT] Server PhysicsManager is not allowed to run.", output);
+            Assert.DoesNotContain("Exception", output);
+            Assert.Contains("  Manipulator (0, 0, 0) [Transform, XdeTransform, XdePositionBasedManipulator]", output);
+        }
+
         [Fact]
         public void CreateNewSimulationInBatchModeMakesThePhysicsManagerWithOneRuleOfEachKindNamedForTheScene()
         {
-            MakePrefab("Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", typeof(InteractPhysicsManager));
-            MakePrefab("Assets/INTERACT/00_CORE/Resources/Prefabs/EventSystem.prefab", typeof(Interact.InputManagement.InteractEventSystem));
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Lights.prefab");
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/FACTORY/Factory.prefab");
             Output(() => Assert.True(InteractMenu.CreateNewSimulation(true).IsCompletedSuccessfully));
             var manager = GameObject.Find("[PhysicsManager]");
             Assert.NotNull(manager);
@@ -126,10 +92,6 @@ namespace Program.Tests.P037
         [Fact]
         public void CreateNewSimulationRunTwiceKeepsOneManagerOneEventSystemAndOneRuleOfEachKind()
         {
-            MakePrefab("Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", typeof(InteractPhysicsManager));
-            MakePrefab("Assets/INTERACT/00_CORE/Resources/Prefabs/EventSystem.prefab", typeof(Interact.InputManagement.InteractEventSystem));
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Lights.prefab");
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/FACTORY/Factory.prefab");
             Output(() => InteractMenu.CreateNewSimulation(true));
             var rule = InteractPhysicsManager.Instance.CollisionRule;
 
@@ -176,10 +138,19 @@ namespace Program.Tests.P037
             Assert.Null(Selection.activeGameObject);
         }
 
+        // A4, C4: what the library and external camera menus instantiate after the licence check is shipped where they load it.
+        [Fact]
+        public void TheLibraryItemsAndTheExternalCameraAreShippedWhereTheirMenusLoadThem()
+        {
+            foreach (string item in new[] { "IIWA", "ABB_IRB6700_175_305", "FANUC_M20iA35M", "FANUC_M900iA400L", "UR3", "UR5", "UR10", "STAUBLI_TX2_90L", "ISYBOT", "Sawyer", "Button", "OperatorPanel" })
+                Assert.Equal(item, ((GameObject)PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath("Assets/INTERACT/09_LIBRARY/Prefabs/" + item + ".prefab", typeof(GameObject)))).name);
+            var camera = (GameObject)UnityEngine.Object.Instantiate(AssetDatabase.LoadAssetAtPath("Assets/INTERACT/01_IMMERSION/Prefabs/ExternalCamera.prefab", typeof(GameObject)));
+            Assert.NotNull(camera.GetComponent<Camera>());
+        }
+
         [Fact]
         public void ConveyorConfiguratorOkLaysTheBaseElementAlongTheLengthAtTheGap()
         {
-            MakePrefab("Assets/INTERACT/09_LIBRARY/Prefabs/Conveyor.prefab", typeof(Conveyor));
             var roller = new GameObject("Roller");
             Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Industrial Library/Production/Conveyor"));
             Selection.activeGameObject = roller;
@@ -197,7 +168,6 @@ namespace Program.Tests.P037
         [Fact]
         public void TeleportAnchorIsPlacedTenMetresAheadFacingTheOrigin()
         {
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Content/XRITK/Anchor/TeleportAnchor.prefab");
             Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Locomotion/Add Teleport Anchor"));
             // Selected by the menu; in a project without XsmServerSettings a load hook (XdeHierarchyChecker) selects the one it creates next.
             var anchor = GameObject.Find("TeleportAnchor");
@@ -209,9 +179,6 @@ namespace Program.Tests.P037
         [Fact]
         public void EnvironmentWindowOkPutsTheLabInPlaceOfTheFactoryAndTheDefaultCameraThenOpensAddPlayer()
         {
-            MakeBackground();
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Lights.prefab");
-            MakePrefab("Assets/INTERACT/01_IMMERSION/Prefabs/WhiteLab.prefab");
             new GameObject("Main Camera", typeof(Camera));
             new GameObject("Factory");
             var window = (AddEnvironmentWindow)EditorHost.OpenWindow(typeof(AddEnvironmentWindow));
@@ -230,7 +197,6 @@ namespace Program.Tests.P037
         public void AddPlayerMakesPlayerOneWithItsCollisionGroupAndAnAvatarMaterialInItsColour()
         {
             var rule = Simulation();
-            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Desktop_Camera.prefab", DisplayDevice.DESKTOP, "Avatar/Identity");
 
             AddPlayerOk(DisplayDevice.DESKTOP);
 
@@ -241,13 +207,16 @@ namespace Program.Tests.P037
             var material = player.transform.Find("Avatar/Identity").GetComponent<MeshRenderer>().sharedMaterial;
             Assert.Same(AssetDatabase.LoadAssetAtPath<Material>("Assets/INTERACT_DATA/Players/Robot_1.mat"), material);
             Assert.Equal(new Color(0f, 0.6956f, 1f), material.GetColor("_EmissionColor"));
+
+            UnityEngine.Host.PlayLoop.ResetWorld(); // the editor's next run reads the saved variant back
+            EditorHost.Reset();
+            Assert.Equal(new Color(0f, 0.6956f, 1f), AssetDatabase.LoadAssetAtPath<Material>("Assets/INTERACT_DATA/Players/Robot_1.mat").GetColor("_EmissionColor"));
         }
 
         [Fact]
         public void ASecondPlayerTakesTheNextIdAndStandsBesideTheFirst()
         {
             Simulation();
-            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Desktop_Camera.prefab", DisplayDevice.DESKTOP, "Avatar/Identity");
             AddPlayerOk(DisplayDevice.DESKTOP);
             GameObject.Find("[Player_1]").transform.position = new Vector3(2, 0, 3);
 
@@ -264,7 +233,6 @@ namespace Program.Tests.P037
         public void TheFullBodyWithHandsModelIsNotAddedWhenAPlayerOneExists()
         {
             Simulation();
-            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Desktop_Camera.prefab", DisplayDevice.DESKTOP, "Avatar/Identity");
             AddPlayerOk(DisplayDevice.DESKTOP);
 
             string output = Output(() => AddPlayerOk(DisplayDevice.HMD, hands: HandTracking.COLLIDERS, body: BodyTracking.LSSUIT));
@@ -277,7 +245,6 @@ namespace Program.Tests.P037
         public void ACavePlayerGetsItsDevicesBuiltFromTheConfigurationFile()
         {
             Simulation();
-            MakePlayerPrefab("Assets/INTERACT/01_IMMERSION/Prefabs/Avatar_CAVE.prefab", DisplayDevice.CAVE, "Avatar/Armature");
             string xvm = Path.Combine(Project, "cave.xvm");
             File.WriteAllText(xvm, "<XdeVirtualRealityFile><Components>"
                 + "<Node Name=\"HeadNode\" Position=\"0,1.7,0\"><Tracker Type=\"ART\" ID=\"3\" /></Node>"

@@ -91,7 +91,8 @@ namespace Program.Tests.P038
         {
             EditorHost.PressButton("Check scene");
 
-            // the plugin folders are missing here: the check fails, is logged, and is not run again
+            // the plugin folders taken out of the project: the check fails, is logged, and is not run again
+            Directory.Delete(Path.Combine(Project, "Packages/com.dalralix.xsm2/bin"), true);
             string log = Output(() => { EditorHost.OpenWindow(typeof(XdeCheckSceneWindow)); EditorHost.Tick(); });
             Assert.Single(log.Split('\n'), l => l.Contains("DirectoryNotFoundException"));
         }
