@@ -195,6 +195,7 @@ namespace UnityHost
                     var code = InputState.KeyFromName(keyName);
                     if (code == KeyCode.None)
                         throw new HostError(command + ": no key " + keyName);
+                    Console.WriteLine("> " + command + " " + code);
                     InputState.SetKey(code, command == "press");
                     break;
                 case "cursor":
@@ -212,10 +213,12 @@ namespace UnityHost
                     Console.WriteLine(FormattableString.Invariant($"> cursor ({Input.mousePosition.x:0.#}, {Input.mousePosition.y:0.#})"));
                     break;
                 case "scroll":
+                    Console.WriteLine("> scroll " + queue.Peek());
                     InputState.Scroll(new Vector2(0, Number(Next(queue, command), command)));
                     break;
                 case "xr":
                     var device = Next(queue, command);
+                    Console.WriteLine("> xr " + device + " " + string.Join(" ", queue.Take(device == "connect" ? 1 : queue.Count > 0 && queue.Peek() == "pose" ? 3 : 2)));
                     try
                     {
                         if (device == "connect")
