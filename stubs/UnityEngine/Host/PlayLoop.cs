@@ -39,7 +39,7 @@ namespace UnityEngine.Host
             s_Backup.Clear();
             s_BackupOf.Clear();
             foreach (SceneData s in SceneManager.LoadedSceneData().Where(s => !s.isDontDestroyOnLoad).ToList())
-                s_Backup.Add((s, Cloner.Backup(s.roots.Where(r => !r.m_Destroyed).ToList(), s_BackupOf)));
+                s_Backup.Add((s, Cloner.Backup(s.roots.Where(r => !r.m_Destroyed && !DontSave(r)).ToList(), s_BackupOf)));
             foreach (MonoBehaviour mb in AllBehaviours(true))
             {
                 Lifecycle.Deactivate(mb);
@@ -151,20 +151,23 @@ namespace UnityEngine.Host
             if (SynchronizationContext.Current == Context) SynchronizationContext.SetSynchronizationContext(s_Previous);
         }
 
+        // An editor object kept out of the scene file (the scene view's camera, previews) lives on through play mode.
+        static bool DontSave(GameObject root) => (root.hideFlags & HideFlags.DontSaveInEditor) != 0;
+
         // Leaving play mode puts the edited scenes back as they were before play (their backup), as the editor reloads them;
         // what play left in the DontDestroyOnLoad scene goes.
         static void RestoreScenes()
         {
             foreach (SceneData s in SceneManager.LoadedSceneData().ToList())
-            {
-                foreach (GameObject root in s.roots.ToList())
+                foreach (GameObject root in s.roots.Where(r => !DontSave(r)).ToList())
+                {
                     foreach (GameObject g in root.SelfAndDescendants(true).ToList())
                     {
                         foreach (Component c in g.m_Components) c.MarkDestroyed();
                         g.MarkDestroyed();
                     }
-                if (s.isDontDestroyOnLoad || s_Backup.Any(b => b.scene == s)) s.roots.Clear();
-            }
+                    s.roots.Remove(root);
+                }
             foreach ((SceneData scene, List<GameObject> roots) in s_Backup)
                 foreach (GameObject root in roots)
                 {
