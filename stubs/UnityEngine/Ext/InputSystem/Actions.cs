@@ -1,4 +1,5 @@
-// Stand-in for the Unity Input System package (UnityEngine.InputSystem): actions, maps and assets whose values the host or a test sets (see HostInput).
+// Stand-in for the Unity Input System package (UnityEngine.InputSystem): actions, maps and assets; an enabled action takes its bound
+// controls' value at each frame's input update (binding paths, masks, the OneModifier/TwoModifiers/2DVector composites).
 using System;
 using System.Collections.Generic;
 using System.Linq;

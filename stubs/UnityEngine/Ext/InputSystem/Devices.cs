@@ -1,4 +1,5 @@
-// Stand-in for the Unity Input System package (UnityEngine.InputSystem): controls and devices holding values the host or a test sets; the desktop mouse is present, no XR device is.
+// Stand-in for the Unity Input System package (UnityEngine.InputSystem): controls and devices holding values the host or a test sets
+// (UnityEngine.Host.InputState, HostXr); the desktop mouse and keyboard are present, XR devices only when connected.
 using System;
 using System.Collections.Generic;
 using System.Linq;
