@@ -72,7 +72,7 @@ namespace Program.Tests.P006
             var rigidBody = Body(true);
             var camera = Dragger(out var grip, out var manipulator);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             var center = new Vector2(Screen.width / 2f, Screen.height / 2f);
             Assert.True(Physics.Raycast(camera.ScreenPointToRay(center), out var hit));
             InputState.SetMousePosition(center);
@@ -104,7 +104,7 @@ namespace Program.Tests.P006
             InputState.SetMouseButton(0, true);
             PlayLoop.Frame(); // the simulation is not running yet
             InputState.SetMouseButton(0, false);
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
             InputState.SetMousePosition(new Vector2(float.NaN, float.NaN));
             InputState.SetMouseButton(0, true);

@@ -54,7 +54,7 @@ namespace Program.Tests.P006
             var origin = Rig();
             var provider = Teleporter(origin, out var avatar);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
             var request = new TeleportRequest { destinationPosition = new Vector3(3, 0, 4), matchOrientation = MatchOrientation.WorldSpaceUp };
             Assert.True(provider.QueueTeleportRequest(request));
@@ -81,7 +81,7 @@ namespace Program.Tests.P006
             Set(turn, "m_leftHandTurnInput", new XRInputValueReader<Vector2>("Left Hand Snap Turn", XRInputValueReader.InputSourceMode.ManualValue));
             holder.SetActive(true);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
             stick.manualValue = new Vector2(1, 0);
             PlayUntil(() => origin.transform.eulerAngles.y > 1f);
@@ -201,8 +201,8 @@ namespace Program.Tests.P006
             var fly = Strategy<Interact.Immersion.Navigation.FlyController>("Fly");
             rig.SetActive(true);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
-            scene.SetSimulationState(SIMULATION_STATE.STOPPED);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            scene.SetSimulationState(SIMULATION_STATE.INACTIVE);
 
             HostXr.Connect("Headset"); // the host's right stick (`xr right thumbstick 0,1`), bound in both maps
             HostXr.SetControl("right", "thumbstick", "0,1");

@@ -49,7 +49,7 @@ namespace Program.Tests.P029
             joint.childBody = slide;
             setUp?.Invoke(joint);
             PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.RUNNING);
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
             Selection.activeGameObject = slide.gameObject;
             Assert.Null(SceneViewInput.ChooseTool("Manipulator"));
