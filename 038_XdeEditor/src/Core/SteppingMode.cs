@@ -22,6 +22,7 @@ namespace XdeEditor.Core
         static SteppingMode()
         {
             EditorApplication.playModeStateChanged += StateChange;
+            // the editor tells pausing apart from play mode changes; StateChange reads the pause state itself
             EditorApplication.pauseStateChanged += state => StateChange(PlayModeStateChange.EnteredPlayMode);
             EditorApplication.update += Update;
         }
