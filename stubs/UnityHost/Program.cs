@@ -1,5 +1,7 @@
 // Stand-in for the Unity editor and player as a host: loads the Assembly-CSharp build and runs the commands given
-// (menu, select, set, inspect, window, click, file, place, play, tree, parent) the way the editor and the player would.
+// (menu, select, set, inspect, window, click, file, place, play, stop, pause, step, tree, parent; the scene view's tool, overlay,
+// frame, mouse, key; the player's keyboard, mouse and XR devices: press, release, cursor, scroll, xr) the way the editor and the
+// player would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +18,8 @@ namespace UnityHost
 {
     public static class HostProgram
     {
-        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "place", "play", "tree", "parent", "tool", "overlay", "frame", "mouse", "key", "wait" };
+        static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "place", "play", "tree", "parent", "tool", "overlay", "frame", "mouse", "key",
+            "stop", "pause", "step", "press", "release", "cursor", "scroll", "xr", "wait" };
 
         public static int Main(string[] args)
         {
@@ -46,6 +49,8 @@ namespace UnityHost
                     PlayLoop.Pump();
                     EditorHost.Tick();
                 }
+                // closing the editor in play mode leaves play mode first
+                EditorApplication.ExitPlaymode();
             }
             catch (Exception e) when (e is HostError || e is ArgumentException || e is FormatException)
             {
@@ -166,10 +171,71 @@ namespace UnityHost
                     EditorApplication.EnterPlaymode();
                     for (int i = 0; i < frames; i++)
                     {
-                        PlayLoop.Frame();
+                        if (!EditorApplication.isPaused)
+                            PlayLoop.Frame();
                         EditorHost.Tick();
                     }
+                    break;
+                case "stop":
+                    Console.WriteLine("> stop");
                     EditorApplication.ExitPlaymode();
+                    break;
+                case "pause":
+                    EditorApplication.isPaused = !EditorApplication.isPaused;
+                    Console.WriteLine("> pause (" + (EditorApplication.isPaused ? "paused" : "playing") + ")");
+                    break;
+                case "step":
+                    Console.WriteLine("> step");
+                    EditorApplication.Step();
+                    EditorHost.Tick();
+                    break;
+                case "press":
+                case "release":
+                    var keyName = Next(queue, command);
+                    var code = InputState.KeyFromName(keyName);
+                    if (code == KeyCode.None)
+                        throw new HostError(command + ": no key " + keyName);
+                    Console.WriteLine("> " + command + " " + code);
+                    InputState.SetKey(code, command == "press");
+                    break;
+                case "cursor":
+                    var at = Next(queue, command);
+                    if (float.TryParse(at, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var cx))
+                        InputState.SetMousePosition(new Vector3(cx, Number(Next(queue, command), command), 0));
+                    else
+                    {
+                        var onto = FindObject(at);
+                        var renderer = onto.GetComponent<Renderer>();
+                        // the game view shows the main camera, else the deepest one
+                        var camera = Camera.main ?? Camera.allCameras.OrderByDescending(c => c.depth).FirstOrDefault() ?? throw new HostError("cursor: no camera to see " + at + " through");
+                        InputState.SetMousePosition(camera.WorldToScreenPoint(renderer != null ? renderer.bounds.center : onto.transform.position));
+                    }
+                    Console.WriteLine(FormattableString.Invariant($"> cursor ({Input.mousePosition.x:0.#}, {Input.mousePosition.y:0.#})"));
+                    break;
+                case "scroll":
+                    Console.WriteLine("> scroll " + queue.Peek());
+                    InputState.Scroll(new Vector2(0, Number(Next(queue, command), command)));
+                    break;
+                case "xr":
+                    var device = Next(queue, command);
+                    Console.WriteLine("> xr " + device + " " + string.Join(" ", queue.Take(device == "connect" ? 1 : queue.Count > 0 && queue.Peek() == "pose" ? 3 : 2)));
+                    try
+                    {
+                        if (device == "connect")
+                            HostXr.Connect(Next(queue, command));
+                        else if (queue.Count > 0 && queue.Peek() == "pose")
+                        {
+                            queue.Dequeue();
+                            float[] p = Numbers(Next(queue, command), command), e = Numbers(Next(queue, command), command);
+                            HostXr.SetPose(device, new Vector3(p[0], p[1], p[2]), Quaternion.Euler(e[0], e[1], e[2]));
+                        }
+                        else
+                            HostXr.SetControl(device, Next(queue, command), Next(queue, command));
+                    }
+                    catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+                    {
+                        throw new HostError("xr: " + e.Message);
+                    }
                     break;
                 case "parent":
                     // dragging CHILD onto PARENT in the Hierarchy window: the world pose is kept
@@ -178,12 +244,16 @@ namespace UnityHost
                     break;
                 case "wait":
                     // the editor left idle: background work ends, its continuations and the editor's updates run on the main thread
+                    // (in play mode, unpaused, the player's frames run meanwhile)
                     if (!double.TryParse(Next(queue, command), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds))
                         throw new HostError("wait: expected seconds");
                     Console.WriteLine("> wait " + seconds);
                     for (var until = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < until; System.Threading.Thread.Sleep(10))
                     {
-                        PlayLoop.Pump();
+                        if (EditorApplication.isPlaying && !EditorApplication.isPaused)
+                            PlayLoop.Frame();
+                        else
+                            PlayLoop.Pump();
                         EditorHost.Tick();
                     }
                     break;
@@ -250,6 +320,11 @@ namespace UnityHost
                     throw new HostError("unknown command " + command + " (commands: " + string.Join(", ", Commands) + ")");
             }
         }
+
+        static float Number(string text, string command) =>
+            float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : throw new HostError(command + ": expected a number, got " + text);
+
+        static float[] Numbers(string text, string command) => text.Split(',').Select(n => Number(n, command)).ToArray();
 
         static void PrintDrawn()
         {

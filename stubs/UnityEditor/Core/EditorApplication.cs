@@ -10,6 +10,7 @@ using Object = UnityEngine.Object;
 namespace UnityEditor
 {
     public enum PlayModeStateChange { EnteredEditMode = 0, ExitingEditMode = 1, EnteredPlayMode = 2, ExitingPlayMode = 3 }
+    public enum PauseState { Paused = 0, Unpaused = 1 }
 
     public sealed class EditorApplication
     {
@@ -21,6 +22,7 @@ namespace UnityEditor
         public static HierarchyWindowItemCallback hierarchyWindowItemOnGUI;
         public static event Action hierarchyChanged;
         public static event Action<PlayModeStateChange> playModeStateChanged;
+        public static event Action<PauseState> pauseStateChanged;
         public static event Action quitting;
         public static event Action<GenericMenu, SerializedProperty> contextualPropertyMenu;
 
@@ -32,7 +34,27 @@ namespace UnityEditor
             set { if (value) EnterPlaymode(); else ExitPlaymode(); }
         }
 
-        public static bool isPaused { get; set; }
+        static bool s_Paused;
+
+        // The toolbar's Pause: while paused the player runs no frame (the editor still updates).
+        public static bool isPaused
+        {
+            get => s_Paused;
+            set
+            {
+                if (s_Paused == value) return;
+                s_Paused = value;
+                Raise(pauseStateChanged, value ? PauseState.Paused : PauseState.Unpaused);
+            }
+        }
+
+        // The toolbar's Step: pauses, and runs the player one frame.
+        public static void Step()
+        {
+            if (!Application.isPlaying) return;
+            isPaused = true;
+            PlayLoop.Frame();
+        }
         public static bool isPlayingOrWillChangePlaymode => Application.isPlaying || s_WillChange;
 
         // Play mode through the engine's loop, with the editor's state events around it.
@@ -40,19 +62,31 @@ namespace UnityEditor
         {
             if (Application.isPlaying) return;
             s_WillChange = true;
-            playModeStateChanged?.Invoke(PlayModeStateChange.ExitingEditMode);
+            Raise(playModeStateChanged, PlayModeStateChange.ExitingEditMode);
             PlayLoop.EnterPlayMode();
             s_WillChange = false;
-            playModeStateChanged?.Invoke(PlayModeStateChange.EnteredPlayMode);
+            Raise(playModeStateChanged, PlayModeStateChange.EnteredPlayMode);
         }
 
         public static void ExitPlaymode()
         {
             if (!Application.isPlaying) return;
-            playModeStateChanged?.Invoke(PlayModeStateChange.ExitingPlayMode);
+            Raise(playModeStateChanged, PlayModeStateChange.ExitingPlayMode);
+            Object[] selected = Selection.objects;
             PlayLoop.ExitPlayMode();
+            Selection.objects = selected.Select(o => PlayLoop.Restored(o) ?? o).Where(o => o != null).ToArray();
             isPaused = false;
-            playModeStateChanged?.Invoke(PlayModeStateChange.EnteredEditMode);
+            Raise(playModeStateChanged, PlayModeStateChange.EnteredEditMode);
+        }
+
+        // Each handler's exception is logged, as the editor does, and the others still run.
+        static void Raise<T>(Action<T> handlers, T state)
+        {
+            foreach (Action<T> handler in handlers?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                try { handler(state); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         public static void LockReloadAssemblies() { }
