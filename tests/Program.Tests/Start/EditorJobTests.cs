@@ -47,5 +47,16 @@ namespace Program.Tests.Start
                 "frame", "Cube", "mouse", "down", "0,0", "mouse", "up", "0,0", "frame", "Sphere", "mouse", "down", "3,0", "mouse", "up", "3,0");
             Assert.Contains("  | 3000.00 mm", output);
         }
+
+        // C5: hovering the cylinder's top rim (away from the axis arrow drawn at its centre) picks the detected circle; the click moves the pivot onto its centre.
+        [Fact]
+        public void MoveOriginPutsThePivotOnTheCentreOfTheCircleDetectedUnderTheMouse()
+        {
+            string output = Host("--project", Project, "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab",
+                "menu", "GameObject/3D Object/Cylinder", "set", "Cylinder/Transform.m_LocalPosition", "2,0,0", "select", "Cylinder",
+                "menu", "Component/Physics/Mesh Collider", "menu", "INTERACT/Graphics/Move Origin",
+                "mouse", "move", "2.3,0.995", "mouse", "down", "2.3,0.995", "mouse", "up", "2.3,0.995", "tree");
+            Assert.Contains("Cylinder (2, 1, 0)", output);
+        }
     }
 }
