@@ -188,13 +188,14 @@ namespace UnityEditor
                 case ".uxml": return EngineType("UnityEngine.UIElements.VisualTreeAsset");
                 case ".uss": return EngineType("UnityEngine.UIElements.StyleSheet");
                 case ".prefab": case ".fbx": case ".obj": case ".3ds": return typeof(GameObject);
+                case ".inputactions": return typeof(UnityEngine.InputSystem.InputActionAsset);
                 default: return typeof(Object);
             }
         }
 
         static Type FileType(string path) => AssetText.MainType(FullPath(path)) ?? TypeForExtension(path);
 
-        // Files not created in this run: assets in their text form (AssetText), text files as TextAsset (when the engine has it), images as Texture2D, models as their root object, layouts and style sheets by name.
+        // Files not created in this run: assets in their text form (AssetText), input actions (.inputactions JSON), text files as TextAsset (when the engine has it), images as Texture2D, models as their root object, layouts and style sheets by name.
         static void LoadFile(string path)
         {
             if (path.StartsWith("ProjectSettings/", StringComparison.Ordinal))
@@ -205,6 +206,16 @@ namespace UnityEditor
             }
             string full = FullPath(path);
             if (!File.Exists(full)) return;
+            if (TypeForExtension(path) == typeof(UnityEngine.InputSystem.InputActionAsset))
+            {
+                // as the Input System's importer: the actions asset from its JSON, then an InputActionReference per action ("Map/Action")
+                var actions = UnityEngine.InputSystem.InputActionAsset.FromJson(File.ReadAllText(full));
+                actions.name = Path.GetFileNameWithoutExtension(path);
+                Register(actions, path, true);
+                foreach (UnityEngine.InputSystem.InputActionMap map in actions.actionMaps)
+                    foreach (UnityEngine.InputSystem.InputAction action in map.actions) Register(UnityEngine.InputSystem.InputActionReference.Create(action), path, false);
+                return;
+            }
             if (File.ReadAllText(full).StartsWith(AssetText.Header, StringComparison.Ordinal))
             {
                 List<Object> objects = AssetText.Read(File.ReadAllText(full), path);

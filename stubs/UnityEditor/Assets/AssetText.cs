@@ -2,7 +2,8 @@
 // One entry per object: "--- &ID Type", then "  field: value" lines. A GameObject has m_Name, m_Father (the id of its
 // parent, 0 at the root), m_TagString, m_Layer, m_IsActive; a component has m_GameObject (its object's id), m_Enabled
 // and its serialized fields by name. Values are Unity's flow style: 1.5, text, {x: 0, y: 1, z: 0}, [a, b], and a
-// reference {fileID: ID} to an object of the file (0: none) or {path: Assets/…, fileID: N} to an asset (N: its Nth object).
+// reference {fileID: ID} to an object of the file (0: none) or {path: Assets/…, fileID: N} to an asset (N: its Nth object), or
+// {path: Assets/…, name: NAME} to its object of that name (an input action's reference in a .inputactions file: Map/Action).
 // A field left out keeps the value the class gives it.
 using System;
 using System.Collections;
@@ -233,6 +234,7 @@ namespace UnityEditor
                 int id = Int(r.GetValueOrDefault("fileID"));
                 if (string.IsNullOrEmpty(assetPath))
                     return byId.TryGetValue(id, out Entry e) && type.IsInstanceOfType(e.obj) ? e.obj : null;
+                if (Text(r.GetValueOrDefault("name")) is string name) return AssetDatabase.LoadAllAssetsAtPath(assetPath).FirstOrDefault(o => o.name == name && type.IsInstanceOfType(o));
                 if (id > 1) return AssetDatabase.LoadAllAssetsAtPath(assetPath).ElementAtOrDefault(id - 1);
                 return AssetDatabase.LoadAssetAtPath(assetPath, type);
             }

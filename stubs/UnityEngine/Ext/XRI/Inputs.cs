@@ -1,4 +1,4 @@
-// Stand-in for the XR Interaction Toolkit 3 package (UnityEngine.XR.Interaction.Toolkit.Inputs, .Readers, .Haptics, .Feedback): input readers over Input System actions or manual values, haptic players that record their pulses.
+// Stand-in for the XR Interaction Toolkit 3 package (UnityEngine.XR.Interaction.Toolkit.Inputs, .Readers, .Haptics, .Feedback): the input action manager, input readers over Input System actions or manual values, haptic players that record their pulses.
 using System;
 using System.Collections.Generic;
 using Unity.XR.CoreUtils.Bindings.Variables;
@@ -12,6 +12,20 @@ namespace UnityEngine.XR.Interaction.Toolkit.Inputs
         public enum InputMode { None = 0, TrackedHand = 1, MotionController = 2 }
 
         public static BindableEnum<InputMode> currentInputMode { get; } = new BindableEnum<InputMode>(InputMode.None);
+    }
+
+    // Enables its input action assets while it is enabled, as a rig's Input Action Manager does for the actions its components reference.
+    public class InputActionManager : MonoBehaviour
+    {
+        [SerializeField] List<InputActionAsset> m_ActionAssets = new List<InputActionAsset>();
+
+        public List<InputActionAsset> actionAssets { get => m_ActionAssets; set => m_ActionAssets = value; }
+
+        protected void OnEnable() => EnableInput();
+        protected void OnDisable() => DisableInput();
+
+        public void EnableInput() { foreach (InputActionAsset asset in m_ActionAssets) if (asset != null) asset.Enable(); }
+        public void DisableInput() { foreach (InputActionAsset asset in m_ActionAssets) if (asset != null) asset.Disable(); }
     }
 }
 
