@@ -40,7 +40,8 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
         public bool allowHDR { get; set; } = true;
-        public RenderTexture targetTexture { get; set; }
+        internal RenderTexture m_TargetTexture;
+        public RenderTexture targetTexture { get => m_TargetTexture; set => m_TargetTexture = value; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
         int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;

@@ -278,6 +278,7 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         internal Color ClearColor = Color.black;
         public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; this.depth = depth; }
+        RenderTexture() : this(256, 256, 24) { } // a render texture asset read from its file, sized by its m_Width and m_Height
         public int depth { get; set; }
         public int antiAliasing { get; set; } = 1;
         public bool autoGenerateMips { get; set; } = true;
