@@ -114,8 +114,8 @@ namespace xde.client.core
 
             string key_body = "body";
             res += xdeint.xde_string.size(ref key_body);
-            // A null body is encoded as -1.
-            long val_body = this.body != null ? this.body.getId() : -1;
+            // With no body resolved yet, the id Configure set (-1 for none).
+            long val_body = this.body != null ? this.body.getId() : m_body_id;
             res += xdeint.xde_ref.size(ref val_body);
 
             string key_sub_components = "sub_components";
@@ -165,7 +165,7 @@ namespace xde.client.core
 
             string key_body = "body";
             res += xdeint.xde_string.serialize(dest, key_body, offset + res);
-            long val_body = this.body != null ? this.body.getId() : -1;
+            long val_body = this.body != null ? this.body.getId() : m_body_id;
             res += xdeint.xde_ref.serialize(dest, val_body, offset + res);
 
             string key_sub_components = "sub_components";

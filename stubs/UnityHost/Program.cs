@@ -44,6 +44,15 @@ namespace UnityHost
                     Run(queue.Dequeue(), queue, scripts);
                     PlayLoop.Pump();
                     EditorHost.Tick();
+                    // the editor keeps running while work a command started goes on (an async editor command waiting on the
+                    // server), as the Unity editor does between a user's actions
+                    var running = System.Diagnostics.Stopwatch.StartNew();
+                    while (!EditorApplication.isPlaying && PlayLoop.Context.PendingCount > 0 && running.ElapsedMilliseconds < 10000)
+                    {
+                        System.Threading.Thread.Sleep(1);
+                        PlayLoop.Pump();
+                        EditorHost.Tick();
+                    }
                 }
             }
             catch (HostError e)

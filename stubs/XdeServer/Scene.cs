@@ -20,7 +20,7 @@ namespace PhysicsServer
     /// STEP). Nothing moves but what the client sets, the devices a test or the host holds (HoldDevice) and what the
     /// manipulators and trackers attached to them carry (Follow).
     /// </summary>
-    public class Scene : IDisposable
+    public partial class Scene : IDisposable
     {
         public const string StateTopic = "xsm.scene.state";
 
@@ -34,6 +34,8 @@ namespace PhysicsServer
             { "core/PhysicalTimeMonitor", new[] { "ptime", "rtime" } },
             { "haptic/VirtuoseCartesian", new[] { "alarms", "buttons", "force", "physical_position", "power", "q_adc", "q_additional", "q_analogic", "q_articular", "sphere_position", "state" } },
             { "haptic/RaptorCartesian", new[] { "alarms", "automaton", "buttons", "force", "power", "q_articular", "state", "trigger" } },
+            { "core/CollisionMonitor", new[] { "contacts", "interferences" } },
+            { "core/LocalInputRecorder", new[] { "replay_completion" } },
         };
 
         /// <summary>
@@ -281,6 +283,9 @@ namespace PhysicsServer
                     c.values["rtime"] = rtime;
                 }
                 Follow();
+                Replay();
+                Record();
+                Contacts();
                 var states = new List<(long, byte[])>();
                 foreach (Component c in m_components.Values.OrderBy(c => c.id))
                 {
@@ -330,14 +335,23 @@ namespace PhysicsServer
             int at = topic.IndexOf(".subscribe.", StringComparison.Ordinal);
             if (at < 0 || payload == null)
                 return;
-            Component c = Get(IdBefore(topic, at));
-            if (c == null)
-                return;
             lock (m_lock)
             {
-                c.values[ValueName(topic.Substring(at + ".subscribe.".Length))] = payload;
+                if (!SetStreamed(topic, payload))
+                    return;
                 m_operations++;
+                foreach (var recording in m_input_recording)
+                    m_inputs[recording.Key].Add((m_frame - recording.Value, topic, payload));
             }
+        }
+
+        private bool SetStreamed(string topic, byte[] payload)
+        {
+            int at = topic.IndexOf(".subscribe.", StringComparison.Ordinal);
+            if (!m_components.TryGetValue(IdBefore(topic, at), out Component c))
+                return false;
+            c.values[ValueName(topic.Substring(at + ".subscribe.".Length))] = payload;
+            return true;
         }
 
         /// <summary>
@@ -362,7 +376,8 @@ namespace PhysicsServer
 
         /// <summary>
         /// setX stores its argument (all of them as an array when there are several) as the value x, getX / isX give
-        /// the value x back (none stored: the result type's zero); any other operation is done (success).
+        /// the value x back (none stored: the result type's zero); the operations of Carry give their result; any other
+        /// operation is refused, as the server refuses an operation it can't perform.
         /// </summary>
         private byte[] ComponentOperation(Component c, string operation, Args a, string resultType)
         {
@@ -386,6 +401,9 @@ namespace PhysicsServer
                     c.values.Remove("target");
                     return Success(resultType);
                 }
+                byte[] carried = Carry(c, operation, a, resultType);
+                if (carried != null)
+                    return carried;
                 if (operation.StartsWith("set", StringComparison.Ordinal))
                 {
                     c.values[ValueName(operation.Substring(3))] = a.Count == 1 ? a.Raw(0) : a.All;
@@ -398,7 +416,7 @@ namespace PhysicsServer
                 foreach (string prefix in new[] { "get", "is" })
                     if (operation.StartsWith(prefix, StringComparison.Ordinal) && operation.Length > prefix.Length)
                         return c.values.TryGetValue(ValueName(operation.Substring(prefix.Length)), out byte[] v) ? v : Zero(resultType, false);
-                return Success(resultType);
+                throw new InvalidOperationException("operation " + operation + " of " + c.type + " " + c.id + " can't be performed");
             }
         }
 
@@ -543,7 +561,7 @@ namespace PhysicsServer
                             foreach (string f in files)
                             {
                                 w.WriteArrayHeader(2);
-                                w.Write(Path.GetRelativePath(m_persistence, f));
+                                w.Write(Path.GetRelativePath(m_persistence, f).Replace('/', '\\')); // the server answers in its own form
                                 w.Write((double)new FileInfo(f).Length);
                             }
                         });
