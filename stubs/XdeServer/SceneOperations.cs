@@ -241,7 +241,8 @@ namespace PhysicsServer
         }
 
         /// <summary>
-        /// The URDF of a control model: a link for each of its bodies (root first) with its mass and inertia, and a
+        /// The URDF of a control model: a link for each of its bodies (its root, the bodies listed and those its joints
+        /// hang below them) with its mass and inertia, and a
         /// joint for each joint whose child is one of them. A link's frame is at its joint's center (the body's origin
         /// when it has none), turned as its body; axes are given in it.
         /// </summary>
@@ -258,6 +259,11 @@ namespace PhysicsServer
                     if (m_components.TryGetValue(r.ReadInt64(), out Component b) && !bodies.Contains(b))
                         bodies.Add(b);
             }
+            // the model's tree: the bodies the joints hang below its root
+            for (int i = 0; i < bodies.Count; i++)
+                foreach (Component j in m_components.Values.Where(j => j.type.EndsWith("Joint", StringComparison.Ordinal) && Referenced(j, "parent_body") == bodies[i]).OrderBy(j => j.id))
+                    if (Referenced(j, "child_body") is Component child && !bodies.Contains(child))
+                        bodies.Add(child);
             var joints = bodies.ToDictionary(b => b, b => m_components.Values.FirstOrDefault(j => j.type.EndsWith("Joint", StringComparison.Ordinal) && Referenced(j, "child_body") == b));
             var links = bodies.ToDictionary(b => b, b => LinkFrame(b, joints[b]));
             string name = model.values.TryGetValue("name", out byte[] n0) ? new MessagePackReader(n0).ReadString() : model.fullname;
@@ -272,7 +278,7 @@ namespace PhysicsServer
                 s.Append("  <link name=\"").Append(Link(b)).Append("\">\n    <inertial>\n      <origin xyz=\"")
                  .Append(Xyz(new[] { inertial.p[0] + at[0], inertial.p[1] + at[1], inertial.p[2] + at[2] })).Append("\" rpy=\"").Append(Rpy(inertial.q)).Append("\"/>\n")
                  .Append("      <mass value=\"").Append(F(Number(b, "mass"))).Append("\"/>\n")
-                 .Append(string.Format(CultureInfo.InvariantCulture, "      <inertia ixx=\"{0}\" ixy=\"{1}\" ixz=\"{2}\" iyy=\"{3}\" iyz=\"{4}\" izz=\"{5}\"/>\n", I[0], I[1], I[2], I[4], I[5], I[8]))
+                 .Append(string.Format("      <inertia ixx=\"{0}\" ixy=\"{1}\" ixz=\"{2}\" iyy=\"{3}\" iyz=\"{4}\" izz=\"{5}\"/>\n", F(I[0]), F(I[1]), F(I[2]), F(I[4]), F(I[5]), F(I[8])))
                  .Append("    </inertial>\n  </link>\n");
             }
             foreach (Component b in bodies)
@@ -346,7 +352,7 @@ namespace PhysicsServer
 
         private static double[] Inverse(double[] q) { return new[] { -q[0], -q[1], -q[2], q[3] }; }
 
-        private static string F(double v) { return v.ToString("0.######", CultureInfo.InvariantCulture); }
+        private static string F(double v) { return (Math.Round(v, 6) + 0.0).ToString("0.######", CultureInfo.InvariantCulture); }
         private static string Xyz(double[] v) { return F(v[0]) + " " + F(v[1]) + " " + F(v[2]); }
 
         /// <summary>Roll, pitch, yaw (fixed axes x, y, z) of a quaternion.</summary>

@@ -245,7 +245,7 @@ namespace RalmeTor.Core
                 c.GenericConfigure();
                 Invoke(c, "ConfigureInNoPlayMode");
             }
-            return await Pump(m_client.CREATE_COMPONENTSAsync()) && await Pump(m_client.CONFIGURE_COMPONENTSAsync())
+            return await Pump(m_client.send_scene_to_server()) && await Pump(m_client.CREATE_COMPONENTSAsync()) && await Pump(m_client.CONFIGURE_COMPONENTSAsync())
                 && await Pump(m_client.REGISTER_COMPONENTS());
         }
 

@@ -35,9 +35,9 @@ namespace InteractEditor.Server
 
             var server = Object.FindFirstObjectByType<XdeServer>();
 
-            // Blocks on the start task until it finishes. Returns false when no XdeServer is in
-            // the open scenes.
-            return server && server.StartLocalServer(false).Result;
+            // Blocks on the start task until it finishes. A scene with no XdeServer (the XDE layer
+            // alone) runs the command on the server its client settings point at.
+            return !server || server.StartLocalServer(false).Result;
         }
 
 
