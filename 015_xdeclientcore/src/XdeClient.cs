@@ -280,6 +280,7 @@ namespace xde.client
             }
             int n = 0;
             int r = xsm_headers.deserializeArrayHeader(state, 0, ref n);
+            int parts = n;
             var stats = new frame_stats();
             r += xde_frame_stats.deserialize(state, ref stats, r);
             m_frame_stats = stats;
@@ -295,6 +296,15 @@ namespace xde.client
                     throw new InvalidDataException("state received for unknown component " + id);
                 r += c.update_state(state, r);
                 c.Published = true;
+            }
+            var leap = new Dictionary<int, leap_frame>();
+            if (parts > 2)
+                r += ReadLeapFrames(state, r, leap);
+            lock (m_leap_frames)
+            {
+                m_leap_frames.Clear();
+                foreach (var f in leap)
+                    m_leap_frames[f.Key] = f.Value;
             }
             return true;
         }
@@ -338,21 +348,71 @@ namespace xde.client
 
         #region Leap Motion devices
 
-        private static readonly Dictionary<int, leap_frame> s_leap_frames = new Dictionary<int, leap_frame>();
+        /// <summary>The last frame of each Leap device the server tracks, from the state it published last.</summary>
+        private readonly Dictionary<int, leap_frame> m_leap_frames = new Dictionary<int, leap_frame>();
 
         /// <summary>
-        /// Stand-in hook (no Leap device is read here): a host or test gives the last frame of Leap device
-        /// deviceId; null removes the device. With no frame set, no device is connected.
+        /// The Leap devices' frames after the components' states: {device: [[hand...]]}, a hand being [is_left,
+        /// confidence, wrist, palm, elbow, [[[next_joint, length, width]...]...]] (poses [[x, y, z], [qx, qy, qz, qw]]).
         /// </summary>
-        public static void SetLeapFrame(int deviceId, leap_frame frame)
+        private static int ReadLeapFrames(byte[] src, int offset, Dictionary<int, leap_frame> frames)
         {
-            lock (s_leap_frames)
+            int r = offset, n = 0;
+            r += xsm_headers.deserializeMapHeader(src, r, ref n);
+            for (int d = 0; d < n; d++)
             {
-                if (frame == null)
-                    s_leap_frames.Remove(deviceId);
-                else
-                    s_leap_frames[deviceId] = frame;
+                int device = 0, hands = 0, k = 0;
+                r += xde_int.deserialize(src, ref device, r);
+                r += xsm_headers.deserializeArrayHeader(src, r, ref k);
+                r += xsm_headers.deserializeArrayHeader(src, r, ref hands);
+                var frame = new leap_frame();
+                for (int h = 0; h < hands; h++)
+                {
+                    var hand = new leap_hand_data();
+                    int fingers = 0;
+                    r += xsm_headers.deserializeArrayHeader(src, r, ref k);
+                    r += xde_bool.deserialize(src, ref hand.is_left, r);
+                    r += xde_float.deserialize(src, ref hand.confidence, r);
+                    r += ReadPose(src, r, out hand.wrist_position);
+                    r += ReadPose(src, r, out hand.palm_position);
+                    r += ReadPose(src, r, out hand.elbow_position);
+                    r += xsm_headers.deserializeArrayHeader(src, r, ref fingers);
+                    for (int f = 0; f < fingers; f++)
+                    {
+                        var finger = new leap_finger_data();
+                        int bones = 0;
+                        r += xsm_headers.deserializeArrayHeader(src, r, ref k);
+                        r += xsm_headers.deserializeArrayHeader(src, r, ref bones);
+                        for (int b = 0; b < bones; b++)
+                        {
+                            var bone = new leap_bone_data();
+                            r += xsm_headers.deserializeArrayHeader(src, r, ref k);
+                            r += ReadPose(src, r, out bone.next_joint);
+                            r += xde_float.deserialize(src, ref bone.length, r);
+                            r += xde_float.deserialize(src, ref bone.width, r);
+                            finger.bones.Add(bone);
+                        }
+                        hand.fingers.Add(finger);
+                    }
+                    frame.hands.Add(hand);
+                }
+                frames[device] = frame;
             }
+            return r - offset;
+        }
+
+        private static int ReadPose(byte[] src, int offset, out xde.unity.math.Displacement pose)
+        {
+            int r = offset, n = 0;
+            var v = new double[7];
+            r += xsm_headers.deserializeArrayHeader(src, r, ref n);
+            r += xsm_headers.deserializeArrayHeader(src, r, ref n);
+            for (int i = 0; i < 3; i++) r += xde_double.deserialize(src, ref v[i], r);
+            r += xsm_headers.deserializeArrayHeader(src, r, ref n);
+            for (int i = 3; i < 7; i++) r += xde_double.deserialize(src, ref v[i], r);
+            pose = new xde.unity.math.Displacement(new UnityEngine.Vector3((float)v[0], (float)v[1], (float)v[2]),
+                new UnityEngine.Quaternion((float)v[3], (float)v[4], (float)v[5], (float)v[6]));
+            return r - offset;
         }
 
         /// <summary>Ids of the connected Leap devices, in increasing order.</summary>
@@ -360,17 +420,17 @@ namespace xde.client
         {
             get
             {
-                lock (s_leap_frames)
-                    return s_leap_frames.Keys.OrderBy(id => id).ToList();
+                lock (m_leap_frames)
+                    return m_leap_frames.Keys.OrderBy(id => id).ToList();
             }
         }
 
         /// <summary>The last frame of Leap device deviceId; false when that device is not connected.</summary>
         public bool get_leap_frame(ref leap_frame frame, int deviceId)
         {
-            lock (s_leap_frames)
+            lock (m_leap_frames)
             {
-                if (!s_leap_frames.TryGetValue(deviceId, out leap_frame f))
+                if (!m_leap_frames.TryGetValue(deviceId, out leap_frame f))
                     return false;
                 frame = f;
                 return true;

@@ -1,5 +1,6 @@
 // Stands in for the physics server's executable (run_server): reads the arguments XdeRunServer and Interact's XdeServer pass, then serves until stopped.
 using System;
+using System.Linq;
 using System.Net;
 using System.Threading;
 
@@ -9,7 +10,7 @@ namespace PhysicsServer
     {
         /// <summary>
         /// run_server [-v] [--server_ip IP] [-p|--port PORT] [--realm REALM] [-l|--location L] [-P PERSISTENCE_DIR]
-        /// [--totp T] [--trust-certificates]. It listens on 127.0.0.1 only. -s/--server (a server that connects out to a
+        /// [--totp T] [--trust-certificates]. It listens on 127.0.0.1 only; its console sets the devices it holds (see Console). -s/--server (a server that connects out to a
         /// router) is not offered.
         /// </summary>
         public static int Main(string[] args)
@@ -34,13 +35,13 @@ namespace PhysicsServer
                     case "--server_ip":
                         string ip = Next();
                         if (ip != "localhost" && !(IPAddress.TryParse(ip, out IPAddress address) && IPAddress.IsLoopback(address)))
-                            Console.WriteLine("run_server: listening on 127.0.0.1 only, not " + ip);
+                            System.Console.WriteLine("run_server: listening on 127.0.0.1 only, not " + ip);
                         break;
                     case "-s": case "--server":
-                        Console.Error.WriteLine("run_server: connecting out to a server (" + Next() + ") is not offered by this stand-in");
+                        System.Console.Error.WriteLine("run_server: connecting out to a server (" + Next() + ") is not offered by this stand-in");
                         return 2;
                     default:
-                        Console.Error.WriteLine("run_server: unknown argument " + a);
+                        System.Console.Error.WriteLine("run_server: unknown argument " + a);
                         return 2;
                 }
             }
@@ -52,19 +53,65 @@ namespace PhysicsServer
             }
             catch (HttpListenerException e)
             {
-                Console.Error.WriteLine("run_server: cannot listen on 127.0.0.1:" + port + ": " + e.Message);
+                System.Console.Error.WriteLine("run_server: cannot listen on 127.0.0.1:" + port + ": " + e.Message);
                 return 1;
             }
             server.Verbose = verbose;
-            Console.WriteLine("run_server (physics server stand-in) listening on ws://127.0.0.1:" + port + "/ws, realm '" + realm + "'");
+            System.Console.WriteLine("run_server (physics server stand-in) listening on ws://127.0.0.1:" + port + "/ws, realm '" + realm + "'");
 
             var stop = new ManualResetEventSlim();
-            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
+            System.Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
+            new Thread(() => Console(server.Scene)) { IsBackground = true }.Start();
             stop.Wait();
             server.Dispose();
-            Console.WriteLine("run_server stopped");
+            System.Console.WriteLine("run_server stopped");
             return 0;
+        }
+
+        /// <summary>
+        /// The devices the server holds, set from its console, a line each (a device's id is its component's, as the
+        /// "scene received" line lists them):
+        ///   hold ID X Y Z [QX QY QZ QW] [BONE]   a haptic arm's pose, or a bone of a tracker
+        ///   buttons ID B1 B2 …                   a haptic arm's buttons (above 0 while pressed)
+        ///   leap DEVICE left|right CONFIDENCE X Y Z   a Leap device's hand with its joints at X Y Z
+        ///   leap DEVICE left|right off           the hand leaves (a device with no hand is gone)
+        /// </summary>
+        static void Console(Scene scene)
+        {
+            string line;
+            while ((line = System.Console.ReadLine()) != null)
+            {
+                string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (w.Length == 0)
+                    continue;
+                try
+                {
+                    double D(int i) => double.Parse(w[i], System.Globalization.CultureInfo.InvariantCulture);
+                    switch (w[0])
+                    {
+                        case "hold":
+                            bool turned = w.Length >= 9;
+                            scene.HoldDevice(long.Parse(w[1]), new[] { D(2), D(3), D(4) },
+                                turned ? new[] { D(5), D(6), D(7), D(8) } : new double[] { 0, 0, 0, 1 }, w.Length == (turned ? 10 : 6) ? int.Parse(w[^1]) : 0);
+                            break;
+                        case "buttons":
+                            scene.SetButtons(long.Parse(w[1]), w[2..].Select(int.Parse).ToArray());
+                            break;
+                        case "leap":
+                            scene.SetLeapHand(int.Parse(w[1]), w[2] == "left", w[3] == "off" ? 0 : (float)D(3), w[3] == "off" ? null : new[] { D(4), D(5), D(6) });
+                            break;
+                        default:
+                            System.Console.WriteLine("run_server: unknown command " + w[0] + " (hold, buttons, leap)");
+                            continue;
+                    }
+                    System.Console.WriteLine("ok");
+                }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is System.Collections.Generic.KeyNotFoundException || e is ArgumentException)
+                {
+                    System.Console.WriteLine("run_server: " + line + ": " + e.Message);
+                }
+            }
         }
     }
 }

@@ -266,7 +266,7 @@ namespace PhysicsServer
             }
         }
 
-        /// <summary>One step: the components' state is published as [frame_stats, [[id, state]...]].</summary>
+        /// <summary>One step: the components' state is published as [frame_stats, [[id, state]...]], then the Leap devices' frames when there are any.</summary>
         private void Step()
         {
             var watch = Stopwatch.StartNew();
@@ -306,7 +306,7 @@ namespace PhysicsServer
                 float period = (float)m_period_ms;
                 message = Wire.Item((ref MessagePackWriter w) =>
                 {
-                    w.WriteArrayHeader(2);
+                    w.WriteArrayHeader(m_leap.Count > 0 ? 3 : 2);
                     w.WriteArrayHeader(9);
                     w.Write(1);                                   // num_integration_steps
                     w.Write(0);                                   // integration_status
@@ -324,6 +324,8 @@ namespace PhysicsServer
                         w.Write(id);
                         w.WriteRaw(state);
                     }
+                    if (m_leap.Count > 0)
+                        LeapFrames(ref w);
                 });
             }
             m_publish(StateTopic, message);

@@ -470,10 +470,62 @@ namespace PhysicsServer
                     m_recorded[id].Add(Pose(pose));
         }
 
+        private HashSet<(long, long)> m_touching = new HashSet<(long, long)>();
+
+        /// <summary>The hands each Leap device tracks: by device, by side (left true), its confidence and where its joints are.</summary>
+        private readonly SortedDictionary<int, SortedDictionary<bool, (float confidence, double[] position)>> m_leap = new SortedDictionary<int, SortedDictionary<bool, (float, double[])>>();
+
+        /// <summary>
+        /// The device stand-in of a Leap device: it tracks a hand of that side with that confidence, its wrist, palm,
+        /// elbow and finger joints at position (no position: the hand leaves; a device with no hand is gone).
+        /// </summary>
+        public void SetLeapHand(int device, bool left, float confidence, double[] position)
+        {
+            lock (m_lock)
+            {
+                if (!m_leap.TryGetValue(device, out var hands))
+                    m_leap[device] = hands = new SortedDictionary<bool, (float, double[])>();
+                if (position != null)
+                    hands[left] = (confidence, position);
+                else if (hands.Remove(left) && hands.Count == 0)
+                    m_leap.Remove(device);
+            }
+        }
+
+        /// <summary>
+        /// The Leap devices' frames, published after the components' states: {device: [[hand...]]}, a hand being
+        /// [is_left, confidence, wrist, palm, elbow, [[[next_joint, length, width]...4 bones]...5 fingers]].
+        /// </summary>
+        private void LeapFrames(ref MessagePackWriter w)
+        {
+            w.WriteMapHeader(m_leap.Count);
+            foreach (var device in m_leap)
+            {
+                w.Write(device.Key);
+                w.WriteArrayHeader(1);
+                w.WriteArrayHeader(device.Value.Count);
+                foreach (var hand in device.Value)
+                {
+                    byte[] joint = Pose(hand.Value.position, new double[] { 0, 0, 0, 1 });
+                    w.WriteArrayHeader(6);
+                    w.Write(hand.Key);
+                    w.Write(hand.Value.confidence);
+                    w.WriteRaw(joint); w.WriteRaw(joint); w.WriteRaw(joint);
+                    w.WriteArrayHeader(5);
+                    for (int f = 0; f < 5; f++)
+                    {
+                        w.WriteArrayHeader(1);
+                        w.WriteArrayHeader(4);
+                        for (int b = 0; b < 4; b++) { w.WriteArrayHeader(3); w.WriteRaw(joint); w.Write(0f); w.Write(0f); }
+                    }
+                }
+            }
+        }
+
         /// <summary>
         /// The contacts of a step: two bodies (not joined by a joint) whose colliders' bounds overlap at their current
         /// poses touch, with one point at the middle of the overlap, the gap the overlap's depth (negative) and the
-        /// normal along its thinnest side. A collision monitor's state is [contacts, interferences]: contacts is
+        /// normal along its thinnest side; the server's log tells when a contact starts and ends. A collision monitor's state is [contacts, interferences]: contacts is
         /// [[body_i, [body_j, [[gap, a_j, n_j]...]]]...] (a contact_bodypair for each pair touching now), interferences
         /// is [[body_i, body_j]...]; both empty while its monitoring is not enabled.
         /// </summary>
@@ -508,6 +560,10 @@ namespace PhysicsServer
                     double[] point = Enumerable.Range(0, 3).Select(x => (Math.Min(a.max[x], b.max[x]) + Math.Max(a.min[x], b.min[x])) / 2).ToArray();
                     touching.Add((a.body.id, b.body.id, -depth[axis], point, normal));
                 }
+            var now = touching.Select(t => (t.i, t.j)).ToHashSet();
+            foreach (var pair in now.Except(m_touching).Concat(m_touching.Except(now)))
+                Console.WriteLine("contact " + m_components[pair.Item1].fullname + " - " + m_components[pair.Item2].fullname + (now.Contains(pair) ? " started" : " ended"));
+            m_touching = now;
             foreach (Component m in monitors)
             {
                 bool enabled = Flag(m, "monitoring_enabled");

@@ -1,4 +1,5 @@
 // Stand-in for the Unity editor's script assemblies: the project's compiled scripts stand at <project>/Library/ScriptAssemblies, and Assembly.LoadFile of that file gives back the loaded assembly, as in Unity's Mono editor. Not a Unity API.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -19,6 +20,16 @@ namespace UnityEngine.Host
             var loaded = (Dictionary<string, Assembly>)typeof(Assembly).GetField("s_loadfile", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             lock (loaded)
                 loaded[file] = scripts;
+            // the project's plugin assemblies (xsm_*_unity, such as 032's xsm_zmq_unity) are built into this one: their names
+            // resolve to it
+            if (s_Plugins == null)
+                AppDomain.CurrentDomain.AssemblyResolve += s_Plugins = (sender, e) =>
+                {
+                    string name = new AssemblyName(e.Name).Name;
+                    return name.StartsWith("xsm_", StringComparison.Ordinal) && name.EndsWith("_unity", StringComparison.Ordinal) ? scripts : null;
+                };
         }
+
+        static ResolveEventHandler s_Plugins;
     }
 }

@@ -5,23 +5,14 @@ using RalmeTor.Hand;
 using RalmeTor.Hand.Device;
 using UnityEngine;
 using UnityEngine.Host;
-using xde.unity.math;
 using xde_types;
 using Xunit;
 
 namespace Program.Tests.P021
 {
-    // K4: the Leap manager (HandInstaller's ticker) moves the nodes LeapMotionTransforms made to the joints of the device's frame.
+    // K4: the Leap manager (HandInstaller's ticker) moves the nodes LeapMotionTransforms made to the joints of the frame the server publishes.
     public class HandTests : World
     {
-        static leap_frame Frame(bool left, float confidence, Vector3 wrist)
-        {
-            var hand = new leap_hand_data { is_left = left, confidence = confidence, wrist_position = new Displacement(wrist, Quaternion.identity) };
-            var frame = new leap_frame();
-            frame.hands.Add(hand);
-            return frame;
-        }
-
         static LeapMotionTransform[] LeapScene(int port)
         {
             var scene = SimulationTests.NewScene(port);
@@ -40,19 +31,12 @@ namespace Program.Tests.P021
             Assert.Equal(46, nodes.Length);
             var rightWrist = nodes.Single(n => n.handSide == leap_hands.RIGHT && n.boneId == leap_bones.WRIST);
             var leftWrist = nodes.Single(n => n.handSide == leap_hands.LEFT && n.boneId == leap_bones.WRIST);
-            try
-            {
-                xde.client.XdeClient.SetLeapFrame(0, Frame(false, 0.9f, new Vector3(0.1f, 0.2f, 0.3f)));
-                PlayLoop.EnterPlayMode();
-                SimulationTests.PlayUntil(() => rightWrist.quality);
-                Assert.True(rightWrist.quality);
-                Assert.Equal(new Vector3(0.1f, 0.2f, -0.3f), rightWrist.transform.localPosition);
-                Assert.False(leftWrist.quality);
-            }
-            finally
-            {
-                xde.client.XdeClient.SetLeapFrame(0, null);
-            }
+            server.Scene.SetLeapHand(0, false, 0.9f, new[] { 0.1, 0.2, 0.3 });
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => rightWrist.quality);
+            Assert.True(rightWrist.quality);
+            Assert.Equal(new Vector3(0.1f, 0.2f, -0.3f), rightWrist.transform.localPosition);
+            Assert.False(leftWrist.quality);
         }
 
         [Fact]
@@ -61,20 +45,13 @@ namespace Program.Tests.P021
             using var server = PhysicsServer.Server.Start(5962, "xsm");
             var nodes = LeapScene(5962);
             var leftWrist = nodes.Single(n => n.handSide == leap_hands.LEFT && n.boneId == leap_bones.WRIST);
-            try
-            {
-                xde.client.XdeClient.SetLeapFrame(0, Frame(true, 0.9f, new Vector3(0.1f, 0.2f, 0.3f)));
-                PlayLoop.EnterPlayMode();
-                SimulationTests.PlayUntil(() => leftWrist.quality);
-                xde.client.XdeClient.SetLeapFrame(0, Frame(true, 0.4f, new Vector3(1, 1, 1)));
-                SimulationTests.PlayUntil(() => !leftWrist.quality);
-                Assert.False(leftWrist.quality);
-                Assert.Equal(new Vector3(0.1f, 0.2f, -0.3f), leftWrist.transform.localPosition);
-            }
-            finally
-            {
-                xde.client.XdeClient.SetLeapFrame(0, null);
-            }
+            server.Scene.SetLeapHand(0, true, 0.9f, new[] { 0.1, 0.2, 0.3 });
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => leftWrist.quality);
+            server.Scene.SetLeapHand(0, true, 0.4f, new double[] { 1, 1, 1 });
+            SimulationTests.PlayUntil(() => !leftWrist.quality);
+            Assert.False(leftWrist.quality);
+            Assert.Equal(new Vector3(0.1f, 0.2f, -0.3f), leftWrist.transform.localPosition);
         }
     }
 }
