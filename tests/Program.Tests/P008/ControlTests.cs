@@ -118,5 +118,29 @@ namespace Program.Tests.P008
             Assert.Equal(new Vector3(25, 0, 0), manager.GetEffortForce(0));
             Assert.Equal(Vector3.right, manager.GetEffortCenter(0));
         }
+
+        // D3, H13 outside play mode, in a scene of the XDE layer alone: the export and the dynamic parameters run on the
+        // server the client settings name, which writes the model's URDF (its links and joints) and computes the inertia
+        // from the colliders.
+        [Fact]
+        public void OutsidePlayModeTheServerExportsTheModelAndComputesTheInertia()
+        {
+            using var server = PhysicsServer.Server.Start(6246, "xsm");
+            XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort = 6246;
+            string urdf = Path.Combine(Project, "robot.urdf");
+            string log = Host("--project", Project, "menu", "GameObject/3D Object/Cube", "select", "Cube",
+                "menu", "Component/XDE/Bodies/Xde Rigid Body", "menu", "Component/XDE/Bodies/Xde Mesh Collider", "menu", "Component/XDE/Joints/Xde Fixed Joint",
+                "menu", "Component/XDE/Control/Control Model", "menu", "Component/XDE/Control/Control Urdf Exporter", "set", "Cube/XdeControlModel.rootBody", "Cube",
+                "menu", "GameObject/3D Object/Sphere", "select", "Sphere", "menu", "Component/XDE/Bodies/Xde Rigid Body", "menu", "Component/XDE/Bodies/Xde Mesh Collider",
+                "menu", "Component/XDE/Joints/Xde Hinge Joint", "set", "Sphere/XdeHingeJoint.parentBody", "Cube", "set", "Sphere/XdeHingeJoint.childBody", "Sphere",
+                "set", "Cube/XdeRigidBody.mass", "3", "file", urdf, "inspect", "Cube", "XdeControlUrdfExporter", "click", "Select File",
+                "inspect", "Cube", "XdeControlUrdfExporter", "click", "Export Model", "inspect", "Cube", "XdeControlUrdfExporter", "inspect", "Cube", "XdeControlUrdfExporter",
+                "inspect", "Cube", "XdeRigidBody", "click", "Compute Dynamic Parameters", "inspect", "Cube", "XdeRigidBody", "inspect", "Cube", "XdeRigidBody");
+
+            string written = File.ReadAllText(urdf);
+            Assert.Contains("<link name=\"Cube\">", written);
+            Assert.Contains("<child link=\"Sphere\"/>", written);
+            Assert.Contains("  | Moments of Inertia: (0.50, 0.50, 0.50)", log);
+        }
     }
 }

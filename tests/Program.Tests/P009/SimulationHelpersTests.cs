@@ -119,7 +119,7 @@ namespace Program.Tests.P009
             var scene = SimulationTests.NewScene(5906);
             var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
             var rigidBody = body.AddComponent<XdeRigidBody>();
-            body.AddComponent<XdeMeshCollider>();
+            body.AddComponent<XdeMeshCollider>().mesh = body.GetComponent<MeshFilter>().sharedMesh;
             var recorder = SweptVolumeRecorderAPI.LoadSVRWindowPrefab().GetComponent<XdeSweptVolume>();
             recorder.target = rigidBody;
             PlayLoop.EnterPlayMode();
@@ -130,11 +130,19 @@ namespace Program.Tests.P009
             SimulationTests.PlayUntil(() => start.IsCompleted);
             Assert.True(SweptVolumeRecorderAPI.IsRecording);
             Assert.True(SweptVolumeRecorderAPI.HasRecord);
+            long recorded = server.Scene.Frame;
+            SimulationTests.PlayUntil(() => server.Scene.Frame > recorded + 2);
 
             var stop = SweptVolumeRecorderAPI.StopRecording();
             SimulationTests.PlayUntil(() => stop.IsCompleted);
             Assert.False(SweptVolumeRecorderAPI.IsRecording);
             Assert.True(SweptVolumeRecorderAPI.HasRecord);
+
+            // the volume is the target's mesh at each pose recorded
+            var compute = SweptVolumeRecorderAPI.ComputeSweptVolume();
+            SimulationTests.PlayUntil(() => compute.IsCompleted);
+            Assert.True(SweptVolumeRecorderAPI.HasVolumeComputed);
+            Assert.NotEmpty(recorder.sweptVolumeMeshFilter.sharedMesh.triangles);
         }
 
         [Fact]

@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N1: a running simulation's state is saved to a file and applied back (here: which body a weldable joint holds),
-    // by hand or by the auto saver.
+    // N1: a running simulation's state (the bodies' on the server, and here which body a weldable joint holds) is saved
+    // to a file and applied back, by hand or by the auto saver.
     public class StateSaverTests : World
     {
         [Fact]
@@ -29,6 +29,8 @@ namespace Program.Tests.P027
             string path = Path.Combine(Project, "states", "grip.sav");
             var save = saver.SaveStateToFileAsync(path);
             SimulationTests.PlayUntil(() => save.IsCompleted);
+            // the server's state of the bodies is saved with it
+            Assert.Contains(hand, XdeStateSaver.GetChangedElementsInState(XdeStateSaver.LoadStateFromFile(path)));
             weld.parentBody = null;
             Assert.True(XdeStateSaver.ApplyState(XdeStateSaver.LoadStateFromFile(path), true));
             Assert.Same(hand, weld.parentBody);

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEditor.Host;
 using UnityEngine.Host;
@@ -62,6 +63,22 @@ namespace Program.Tests.P038
 
             Assert.False(File.Exists(Path.Combine(folder, "other", "arm.xcd")));
             Assert.True(File.Exists(Path.Combine(folder, "assembly", "arm.xcd")));
+        }
+
+        [Fact]
+        public void BrowseListsEachScenesBodiesWithTheirSizes()
+        {
+            string folder = Path.Combine(Project, "persistence");
+            Directory.CreateDirectory(Path.Combine(folder, "assembly"));
+            File.WriteAllText(Path.Combine(folder, "assembly", "arm.xcd"), "cache");
+            using var server = PhysicsServer.Server.Start(6244, "xsm", folder);
+            ClientSettings.getClientSettings().desc.connection.serverPort = 6244;
+            new UnityEngine.GameObject("Xde Scene").AddComponent<RalmeTor.Core.XdeScene>();
+
+            Assert.True(EditorHost.ExecuteMenuItem("XDE/Persistence"));
+            Run("Browse Persistence", () => EditorHost.Drawn.Contains("arm"));
+
+            Assert.Equal(new[] { "assembly", "arm", "5" }, EditorHost.Drawn.SkipWhile(d => d != "assembly").Take(3));
         }
     }
 }
