@@ -17,8 +17,9 @@ namespace PhysicsServer
     /// The scene of the server. It keeps each component of the scene the client sent with its values (its parameters,
     /// then whatever set operations and parameter streams give it), answers the scene and component operations, and
     /// while the simulation runs publishes the components' state on xsm.scene.state every publish period (or at each
-    /// STEP). Nothing moves but what the client sets, the devices a test or the host holds (HoldDevice) and what the
-    /// manipulators and trackers attached to them carry (Follow).
+    /// STEP). Nothing moves but what the client sets (a free joint's body, a hinge's or prismatic joint's position), the
+    /// devices a test or the host holds (HoldDevice) and what the manipulators and trackers attached to them carry
+    /// (Follow), a position-based manipulator within the freedom of the joint of the body it holds.
     /// </summary>
     public partial class Scene : IDisposable
     {
@@ -187,6 +188,11 @@ namespace PhysicsServer
             List<Component> attached = m_components.Values.Where(c => c.values.TryGetValue("attached", out byte[] v) && new MessagePackReader(v).ReadBoolean()).ToList();
             foreach (Component c in attached)
             {
+                if (c.type == "core/PositionBasedManipulator")
+                {
+                    Manipulate(c);
+                    continue;
+                }
                 Component device = Referenced(c, "device"), target = Referenced(c, "target");
                 if (device == null || target == null)
                     continue;
@@ -353,6 +359,8 @@ namespace PhysicsServer
             if (!m_components.TryGetValue(IdBefore(topic, at), out Component c))
                 return false;
             c.values[ValueName(topic.Substring(at + ".subscribe.".Length))] = payload;
+            if (topic.EndsWith(".base_frame", StringComparison.Ordinal))
+                TakeHold(c);
             return true;
         }
 
@@ -392,7 +400,9 @@ namespace PhysicsServer
                 {
                     c.values["attached"] = Bool(true);
                     c.values["target"] = a.Raw(0);
+                    c.values.Remove("held_offset");
                     Component main = Referenced(c, "main_body"), held = Referenced(c, "target");
+                    TakeHold(c);
                     if (c.type == "core/GraspManipulator" && main != null && held != null && main.values.ContainsKey("position") && held.values.ContainsKey("position"))
                         c.values["attach_offset"] = Pose(Relative(Pose(main.values["position"]), Pose(held.values["position"])));
                     return Success(resultType);
@@ -401,6 +411,7 @@ namespace PhysicsServer
                 {
                     c.values["attached"] = Bool(false);
                     c.values.Remove("target");
+                    c.values.Remove("held_offset");
                     return Success(resultType);
                 }
                 byte[] carried = Carry(c, operation, a, resultType);
@@ -408,6 +419,12 @@ namespace PhysicsServer
                     return carried;
                 if (operation.StartsWith("set", StringComparison.Ordinal))
                 {
+                    // a hinge or prismatic joint turns or slides its child body to the position set
+                    if (operation == "setPosition" && JointPosition(c) is double from)
+                    {
+                        MoveJoint(c, new MessagePackReader(a.Raw(0)).ReadDouble() - from);
+                        return Success(resultType);
+                    }
                     c.values[ValueName(operation.Substring(3))] = a.Count == 1 ? a.Raw(0) : a.All;
                     // a free joint puts its child body where it is set (a kinematic set, not physics)
                     if (c.type == "core/FreeJoint" && operation == "setPosition" && c.references.TryGetValue("child_body", out byte[] child)

@@ -205,6 +205,107 @@ namespace PhysicsServer
             return output.ToArray();
         }
 
+        /// <summary>
+        /// A position-based manipulator holding a body: its holder is its base frame (with the device offset set); the
+        /// body keeps where it was on the holder when the manipulator took it (TakeHold), within the freedom of its
+        /// joint: a free (or no) joint lets it go there, a hinge turns it about its axis, a prismatic joint slides it
+        /// along its axis (both within their limits), any other joint holds it.
+        /// </summary>
+        private void Manipulate(Component c)
+        {
+            Component body = Referenced(c, "target");
+            if (body == null || !c.values.TryGetValue("base_frame", out byte[] frame) || !body.values.TryGetValue("position", out byte[] at))
+                return;
+            if (!c.values.TryGetValue("held_offset", out byte[] held))
+                return;
+            var wanted = Compose(Holder(c), Pose(held));
+            var pose = Pose(at);
+            Component joint = m_components.Values.FirstOrDefault(j => j.type.EndsWith("Joint", StringComparison.Ordinal) && Referenced(j, "child_body") == body);
+            if (joint == null || joint.type == "core/FreeJoint")
+                body.values["position"] = Pose(wanted);
+            else if (JointPosition(joint) is double && Axis(joint) is var (center, axis))
+            {
+                double step;
+                if (joint.type == "core/HingeJoint")
+                {
+                    // the turn about the axis from where the body is to where it is wanted (the twist of their rotation)
+                    double[] turn = Multiply(wanted.q, Inverse(pose.q));
+                    step = 2 * Math.Atan2(turn[0] * axis[0] + turn[1] * axis[1] + turn[2] * axis[2], turn[3]);
+                    step = Math.IEEERemainder(step, 2 * Math.PI);
+                }
+                else
+                    step = Enumerable.Range(0, 3).Sum(i => (wanted.p[i] - pose.p[i]) * axis[i]);
+                MoveJoint(joint, step);
+            }
+        }
+
+        private (double[] p, double[] q) Holder(Component c)
+        {
+            var holder = Pose(c.values["base_frame"]);
+            return c.values.TryGetValue("device_offset", out byte[] offset) ? Compose(holder, Pose(offset)) : holder;
+        }
+
+        /// <summary>
+        /// A position-based manipulator takes its hold on the body where its base frame is at the attach (or where the
+        /// first one sent puts it).
+        /// </summary>
+        private void TakeHold(Component c)
+        {
+            if (c.type == "core/PositionBasedManipulator" && Flag(c, "attached") && !c.values.ContainsKey("held_offset") && c.values.ContainsKey("base_frame")
+                && Referenced(c, "target") is Component body && body.values.TryGetValue("position", out byte[] at))
+                c.values["held_offset"] = Pose(Relative(Holder(c), Pose(at)));
+        }
+
+        /// <summary>A hinge's or prismatic joint's center and unit axis in the world (they are given in its parent body's frame).</summary>
+        private (double[] center, double[] axis)? Axis(Component joint)
+        {
+            double[] center = Vector(joint, "center"), axis = Vector(joint, "axis");
+            double norm = Math.Sqrt(axis.Sum(x => x * x));
+            if (norm < 1e-12)
+                return null;
+            axis = axis.Select(x => x / norm).ToArray();
+            if (Referenced(joint, "parent_body") is Component parent && parent.values.TryGetValue("position", out byte[] raw))
+            {
+                var p = Pose(raw);
+                return (Compose(p, (center, p.q)).p, Rotate(p.q, axis));
+            }
+            return (center, axis);
+        }
+
+        /// <summary>
+        /// Moves a hinge or prismatic joint by step (an angle, a length) within its limits: its child body turns about
+        /// the axis through its center, or slides along it; the joint keeps its new position.
+        /// </summary>
+        private void MoveJoint(Component joint, double step)
+        {
+            double from = JointPosition(joint) ?? 0, to = from + step;
+            if (joint.values.TryGetValue("limits", out byte[] raw))
+            {
+                var r = new MessagePackReader(raw);
+                r.ReadArrayHeader();
+                bool useMax = r.ReadBoolean();
+                double max = r.ReadDouble();
+                bool useMin = r.ReadBoolean();
+                double min = r.ReadDouble();
+                to = Math.Min(useMax ? max : to, Math.Max(useMin ? min : to, to));
+            }
+            joint.values["position"] = Wire.Item((ref MessagePackWriter w) => w.Write(to));
+            Component body = Referenced(joint, "child_body");
+            if (body == null || !body.values.TryGetValue("position", out byte[] at) || !(Axis(joint) is var (center, axis)))
+                return;
+            var pose = Pose(at);
+            double move = to - from;
+            if (joint.type == "core/HingeJoint")
+            {
+                double s = Math.Sin(move / 2);
+                double[] turn = { axis[0] * s, axis[1] * s, axis[2] * s, Math.Cos(move / 2) };
+                double[] arm = Rotate(turn, Enumerable.Range(0, 3).Select(i => pose.p[i] - center[i]).ToArray());
+                body.values["position"] = Pose(Enumerable.Range(0, 3).Select(i => center[i] + arm[i]).ToArray(), Multiply(turn, pose.q));
+            }
+            else
+                body.values["position"] = Pose(Enumerable.Range(0, 3).Select(i => pose.p[i] + move * axis[i]).ToArray(), pose.q);
+        }
+
         /// <summary>The position of a hinge (angle) or prismatic joint: as set last, else its initial one; null for other types.</summary>
         private static double? JointPosition(Component c)
         {

@@ -37,6 +37,7 @@ namespace Program.Tests.P029
             grip.transform.SetParent(scene.transform);
             var manipulator = grip.AddComponent<XdePositionBasedManipulator>();
             manipulator.device = grip.AddComponent<XdeTransform>();
+            manipulator.baseFrame = grip.transform; // the device's pose is not sent: the manipulator is where its base frame is
             stand = Body("stand", new Vector3(2, 0, 0));
             stand.gameObject.AddComponent<XdeFixedJoint>();
             slide = Body("slide", new Vector3(2, 1, 0));
@@ -70,14 +71,20 @@ namespace Program.Tests.P029
         }
 
         [Fact]
-        public void APrismaticJointsHandleMovesTheManipulatorAlongTheJointAxisOnly()
+        public void APrismaticJointsHandleMovesTheManipulatorAndTheBodyAlongTheJointAxisOnly()
         {
             using var server = PhysicsServer.Server.Start(6031, "xsm");
-            var manipulator = Slide(6031, out _, out _);
+            var manipulator = Slide(6031, out _, out var slide);
 
             SceneViewInput.Send(new Event { type = EventType.MouseDrag, mousePosition = new Vector2(5, 3) });
 
             Assert.True(Vector3.Distance(new Vector3(5, 0.5f, 0), manipulator.transform.position) < 1e-4f, manipulator.transform.position.ToString("F4"));
+            // the slide follows along its joint's axis, and only along it
+            PlayUntil(() => Vector3.Distance(new Vector3(5, 1, 0), slide.transform.position) < 1e-3f);
+            Assert.True(Vector3.Distance(new Vector3(5, 1, 0), slide.transform.position) < 1e-3f, slide.transform.position.ToString("F4"));
+            manipulator.transform.position = new Vector3(6, 3, 0);
+            PlayUntil(() => Vector3.Distance(new Vector3(6, 1, 0), slide.transform.position) < 1e-3f);
+            Assert.True(Vector3.Distance(new Vector3(6, 1, 0), slide.transform.position) < 1e-3f, slide.transform.position.ToString("F4"));
             ToolManager.RestorePreviousTool();
         }
     }
