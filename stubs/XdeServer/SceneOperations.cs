@@ -279,16 +279,8 @@ namespace PhysicsServer
         private void MoveJoint(Component joint, double step)
         {
             double from = JointPosition(joint) ?? 0, to = from + step;
-            if (joint.values.TryGetValue("limits", out byte[] raw))
-            {
-                var r = new MessagePackReader(raw);
-                r.ReadArrayHeader();
-                bool useMax = r.ReadBoolean();
-                double max = r.ReadDouble();
-                bool useMin = r.ReadBoolean();
-                double min = r.ReadDouble();
-                to = Math.Min(useMax ? max : to, Math.Max(useMin ? min : to, to));
-            }
+            var (lower, upper) = Limits(joint, double.NegativeInfinity, double.PositiveInfinity);
+            to = Math.Min(upper, Math.Max(lower, to));
             joint.values["position"] = Wire.Item((ref MessagePackWriter w) => w.Write(to));
             Component body = Referenced(joint, "child_body");
             if (body == null || !body.values.TryGetValue("position", out byte[] at) || !(Axis(joint) is var (center, axis)))
@@ -424,18 +416,25 @@ namespace PhysicsServer
             return (Compose(Pose(parent.values["position"]), (Vector(joint, "center"), new double[] { 0, 0, 0, 1 })).p, pose.q);
         }
 
-        /// <summary>A joint's limits [lower, upper] when it uses both: its limits value is [use_max, max, use_min, min].</summary>
+        /// <summary>A joint's limits [lower, upper] when it uses both.</summary>
         private static (double, double)? Limits(Component joint)
         {
+            var (lower, upper) = Limits(joint, double.NaN, double.NaN);
+            return double.IsNaN(lower) || double.IsNaN(upper) ? null : (lower, upper);
+        }
+
+        /// <summary>A joint's lower and upper limits, each the value given when not used: its limits value is [use_max, max, use_min, min].</summary>
+        private static (double, double) Limits(Component joint, double none, double noneAbove)
+        {
             if (!joint.values.TryGetValue("limits", out byte[] raw))
-                return null;
+                return (none, noneAbove);
             var r = new MessagePackReader(raw);
             r.ReadArrayHeader();
             bool useMax = r.ReadBoolean();
             double max = r.ReadDouble();
             bool useMin = r.ReadBoolean();
             double min = r.ReadDouble();
-            return useMax && useMin ? (min, max) : ((double, double)?)null;
+            return (useMin ? min : none, useMax ? max : noneAbove);
         }
 
         private static double[] StoredInertia(Component body)
