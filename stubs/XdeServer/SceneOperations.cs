@@ -200,6 +200,7 @@ namespace PhysicsServer
                     writer.Write(c.id);
                     writer.Write(state.Length);
                     writer.Write(state);
+                    Console.WriteLine("state saved: " + c.type + " " + c.fullname + " " + MessagePackSerializer.ConvertToJson(state));
                 }
             }
             return output.ToArray();
@@ -541,6 +542,7 @@ namespace PhysicsServer
             Component body = Referenced(c, "body");
             var (vertices, triangles) = body == null ? (new List<double[]>(), new List<int[]>()) : BodyMesh(body);
             List<(double[] p, double[] q)> poses = m_recorded.TryGetValue(c.id, out var recorded) ? recorded : new List<(double[] p, double[] q)>();
+            Console.WriteLine("swept volume of " + body?.fullname + ": " + poses.Count + " poses, " + vertices.Count * poses.Count + " vertices, " + triangles.Count * poses.Count + " triangles");
             return Wire.Item((ref MessagePackWriter w) =>
             {
                 w.WriteArrayHeader(3);
