@@ -633,6 +633,15 @@ namespace PhysicsServer
             m_components.Clear();
             foreach (var c in loaded)
                 m_components.Add(c.Key, c.Value);
+            // a hinge or prismatic joint starts at its initial position: its child body is where the client put it at
+            // the reference position
+            foreach (Component j in m_components.Values.Where(j => JointPosition(j) is double).OrderBy(j => j.id).ToList())
+            {
+                string name = j.type == "core/HingeJoint" ? "angle" : "position";
+                double initial = JointPosition(j).Value, reference = Number(j, "reference_" + name);
+                j.values["position"] = Wire.Item((ref MessagePackWriter w) => w.Write(reference));
+                MoveJoint(j, initial - reference);
+            }
             m_sent = true;
             m_created = m_configured = m_registered = m_running = m_paused = false;
             m_frame = 0;
