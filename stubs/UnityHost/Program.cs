@@ -52,6 +52,7 @@ namespace UnityHost
                 Console.WriteLine("host: " + e.Message);
                 return 2;
             }
+            AssetDatabase.SaveAssets(); // the editor closing saves the modified assets
             return 0;
         }
 

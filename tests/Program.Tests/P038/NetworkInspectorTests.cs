@@ -14,6 +14,19 @@ namespace Program.Tests.P038
             EditorHost.DrawInspector(target);
         }
 
+        // The client and network settings ship where they are loaded from: drawn from the host, a replica added is saved.
+        [Fact]
+        public void TheShippedSettingsAreInspectedFromTheHostAndAnAddedReplicaIsSaved()
+        {
+            const string network = "Assets/Resources/XsmNetworkSettings.asset";
+            string output = Host("--project", Project, "inspect", "Assets/Resources/XsmClientSettings.asset",
+                "inspect", network, "click", "+", "inspect", network);
+
+            Assert.Contains("Id: primary", output);
+            Assert.Contains("Id: replica", output);
+            Assert.Contains("id: replica", System.IO.File.ReadAllText(System.IO.Path.Combine(Project, network)));
+        }
+
         [Fact]
         public void PlusAddsClientReplicasNamedByTheirCountAndMinusRemovesTheLast()
         {

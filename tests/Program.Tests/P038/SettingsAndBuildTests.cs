@@ -111,6 +111,7 @@ namespace Program.Tests.P038
         {
             string plugins = Path.Combine(project, "Packages/com.dalralix.xsm2/bin/Plugins/x86_64");
             Directory.CreateDirectory(plugins);
+            File.Delete(Path.Combine(plugins, "run_server")); // the package's link to the built server stand-in, not written through
             File.WriteAllText(Path.Combine(plugins, "run_server"), "server");
             File.WriteAllText(Path.Combine(plugins, "libzmq.so.5.1.2"), "zmq");
             return plugins;
