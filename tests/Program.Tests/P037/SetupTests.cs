@@ -72,6 +72,34 @@ namespace Program.Tests.P037
             Assert.Contains("  Manipulator (0, 0, 0) [Transform, XdeTransform, XdePositionBasedManipulator]", output);
         }
 
+        // Issue 23 item 8: the placed manager's scene leaves connecting and starting to its XdeServer, whose start (the
+        // steps behind its licence check, as AutoStartServers runs them) activates the bodies before the physics starts.
+        [Fact]
+        public void APlacedPhysicsManagersServerConnectsAndStartsThePhysicsOfItsActivatedBodies()
+        {
+            using var server = PhysicsServer.Server.Start(6371, "xsm");
+            XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort = 6371;
+            Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab",
+                "menu", "GameObject/3D Object/Cube", "menu", "Component/XDE/Bodies/Xde Rigid Body", "menu", "Component/XDE/Bodies/Xde Mesh Collider");
+            var xdeServer = InteractPhysicsManager.Instance.StartServers.XdeServer;
+            string log = Output(() =>
+            {
+                UnityEngine.Host.PlayLoop.EnterPlayMode();
+                async System.Threading.Tasks.Task Start()
+                {
+                    await xdeServer.OnAfterStartProcess();
+                    await xdeServer.StartPhysics();
+                }
+                var started = Start();
+                P027.SimulationTests.PlayUntil(() => started.IsCompleted && xdeServer.IsPhysicsStarted);
+                for (int i = 0; i < 5; i++)
+                    UnityEngine.Host.PlayLoop.Frame();
+            });
+
+            Assert.True(xdeServer.IsPhysicsStarted);
+            Assert.DoesNotContain("Exception", log);
+        }
+
         [Fact]
         public void CreateNewSimulationInBatchModeMakesThePhysicsManagerWithOneRuleOfEachKindNamedForTheScene()
         {
