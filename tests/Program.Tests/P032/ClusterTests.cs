@@ -33,14 +33,22 @@ namespace Program.Tests.P032
         {
             // the host runs frames unpaced: the primary's clock would pass its 5 s replica timeout before the replica starts
             using var primary = Player("primary", "set", "GameObject/XdeZMQFrameLock.sync_timeout", "1000", "play", "1000000");
-            string port = null, line;
-            while (port == null && (line = primary.StandardOutput.ReadLine()) != null)
-                if (line.StartsWith("Unity frameLock port : "))
-                    port = line.Substring(23);
-            using var replica = Player("replica", "play", "50", "-client", "-id=front");
-            string replicaLog = replica.StandardOutput.ReadToEnd() + replica.StandardError.ReadToEnd();
-            replica.WaitForExit();
-            primary.Kill();
+            string port = null, line, replicaLog;
+            try
+            {
+                while (port == null && (line = primary.StandardOutput.ReadLine()) != null)
+                    if (line.StartsWith("Unity frameLock port : "))
+                        port = line.Substring(23);
+                using var replica = Player("replica", "play", "50", "-client", "-id=front");
+                var output = replica.StandardOutput.ReadToEndAsync();
+                if (!replica.WaitForExit(60000))
+                    replica.Kill();
+                replicaLog = output.Result + replica.StandardError.ReadToEnd();
+            }
+            finally
+            {
+                primary.Kill();
+            }
             string primaryLog = primary.StandardOutput.ReadToEnd();
 
             Assert.Contains("frame lock: replica front synchronised by tcp://127.0.0.1:" + port, replicaLog);
