@@ -364,13 +364,20 @@ namespace UnityEditor.Host
             return new Color(At(0, 0f), At(1, 0f), At(2, 0f), At(3, 1f));
         }
 
-        // "None"/"null", an asset path, or a scene object by name or hierarchy path.
+        // "None"/"null", an asset path, a scene object by name or hierarchy path, or one of its components as "NAME/Type".
         static Object FindObject(string text, Type type)
         {
             if (text.Length == 0 || text.Equals("none", StringComparison.OrdinalIgnoreCase) || text.Equals("null", StringComparison.OrdinalIgnoreCase)) return null;
             if (text.StartsWith("Assets/", StringComparison.Ordinal)) return AssetDatabase.LoadAssetAtPath(text, type);
             GameObject go = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.InstanceID)
                 .FirstOrDefault(g => g.name == text || PathOf(g.transform) == text);
+            int slash = text.LastIndexOf('/');
+            if (go == null && slash > 0) // a component dragged by its header: "NAME/ComponentType"
+            {
+                Component c = (FindObject(text.Substring(0, slash), typeof(GameObject)) as GameObject)?.GetComponents<Component>()
+                    .FirstOrDefault(x => x.GetType().Name == text.Substring(slash + 1) && type.IsInstanceOfType(x));
+                if (c != null) return c;
+            }
             if (go == null) throw new ArgumentException("No scene object named '" + text + "'");
             if (type.IsInstanceOfType(go)) return go;
             if (typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type) ?? throw new ArgumentException("'" + text + "' has no " + type.Name);

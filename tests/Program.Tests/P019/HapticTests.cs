@@ -2,6 +2,7 @@ using System.Linq;
 using MessagePack;
 using Program.Tests.P027;
 using RalmeTor.Core;
+using RalmeTor.Core.Collision.Monitoring;
 using RalmeTor.Core.UI;
 using RalmeTor.Haptic;
 using UnityEngine;
@@ -81,7 +82,7 @@ namespace Program.Tests.P019
         }
 
         [Fact]
-        public void AVirtuoseButtonAttachesTheBodyToItsManipulatorAndTheBodyFollowsTheArm()
+        public void AVirtuoseButtonAttachesTheBodyToItsManipulatorWhichCarriesItOntoAWallItTouches()
         {
             using var server = PhysicsServer.Server.Start(6040, "xsm");
             var scene = SimulationTests.NewScene(6040);
@@ -89,6 +90,14 @@ namespace Program.Tests.P019
             context.Installers = context.Installers.Append(context.gameObject.AddComponent<HapticInstaller>()).ToArray();
             var virtuose = new GameObject("virtuose").AddComponent<XdeVirtuose>();
             var box = SimulationRuleTests.Body("box", Vector3.zero);
+            var wall = SimulationRuleTests.Body("wall", new Vector3(0.5f, 1.75f, 0.25f));
+            foreach (var body in new[] { box, wall }) // their collider meshes, as the Component menu's Reset sets them
+                body.GetComponent<XdeMeshCollider>().Reset();
+            var contacts = box.gameObject.AddComponent<XdeContactsMonitor>();
+            contacts.monitor = scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
+            contacts.bodyA = box;
+            string touched = null;
+            contacts.OnBodyCollisionStart += other => touched = other.name;
             var manipulator = new GameObject("manipulator").AddComponent<XdeHapticManipulator>();
             manipulator.device = virtuose;
             manipulator.targetRigidBody = box;
@@ -111,6 +120,8 @@ namespace Program.Tests.P019
             SimulationTests.PlayUntil(() => Vector3.Distance(box.transform.position, held) < 1e-3f);
             Assert.True(Vector3.Distance(box.transform.position, held) < 1e-3f);
             Assert.Same(box, manipulator.AttachedRigidBody);
+            SimulationTests.PlayUntil(() => touched != null); // carried onto the wall: the server reports their contact
+            Assert.Equal("wall", touched);
         }
 
         [Fact]
