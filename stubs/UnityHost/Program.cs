@@ -161,6 +161,7 @@ namespace UnityHost
                     var prefab = AssetDatabase.LoadAssetAtPath<GameObject>(prefabPath) ?? throw new HostError("place: no prefab at " + prefabPath);
                     var placed = (GameObject)PrefabUtility.InstantiatePrefab(prefab);
                     Undo.RegisterCreatedObjectUndo(placed, "Create " + placed.name);
+                    Undo.IncrementCurrentGroup(); // the drop is one undo step: what follows starts the next
                     Selection.activeGameObject = placed;
                     Console.WriteLine("> place " + prefabPath);
                     break;

@@ -16,11 +16,10 @@ namespace Program.Tests.P009
     {
         static RulerTool Ruler(out Camera camera)
         {
-            var manager = new GameObject("INTERACT").AddComponent<InteractPhysicsManager>();
+            Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab");
+            var manager = GameObject.Find("PhysicsManager");
             manager.GetComponent<StartServers>().enabled = false;
             manager.GetComponent<XdeScene>().autoConnect = false;
-            typeof(InteractPhysicsManager).GetField("m_shapeDetectionManager", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(manager, manager.GetComponent<ShapeDetectionManager>());
 
             var part = GameObject.CreatePrimitive(PrimitiveType.Cube);
             Object.DestroyImmediate(part.GetComponent<BoxCollider>());

@@ -22,8 +22,9 @@ namespace Program.Tests.P009
             rig.position = new Vector3(0, 0, -10);
             new GameObject("Camera").AddComponent<Camera>().transform.SetParent(rig, false);
             var navigation = rig.gameObject.AddComponent<DesktopNavigation>();
-            typeof(DesktopNavigation).GetField("m_rootCamera", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(navigation, rig);
-            typeof(DesktopNavigation).GetField("m_initialTarget", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(navigation, new GameObject("Part").transform);
+            new GameObject("Part");
+            EditorHost.SetSerializedField(navigation, "m_rootCamera", "Player");
+            EditorHost.SetSerializedField(navigation, "m_initialTarget", "Part");
             PlayLoop.EnterPlayMode();
             var controls = (DesktopNavigationControls)Field(Field(navigation, "m_navigationController"), "m_desktopNavigationControls");
             return (navigation, rig, controls.Navigation);

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Interact;
 using Interact.RuntimeTools;
+using UnityEditor.Host;
 using UnityEngine;
 using UnityEngine.Host;
 using Xunit;
@@ -27,7 +27,7 @@ namespace Program.Tests.P009
         {
             var player = new GameObject("Player").AddComponent<PlayerInfo>();
             var main = Camera("Main");
-            typeof(PlayerInfo).GetField("m_mainCamera", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(player, main);
+            EditorHost.SetSerializedField(player, "m_mainCamera", "Main");
             var environment = new GameObject("Factory").AddComponent<EnvironmentRoot>().gameObject;
             PlayLoop.EnterPlayMode();
             Passthrough.PlayerInfo = player;

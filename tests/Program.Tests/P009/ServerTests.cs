@@ -1,9 +1,9 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Threading.Tasks;
 using Interact.Server;
 using RalmeTor.Core;
+using UnityEditor.Host;
 using UnityEngine;
 using UnityEngine.Host;
 using Xunit;
@@ -15,9 +15,6 @@ namespace Program.Tests.P009
     // client connecting to an external server.
     public class ServerTests : World
     {
-        static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-
         static (StartServers, XdeServer) Manager(int port, PhysicsServerMode mode)
         {
             var scene = SimulationTests.NewScene(port);
@@ -25,7 +22,7 @@ namespace Program.Tests.P009
             var starter = scene.gameObject.AddComponent<StartServers>();
             var xde = new GameObject("XDE").AddComponent<XdeServer>();
             xde.transform.SetParent(scene.transform, false);
-            Set(starter, "m_xdeServer", xde);
+            EditorHost.SetSerializedField(starter, "m_xdeServer", "XDE");
             starter.PhysicsServerMode = mode;
             return (starter, xde);
         }

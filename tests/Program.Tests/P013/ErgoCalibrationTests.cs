@@ -1,5 +1,5 @@
-using System.Reflection;
 using Interact.Ergonomics.Calibration;
+using UnityEditor.Host;
 using UnityEngine;
 using UnityEngine.Host;
 using Xunit;
@@ -9,17 +9,16 @@ namespace Program.Tests.P013
     // L3: the user's T-pose is measured after the hold time: a level, spread pose gives the stature and arm span, a bad one is refused.
     public class ErgoCalibrationTests : World
     {
-        static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-
-        static ErgoCalibration Calibration(Vector3 head, Vector3 left, Vector3 right)
+        // the rig's head and hands set in its inspector
+        static ErgoCalibration Calibration(string rig, Vector3 head, Vector3 left, Vector3 right)
         {
-            var rig = new GameObject("rig");
-            var calibration = rig.AddComponent<ErgoCalibration>();
-            Set(calibration, "m_head", new GameObject("head") { transform = { position = head } }.transform);
-            Set(calibration, "m_leftHand", new GameObject("left") { transform = { position = left } }.transform);
-            Set(calibration, "m_rightHand", new GameObject("right") { transform = { position = right } }.transform);
-            Set(calibration, "m_holdDuration", 0.1f);
+            var calibration = new GameObject(rig).AddComponent<ErgoCalibration>();
+            foreach (var (field, position) in new[] { ("m_head", head), ("m_leftHand", left), ("m_rightHand", right) })
+            {
+                new GameObject(rig + field) { transform = { position = position } };
+                EditorHost.SetSerializedField(calibration, field, rig + field);
+            }
+            EditorHost.SetSerializedField(calibration, "m_holdDuration", "0.1");
             return calibration;
         }
 
@@ -37,7 +36,7 @@ namespace Program.Tests.P013
         [Fact]
         public void ALevelSpreadTPoseGivesStatureAndArmSpan()
         {
-            var calibration = Calibration(new Vector3(0, 1.6f, 0), new Vector3(-0.85f, 1.4f, 0), new Vector3(0.85f, 1.42f, 0));
+            var calibration = Calibration("rig", new Vector3(0, 1.6f, 0), new Vector3(-0.85f, 1.4f, 0), new Vector3(0.85f, 1.42f, 0));
             Assert.True(Run(calibration));
             Assert.Equal(1.72, calibration.Stature, 3);
             Assert.Equal(1.7, calibration.ArmSpan, 3);
@@ -46,11 +45,11 @@ namespace Program.Tests.P013
         [Fact]
         public void HandsNotLevelOrNotSpreadAreRefused()
         {
-            var notLevel = Calibration(new Vector3(0, 1.6f, 0), new Vector3(-0.85f, 1.0f, 0), new Vector3(0.85f, 1.4f, 0));
+            var notLevel = Calibration("notLevel", new Vector3(0, 1.6f, 0), new Vector3(-0.85f, 1.0f, 0), new Vector3(0.85f, 1.4f, 0));
             Assert.False(Run(notLevel));
             Assert.Equal(0, notLevel.Stature);
             PlayLoop.ExitPlayMode();
-            var notSpread = Calibration(new Vector3(0, 1.6f, 0), new Vector3(-0.3f, 1.4f, 0), new Vector3(0.3f, 1.4f, 0));
+            var notSpread = Calibration("notSpread", new Vector3(0, 1.6f, 0), new Vector3(-0.3f, 1.4f, 0), new Vector3(0.3f, 1.4f, 0));
             Assert.False(Run(notSpread));
         }
     }

@@ -2,8 +2,6 @@
 // the stand-in looks along +z; a mouse position (x, y) casts its ray at world (x, y).
 using System.Linq;
 using System.Reflection;
-using Interact.Geometry;
-using Interact.Simulation;
 using RalmeTor.Core;
 using UnityEditor.EditorTools;
 using UnityEditor.Host;
@@ -14,12 +12,7 @@ namespace Program.Tests.P029
 {
     public class MeasureToolTests : World
     {
-        public MeasureToolTests()
-        {
-            var manager = new GameObject("INTERACT").AddComponent<InteractPhysicsManager>();
-            typeof(InteractPhysicsManager).GetField("m_shapeDetectionManager", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(manager, manager.GetComponent<ShapeDetectionManager>());
-        }
+        public MeasureToolTests() => Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab");
 
         static GameObject Part(PrimitiveType type)
         {

@@ -1,6 +1,3 @@
-using System.Reflection;
-using Interact.Geometry;
-using Interact.Simulation;
 using InteractEditor.CustomTools;
 using UnityEditor.EditorTools;
 using UnityEditor.Host;
@@ -30,9 +27,7 @@ namespace Program.Tests.P029
         public SnappingToolTests()
         {
             XdeEditor.Network.ServerSettings.GetServerSettings(); // the hierarchy hook makes (and selects) them on a new project's first change
-            var manager = new GameObject("INTERACT").AddComponent<InteractPhysicsManager>();
-            typeof(InteractPhysicsManager).GetField("m_shapeDetectionManager", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(manager, manager.GetComponent<ShapeDetectionManager>());
+            Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab");
         }
 
         [Fact]
