@@ -3,6 +3,7 @@ using Interact.Immersion.Interaction;
 using Interact.Simulation;
 using RalmeTor.Core;
 using RalmeTor.Core.Collision;
+using UnityEditor;
 using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.InputSystem;
@@ -15,13 +16,48 @@ namespace Program.Tests.P006
     // J2: a left click on a body under the cursor attaches it to the position-based manipulator, and dragging carries it along the view ray.
     public class DesktopDragTests : World
     {
-        // A serialized field, set as the inspector sets it.
-        internal static void Set(object target, string field, object value)
+        // A serialized field, set in the inspector: an object dropped on its field, a value typed in, a list element by
+        // element, a struct field by field.
+        internal static void Set(Object target, string field, object value)
         {
-            var type = target.GetType();
-            while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
-                type = type.BaseType;
-            type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).SetValue(target, value);
+            var serialized = new SerializedObject(target);
+            var property = serialized.FindProperty(field) ?? throw new System.ArgumentException("no serialized field " + field);
+            if (value != null && !value.GetType().IsValueType && !(value is Object || value is string || value is System.Collections.IList))
+            {
+                // a serialized class the test keeps a handle on (an input reader it drives, an event it listens to): the
+                // inspector edits the component's own in place; the test's is given whole
+                var type = target.GetType();
+                while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
+                    type = type.BaseType;
+                type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).SetValue(target, value);
+                return;
+            }
+            Write(property, value);
+            serialized.ApplyModifiedProperties();
+        }
+
+        static void Write(SerializedProperty property, object value)
+        {
+            switch (value)
+            {
+                case null: if (property.propertyType == SerializedPropertyType.ObjectReference) property.objectReferenceValue = null; break;
+                case Object o: property.objectReferenceValue = o; break;
+                case bool b: property.boolValue = b; break;
+                case float f: property.floatValue = f; break;
+                case int i: property.intValue = i; break;
+                case string s: property.stringValue = s; break;
+                case System.Enum e: property.intValue = System.Convert.ToInt32(e); break;
+                case System.Collections.IList list:
+                    property.arraySize = list.Count;
+                    for (int i = 0; i < list.Count; i++)
+                        Write(property.GetArrayElementAtIndex(i), list[i]);
+                    break;
+                default:
+                    foreach (var f in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                        if (property.FindPropertyRelative(f.Name) is SerializedProperty child)
+                            Write(child, f.GetValue(value));
+                    break;
+            }
         }
 
         // The [InteractManager] of a scene: its XdeScene connects to the in-process server; the server launcher stays off.

@@ -1,9 +1,10 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Interact;
 using Interact.Server;
 using Interact.UserManagement;
+using UnityEditor;
+using UnityEditor.Host;
 using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.UI;
@@ -16,46 +17,18 @@ namespace Program.Tests.P009
     // player and connection settings configure the client, which joins the server as a replica.
     public class PlayerSelectionTests : World
     {
-        static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-
-        static T Child<T>(Transform parent, string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
+        const string PopUpPrefab = "Assets/INTERACT/00_CORE/Resources/Prefabs/PlayerSelectionPopUp.prefab";
 
         static PlayerInfo Player(string name, int id)
         {
             var player = new GameObject(name).AddComponent<PlayerInfo>();
-            Set(player, "m_playerId", id);
-            var listener = Child<AudioListener>(player.transform, "Camera");
+            EditorHost.SetSerializedField(player, "m_playerId", id.ToString());
+            new GameObject("Camera").AddComponent<AudioListener>().transform.SetParent(player.transform, false);
             return player;
         }
 
-        static GameObject PopUp()
-        {
-            var popUp = new GameObject("PopUp");
-            var selector = popUp.AddComponent<PlayerSelector>();
-            var item = new GameObject("Item").AddComponent<PlayerItem>();
-            Set(item, "m_name", Child<Text>(item.transform, "Name"));
-            Set(item, "m_playerType", Child<Text>(item.transform, "Type"));
-            Set(item, "m_toggle", Child<Toggle>(item.transform, "Toggle"));
-            Set(item, "m_options", new GameObject("Options"));
-            Set(selector, "m_itemPrefab", item.gameObject);
-            Set(selector, "m_toggleGroup", Child<ToggleGroup>(popUp.transform, "List"));
-            Set(selector, "m_validateButton", Child<Button>(popUp.transform, "Validate"));
-            Set(selector, "m_cnxMode", Child<Dropdown>(popUp.transform, "Mode"));
-            foreach (var field in new[] { "m_serverAddress", "m_serverPort", "m_serverRealm", "m_serverLocation" })
-                Set(selector, field, Child<InputField>(popUp.transform, field));
-            Set(selector, "m_serverWss", Child<Toggle>(popUp.transform, "Wss"));
-            var ping = Child<Button>(popUp.transform, "Ping");
-            Child<Text>(ping.transform, "Label");
-            ping.gameObject.AddComponent<Image>();
-            Set(selector, "m_pingBtn", ping);
-            return popUp;
-        }
+        // the pop-up's field, as the user reaches it
+        static T Field<T>(PlayerSelector popUp, string name) where T : Component => popUp.transform.Find("Dialog/" + name).GetComponent<T>();
 
         [Fact]
         public void TheChosenPlayerJoinsTheServerAsAReplicaWithTheEnteredSettings()
@@ -64,9 +37,10 @@ namespace Program.Tests.P009
             var scene = SimulationTests.NewScene(5999);
             scene.autoConnect = false;
             var starter = scene.gameObject.AddComponent<StartServers>();
-            var xde = Child<XdeServer>(scene.transform, "XDE");
-            Set(starter, "m_xdeServer", xde);
-            Set(starter, "m_playerSelectionPopUpPrefab", PopUp());
+            var xde = new GameObject("XDE").AddComponent<XdeServer>();
+            xde.transform.SetParent(scene.transform, false);
+            EditorHost.SetSerializedField(starter, "m_xdeServer", "XDE");
+            EditorHost.SetSerializedField(starter, "m_playerSelectionPopUpPrefab", PopUpPrefab);
             var first = Player("Operator", 1);
             var second = Player("Visitor", 2);
 
@@ -80,10 +54,10 @@ namespace Program.Tests.P009
             var items = popUp.GetComponentsInChildren<PlayerItem>();
             Assert.Equal(new[] { "Operator", "Visitor" }, items.Select(i => i.PlayerInfo.name));
             items.Single(i => i.PlayerInfo == second).GetComponentInChildren<Toggle>().isOn = true;
-            SetText(popUp, "m_serverAddress", "127.0.0.1");
-            SetText(popUp, "m_serverPort", "5905");
-            SetText(popUp, "m_serverRealm", "realm5905");
-            SetText(popUp, "m_serverLocation", "/");
+            Field<InputField>(popUp, "ServerAddress").text = "127.0.0.1";
+            Field<InputField>(popUp, "ServerPort").text = "5905";
+            Field<InputField>(popUp, "ServerRealm").text = "realm5905";
+            Field<InputField>(popUp, "ServerLocation").text = "/";
             popUp.OnValidatePlayer();
             SimulationTests.PlayUntil(() => xde.IsClientConnected);
 
@@ -96,20 +70,17 @@ namespace Program.Tests.P009
             Assert.False(first.GetComponentInChildren<AudioListener>().enabled);
         }
 
-        static void SetText(PlayerSelector popUp, string field, string text) =>
-            ((InputField)typeof(PlayerSelector).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popUp)).text = text;
-
         [Fact]
         public void ValidatingGivesTheSettingsOfTheModeAndRefusesAnUnknownMode()
         {
-            var popUp = PopUp().GetComponent<PlayerSelector>();
+            var popUp = ((GameObject)PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>(PopUpPrefab))).GetComponent<PlayerSelector>();
             popUp.PlayerInfos = new[] { Player("Operator", 1) };
             PlayLoop.EnterPlayMode();
             PlayLoop.Frame();
             PlayerConnectionSettings settings = null;
             popUp.OnPlayerSelected += (_, s) => settings = s;
 
-            var mode = (Dropdown)typeof(PlayerSelector).GetField("m_cnxMode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popUp);
+            var mode = Field<Dropdown>(popUp, "ConnectionMode");
             mode.options = new[] { "Host", "Client", "Other" }.Select(o => new Dropdown.OptionData(o)).ToList();
             mode.value = 1;
             popUp.CnxModeChanged();

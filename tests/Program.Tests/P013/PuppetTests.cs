@@ -66,11 +66,15 @@ namespace Program.Tests.P013
             Assert.Equal(new[] { group }, bone.collisionGroups);
         }
 
-        // The [InteractManager] with its prefab spawner, and the shipped VR menu (its holder open) with the puppet button.
+        // The shipped PhysicsManager (its servers left to the test's) with its prefab spawner, and the shipped VR menu (its
+        // holder open) with the puppet button.
         static Button PuppetButton(int port, out XdeScene scene, out GameObject menuHolder)
         {
-            scene = Manager(port);
-            Set(scene.GetComponent<InteractPhysicsManager>(), "m_physicsPrefabSpawner", new PhysicsPrefabSpawner(scene, null));
+            XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort = port;
+            Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab");
+            var manager = GameObject.Find("PhysicsManager");
+            manager.GetComponent<Interact.Server.StartServers>().enabled = false;
+            scene = manager.GetComponent<XdeScene>();
             var menu = (GameObject)PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>("Assets/INTERACT/01_IMMERSION/Prefabs/VRMenu.prefab"));
             menuHolder = menu.transform.Find("Menu holder").gameObject;
             return menuHolder.GetComponentInChildren<Button>();
