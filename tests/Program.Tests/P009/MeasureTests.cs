@@ -1,8 +1,6 @@
 using System.Linq;
-using System.Reflection;
 using Interact.Geometry;
 using Interact.Server;
-using Interact.Simulation;
 using Interact.Tools;
 using RalmeTor.Core;
 using UnityEngine;
@@ -29,9 +27,6 @@ namespace Program.Tests.P009
             camera.tag = "MainCamera";
             camera.transform.position = new Vector3(0, 0, -5);
             var tool = camera.gameObject.AddComponent<DesktopMeasureTool>();
-            // Unity's serializer gives a component its serialized list empty; the engine stand-in leaves it null.
-            var field = typeof(RulerTool).GetField("m_measures", BindingFlags.NonPublic | BindingFlags.Instance);
-            field.SetValue(tool.GetComponent<RulerTool>(), System.Activator.CreateInstance(field.FieldType));
             PlayLoop.EnterPlayMode();
             PlayLoop.Frame();
             return tool.GetComponent<RulerTool>();
