@@ -19,7 +19,8 @@ namespace Program.Tests.P022
             prefabParameters = new GameObject("body").AddComponent<XdeMorphologicalParameters>();
             prefabParameters.transform.SetParent(prefab.transform, false);
             var manager = new GameObject("humans").AddComponent<XdeHumanManager>();
-            manager.AddUser();
+            EditorHost.PressButton("Add User");
+            EditorHost.DrawInspector(manager);
             manager.users[0].prefab = prefab;
             manager.users[0].height = height;
             manager.users[0].mass = mass;

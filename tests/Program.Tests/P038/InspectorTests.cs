@@ -1,7 +1,6 @@
 using System.IO;
 using RalmeTor.Control;
 using RalmeTor.Core;
-using RalmeTor.Human;
 using UnityEditor.Host;
 using UnityEngine;
 using UnityEngine.Host;
@@ -9,8 +8,8 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H11 (joint inspectors), the decision tree inspector (026), the robot monitor exporter inspector (002) and the human
-    // manager inspector (011): their buttons act on the component they inspect.
+    // H11 (joint inspectors), the decision tree inspector (026) and the robot monitor exporter inspector (002): their buttons
+    // act on the component they inspect (the human manager's inspector: P022 HumanTests).
     public class InspectorTests : World
     {
         static void Click(string label, Object target)
@@ -96,27 +95,6 @@ namespace Program.Tests.P038
             Assert.StartsWith("time;", lines[0]);
             Assert.Contains("0.5", lines[1]);
             Assert.False(exporter.IsExporting);
-        }
-
-        [Fact]
-        public void HumanManagerCreatesAUserFromItsPrefabAndConfiguresItsMorphology()
-        {
-            var prefab = new GameObject("Manikin");
-            var parameters = new GameObject("pelvis").AddComponent<XdeMorphologicalParameters>();
-            parameters.transform.SetParent(prefab.transform);
-            var manager = new GameObject("humans").AddComponent<XdeHumanManager>();
-
-            Click("Add User", manager);
-            manager.users[0].prefab = prefab;
-            manager.users[0].height = 1.85;
-            Click("Create User", manager);
-            var instance = manager.users[0].instance;
-            Click("Configure User", manager);
-
-            Assert.Equal("Manikin_0", instance.name);
-            Assert.Same(manager.transform, instance.transform.parent);
-            Assert.Equal(1.85, instance.GetComponentInChildren<XdeMorphologicalParameters>().stature);
-            Assert.Equal(1.7, parameters.stature);
         }
     }
 }
