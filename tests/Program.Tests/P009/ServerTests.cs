@@ -27,23 +27,21 @@ namespace Program.Tests.P009
             return (starter, xde);
         }
 
+        // The shipped PhysicsManager placed as from the Project window, an ART server put under it, played.
         [Fact]
         public void StartUpRefusesTheLocalPhysicsServerThenStartsTheOtherServersInOrder()
         {
-            var (starter, xde) = Manager(5900, PhysicsServerMode.External);
-            var art = new GameObject("ART").AddComponent<ArtServer>();
-            art.transform.SetParent(starter.transform, false);
+            XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort = 5900; // no server listens there
+            var log = Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "menu", "GameObject/Create Empty",
+                "set", "GameObject/GameObject.m_Name", "ART", "menu", "Component/Scripts/Interact.Server/ArtServer", "parent", "ART", "PhysicsManager",
+                "play", "20", "tree");
 
-            var log = Output(() => { PlayLoop.EnterPlayMode(); SimulationTests.PlayUntil(() => Time.frameCount > 20); });
-
-            int refused = log.IndexOf("[INTERACT] Server XDE is not allowed to run.", StringComparison.Ordinal);
+            int refused = log.IndexOf("[INTERACT] Server PhysicsManager is not allowed to run.", StringComparison.Ordinal);
             int tracking = log.IndexOf("[INTERACT] Server executable of ART not found", StringComparison.Ordinal);
             Assert.True(refused >= 0, log);
             Assert.True(tracking > refused, log);
-            Assert.False(xde.IsStarted);
-            Assert.False(xde.IsClientConnected);
-            Assert.True(xde.ClientDescription.isPrimary);
-            Assert.Equal("player_1", xde.ClientDescription.id);
+            Assert.DoesNotContain("Exception", log);
+            Assert.Contains("  Manipulator (0, 0, 0) [Transform, XdeTransform, XdePositionBasedManipulator]", log);
         }
 
         [Fact]

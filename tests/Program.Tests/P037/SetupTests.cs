@@ -61,17 +61,6 @@ namespace Program.Tests.P037
             Assert.Null(GameObject.Find("[PhysicsManager]"));
         }
 
-        // A scene holding the shipped PhysicsManager, placed as from the Project window, plays up to the licence's refusal.
-        [Fact]
-        public void APlacedPhysicsManagerPlaysUpToTheLicenceRefusalOfItsPhysicsServer()
-        {
-            XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort = 6370; // no server listens there
-            string output = Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "play", "3", "tree");
-            Assert.Contains("[INTERACT] Server PhysicsManager is not allowed to run.", output);
-            Assert.DoesNotContain("Exception", output);
-            Assert.Contains("  Manipulator (0, 0, 0) [Transform, XdeTransform, XdePositionBasedManipulator]", output);
-        }
-
         [Fact]
         public void CreateNewSimulationInBatchModeMakesThePhysicsManagerWithOneRuleOfEachKindNamedForTheScene()
         {
