@@ -183,17 +183,18 @@ namespace Program.Tests.P038
             return beam;
         }
 
-        // The popup's node count field takes no typed value here, so the resampling its button runs is called directly.
+        // The popup's node count typed in, then its Resample button.
         [Fact]
         public void ResampleBeamShowsTheNodeCountAndResamplingChangesIt()
         {
             var beam = Beam(10, 3);
             Selection.activeGameObject = beam.gameObject;
 
+            EditorHost.EnterValue("New number of nodes", "19");
+            EditorHost.PressButton("Resample");
             Assert.True(EditorHost.ExecuteMenuItem("CONTEXT/XdeCircularBeam/Resample Beam"));
             Assert.Contains("Current nb Nodes : 10", EditorHost.Drawn);
 
-            BeamResampling.Resample(beam, 19, 2f);
             Assert.Equal(19, beam.NbNodes);
             Assert.Equal(6, beam.attachPoints[0].nodeId);
         }
