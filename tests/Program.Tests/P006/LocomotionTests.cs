@@ -89,10 +89,14 @@ namespace Program.Tests.P006
                 PlayLoop.Frame(); // the session ends (its short waits) with the stick still held
             Assert.Equal(45f, origin.transform.eulerAngles.y, 2); // clockwise seen from above, and only once while held
 
-            stick.manualValue = Vector2.zero;
-            PlayLoop.Frame();
-            stick.manualValue = new Vector2(0, -1);
-            PlayUntil(() => origin.transform.eulerAngles.y > 46f);
+            // released, then pushed down: read again once the first turn's session is over (its waits are the code's own)
+            PlayUntil(() =>
+            {
+                stick.manualValue = Vector2.zero;
+                PlayLoop.Frame();
+                stick.manualValue = new Vector2(0, -1);
+                return origin.transform.eulerAngles.y > 46f;
+            });
             Assert.Equal(225f, origin.transform.eulerAngles.y, 2);
         }
 
