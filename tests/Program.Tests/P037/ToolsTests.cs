@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using Interact.Simulation;
 using InteractEditor.UI.Menu;
@@ -134,24 +133,18 @@ namespace Program.Tests.P037
         {
             var body = new GameObject("Arm").AddComponent<XdeHingeJoint>();
             body.center = new Vector3(1, -2, 3);
-            var property = new SerializedObject(body).FindProperty("center");
-            var menu = new GenericMenu();
-            // The handler EditorApplication.contextualPropertyMenu calls on a right-click on the field.
-            typeof(InteractMenu).Assembly.GetType("InteractEditor.Vector3ContextProperties")
-                .GetMethod("OnPropertyContextMenu", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { menu, property });
+            EditorHost.RunInitializeOnLoad(typeof(InteractMenu).Assembly); // its handler joins the field's context menu as the scripts load
             EditorHost.PressButton("Invert Axis");
-            menu.ShowAsContext();
+            EditorHost.PropertyContextMenu(body, "center");
             Assert.Equal(new Vector3(-1, 2, -3), body.center);
         }
 
         [Fact]
         public void ANewObjectsCollisionGroupsAreAddedToTheSimulationsCollisionRuleOnce()
         {
-            RuntimeHelpers.RunClassConstructor(typeof(InteractMenu).Assembly.GetType("InteractEditor.ObjectChangeEventsHandler").TypeHandle);
-            var manager = new GameObject("[PhysicsManager]").AddComponent<InteractPhysicsManager>();
-            typeof(InteractPhysicsManager).GetMethod("Reset", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, null);
+            Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab");
             var rule = ScriptableObject.CreateInstance<XdeCollisionRule>();
-            manager.GetComponent<XdeCollisionRuleSet>().rules.Add(rule);
+            GameObject.Find("PhysicsManager").GetComponent<XdeCollisionRuleSet>().rules.Add(rule);
             var group = ScriptableObject.CreateInstance<XdeCollisionGroup>();
 
             var parent = new GameObject("Parts");
@@ -208,11 +201,9 @@ namespace Program.Tests.P037
         [Fact]
         public void ClickingTheHierarchyIconOfASelectedObjectTogglesItsActiveState()
         {
-            var drawer = typeof(InteractMenu).Assembly.GetType("InteractEditor.GuiDrawer");
-            RuntimeHelpers.RunClassConstructor(drawer.TypeHandle);
+            EditorHost.RunInitializeOnLoad(typeof(InteractMenu).Assembly); // its drawer joins the hierarchy window as the scripts load
             var part = GameObject.CreatePrimitive(PrimitiveType.Cube);
             Selection.activeGameObject = part;
-            drawer.GetMethod("OnSelectionChanged", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null); // as Selection.selectionChanged calls it
 
             // the hierarchy window draws the object's row and the click falls on its icon
             Event.current = new Event { type = EventType.MouseDown, mousePosition = new Vector2(5, 5) };
@@ -233,9 +224,7 @@ namespace Program.Tests.P037
             recorder.sweptVolumeMeshRenderer = recorder.GetComponent<MeshRenderer>();
             recorder.sweptVolumeMeshFilter.sharedMesh = GameObject.CreatePrimitive(PrimitiveType.Cube).GetComponent<MeshFilter>().sharedMesh;
             recorder.target = new GameObject("Arm/1").AddComponent<XdeRigidBody>();
-            var saver = typeof(InteractMenu).Assembly.GetType("InteractEditor.SweptVolumeSaver");
-            RuntimeHelpers.RunClassConstructor(saver.TypeHandle);
-            saver.GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            EditorHost.RunInitializeOnLoad(typeof(InteractMenu).Assembly); // its saver joins play mode's changes as the scripts load
             string saved = null;
             InteractEditor.SweptVolumeSaver.PrefabSaved += path => saved = path;
 
