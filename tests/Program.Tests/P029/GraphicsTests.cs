@@ -156,7 +156,7 @@ namespace Program.Tests.P029
             UnityEngine.Object.DestroyImmediate(cube.GetComponent<BoxCollider>());
             cube.AddComponent<MeshCollider>().sharedMesh = cube.GetComponent<MeshFilter>().sharedMesh;
             var hinge = cube.AddComponent<RalmeTor.Core.XdeHingeJoint>();
-            typeof(InteractEditor.CustomTools.ShapeDetectionInteractionTool).GetMethod("InitializeOnLoad", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+            EditorHost.RunInitializeOnLoad(typeof(InteractEditor.CustomTools.ShapeDetectionInteractionTool).Assembly);
             EditorHost.PressButton("Pick Axis");
             EditorHost.DrawInspector(hinge);
 
