@@ -171,7 +171,8 @@ namespace Program.Tests.P037
         [Fact]
         public void RecordSweptVolumeOpensTheRecorderOnTheSelectedBody()
         {
-            var recorder = new GameObject("SweptVolumeRecorder", typeof(XdeSweptVolume), typeof(Interact.SweptVolumeTrajectory)).GetComponent<XdeSweptVolume>();
+            Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/SweptVolumeRecorder.prefab");
+            var recorder = GameObject.Find("SweptVolumeRecorder").GetComponent<XdeSweptVolume>();
             var arm = GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<XdeRigidBody>();
             EditorHost.Tick();
             Selection.activeGameObject = arm.gameObject;
