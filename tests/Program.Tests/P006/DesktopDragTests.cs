@@ -21,19 +21,18 @@ namespace Program.Tests.P006
         internal static void Set(Object target, string field, object value)
         {
             var serialized = new SerializedObject(target);
-            var property = serialized.FindProperty(field) ?? throw new System.ArgumentException("no serialized field " + field);
-            if (value != null && !value.GetType().IsValueType && !(value is Object || value is string || value is System.Collections.IList))
-            {
-                // a serialized class the test keeps a handle on (an input reader it drives, an event it listens to): the
-                // inspector edits the component's own in place; the test's is given whole
-                var type = target.GetType();
-                while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
-                    type = type.BaseType;
-                type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).SetValue(target, value);
-                return;
-            }
-            Write(property, value);
+            Write(serialized.FindProperty(field) ?? throw new System.ArgumentException("no serialized field " + field), value);
             serialized.ApplyModifiedProperties();
+        }
+
+        // A serialized input reader or event the test drives or listens to: the inspector edits the component's own in
+        // place, out of the test's reach; the test's own is given whole.
+        internal static void Give(Object target, string field, object value)
+        {
+            var type = target.GetType();
+            while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
+                type = type.BaseType;
+            type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).SetValue(target, value);
         }
 
         static void Write(SerializedProperty property, object value)

@@ -77,7 +77,7 @@ namespace Program.Tests.P006
             holder.SetActive(false);
             var turn = holder.AddComponent<PhysicalizedSnapTurnProvider>();
             Set(turn, "m_physicalizedLocomotion", locomotion);
-            Set(turn, "m_rightHandTurnInput", stick);
+            Give(turn, "m_rightHandTurnInput", stick);
             Set(turn, "m_leftHandTurnInput", new XRInputValueReader<Vector2>("Left Hand Snap Turn", XRInputValueReader.InputSourceMode.ManualValue));
             holder.SetActive(true);
             PlayLoop.EnterPlayMode();

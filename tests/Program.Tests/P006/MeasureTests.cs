@@ -42,7 +42,7 @@ namespace Program.Tests.P006
             var interactor = hand.AddComponent<MeasurementInteractor>();
             Set(interactor, "m_laserPointer", laser);
             measure = new XRInputButtonReader(inputSourceMode: XRInputButtonReader.InputSourceMode.ManualValue);
-            Set(interactor, "m_measureInput", measure);
+            Give(interactor, "m_measureInput", measure);
             return interactor;
         }
 

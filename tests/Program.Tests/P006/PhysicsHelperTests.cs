@@ -32,8 +32,8 @@ namespace Program.Tests.P006
             var off = new UnityEvent();
             off.AddListener(() => log += "off ");
             Set(trigger, "m_triggerAction", reference);
-            Set(trigger, "m_triggerOn", on);
-            Set(trigger, "m_triggerOff", off);
+            Give(trigger, "m_triggerOn", on);
+            Give(trigger, "m_triggerOff", off);
             go.SetActive(true);
             PlayLoop.EnterPlayMode();
 
