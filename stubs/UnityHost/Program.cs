@@ -19,7 +19,7 @@ namespace UnityHost
     public static class HostProgram
     {
         static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "place", "play", "tree", "parent", "tool", "overlay", "frame", "mouse", "key",
-            "stop", "pause", "step", "press", "release", "cursor", "scroll", "xr" };
+            "stop", "pause", "step", "press", "release", "cursor", "scroll", "xr", "wait" };
 
         public static int Main(string[] args)
         {
@@ -48,6 +48,15 @@ namespace UnityHost
                     Run(queue.Dequeue(), queue, scripts);
                     PlayLoop.Pump();
                     EditorHost.Tick();
+                    // the editor keeps running while work a command started goes on (an async editor command waiting on the
+                    // server), as the Unity editor does between a user's actions
+                    var running = System.Diagnostics.Stopwatch.StartNew();
+                    while (!EditorApplication.isPlaying && PlayLoop.Context.PendingCount > 0 && running.ElapsedMilliseconds < 10000)
+                    {
+                        System.Threading.Thread.Sleep(1);
+                        PlayLoop.Pump();
+                        EditorHost.Tick();
+                    }
                 }
                 // closing the editor in play mode leaves play mode first
                 EditorApplication.ExitPlaymode();
@@ -242,6 +251,21 @@ namespace UnityHost
                     // dragging CHILD onto PARENT in the Hierarchy window: the world pose is kept
                     var child = FindObject(Next(queue, command)).transform;
                     Undo.SetTransformParent(child, FindObject(Next(queue, command)).transform, "Parent " + child.name);
+                    break;
+                case "wait":
+                    // the editor left idle: background work ends, its continuations and the editor's updates run on the main thread
+                    // (in play mode, unpaused, the player's frames run meanwhile)
+                    if (!double.TryParse(Next(queue, command), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds))
+                        throw new HostError("wait: expected seconds");
+                    Console.WriteLine("> wait " + seconds);
+                    for (var until = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < until; System.Threading.Thread.Sleep(10))
+                    {
+                        if (EditorApplication.isPlaying && !EditorApplication.isPaused)
+                            PlayLoop.Frame();
+                        else
+                            PlayLoop.Pump();
+                        EditorHost.Tick();
+                    }
                     break;
                 case "tree":
                     Console.WriteLine("> tree");

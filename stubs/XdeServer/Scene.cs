@@ -17,10 +17,11 @@ namespace PhysicsServer
     /// The scene of the server. It keeps each component of the scene the client sent with its values (its parameters,
     /// then whatever set operations and parameter streams give it), answers the scene and component operations, and
     /// while the simulation runs publishes the components' state on xsm.scene.state every publish period (or at each
-    /// STEP). Nothing moves but what the client sets, the devices a test or the host holds (HoldDevice) and what the
-    /// manipulators and trackers attached to them carry (Follow).
+    /// STEP). Nothing moves but what the client sets (a free joint's body, a hinge's or prismatic joint's position), the
+    /// devices a test or the host holds (HoldDevice) and what the manipulators and trackers attached to them carry
+    /// (Follow), a position-based manipulator within the freedom of the joint of the body it holds.
     /// </summary>
-    public class Scene : IDisposable
+    public partial class Scene : IDisposable
     {
         public const string StateTopic = "xsm.scene.state";
 
@@ -34,6 +35,8 @@ namespace PhysicsServer
             { "core/PhysicalTimeMonitor", new[] { "ptime", "rtime" } },
             { "haptic/VirtuoseCartesian", new[] { "alarms", "buttons", "force", "physical_position", "power", "q_adc", "q_additional", "q_analogic", "q_articular", "sphere_position", "state" } },
             { "haptic/RaptorCartesian", new[] { "alarms", "automaton", "buttons", "force", "power", "q_articular", "state", "trigger" } },
+            { "core/CollisionMonitor", new[] { "contacts", "interferences" } },
+            { "core/LocalInputRecorder", new[] { "replay_completion" } },
         };
 
         /// <summary>
@@ -185,6 +188,11 @@ namespace PhysicsServer
             List<Component> attached = m_components.Values.Where(c => c.values.TryGetValue("attached", out byte[] v) && new MessagePackReader(v).ReadBoolean()).ToList();
             foreach (Component c in attached)
             {
+                if (c.type == "core/PositionBasedManipulator")
+                {
+                    Manipulate(c);
+                    continue;
+                }
                 Component device = Referenced(c, "device"), target = Referenced(c, "target");
                 if (device == null || target == null)
                     continue;
@@ -264,7 +272,7 @@ namespace PhysicsServer
             }
         }
 
-        /// <summary>One step: the components' state is published as [frame_stats, [[id, state]...]].</summary>
+        /// <summary>One step: the components' state is published as [frame_stats, [[id, state]...]], then the Leap devices' frames when there are any.</summary>
         private void Step()
         {
             var watch = Stopwatch.StartNew();
@@ -281,6 +289,9 @@ namespace PhysicsServer
                     c.values["rtime"] = rtime;
                 }
                 Follow();
+                Replay();
+                Record();
+                Contacts();
                 var states = new List<(long, byte[])>();
                 foreach (Component c in m_components.Values.OrderBy(c => c.id))
                 {
@@ -301,7 +312,7 @@ namespace PhysicsServer
                 float period = (float)m_period_ms;
                 message = Wire.Item((ref MessagePackWriter w) =>
                 {
-                    w.WriteArrayHeader(2);
+                    w.WriteArrayHeader(m_leap.Count > 0 ? 3 : 2);
                     w.WriteArrayHeader(9);
                     w.Write(1);                                   // num_integration_steps
                     w.Write(0);                                   // integration_status
@@ -319,6 +330,8 @@ namespace PhysicsServer
                         w.Write(id);
                         w.WriteRaw(state);
                     }
+                    if (m_leap.Count > 0)
+                        LeapFrames(ref w);
                 });
             }
             m_publish(StateTopic, message);
@@ -330,14 +343,25 @@ namespace PhysicsServer
             int at = topic.IndexOf(".subscribe.", StringComparison.Ordinal);
             if (at < 0 || payload == null)
                 return;
-            Component c = Get(IdBefore(topic, at));
-            if (c == null)
-                return;
             lock (m_lock)
             {
-                c.values[ValueName(topic.Substring(at + ".subscribe.".Length))] = payload;
+                if (!SetStreamed(topic, payload))
+                    return;
                 m_operations++;
+                foreach (var recording in m_input_recording)
+                    m_inputs[recording.Key].Add((m_frame - recording.Value, topic, payload));
             }
+        }
+
+        private bool SetStreamed(string topic, byte[] payload)
+        {
+            int at = topic.IndexOf(".subscribe.", StringComparison.Ordinal);
+            if (!m_components.TryGetValue(IdBefore(topic, at), out Component c))
+                return false;
+            c.values[ValueName(topic.Substring(at + ".subscribe.".Length))] = payload;
+            if (topic.EndsWith(".base_frame", StringComparison.Ordinal))
+                TakeHold(c);
+            return true;
         }
 
         /// <summary>
@@ -362,7 +386,8 @@ namespace PhysicsServer
 
         /// <summary>
         /// setX stores its argument (all of them as an array when there are several) as the value x, getX / isX give
-        /// the value x back (none stored: the result type's zero); any other operation is done (success).
+        /// the value x back (none stored: the result type's zero); the operations of Carry give their result; any other
+        /// operation is refused, as the server refuses an operation it can't perform.
         /// </summary>
         private byte[] ComponentOperation(Component c, string operation, Args a, string resultType)
         {
@@ -375,7 +400,9 @@ namespace PhysicsServer
                 {
                     c.values["attached"] = Bool(true);
                     c.values["target"] = a.Raw(0);
+                    c.values.Remove("held_offset");
                     Component main = Referenced(c, "main_body"), held = Referenced(c, "target");
+                    TakeHold(c);
                     if (c.type == "core/GraspManipulator" && main != null && held != null && main.values.ContainsKey("position") && held.values.ContainsKey("position"))
                         c.values["attach_offset"] = Pose(Relative(Pose(main.values["position"]), Pose(held.values["position"])));
                     return Success(resultType);
@@ -384,10 +411,20 @@ namespace PhysicsServer
                 {
                     c.values["attached"] = Bool(false);
                     c.values.Remove("target");
+                    c.values.Remove("held_offset");
                     return Success(resultType);
                 }
+                byte[] carried = Carry(c, operation, a, resultType);
+                if (carried != null)
+                    return carried;
                 if (operation.StartsWith("set", StringComparison.Ordinal))
                 {
+                    // a hinge or prismatic joint turns or slides its child body to the position set
+                    if (operation == "setPosition" && JointPosition(c) is double from)
+                    {
+                        MoveJoint(c, new MessagePackReader(a.Raw(0)).ReadDouble() - from);
+                        return Success(resultType);
+                    }
                     c.values[ValueName(operation.Substring(3))] = a.Count == 1 ? a.Raw(0) : a.All;
                     // a free joint puts its child body where it is set (a kinematic set, not physics)
                     if (c.type == "core/FreeJoint" && operation == "setPosition" && c.references.TryGetValue("child_body", out byte[] child)
@@ -398,7 +435,7 @@ namespace PhysicsServer
                 foreach (string prefix in new[] { "get", "is" })
                     if (operation.StartsWith(prefix, StringComparison.Ordinal) && operation.Length > prefix.Length)
                         return c.values.TryGetValue(ValueName(operation.Substring(prefix.Length)), out byte[] v) ? v : Zero(resultType, false);
-                return Success(resultType);
+                throw new InvalidOperationException("operation " + operation + " of " + c.type + " " + c.id + " can't be performed");
             }
         }
 
@@ -543,7 +580,7 @@ namespace PhysicsServer
                             foreach (string f in files)
                             {
                                 w.WriteArrayHeader(2);
-                                w.Write(Path.GetRelativePath(m_persistence, f));
+                                w.Write(Path.GetRelativePath(m_persistence, f).Replace('/', '\\')); // the server answers in its own form
                                 w.Write((double)new FileInfo(f).Length);
                             }
                         });
@@ -596,6 +633,15 @@ namespace PhysicsServer
             m_components.Clear();
             foreach (var c in loaded)
                 m_components.Add(c.Key, c.Value);
+            // a hinge or prismatic joint starts at its initial position: its child body is where the client put it at
+            // the reference position
+            foreach (Component j in m_components.Values.Where(j => JointPosition(j) is double).OrderBy(j => j.id).ToList())
+            {
+                string name = j.type == "core/HingeJoint" ? "angle" : "position";
+                double initial = JointPosition(j).Value, reference = Number(j, "reference_" + name);
+                j.values["position"] = Wire.Item((ref MessagePackWriter w) => w.Write(reference));
+                MoveJoint(j, initial - reference);
+            }
             m_sent = true;
             m_created = m_configured = m_registered = m_running = m_paused = false;
             m_frame = 0;
