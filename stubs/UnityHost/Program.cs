@@ -66,6 +66,7 @@ namespace UnityHost
                 Console.WriteLine("host: " + e.Message);
                 return 2;
             }
+            AssetDatabase.SaveAssets(); // the editor closing saves the modified assets
             return 0;
         }
 
