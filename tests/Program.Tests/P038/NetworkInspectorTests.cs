@@ -14,31 +14,21 @@ namespace Program.Tests.P038
             EditorHost.DrawInspector(target);
         }
 
-        // The client and network settings ship where they are loaded from: drawn from the host, a replica added is saved.
+        // The client and network settings ship where they are loaded from: drawn from the host, client replicas added (named by
+        // their count) and the last removed are saved.
         [Fact]
-        public void TheShippedSettingsAreInspectedFromTheHostAndAnAddedReplicaIsSaved()
+        public void TheShippedSettingsAreInspectedFromTheHostAndTheReplicasEditedAreSaved()
         {
             const string network = "Assets/Resources/XsmNetworkSettings.asset";
-            string output = Host("--project", Project, "inspect", "Assets/Resources/XsmClientSettings.asset",
-                "inspect", network, "click", "+", "inspect", network);
+            string output = Host("--project", Project, "inspect", "Assets/Resources/XsmClientSettings.asset", "inspect", network,
+                "click", "+", "inspect", network, "click", "+", "inspect", network, "click", "+", "inspect", network, "click", "-", "inspect", network);
 
             Assert.Contains("Id: primary", output);
-            Assert.Contains("Id: replica", output);
-            Assert.Contains("id: replica", System.IO.File.ReadAllText(System.IO.Path.Combine(Project, network)));
-        }
-
-        [Fact]
-        public void PlusAddsClientReplicasNamedByTheirCountAndMinusRemovesTheLast()
-        {
-            var settings = ScriptableObject.CreateInstance<NetworkSettings>();
-
-            Click("+", settings);
-            Click("+", settings);
-            Click("+", settings);
-            Click("-", settings);
-
-            Assert.Equal(new[] { "replica", "replica_1" }, settings.replicas.ConvertAll(r => r.id));
-            Assert.All(settings.replicas, r => Assert.Equal("client", r.role));
+            Assert.Contains("Id: replica_2", output);
+            string saved = System.IO.File.ReadAllText(System.IO.Path.Combine(Project, network));
+            Assert.Contains("{active: 1, id: replica, role: client,", saved);
+            Assert.Contains("{active: 1, id: replica_1, role: client,", saved);
+            Assert.DoesNotContain("replica_2", saved);
         }
 
         [Fact]
