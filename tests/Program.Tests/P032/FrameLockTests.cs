@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading.Tasks;
 using NetMQ;
 using NetMQ.Sockets;
 using Program.Tests.P027;
@@ -12,7 +11,8 @@ using Xunit;
 
 namespace Program.Tests.P032
 {
-    // I5: replicas ask the primary for the frame-lock port, then are stepped by its sync server, frame after frame.
+    // I5, the primary's side: replicas ask it for the frame-lock port, then are stepped by its sync server, frame after frame
+    // (a replica player joining it from the start: ClusterTests).
     public class FrameLockTests : World, IDisposable
     {
         const int PhysicsPort = 5831, UnityPort = 5832;
@@ -53,47 +53,8 @@ namespace Program.Tests.P032
 
         void IDisposable.Dispose()
         {
-            var desc = ClientSettings.getClientSettings().desc;
-            desc.unityPort = 0;
-            desc.isPrimary = true;
-            desc.id = "primary";
+            ClientSettings.getClientSettings().desc.unityPort = 0;
             base.Dispose();
-        }
-
-        [Fact]
-        public void AReplicaAsksThePrimaryForTheSyncPortThenStepsOnItsGoes()
-        {
-            using var server = PhysicsServer.Server.Start(PhysicsPort, "xsm");
-            ClientSettings.getClientSettings().desc.isPrimary = false;
-            ClientSettings.getClientSettings().desc.id = "front";
-            // the primary's side: its interconnection answers the sync port, its sync server gives frames 10, 11, 12
-            using var interconnection = new RouterSocket("@tcp://127.0.0.1:" + UnityPort);
-            using var syncServer = new RouterSocket();
-            int syncPort = syncServer.BindRandomPort("tcp://127.0.0.1");
-            var primary = Task.Run(() =>
-            {
-                var ask = interconnection.ReceiveMultipartMessage();
-                interconnection.SendMoreFrame(ask[0].Buffer).SendMoreFrameEmpty().SendFrame(BitConverter.GetBytes(syncPort));
-                var names = new string[3];
-                for (int k = 0; k < 3; k++)
-                {
-                    var report = syncServer.ReceiveMultipartMessage();
-                    names[k] = BitConverter.ToInt32(report[2].Buffer, 0) + " " + report[3].ConvertToString();
-                    syncServer.SendMoreFrame(report[0].Buffer).SendMoreFrameEmpty().SendMoreFrame(BitConverter.GetBytes(10 + k)).SendFrame(new byte[8]);
-                }
-                return ask[2].ConvertToString() + " " + ask[3].ConvertToString() + ", " + string.Join(", ", names);
-            });
-            var scene = SimulationTests.NewScene(PhysicsPort);
-            var context = scene.GetComponentInChildren<Zenject.SceneContext>();
-            context.Installers = context.Installers.Append(context.gameObject.AddComponent<ZMQInstaller>()).ToArray();
-            var frameLock = new GameObject("Frame lock").AddComponent<XdeZMQFrameLock>();
-            frameLock.sync_timeout = 0.2f;
-
-            PlayLoop.EnterPlayMode();
-            SimulationTests.PlayUntil(() => frameLock.frame == 12);
-
-            Assert.Equal(12, frameLock.frame);
-            Assert.Equal("SYNC_PORT front, 0 front, 0 front, 0 front", primary.Result);
         }
 
         [Fact]
