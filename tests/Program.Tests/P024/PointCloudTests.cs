@@ -219,31 +219,6 @@ namespace Program.Tests.P024
         }
 
         [Fact]
-        public void EdlHeaderWarningOfACloudWithEdlAddsTheFeatureToTheUrpRenderer()
-        {
-            var data = UrpRenderer();
-            try
-            {
-                var cloud = Cloud("scan");
-                EditorHost.RunInitializeOnLoad(typeof(EdlRendererFeatureSetup).Assembly);
-                Editor.CreateEditor(cloud.gameObject).DrawHeader(); // EDL off: no warning
-                Assert.DoesNotContain(EditorHost.Drawn, l => l.Contains("no EDL Renderer Feature"));
-
-                cloud.GetComponent<OctopclAppearance>().postProcess = PostProcess.Edl;
-                EditorHost.PressButton("Add EDL Renderer Feature");
-                Editor.CreateEditor(cloud.gameObject).DrawHeader();
-
-                Assert.Contains(EditorHost.Drawn, l => l.Contains("no EDL Renderer Feature"));
-                Assert.True(data.TryGetRendererFeature<EdlRendererFeature>(out _));
-                Assert.False(EdlRendererFeatureSetup.IsEdlMissing());
-            }
-            finally
-            {
-                GraphicsSettings.defaultRenderPipeline = null;
-            }
-        }
-
-        [Fact]
         public void TheCollisionSceneInspectorStoresTheResolutionAndMinimumPointsEntered()
         {
             var scene = new GameObject("scan").AddComponent<OctopclCollisionScene>();

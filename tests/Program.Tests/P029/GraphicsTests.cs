@@ -1,4 +1,4 @@
-// C1-C5: the INTERACT/Graphics menu (037) and the work behind its licence check (029 ObjectEditor, MergeMesh, AssignMaterial, ResetTransform).
+// C1-C5: the INTERACT/Graphics menu (037) and the work behind its licence check (029 ObjectEditor, MergeMesh, AssignMaterial, ResetTransform; the Assign Material window's test runs from the host, Start/EditorJobTests).
 using System;
 using System.IO;
 using System.Linq;
@@ -87,23 +87,6 @@ namespace Program.Tests.P029
             EditorHost.PressButton("Merge");
             string printed = Output(() => EditorHost.OpenWindow(typeof(MergeMeshWindow)));
             Assert.Contains("[Dialog] Physicalized Mesh: Selection contains one or more physicalized meshes. This will break existing joints.", printed);
-        }
-
-        [Fact]
-        public void AssignMaterialWindowPutsTheMaterialOnEverySelectedRenderer()
-        {
-            var a = Cube("A", Vector3.zero);
-            var b = Cube("B", Vector3.zero);
-            var material = new Material(Shader.Find("Standard")) { name = "Steel" };
-            EditorHost.Tick();
-            Selection.objects = new UnityEngine.Object[] { a, b };
-            AssetDatabase.CreateAsset(material, "Assets/Steel.mat");
-            EditorHost.OpenWindow(typeof(AssignMaterialWindow));
-            EditorHost.EnterValue("Material", "Assets/Steel.mat");
-            EditorHost.PressButton("Assign");
-            EditorHost.OpenWindow(typeof(AssignMaterialWindow));
-            Assert.Same(material, a.GetComponent<MeshRenderer>().sharedMaterial);
-            Assert.Same(material, b.GetComponent<MeshRenderer>().sharedMaterial);
         }
 
         [Fact]

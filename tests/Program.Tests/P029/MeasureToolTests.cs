@@ -1,5 +1,5 @@
 // G1: the scene-view measure tools of 029 (from the overlay or the Tools overlay), driven by clicks in the scene view. The scene view of
-// the stand-in looks along +z; a mouse position (x, y) casts its ray at world (x, y).
+// the stand-in looks along +z; a mouse position (x, y) casts its ray at world (x, y). The ruler's test runs from the host (Start/EditorJobTests).
 using System.Linq;
 using System.Reflection;
 using RalmeTor.Core;
@@ -94,21 +94,6 @@ namespace Program.Tests.P029
             Click(0f, 0f); // the middle of its side, facing the view
 
             Assert.Contains("ø 1000.00 mm", SceneViewInput.Repaint());
-        }
-
-        [Fact]
-        public void RulerMeasuresTheDistanceBetweenTwoPointsOfAFace()
-        {
-            Part(PrimitiveType.Cube);
-            var view = UnityEditor.EditorWindow.GetWindow<UnityEditor.SceneView>();
-            Assert.Null(SceneViewInput.ChooseTool("Ruler"));
-            // the ruler casts from the scene camera (Camera.current): the view is moved over each point of the face
-            view.LookAt(new Vector3(-0.2f, 0f, 0f), Quaternion.identity, 0.1f);
-            Click(0f, 0f);
-            view.LookAt(new Vector3(0.2f, 0f, 0f), Quaternion.identity, 0.1f);
-            Click(0f, 0f);
-
-            Assert.Contains("400.00 mm", SceneViewInput.Repaint());
         }
     }
 }
