@@ -1,5 +1,4 @@
 // H21: 030's inspectors of the VR interaction components: the hand grab settings and the interactable's ray toggle.
-using System.Reflection;
 using Interact.Immersion;
 using Interact.Immersion.Interaction;
 using UnityEditor.Host;
@@ -16,7 +15,7 @@ namespace Program.Tests.P030
             var events = new GameObject("Hand").AddComponent<HandGrabEvents>();
             EditorHost.EnterValue("Grab Distance Threshold", "0.02");
             EditorHost.DrawInspector(events);
-            Assert.Equal(0.02f, (float)typeof(HandGrabEvents).GetField("m_grabDistanceThreshold", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(events));
+            Assert.Equal(0.02f, new UnityEditor.SerializedObject(events).FindProperty("m_grabDistanceThreshold").floatValue);
         }
 
         [Fact]
