@@ -1,8 +1,6 @@
 using System.Linq;
-using System.Reflection;
 using Interact.Geometry;
 using Interact.Server;
-using Interact.Simulation;
 using Interact.Tools;
 using RalmeTor.Core;
 using UnityEngine;
@@ -16,11 +14,10 @@ namespace Program.Tests.P009
     {
         static RulerTool Ruler(out Camera camera)
         {
-            var manager = new GameObject("INTERACT").AddComponent<InteractPhysicsManager>();
+            Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab");
+            var manager = GameObject.Find("PhysicsManager");
             manager.GetComponent<StartServers>().enabled = false;
             manager.GetComponent<XdeScene>().autoConnect = false;
-            typeof(InteractPhysicsManager).GetField("m_shapeDetectionManager", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(manager, manager.GetComponent<ShapeDetectionManager>());
 
             var part = GameObject.CreatePrimitive(PrimitiveType.Cube);
             Object.DestroyImmediate(part.GetComponent<BoxCollider>());
@@ -30,9 +27,6 @@ namespace Program.Tests.P009
             camera.tag = "MainCamera";
             camera.transform.position = new Vector3(0, 0, -5);
             var tool = camera.gameObject.AddComponent<DesktopMeasureTool>();
-            // Unity's serializer gives a component its serialized list empty; the engine stand-in leaves it null.
-            var field = typeof(RulerTool).GetField("m_measures", BindingFlags.NonPublic | BindingFlags.Instance);
-            field.SetValue(tool.GetComponent<RulerTool>(), System.Activator.CreateInstance(field.FieldType));
             PlayLoop.EnterPlayMode();
             PlayLoop.Frame();
             return tool.GetComponent<RulerTool>();

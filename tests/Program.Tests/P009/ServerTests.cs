@@ -1,9 +1,9 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Threading.Tasks;
 using Interact.Server;
 using RalmeTor.Core;
+using UnityEditor.Host;
 using UnityEngine;
 using UnityEngine.Host;
 using Xunit;
@@ -15,9 +15,6 @@ namespace Program.Tests.P009
     // client connecting to an external server.
     public class ServerTests : World
     {
-        static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-
         static (StartServers, XdeServer) Manager(int port, PhysicsServerMode mode)
         {
             var scene = SimulationTests.NewScene(port);
@@ -25,28 +22,26 @@ namespace Program.Tests.P009
             var starter = scene.gameObject.AddComponent<StartServers>();
             var xde = new GameObject("XDE").AddComponent<XdeServer>();
             xde.transform.SetParent(scene.transform, false);
-            Set(starter, "m_xdeServer", xde);
+            EditorHost.SetSerializedField(starter, "m_xdeServer", "XDE");
             starter.PhysicsServerMode = mode;
             return (starter, xde);
         }
 
+        // The shipped PhysicsManager placed as from the Project window, an ART server put under it, played.
         [Fact]
         public void StartUpRefusesTheLocalPhysicsServerThenStartsTheOtherServersInOrder()
         {
-            var (starter, xde) = Manager(5900, PhysicsServerMode.External);
-            var art = new GameObject("ART").AddComponent<ArtServer>();
-            art.transform.SetParent(starter.transform, false);
+            XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort = 5900; // no server listens there
+            var log = Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "menu", "GameObject/Create Empty",
+                "set", "GameObject/GameObject.m_Name", "ART", "menu", "Component/Scripts/Interact.Server/ArtServer", "parent", "ART", "PhysicsManager",
+                "play", "20", "tree");
 
-            var log = Output(() => { PlayLoop.EnterPlayMode(); SimulationTests.PlayUntil(() => Time.frameCount > 20); });
-
-            int refused = log.IndexOf("[INTERACT] Server XDE is not allowed to run.", StringComparison.Ordinal);
+            int refused = log.IndexOf("[INTERACT] Server PhysicsManager is not allowed to run.", StringComparison.Ordinal);
             int tracking = log.IndexOf("[INTERACT] Server executable of ART not found", StringComparison.Ordinal);
             Assert.True(refused >= 0, log);
             Assert.True(tracking > refused, log);
-            Assert.False(xde.IsStarted);
-            Assert.False(xde.IsClientConnected);
-            Assert.True(xde.ClientDescription.isPrimary);
-            Assert.Equal("player_1", xde.ClientDescription.id);
+            Assert.DoesNotContain("Exception", log);
+            Assert.Contains("  Manipulator (0, 0, 0) [Transform, XdeTransform, XdePositionBasedManipulator]", log);
         }
 
         [Fact]
