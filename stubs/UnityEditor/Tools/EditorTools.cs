@@ -92,6 +92,8 @@ namespace UnityEditor.EditorTools
             s_Active = null;
             s_Previous.Clear();
             Tools.current = Tool.Move;
+            // no tool's hook left on the selection (ManipulatorToolEditor drops it after an await the test's end can cut short)
+            Selection.selectionChanged = (Action)Delegate.RemoveAll(Selection.selectionChanged, (Action)RestorePreviousTool);
         }
     }
 }
