@@ -19,7 +19,12 @@ namespace UnityEditor
         List<(string id, Overlay overlay)> m_Overlays;
 
         public static event Action<SceneView> duringSceneGui;
-        internal static void Reset() => duringSceneGui = null; // the handlers of the closed scene views' tools
+        internal static void Reset() // the handlers of the closed scene views' tools, and the views a reset world destroyed unclosed
+        {
+            duringSceneGui = null;
+            s_SceneViews.Clear();
+            lastActiveSceneView = null;
+        }
         public static SceneView lastActiveSceneView { get; private set; }
         public static SceneView currentDrawingSceneView { get; private set; }
         public static ArrayList sceneViews => s_SceneViews;

@@ -92,6 +92,7 @@ namespace UnityEditor.EditorTools
             s_Active = null;
             s_Previous.Clear();
             Tools.current = Tool.Move;
+            activeToolChanged = null; // the closed scene views' overlays (MeasureToolbar)
             // no tool's hook left on the selection (ManipulatorToolEditor drops it after an await the test's end can cut short)
             Selection.selectionChanged = (Action)Delegate.RemoveAll(Selection.selectionChanged, (Action)RestorePreviousTool);
         }
