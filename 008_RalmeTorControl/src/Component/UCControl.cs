@@ -110,6 +110,8 @@ namespace RalmeTor.Control.Component
         /// </summary>
         public override void Write()
         {
+            if (m_icc == null)
+                return;
             var wrenches = new xde_types.vector_pair_int_Displacementd { data = new XSMList<xde_types.pair_int_Displacementd>() };
             var values = new XSMList<Wrench>();
             for (int i = 0; i < m_behaviour.extWrench.Count; i++)

@@ -154,6 +154,7 @@ namespace UnityEditor
             Component c = gameObject.AddComponent(type);
             if (c != null) Add(new UndoOperation { kind = "Create", name = "Add " + type.Name, target = c });
             if (!Application.isPlaying) EditorReflection.CallMessage(c, "Reset"); // the editor resets a component it adds in edit mode
+            (c as ISerializationCallbackReceiver)?.OnBeforeSerialize(); // and serializes it, as it records it for undo
             return c;
         }
 

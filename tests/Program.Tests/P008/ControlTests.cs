@@ -10,7 +10,7 @@ using Xunit;
 namespace Program.Tests.P008
 {
     // K1: a robot's control efforts are exported to a CSV file in the export folder, a column per body of the model;
-    // an external load sets its wrench.
+    // an external load sets its wrench; the frames before the simulation runs write nothing.
     public class ControlTests : World
     {
         // a fixed robot base with its control model and efforts, in a scene with the control installer
@@ -42,8 +42,13 @@ namespace Program.Tests.P008
             exporter.exportFolder = Path.Combine(Project, "efforts");
             exporter.samplingPeriod = 0.01;
 
-            PlayLoop.EnterPlayMode();
-            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            string log = Output(() =>
+            {
+                PlayLoop.EnterPlayMode();
+                SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            });
+            // the efforts write nothing in the frames before their server component exists
+            Assert.DoesNotContain("Exception", log);
             var begin = exporter.BeginExportAsync();
             SimulationTests.PlayUntil(() => begin.IsCompleted);
             Assert.True(exporter.IsExporting);

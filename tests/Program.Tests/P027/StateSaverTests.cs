@@ -1,7 +1,9 @@
 using System.IO;
+using System.Linq;
 using RalmeTor.Core;
 using UnityEngine;
 using UnityEngine.Host;
+using XdeNetwork;
 using Xunit;
 
 namespace Program.Tests.P027
@@ -34,6 +36,34 @@ namespace Program.Tests.P027
             weld.parentBody = null;
             Assert.True(XdeStateSaver.ApplyState(XdeStateSaver.LoadStateFromFile(path), true));
             Assert.Same(hand, weld.parentBody);
+        }
+
+        // N1 from the host: a hinge's body saved to a file at its start angle (30°) is put back there by the inspector's Apply state
+        // after the joint was moved (60°), the body's transform with it, so the next run starts from the saved pose.
+        [Fact]
+        public void TheInspectorsApplyStatePutsAMovedBodyBackAtItsSavedPose()
+        {
+            using var server = PhysicsServer.Server.Start(5826, "xsm");
+            ClientSettings.getClientSettings().desc.connection.serverPort = 5826;
+            string output = Host(new[] { "--project", Project,
+                "menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/XDE/Xde Scene",
+                "menu", "Component/XDE/Collision/Xde Collision Rule Set", "menu", "Component/XDE/Collision/Xde Contact Rule Set",
+                "menu", "Component/XDE/Tools/Xde State Saver",
+                "menu", "GameObject/Zenject/Scene Context", "select", "SceneContext", "menu", "Component/XDE/Xde Installer",
+                "set", "SceneContext/SceneContext._monoInstallers.Array.size", "1",
+                "set", "SceneContext/SceneContext._monoInstallers.Array.data[0]", "SceneContext",
+                "menu", "GameObject/3D Object/Cube", "menu", "Component/XDE/Bodies/Xde Rigid Body", "menu", "Component/XDE/Bodies/Xde Mesh Collider",
+                "menu", "Component/XDE/Joints/Xde Hinge Joint", "set", "Cube/XdeHingeJoint.initialAngle", "30",
+                "set", "Cube/XdeHingeJoint.axis", "0,0,1", "set", "Cube/XdeHingeJoint.center", "1,0,0",
+                "file", Path.Combine(Project, "Saves", "hinge.sav"), "inspect", "GameObject", "XdeStateSaver", "click", "Pick save file",
+                "inspect", "GameObject", "XdeStateSaver", "set", "GameObject/XdeStateSaver.saveMode", "File",
+                "play", "50", "wait", "3", "inspect", "GameObject", "XdeStateSaver", "click", "Save state",
+                "inspect", "GameObject", "XdeStateSaver", "wait", "1", "stop",
+                "set", "Cube/XdeHingeJoint.initialAngle", "60", "tree",
+                "inspect", "GameObject", "XdeStateSaver", "click", "Apply state", "inspect", "GameObject", "XdeStateSaver", "tree",
+                "play", "50", "wait", "3", "tree" });
+            string[] cube = output.Split('\n').Where(l => l.StartsWith("Cube ")).ToArray();
+            Assert.Equal(new[] { "(0, 0, 0)", "(0.134, -0.5, 0)", "(0.134, -0.5, 0)" }, cube.Select(l => l.Split(" [")[0].Substring(5)));
         }
 
         // N1: the auto saver saves the running scene's state each interval, keeps its last saves (newest at 0, at most

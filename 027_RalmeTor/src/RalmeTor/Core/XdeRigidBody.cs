@@ -14,11 +14,11 @@ namespace RalmeTor.Core
     /// <summary>
     /// A rigid body of the simulation: its mass and inertia (computed by the server from the
     /// XdeMeshColliders under it unless overwritten) and its weight. The server moves its
-    /// transform while the simulation runs.
+    /// transform while the simulation runs. A saved state puts it back at its saved pose.
     /// </summary>
     [AddComponentMenu("XDE/Bodies/Xde Rigid Body")]
     [DisallowMultipleComponent]
-    public class XdeRigidBody : XdeBody, IXdeEditorBehaviour
+    public class XdeRigidBody : XdeBody, IXdeEditorBehaviour, IXdeStateLoader
     {
         [Inject]
         UCRigidBody m_component;
@@ -198,6 +198,32 @@ namespace RalmeTor.Core
         /// The body itself is created before its colliders, which reference it.
         /// </summary>
         public override IUnitySuperComponent GetSuperComponentForResolve() => null;
+
+        /// <summary>
+        /// A body's saved state, [pose, velocity]: its transform takes the pose (the joints' reference positions
+        /// follow their saved ones, so this pose is their rest pose), and the free joint moving it the velocity.
+        /// </summary>
+        public bool ApplyState(object o, bool apply_velocity)
+        {
+            if (!(o is System.ValueTuple<xde.unity.math.Displacementd, xde.unity.math.Twist> st))
+                return false;
+            st.Item1.ToTransformWorld(transform);
+            if (GetComponent<XdeFreeJoint>() is XdeFreeJoint free && free.ChildBody == this)
+                free.velocity = apply_velocity ? st.Item2 : default;
+            return true;
+        }
+
+        public int ApplySerializedState(byte[] src, int offset, bool apply_velocity)
+        {
+            var pose = xde_types.xde_displacementd.default_value();
+            var twist = xde_types.xde_twistd.default_value();
+            int n = 0;
+            int r = xsm.serialization.msgpack.xsm_headers.deserializeArrayHeader(src, offset, ref n);
+            r += xde_types.xde_displacementd.deserialize(src, ref pose, offset + r);
+            r += xde_types.xde_twistd.deserialize(src, ref twist, offset + r);
+            ApplyState((pose, twist), apply_velocity);
+            return r;
+        }
 
         #region UC Component for editor function
         UCRigidBody m_component_for_resolve;
