@@ -17,10 +17,6 @@ namespace Program.Tests.P032
         [Fact]
         public void AnEmbeddedSceneStartsItsServerAndRunsOnIt()
         {
-            // the physics package's native plugins, as installed: the server module beside its communication library
-            string plugins = Path.Combine(Project, "Packages", "com.dalralix.xsm2", "bin", "Plugins", "x86_64");
-            Directory.CreateDirectory(plugins);
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "xde_server.so"), Path.Combine(plugins, "xde_server.so"));
             var desc = ClientSettings.getClientSettings().desc;
             try
             {
