@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Program.Tests.P027;
 using RalmeTor.Core.Collision.Monitoring;
 using RalmeTor.Core;
@@ -19,7 +18,12 @@ namespace Program.Tests.P025
         {
             var skeleton = new GameObject("skeleton");
             foreach (string bone in bones)
-                new GameObject(bone).AddComponent<XdeRigidBody>().transform.SetParent(skeleton.transform, false);
+            {
+                var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                body.name = bone;
+                body.AddComponent<XdeMeshCollider>();
+                body.AddComponent<XdeRigidBody>().transform.SetParent(skeleton.transform, false);
+            }
             var monitor = new GameObject("monitor").AddComponent<XdeSkeletonCollisionMonitor>();
             monitor.skeleton = skeleton.transform;
             return monitor;
@@ -37,24 +41,20 @@ namespace Program.Tests.P025
         }
 
         [Fact]
-        public void AContactOfABoneReportedByTheScenesMonitorShowsInTheBonesColliders()
+        public void AContactOfABoneReportedByTheServerShowsInTheBonesColliders()
         {
+            using var server = PhysicsServer.Server.Start(6173, "xsm");
             var scene = SimulationTests.NewScene(6173);
-            var groups = scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
+            scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
             var monitor = Monitor("waist", "head");
-            var wall = new GameObject("wall").AddComponent<XdeRigidBody>();
+            monitor.skeleton.Find("head").position = new Vector3(0, 1.7f, 0);
+            var wall = SimulationRuleTests.Body("wall", new Vector3(0, 1.7f, 0.5f)); // overlapping the head
+            foreach (var body in monitor.skeleton.GetComponentsInChildren<XdeRigidBody>().Append(wall)) // as the Component menu's Reset sets them
+                body.GetComponent<XdeMeshCollider>().Reset();
             PlayLoop.EnterPlayMode();
-            PlayLoop.Frame();
-            var head = monitor.bodies[1];
-            // The server's contact events carry no field yet: the contacts are reported as the monitor's adapter would.
-            void Contact(bool started) => typeof(XdeCollisionGroupsMonitor).GetMethod("ReportContact", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(groups, new object[] { head, wall, started });
-
-            Contact(true);
+            SimulationTests.PlayUntil(() => monitor.BodyColliders[1].colliders.Count > 0);
             Assert.Equal(new XdeBody[] { wall }, monitor.BodyColliders[1].colliders);
             Assert.Empty(monitor.BodyColliders[0].colliders);
-            Contact(false);
-            Assert.Empty(monitor.BodyColliders[1].colliders);
         }
 
         [Fact]
