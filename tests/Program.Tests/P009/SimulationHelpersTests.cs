@@ -167,33 +167,40 @@ namespace Program.Tests.P009
         }
 
         // J14: a body with a collision sound loops its clip from its first contact to the end of its last one; the
-        // scene's collision monitor reports the contacts (the server's contact events carry no field yet, so the
-        // test reports them as the monitor's adapter would).
+        // server reports the contacts of the bodies' overlapping colliders as the tool is moved.
         [Fact]
         public void TheCollisionSoundLoopsFromTheFirstContactToTheEndOfTheLast()
         {
+            using var server = PhysicsServer.Server.Start(6160, "xsm");
             var scene = SimulationTests.NewScene(6160);
-            var monitor = scene.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeCollisionGroupsMonitor>();
-            var tool = SimulationRuleTests.Body("tool", Vector3.zero);
-            var a = SimulationRuleTests.Body("a", Vector3.right);
-            var b = SimulationRuleTests.Body("b", Vector3.left);
+            scene.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeCollisionGroupsMonitor>();
+            var tool = SimulationRuleTests.Body("tool", 5 * Vector3.up);
+            var free = tool.gameObject.AddComponent<XdeFreeJoint>();
+            var a = SimulationRuleTests.Body("a", 0.4f * Vector3.right);
+            var b = SimulationRuleTests.Body("b", 0.4f * Vector3.left); // a and b overlap
+            foreach (var body in new[] { tool, a, b }) // their collider meshes, as the Component menu's Reset sets them
+                body.GetComponent<XdeMeshCollider>().Reset();
             var sound = tool.gameObject.AddComponent<XDECollisionSound>();
             typeof(XDECollisionSound).GetField("m_collisionSound", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .SetValue(sound, new AudioClip());
             PlayLoop.EnterPlayMode();
-            PlayLoop.Frame();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             var audio = tool.GetComponent<AudioSource>();
-            void Contact(XdeRigidBody x, XdeRigidBody y, bool started) =>
-                monitor.GetType().GetMethod("ReportContact", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(monitor, new object[] { x, y, started });
+            void MoveTool(Vector3 to)
+            {
+                _ = free.SetPositionAsync(new xde.unity.math.Displacement(to, Quaternion.identity));
+                SimulationTests.PlayUntil(() => Vector3.Distance(tool.transform.position, to) < 1e-3f);
+                for (int i = 0; i < 5; i++)
+                    PlayLoop.Frame();
+            }
 
-            Contact(a, b, true);
+            MoveTool(5 * Vector3.up + Vector3.right);
             Assert.False(audio.isPlaying);
-            Contact(tool, a, true);
-            Contact(b, tool, true);
-            Contact(tool, a, false);
+            MoveTool(Vector3.zero); // onto a and b
             Assert.True(audio.isPlaying && audio.loop);
-            Contact(b, tool, false);
+            MoveTool(1.2f * Vector3.right); // off b, still on a
+            Assert.True(audio.isPlaying);
+            MoveTool(5 * Vector3.up);
             Assert.False(audio.isPlaying);
         }
     }
