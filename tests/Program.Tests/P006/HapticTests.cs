@@ -68,13 +68,18 @@ namespace Program.Tests.P006
         [Fact]
         public void TheFirstContactOfTheWatchedHandPulsesTheControllerOnce()
         {
+            using var server = PhysicsServer.Server.Start(6162, "xsm");
             var scene = P027.SimulationTests.NewScene(6162);
-            var monitor = scene.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeCollisionGroupsMonitor>();
+            scene.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeCollisionGroupsMonitor>();
             var hand = P027.SimulationRuleTests.Body("hand", Vector3.zero);
-            var box = P027.SimulationRuleTests.Body("box", Vector3.right);
-            var wall = P027.SimulationRuleTests.Body("wall", Vector3.left);
+            var box = P027.SimulationRuleTests.Body("box", 0.5f * Vector3.right); // box and wall overlap the hand: the server reports both contacts
+            var wall = P027.SimulationRuleTests.Body("wall", 0.5f * Vector3.left);
+            foreach (var body in new[] { hand, box, wall }) // their collider meshes, as the Component menu's Reset sets them
+                body.GetComponent<RalmeTor.Core.XdeMeshCollider>().Reset();
             var contacts = hand.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeContactsMonitor>();
             contacts.bodyA = hand;
+            int started = 0;
+            contacts.OnBodyCollisionStart += _ => started++;
             var controller = new GameObject("Controller");
             controller.SetActive(false);
             var player = controller.AddComponent<HapticImpulsePlayer>();
@@ -83,14 +88,9 @@ namespace Program.Tests.P006
             Set(haptics, "m_hapticImpulsePlayer", player);
             controller.SetActive(true);
             PlayLoop.EnterPlayMode();
-            PlayLoop.Frame();
-            // The server's contact events carry no field yet: the contacts are reported as the monitor's adapter would.
-            void Contact(RalmeTor.Core.XdeRigidBody a, bool started) =>
-                monitor.GetType().GetMethod("ReportContact", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(monitor, new object[] { hand, a, started });
-
-            Contact(box, true);
-            Contact(wall, true);
+            P027.SimulationTests.PlayUntil(() => started == 2);
+            for (int i = 0; i < 5; i++)
+                PlayLoop.Frame();
             var pulse = Assert.Single(player.sentImpulses);
             Assert.Equal(0.1f, pulse.amplitude);
         }
