@@ -69,11 +69,15 @@ namespace Program.Tests.P006
         [Fact]
         public void ATouchDeviceHoldsTheLastBodyWhoseContactStartedUntilAContactEnds()
         {
+            using var server = PhysicsServer.Server.Start(6167, "xsm");
             var scene = SimulationTests.NewScene(6167);
-            var monitor = scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
-            var finger = SimulationRuleTests.Body("finger", Vector3.zero);
-            var box = SimulationRuleTests.Body("box", Vector3.right);
-            var wall = SimulationRuleTests.Body("wall", Vector3.left);
+            scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
+            var finger = SimulationRuleTests.Body("finger", 5 * Vector3.up);
+            var free = finger.gameObject.AddComponent<XdeFreeJoint>();
+            var box = SimulationRuleTests.Body("box", 0.8f * Vector3.right);
+            var wall = SimulationRuleTests.Body("wall", 0.8f * Vector3.left);
+            foreach (var body in new[] { finger, box, wall }) // their collider meshes, as the Component menu's Reset sets them
+                body.GetComponent<XdeMeshCollider>().Reset();
             finger.gameObject.SetActive(false);
             var device = finger.gameObject.AddComponent<TouchDevice>();
             var contacts = finger.GetComponent<XdeContactsMonitor>();
@@ -81,16 +85,21 @@ namespace Program.Tests.P006
             Set(device, "m_contactMonitor", contacts);
             finger.gameObject.SetActive(true);
             PlayLoop.EnterPlayMode();
-            PlayLoop.Frame();
-            // The server's contact events carry no field yet: the contacts are reported as the monitor's adapter would.
-            void Contact(XdeRigidBody other, bool started) =>
-                typeof(XdeCollisionGroupsMonitor).GetMethod("ReportContact", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(monitor, new object[] { finger, other, started });
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            void MoveFinger(float x) // the server reports the contacts of the colliders it overlaps there
+            {
+                var to = new Vector3(x, 0, 0);
+                _ = free.SetPositionAsync(new xde.unity.math.Displacement(to, Quaternion.identity));
+                SimulationTests.PlayUntil(() => Vector3.Distance(finger.transform.position, to) < 1e-3f);
+                for (int i = 0; i < 5; i++)
+                    PlayLoop.Frame();
+            }
 
-            Contact(box, true);
-            Contact(wall, true);
+            MoveFinger(0.8f);
+            Assert.Same(box.gameObject, device.TouchedObject);
+            MoveFinger(0); // on both: the wall's contact starts last
             Assert.Same(wall.gameObject, device.TouchedObject);
-            Contact(box, false);
+            MoveFinger(-0.8f); // off the box
             Assert.Null(device.TouchedObject);
         }
     }
