@@ -187,13 +187,15 @@ namespace UnityEditor
             return slot;
         }
 
-        static bool NeedsInstance(Type t) => t == typeof(string) || IsList(t) || (!t.IsValueType && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null);
+        static bool NeedsInstance(Type t) => t == typeof(string) || IsList(t) || (!t.IsValueType && !typeof(Object).IsAssignableFrom(t) && (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null || IsSerializableFlag(t)));
 
         public static object NewEmpty(Type t)
         {
             if (t == typeof(string)) return string.Empty;
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
-            object made = Activator.CreateInstance(t, true);
+            // a serializable class without a parameterless constructor is made as Unity's serializer makes it: its fields zeroed
+            object made = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null || IsList(t)
+                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
             if (!IsList(t)) Cloner.InitSerializedFields(made); // its own serializable fields are made too, as Unity's serializer does
             return made;
         }
