@@ -76,10 +76,12 @@ namespace Program.Tests.Start
         {
             string output = Host("--project", Project, "menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/XDE/UI/Xde Key Matcher",
                 "set", "GameObject/XdeKeyMatcher.callbacks.Array.size", "1", "inspect", "GameObject", "XdeKeyMatcher",
-                "menu", "Component/XDE/Hand/Xde Hand Parameters", "inspect", "GameObject", "XdeHandParameters");
+                "menu", "Component/XDE/Hand/Xde Hand Parameters", "inspect", "GameObject", "XdeHandParameters", "menu", "Component/XDE/Hand/Xde Hand Tracker",
+                "set", "GameObject/XdeHandTracker.boneMapping.Array.size", "1", "set", "GameObject/XdeHandTracker.boneMapping.Array.data[0].name", "Right Palm");
             Assert.DoesNotContain("Exception", output);
             Assert.NotNull(GameObject.Find("GameObject").GetComponent<XdeKeyMatcher>().callbacks[0].caller);
             Assert.NotNull(GameObject.Find("GameObject").GetComponent<RalmeTor.Hand.XdeHandParameters>().internalParams.fingers[4].fingerBones[3]);
+            Assert.Equal("Right Palm", GameObject.Find("GameObject").GetComponent<RalmeTor.Hand.XdeHandTracker>().boneMapping[0].name); // an element without a parameterless constructor
         }
     }
 }
