@@ -160,7 +160,9 @@ namespace UnityHost
                     PrintDrawn();
                     break;
                 case "click":
-                    EditorHost.PressButton(Next(queue, command));
+                    var clicked = Next(queue, command);
+                    if (!ClickInGame(clicked))
+                        EditorHost.PressButton(clicked);
                     break;
                 case "file":
                     EditorHost.NextFilePath = Path.GetFullPath(Next(queue, command));
@@ -330,6 +332,39 @@ namespace UnityHost
                         break;
                     throw new HostError("unknown command " + command + " (commands: " + string.Join(", ", Commands) + ")");
             }
+        }
+
+        // In play mode, the Game view's UI element of that name, clicked with the mouse: the event system sends pointer enter,
+        // down, up and click, each to the nearest object up its parents that handles it. False when no such element shows.
+        static bool ClickInGame(string name)
+        {
+            if (!EditorApplication.isPlaying)
+                return false;
+            var hit = UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
+                .FirstOrDefault(g => g.name == name && g.activeInHierarchy && g.GetComponentInParent<UnityEngine.EventSystems.IEventSystemHandler>() != null);
+            if (hit == null)
+                return false;
+            var events = UnityEngine.EventSystems.EventSystem.current ?? throw new HostError("click: no EventSystem in the scene to send the click to " + name);
+            Console.WriteLine("> click " + name + " (game view)");
+            var data = new UnityEngine.EventSystems.PointerEventData(events) { position = Input.mousePosition, pointerEnter = hit };
+            Send<UnityEngine.EventSystems.IPointerEnterHandler>(hit, h => h.OnPointerEnter(data));
+            data.pointerPress = Send<UnityEngine.EventSystems.IPointerDownHandler>(hit, h => h.OnPointerDown(data)) ?? hit;
+            Send<UnityEngine.EventSystems.IPointerUpHandler>(hit, h => h.OnPointerUp(data));
+            Send<UnityEngine.EventSystems.IPointerClickHandler>(hit, h => h.OnPointerClick(data));
+            return true;
+        }
+
+        static GameObject Send<T>(GameObject hit, Action<T> send) where T : class
+        {
+            for (var t = hit.transform; t != null; t = t.parent)
+            {
+                var handlers = t.GetComponents<Component>().OfType<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
+                if (handlers.Count == 0)
+                    continue;
+                handlers.ForEach(send);
+                return t.gameObject;
+            }
+            return null;
         }
 
         static float Number(string text, string command) =>
