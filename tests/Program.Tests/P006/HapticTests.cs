@@ -64,35 +64,27 @@ namespace Program.Tests.P006
             Assert.Empty(player.sentImpulses);
         }
 
-        // J8: a contact of the hand a contact monitor watches pulses the controller once, when the first contact starts.
+        // J8 from the host: the hand's contacts monitor, wired into the contact haptics of the shipped rig's right controller,
+        // pulses that controller once when the hand's first contacts start (box and wall overlap the hand: the server reports both).
         [Fact]
         public void TheFirstContactOfTheWatchedHandPulsesTheControllerOnce()
         {
             using var server = PhysicsServer.Server.Start(6162, "xsm");
-            var scene = P027.SimulationTests.NewScene(6162);
-            scene.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeCollisionGroupsMonitor>();
-            var hand = P027.SimulationRuleTests.Body("hand", Vector3.zero);
-            var box = P027.SimulationRuleTests.Body("box", 0.5f * Vector3.right); // box and wall overlap the hand: the server reports both contacts
-            var wall = P027.SimulationRuleTests.Body("wall", 0.5f * Vector3.left);
-            foreach (var body in new[] { hand, box, wall }) // their collider meshes, as the Component menu's Reset sets them
-                body.GetComponent<RalmeTor.Core.XdeMeshCollider>().Reset();
-            var contacts = hand.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeContactsMonitor>();
-            contacts.bodyA = hand;
-            int started = 0;
-            contacts.OnBodyCollisionStart += _ => started++;
-            var controller = new GameObject("Controller");
-            controller.SetActive(false);
-            var player = controller.AddComponent<HapticImpulsePlayer>();
-            var haptics = controller.AddComponent<XdeContactHaptics>();
-            Set(haptics, "m_contactMonitors", new System.Collections.Generic.List<RalmeTor.Core.Collision.Monitoring.XdeContactsMonitor> { contacts });
-            Set(haptics, "m_hapticImpulsePlayer", player);
-            controller.SetActive(true);
-            PlayLoop.EnterPlayMode();
-            P027.SimulationTests.PlayUntil(() => started == 2);
-            for (int i = 0; i < 5; i++)
-                PlayLoop.Frame();
-            var pulse = Assert.Single(player.sentImpulses);
-            Assert.Equal(0.1f, pulse.amplitude);
+            string Body(string name, string position) => string.Join("|", "menu", "GameObject/3D Object/Cube", "set", "Cube/GameObject.m_Name", name,
+                "set", name + "/Transform.m_LocalPosition", position, "select", name, "menu", "Component/XDE/Bodies/Xde Rigid Body", "menu", "Component/XDE/Bodies/Xde Mesh Collider");
+            string commands = string.Join("|", "--project", Project, "set", "Assets/Resources/XsmClientSettings.asset/ClientSettings.desc.connection.serverPort", "6162",
+                "menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/XDE/Xde Scene", "menu", "Component/XDE/Collision/Xde Collision Rule Set",
+                "menu", "Component/XDE/Collision/Xde Contact Rule Set", "menu", "Component/XDE/Collision/Xde Collision Groups Monitor",
+                "menu", "GameObject/Zenject/Scene Context", "select", "SceneContext", "menu", "Component/XDE/Xde Installer",
+                "set", "SceneContext/SceneContext._monoInstallers.Array.size", "1", "set", "SceneContext/SceneContext._monoInstallers.Array.data[0]", "SceneContext",
+                Body("Hand", "0,0,0"), "menu", "Component/XDE/Collision/Xde Contacts Monitor", "set", "Hand/XdeContactsMonitor.bodyA", "Hand/XdeRigidBody",
+                Body("Box", "0.5,0,0"), Body("Wall", "-0.5,0,0"),
+                "place", "Assets/INTERACT/01_IMMERSION/Prefabs/AVATAR_OPENXR.prefab", "select", "Right Controller",
+                "menu", "Component/Scripts/Interact.Immersion.Interaction/XdeContactHaptics", "set", "Right Controller/XdeContactHaptics.m_contactMonitors.Array.size", "1",
+                "set", "Right Controller/XdeContactHaptics.m_contactMonitors.Array.data[0]", "Hand/XdeContactsMonitor",
+                "set", "Right Controller/XdeContactHaptics.m_hapticImpulsePlayer", "Right Controller/HapticImpulsePlayer", "play", "1", "wait", "2");
+            string output = Host(commands.Split('|'));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, "Haptic impulse on Right Controller: amplitude 0.1, duration 0.1 s"));
         }
     }
 }

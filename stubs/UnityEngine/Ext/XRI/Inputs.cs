@@ -279,7 +279,8 @@ namespace UnityEngine.XR.Interaction.Toolkit.Feedback
 
 namespace UnityEngine.XR.Interaction.Toolkit.Inputs.Haptics
 {
-    // No haptic device is connected: each pulse is recorded in sentImpulses.
+    // No haptic device is connected: each pulse is recorded in sentImpulses and logged, a line per pulse, as the controller
+    // it is on would play it.
     public class HapticImpulsePlayer : MonoBehaviour
     {
         [SerializeField] float m_AmplitudeMultiplier = 1f;
@@ -302,6 +303,7 @@ namespace UnityEngine.XR.Interaction.Toolkit.Inputs.Haptics
                 duration = duration,
                 frequency = frequency
             });
+            Debug.Log($"Haptic impulse on {name}: amplitude {m_SentImpulses[^1].amplitude:0.###}, duration {duration:0.###} s");
             return true;
         }
     }
