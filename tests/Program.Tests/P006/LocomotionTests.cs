@@ -65,39 +65,27 @@ namespace Program.Tests.P006
             Assert.Equal(LocomotionState.Idle, provider.locomotionState);
         }
 
+        // J9 from the host, on the shipped rig connected to the physics server: the right stick's click teleports where the
+        // right controller's ray meets the floor; the stick pushed right turns the rig 45° clockwise once while held, pushed
+        // down turns it around; the left stick walks it along the head's level forward. The right controller, held 0.2 m
+        // right of the head, shows each turn.
         [Fact]
-        public void SnapTurnRightTurnsClockwiseOncePerPushAndDownTurnsAround()
+        public void TheRigTeleportsSnapTurnsAndMovesFromTheControllersSticks()
         {
-            using var server = PhysicsServer.Server.Start(5987, "xsm");
-            var scene = Manager(5987);
-            var origin = Rig();
-            var locomotion = Teleporter(origin, out _).GetComponent<PhysicalizedLocomotion>();
-            var stick = new XRInputValueReader<Vector2>("Right Hand Snap Turn", XRInputValueReader.InputSourceMode.ManualValue);
-            var holder = new GameObject("Snap turn");
-            holder.SetActive(false);
-            var turn = holder.AddComponent<PhysicalizedSnapTurnProvider>();
-            Set(turn, "m_physicalizedLocomotion", locomotion);
-            Give(turn, "m_rightHandTurnInput", stick);
-            Set(turn, "m_leftHandTurnInput", new XRInputValueReader<Vector2>("Left Hand Snap Turn", XRInputValueReader.InputSourceMode.ManualValue));
-            holder.SetActive(true);
-            PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
-
-            stick.manualValue = new Vector2(1, 0);
-            PlayUntil(() => origin.transform.eulerAngles.y > 1f);
-            for (int i = 0; i < 20; i++, System.Threading.Thread.Sleep(5))
-                PlayLoop.Frame(); // the session ends (its short waits) with the stick still held
-            Assert.Equal(45f, origin.transform.eulerAngles.y, 2); // clockwise seen from above, and only once while held
-
-            // released, then pushed down: read again once the first turn's session is over (its waits are the code's own)
-            PlayUntil(() =>
-            {
-                stick.manualValue = Vector2.zero;
-                PlayLoop.Frame();
-                stick.manualValue = new Vector2(0, -1);
-                return origin.transform.eulerAngles.y > 46f;
-            });
-            Assert.Equal(225f, origin.transform.eulerAngles.y, 2);
+            using var server = PhysicsServer.Server.Start(5988, "xsm");
+            string[] trees = Host("--project", Project, "set", "Assets/Resources/XsmClientSettings.asset/ClientSettings.desc.connection.serverPort", "5988",
+                "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "set", "PhysicsManager/XdeScene.autoConnect", "true",
+                "set", "PhysicsManager/XdeScene.autoStart", "true", "set", "PhysicsManager/StartServers.m_Enabled", "false", "menu", "GameObject/3D Object/Plane",
+                "place", "Assets/INTERACT/01_IMMERSION/Prefabs/AVATAR_OPENXR.prefab", "xr", "connect", "Quest", "xr", "head", "pose", "0,1.7,0", "0,0,0",
+                "xr", "right", "pose", "0.2,1,0", "45,0,0", "play", "1", "wait", "1", "xr", "right", "thumbstickClicked", "1", "play", "1",
+                "xr", "right", "thumbstickClicked", "0", "play", "1", "wait", "0.5", "tree",
+                "xr", "right", "thumbstick", "1,0", "play", "1", "wait", "0.5", "play", "5", "tree",
+                "xr", "right", "thumbstick", "0,0", "play", "1", "xr", "right", "thumbstick", "0,-1", "play", "1", "wait", "0.5", "xr", "right", "thumbstick", "0,0",
+                "xr", "left", "thumbstick", "0,1", "play", "25", "xr", "left", "thumbstick", "0,0", "play", "1", "tree").Split("> tree");
+            Assert.Contains("\nAVATAR_OPENXR (0.2, 0, 1) ", trees[1]);
+            Assert.Contains("\n  Right Controller (0.341, 1, 0.859) ", trees[2]);
+            Assert.Contains("\n  Right Controller (-0.295, 1, 0.788) ", trees[3]); // turned 225° in all, then walked 0.5 m
+            Assert.Contains("\nAVATAR_OPENXR (-0.154, 0, 0.646) ", trees[3]);
         }
 
         [Fact]
