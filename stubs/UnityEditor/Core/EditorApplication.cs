@@ -143,6 +143,7 @@ namespace UnityEditor
             { "Physics/Sphere Collider", typeof(SphereCollider) },
             { "Physics/Capsule Collider", typeof(CapsuleCollider) },
             { "Physics/Mesh Collider", typeof(MeshCollider) },
+            { "Physics/Character Controller", typeof(CharacterController) },
             { "Mesh/Mesh Filter", typeof(MeshFilter) },
             { "Mesh/Mesh Renderer", typeof(MeshRenderer) },
             { "Rendering/Camera", typeof(Camera) },

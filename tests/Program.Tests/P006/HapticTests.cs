@@ -86,5 +86,30 @@ namespace Program.Tests.P006
             string output = Host(commands.Split('|'));
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, "Haptic impulse on Right Controller: amplitude 0.1, duration 0.1 s"));
         }
+
+        // J8 from the host, on the shipped rig: the teleport ray pulses the right controller as it comes onto the floor (a
+        // target, valid) and leaves it (invalid); walking with the left stick on a character controller pulses both controllers
+        // on landing and then per metre walked.
+        [Fact]
+        public void TheTeleportRaysValidityAndWalkingPulseTheControllers()
+        {
+            string Set(string field, string value) => string.Join("|", "set", field, value);
+            string output = Host(string.Join("|", "--project", Project, "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab",
+                Set("PhysicsManager/StartServers.m_Enabled", "false"), "menu", "GameObject/3D Object/Plane",
+                "place", "Assets/INTERACT/01_IMMERSION/Prefabs/AVATAR_OPENXR.prefab", "select", "Right Controller", "menu", "Component/Scripts/Interact.Immersion.Locomotion/TeleportationHaptics",
+                Set("Right Controller/TeleportationHaptics.m_raycastSource", "Right Controller/TeleportationRaycastSource"),
+                Set("Right Controller/TeleportationHaptics.m_player", "Right Controller/HapticImpulsePlayer"), Set("Right Controller/TeleportationHaptics.m_validityImpulse.m_Amplitude", "0.3"),
+                Set("Right Controller/TeleportationHaptics.m_invalidityImpulse.m_Amplitude", "0.6"), Set("Right Controller/TeleportationHaptics.m_targetImpulse.m_Amplitude", "0.2"),
+                "select", "AVATAR_OPENXR", "menu", "Component/Physics/Character Controller", "select", "Locomotion",
+                "menu", "Component/Scripts/UnityEngine.XR.Interaction.Toolkit.Locomotion.Gravity/GravityProvider", "menu", "Component/Scripts/Interact.Immersion.Locomotion/LocomotionController",
+                Set("Locomotion/LocomotionController.m_moveProvider", "Locomotion/MoveProvider"), Set("Locomotion/LocomotionController.m_gravityProvider", "Locomotion/GravityProvider"),
+                Set("Locomotion/LocomotionController.m_characterController", "AVATAR_OPENXR/CharacterController"), "menu", "Component/Scripts/Interact.Immersion.Locomotion/LocomotionHaptics",
+                Set("Locomotion/LocomotionHaptics.m_leftHapticImpulse", "Left Controller/HapticImpulsePlayer"), Set("Locomotion/LocomotionHaptics.m_rightHapticImpulse", "Right Controller/HapticImpulsePlayer"),
+                "xr", "connect", "Quest", "xr", "head", "pose", "0,1.7,0", "0,0,0", "xr", "right", "pose", "0.2,1,0", "45,0,0", "play", "1", "xr", "right", "thumbstickClicked", "1",
+                "play", "2", "xr", "right", "pose", "0.2,1,0", "-10,0,0", "play", "2", "xr", "right", "thumbstickClicked", "0", "xr", "left", "thumbstick", "0,1", "play", "50").Split('|'));
+            Assert.Contains("Right Controller: amplitude 0.2, duration 0 s\nHaptic impulse on Right Controller: amplitude 0.3, duration 0 s\n> xr right pose 0.2,1,0 -10,0,0\n"
+                + "> play 2\nHaptic impulse on Right Controller: amplitude 0.6", output);
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(output, "Haptic impulse on Left Controller: amplitude 0.1, duration 0.08 s").Count); // landing, then at 1 m/s, then 3 m/s
+        }
     }
 }
