@@ -112,5 +112,28 @@ namespace Program.Tests.P006
             PlayLoop.Frame();
             Assert.False(target.activeSelf);
         }
+
+        // J13 from the host: on the shipped rig, placeholder bones under the avatar's armature, given to a tracked hand skinning
+        // with the head and controllers as trackers, follow the `xr` poses (the head bone 10 cm below and behind the head).
+        [Fact]
+        public void TheAvatarsBonesFollowTheTrackedHeadAndHands()
+        {
+            var commands = new System.Collections.Generic.List<string> { "--project", Project, "place", "Assets/INTERACT/01_IMMERSION/Prefabs/AVATAR_OPENXR.prefab" };
+            foreach (var bone in new[] { "Head", "LeftHand", "RightHand" })
+                commands.AddRange(new[] { "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", bone, "parent", bone, "Armature" });
+            commands.AddRange(new[] { "select", "Avatar", "menu", "Component/Scripts/Interact.Immersion.Avatar/TrackedHandSkinning" });
+            foreach (var (list, items) in new[] { ("m_trackers", new[] { "Camera", "Left Controller", "Right Controller" }), ("m_skinBones", new[] { "Head", "LeftHand", "RightHand" }) })
+            {
+                commands.AddRange(new[] { "set", "Avatar/TrackedHandSkinning." + list + ".Array.size", "3" });
+                for (int i = 0; i < 3; i++)
+                    commands.AddRange(new[] { "set", $"Avatar/TrackedHandSkinning.{list}.Array.data[{i}]", items[i] });
+            }
+            commands.AddRange(new[] { "set", "Avatar/TrackedHandSkinning.m_offsets.Array.size", "3", "set", "Avatar/TrackedHandSkinning.m_offsets.Array.data[0].position", "0,-0.1,-0.1",
+                "set", "Avatar/TrackedHandSkinning.m_offsets.Array.data[0].rotation", "0,0,0,1", "xr", "connect", "Quest", "xr", "head", "pose", "0.5,1.6,0.2", "0,90,0",
+                "xr", "right", "pose", "0.6,1.5,0.6", "0,0,0", "play", "2", "tree" });
+            string output = Host(commands.ToArray());
+            Assert.Contains("\n      Head (0.4, 1.5, 0.2) [Transform]", output);
+            Assert.Contains("\n      RightHand (0.6, 1.5, 0.6) [Transform]", output);
+        }
     }
 }
