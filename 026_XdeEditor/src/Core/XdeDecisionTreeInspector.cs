@@ -9,7 +9,7 @@ namespace XdeEditor.Core
     /// Inspector for the decision tree: decide from test inputs, learn, add samples, and edit
     /// variables, samples and categories with CSV save and load.
     /// </summary>
-    [CustomEditor(typeof(XdeDecisionTree))]
+    [CustomEditor(typeof(XdeDecisionTree), true)]
     public class XdeDecisionTreeInspector : Editor
     {
         /// <summary>

@@ -177,8 +177,9 @@ namespace UnityEditor
                     return true;
                 }
                 // Component/<AddComponentMenu path>: adds that component to the selected objects, as the editor's Component menu does
+                // (a class's own path: a subclass without one stands under Scripts)
                 Type added = menuItemPath.StartsWith("Component/", StringComparison.Ordinal) ? EditorReflection.AllTypes().FirstOrDefault(t =>
-                    typeof(Component).IsAssignableFrom(t) && (t.GetCustomAttribute<AddComponentMenu>()?.componentMenu ?? ScriptsPath(t)) == menuItemPath.Substring("Component/".Length)) : null;
+                    typeof(Component).IsAssignableFrom(t) && (t.GetCustomAttribute<AddComponentMenu>(false)?.componentMenu ?? ScriptsPath(t)) == menuItemPath.Substring("Component/".Length)) : null;
                 if (added == null && menuItemPath.StartsWith("Component/", StringComparison.Ordinal)) s_BuiltInComponents.TryGetValue(menuItemPath.Substring("Component/".Length), out added);
                 if (added != null && Selection.gameObjects.Length > 0)
                 {

@@ -125,7 +125,9 @@ namespace UnityEngine
                     if (engine)
                     {
                         if (f.IsNotSerialized) continue;
-                        f.SetValue(dst, ShallowCopy(f.GetValue(src), map));
+                        // an event's persistent calls are the copy's own, their targets remapped, as Unity's serializer copies them
+                        object value = f.GetValue(src);
+                        f.SetValue(dst, value is Events.UnityEventBase ? CloneValue(value, f.FieldType, map, depth + 1, false) : ShallowCopy(value, map));
                     }
                     else
                     {

@@ -100,12 +100,12 @@ namespace Program.Tests.P013
             var cotation = puppet.GetComponent<XdePostureCotation>();
             Assert.Same(cotation, popup.cotation);
 
-            cotation.posture.parameters[0] = 45; // the trunk flexion the human model reports
+            cotation.posture.parameters[43] = 45; // the trunk flexion the human model reports
             popup.OnStartCotation();
             PlayLoop.Frame();
             PlayLoop.Frame();
-            Assert.Equal(3f, cotation.scores[7]);
-            Assert.Equal("3", popup.transform.Find("Cotation/Scores/Score1/Text").GetComponent<Text>().text);
+            Assert.Equal(3f, cotation.scores[17]);
+            Assert.Equal(new Color(1, 225 / 255f, 0), popup.transform.Find("Cotation/Images/Image8").GetComponent<RawImage>().color); // the trunk's image
         }
 
         [Fact]

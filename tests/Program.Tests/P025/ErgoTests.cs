@@ -112,6 +112,38 @@ namespace Program.Tests.P025
             Assert.Equal(4, cotation.scores[0]);
         }
 
+        // The shipped pop-up's buttons, clicked in the game view, start the shipped puppet's scoring and its CSV recording.
+        [Fact]
+        public void ThePopupsButtonsStartScoringAndRecordTheScoredPostureToCsv()
+        {
+            string csv = Path.Combine(Project, "records", "posture.csv");
+            Host("place", "Assets/INTERACT/02_ERGONOMICS/Prefabs/ErgoPuppet.prefab", "select", "ErgoPuppet",
+                "menu", "Component/Scripts/RalmeTor.Ergo/XdePostureCotationExporter", "set", "ErgoPuppet/XdePostureCotationExporter.recordFile", csv,
+                "place", "Assets/INTERACT/02_ERGONOMICS/Resources/Prefabs/ErgoCotation.prefab",
+                "set", "XdePostureCotationPopup/XdePostureCotationPopup.cotation", "ErgoPuppet/XdePostureCotation",
+                "set", "XdePostureCotationPopup/XdePostureCotationPopup.cotationExporter", "ErgoPuppet/XdePostureCotationExporter",
+                "menu", "GameObject/Create Empty", "menu", "Component/Scripts/UnityEngine.EventSystems/EventSystem",
+                "play", "2", "set", "ErgoPuppet/XdePosture.parameters.Array.data[43]", "45",
+                "click", "StartButton", "play", "2", "click", "BeginExportButton", "play", "10", "click", "EndExportButton", "play", "1");
+            var titles = File.ReadAllLines(csv)[0].Split(';');
+            var row = File.ReadAllLines(csv).Last().Split(';');
+            Assert.Equal("45", row[System.Array.IndexOf(titles, "trunk_flexion")]);
+            Assert.Equal("3", row[System.Array.IndexOf(titles, "trunk")]);
+        }
+
+        // The decision tree's inspector on the posture's tree: Add Sample takes the posture of the moment, Save Samples writes it.
+        [Fact]
+        public void ThePostureTreesInspectorAddsThePostureAsASampleAndSavesItToCsv()
+        {
+            string csv = Path.Combine(Project, "samples.csv");
+            Host("place", "Assets/INTERACT/02_ERGONOMICS/Prefabs/ErgoPuppet.prefab", "select", "ErgoPuppet",
+                "menu", "Component/Scripts/RalmeTor.Ergo/XdePostureDecisionTree", "set", "ErgoPuppet/XdePostureDecisionTree.posture", "ErgoPuppet/XdePosture",
+                "play", "1", "set", "ErgoPuppet/XdePosture.parameters.Array.data[43]", "45", "inspect", "ErgoPuppet", "XdePostureDecisionTree",
+                "click", "Add Sample", "click", "Samples", "inspect", "ErgoPuppet", "XdePostureDecisionTree",
+                "file", csv, "click", "Save Samples", "inspect", "ErgoPuppet", "XdePostureDecisionTree");
+            Assert.Equal("45", File.ReadAllLines(csv).Single().Split(';')[43]);
+        }
+
         [Fact]
         public void ThePostureParametersAreRecordedToCsv()
         {

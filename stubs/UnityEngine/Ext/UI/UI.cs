@@ -160,7 +160,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Toggle : Selectable
+    public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
@@ -192,6 +192,12 @@ namespace UnityEngine.UI
         }
 
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+
+        // A click turns it over when it is active and interactable.
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && interactable) isOn = !isOn;
+        }
 
         void Set(bool value, bool sendCallback)
         {
