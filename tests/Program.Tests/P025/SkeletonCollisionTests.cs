@@ -40,21 +40,38 @@ namespace Program.Tests.P025
             Assert.Equal(monitor.bodies, monitor.GetComponents<XdeContactsMonitor>().Select(m => m.bodyA));
         }
 
+        static string[] Cube(string name, string position) => new[] { "menu", "GameObject/3D Object/Cube", "set", "Cube/GameObject.m_Name", name, "select", name,
+            "menu", "Component/XDE/Bodies/Xde Rigid Body", "menu", "Component/XDE/Bodies/Xde Mesh Collider",
+            "set", name + "/Transform.m_LocalPosition", position, "set", name + "/Transform.m_LocalScale", "0.3,0.3,0.3" };
+
+        // A host-made scene: the monitor's inspector generates the bones' contact monitors, the exporter's inspector records
+        // in play mode the contacts the server reports (the head's bounds overlap the wall's).
         [Fact]
-        public void AContactOfABoneReportedByTheServerShowsInTheBonesColliders()
+        public void TheExporterInspectorRecordsTheBonesContactsThatTheServerReports()
         {
             using var server = PhysicsServer.Server.Start(6173, "xsm");
-            var scene = SimulationTests.NewScene(6173);
-            scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
-            var monitor = Monitor("waist", "head");
-            monitor.skeleton.Find("head").position = new Vector3(0, 1.7f, 0);
-            var wall = SimulationRuleTests.Body("wall", new Vector3(0, 1.7f, 0.5f)); // overlapping the head
-            foreach (var body in monitor.skeleton.GetComponentsInChildren<XdeRigidBody>().Append(wall)) // as the Component menu's Reset sets them
-                body.GetComponent<XdeMeshCollider>().Reset();
-            PlayLoop.EnterPlayMode();
-            SimulationTests.PlayUntil(() => monitor.BodyColliders[1].colliders.Count > 0);
-            Assert.Equal(new XdeBody[] { wall }, monitor.BodyColliders[1].colliders);
-            Assert.Empty(monitor.BodyColliders[0].colliders);
+            string csv = Path.Combine(Project, "records", "collisions.csv");
+            Host(new[] { "set", "Assets/Resources/XsmClientSettings.asset/ClientSettings.desc.connection.serverPort", "6173",
+                    "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "Scene", "select", "Scene", "menu", "Component/XDE/Xde Scene",
+                    "menu", "Component/XDE/Collision/Xde Collision Rule Set", "menu", "Component/XDE/Collision/Xde Contact Rule Set",
+                    "menu", "Component/XDE/Collision/Xde Collision Groups Monitor",
+                    "menu", "GameObject/Zenject/Scene Context", "select", "SceneContext", "menu", "Component/XDE/Xde Installer",
+                    "set", "SceneContext/SceneContext._monoInstallers.Array.size", "1", "set", "SceneContext/SceneContext._monoInstallers.Array.data[0]", "SceneContext",
+                    "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "skeleton" }
+                .Concat(Cube("head", "0,1.7,0")).Concat(Cube("waist", "0,1,0")).Concat(Cube("wall", "0,1.7,0.25")).Concat(new[] {
+                    "parent", "head", "skeleton", "parent", "waist", "skeleton",
+                    "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "monitor", "select", "monitor",
+                    "menu", "Component/Scripts/RalmeTor.Ergo/XdeSkeletonCollisionMonitor", "set", "monitor/XdeSkeletonCollisionMonitor.skeleton", "skeleton",
+                    "set", "monitor/XdeSkeletonCollisionMonitor.groupMonitor", "Scene/XdeCollisionGroupsMonitor",
+                    "click", "Create Contact Monitors", "inspect", "monitor", "XdeSkeletonCollisionMonitor",
+                    "menu", "Component/Scripts/RalmeTor.Ergo/XdeSkeletonCollisionExporter",
+                    "file", csv, "click", "Select File", "inspect", "monitor", "XdeSkeletonCollisionExporter",
+                    "play", "5", "wait", "3", "click", "Begin Export", "inspect", "monitor", "XdeSkeletonCollisionExporter",
+                    "play", "10", "click", "End Export", "inspect", "monitor", "XdeSkeletonCollisionExporter" }).ToArray());
+            var titles = File.ReadAllLines(csv)[0].Split(';');
+            var row = File.ReadAllLines(csv).Last().Split(';');
+            Assert.Equal("0", row[System.Array.IndexOf(titles, "Bone 0 Num Collisions")]); // the waist
+            Assert.Equal("wall/", row[System.Array.IndexOf(titles, "Bone 1 Colliders")]); // the head
         }
 
         [Fact]
