@@ -45,6 +45,9 @@ namespace Interact.Ergonomics
                 var xdePostureCotationPopup = t_menuPrefab.transform.Find("XdePostureCotationPopup").GetComponentInChildren<XdePostureCotationPopup>();
                 xdePostureCotationPopup.cotation = m_postureCotation;
                 xdePostureCotationPopup.cotationExporter = m_postureCotationExporter;
+                // the popup subscribes to their events as it is enabled, which Instantiate did before they were set
+                xdePostureCotationPopup.enabled = false;
+                xdePostureCotationPopup.enabled = true;
             }
         }
     }

@@ -23,6 +23,9 @@ namespace Interact.Ergonomics.Puppet
 
                 l_cotationPopup.cotation = m_postureCotation;
                 l_cotationPopup.cotationExporter = m_postureCotationExporter;
+                // the popup subscribes to their events as it is enabled, which Instantiate did before they were set
+                l_cotationPopup.enabled = false;
+                l_cotationPopup.enabled = true;
             }
         }
     }

@@ -80,32 +80,23 @@ namespace Program.Tests.P013
             return menuHolder.GetComponentInChildren<Button>();
         }
 
+        // From the host: the shipped PhysicsManager (its physics server refused by the licence) and VR menu; the menu's puppet
+        // button, clicked in the game view, spawns the puppet and its panel, whose buttons score its posture and set the weight.
         [Fact]
         public void ThePuppetButtonSpawnsThePuppetClosesTheMenuAndThePanelScoresItsPosture()
         {
-            using var server = PhysicsServer.Server.Start(6062, "xsm");
-            var button = PuppetButton(6062, out var scene, out var menuHolder);
-            var label = button.GetComponentInChildren<Text>();
-            PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
-            Assert.Equal("PUPPET", label.text);
-
-            button.onClick.Invoke();
-            PlayUntil(() => !menuHolder.activeSelf);
-            var puppet = Assert.Single(Object.FindObjectsByType<PuppetManikinManager>(FindObjectsSortMode.None));
-            Assert.Equal(new Vector3(0, 0, 2), puppet.transform.position);
-            Assert.Equal(180f, puppet.transform.eulerAngles.y, 3);
-            Assert.Equal("RESET\nPUPPET", label.text);
-            var popup = GameObject.Find("PuppetCotationPanel").GetComponentInChildren<XdePostureCotationPopup>();
-            var cotation = puppet.GetComponent<XdePostureCotation>();
-            Assert.Same(cotation, popup.cotation);
-
-            cotation.posture.parameters[43] = 45; // the trunk flexion the human model reports
-            popup.OnStartCotation();
-            PlayLoop.Frame();
-            PlayLoop.Frame();
-            Assert.Equal(3f, cotation.scores[17]);
-            Assert.Equal(new Color(1, 225 / 255f, 0), popup.transform.Find("Cotation/Images/Image8").GetComponent<RawImage>().color); // the trunk's image
+            string output = Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "place", "Assets/INTERACT/01_IMMERSION/Prefabs/VRMenu.prefab",
+                "menu", "GameObject/Create Empty", "menu", "Component/Scripts/UnityEngine.EventSystems/EventSystem",
+                "play", "2", "click", "Puppet button", "play", "2", "tree", "inspect", "Label", "Text",
+                "set", "ErgoPuppet(Clone)/XdePosture.parameters.Array.data[43]", "45", // the trunk flexion the human model reports
+                "click", "StartButton", "click", "RightWeightUpButton", "play", "2",
+                "inspect", "ErgoPuppet(Clone)", "XdePostureCotation", "inspect", "RightWeightValue", "Text", "inspect", "Image8", "RawImage");
+            Assert.Contains("ErgoPuppet(Clone) (0, 0, 2)", output);
+            Assert.Contains("Menu holder (inactive)", output);
+            Assert.Contains("Text: RESET\nPUPPET", output);
+            Assert.Contains("Element 17: 3", output); // the trunk's score
+            Assert.Contains("Color: RGBA(1.000, 0.882, 0.000, 1.000)", output); // its image
+            Assert.Contains("Text: 1", output); // the right hand's weight
         }
 
         [Fact]
