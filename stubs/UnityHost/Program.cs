@@ -391,7 +391,7 @@ namespace UnityHost
             var line = new StringBuilder(new string(' ', depth * 2));
             line.Append(t.name).Append(t.gameObject.activeSelf ? "" : " (inactive)");
             line.Append(FormattableString.Invariant($" ({p.x:0.###}, {p.y:0.###}, {p.z:0.###})"));
-            line.Append(" [").Append(string.Join(", ", t.GetComponents<Component>().Select(c => c == null ? "Missing" : c is TextMesh text ? "TextMesh \"" + text.text + "\"" : c.GetType().Name))).Append(']');
+            line.Append(" [").Append(string.Join(", ", t.GetComponents<Component>().Select(c => c == null ? "Missing" : c is TextMesh text ? "TextMesh \"" + text.text + "\"" : c is AudioSource { isPlaying: true } audio ? "AudioSource playing \"" + audio.clip.name + "\"" + (audio.loop ? " looped" : "") : c.GetType().Name))).Append(']');
             Console.WriteLine(line);
             for (int i = 0; i < t.childCount; i++)
                 PrintTree(t.GetChild(i), depth + 1);

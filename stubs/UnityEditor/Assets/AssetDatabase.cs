@@ -189,13 +189,14 @@ namespace UnityEditor
                 case ".uss": return EngineType("UnityEngine.UIElements.StyleSheet");
                 case ".prefab": case ".fbx": case ".obj": case ".3ds": return typeof(GameObject);
                 case ".inputactions": return typeof(UnityEngine.InputSystem.InputActionAsset);
+                case ".wav": case ".ogg": case ".mp3": return typeof(AudioClip);
                 default: return typeof(Object);
             }
         }
 
         static Type FileType(string path) => AssetText.MainType(FullPath(path)) ?? TypeForExtension(path);
 
-        // Files not created in this run: assets in their text form (AssetText), input actions (.inputactions JSON), text files as TextAsset (when the engine has it), images as Texture2D, models as their root object, layouts and style sheets by name.
+        // Files not created in this run: assets in their text form (AssetText), input actions (.inputactions JSON), text files as TextAsset (when the engine has it), images as Texture2D, sounds as AudioClip, models as their root object, layouts and style sheets by name.
         static void LoadFile(string path)
         {
             if (path.StartsWith("ProjectSettings/", StringComparison.Ordinal))
@@ -233,6 +234,7 @@ namespace UnityEditor
                 obj = tex;
             }
             else if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) obj = ScriptableObject.CreateInstance(t);
+            else if (t == typeof(AudioClip)) obj = new AudioClip(); // a sound: its clip (nothing is heard)
             else if (t == typeof(GameObject) && !path.EndsWith(".prefab", StringComparison.Ordinal)) obj = new GameObject(true, "", null); // a model: its root (nothing is drawn)
             if (obj is UnityEngine.UIElements.VisualTreeAsset layout) layout.uxml = File.ReadAllText(full);
             if (obj == null) return;

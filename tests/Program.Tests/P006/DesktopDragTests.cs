@@ -13,7 +13,7 @@ using static Program.Tests.P027.SimulationTests;
 
 namespace Program.Tests.P006
 {
-    // J2: a left click on a body under the cursor attaches it to the position-based manipulator, and dragging carries it along the view ray.
+    // J2: a left click on a body under the cursor attaches it to the position-based manipulator, and dragging carries it (and the body) along the view ray.
     public class DesktopDragTests : World
     {
         // A serialized field, set in the inspector: an object dropped on its field, a value typed in, a list element by
@@ -91,6 +91,7 @@ namespace Program.Tests.P006
             var device = grip.AddComponent<XdeTransform>();
             manipulator = grip.AddComponent<XdePositionBasedManipulator>();
             manipulator.device = device;
+            manipulator.baseFrame = grip.transform; // the server stand-in holds the body where the base frame is
             grip.SetActive(false);
             var dragger = grip.AddComponent<DesktopCameraManipulator>();
             Set(dragger, "m_manipulator", manipulator);
@@ -120,6 +121,9 @@ namespace Program.Tests.P006
             PlayLoop.Frame();
             var ray = camera.ScreenPointToRay(new Vector2(Screen.width, Screen.height / 2f));
             Assert.True(Vector3.Distance(ray.GetPoint(hit.distance), grip.transform.position) < 1e-3f);
+            // the body follows, held where it was grabbed
+            PlayUntil(() => Vector3.Distance(rigidBody.transform.position, grip.transform.position + 0.5f * Vector3.forward) < 1e-3f);
+            Assert.True(Vector3.Distance(rigidBody.transform.position, grip.transform.position + 0.5f * Vector3.forward) < 1e-3f);
         }
 
         [Fact]

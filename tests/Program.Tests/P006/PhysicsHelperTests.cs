@@ -1,10 +1,8 @@
-using System.Reflection;
 using Interact.Immersion;
 using Program.Tests.P027;
 using RalmeTor.Core;
 using RalmeTor.Core.Collision.Monitoring;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Host;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -26,25 +24,29 @@ namespace Program.Tests.P006
             var go = new GameObject("Trigger");
             go.SetActive(false);
             var trigger = go.AddComponent<InputThresholdTrigger>();
-            string log = "";
-            var on = new UnityEvent();
-            on.AddListener(() => log += "on ");
-            var off = new UnityEvent();
-            off.AddListener(() => log += "off ");
             Set(trigger, "m_triggerAction", reference);
-            Give(trigger, "m_triggerOn", on);
-            Give(trigger, "m_triggerOff", off);
+            var lamp = new GameObject("Lamp"); // on and off turn it on and off, as wired in the events' inspector
+            Host("set", "Lamp/GameObject.m_IsActive", "false");
+            foreach (var (field, on) in new[] { ("m_triggerOn", "true"), ("m_triggerOff", "false") })
+                Host("set", $"Trigger/InputThresholdTrigger.{field}.m_PersistentCalls.Array.size", "1",
+                    "set", $"Trigger/InputThresholdTrigger.{field}.m_PersistentCalls.Array.data[0].m_Target", "Lamp",
+                    "set", $"Trigger/InputThresholdTrigger.{field}.m_PersistentCalls.Array.data[0].m_MethodName", "SetActive",
+                    "set", $"Trigger/InputThresholdTrigger.{field}.m_PersistentCalls.Array.data[0].m_Mode", "Bool",
+                    "set", $"Trigger/InputThresholdTrigger.{field}.m_PersistentCalls.Array.data[0].m_BoolArgument", on);
             go.SetActive(true);
             PlayLoop.EnterPlayMode();
 
             HostXr.Connect("Headset"); // the host's right trigger (`xr right trigger 0.8`)
+            string log = "";
             foreach (string value in new[] { "0.79", "0.8", "0.9", "0.76", "0.74", "0.85" })
             {
                 HostXr.SetControl("right", "trigger", value);
                 PlayLoop.Frame();
+                log += lamp.activeSelf ? "1" : "0";
             }
             go.SetActive(false);
-            Assert.Equal("on off on off ", log);
+            Assert.Equal("011101", log);
+            Assert.False(lamp.activeSelf);
         }
 
         [Fact]
@@ -78,12 +80,8 @@ namespace Program.Tests.P006
             var wall = SimulationRuleTests.Body("wall", 0.8f * Vector3.left);
             foreach (var body in new[] { finger, box, wall }) // their collider meshes, as the Component menu's Reset sets them
                 body.GetComponent<XdeMeshCollider>().Reset();
-            finger.gameObject.SetActive(false);
-            var device = finger.gameObject.AddComponent<TouchDevice>();
-            var contacts = finger.GetComponent<XdeContactsMonitor>();
-            contacts.bodyA = finger;
-            Set(device, "m_contactMonitor", contacts);
-            finger.gameObject.SetActive(true);
+            Host("select", "finger", "menu", "Component/Scripts/Interact.Immersion/TouchDevice", "set", "finger/XdeContactsMonitor.bodyA", "finger");
+            var device = finger.GetComponent<TouchDevice>();
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             void MoveFinger(float x) // the server reports the contacts of the colliders it overlaps there

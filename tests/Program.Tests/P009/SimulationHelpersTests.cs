@@ -20,10 +20,9 @@ namespace Program.Tests.P009
         [Fact]
         public void ArrowKeysDriveTheBodyVelocityAndDeleteSwitchesToRotation()
         {
-            var body = new GameObject("Body");
-            var keyboard = body.AddComponent<XdeCustomKeyboard>();
-            keyboard.m_velocityProvider = body.GetComponent<XdeVelocityProvider>();
-            keyboard.m_linearSpeed = 2f;
+            Host("menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "Body", "select", "Body",
+                "menu", "Component/Scripts/Interact.XdeExtension/XdeCustomKeyboard", "set", "Body/XdeCustomKeyboard.m_linearSpeed", "2");
+            var keyboard = UnityEngine.Object.FindAnyObjectByType<XdeCustomKeyboard>(); // its Reset takes the velocity provider
             PlayLoop.EnterPlayMode();
 
             InputState.SetKey(KeyCode.RightArrow, true);
@@ -47,10 +46,9 @@ namespace Program.Tests.P009
             var desc = ClientSettings.getClientSettings().desc;
             var id = desc.id;
             desc.id = "player_1";
-            var body = new GameObject("Body");
-            var keyboard = body.AddComponent<XdeCustomKeyboard>();
-            keyboard.m_velocityProvider = body.GetComponent<XdeVelocityProvider>();
-            keyboard.m_clientId = "player_2";
+            Host("menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "Body", "select", "Body",
+                "menu", "Component/Scripts/Interact.XdeExtension/XdeCustomKeyboard", "set", "Body/XdeCustomKeyboard.m_clientId", "player_2");
+            var keyboard = UnityEngine.Object.FindAnyObjectByType<XdeCustomKeyboard>();
             PlayLoop.EnterPlayMode();
             InputState.SetKey(KeyCode.UpArrow, true);
             PlayLoop.Frame();
@@ -174,15 +172,14 @@ namespace Program.Tests.P009
             using var server = PhysicsServer.Server.Start(6160, "xsm");
             var scene = SimulationTests.NewScene(6160);
             scene.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeCollisionGroupsMonitor>();
-            var tool = SimulationRuleTests.Body("tool", 5 * Vector3.up);
+            var tool = SimulationRuleTests.Body("Tool", 5 * Vector3.up);
             var free = tool.gameObject.AddComponent<XdeFreeJoint>();
             var a = SimulationRuleTests.Body("a", 0.4f * Vector3.right);
             var b = SimulationRuleTests.Body("b", 0.4f * Vector3.left); // a and b overlap
             foreach (var body in new[] { tool, a, b }) // their collider meshes, as the Component menu's Reset sets them
                 body.GetComponent<XdeMeshCollider>().Reset();
-            var sound = tool.gameObject.AddComponent<XDECollisionSound>();
-            typeof(XDECollisionSound).GetField("m_collisionSound", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(sound, new AudioClip());
+            File.WriteAllBytes(Path.Combine(Project, "Assets", "Contact.wav"), new byte[44]);
+            Host("select", "Tool", "menu", "Component/Scripts/Interact.XdeExtension/XDECollisionSound", "set", "Tool/XDECollisionSound.m_collisionSound", "Assets/Contact.wav");
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             var audio = tool.GetComponent<AudioSource>();
