@@ -43,6 +43,7 @@ namespace xde.client.core
             case "core/DryFrictionMonitor": return new DryFrictionMonitor(client, id);
             case "core/CartesianSlidingModeControl": return new CartesianSlidingModeControl(client, id);
             case "core/PositionBasedManipulator": return new PositionBasedManipulator(client, id);
+            case "core/VelocityDevice": return new VelocityDevice(client, id);
             case "core/PositionBasedManipulatorMonitor": return new PositionBasedManipulatorMonitor(client, id);
             case "core/ExternalWrench": return new ExternalWrench(client, id);
             case "core/SweptVolume": return new SweptVolume(client, id);

@@ -179,7 +179,7 @@ namespace PhysicsServer
 
         /// <summary>
         /// What the manipulators and trackers do in a step, put as a free joint's set puts its body (no dynamics): a
-        /// haptic manipulator puts the body it holds at its device's pose; a skeleton tracker puts the bones of its
+        /// haptic manipulator puts the body it holds at its device's pose; a velocity-based one moves it by its device's velocity; a skeleton tracker puts the bones of its
         /// skeleton (the bodies below it, by the names of its bone mapping) at the poses of its device's bones, in its
         /// base frame; then a grasp manipulator carries the body it holds with its main body.
         /// </summary>
@@ -196,7 +196,9 @@ namespace PhysicsServer
                 Component device = Referenced(c, "device"), target = Referenced(c, "target");
                 if (device == null || target == null)
                     continue;
-                if (c.type == "haptic/HapticManipulator" && device.values.TryGetValue("state", out byte[] state) && target.values.ContainsKey("position"))
+                if (c.type == "core/VelocityBasedManipulator" && device.values.TryGetValue("velocity", out byte[] twist) && target.values.TryGetValue("position", out byte[] at))
+                    target.values["position"] = Pose(Driven(c, Pose(at), twist));
+                else if (c.type == "haptic/HapticManipulator" && device.values.TryGetValue("state", out byte[] state) && target.values.ContainsKey("position"))
                 {
                     var r = new MessagePackReader(state);
                     r.ReadArrayHeader();

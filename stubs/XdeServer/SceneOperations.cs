@@ -240,6 +240,25 @@ namespace PhysicsServer
             }
         }
 
+        /// <summary>
+        /// A velocity-based manipulator moves the body it holds by its device's velocity [angular, linear] over a step,
+        /// the velocity seen from its observation frame when it uses one.
+        /// </summary>
+        private (double[] p, double[] q) Driven(Component c, (double[] p, double[] q) pose, byte[] twist)
+        {
+            var r = new MessagePackReader(twist);
+            r.ReadArrayHeader();
+            var w = new double[r.ReadArrayHeader()];
+            for (int i = 0; i < w.Length; i++) w[i] = r.ReadDouble();
+            var v = new double[r.ReadArrayHeader()];
+            for (int i = 0; i < v.Length; i++) v[i] = r.ReadDouble();
+            if (Flag(c, "use_observation_frame") && c.values.TryGetValue("observation_frame", out byte[] frame))
+                (w, v) = (Rotate(Pose(frame).q, w), Rotate(Pose(frame).q, v));
+            double dt = m_period_ms / 1000, norm = Math.Sqrt(w.Sum(x => x * x)), s = norm < 1e-12 ? 0 : Math.Sin(norm * dt / 2) / norm;
+            double[] turn = { w[0] * s, w[1] * s, w[2] * s, Math.Cos(norm * dt / 2) };
+            return (Enumerable.Range(0, 3).Select(i => pose.p[i] + v[i] * dt).ToArray(), Multiply(turn, pose.q));
+        }
+
         private (double[] p, double[] q) Holder(Component c)
         {
             var holder = Pose(c.values["base_frame"]);

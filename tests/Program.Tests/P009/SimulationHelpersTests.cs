@@ -38,6 +38,28 @@ namespace Program.Tests.P009
             Assert.Equal(Vector3.zero, keyboard.m_velocityProvider.velocity.linearVelocity);
         }
 
+        // J14: the keyboard's velocity reaches the server through its velocity provider, and the velocity-based
+        // manipulator given it carries the body (the server stand-in moves it by that velocity each step).
+        [Fact]
+        public void AnArrowKeyMovesTheBodyThroughTheVelocityManipulator()
+        {
+            using var server = PhysicsServer.Server.Start(6161, "xsm");
+            var scene = SimulationTests.NewScene(6161);
+            Host("menu", "GameObject/3D Object/Cube", "set", "Cube/GameObject.m_Name", "Body", "select", "Body", "menu", "Component/XDE/Bodies/Xde Rigid Body",
+                "menu", "Component/XDE/Bodies/Xde Mesh Collider", "menu", "Component/XDE/Joints/Xde Free Joint",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "Keyboard", "select", "Keyboard",
+                "menu", "Component/XDE/Manipulation/Xde Velocity Based Manipulator", "menu", "Component/Scripts/Interact.XdeExtension/XdeCustomKeyboard",
+                "set", "Keyboard/XdeVelocityBasedManipulator.device", "Keyboard/XdeVelocityProvider", "set", "Keyboard/XdeVelocityBasedManipulator.targetRigidBody", "Body");
+            var body = GameObject.Find("Body").transform;
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+
+            InputState.SetKey(KeyCode.UpArrow, true);
+            SimulationTests.PlayUntil(() => body.position.y > 0.1f);
+            Assert.True(body.position.y > 0.1f);
+            Assert.Equal(0f, body.position.x, 3);
+        }
+
         [Fact]
         public void TheKeyboardOfAnotherClientIsIgnored()
         {

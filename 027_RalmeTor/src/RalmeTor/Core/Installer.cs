@@ -124,6 +124,7 @@ namespace RalmeTor.Core
             Container.Bind<UCTransformSkeletonDevice>().AsTransient();
             Container.Bind<UCUnitJointPositionMonitor>().AsTransient();
             Container.Bind<UCVelocityBasedManipulator>().AsTransient();
+            Container.Bind<UCVelocityProvider>().AsTransient();
             Container.Bind<UCWeldableJoint>().AsTransient();
         }
     }

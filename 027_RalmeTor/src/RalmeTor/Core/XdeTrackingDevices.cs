@@ -61,14 +61,33 @@ namespace RalmeTor.Core
     }
 
     /// <summary>
-    /// A velocity device whose velocity is written by a script (e.g. XdeCustomKeyboard).
+    /// A velocity device whose velocity is written by a script (e.g. XdeCustomKeyboard) and sent
+    /// to the server's device, which the velocity-based manipulators given it follow.
     /// </summary>
     [AddComponentMenu("XDE/Devices/Xde Velocity Provider")]
     public class XdeVelocityProvider : XdeVelocityDevice
     {
         [ReadOnly] public Twist velocity;
 
-        public override IUnityComponent UnityComponent => null;
+        [Inject]
+        private UCVelocityProvider m_component;
+
+        [Inject]
+        void Register()
+        {
+            if (EnabledInHierarchy(this))
+                m_component.RegisterBehaviour(this);
+        }
+
+        public override IUnityComponent UnityComponent => m_component;
+
+        /// <summary>
+        /// Sends the velocity once per frame, after the scripts' Update wrote it.
+        /// </summary>
+        void LateUpdate()
+        {
+            m_component?.Write();
+        }
 
         public void WriteVelocity(Twist value)
         {
