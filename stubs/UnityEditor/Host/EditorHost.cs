@@ -364,11 +364,17 @@ namespace UnityEditor.Host
             return new Color(At(0, 0f), At(1, 0f), At(2, 0f), At(3, 1f));
         }
 
-        // "None"/"null", an asset path, a scene object by name or hierarchy path, or one of its components as "NAME/Type".
+        // "None"/"null", an asset path (a sub-asset after its file's path), a scene object by name or hierarchy path, or one of its components as "NAME/Type".
         static Object FindObject(string text, Type type)
         {
             if (text.Length == 0 || text.Equals("none", StringComparison.OrdinalIgnoreCase) || text.Equals("null", StringComparison.OrdinalIgnoreCase)) return null;
-            if (text.StartsWith("Assets/", StringComparison.Ordinal)) return AssetDatabase.LoadAssetAtPath(text, type);
+            if (text.StartsWith("Assets/", StringComparison.Ordinal))
+            {
+                // a sub-asset as the object picker lists it, after its file: "Assets/X.inputactions/Map/Action"
+                Match sub = Regex.Match(text, @"^(Assets/.+?\.\w+)/(.+)$");
+                return AssetDatabase.LoadAssetAtPath(text, type) ?? (sub.Success
+                    ? AssetDatabase.LoadAllAssetsAtPath(sub.Groups[1].Value).FirstOrDefault(o => o.name == sub.Groups[2].Value && type.IsInstanceOfType(o)) : null);
+            }
             GameObject go = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.InstanceID)
                 .FirstOrDefault(g => g.name == text || PathOf(g.transform) == text);
             int slash = text.LastIndexOf('/');

@@ -173,8 +173,10 @@ namespace UnityEngine.Host
                 {
                     Cloner.Restore(root);
                     scene.AddRoot(root);
-                    if (root.activeInHierarchy) Lifecycle.OnBecameActive(root);
                 }
+            // the whole scene is back before its edit-mode scripts awake (they may reach any object of it)
+            foreach (GameObject root in s_Backup.SelectMany(b => b.roots).Where(r => r.activeInHierarchy).ToList())
+                Lifecycle.OnBecameActive(root);
             s_Backup.Clear();
         }
 

@@ -4,7 +4,6 @@ using RalmeTor.Core;
 using RalmeTor.Core.Collision.Monitoring;
 using UnityEngine;
 using UnityEngine.Host;
-using UnityEngine.InputSystem;
 using Xunit;
 using static Program.Tests.P006.DesktopDragTests;
 
@@ -17,14 +16,13 @@ namespace Program.Tests.P006
         [Fact]
         public void TheTriggerGoesOnAtItsOnThresholdAndOffOnlyBelowItsOffThresholdOrWhenDisabled()
         {
-            var action = new InputAction("Trigger", InputActionType.Value, "<XRController>{RightHand}/trigger");
-            var reference = ScriptableObject.CreateInstance<InputActionReference>();
-            reference.Set(action);
-            action.Enable();
             var go = new GameObject("Trigger");
             go.SetActive(false);
             var trigger = go.AddComponent<InputThresholdTrigger>();
-            Set(trigger, "m_triggerAction", reference);
+            const string actions = "Assets/INTERACT/00_CORE/Content/Input/XRControllers.inputactions";
+            Host("select", "Trigger", "menu", "Component/Scripts/UnityEngine.XR.Interaction.Toolkit.Inputs/InputActionManager",
+                "set", "Trigger/InputActionManager.m_ActionAssets.Array.size", "1", "set", "Trigger/InputActionManager.m_ActionAssets.Array.data[0]", actions,
+                "set", "Trigger/InputThresholdTrigger.m_triggerAction", actions + "/Right/Trigger");
             var lamp = new GameObject("Lamp"); // on and off turn it on and off, as wired in the events' inspector
             Host("set", "Lamp/GameObject.m_IsActive", "false");
             foreach (var (field, on) in new[] { ("m_triggerOn", "true"), ("m_triggerOff", "false") })
