@@ -1,4 +1,4 @@
-// Stands in for the physics server's component operations that give a result (state save, URDF export, dynamic parameters, swept volume) and for its contact detection (bounds overlap, no physics).
+// Stands in for the physics server's component operations that give a result (state save, URDF export, dynamic parameters, swept volume, a grasp's coupled bodies) and for its contact detection (bounds overlap, no physics).
 using System;
 using System.Buffers;
 using System.Collections.Generic;
@@ -55,6 +55,10 @@ namespace PhysicsServer
                     return Bool(m_recorded.TryGetValue(c.id, out var poses) && poses.Count > 0);
                 case "getSweptVolumeMesh":
                     return SweptVolume(c);
+                case "getCoupledGraspBodies" when c.type == "core/GraspManipulator":
+                    // the grasp bodies coupled to the body held: the main body, which carries it (Follow)
+                    Component coupled = Flag(c, "attached") && c.values.ContainsKey("attach_offset") ? Referenced(c, "main_body") : null;
+                    return Wire.Item((ref MessagePackWriter w) => { w.WriteArrayHeader(1); w.WriteArrayHeader(coupled == null ? 0 : 1); if (coupled != null) w.Write(coupled.id); });
                 case "echo":
                 case "updateCollisions": // the groups' changes are in place at once
                     return Success(resultType);

@@ -89,6 +89,8 @@ namespace Program.Tests.P021
             var attach = grasp.AttachAsync();
             SimulationTests.PlayUntil(() => attach.IsCompleted);
             Assert.True(attach.Result);
+            SimulationTests.PlayUntil(() => grasp.coupledGraspBodies.Contains(palm)); // the server's getCoupledGraspBodies
+            Assert.Equal(new[] { palm }, grasp.coupledGraspBodies);
             var turn = Quaternion.Euler(0, 90, 0);
             var moved = tracked + new Vector3(0, 0.5f, 0);
             server.Scene.HoldDevice(art, new double[] { moved.x, moved.y, moved.z }, new double[] { turn.x, turn.y, turn.z, turn.w }, 0);

@@ -77,11 +77,13 @@ namespace Program.Tests.Start
             string output = Host("--project", Project, "menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/XDE/UI/Xde Key Matcher",
                 "set", "GameObject/XdeKeyMatcher.callbacks.Array.size", "1", "inspect", "GameObject", "XdeKeyMatcher",
                 "menu", "Component/XDE/Hand/Xde Hand Parameters", "inspect", "GameObject", "XdeHandParameters", "menu", "Component/XDE/Hand/Xde Hand Tracker",
-                "set", "GameObject/XdeHandTracker.boneMapping.Array.size", "1", "set", "GameObject/XdeHandTracker.boneMapping.Array.data[0].name", "Right Palm");
+                "set", "GameObject/XdeHandTracker.boneMapping.Array.size", "1", "set", "GameObject/XdeHandTracker.boneMapping.Array.data[0].name", "Right Palm",
+                "inspect", "GameObject", "XdeHandTracker", "click", "Set Device Preset", "inspect", "GameObject", "XdeHandTracker");
             Assert.DoesNotContain("Exception", output);
             Assert.NotNull(GameObject.Find("GameObject").GetComponent<XdeKeyMatcher>().callbacks[0].caller);
             Assert.NotNull(GameObject.Find("GameObject").GetComponent<RalmeTor.Hand.XdeHandParameters>().internalParams.fingers[4].fingerBones[3]);
             Assert.Equal("Right Palm", GameObject.Find("GameObject").GetComponent<RalmeTor.Hand.XdeHandTracker>().boneMapping[0].name); // an element without a parameterless constructor
+            Assert.Equal(21, GameObject.Find("GameObject").GetComponent<RalmeTor.Hand.XdeHandTracker>().boneMapping.Count); // the hand tracker inspector's ART preset
         }
     }
 }
