@@ -154,6 +154,7 @@ namespace PhysicsServer
                     c.values["state"] = Still(pose);
                     if (c.values.ContainsKey("physical_position"))
                         c.values["physical_position"] = pose;
+                    RecordInput(c, "state", "physical_position");
                     return;
                 }
                 var bones = Bones(c);
@@ -167,6 +168,7 @@ namespace PhysicsServer
                         w.WriteRaw(b.Value);
                     }
                 });
+                RecordInput(c, "bones");
             }
         }
 
@@ -174,7 +176,10 @@ namespace PhysicsServer
         public void SetButtons(long id, params int[] buttons)
         {
             lock (m_lock)
+            {
                 m_components[id].values["buttons"] = Ints(buttons);
+                RecordInput(m_components[id], "buttons");
+            }
         }
 
         /// <summary>

@@ -140,6 +140,7 @@ namespace PhysicsServer
                         w.WriteArrayHeader(log.Count);
                         foreach (var e in log) { w.WriteArrayHeader(3); w.Write(e.step); w.Write(e.topic); w.WriteRaw(e.payload); }
                     }));
+                    Console.WriteLine("replay data of " + c.fullname + " written to " + a.String(0) + ": " + log.Count + " inputs");
                     break;
                 case "loadReplayData" when local:
                     var r = new MessagePackReader(File.ReadAllBytes(a.String(0)));
@@ -156,6 +157,17 @@ namespace PhysicsServer
                     return null;
             }
             return Bool(true);
+        }
+
+        /// <summary>
+        /// A device's values its hardware gives (HoldDevice, SetButtons) are inputs: each recording recorder keeps them as
+        /// the device's parameter streams, set again on replay.
+        /// </summary>
+        private void RecordInput(Component device, params string[] names)
+        {
+            foreach (var recording in m_input_recording)
+                foreach (string name in names.Where(device.values.ContainsKey))
+                    m_inputs[recording.Key].Add((m_frame - recording.Value, "xsm." + device.type.Replace('/', '.') + "." + device.id + ".subscribe." + name, device.values[name]));
         }
 
         /// <summary>In a step: each replaying local recorder sets the values recorded at that step and tells its completion.</summary>

@@ -14,13 +14,13 @@ namespace Program.Tests.P021
     // stand-in) once smart-attached and carries the body it grasps; the recoverer suspends the palm's collisions while the tracked hand is far.
     public class SimulatedHandTests : World
     {
-        static void AddHandInstaller(XdeScene scene)
+        internal static void AddHandInstaller(XdeScene scene)
         {
             var context = scene.GetComponentInChildren<Zenject.SceneContext>();
             context.Installers = context.Installers.Append(context.gameObject.AddComponent<HandInstaller>()).ToArray();
         }
 
-        static XdeParametricHand ParametricHand(string name, bool left)
+        internal static XdeParametricHand ParametricHand(string name, bool left)
         {
             var go = new GameObject(name);
             var parameters = go.AddComponent<XdeHandParameters>();

@@ -1,4 +1,8 @@
+using System.IO;
+using System.Linq;
+using Program.Tests.P021;
 using RalmeTor.Core;
+using RalmeTor.Hand;
 using UnityEngine;
 using UnityEngine.Host;
 using Xunit;
@@ -9,20 +13,40 @@ namespace Program.Tests.P027
     public class InputReplayTests : World
     {
         [Fact]
-        public void RecordingAndReplayGoThroughTheServersRecorder()
+        public void ATrackedHandRecordedWhileItsDeviceMovesIsReplayedFromTheSavedFile()
         {
             using var server = PhysicsServer.Server.Start(5817, "xsm");
             var scene = SimulationTests.NewScene(5817);
+            SimulatedHandTests.AddHandInstaller(scene);
+            var hand = SimulatedHandTests.ParametricHand("hand", false);
+            var palm = SimulationRuleTests.Body("Right Palm", Vector3.zero);
+            palm.transform.SetParent(hand.transform, false);
+            var tracker = hand.gameObject.AddComponent<XdeHandTracker>();
+            tracker.device = new GameObject("art").AddComponent<XdeArtHandDevice>();
+            tracker.targetSkeleton = hand;
+            tracker.UpdateBoneMapping(XdeSkeletonDevice.SkeletonDeviceType.ART);
             var replay = new GameObject("replay").AddComponent<XdeInputReplay>();
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            long art = server.Scene.Components.Single(c => c.type == "hand/ARTHandDevice").id;
+            void Hold(Vector3 p) { server.Scene.HoldDevice(art, new double[] { p.x, p.y, p.z }, new double[] { 0, 0, 0, 1 }); SimulationTests.PlayUntil(() => Vector3.Distance(palm.transform.position, p) < 1e-3f); }
 
             replay.StartRecording();
             SimulationTests.PlayUntil(() => replay.state == RecordState.Recording);
-            replay.Replay(true);
-            SimulationTests.PlayUntil(() => replay.state == RecordState.Playing);
-            Assert.Equal(RecordState.Playing, replay.state);
-            Assert.Contains(server.Scene.Components, c => c.type == "core/LocalInputRecorder");
+            var recorded = new Vector3(0.5f, 1.5f, 0.3f);
+            Hold(recorded);
+            replay.StopRecording();
+            SimulationTests.PlayUntil(() => replay.state == RecordState.Idle);
+            string file = Path.Combine(Project, "hand.msgpack");
+            var saved = replay.SaveReplayDataAsync(file);
+            SimulationTests.PlayUntil(() => saved.IsCompleted);
+            Hold(Vector3.zero);
+            var loaded = replay.LoadReplayDataAsync(file);
+            SimulationTests.PlayUntil(() => loaded.IsCompleted);
+
+            replay.Replay(false);
+            SimulationTests.PlayUntil(() => Vector3.Distance(palm.transform.position, recorded) < 1e-3f);
+            Assert.True(Vector3.Distance(palm.transform.position, recorded) < 1e-3f);
         }
     }
 }
