@@ -37,6 +37,7 @@ namespace PhysicsServer
             { "haptic/RaptorCartesian", new[] { "alarms", "automaton", "buttons", "force", "power", "q_articular", "state", "trigger" } },
             { "core/CollisionMonitor", new[] { "contacts", "interferences" } },
             { "core/LocalInputRecorder", new[] { "replay_completion" } },
+            { "core/Beam", new[] { "positions" } },
         };
 
         /// <summary>
@@ -294,6 +295,7 @@ namespace PhysicsServer
                     c.values["rtime"] = rtime;
                 }
                 Follow();
+                Beams();
                 Replay();
                 Record();
                 Contacts();

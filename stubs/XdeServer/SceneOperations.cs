@@ -55,6 +55,9 @@ namespace PhysicsServer
                     return Bool(m_recorded.TryGetValue(c.id, out var poses) && poses.Count > 0);
                 case "getSweptVolumeMesh":
                     return SweptVolume(c);
+                case "setPositions" when c.type == "core/Beam":
+                case "getCurrentConfiguration" when c.type == "core/Beam":
+                    return BeamOperation(c, op, a);
                 case "getCoupledGraspBodies" when c.type == "core/GraspManipulator":
                     // the grasp bodies coupled to the body held: the main body, which carries it (Follow)
                     Component coupled = Flag(c, "attached") && c.values.ContainsKey("attach_offset") ? Referenced(c, "main_body") : null;

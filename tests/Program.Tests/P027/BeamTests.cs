@@ -1,6 +1,7 @@
 using System.Linq;
 using MessagePack;
 using RalmeTor.Core;
+using xde.unity.math;
 using UnityEngine;
 using UnityEngine.Host;
 using Xunit;
@@ -30,38 +31,39 @@ namespace Program.Tests.P027
             Assert.Equal(0.5, MessagePackSerializer.Deserialize<double>(uploaded.values["linear_mass"]), 6);
         }
 
-        // J15: a stretcher lengthens its cable by its increment in small steps, laying the nodes evenly along the line
-        // from the first to the last.
+        // J15: a cable bent under its renderer's minimum bend radius is too tight on the nodes the server publishes; its
+        // stretcher lengthens it in steps along the line between its ends, where the server lays its nodes, and straight
+        // it is fine again.
         [Fact]
-        public void AStretcherLengthensTheCableInStepsAlongItsEnds()
+        public void AStretcherStraightensABentCableAlongItsEnds()
         {
             using var server = PhysicsServer.Server.Start(6166, "xsm");
             var scene = SimulationTests.NewScene(6166);
             var beam = new GameObject("cable").AddComponent<XdeCircularBeam>();
             beam.beamMaterial = ScriptableObject.CreateInstance<BeamMaterial>();
-            beam.straightBeamNbNodes = 11;
-            beam.referenceStartPosition = new GameObject("start").transform;
-            beam.referenceEndPosition = new GameObject("end").transform;
-            beam.referenceEndPosition.position = new Vector3(2, 0, 0);
+            beam.configurationType = xde_types.core.beam_configuration.NonOriented;
+            beam.referenceConfiguration = Enumerable.Range(0, 5).Select(i => new Displacement(0.1f * new Vector3(Mathf.Cos(i * Mathf.PI / 6), Mathf.Sin(i * Mathf.PI / 6), 0))).ToArray();
+            var rendering = beam.gameObject.AddComponent<XdeBeamMeshRenderer>();
+            rendering.m_minimumBendRadius = 0.2f;
+            rendering.RenderingMode = XdeBeamMeshRenderer.Rendering.CURVATURE;
             var monitor = beam.gameObject.AddComponent<RalmeTor.Core.Monitoring.XdeBeamVelocityMonitor>();
             monitor.beam = beam;
             var stretcher = beam.gameObject.AddComponent<XdeBeamStretcher>();
             stretcher.beam = beam;
             stretcher.velMonitor = monitor;
-            stretcher.relativeSizeIncrement = 0.1f;
-            stretcher.intermediateSizeIncrement = 0.05f;
+            stretcher.relativeSizeIncrement = 1f;
+            stretcher.intermediateSizeIncrement = 0.25f;
             PlayLoop.EnterPlayMode();
-            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE && beam.GraphicalPositions.Length == 5);
+            Assert.False(rendering.m_cableHasValidCurvature);
+            float Length() => Enumerable.Range(1, 4).Sum(i => Vector3.Distance(beam.GraphicalPositions[i - 1].position, beam.GraphicalPositions[i].position));
+            float bent = Length();
 
             stretcher.IncreaseLength();
-            PlayLoop.Frame();
-            Assert.True(stretcher.runStretch);
-            SimulationTests.PlayUntil(() => !stretcher.runStretch);
-            Assert.Equal(2.2f, stretcher.CurrentLength, 3);
-            var nodes = stretcher.StretchedPositions.positions;
-            Assert.Equal(11, nodes.Count);
-            Assert.Equal(0.22, nodes[1].position.x, 3);
-            Assert.Equal(2.2, nodes[10].position.x, 3);
+            SimulationTests.PlayUntil(() => !stretcher.runStretch && Length() > 2 * bent - 1e-3f);
+            Assert.Equal(2 * bent, Length(), 3);
+            Assert.Equal(stretcher.StretchedPositions.positions[4].position, (Vector3d)beam.GraphicalPositions[4].position);
+            Assert.True(rendering.m_cableHasValidCurvature);
         }
     }
 }

@@ -190,7 +190,7 @@ namespace RalmeTor.Core
             Vector3 xcenter = straightEnd - straightStart;
             xcenter.Normalize();
 
-            strechedReferences.positions.Clear();
+            strechedReferences = xde_vector_displacementd.default_value(); // a new value each step: the client sends a reference only when it differs from the last one sent
             for (int i = 0; i < nbNodes; i++)
             {
                 Displacementd newDisp = originalReferences.positions[i];
