@@ -1,4 +1,4 @@
-// Stands in for the physics server's beams (cables): no dynamics, a beam's nodes rest where its configuration, a setPositions or its stretcher's reference puts them, and are published as its positions.
+// Stands in for the physics server's beams (cables): no dynamics, a beam's nodes rest where its configuration, a setPositions or its stretcher's reference puts them, its attach points' nodes go with their bodies, and they are published as its positions.
 using System;
 using System.Buffers;
 using System.Globalization;
@@ -15,9 +15,10 @@ namespace PhysicsServer
         private readonly Dictionary<long, List<(double[] p, double[] q)>> m_nodes = new Dictionary<long, List<(double[] p, double[] q)>>();
 
         /// <summary>
-        /// In a step: each beam starts at its start configuration (custom start) or its reference (straight: nb_nodes evenly
-        /// from reference_start to reference_end; non oriented: its reference displacements); a stretcher's new reference
-        /// is where its beam rests next. Each beam's nodes are its positions (beam_positions, not compressed).
+        /// In a step (and as a scene comes): each beam starts at its start configuration (custom start) or its reference
+        /// (straight: nb_nodes evenly from reference_start to reference_end; non oriented: its reference displacements); a
+        /// stretcher's new reference is where its beam rests next; an attached node goes with its body, where it was on it
+        /// when the scene came (the others stay). Each beam's nodes are its positions (beam_positions, not compressed).
         /// </summary>
         private void Beams()
         {
@@ -37,6 +38,15 @@ namespace PhysicsServer
                     m_nodes[beam.id] = nodes = Flag(beam, "custom_start_position") && beam.values.ContainsKey("start_position") ? Displacements(beam.values["start_position"])
                         : Number(beam, "configuration_type") == 1 ? Displacements(beam.values.TryGetValue("reference_displacements", out byte[] d) ? d : null)
                         : Straight(Vector(beam, "reference_start"), Vector(beam, "reference_end"), (int)Number(beam, "nb_nodes"));
+                // an attach point's node is carried by its body, where it was on the body when the scene came
+                foreach (long id in beam.references.TryGetValue("attach_points", out byte[] ids) ? Longs(ids) : new List<long>())
+                    if (m_components.TryGetValue(id, out Component attach) && Referenced(attach, "body") is Component body && body.values.TryGetValue("position", out byte[] at)
+                        && (int)Number(attach, "node_index") is int i && i >= 0 && i < nodes.Count)
+                    {
+                        if (!attach.values.ContainsKey("node_offset"))
+                            attach.values["node_offset"] = Pose(Relative(Pose(at), nodes[i]));
+                        nodes[i] = Compose(Pose(at), Pose(attach.values["node_offset"]));
+                    }
                 beam.values["positions"] = Wire.Item((ref MessagePackWriter w) =>
                 {
                     w.WriteArrayHeader(3);
@@ -92,6 +102,15 @@ namespace PhysicsServer
             for (int i = 0; i < n; i++)
                 list.Add(Pose(r.ReadRaw().ToArray()));
             return list;
+        }
+
+        private static List<long> Longs(byte[] raw)
+        {
+            var r = new MessagePackReader(raw);
+            r.ReadArrayHeader();
+            var ids = new List<long>();
+            for (int n = r.ReadArrayHeader(); ids.Count < n;) ids.Add(r.ReadInt64());
+            return ids;
         }
 
         private static List<(double[] p, double[] q)> Straight(double[] start, double[] end, int count)

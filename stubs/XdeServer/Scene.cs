@@ -638,6 +638,7 @@ namespace PhysicsServer
                 return -1;
             }
             m_components.Clear();
+            m_nodes.Clear();
             foreach (var c in loaded)
                 m_components.Add(c.Key, c.Value);
             // a hinge or prismatic joint starts at its initial position: its child body is where the client put it at
@@ -649,6 +650,7 @@ namespace PhysicsServer
                 j.values["position"] = Wire.Item((ref MessagePackWriter w) => w.Write(reference));
                 MoveJoint(j, initial - reference);
             }
+            Beams(); // the beams start at their configuration, each attach point's node bound to its body where it is
             m_sent = true;
             m_created = m_configured = m_registered = m_running = m_paused = false;
             m_frame = 0;

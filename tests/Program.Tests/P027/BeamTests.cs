@@ -65,5 +65,37 @@ namespace Program.Tests.P027
             Assert.Equal(stretcher.StretchedPositions.positions[4].position, (Vector3d)beam.GraphicalPositions[4].position);
             Assert.True(rendering.m_cableHasValidCurvature);
         }
+
+        // J15: a cable's end attached to a body goes with it when the body moves, bending the cable under its minimum radius.
+        [Fact]
+        public void AnAttachedEndGoesWithItsBodyAndBendsTheCable()
+        {
+            using var server = PhysicsServer.Server.Start(6167, "xsm");
+            var scene = SimulationTests.NewScene(6167);
+            var plug = SimulationRuleTests.Body("plug", new Vector3(1, 0, 0));
+            plug.transform.localScale = 0.05f * Vector3.one;
+            var free = plug.gameObject.AddComponent<XdeFreeJoint>();
+            var beam = new GameObject("cable").AddComponent<XdeCircularBeam>();
+            beam.beamMaterial = ScriptableObject.CreateInstance<BeamMaterial>();
+            beam.straightBeamNbNodes = 11;
+            beam.referenceStartPosition = new GameObject("start").transform;
+            beam.referenceEndPosition = plug.transform;
+            var rendering = beam.gameObject.AddComponent<XdeBeamMeshRenderer>();
+            rendering.m_minimumBendRadius = 0.2f;
+            rendering.RenderingMode = XdeBeamMeshRenderer.Rendering.CURVATURE;
+            var attach = beam.gameObject.AddComponent<XdeCircularBeamAttach>();
+            attach.mode = xde_types.core.beam_attach_mode.End;
+            attach.body = plug;
+            beam.attachPoints = new[] { attach };
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE && beam.GraphicalPositions.Length == 11);
+            Assert.True(rendering.m_cableHasValidCurvature);
+
+            var moved = new Vector3(1, 0.2f, 0);
+            _ = free.SetPositionAsync(new Displacement(moved, Quaternion.identity));
+            SimulationTests.PlayUntil(() => Vector3.Distance(beam.GraphicalPositions[10].position, moved) < 1e-3f && !rendering.m_cableHasValidCurvature);
+            Assert.Equal(new Vector3(0.9f, 0, 0), beam.GraphicalPositions[9].position);
+            Assert.False(rendering.m_cableHasValidCurvature);
+        }
     }
 }
