@@ -555,11 +555,11 @@ namespace PhysicsServer
             return (vertices, triangles);
         }
 
-        /// <summary>getSweptVolumeMesh: the target's mesh placed at each recorded pose, merged (a mesh_batch, no edges).</summary>
+        /// <summary>getSweptVolumeMesh: the target's mesh (a beam's: a voxel) placed at each recorded pose, merged (a mesh_batch, no edges).</summary>
         private byte[] SweptVolume(Component c)
         {
             Component body = Referenced(c, "body");
-            var (vertices, triangles) = body == null ? (new List<double[]>(), new List<int[]>()) : BodyMesh(body);
+            var (vertices, triangles) = body == null ? (new List<double[]>(), new List<int[]>()) : body.type == "core/Beam" ? Voxel(Number(c, "voxel_res")) : BodyMesh(body);
             List<(double[] p, double[] q)> poses = m_recorded.TryGetValue(c.id, out var recorded) ? recorded : new List<(double[] p, double[] q)>();
             Console.WriteLine("swept volume of " + body?.fullname + ": " + poses.Count + " poses, " + vertices.Count * poses.Count + " vertices, " + triangles.Count * poses.Count + " triangles");
             return Wire.Item((ref MessagePackWriter w) =>
@@ -583,12 +583,25 @@ namespace PhysicsServer
             });
         }
 
-        /// <summary>In a step: each recording swept volume keeps its target's pose.</summary>
+        /// <summary>A cube of that side about a beam's node (a voxel of its swept volume).</summary>
+        private static (List<double[]> vertices, List<int[]> triangles) Voxel(double side)
+        {
+            var vertices = Enumerable.Range(0, 8).Select(i => new[] { (i & 1) - 0.5, (i >> 1 & 1) - 0.5, (i >> 2 & 1) - 0.5 }.Select(x => x * side).ToArray()).ToList();
+            var faces = new[] { new[] { 0, 2, 3, 1 }, new[] { 4, 5, 7, 6 }, new[] { 0, 1, 5, 4 }, new[] { 2, 6, 7, 3 }, new[] { 0, 4, 6, 2 }, new[] { 1, 3, 7, 5 } };
+            return (vertices, faces.SelectMany(f => new[] { new[] { f[0], f[1], f[2] }, new[] { f[0], f[2], f[3] } }).ToList());
+        }
+
+        /// <summary>In a step: each recording swept volume keeps its target's pose (a beam's: its nodes').</summary>
         private void Record()
         {
             foreach (long id in m_recording)
-                if (m_components.TryGetValue(id, out Component c) && Referenced(c, "body") is Component body && body.values.TryGetValue("position", out byte[] pose))
-                    m_recorded[id].Add(Pose(pose));
+                if (m_components.TryGetValue(id, out Component c) && Referenced(c, "body") is Component body)
+                {
+                    if (body.values.TryGetValue("position", out byte[] pose))
+                        m_recorded[id].Add(Pose(pose));
+                    else if (m_nodes.TryGetValue(body.id, out var nodes)) // a beam: each of its nodes, each place once
+                        m_recorded[id].AddRange(nodes.Where(n => !m_recorded[id].Any(r => r.p.SequenceEqual(n.p))).ToList());
+                }
         }
 
         private HashSet<(long, long)> m_touching = new HashSet<(long, long)>();

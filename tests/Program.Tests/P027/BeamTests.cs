@@ -66,7 +66,8 @@ namespace Program.Tests.P027
             Assert.True(rendering.m_cableHasValidCurvature);
         }
 
-        // J15: a cable's end attached to a body goes with it when the body moves, bending the cable under its minimum radius.
+        // J15: a cable's end attached to a body goes with it when the body moves, bending the cable under its minimum radius;
+        // the cable's swept volume has a voxel at each place its nodes took.
         [Fact]
         public void AnAttachedEndGoesWithItsBodyAndBendsTheCable()
         {
@@ -87,15 +88,24 @@ namespace Program.Tests.P027
             attach.mode = xde_types.core.beam_attach_mode.End;
             attach.body = plug;
             beam.attachPoints = new[] { attach };
+            var swept = new GameObject("sweep").AddComponent<XdeBeamSweptVolume>();
+            swept.beam = beam;
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE && beam.GraphicalPositions.Length == 11);
             Assert.True(rendering.m_cableHasValidCurvature);
+            Run(swept.LaunchTrajectoryRecordingAsync(false));
 
             var moved = new Vector3(1, 0.2f, 0);
             _ = free.SetPositionAsync(new Displacement(moved, Quaternion.identity));
             SimulationTests.PlayUntil(() => Vector3.Distance(beam.GraphicalPositions[10].position, moved) < 1e-3f && !rendering.m_cableHasValidCurvature);
             Assert.Equal(new Vector3(0.9f, 0, 0), beam.GraphicalPositions[9].position);
             Assert.False(rendering.m_cableHasValidCurvature);
+            Run(swept.StopTrajectoryRecordingAsync());
+            var mesh = swept.ComputeTrajectorySweptVolumeMeshAsync();
+            Run(mesh);
+            Assert.Equal(12 * 8, mesh.Result.vertexCount);
         }
+
+        static void Run(System.Threading.Tasks.Task task) { SimulationTests.PlayUntil(() => task.IsCompleted); Assert.True(task.IsCompletedSuccessfully); }
     }
 }
