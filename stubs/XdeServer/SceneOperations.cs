@@ -76,7 +76,7 @@ namespace PhysicsServer
                     member.values["collision_groups"] = Ints(groups.ToArray());
                     return Bool(true);
                 case "startRecording": case "stopRecording": case "stopReplay": case "replay": case "replayPosition":
-                case "saveReplayData": case "loadReplayData": case "pushReplayData":
+                case "saveReplayData": case "loadReplayData": case "pushReplayData": case "getRecordData":
                     return Recorder(c, op, a);
                 case "weld": case "unweld": case "reweld":
                     c.values["welded"] = Bool(op != "unweld");
@@ -109,10 +109,10 @@ namespace PhysicsServer
         private readonly Dictionary<long, long> m_input_recording = new Dictionary<long, long>(), m_input_replaying = new Dictionary<long, long>();
 
         /// <summary>
-        /// An input recorder: a local one records the parameter streams the clients send while recording, and a replay
-        /// sets them again step by step (its state: the replay's completion); saveReplayData / loadReplayData write
-        /// and read them (msgpack [[step, topic, value]...]). A remote one's data are its client's: it keeps the
-        /// replay data pushed (replay_data) and gives its record_data.
+        /// An input recorder records the parameter streams the clients send and the devices' inputs while recording. A
+        /// local one's replay sets them again step by step (its state: the replay's completion); saveReplayData /
+        /// loadReplayData write and read them (msgpack [[step, topic, value]...]). A remote one's data are its client's:
+        /// getRecordData hands over what it recorded since the last call, and pushReplayData sets such data again.
         /// </summary>
         private byte[] Recorder(Component c, string op, Args a)
         {
@@ -133,28 +133,21 @@ namespace PhysicsServer
                     m_input_replaying[c.id] = 0;
                     c.values["replay_completion"] = Wire.Item((ref MessagePackWriter w) => w.Write(0f));
                     break;
-                case "pushReplayData" when !local:
-                    c.values["replay_data"] = a.Raw(0);
+                case "getRecordData" when !local: // the inputs recorded since the last call, handed to the client
+                    var taken = m_inputs.TryGetValue(c.id, out var t) ? t : new List<(long step, string topic, byte[] payload)>();
+                    m_inputs[c.id] = new List<(long, string, byte[])>();
+                    return Wire.Item((ref MessagePackWriter w) => w.Write(taken.Count == 0 ? new byte[0] : Log(taken)));
+                case "pushReplayData" when !local: // a client's recorded inputs, set again now
+                    foreach (var e in Entries(a.Bytes(0)))
+                        SetStreamed(e.topic, e.payload);
                     break;
                 case "saveReplayData" when local:
                     var log = m_inputs.TryGetValue(c.id, out var l) ? l : new List<(long step, string topic, byte[] payload)>();
-                    File.WriteAllBytes(a.String(0), Wire.Item((ref MessagePackWriter w) =>
-                    {
-                        w.WriteArrayHeader(log.Count);
-                        foreach (var e in log) { w.WriteArrayHeader(3); w.Write(e.step); w.Write(e.topic); w.WriteRaw(e.payload); }
-                    }));
+                    File.WriteAllBytes(a.String(0), Log(log));
                     Console.WriteLine("replay data of " + c.fullname + " written to " + a.String(0) + ": " + log.Count + " inputs");
                     break;
                 case "loadReplayData" when local:
-                    var r = new MessagePackReader(File.ReadAllBytes(a.String(0)));
-                    int n = r.ReadArrayHeader();
-                    var loaded = new List<(long, string, byte[])>();
-                    for (int i = 0; i < n; i++)
-                    {
-                        r.ReadArrayHeader();
-                        loaded.Add((r.ReadInt64(), r.ReadString(), r.ReadRaw().ToArray()));
-                    }
-                    m_inputs[c.id] = loaded;
+                    m_inputs[c.id] = Entries(File.ReadAllBytes(a.String(0)));
                     break;
                 default:
                     return null;
@@ -171,6 +164,28 @@ namespace PhysicsServer
             foreach (var recording in m_input_recording)
                 foreach (string name in names.Where(device.values.ContainsKey))
                     m_inputs[recording.Key].Add((m_frame - recording.Value, "xsm." + device.type.Replace('/', '.') + "." + device.id + ".subscribe." + name, device.values[name]));
+        }
+
+        /// <summary>Recorded inputs as msgpack: [[step, topic, value]...].</summary>
+        private static byte[] Log(List<(long step, string topic, byte[] payload)> log)
+        {
+            return Wire.Item((ref MessagePackWriter w) =>
+            {
+                w.WriteArrayHeader(log.Count);
+                foreach (var e in log) { w.WriteArrayHeader(3); w.Write(e.step); w.Write(e.topic); w.WriteRaw(e.payload); }
+            });
+        }
+
+        private static List<(long step, string topic, byte[] payload)> Entries(byte[] raw)
+        {
+            var r = new MessagePackReader(raw);
+            var entries = new List<(long, string, byte[])>();
+            for (int i = 0, n = raw.Length == 0 ? 0 : r.ReadArrayHeader(); i < n; i++)
+            {
+                r.ReadArrayHeader();
+                entries.Add((r.ReadInt64(), r.ReadString(), r.ReadRaw().ToArray()));
+            }
+            return entries;
         }
 
         /// <summary>In a step: each replaying local recorder sets the values recorded at that step and tells its completion.</summary>

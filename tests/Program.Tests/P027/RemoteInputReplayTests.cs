@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
-using MessagePack;
 using RalmeTor.Core;
 using UnityEngine;
 using UnityEngine.Host;
@@ -9,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N2: the server's recorded device data reaches the remote replay's data handler, and the handler's data goes back on replay.
+    // N2: the device inputs the server records reach the remote replay's data handler, and the handler's data, sent back on replay, move the hand again.
     public class RemoteInputReplayTests : World
     {
         class Frames : RemoteRecordDataHandler
@@ -27,7 +25,7 @@ namespace Program.Tests.P027
         static void Run(Task task) { SimulationTests.PlayUntil(() => task.IsCompleted); Assert.True(task.IsCompletedSuccessfully); }
 
         [Fact]
-        public void RecordedDeviceDataIsHandedToTheHandlerAndSentBackOnReplay()
+        public void TheHandlerKeepsTheRecordedDeviceInputsAndSendsThemBackOnReplay()
         {
             using var server = PhysicsServer.Server.Start(6211, "xsm");
             var scene = SimulationTests.NewScene(6211);
@@ -35,24 +33,22 @@ namespace Program.Tests.P027
             var handler = go.AddComponent<Frames>();
             var replay = go.AddComponent<XdeRemoteInputReplay>();
             replay.dataHandler = handler;
-            PlayLoop.EnterPlayMode();
-            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
-            var recorder = server.Scene.Components.Single(c => c.type == "core/RemoteInputRecorder");
-            recorder.values["record_data"] = MessagePackSerializer.Serialize(new byte[] { 1, 2, 3 });
+            var (palm, hold) = InputReplayTests.TrackedHand(server, scene);
 
             Run(replay.StartRecordingAsync());
             Assert.Equal((1, RecordState.Recording), (handler.starts, replay.state));
-            SimulationTests.PlayUntil(() => handler.recorded.Count >= 2);
+            var recorded = new Vector3(0.5f, 1.5f, 0.3f);
+            hold(recorded);
+            SimulationTests.PlayUntil(() => handler.recorded.Count > 0);
             Run(replay.StopRecordingAsync());
             Assert.Equal(RecordState.Idle, replay.state);
-            Assert.All(handler.recorded, d => Assert.Equal(new byte[] { 1, 2, 3 }, d));
-            int frames = handler.recorded.Count;
+            hold(Vector3.zero);
 
             Run(replay.ReplayAsync(false));
             Assert.Equal((1, RecordState.Playing), (handler.replayStarts, replay.state));
-            SimulationTests.PlayUntil(() => replay.replayCompletion >= 1f);
-            Assert.Equal(frames, handler.sent);
-            Assert.Equal(1f, replay.replayCompletion, 3);
+            SimulationTests.PlayUntil(() => Vector3.Distance(palm.transform.position, recorded) < 1e-3f);
+            Assert.Equal(handler.recorded.Count, handler.sent);
+            Assert.True(Vector3.Distance(palm.transform.position, recorded) < 1e-3f);
         }
     }
 }
