@@ -47,6 +47,8 @@ namespace PhysicsServer
                             attach.values["node_offset"] = Pose(Relative(Pose(at), nodes[i]));
                         nodes[i] = Compose(Pose(at), Pose(attach.values["node_offset"]));
                     }
+                if (nodes.Count == 0)
+                    continue; // no node, no positions to publish
                 beam.values["positions"] = Wire.Item((ref MessagePackWriter w) =>
                 {
                     w.WriteArrayHeader(3);
