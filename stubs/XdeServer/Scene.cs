@@ -37,6 +37,7 @@ namespace PhysicsServer
             { "haptic/RaptorCartesian", new[] { "alarms", "automaton", "buttons", "force", "power", "q_articular", "state", "trigger" } },
             { "core/CollisionMonitor", new[] { "contacts", "interferences" } },
             { "core/LocalInputRecorder", new[] { "replay_completion" } },
+            { "core/Beam", new[] { "positions" } },
         };
 
         /// <summary>
@@ -154,6 +155,7 @@ namespace PhysicsServer
                     c.values["state"] = Still(pose);
                     if (c.values.ContainsKey("physical_position"))
                         c.values["physical_position"] = pose;
+                    RecordInput(c, "state", "physical_position");
                     return;
                 }
                 var bones = Bones(c);
@@ -167,6 +169,7 @@ namespace PhysicsServer
                         w.WriteRaw(b.Value);
                     }
                 });
+                RecordInput(c, "bones");
             }
         }
 
@@ -174,7 +177,10 @@ namespace PhysicsServer
         public void SetButtons(long id, params int[] buttons)
         {
             lock (m_lock)
+            {
                 m_components[id].values["buttons"] = Ints(buttons);
+                RecordInput(m_components[id], "buttons");
+            }
         }
 
         /// <summary>
@@ -291,6 +297,7 @@ namespace PhysicsServer
                     c.values["rtime"] = rtime;
                 }
                 Follow();
+                Beams();
                 Replay();
                 Record();
                 Contacts();
@@ -633,6 +640,7 @@ namespace PhysicsServer
                 return -1;
             }
             m_components.Clear();
+            m_nodes.Clear();
             foreach (var c in loaded)
                 m_components.Add(c.Key, c.Value);
             // a hinge or prismatic joint starts at its initial position: its child body is where the client put it at
@@ -644,6 +652,7 @@ namespace PhysicsServer
                 j.values["position"] = Wire.Item((ref MessagePackWriter w) => w.Write(reference));
                 MoveJoint(j, initial - reference);
             }
+            Beams(); // the beams start at their configuration, each attach point's node bound to its body where it is
             m_sent = true;
             m_created = m_configured = m_registered = m_running = m_paused = false;
             m_frame = 0;

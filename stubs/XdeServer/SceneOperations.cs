@@ -1,4 +1,4 @@
-// Stands in for the physics server's component operations that give a result (state save, URDF export, dynamic parameters, swept volume) and for its contact detection (bounds overlap, no physics).
+// Stands in for the physics server's component operations that give a result (state save, URDF export, dynamic parameters, swept volume, a grasp's coupled bodies) and for its contact detection (bounds overlap, no physics).
 using System;
 using System.Buffers;
 using System.Collections.Generic;
@@ -55,6 +55,13 @@ namespace PhysicsServer
                     return Bool(m_recorded.TryGetValue(c.id, out var poses) && poses.Count > 0);
                 case "getSweptVolumeMesh":
                     return SweptVolume(c);
+                case "setPositions" when c.type == "core/Beam":
+                case "getCurrentConfiguration" when c.type == "core/Beam":
+                    return BeamOperation(c, op, a);
+                case "getCoupledGraspBodies" when c.type == "core/GraspManipulator":
+                    // the grasp bodies coupled to the body held: the main body, which carries it (Follow)
+                    Component coupled = Flag(c, "attached") && c.values.ContainsKey("attach_offset") ? Referenced(c, "main_body") : null;
+                    return Wire.Item((ref MessagePackWriter w) => { w.WriteArrayHeader(1); w.WriteArrayHeader(coupled == null ? 0 : 1); if (coupled != null) w.Write(coupled.id); });
                 case "echo":
                 case "updateCollisions": // the groups' changes are in place at once
                     return Success(resultType);
@@ -69,7 +76,7 @@ namespace PhysicsServer
                     member.values["collision_groups"] = Ints(groups.ToArray());
                     return Bool(true);
                 case "startRecording": case "stopRecording": case "stopReplay": case "replay": case "replayPosition":
-                case "saveReplayData": case "loadReplayData": case "pushReplayData":
+                case "saveReplayData": case "loadReplayData": case "pushReplayData": case "getRecordData":
                     return Recorder(c, op, a);
                 case "weld": case "unweld": case "reweld":
                     c.values["welded"] = Bool(op != "unweld");
@@ -102,10 +109,10 @@ namespace PhysicsServer
         private readonly Dictionary<long, long> m_input_recording = new Dictionary<long, long>(), m_input_replaying = new Dictionary<long, long>();
 
         /// <summary>
-        /// An input recorder: a local one records the parameter streams the clients send while recording, and a replay
-        /// sets them again step by step (its state: the replay's completion); saveReplayData / loadReplayData write
-        /// and read them (msgpack [[step, topic, value]...]). A remote one's data are its client's: it keeps the
-        /// replay data pushed (replay_data) and gives its record_data.
+        /// An input recorder records the parameter streams the clients send and the devices' inputs while recording. A
+        /// local one's replay sets them again step by step (its state: the replay's completion); saveReplayData /
+        /// loadReplayData write and read them (msgpack [[step, topic, value]...]). A remote one's data are its client's:
+        /// getRecordData hands over what it recorded since the last call, and pushReplayData sets such data again.
         /// </summary>
         private byte[] Recorder(Component c, string op, Args a)
         {
@@ -126,32 +133,59 @@ namespace PhysicsServer
                     m_input_replaying[c.id] = 0;
                     c.values["replay_completion"] = Wire.Item((ref MessagePackWriter w) => w.Write(0f));
                     break;
-                case "pushReplayData" when !local:
-                    c.values["replay_data"] = a.Raw(0);
+                case "getRecordData" when !local: // the inputs recorded since the last call, handed to the client
+                    var taken = m_inputs.TryGetValue(c.id, out var t) ? t : new List<(long step, string topic, byte[] payload)>();
+                    m_inputs[c.id] = new List<(long, string, byte[])>();
+                    return Wire.Item((ref MessagePackWriter w) => w.Write(taken.Count == 0 ? new byte[0] : Log(taken)));
+                case "pushReplayData" when !local: // a client's recorded inputs, set again now
+                    foreach (var e in Entries(a.Bytes(0)))
+                        SetStreamed(e.topic, e.payload);
                     break;
                 case "saveReplayData" when local:
                     var log = m_inputs.TryGetValue(c.id, out var l) ? l : new List<(long step, string topic, byte[] payload)>();
-                    File.WriteAllBytes(a.String(0), Wire.Item((ref MessagePackWriter w) =>
-                    {
-                        w.WriteArrayHeader(log.Count);
-                        foreach (var e in log) { w.WriteArrayHeader(3); w.Write(e.step); w.Write(e.topic); w.WriteRaw(e.payload); }
-                    }));
+                    File.WriteAllBytes(a.String(0), Log(log));
+                    Console.WriteLine("replay data of " + c.fullname + " written to " + a.String(0) + ": " + log.Count + " inputs");
                     break;
                 case "loadReplayData" when local:
-                    var r = new MessagePackReader(File.ReadAllBytes(a.String(0)));
-                    int n = r.ReadArrayHeader();
-                    var loaded = new List<(long, string, byte[])>();
-                    for (int i = 0; i < n; i++)
-                    {
-                        r.ReadArrayHeader();
-                        loaded.Add((r.ReadInt64(), r.ReadString(), r.ReadRaw().ToArray()));
-                    }
-                    m_inputs[c.id] = loaded;
+                    m_inputs[c.id] = Entries(File.ReadAllBytes(a.String(0)));
                     break;
                 default:
                     return null;
             }
             return Bool(true);
+        }
+
+        /// <summary>
+        /// A device's values its hardware gives (HoldDevice, SetButtons) are inputs: each recording recorder keeps them as
+        /// the device's parameter streams, set again on replay.
+        /// </summary>
+        private void RecordInput(Component device, params string[] names)
+        {
+            foreach (var recording in m_input_recording)
+                foreach (string name in names.Where(device.values.ContainsKey))
+                    m_inputs[recording.Key].Add((m_frame - recording.Value, "xsm." + device.type.Replace('/', '.') + "." + device.id + ".subscribe." + name, device.values[name]));
+        }
+
+        /// <summary>Recorded inputs as msgpack: [[step, topic, value]...].</summary>
+        private static byte[] Log(List<(long step, string topic, byte[] payload)> log)
+        {
+            return Wire.Item((ref MessagePackWriter w) =>
+            {
+                w.WriteArrayHeader(log.Count);
+                foreach (var e in log) { w.WriteArrayHeader(3); w.Write(e.step); w.Write(e.topic); w.WriteRaw(e.payload); }
+            });
+        }
+
+        private static List<(long step, string topic, byte[] payload)> Entries(byte[] raw)
+        {
+            var r = new MessagePackReader(raw);
+            var entries = new List<(long, string, byte[])>();
+            for (int i = 0, n = raw.Length == 0 ? 0 : r.ReadArrayHeader(); i < n; i++)
+            {
+                r.ReadArrayHeader();
+                entries.Add((r.ReadInt64(), r.ReadString(), r.ReadRaw().ToArray()));
+            }
+            return entries;
         }
 
         /// <summary>In a step: each replaying local recorder sets the values recorded at that step and tells its completion.</summary>
@@ -555,11 +589,11 @@ namespace PhysicsServer
             return (vertices, triangles);
         }
 
-        /// <summary>getSweptVolumeMesh: the target's mesh placed at each recorded pose, merged (a mesh_batch, no edges).</summary>
+        /// <summary>getSweptVolumeMesh: the target's mesh (a beam's: a voxel) placed at each recorded pose, merged (a mesh_batch, no edges).</summary>
         private byte[] SweptVolume(Component c)
         {
             Component body = Referenced(c, "body");
-            var (vertices, triangles) = body == null ? (new List<double[]>(), new List<int[]>()) : BodyMesh(body);
+            var (vertices, triangles) = body == null ? (new List<double[]>(), new List<int[]>()) : body.type == "core/Beam" ? Voxel(Number(c, "voxel_res")) : BodyMesh(body);
             List<(double[] p, double[] q)> poses = m_recorded.TryGetValue(c.id, out var recorded) ? recorded : new List<(double[] p, double[] q)>();
             Console.WriteLine("swept volume of " + body?.fullname + ": " + poses.Count + " poses, " + vertices.Count * poses.Count + " vertices, " + triangles.Count * poses.Count + " triangles");
             return Wire.Item((ref MessagePackWriter w) =>
@@ -583,12 +617,25 @@ namespace PhysicsServer
             });
         }
 
-        /// <summary>In a step: each recording swept volume keeps its target's pose.</summary>
+        /// <summary>A cube of that side about a beam's node (a voxel of its swept volume).</summary>
+        private static (List<double[]> vertices, List<int[]> triangles) Voxel(double side)
+        {
+            var vertices = Enumerable.Range(0, 8).Select(i => new[] { (i & 1) - 0.5, (i >> 1 & 1) - 0.5, (i >> 2 & 1) - 0.5 }.Select(x => x * side).ToArray()).ToList();
+            var faces = new[] { new[] { 0, 2, 3, 1 }, new[] { 4, 5, 7, 6 }, new[] { 0, 1, 5, 4 }, new[] { 2, 6, 7, 3 }, new[] { 0, 4, 6, 2 }, new[] { 1, 3, 7, 5 } };
+            return (vertices, faces.SelectMany(f => new[] { new[] { f[0], f[1], f[2] }, new[] { f[0], f[2], f[3] } }).ToList());
+        }
+
+        /// <summary>In a step: each recording swept volume keeps its target's pose (a beam's: its nodes').</summary>
         private void Record()
         {
             foreach (long id in m_recording)
-                if (m_components.TryGetValue(id, out Component c) && Referenced(c, "body") is Component body && body.values.TryGetValue("position", out byte[] pose))
-                    m_recorded[id].Add(Pose(pose));
+                if (m_components.TryGetValue(id, out Component c) && Referenced(c, "body") is Component body)
+                {
+                    if (body.values.TryGetValue("position", out byte[] pose))
+                        m_recorded[id].Add(Pose(pose));
+                    else if (m_nodes.TryGetValue(body.id, out var nodes)) // a beam: each of its nodes, each place once
+                        m_recorded[id].AddRange(nodes.Where(n => !m_recorded[id].Any(r => r.p.SequenceEqual(n.p))).ToList());
+                }
         }
 
         private HashSet<(long, long)> m_touching = new HashSet<(long, long)>();

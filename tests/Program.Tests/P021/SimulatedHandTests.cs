@@ -14,13 +14,13 @@ namespace Program.Tests.P021
     // stand-in) once smart-attached and carries the body it grasps; the recoverer suspends the palm's collisions while the tracked hand is far.
     public class SimulatedHandTests : World
     {
-        static void AddHandInstaller(XdeScene scene)
+        internal static void AddHandInstaller(XdeScene scene)
         {
             var context = scene.GetComponentInChildren<Zenject.SceneContext>();
             context.Installers = context.Installers.Append(context.gameObject.AddComponent<HandInstaller>()).ToArray();
         }
 
-        static XdeParametricHand ParametricHand(string name, bool left)
+        internal static XdeParametricHand ParametricHand(string name, bool left)
         {
             var go = new GameObject(name);
             var parameters = go.AddComponent<XdeHandParameters>();
@@ -89,6 +89,8 @@ namespace Program.Tests.P021
             var attach = grasp.AttachAsync();
             SimulationTests.PlayUntil(() => attach.IsCompleted);
             Assert.True(attach.Result);
+            SimulationTests.PlayUntil(() => grasp.coupledGraspBodies.Contains(palm)); // the server's getCoupledGraspBodies
+            Assert.Equal(new[] { palm }, grasp.coupledGraspBodies);
             var turn = Quaternion.Euler(0, 90, 0);
             var moved = tracked + new Vector3(0, 0.5f, 0);
             server.Scene.HoldDevice(art, new double[] { moved.x, moved.y, moved.z }, new double[] { turn.x, turn.y, turn.z, turn.w }, 0);
