@@ -100,6 +100,8 @@ namespace Program.Tests.P027
             SimulationTests.PlayUntil(() => Vector3.Distance(beam.GraphicalPositions[10].position, moved) < 1e-3f && !rendering.m_cableHasValidCurvature);
             Assert.Equal(new Vector3(0.9f, 0, 0), beam.GraphicalPositions[9].position);
             Assert.False(rendering.m_cableHasValidCurvature);
+            var recorded = System.Diagnostics.Stopwatch.StartNew(); // the server's next steps record the moved node
+            SimulationTests.PlayUntil(() => recorded.ElapsedMilliseconds > 200);
             Run(swept.StopTrajectoryRecordingAsync());
             var mesh = swept.ComputeTrajectorySweptVolumeMeshAsync();
             Run(mesh);
