@@ -1,5 +1,5 @@
 // Stand-in for the Unity editor and player as a host: loads the Assembly-CSharp build and runs the commands given
-// (menu, select, set, inspect, window, click, file, place, play, stop, pause, step, tree, parent; the scene view's tool, overlay,
+// (menu, select, set, inspect, window, click, file, place, drag, play, stop, pause, step, tree, parent; the scene view's tool, overlay,
 // frame, mouse, key; the player's keyboard, mouse and XR devices: press, release, cursor, scroll, xr) the way the editor and the
 // player would.
 using System;
@@ -19,7 +19,7 @@ namespace UnityHost
     public static class HostProgram
     {
         static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "place", "play", "tree", "parent", "tool", "overlay", "frame", "mouse", "key",
-            "stop", "pause", "step", "press", "release", "cursor", "scroll", "xr", "wait" };
+            "stop", "pause", "step", "press", "release", "cursor", "scroll", "xr", "wait", "drag" };
 
         public static int Main(string[] args)
         {
@@ -176,6 +176,20 @@ namespace UnityHost
                     Undo.IncrementCurrentGroup(); // the drop is one undo step: what follows starts the next
                     Selection.activeGameObject = placed;
                     Console.WriteLine("> place " + prefabPath);
+                    break;
+                case "drag":
+                    // a script file dragged from the Project window onto an object: the class of the file's name is added to it,
+                    // also one that hides itself from the Component menu
+                    var script = Next(queue, command);
+                    var dropped = FindObject(Next(queue, command));
+                    var scriptFile = Path.Combine(Repository(), script);
+                    var className = Path.GetFileNameWithoutExtension(script);
+                    var scriptType = File.Exists(scriptFile) ? scripts.GetTypes().Where(t => t.Name == className && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract)
+                        .OrderByDescending(t => File.ReadAllText(scriptFile).Contains("namespace " + t.Namespace)).FirstOrDefault() : null;
+                    if (scriptType == null)
+                        throw new HostError("drag: Can't add script behaviour '" + className + "' because the script class cannot be found (" + script + ")");
+                    Console.WriteLine("> drag " + script + " " + dropped.name);
+                    Undo.AddComponent(dropped, scriptType);
                     break;
                 case "play":
                     if (!int.TryParse(Next(queue, command), out var frames))
@@ -340,6 +354,18 @@ namespace UnityHost
         {
             if (!EditorApplication.isPlaying)
                 return false;
+            // NAME=VALUE: the text typed into that input field, which reports its change as Unity's does
+            int equals = name.IndexOf('=');
+            if (equals > 0)
+            {
+                var field = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.InputField>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
+                    .FirstOrDefault(f => f.name == name.Substring(0, equals) && f.isActiveAndEnabled);
+                if (field == null)
+                    return false;
+                Console.WriteLine("> click " + name + " (game view)");
+                field.text = name.Substring(equals + 1);
+                return true;
+            }
             var hit = UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
                 .FirstOrDefault(g => g.name == name && g.activeInHierarchy && g.GetComponentInParent<UnityEngine.EventSystems.IEventSystemHandler>() != null);
             if (hit == null)
@@ -353,6 +379,9 @@ namespace UnityHost
             Send<UnityEngine.EventSystems.IPointerClickHandler>(hit, h => h.OnPointerClick(data));
             return true;
         }
+
+        static string Repository([System.Runtime.CompilerServices.CallerFilePath] string thisFile = "") =>
+            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
 
         static GameObject Send<T>(GameObject hit, Action<T> send) where T : class
         {

@@ -112,19 +112,24 @@ namespace Program.Tests.P025
             Assert.Equal(4, cotation.scores[0]);
         }
 
-        // The shipped pop-up's buttons, clicked in the game view, start the shipped puppet's scoring and its CSV recording.
+        // The shipped pop-up's buttons, clicked in the game view, start the shipped puppet's scoring, which colours its viewer's
+        // skeleton mesh, and its CSV recording to the file name typed into the pop-up.
         [Fact]
         public void ThePopupsButtonsStartScoringAndRecordTheScoredPostureToCsv()
         {
             string csv = Path.Combine(Project, "records", "posture.csv");
-            Host("place", "Assets/INTERACT/02_ERGONOMICS/Prefabs/ErgoPuppet.prefab", "select", "ErgoPuppet",
-                "menu", "Component/Scripts/RalmeTor.Ergo/XdePostureCotationExporter", "set", "ErgoPuppet/XdePostureCotationExporter.recordFile", csv,
+            string output = Host("place", "Assets/INTERACT/02_ERGONOMICS/Prefabs/ErgoPuppet.prefab", "select", "ErgoPuppet",
+                "menu", "Component/Scripts/RalmeTor.Ergo/XdePostureCotationExporter", "menu", "Component/XDE/Ergo/Xde Posture Cotation Viewer",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "manikin", "select", "manikin", "menu", "Component/XDE/Human/Xde FullBody",
+                "menu", "GameObject/3D Object/Cube", "set", "Cube/GameObject.m_Name", "waist", "parent", "waist", "manikin", "set", "ErgoPuppet/XdePosture.humanoid", "manikin/XdeFullBody",
                 "place", "Assets/INTERACT/02_ERGONOMICS/Resources/Prefabs/ErgoCotation.prefab",
                 "set", "XdePostureCotationPopup/XdePostureCotationPopup.cotation", "ErgoPuppet/XdePostureCotation",
                 "set", "XdePostureCotationPopup/XdePostureCotationPopup.cotationExporter", "ErgoPuppet/XdePostureCotationExporter",
                 "menu", "GameObject/Create Empty", "menu", "Component/Scripts/UnityEngine.EventSystems/EventSystem",
                 "play", "2", "set", "ErgoPuppet/XdePosture.parameters.Array.data[43]", "45",
-                "click", "StartButton", "play", "2", "click", "BeginExportButton", "play", "10", "click", "EndExportButton", "play", "1");
+                "click", "StartButton", "play", "2", "inspect", "waist", "MeshRenderer", "click", "FileName=" + csv,
+                "click", "BeginExportButton", "play", "10", "click", "EndExportButton", "play", "1");
+            Assert.Contains("Color: RGBA(0.847, 0.631, 0.000, 0.000)", output); // the trunk's score 3
             var titles = File.ReadAllLines(csv)[0].Split(';');
             var row = File.ReadAllLines(csv).Last().Split(';');
             Assert.Equal("45", row[System.Array.IndexOf(titles, "trunk_flexion")]);

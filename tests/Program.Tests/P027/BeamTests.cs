@@ -106,6 +106,35 @@ namespace Program.Tests.P027
             Assert.Equal(12 * 8, mesh.Result.vertexCount);
         }
 
+        // J15 from the host: a cable bent to a 0.1 m radius, under its renderer's 0.2 m minimum, shows red; its swept volume
+        // (a script hidden from the Component menu, dragged onto an object) records its nodes' places and exports the mesh.
+        [Fact]
+        public void AHostMadeCableShowsItsBendAndExportsItsSweptVolume()
+        {
+            using var server = PhysicsServer.Server.Start(6391, "xsm");
+            string asset = System.IO.Path.Combine(Project, "Assets", "CableSweep.asset");
+            string output = Host("--project", Project, "set", "Assets/Resources/XsmClientSettings.asset/ClientSettings.desc.connection.serverPort", "6391",
+                "menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/XDE/Xde Scene",
+                "menu", "Component/XDE/Collision/Xde Collision Rule Set", "menu", "Component/XDE/Collision/Xde Contact Rule Set",
+                "menu", "GameObject/Zenject/Scene Context", "select", "SceneContext", "menu", "Component/XDE/Xde Installer",
+                "set", "SceneContext/SceneContext._monoInstallers.Array.size", "1", "set", "SceneContext/SceneContext._monoInstallers.Array.data[0]", "SceneContext",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "cable", "select", "cable", "menu", "Component/XDE/Bodies/Xde Circular Beam",
+                "menu", "Assets/Create/XDE/BeamMaterial", "set", "cable/XdeCircularBeam.beamMaterial", "Assets/BeamMaterial.asset",
+                "set", "cable/XdeCircularBeam.configurationType", "configuration_positions", "set", "cable/XdeCircularBeam.referencePositions.Array.size", "3",
+                "set", "cable/XdeCircularBeam.referencePositions.Array.data[0]", "0.1,0,0", "set", "cable/XdeCircularBeam.referencePositions.Array.data[1]", "0.0707,0.0707,0",
+                "set", "cable/XdeCircularBeam.referencePositions.Array.data[2]", "0,0.1,0", "click", "Convert beam to displacement reference", "inspect", "cable", "XdeCircularBeam",
+                "select", "cable", "menu", "Component/XDE/Rendering/Xde Beam Mesh Renderer",
+                "set", "cable/XdeBeamMeshRenderer.m_renderingMode", "CURVATURE", "set", "cable/XdeBeamMeshRenderer.m_minimumBendRadius", "0.2",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "sweep", "drag", "027_RalmeTor/src/RalmeTor/Core/XdeBeamSweptVolume.cs", "sweep",
+                "set", "sweep/XdeBeamSweptVolume.beam", "cable/XdeCircularBeam", "play", "20", "wait", "2", "inspect", "cable", "MeshRenderer",
+                "click", "Create XdeBeamSweptVolumeRenderer", "inspect", "sweep", "XdeBeamSweptVolume", "click", "Record trajectory", "inspect", "sweep", "XdeBeamSweptVolume",
+                "wait", "1", "click", "Stop recording", "inspect", "sweep", "XdeBeamSweptVolume", "wait", "1",
+                "click", "Compute beam trajectory swept volume", "inspect", "sweep", "XdeBeamSweptVolume", "wait", "2", "inspect", "sweep", "XdeBeamSweptVolume",
+                "file", asset, "click", "Export mesh", "inspect", "sweep", "XdeBeamSweptVolume");
+            Assert.Contains("Vertex Color: RGBA(1.000, 0.000, 0.000, 1.000) x24", output);
+            Assert.Equal(3 * 8, UnityEditor.AssetDatabase.LoadAssetAtPath<Mesh>("Assets/CableSweep.asset").vertexCount);
+        }
+
         static void Run(System.Threading.Tasks.Task task) { SimulationTests.PlayUntil(() => task.IsCompleted); Assert.True(task.IsCompletedSuccessfully); }
     }
 }
