@@ -49,5 +49,31 @@ namespace Program.Tests.P027
                 SetSpacemouse("", null, 0);
             }
         }
+
+        // K (devices): the 3D mouse's axes are its device's velocity, which the velocity-based manipulator given it follows on the server.
+        [Fact]
+        public void TheSpaceMouseMovesTheBodyOfItsVelocityManipulator()
+        {
+            using var server = PhysicsServer.Server.Start(6424, "xsm");
+            var scene = SimulationTests.NewScene(6424);
+            Host("menu", "GameObject/3D Object/Cube", "set", "Cube/GameObject.m_Name", "Body", "select", "Body", "menu", "Component/XDE/Bodies/Xde Rigid Body",
+                "menu", "Component/XDE/Bodies/Xde Mesh Collider", "menu", "Component/XDE/Joints/Xde Free Joint",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "Mouse", "select", "Mouse",
+                "menu", "Component/XDE/Manipulation/Xde Velocity Based Manipulator", "menu", "Component/XDE/Devices/Xde Space Mouse",
+                "set", "Mouse/XdeVelocityBasedManipulator.device", "Mouse/XdeSpaceMouse", "set", "Mouse/XdeVelocityBasedManipulator.targetRigidBody", "Body");
+            var body = GameObject.Find("Body").transform;
+            try
+            {
+                SetSpacemouse("SpaceNavigator", new float[] { 0, 0.5f, 0, 0, 0, 0 }, 0);
+                PlayLoop.EnterPlayMode();
+                SimulationTests.PlayUntil(() => body.position.y > 0.1f);
+                Assert.True(body.position.y > 0.1f);
+                Assert.Equal(0f, body.position.x, 3);
+            }
+            finally
+            {
+                SetSpacemouse("", null, 0);
+            }
+        }
     }
 }

@@ -59,11 +59,11 @@ namespace RalmeTor.Core
     }
 
     /// <summary>
-    /// A 3D mouse giving a velocity; it has no client component here, so it is not sent to the
-    /// server as a device. Its axes and buttons are read from the driver each frame.
+    /// A 3D mouse giving a velocity: its axes and buttons are read from the driver each frame, its
+    /// rotation and translation axes sent as the velocity of its device (see XdeVelocityProvider).
     /// </summary>
     [AddComponentMenu("XDE/Devices/Xde Space Mouse")]
-    public class XdeSpaceMouse : XdeVelocityDevice
+    public class XdeSpaceMouse : XdeVelocityProvider
     {
         public enum Button
         {
@@ -74,8 +74,6 @@ namespace RalmeTor.Core
         [ReadOnly] public Vector3 translation;
         [ReadOnly] public Vector3 rotation;
         [ReadOnly] public int buttons;
-
-        public override RalmeTor.Core.Component.IUnityComponent UnityComponent => null;
 
         /// <summary>
         /// The model of the 3D mouse this device reads; empty when none is plugged.
@@ -88,6 +86,7 @@ namespace RalmeTor.Core
         void Update()
         {
             buttons = XdeSpaceMouseBridge.GetState(0, out translation, out rotation);
+            WriteVelocity(new xde.unity.math.Twist(rotation, translation));
         }
     }
 
