@@ -1064,9 +1064,22 @@ public class TransformSkeletonDevice : SkeletonDevice
   }
 
 
+  private string subscription_key_bones;
+
   public TransformSkeletonDevice(XdeClient client, long id)
     : base(client, id)
   {
+    subscription_key_bones = "xsm.core.TransformSkeletonDevice." + getId().ToString() + ".subscribe.bones";
+  }
+
+  /// <summary>
+  /// Sends the poses of the device's bones (its tracker transforms, by index) on its stream (nothing before the
+  /// components are registered).
+  /// </summary>
+  public void write_bones(xde_types.vector_displacementd value)
+  {
+    if (m_client.ComponentsRegistered)
+      m_client.XsmClient.send_subscribe<xde_types.vector_displacementd>(subscription_key_bones, value);
   }
 
   public override List<IClientComponent> getSubComponents()

@@ -245,11 +245,17 @@ namespace PhysicsServer
             return r.NextMessagePackType == MessagePackType.Integer && m_components.TryGetValue(r.ReadInt64(), out Component found) ? found : null;
         }
 
-        /// <summary>The poses of the bones a tracking device holds, by bone index.</summary>
+        /// <summary>The poses of the bones a tracking device holds, by bone index (a transform skeleton device streams them as a vector).</summary>
         private static Dictionary<int, byte[]> Bones(Component device)
         {
             var bones = new Dictionary<int, byte[]>();
-            if (device.values.TryGetValue("bones", out byte[] raw))
+            if (device.values.TryGetValue("bones", out byte[] raw) && new MessagePackReader(raw).NextMessagePackType == MessagePackType.Array)
+            {
+                var streamed = Displacements(raw);
+                for (int i = 0; i < streamed.Count; i++)
+                    bones[i] = Pose(streamed[i]);
+            }
+            else if (raw != null)
             {
                 var r = new MessagePackReader(raw);
                 int n = r.ReadMapHeader();

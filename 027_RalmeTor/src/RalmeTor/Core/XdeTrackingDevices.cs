@@ -134,7 +134,7 @@ namespace RalmeTor.Core
     }
 
     /// <summary>
-    /// A skeleton device whose bones follow the given tracker transforms.
+    /// A skeleton device whose bones follow the given tracker transforms (sent to the server's device each frame).
     /// </summary>
     [AddComponentMenu("XDE/Devices/Xde Transform Skeleton Device")]
     public class XdeTransformSkeletonDevice : XdeSkeletonDevice
@@ -152,6 +152,14 @@ namespace RalmeTor.Core
         }
 
         public override IUnityComponent UnityComponent => m_transformComponent;
+
+        /// <summary>
+        /// Sends the trackers' poses once per frame, after the scripts' Update moved them.
+        /// </summary>
+        void LateUpdate()
+        {
+            m_transformComponent?.Write();
+        }
     }
 
     /// <summary>
