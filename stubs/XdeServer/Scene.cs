@@ -186,7 +186,7 @@ namespace PhysicsServer
         /// <summary>
         /// What the manipulators and trackers do in a step, put as a free joint's set puts its body (no dynamics): a
         /// haptic manipulator puts the body it holds at its device's pose; a velocity-based one moves it by its device's velocity; a skeleton tracker puts the bones of its
-        /// skeleton (the bodies below it, by the names of its bone mapping) at the poses of its device's bones, in its
+        /// skeleton (the bodies below it, by the names of its bone mapping, case and spaces aside) at the poses of its device's bones, in its
         /// base frame; then a grasp manipulator carries the body it holds with its main body.
         /// </summary>
         private void Follow()
@@ -221,8 +221,8 @@ namespace PhysicsServer
                     {
                         r.ReadArrayHeader();
                         int index = r.ReadInt32();
-                        string name = target.fullname + "." + r.ReadString();
-                        Component bone = m_components.Values.FirstOrDefault(b => b.type == "core/RigidBody" && b.fullname == name);
+                        string name = Entity(target.fullname + "." + r.ReadString());
+                        Component bone = m_components.Values.FirstOrDefault(b => b.type == "core/RigidBody" && b.fullname != null && Entity(b.fullname) == name);
                         if (bone != null && bones.TryGetValue(index, out byte[] pose))
                             bone.values["position"] = Pose(Compose(frame, Pose(pose)));
                     }
@@ -235,6 +235,9 @@ namespace PhysicsServer
                     held.values["position"] = Pose(Compose(Pose(main.values["position"]), Pose(c.values["attach_offset"])));
             }
         }
+
+        /// <summary>A bone's name as a skeleton's entities are named: the tracker's "Right ForeArm" is the body "right_forearm".</summary>
+        private static string Entity(string name) => name.ToLowerInvariant().Replace(' ', '_');
 
         /// <summary>The component a value or reference of c names by its id (null when none).</summary>
         private Component Referenced(Component c, string name)

@@ -82,7 +82,8 @@ namespace Program.Tests.P022
             Assert.True(Vector3.Distance(waist.transform.position, waistThere) < 1e-3f);
         }
 
-        // K6: a transform skeleton device sends its trackers' poses, which the bones its human tracker maps follow.
+        // K6: a transform skeleton device sends its trackers' poses, which the bones its human tracker maps follow (the
+        // tracker's "Head" is the skeleton's entity "head").
         [Fact]
         public void TheManikinsBoneFollowsTheTrackerTransformOfItsDevice()
         {
@@ -92,15 +93,15 @@ namespace Program.Tests.P022
                 "set", "Installer/SceneContext._monoInstallers.Array.data[1]", "Installer/HumanInstaller",
                 "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "manikin", "select", "manikin", "menu", "Component/XDE/Human/Xde FullBody",
                 "menu", "Component/XDE/Human/Xde Morphological Parameters", "set", "manikin/XdeFullBody.parameters", "manikin/XdeMorphologicalParameters",
-                "menu", "GameObject/3D Object/Cube", "set", "Cube/GameObject.m_Name", "Head", "select", "Head", "menu", "Component/XDE/Bodies/Xde Rigid Body",
-                "menu", "Component/XDE/Bodies/Xde Mesh Collider", "parent", "Head", "manikin",
+                "menu", "GameObject/3D Object/Cube", "set", "Cube/GameObject.m_Name", "head", "select", "head", "menu", "Component/XDE/Bodies/Xde Rigid Body",
+                "menu", "Component/XDE/Bodies/Xde Mesh Collider", "parent", "head", "manikin",
                 "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "tracker", "select", "tracker", "menu", "Component/XDE/Devices/Xde Transform Skeleton Device",
                 "set", "tracker/XdeTransformSkeletonDevice.trackers.Array.size", "1", "set", "tracker/XdeTransformSkeletonDevice.trackers.Array.data[0]", "tracker",
                 "select", "manikin", "menu", "Component/XDE/Human/Xde Human Tracker", "set", "manikin/XdeHumanTracker.device", "tracker/XdeTransformSkeletonDevice",
                 "set", "manikin/XdeHumanTracker.targetSkeleton", "manikin/XdeFullBody", "set", "manikin/XdeHumanTracker.boneMapping.Array.size", "1",
                 "set", "manikin/XdeHumanTracker.boneMapping.Array.data[0].name", "Head", "set", "manikin/XdeHumanTracker.boneMapping.Array.data[0].enable", "true",
                 "set", "tracker/Transform.m_LocalPosition", "0.5,1.6,0.2");
-            var head = GameObject.Find("Head").transform;
+            var head = GameObject.Find("head").transform;
             var there = new Vector3(0.5f, 1.6f, 0.2f);
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => Vector3.Distance(head.position, there) < 1e-3f);
