@@ -186,7 +186,7 @@ namespace PhysicsServer
         /// <summary>
         /// What the manipulators and trackers do in a step, put as a free joint's set puts its body (no dynamics): a
         /// haptic manipulator puts the body it holds at its device's pose; a velocity-based one moves it by its device's velocity; a skeleton tracker puts the bones of its
-        /// skeleton (the bodies below it, by the names of its bone mapping) at the poses of its device's bones, in its
+        /// skeleton (the bodies below it, by the names of its bone mapping, case and spaces aside) at the poses of its device's bones, in its
         /// base frame; then a grasp manipulator carries the body it holds with its main body.
         /// </summary>
         private void Follow()
@@ -221,8 +221,8 @@ namespace PhysicsServer
                     {
                         r.ReadArrayHeader();
                         int index = r.ReadInt32();
-                        string name = target.fullname + "." + r.ReadString();
-                        Component bone = m_components.Values.FirstOrDefault(b => b.type == "core/RigidBody" && b.fullname == name);
+                        string name = Entity(target.fullname + "." + r.ReadString());
+                        Component bone = m_components.Values.FirstOrDefault(b => b.type == "core/RigidBody" && b.fullname != null && Entity(b.fullname) == name);
                         if (bone != null && bones.TryGetValue(index, out byte[] pose))
                             bone.values["position"] = Pose(Compose(frame, Pose(pose)));
                     }
@@ -236,6 +236,9 @@ namespace PhysicsServer
             }
         }
 
+        /// <summary>A bone's name as a skeleton's entities are named: the tracker's "Right ForeArm" is the body "right_forearm".</summary>
+        private static string Entity(string name) => name.ToLowerInvariant().Replace(' ', '_');
+
         /// <summary>The component a value or reference of c names by its id (null when none).</summary>
         private Component Referenced(Component c, string name)
         {
@@ -245,11 +248,17 @@ namespace PhysicsServer
             return r.NextMessagePackType == MessagePackType.Integer && m_components.TryGetValue(r.ReadInt64(), out Component found) ? found : null;
         }
 
-        /// <summary>The poses of the bones a tracking device holds, by bone index.</summary>
+        /// <summary>The poses of the bones a tracking device holds, by bone index (a transform skeleton device streams them as a vector).</summary>
         private static Dictionary<int, byte[]> Bones(Component device)
         {
             var bones = new Dictionary<int, byte[]>();
-            if (device.values.TryGetValue("bones", out byte[] raw))
+            if (device.values.TryGetValue("bones", out byte[] raw) && new MessagePackReader(raw).NextMessagePackType == MessagePackType.Array)
+            {
+                var streamed = Displacements(raw);
+                for (int i = 0; i < streamed.Count; i++)
+                    bones[i] = Pose(streamed[i]);
+            }
+            else if (raw != null)
             {
                 var r = new MessagePackReader(raw);
                 int n = r.ReadMapHeader();
