@@ -29,7 +29,9 @@ namespace RalmeTor.Human
         void Reset()
         {
             skeleton = GetComponentInParent<XdeHumanoid>();
-            InitSkinBones();
+            // the 21 slots, sized here rather than by the virtual InitSkinBones, which a subclass
+            // (RPMHumanSkinning) fills from its skin, not set yet
+            if (skinBones.Count == 0) { skinBones.AddRange(new Transform[skeletonBoneNames.Length]); }
         }
 
         public override void InitSkinBones()
