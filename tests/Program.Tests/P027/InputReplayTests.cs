@@ -13,9 +13,8 @@ namespace Program.Tests.P027
     // N2: inputs are recorded and replayed through the server's input recorder.
     public class InputReplayTests : World
     {
-        // A right hand tracked by its ART device (the server's stand-in), in play mode; hold puts the device at a place
-        // and plays until the palm is there.
-        internal static (XdeRigidBody palm, Action<Vector3> hold) TrackedHand(PhysicsServer.Server server, XdeScene scene)
+        // A right hand tracked by its ART device (the server's stand-in); returns its palm.
+        static XdeRigidBody Hand(XdeScene scene)
         {
             SimulatedHandTests.AddHandInstaller(scene);
             var hand = SimulatedHandTests.ParametricHand("hand", false);
@@ -25,6 +24,13 @@ namespace Program.Tests.P027
             tracker.device = new GameObject("art").AddComponent<XdeArtHandDevice>();
             tracker.targetSkeleton = hand;
             tracker.UpdateBoneMapping(XdeSkeletonDevice.SkeletonDeviceType.ART);
+            return palm;
+        }
+
+        // The hand in play mode; hold puts the device at a place and plays until the palm is there.
+        internal static (XdeRigidBody palm, Action<Vector3> hold) TrackedHand(PhysicsServer.Server server, XdeScene scene)
+        {
+            var palm = Hand(scene);
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             long art = server.Scene.Components.Single(c => c.type == "hand/ARTHandDevice").id;
@@ -35,30 +41,29 @@ namespace Program.Tests.P027
             });
         }
 
+        // From the host: the inspector's buttons in play mode record the device's move (the user's hand on the tracker: the
+        // server's HoldDevice once recording) and save it; in the next run they load it and replay it, and the hand goes there.
         [Fact]
         public void ATrackedHandRecordedWhileItsDeviceMovesIsReplayedFromTheSavedFile()
         {
             using var server = PhysicsServer.Server.Start(5817, "xsm");
-            var scene = SimulationTests.NewScene(5817);
+            Hand(SimulationTests.NewScene(5817));
             var replay = new GameObject("replay").AddComponent<XdeInputReplay>();
-            var (palm, hold) = TrackedHand(server, scene);
-
-            replay.StartRecording();
-            SimulationTests.PlayUntil(() => replay.state == RecordState.Recording);
-            var recorded = new Vector3(0.5f, 1.5f, 0.3f);
-            hold(recorded);
-            replay.StopRecording();
-            SimulationTests.PlayUntil(() => replay.state == RecordState.Idle);
             string file = Path.Combine(Project, "hand.msgpack");
-            var saved = replay.SaveReplayDataAsync(file);
-            SimulationTests.PlayUntil(() => saved.IsCompleted);
-            hold(Vector3.zero);
-            var loaded = replay.LoadReplayDataAsync(file);
-            SimulationTests.PlayUntil(() => loaded.IsCompleted);
-
-            replay.Replay(false);
-            SimulationTests.PlayUntil(() => Vector3.Distance(palm.transform.position, recorded) < 1e-3f);
-            Assert.True(Vector3.Distance(palm.transform.position, recorded) < 1e-3f);
+            string[] Inspect(string button) => new[] { "inspect", "replay", "XdeInputReplay", "click", button, "inspect", "replay", "XdeInputReplay", "wait", "1" };
+            var user = System.Threading.Tasks.Task.Run(() =>
+            {
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (watch.ElapsedMilliseconds < 20000 && replay.state != RecordState.Recording)
+                    System.Threading.Thread.Sleep(5);
+                server.Scene.HoldDevice(server.Scene.Components.Single(c => c.type == "hand/ARTHandDevice").id, new[] { 0.5, 1.5, 0.3 }, new double[] { 0, 0, 0, 1 });
+            });
+            Host(new[] { "play", "5", "wait", "2" }
+                .Concat(Inspect("Record...")).Concat(Inspect("Stop Recording")).Concat(new[] { "file", file }).Concat(Inspect("Save recorded data...")).ToArray());
+            Assert.True(user.IsCompleted && File.Exists(file));
+            string output = Host(new[] { "play", "5", "wait", "2", "tree", "file", file }.Concat(Inspect("Load recorded data..."))
+                .Concat(Inspect("Replay inputs - no restore")).Concat(new[] { "tree" }).ToArray());
+            Assert.Equal(new[] { "(0, 0, 0)", "(0.5, 1.5, 0.3)" }, output.Split('\n').Where(l => l.Trim().StartsWith("Right Palm ")).Select(l => l.Split(" [")[0].Trim().Substring(11)));
         }
     }
 }
