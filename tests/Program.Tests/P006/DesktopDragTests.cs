@@ -25,16 +25,6 @@ namespace Program.Tests.P006
             serialized.ApplyModifiedProperties();
         }
 
-        // A serialized input reader or event the test drives or listens to: the inspector edits the component's own in
-        // place, out of the test's reach; the test's own is given whole.
-        internal static void Give(Object target, string field, object value)
-        {
-            var type = target.GetType();
-            while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
-                type = type.BaseType;
-            type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).SetValue(target, value);
-        }
-
         static void Write(SerializedProperty property, object value)
         {
             switch (value)

@@ -5,7 +5,6 @@ using Interact.RuntimeTools;
 using Interact.Simulation;
 using UnityEngine;
 using UnityEngine.Host;
-using UnityEngine.XR.Interaction.Toolkit.Inputs.Readers;
 using Xunit;
 using static Program.Tests.P006.DesktopDragTests;
 
@@ -24,8 +23,9 @@ namespace Program.Tests.P006
             GameObject.CreatePrimitive(PrimitiveType.Cube).transform.position = new Vector3(1, 0, 1.2f);
         }
 
-        // The manager's ruler (a placeholder gizmo), and a controller carrying the measurement interactor and its laser, pointing along +z.
-        static MeasurementInteractor Controller(int port, out XRInputButtonReader measure)
+        // The manager's ruler (a placeholder gizmo), and a controller carrying the measurement interactor and its laser, pointing along +z;
+        // its measure button is the right trigger (the shipped XR controller actions, enabled by an input action manager as on the rig).
+        static MeasurementInteractor Controller(int port)
         {
             var manager = Manager(port).GetComponent<InteractPhysicsManager>();
             var ruler = manager.gameObject.AddComponent<Ruler>();
@@ -41,19 +41,23 @@ namespace Program.Tests.P006
             Set(laser, "m_hitPoint", hitPoint);
             var interactor = hand.AddComponent<MeasurementInteractor>();
             Set(interactor, "m_laserPointer", laser);
-            measure = new XRInputButtonReader(inputSourceMode: XRInputButtonReader.InputSourceMode.ManualValue);
-            Give(interactor, "m_measureInput", measure);
+            const string actions = "Assets/INTERACT/00_CORE/Content/Input/XRControllers.inputactions";
+            Host("select", "Right controller", "menu", "Component/Scripts/UnityEngine.XR.Interaction.Toolkit.Inputs/InputActionManager",
+                "set", "Right controller/InputActionManager.m_ActionAssets.Array.size", "1", "set", "Right controller/InputActionManager.m_ActionAssets.Array.data[0]", actions,
+                "set", "Right controller/MeasurementInteractor.m_measureInput.m_InputSourceMode", "InputActionReference",
+                "set", "Right controller/MeasurementInteractor.m_measureInput.m_InputActionReferencePerformed", actions + "/Right/Trigger Pressed");
+            HostXr.Connect("Headset");
             return interactor;
         }
 
-        // Aims from this point, then presses and releases the measure button.
-        static void MeasureFrom(MeasurementInteractor controller, XRInputButtonReader measure, Vector3 position)
+        // Aims from this point, then presses and releases the measure button (the host's `xr right trigger 1|0`).
+        static void MeasureFrom(MeasurementInteractor controller, Vector3 position)
         {
             controller.transform.position = position;
             PlayLoop.Frame();
-            measure.manualPerformed = true;
+            HostXr.SetControl("right", "trigger", "1");
             PlayLoop.Frame();
-            measure.manualPerformed = false;
+            HostXr.SetControl("right", "trigger", "0");
             PlayLoop.Frame();
         }
 
@@ -64,12 +68,12 @@ namespace Program.Tests.P006
         {
             using var server = PhysicsServer.Server.Start(6060, "xsm");
             Walls();
-            var controller = Controller(6060, out var measure);
+            var controller = Controller(6060);
             PlayLoop.EnterPlayMode();
             controller.gameObject.SetActive(true);
 
-            MeasureFrom(controller, measure, Vector3.zero);
-            MeasureFrom(controller, measure, new Vector3(1, 0.25f, 0));
+            MeasureFrom(controller, Vector3.zero);
+            MeasureFrom(controller, new Vector3(1, 0.25f, 0));
             Assert.Single(Object.FindObjectsByType<LineRenderer>(FindObjectsSortMode.None), l => l.name == "Measure_0");
             Assert.Equal("1305 mm", Text("Value/AbsoluteValue"));
             Assert.Equal("X = 1000 mm", Text("Value/DecomposedValue/X"));
@@ -83,15 +87,15 @@ namespace Program.Tests.P006
         {
             using var server = PhysicsServer.Server.Start(6061, "xsm");
             Walls();
-            var controller = Controller(6061, out var measure);
+            var controller = Controller(6061);
             PlayLoop.EnterPlayMode();
             controller.gameObject.SetActive(true);
 
-            MeasureFrom(controller, measure, new Vector3(20, 0, 0)); // past the wall: no first point
+            MeasureFrom(controller, new Vector3(20, 0, 0)); // past the wall: no first point
             Assert.Null(GameObject.Find("Measure_0"));
-            MeasureFrom(controller, measure, Vector3.zero);
-            MeasureFrom(controller, measure, new Vector3(0.0005f, 0, 0));
-            MeasureFrom(controller, measure, new Vector3(20, 0, 0));
+            MeasureFrom(controller, Vector3.zero);
+            MeasureFrom(controller, new Vector3(0.0005f, 0, 0));
+            MeasureFrom(controller, new Vector3(20, 0, 0));
             // only the live preview of the first point, which follows the laser
             var preview = Assert.Single(Object.FindObjectsByType<LineRenderer>(FindObjectsSortMode.None), l => l.name == "Measure_0");
             Assert.Equal(new Vector3(20, 0, 10), preview.GetPosition(1));
@@ -102,15 +106,15 @@ namespace Program.Tests.P006
         {
             using var server = PhysicsServer.Server.Start(6066, "xsm");
             Walls();
-            var controller = Controller(6066, out var measure);
+            var controller = Controller(6066);
             var modeObject = new GameObject("Measure");
             modeObject.SetActive(false);
             var mode = modeObject.AddComponent<MeasureMode>();
             PlayLoop.EnterPlayMode();
             mode.EnableMode();
             controller.gameObject.SetActive(true);
-            MeasureFrom(controller, measure, Vector3.zero);
-            MeasureFrom(controller, measure, new Vector3(1, 0.25f, 0));
+            MeasureFrom(controller, Vector3.zero);
+            MeasureFrom(controller, new Vector3(1, 0.25f, 0));
             Assert.NotNull(GameObject.Find("Measure_0"));
 
             controller.gameObject.SetActive(false);
