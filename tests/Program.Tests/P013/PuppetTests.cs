@@ -181,9 +181,10 @@ namespace Program.Tests.P013
             PlayLoop.EnterPlayMode();
             PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             Assert.Equal(SIMULATION_STATE.ACTIVE, scene.SimulationState);
-            // the human model's controller, outside the session here (its targets as the editor made them)
-            var skeleton = new GameObject("Skeleton").AddComponent<XdeSkeletonController>();
-            typeof(XdeSkeletonController).GetMethod("Reset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(skeleton, null);
+            // the human model's controller, outside the session here (its targets as the host's `menu "Component/…"` makes them)
+            UnityEditor.Selection.activeGameObject = new GameObject("Skeleton");
+            Assert.True(UnityEditor.Host.EditorHost.ExecuteMenuItem("Component/XDE/Human/Xde Skeleton Controller"));
+            var skeleton = UnityEditor.Selection.activeGameObject.GetComponent<XdeSkeletonController>();
             Set(snapping, "m_skeletonController", skeleton);
 
             Press("right");
