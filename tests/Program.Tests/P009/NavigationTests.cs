@@ -1,10 +1,6 @@
-using System.Linq;
-using System.Reflection;
-using Interact.Immersion.DesktopNavigation;
 using UnityEditor.Host;
 using UnityEngine;
 using UnityEngine.Host;
-using UnityEngine.InputSystem;
 using Xunit;
 using DesktopNavigation = Interact.DesktopNavigation.DesktopNavigation;
 
@@ -13,10 +9,7 @@ namespace Program.Tests.P009
     // J1: the desktop player's camera rig orbits, pans, zooms and focuses from the mouse actions (Unity scheme).
     public class NavigationTests : World
     {
-        static object Field(object target, string name) =>
-            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-
-        static (DesktopNavigation, Transform, DesktopNavigationControls.NavigationActions) Rig()
+        static (DesktopNavigation, Transform) Rig()
         {
             var rig = new GameObject("Player").transform;
             rig.position = new Vector3(0, 0, -10);
@@ -26,8 +19,7 @@ namespace Program.Tests.P009
             EditorHost.SetSerializedField(navigation, "m_rootCamera", "Player");
             EditorHost.SetSerializedField(navigation, "m_initialTarget", "Part");
             PlayLoop.EnterPlayMode();
-            var controls = (DesktopNavigationControls)Field(Field(navigation, "m_navigationController"), "m_desktopNavigationControls");
-            return (navigation, rig, controls.Navigation);
+            return (navigation, rig);
         }
 
         static void AssertNear(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 1e-3f, $"expected {expected}, got {actual}");
@@ -35,7 +27,7 @@ namespace Program.Tests.P009
         [Fact]
         public void MouseDragsOrbitAroundTheTargetPanAndScrollZooms()
         {
-            var (navigation, rig, actions) = Rig();
+            var (navigation, rig) = Rig();
             Assert.Equal(Vector3.zero, navigation.TargetPosition);
 
             // the host's keyboard and mouse: Alt + left drag orbits, a middle drag pans, the wheel zooms
@@ -66,7 +58,7 @@ namespace Program.Tests.P009
         [Fact]
         public void FocusMovesTheCameraOverFramesOntoTheBoundsCentre()
         {
-            var (navigation, rig, _) = Rig();
+            var (navigation, rig) = Rig();
             navigation.FocusOn(new Bounds(new Vector3(0, 0, 5), Vector3.one), 0.1f);
             var start = rig.position;
             PlayLoop.Frame();
@@ -86,18 +78,25 @@ namespace Program.Tests.P009
         [Fact]
         public void ACadPresetBindsItsOwnOrbitAndPanGesturesAndReplacesThePrevious()
         {
-            var (navigation, rig, actions) = Rig();
+            var (navigation, rig) = Rig();
             EditorHost.SetSerializedField(navigation, "m_navigation", "CATIA");
+            InputState.SetMousePosition(new Vector3(100, 100));
+            PlayLoop.Frame();
+            InputState.SetMouseButton(2, true);
+            InputState.SetMouseButton(1, true);
+            InputState.SetMousePosition(new Vector3(550, 100));
+            PlayLoop.Frame();
+            InputState.SetMouseButton(1, false);
+            InputState.SetMouseButton(2, false);
+            AssertNear(Vector3.right, rig.forward); // once (the middle button's pan moves it along as well)
 
-            string Paths(InputAction action) => string.Join(" ", action.bindings
-                .Where(b => b.groups == action.bindingMask?.groups).Select(b => b.path));
-            Assert.Equal("Catia", actions.Orbit.bindingMask?.groups);
-            Assert.Equal("<Mouse>/middleButton <Mouse>/rightButton <Mouse>/delta", Paths(actions.Orbit));
-            Assert.Equal("<Mouse>/middleButton <Mouse>/delta", Paths(actions.Pan));
-
-            HostInput.Set(actions.Orbit, new Vector2(450, 0));
-            HostInput.Set(actions.Orbit, Vector2.zero);
-            AssertNear(new Vector3(-10, 0, 0), rig.position);
+            var orbited = rig.position;
+            InputState.SetMouseButton(2, true); // the middle button alone pans
+            InputState.SetMousePosition(new Vector3(550, 200));
+            PlayLoop.Frame();
+            InputState.SetMouseButton(2, false);
+            AssertNear(orbited + Vector3.down, rig.position);
+            AssertNear(Vector3.right, rig.forward);
         }
     }
 }
