@@ -162,7 +162,7 @@ namespace Program.Tests.P006
                 Set(manipulate, "m_pushLeftInput", Reference(new InputAction("Push left", InputActionType.Button)));
                 Set(manipulate, "m_pullLeftInput", Reference(new InputAction("Pull left", InputActionType.Button)));
             });
-            var laser = (LaserPointer)typeof(VRLaserGrabMode).GetField("m_laserPointer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(mode);
+            var laser = Object.FindAnyObjectByType<LaserPointer>(); // the mode's
             PlayLoop.EnterPlayMode();
             mode.EnableMode();
             mode.ResumeMode(InteractorHandedness.Right);
