@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // K7: a key bound in an XdeKeyMatcher calls a scene method with its argument (here: turn the ART origin Y-up).
+    // K7: a key bound in an XdeKeyMatcher (set up from the host) calls a scene method with its argument (here: turn the ART origin Y-up).
     public class KeyBindingTests : World
     {
         // The host's keys: a frame's OnGUI gets their KeyDown events.
@@ -20,12 +20,14 @@ namespace Program.Tests.P027
         [Fact]
         public void AKeyWithItsExactModifiersCallsTheBoundMethod()
         {
-            var origin = new GameObject("ART origin").AddComponent<XdeArtOrigin>();
-            var caller = new MethodCaller();
-            caller.Fill(origin.gameObject, origin, typeof(XdeArtOrigin).GetProperty("YUp").SetMethod);
-            caller.SetCallParameter(true);
-            var matcher = new GameObject("keys").AddComponent<XdeKeyMatcher>();
-            matcher.callbacks = new[] { new KeyCallback { keyCode = KeyCode.Y, hotkey = KeyCallback.HOTKEY.NONE, caller = caller } };
+            const string callback = "keys/XdeKeyMatcher.callbacks.Array.data[0].";
+            Host("menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "ART origin", "select", "ART origin", "menu", "Component/XDE/ART/Xde ART Origin",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "keys", "select", "keys", "menu", "Component/XDE/UI/Xde Key Matcher",
+                "set", "keys/XdeKeyMatcher.callbacks.Array.size", "1", "set", callback + "keyCode", "Y", "set", callback + "hotkey", "NONE",
+                "set", callback + "caller.targetObject", "ART origin", "set", callback + "caller.targetComponent", "ART origin/XdeArtOrigin",
+                "set", callback + "caller.targetMethod", "set_YUp", "set", callback + "caller.arg_type", "System.Boolean",
+                "set", callback + "caller.argumentName", "a_Boolean", "set", callback + "caller.a_Boolean", "true");
+            var origin = Object.FindAnyObjectByType<XdeArtOrigin>();
             PlayLoop.EnterPlayMode();
 
             Press(KeyCode.LeftControl, KeyCode.Y);
