@@ -52,11 +52,10 @@ namespace Program.Tests.P006
         {
             var reference = new GameObject("Palm").transform;
             reference.rotation = Quaternion.Euler(0, 90, 0);
-            // The class is internal: it is added by type, as the editor's Component menu does.
-            var finger = new GameObject("Finger").AddComponent(typeof(TouchDevice).Assembly.GetType("Interact.Immersion.HandComputeAngle"));
-            Set(finger, "refTransform", reference);
-            finger.transform.rotation = reference.rotation * Quaternion.Euler(30, 0, 0);
-            float Angle() => (float)finger.GetType().GetField("angle").GetValue(finger);
+            new GameObject("Finger").transform.rotation = reference.rotation * Quaternion.Euler(30, 0, 0);
+            Host("select", "Finger", "menu", "Component/Scripts/Interact.Immersion/HandComputeAngle", "set", "Finger/HandComputeAngle.refTransform", "Palm");
+            var finger = GameObject.Find("Finger").GetComponents<Component>()[1];
+            float Angle() => (float)finger.GetType().GetField("angle").GetValue(finger); // the class is internal
             PlayLoop.EnterPlayMode();
             PlayLoop.Frame();
             Assert.Equal(30f, Angle(), 3);
