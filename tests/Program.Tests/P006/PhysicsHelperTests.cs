@@ -1,3 +1,4 @@
+using System.Linq;
 using Interact.Immersion;
 using Program.Tests.P027;
 using RalmeTor.Core;
@@ -71,13 +72,11 @@ namespace Program.Tests.P006
             using var server = PhysicsServer.Server.Start(6167, "xsm");
             var scene = SimulationTests.NewScene(6167);
             scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
-            var finger = SimulationRuleTests.Body("finger", 5 * Vector3.up);
-            var free = finger.gameObject.AddComponent<XdeFreeJoint>();
-            var box = SimulationRuleTests.Body("box", 0.8f * Vector3.right);
-            var wall = SimulationRuleTests.Body("wall", 0.8f * Vector3.left);
-            foreach (var body in new[] { finger, box, wall }) // their collider meshes, as the Component menu's Reset sets them
-                body.GetComponent<XdeMeshCollider>().Reset();
-            Host("select", "finger", "menu", "Component/Scripts/Interact.Immersion/TouchDevice", "set", "finger/XdeContactsMonitor.bodyA", "finger");
+            Host(SimulationRuleTests.MenuBody("box", 0.8f * Vector3.right).Concat(SimulationRuleTests.MenuBody("wall", 0.8f * Vector3.left))
+                .Concat(SimulationRuleTests.MenuBody("finger", 5 * Vector3.up)).Concat(new[] { "menu", "Component/XDE/Joints/Xde Free Joint",
+                    "menu", "Component/Scripts/Interact.Immersion/TouchDevice", "set", "finger/XdeContactsMonitor.bodyA", "finger" }).ToArray());
+            GameObject finger = GameObject.Find("finger"), box = GameObject.Find("box"), wall = GameObject.Find("wall");
+            var free = finger.GetComponent<XdeFreeJoint>();
             var device = finger.GetComponent<TouchDevice>();
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
@@ -91,9 +90,9 @@ namespace Program.Tests.P006
             }
 
             MoveFinger(0.8f);
-            Assert.Same(box.gameObject, device.TouchedObject);
+            Assert.Same(box, device.TouchedObject);
             MoveFinger(0); // on both: the wall's contact starts last
-            Assert.Same(wall.gameObject, device.TouchedObject);
+            Assert.Same(wall, device.TouchedObject);
             MoveFinger(-0.8f); // off the box
             Assert.Null(device.TouchedObject);
         }

@@ -194,14 +194,12 @@ namespace Program.Tests.P009
             using var server = PhysicsServer.Server.Start(6160, "xsm");
             var scene = SimulationTests.NewScene(6160);
             scene.gameObject.AddComponent<RalmeTor.Core.Collision.Monitoring.XdeCollisionGroupsMonitor>();
-            var tool = SimulationRuleTests.Body("Tool", 5 * Vector3.up);
-            var free = tool.gameObject.AddComponent<XdeFreeJoint>();
-            var a = SimulationRuleTests.Body("a", 0.4f * Vector3.right);
-            var b = SimulationRuleTests.Body("b", 0.4f * Vector3.left); // a and b overlap
-            foreach (var body in new[] { tool, a, b }) // their collider meshes, as the Component menu's Reset sets them
-                body.GetComponent<XdeMeshCollider>().Reset();
             File.WriteAllBytes(Path.Combine(Project, "Assets", "Contact.wav"), new byte[44]);
-            Host("select", "Tool", "menu", "Component/Scripts/Interact.XdeExtension/XDECollisionSound", "set", "Tool/XDECollisionSound.m_collisionSound", "Assets/Contact.wav");
+            Host(SimulationRuleTests.MenuBody("a", 0.4f * Vector3.right).Concat(SimulationRuleTests.MenuBody("b", 0.4f * Vector3.left)) // a and b overlap
+                .Concat(SimulationRuleTests.MenuBody("Tool", 5 * Vector3.up)).Concat(new[] { "menu", "Component/XDE/Joints/Xde Free Joint",
+                    "menu", "Component/Scripts/Interact.XdeExtension/XDECollisionSound", "set", "Tool/XDECollisionSound.m_collisionSound", "Assets/Contact.wav" }).ToArray());
+            var tool = GameObject.Find("Tool");
+            var free = tool.GetComponent<XdeFreeJoint>();
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             var audio = tool.GetComponent<AudioSource>();

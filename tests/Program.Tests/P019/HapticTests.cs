@@ -89,10 +89,8 @@ namespace Program.Tests.P019
             var context = scene.GetComponentInChildren<Zenject.SceneContext>();
             context.Installers = context.Installers.Append(context.gameObject.AddComponent<HapticInstaller>()).ToArray();
             var virtuose = new GameObject("virtuose").AddComponent<XdeVirtuose>();
-            var box = SimulationRuleTests.Body("box", Vector3.zero);
-            var wall = SimulationRuleTests.Body("wall", new Vector3(0.5f, 1.75f, 0.25f));
-            foreach (var body in new[] { box, wall }) // their collider meshes, as the Component menu's Reset sets them
-                body.GetComponent<XdeMeshCollider>().Reset();
+            Host(SimulationRuleTests.MenuBody("box", Vector3.zero).Concat(SimulationRuleTests.MenuBody("wall", new Vector3(0.5f, 1.75f, 0.25f))).ToArray());
+            var box = GameObject.Find("box").GetComponent<XdeRigidBody>();
             var contacts = box.gameObject.AddComponent<XdeContactsMonitor>();
             contacts.monitor = scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
             contacts.bodyA = box;

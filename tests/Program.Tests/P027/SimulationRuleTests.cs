@@ -17,6 +17,11 @@ namespace Program.Tests.P027
             return body.AddComponent<XdeRigidBody>();
         }
 
+        // The host's commands making a cube body at that place: its mesh collider (its Reset takes the cube's mesh) and rigid body.
+        internal static string[] MenuBody(string name, Vector3 position) => new[] { "menu", "GameObject/3D Object/Cube", "set", "Cube/GameObject.m_Name", name,
+            "select", name, "menu", "Component/XDE/Bodies/Xde Mesh Collider", "menu", "Component/XDE/Bodies/Xde Rigid Body",
+            "set", name + "/Transform.m_LocalPosition", System.FormattableString.Invariant($"{position.x},{position.y},{position.z}") };
+
         [Fact]
         public void ARefusedConnectionKeepsTheSceneInactiveUntilTheServerComes()
         {
