@@ -2,7 +2,6 @@ using Interact.Immersion.Locomotion;
 using RalmeTor.Core;
 using UnityEngine;
 using UnityEngine.Host;
-using UnityEngine.XR.Interaction.Toolkit.Inputs.Readers;
 using UnityEngine.XR.Interaction.Toolkit.Locomotion;
 using UnityEngine.XR.Interaction.Toolkit.Locomotion.Teleportation;
 using Unity.XR.CoreUtils;
@@ -131,10 +130,15 @@ namespace Program.Tests.P006
         {
             var origin = Rig();
             origin.Camera.transform.localRotation = Quaternion.Euler(45, 0, 0);
-            var move = origin.gameObject.AddComponent<MoveProvider>();
-            move.ForwardSource = origin.Camera.transform;
-            move.MoveInput = new XRInputValueReader<Vector2>("Move", XRInputValueReader.InputSourceMode.ManualValue) { manualValue = new Vector2(0, 1) };
+            const string actions = "Assets/INTERACT/00_CORE/Content/Input/XRControllers.inputactions";
+            Host("select", "XR Origin", "menu", "Component/Scripts/UnityEngine.XR.Interaction.Toolkit.Inputs/InputActionManager",
+                "set", "XR Origin/InputActionManager.m_ActionAssets.Array.size", "1", "set", "XR Origin/InputActionManager.m_ActionAssets.Array.data[0]", actions,
+                "menu", "Component/Scripts/Interact.Immersion.Locomotion/MoveProvider", "set", "XR Origin/MoveProvider.m_forwardSource", "XR Origin/Head",
+                "set", "XR Origin/MoveProvider.m_moveInput.m_InputActionReference", actions + "/Left/Thumbstick"); // as on the rig
+            var move = origin.GetComponent<MoveProvider>();
+            HostXr.Connect("Headset");
             PlayLoop.EnterPlayMode();
+            HostXr.SetControl("left", "thumbstick", "0,1"); // the host's `xr left thumbstick 0,1`
 
             for (int i = 0; i < 5; i++)
                 PlayLoop.Frame();
@@ -148,7 +152,7 @@ namespace Program.Tests.P006
             PlayLoop.Frame();
             Assert.Equal(0.06f, origin.transform.position.z - before, 4); // three times faster after 0.5 s
 
-            move.MoveInput.manualValue = Vector2.zero;
+            HostXr.SetControl("left", "thumbstick", "0,0");
             PlayLoop.Frame();
             Assert.Equal(LocomotionState.Ended, move.locomotionState);
         }
