@@ -39,7 +39,7 @@ namespace Program.Tests.P006
             button.AddComponent<UIHapticTrigger>();
             PlayLoop.EnterPlayMode();
 
-            ray.uiHoverEntered.Invoke(new UIHoverEventArgs { uiObject = button });
+            ray.uiHoverEntered.Invoke(new UIHoverEventArgs { uiObject = button }); // the ray stand-in hovers no UI: its event is raised as XRI's UI module would
 
             var pulse = Assert.Single(player.sentImpulses);
             Assert.Equal(0.6f, pulse.amplitude);
