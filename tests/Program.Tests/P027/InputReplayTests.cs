@@ -14,7 +14,7 @@ namespace Program.Tests.P027
     public class InputReplayTests : World
     {
         // A right hand tracked by its ART device (the server's stand-in); returns its palm.
-        static XdeRigidBody Hand(XdeScene scene)
+        internal static XdeRigidBody Hand(XdeScene scene)
         {
             SimulatedHandTests.AddHandInstaller(scene);
             var hand = SimulatedHandTests.ParametricHand("hand", false);
@@ -27,19 +27,20 @@ namespace Program.Tests.P027
             return palm;
         }
 
-        // The hand in play mode; hold puts the device at a place and plays until the palm is there.
-        internal static (XdeRigidBody palm, Action<Vector3> hold) TrackedHand(PhysicsServer.Server server, XdeScene scene)
+        // The user's hand on the tracker (the server's HoldDevice): at (0.5, 1.5, 0.3) once the recorder records, back at rest once it stops.
+        internal static System.Threading.Tasks.Task MoveWhileRecording(PhysicsServer.Server server, Func<RecordState> state) => System.Threading.Tasks.Task.Run(() =>
         {
-            var palm = Hand(scene);
-            PlayLoop.EnterPlayMode();
-            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
-            long art = server.Scene.Components.Single(c => c.type == "hand/ARTHandDevice").id;
-            return (palm, p =>
+            foreach (var (awaited, p) in new[] { (RecordState.Recording, new[] { 0.5, 1.5, 0.3 }), (RecordState.Idle, new double[3]) })
             {
-                server.Scene.HoldDevice(art, new double[] { p.x, p.y, p.z }, new double[] { 0, 0, 0, 1 });
-                SimulationTests.PlayUntil(() => Vector3.Distance(palm.transform.position, p) < 1e-3f);
-            });
-        }
+                for (var watch = System.Diagnostics.Stopwatch.StartNew(); state() != awaited && watch.ElapsedMilliseconds < 20000;)
+                    System.Threading.Thread.Sleep(5);
+                server.Scene.HoldDevice(server.Scene.Components.Single(c => c.type == "hand/ARTHandDevice").id, p, new double[] { 0, 0, 0, 1 });
+                System.Threading.Thread.Sleep(500);
+            }
+        });
+
+        // The palm's places in the host's trees.
+        internal static string[] Palm(string output) => output.Split('\n').Where(l => l.Trim().StartsWith("Right Palm ")).Select(l => l.Split(" [")[0].Trim().Substring(11)).ToArray();
 
         // From the host: the inspector's buttons in play mode record the device's move (the user's hand on the tracker: the
         // server's HoldDevice once recording) and save it; in the next run they load it and replay it, and the hand goes there.
@@ -50,20 +51,14 @@ namespace Program.Tests.P027
             Hand(SimulationTests.NewScene(5817));
             var replay = new GameObject("replay").AddComponent<XdeInputReplay>();
             string file = Path.Combine(Project, "hand.msgpack");
-            string[] Inspect(string button) => new[] { "inspect", "replay", "XdeInputReplay", "click", button, "inspect", "replay", "XdeInputReplay", "wait", "1" };
-            var user = System.Threading.Tasks.Task.Run(() =>
-            {
-                var watch = System.Diagnostics.Stopwatch.StartNew();
-                while (watch.ElapsedMilliseconds < 20000 && replay.state != RecordState.Recording)
-                    System.Threading.Thread.Sleep(5);
-                server.Scene.HoldDevice(server.Scene.Components.Single(c => c.type == "hand/ARTHandDevice").id, new[] { 0.5, 1.5, 0.3 }, new double[] { 0, 0, 0, 1 });
-            });
+            string[] Click(string button) => new[] { "inspect", "replay", "XdeInputReplay", "click", button, "inspect", "replay", "XdeInputReplay", "wait", "1" };
+            var user = MoveWhileRecording(server, () => replay.state);
             Host(new[] { "play", "5", "wait", "2" }
-                .Concat(Inspect("Record...")).Concat(Inspect("Stop Recording")).Concat(new[] { "file", file }).Concat(Inspect("Save recorded data...")).ToArray());
+                .Concat(Click("Record...")).Concat(Click("Stop Recording")).Concat(new[] { "file", file }).Concat(Click("Save recorded data...")).ToArray());
             Assert.True(user.IsCompleted && File.Exists(file));
-            string output = Host(new[] { "play", "5", "wait", "2", "tree", "file", file }.Concat(Inspect("Load recorded data..."))
-                .Concat(Inspect("Replay inputs - no restore")).Concat(new[] { "tree" }).ToArray());
-            Assert.Equal(new[] { "(0, 0, 0)", "(0.5, 1.5, 0.3)" }, output.Split('\n').Where(l => l.Trim().StartsWith("Right Palm ")).Select(l => l.Split(" [")[0].Trim().Substring(11)));
+            string output = Host(new[] { "play", "5", "wait", "2", "tree", "file", file }.Concat(Click("Load recorded data..."))
+                .Concat(Click("Replay inputs - no restore")).Concat(new[] { "tree" }).ToArray());
+            Assert.Equal(new[] { "(0, 0, 0)", "(0.5, 1.5, 0.3)" }, Palm(output));
         }
     }
 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Threading.Tasks;
+using System.Linq;
 using RalmeTor.Core;
 using UnityEngine;
 using UnityEngine.Host;
@@ -22,8 +22,8 @@ namespace Program.Tests.P027
             public override int FrameCount() { return recorded.Count; }
         }
 
-        static void Run(Task task) { SimulationTests.PlayUntil(() => task.IsCompleted); Assert.True(task.IsCompletedSuccessfully); }
-
+        // From the host: the inspector's buttons in play mode record while the device moves (the user's hand on the tracker: the
+        // server's HoldDevice once recording, back to rest once stopped), then replay the handler's data, and the hand goes there again.
         [Fact]
         public void TheHandlerKeepsTheRecordedDeviceInputsAndSendsThemBackOnReplay()
         {
@@ -33,22 +33,15 @@ namespace Program.Tests.P027
             var handler = go.AddComponent<Frames>();
             var replay = go.AddComponent<XdeRemoteInputReplay>();
             replay.dataHandler = handler;
-            var (palm, hold) = InputReplayTests.TrackedHand(server, scene);
-
-            Run(replay.StartRecordingAsync());
-            Assert.Equal((1, RecordState.Recording), (handler.starts, replay.state));
-            var recorded = new Vector3(0.5f, 1.5f, 0.3f);
-            hold(recorded);
-            SimulationTests.PlayUntil(() => handler.recorded.Count > 0);
-            Run(replay.StopRecordingAsync());
-            Assert.Equal(RecordState.Idle, replay.state);
-            hold(Vector3.zero);
-
-            Run(replay.ReplayAsync(false));
-            Assert.Equal((1, RecordState.Playing), (handler.replayStarts, replay.state));
-            SimulationTests.PlayUntil(() => Vector3.Distance(palm.transform.position, recorded) < 1e-3f);
+            InputReplayTests.Hand(scene);
+            _ = InputReplayTests.MoveWhileRecording(server, () => replay.state);
+            string[] Click(string button) => new[] { "inspect", "remote replay", "XdeRemoteInputReplay", "click", button, "inspect", "remote replay", "XdeRemoteInputReplay", "wait", "1" };
+            string output = Host(new[] { "play", "5", "wait", "2" }.Concat(Click("Record...")).Concat(Click("Stop Recording")).Concat(new[] { "tree" })
+                .Concat(Click("Replay inputs - no restore")).Concat(new[] { "tree" }).ToArray());
+            Assert.Equal((1, 1), (handler.starts, handler.replayStarts));
+            Assert.NotEmpty(handler.recorded);
             Assert.Equal(handler.recorded.Count, handler.sent);
-            Assert.True(Vector3.Distance(palm.transform.position, recorded) < 1e-3f);
+            Assert.Equal(new[] { "(0, 0, 0)", "(0.5, 1.5, 0.3)" }, InputReplayTests.Palm(output));
         }
     }
 }
