@@ -49,18 +49,17 @@ namespace Program.Tests.P006
             }
         }
 
-        // The [InteractManager] of a scene: its XdeScene connects to the in-process server; the server launcher stays off.
+        // The [InteractManager] of a scene as the Component menu makes it (its Reset takes its XdeScene and services): its XdeScene
+        // connects to the in-process server; the manager stays off and its server launcher goes.
         internal static XdeScene Manager(int port)
         {
             ClientSettings.getClientSettings().desc.connection.serverPort = port;
-            var root = new GameObject("[InteractManager]");
-            var manager = root.AddComponent<InteractPhysicsManager>();
-            Object.DestroyImmediate(root.GetComponent<Interact.Server.StartServers>());
-            manager.enabled = false;
-            var scene = root.GetComponent<XdeScene>();
-            Set(manager, "m_xdeScene", scene);
-            root.GetComponent<Zenject.SceneContext>().Installers = new Zenject.MonoInstaller[] { root.GetComponent<Installer>() };
-            return scene;
+            Host("menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "[InteractManager]", "select", "[InteractManager]",
+                "menu", "Component/Scripts/Interact.Simulation/InteractPhysicsManager", "set", "[InteractManager]/InteractPhysicsManager.m_Enabled", "false",
+                "set", "[InteractManager]/SceneContext._monoInstallers.Array.size", "1",
+                "set", "[InteractManager]/SceneContext._monoInstallers.Array.data[0]", "[InteractManager]/Installer");
+            Object.DestroyImmediate(GameObject.Find("[InteractManager]").GetComponent<Interact.Server.StartServers>()); // its Remove Component: no host command
+            return GameObject.Find("[InteractManager]").GetComponent<XdeScene>();
         }
 
         static XdeRigidBody Body(bool grabbable)
