@@ -79,12 +79,13 @@ namespace Program.Tests.P027
             weld.parentBody = hand;
             weld.childBody = tool;
             ((ISerializationCallbackReceiver)weld).OnBeforeSerialize();
-            var auto = scene.gameObject.AddComponent<XdeAutoStateSaver>();
-            auto.xdeScene = scene;
-            auto.saveFolder = Path.Combine(Project, "autosaves");
-            auto.saveInterval = 1;
-            auto.maxSaves = 2;
-            auto.autoSave = true;
+            UnityEditor.Selection.activeGameObject = scene.gameObject; // the host's menu, set, click and inspect (its Reset takes the scene)
+            UnityEditor.Host.EditorHost.ExecuteMenuItem("Component/XDE/Tools/Xde Auto State Saver");
+            var auto = scene.GetComponent<XdeAutoStateSaver>();
+            foreach (var (field, value) in new[] { ("saveInterval", "1"), ("maxSaves", "2"), ("autoSave", "true") })
+                UnityEditor.Host.EditorHost.SetSerializedField(auto, field, value);
+            UnityEditor.Host.EditorHost.NextFilePath = Path.Combine(Project, "autosaves");
+            Click(auto, "Pick Save Folder ");
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             string Saved(int i) => Path.Combine(auto.saveFolder, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + "_autosave" + i + ".sav");
@@ -99,8 +100,14 @@ namespace Program.Tests.P027
             Assert.False(File.Exists(Saved(2)));
 
             weld.parentBody = null;
-            auto.LoadLastSave();
+            Click(auto, "Load Last Save");
             Assert.Same(hand, weld.parentBody);
+        }
+
+        static void Click(Object inspected, string button)
+        {
+            UnityEditor.Host.EditorHost.PressButton(button);
+            UnityEditor.Host.EditorHost.DrawInspector(inspected);
         }
     }
 }
