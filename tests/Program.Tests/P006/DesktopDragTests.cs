@@ -25,16 +25,6 @@ namespace Program.Tests.P006
             serialized.ApplyModifiedProperties();
         }
 
-        // A serialized input reader or event the test drives or listens to: the inspector edits the component's own in
-        // place, out of the test's reach; the test's own is given whole.
-        internal static void Give(Object target, string field, object value)
-        {
-            var type = target.GetType();
-            while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
-                type = type.BaseType;
-            type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).SetValue(target, value);
-        }
-
         static void Write(SerializedProperty property, object value)
         {
             switch (value)
@@ -59,18 +49,17 @@ namespace Program.Tests.P006
             }
         }
 
-        // The [InteractManager] of a scene: its XdeScene connects to the in-process server; the server launcher stays off.
+        // The [InteractManager] of a scene as the Component menu makes it (its Reset takes its XdeScene and services): its XdeScene
+        // connects to the in-process server; the manager stays off and its server launcher goes.
         internal static XdeScene Manager(int port)
         {
             ClientSettings.getClientSettings().desc.connection.serverPort = port;
-            var root = new GameObject("[InteractManager]");
-            var manager = root.AddComponent<InteractPhysicsManager>();
-            Object.DestroyImmediate(root.GetComponent<Interact.Server.StartServers>());
-            manager.enabled = false;
-            var scene = root.GetComponent<XdeScene>();
-            Set(manager, "m_xdeScene", scene);
-            root.GetComponent<Zenject.SceneContext>().Installers = new Zenject.MonoInstaller[] { root.GetComponent<Installer>() };
-            return scene;
+            Host("menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "[InteractManager]", "select", "[InteractManager]",
+                "menu", "Component/Scripts/Interact.Simulation/InteractPhysicsManager", "set", "[InteractManager]/InteractPhysicsManager.m_Enabled", "false",
+                "set", "[InteractManager]/SceneContext._monoInstallers.Array.size", "1",
+                "set", "[InteractManager]/SceneContext._monoInstallers.Array.data[0]", "[InteractManager]/Installer");
+            Object.DestroyImmediate(GameObject.Find("[InteractManager]").GetComponent<Interact.Server.StartServers>()); // its Remove Component: no host command
+            return GameObject.Find("[InteractManager]").GetComponent<XdeScene>();
         }
 
         static XdeRigidBody Body(bool grabbable)
