@@ -288,6 +288,9 @@ namespace UnityHost
                     Console.WriteLine("> tree");
                     foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
                         PrintTree(root.transform, 0);
+                    // the global shader values set, as the frame renders with them (a cut's planes)
+                    foreach (var (name, shaderValue) in Shader.Globals())
+                        Console.WriteLine("global " + name + " " + (shaderValue is Vector4 v ? FormattableString.Invariant($"({v.x:0.###}, {v.y:0.###}, {v.z:0.###}, {v.w:0.###})") : FormattableString.Invariant($"{shaderValue:0.###}")));
                     break;
                 case "tool":
                     var tool = Next(queue, command);

@@ -49,6 +49,14 @@ namespace UnityEngine
         public static void SetGlobalInt(int nameID, int value) => s_Globals[nameID] = (float)value;
         public static void SetGlobalVector(string name, Vector4 value) => s_Globals[PropertyToID(name)] = value;
         public static void SetGlobalVector(int nameID, Vector4 value) => s_Globals[nameID] = value;
+        public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
+        public static float GetGlobalFloat(int nameID) => s_Globals.TryGetValue(nameID, out object value) && value is float f ? f : 0f;
+        public static int GetGlobalInt(string name) => (int)GetGlobalFloat(name);
+        public static int GetGlobalInt(int nameID) => (int)GetGlobalFloat(nameID);
+        public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
+        public static Vector4 GetGlobalVector(int nameID) => s_Globals.TryGetValue(nameID, out object value) && value is Vector4 v ? v : Vector4.zero;
+        /// The global values set, by name (what the frame renders with; the host's `tree` prints them).
+        internal static IEnumerable<(string name, object value)> Globals() => s_Globals.Select(kv => (IdToName(kv.Key), kv.Value)).OrderBy(g => g.Item1, StringComparer.Ordinal).ToList();
         public static void EnableKeyword(string keyword) => s_GlobalKeywords.Add(keyword);
     }
 
