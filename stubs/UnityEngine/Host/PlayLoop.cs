@@ -46,6 +46,7 @@ namespace UnityEngine.Host
                 Lifecycle.ResetState(mb);
             }
             Time.ResetForPlay();
+            Triggers.Reset();
             Application.SetPlaying(true);
 
             RunRuntimeInitializers(RuntimeInitializeLoadType.SubsystemRegistration);
@@ -90,6 +91,7 @@ namespace UnityEngine.Host
             Time.BeginFixedStep();
             foreach (MonoBehaviour mb in list)
                 if (Runs(mb)) Lifecycle.Call(mb, "FixedUpdate");
+            Triggers.Step();
             StepCoroutines(list, CoroutineWait.Phase.FixedUpdate);
             Time.EndFixedStep();
 
@@ -143,6 +145,7 @@ namespace UnityEngine.Host
             foreach (Object o in Object.LiveObjects()) o.MarkDestroyed();
             SceneManager.ResetScenes();
             Time.ResetForPlay();
+            Triggers.Reset();
             InputState.Reset();
             HostXr.Disconnect();
             InputSystem.InputSystem.ResetActions();

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: colliders, Rigidbody, joints, CharacterController as data (no simulation runs).
+// Stand-in for the Unity engine: colliders, Rigidbody, joints, CharacterController as data (no simulation runs; the physics
+// step sends the trigger messages: Physics/Triggers.cs).
 using System;
 using System.Linq;
 
@@ -11,7 +12,8 @@ namespace UnityEngine
     {
         bool m_Enabled = true;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isTrigger { get; set; }
+        [SerializeField] bool m_IsTrigger;
+        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public LayerMask excludeLayers { get; set; }
 
         /// World-space axis-aligned box around the collider.
@@ -74,7 +76,8 @@ namespace UnityEngine
     {
         public float mass { get; set; } = 1f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
+        [SerializeField] bool m_IsKinematic;
+        public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
     }
 
     public class CharacterController : Collider
