@@ -17,7 +17,7 @@ namespace UnityEngine
 
     public sealed partial class Mesh : Object
     {
-        internal sealed class SubMesh
+        [Serializable] internal sealed class SubMesh // its index buffer kept in a mesh asset's text form
         {
             public int[] indices = Array.Empty<int>();
             public MeshTopology topology = MeshTopology.Triangles;

@@ -48,9 +48,12 @@ namespace Program.Tests.P014
             var placing = Placing(scenario, "Lid", new Vector3(1, 0, 0), new Vector3(0, 1, 0));
             bool allDone = false;
             manager.completedEvent.AddListener(() => allDone = true);
+            var arrowGuide = scenario.gameObject.AddComponent<XdeAsbArrowIndication>();
 
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => placing.IsActive);
+            // the shipped ArrowIndication, its renderer's material in the guide's colour
+            Assert.Equal(XdeAsbVisualGuide.defaultVisualGuideColor.b, arrowGuide.arrow.GetComponentInChildren<Renderer>().sharedMaterial.color.b);
             for (int i = 0; i < 5; i++) PlayLoop.Frame();
             Assert.False(placing.IsCompleted);
             var part = (XdeAsbPart)placing.interestPoints[0];

@@ -61,8 +61,12 @@ namespace Program.Tests.P027
             tether.field.parameters = new TGridParams { horizontalResolution = 2, verticalResolution = 1, far_bound = 10 };
             tether.field.values = new System.Collections.Generic.List<TGridValue> { new TGridValue { forceA = new Vector2(3, 4), hIndex = 1 } };
 
-            PlayLoop.EnterPlayMode();
-            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            string log = Output(() =>
+            {
+                PlayLoop.EnterPlayMode();
+                SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            });
+            Assert.DoesNotContain("Exception", log); // its Start takes the force arrows' mesh from the shipped ContactArrow
             var uploaded = server.Scene.Components.Single(c => c.type == "eflexible/TabulatedTether");
             var offset = MessagePackSerializer.Deserialize<double[]>(uploaded.values["offsetA"]);
             Assert.Equal(new[] { 0.0, 0.0, 1.0 }, offset.Select(v => System.Math.Round(v, 5)));
