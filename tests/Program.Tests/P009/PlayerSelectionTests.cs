@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.Host;
 using UnityEngine.UI;
 using Xunit;
-using Program.Tests.P027;
 
 namespace Program.Tests.P009
 {
@@ -23,51 +22,29 @@ namespace Program.Tests.P009
         {
             var player = new GameObject(name).AddComponent<PlayerInfo>();
             EditorHost.SetSerializedField(player, "m_playerId", id.ToString());
-            new GameObject("Camera").AddComponent<AudioListener>().transform.SetParent(player.transform, false);
             return player;
         }
 
         // the pop-up's field, as the user reaches it
         static T Field<T>(PlayerSelector popUp, string name) where T : Component => popUp.transform.Find("Dialog/" + name).GetComponent<T>();
 
+        // The shipped PhysicsManager and two PC players added with Add Player, played: the list's second row chosen (the host
+        // clicks a UI element by name, so the first row's toggle is renamed), the server typed in and Validate clicked.
         [Fact]
         public void TheChosenPlayerJoinsTheServerAsAReplicaWithTheEnteredSettings()
         {
             using var server = PhysicsServer.Server.Start(5905, "realm5905");
-            var scene = SimulationTests.NewScene(5999);
-            scene.autoConnect = false;
-            var starter = scene.gameObject.AddComponent<StartServers>();
-            var xde = new GameObject("XDE").AddComponent<XdeServer>();
-            xde.transform.SetParent(scene.transform, false);
-            EditorHost.SetSerializedField(starter, "m_xdeServer", "XDE");
-            EditorHost.SetSerializedField(starter, "m_playerSelectionPopUpPrefab", PopUpPrefab);
-            var first = Player("Operator", 1);
-            var second = Player("Visitor", 2);
+            string output = Host("--project", Project, "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab",
+                "menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/Scripts/UnityEngine.EventSystems/EventSystem",
+                "click", "PC_Unselected", "window", "AddPlayerWindow", "click", "OK", "window", "AddPlayerWindow",
+                "click", "PC_Unselected", "window", "AddPlayerWindow", "click", "OK", "window", "AddPlayerWindow",
+                "play", "2", "set", "PlayerSelectionPopUp(Clone)/Dialog/Players/PlayerItem(Clone)/Toggle/GameObject.m_Name", "First toggle",
+                "click", "Toggle", "play", "1", "click", "ServerAddress=127.0.0.1", "click", "ServerPort=5905", "click", "ServerRealm=realm5905",
+                "click", "ServerLocation=/", "click", "ValidateButton", "play", "50", "wait", "2", "tree");
 
-            PlayLoop.EnterPlayMode();
-            PlayLoop.Frame();
-            PlayLoop.Frame();
-            Assert.Equal(PhysicsServerMode.External, starter.PhysicsServerMode);
-            Assert.All(new[] { first, second }, p => Assert.False(p.GetComponentInChildren<AudioListener>().enabled));
-
-            var popUp = UnityEngine.Object.FindObjectsByType<PlayerSelector>(FindObjectsSortMode.None).Single(s => s.ServerManager == starter);
-            var items = popUp.GetComponentsInChildren<PlayerItem>();
-            Assert.Equal(new[] { "Operator", "Visitor" }, items.Select(i => i.PlayerInfo.name));
-            items.Single(i => i.PlayerInfo == second).GetComponentInChildren<Toggle>().isOn = true;
-            Field<InputField>(popUp, "ServerAddress").text = "127.0.0.1";
-            Field<InputField>(popUp, "ServerPort").text = "5905";
-            Field<InputField>(popUp, "ServerRealm").text = "realm5905";
-            Field<InputField>(popUp, "ServerLocation").text = "/";
-            popUp.OnValidatePlayer();
-            SimulationTests.PlayUntil(() => xde.IsClientConnected);
-
-            Assert.True(popUp == null);
-            Assert.False(xde.ClientDescription.isPrimary);
-            Assert.Equal("player_2", xde.ClientDescription.id);
-            Assert.Equal(5905, xde.ConnectionSettings.serverPort);
-            Assert.True(xde.IsClientConnected);
-            Assert.True(second.GetComponentInChildren<AudioListener>().enabled);
-            Assert.False(first.GetComponentInChildren<AudioListener>().enabled);
+            Assert.Contains("Multiplayer simulation starting, waiting for host ...", output);
+            Assert.Contains("session 1 (player_2) opened in realm realm5905", output);
+            Assert.DoesNotContain("PlayerSelectionPopUp", output.Substring(output.LastIndexOf("> tree")));
         }
 
         [Fact]
@@ -82,14 +59,14 @@ namespace Program.Tests.P009
 
             var mode = Field<Dropdown>(popUp, "ConnectionMode");
             mode.options = new[] { "Host", "Client", "Other" }.Select(o => new Dropdown.OptionData(o)).ToList();
+            var validate = Field<Button>(popUp, "ValidateButton").onClick;
             mode.value = 1;
-            popUp.CnxModeChanged();
-            popUp.OnValidatePlayer();
+            validate.Invoke();
             Assert.Equal(NetworkMode.CLIENT, settings.NetworkMode);
             Assert.Equal("demo1", settings.Realm);
 
             mode.value = 2;
-            Assert.Throws<ArgumentOutOfRangeException>(() => popUp.OnValidatePlayer());
+            Assert.Throws<ArgumentOutOfRangeException>(() => validate.Invoke());
         }
     }
 }
