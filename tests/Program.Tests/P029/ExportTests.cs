@@ -41,6 +41,23 @@ namespace Program.Tests.P029
             Assert.True(File.Exists(Path.Combine(Project, "box.stl")));
         }
 
+        // D5: Export To FBX refuses without a licence; behind the check it runs the FBX Exporter's menu on the selection.
+        [Fact]
+        public void ExportToFbxWritesTheSelectedHierarchyWithItsMeshes()
+        {
+            string fbx = Path.Combine(Project, "robot.fbx");
+            string output = Host("menu", "GameObject/Create Empty", "menu", "GameObject/3D Object/Cube", "parent", "Cube", "GameObject", "select", "GameObject",
+                "file", fbx, "menu", "INTERACT/Export/Export To FBX");
+            Assert.Contains("No license found", output);
+            Assert.False(File.Exists(fbx));
+
+            Host("file", fbx, "menu", "GameObject/Export To FBX...");
+            string text = File.ReadAllText(fbx);
+            Assert.Matches(@"Model: (\d+), ""Model::GameObject"", ""Null""[\s\S]*Model: (\d+), ""Model::Cube"", ""Mesh""[\s\S]*C: ""OO"",\1,0\n\tC: ""OO"",\2,\1\n", text);
+            Assert.Contains("Vertices: *72 {", text);
+            Assert.Contains("PolygonVertexIndex: *36 {", text);
+        }
+
         [Fact]
         public void StlExportRefusesAMeshThatIsNotMadeOfTriangles()
         {
