@@ -1,7 +1,6 @@
 // G1: the scene-view measure tools of 029 (from the overlay or the Tools overlay), driven by clicks in the scene view. The scene view of
 // the stand-in looks along +z; a mouse position (x, y) casts its ray at world (x, y). The ruler's test runs from the host (Start/EditorJobTests).
 using System.Linq;
-using System.Reflection;
 using RalmeTor.Core;
 using UnityEditor.EditorTools;
 using UnityEditor.Host;
@@ -28,10 +27,6 @@ namespace Program.Tests.P029
             SceneViewInput.Send(new Event { type = EventType.MouseDown, mousePosition = new Vector2(x, y) });
             SceneViewInput.Send(new Event { type = EventType.MouseUp, mousePosition = new Vector2(x, y) });
         }
-
-        // the tool the scene view runs (the stand-in's ToolManager keeps it internal)
-        static object ActiveTool() =>
-            typeof(ToolManager).GetProperty("activeTool", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         // The measure tools' toolbar overlay (shown by default): its Protractor toggle turns the protractor on.
         [Fact]
@@ -82,7 +77,7 @@ namespace Program.Tests.P029
             ToolManager.SetActiveTool<InteractEditor.CustomTools.InspectToolEditor>();
 
             SceneViewInput.Send(new Event { type = EventType.MouseMove, mousePosition = new Vector2(2.9f, 0.5f) });
-            Assert.Equal(3, ((InteractEditor.CustomTools.InspectToolEditor)ActiveTool()).selectedNodeIndex);
+            Assert.Equal(3, Resources.FindObjectsOfTypeAll<InteractEditor.CustomTools.InspectToolEditor>().Single().selectedNodeIndex); // the tool the scene view runs
         }
 
         [Fact]
