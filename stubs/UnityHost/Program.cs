@@ -1,5 +1,5 @@
 // Stand-in for the Unity editor and player as a host: loads the Assembly-CSharp build and runs the commands given
-// (menu, select, set, inspect, window, click, file, place, drag, play, stop, pause, step, tree, parent; the scene view's tool, overlay,
+// (menu, select, set, context, inspect, window, click, file, place, drag, play, stop, pause, step, tree, parent; the scene view's tool, overlay,
 // frame, mouse, key; the player's keyboard, mouse and XR devices: press, release, cursor, scroll, xr) the way the editor and the
 // player would.
 using System;
@@ -19,7 +19,7 @@ namespace UnityHost
     public static class HostProgram
     {
         static readonly string[] Commands = { "menu", "select", "set", "inspect", "window", "click", "file", "place", "play", "tree", "parent", "tool", "overlay", "frame", "mouse", "key",
-            "stop", "pause", "step", "press", "release", "cursor", "scroll", "xr", "wait", "drag" };
+            "stop", "pause", "step", "press", "release", "cursor", "scroll", "xr", "wait", "drag", "context" };
 
         public static int Main(string[] args)
         {
@@ -134,19 +134,38 @@ namespace UnityHost
                     Selection.objects = selected.ToArray();
                     break;
                 case "set":
-                    var target = Next(queue, command);
-                    var value = Next(queue, command);
-                    int slash = target.LastIndexOf('/'), dot = target.IndexOf('.', slash + 1);
-                    if (slash < 0 || dot < 0)
-                        throw new HostError("set: expected NAME/Component.field, got " + target);
-                    EditorHost.SetSerializedField(FindTarget(target.Substring(0, slash), target.Substring(slash + 1, dot - slash - 1)), target.Substring(dot + 1), value);
+                    var (target, field) = Field(Next(queue, command), command);
+                    EditorHost.SetSerializedField(target, field, Next(queue, command));
+                    break;
+                case "context":
+                    // a right-click on the field in the inspector, then the item of its context menu
+                    var (clickedTarget, clickedField) = Field(Next(queue, command), command);
+                    var item = Next(queue, command);
+                    Console.WriteLine("> context " + clickedTarget.name + " " + clickedTarget.GetType().Name + "." + clickedField + " " + item);
+                    EditorHost.PressButton(item);
+                    EditorHost.PropertyContextMenu(clickedTarget, clickedField);
+                    PrintDrawn();
                     break;
                 case "inspect":
-                    var inspectedName = Next(queue, command);
-                    // an asset path: the asset selected in the Project window
-                    var inspected = IsAssetPath(inspectedName) ? FindTarget(inspectedName, null) : FindTarget(inspectedName, Next(queue, command));
-                    if (IsAssetPath(inspectedName))
-                        Selection.activeObject = inspected;
+                    UnityEngine.Object inspected;
+                    if (queue.Count == 0 || Commands.Contains(queue.Peek()))
+                    {
+                        // no argument: the Inspector window's object, the selection (a scene object, an asset or an object not saved)
+                        inspected = Selection.activeObject;
+                        if (inspected == null)
+                        {
+                            Console.WriteLine("> inspect (nothing selected)");
+                            break;
+                        }
+                    }
+                    else
+                    {
+                        var inspectedName = Next(queue, command);
+                        // an asset path: the asset selected in the Project window
+                        inspected = IsAssetPath(inspectedName) ? FindTarget(inspectedName, null) : FindTarget(inspectedName, Next(queue, command));
+                        if (IsAssetPath(inspectedName))
+                            Selection.activeObject = inspected;
+                    }
                     Console.WriteLine("> inspect " + inspected.name + " " + inspected.GetType().Name);
                     EditorHost.DrawInspector(inspected);
                     PrintDrawn();
@@ -299,11 +318,12 @@ namespace UnityHost
                     var overlay = Next(queue, command);
                     var action = Next(queue, command);
                     Console.WriteLine("> overlay " + overlay + " " + action);
-                    var answer = SceneViewInput.Overlay(overlay, action, out var shown, out var toggles);
+                    var answer = SceneViewInput.Overlay(overlay, action, out var shown, out var toggles, out var labels);
                     if (answer != null)
                         Console.WriteLine("overlay: " + answer);
                     else
                         Console.WriteLine("  | " + (shown ? "shown" : "hidden") + (toggles.Count > 0 ? "; " + string.Join(", ", toggles) : ""));
+                    labels.ForEach(l => Console.WriteLine("  | " + l));
                     break;
                 case "frame":
                     var framed = FindObject(Next(queue, command));
@@ -426,10 +446,22 @@ namespace UnityHost
                 PrintTree(t.GetChild(i), depth + 1);
         }
 
+        // By name or hierarchy path, also an inactive object, as the Hierarchy window shows it.
         static GameObject FindObject(string name)
         {
-            var found = GameObject.Find(name) ?? UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault(g => g.name == name);
+            var found = GameObject.Find(name) ?? UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault(g => g.name == name || PathOf(g.transform) == name);
             return found ?? throw new HostError("no object named " + name);
+        }
+
+        static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+        // NAME/Component.field: the component (or asset) and the field's path.
+        static (UnityEngine.Object, string) Field(string target, string command)
+        {
+            int slash = target.LastIndexOf('/'), dot = target.IndexOf('.', slash + 1);
+            if (slash < 0 || dot < 0)
+                throw new HostError(command + ": expected NAME/Component.field, got " + target);
+            return (FindTarget(target.Substring(0, slash), target.Substring(slash + 1, dot - slash - 1)), target.Substring(dot + 1));
         }
 
         static bool IsAssetPath(string name) => name.StartsWith("Assets/", StringComparison.Ordinal) || name.StartsWith("ProjectSettings/", StringComparison.Ordinal) || name.StartsWith("Packages/", StringComparison.Ordinal);

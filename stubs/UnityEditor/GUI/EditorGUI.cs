@@ -69,11 +69,14 @@ namespace UnityEditor
         public static void HelpBox(Rect position, string message, MessageType type) => GuiHost.Label(type + ": " + message);
 
         public static void LabelField(Rect position, string label) => GuiHost.Label(label);
-        public static void LabelField(Rect position, GUIContent label) => GuiHost.Label(GUIContent.TextOf(label));
+        public static void LabelField(Rect position, GUIContent label) => GuiHost.Label(Shown(label));
         public static void LabelField(Rect position, string label, string label2) => GuiHost.Field(label, label2);
         public static void LabelField(Rect position, GUIContent label, GUIContent label2) => GuiHost.Field(GUIContent.TextOf(label), GUIContent.TextOf(label2));
-        public static void LabelField(Rect position, GUIContent label, GUIStyle style) => GuiHost.Label(GUIContent.TextOf(label));
+        public static void LabelField(Rect position, GUIContent label, GUIStyle style) => GuiHost.Label(Shown(label));
         public static void LabelField(Rect position, string label, GUIStyle style) => GuiHost.Label(label);
+
+        // A label showing only an image (an icon) is recorded by its image's name (its asset's file name).
+        static string Shown(GUIContent label) => GUIContent.TextOf(label).Length == 0 && label?.image != null ? "icon " + label.image.name : GUIContent.TextOf(label);
 
         public static Rect PrefixLabel(Rect totalPosition, GUIContent label)
         {

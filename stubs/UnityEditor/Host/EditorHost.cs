@@ -162,11 +162,14 @@ namespace UnityEditor.Host
             EndDraw();
         }
 
-        // A right-click on a serialized field of the target: its context menu (contextualPropertyMenu's entries), clicking the pressed entry.
+        // A right-click on a serialized field of the target: its context menu (contextualPropertyMenu's entries) shown, clicking the pressed entry.
         public static void PropertyContextMenu(Object target, string propertyPath)
         {
+            SerializedProperty property = new SerializedObject(target).FindProperty(propertyPath)
+                ?? throw new ArgumentException("No serialized field '" + propertyPath + "' on " + target.GetType().Name + " of '" + target.name + "'");
+            BeginDraw();
             var menu = new GenericMenu();
-            Guard(() => EditorApplication.RaisePropertyMenu(menu, new SerializedObject(target).FindProperty(propertyPath)));
+            Guard(() => EditorApplication.RaisePropertyMenu(menu, property));
             menu.ShowAsContext();
             EndDraw();
         }

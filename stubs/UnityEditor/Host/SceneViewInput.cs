@@ -99,14 +99,23 @@ namespace UnityEditor.Host
         }
 
         // The overlay with this id or display name: "on"/"off" shows or hides it, any other word presses the toggle or button of its
-        // content with that text, tooltip or name. Null when done (with whether it is shown and its toggles' states), else what the
-        // editor says.
+        // content with that text, tooltip or name. Null when done (with whether it is shown, its toggles' states and the labels its
+        // content shows), else what the editor says.
+        public static string Overlay(string id, string action, out bool shown, out List<string> toggles, out List<string> labels)
+        {
+            string answer = Overlay(id, action, out shown, out toggles);
+            labels = shown ? Find(id).overlay.content?.Query<Label>().ToList().Select(l => l.text).ToList() ?? new List<string>() : new List<string>();
+            return answer;
+        }
+
+        static (string id, Overlay overlay) Find(string id) => Open().Overlays.FirstOrDefault(o => o.id == id ||
+            ((OverlayAttribute)Attribute.GetCustomAttribute(o.overlay.GetType(), typeof(OverlayAttribute)))?.displayName == id);
+
         public static string Overlay(string id, string action, out bool shown, out List<string> toggles)
         {
             shown = false;
             toggles = new List<string>();
-            (string id, Overlay overlay) found = Open().Overlays.FirstOrDefault(o => o.id == id ||
-                ((OverlayAttribute)Attribute.GetCustomAttribute(o.overlay.GetType(), typeof(OverlayAttribute)))?.displayName == id);
+            (string id, Overlay overlay) found = Find(id);
             if (found.overlay == null) return "no overlay '" + id + "' (" + string.Join(", ", Open().Overlays.Select(o => o.id)) + ")";
             shown = found.overlay.displayed;
             if (action == "on" || action == "off")

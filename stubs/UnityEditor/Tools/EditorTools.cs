@@ -130,7 +130,7 @@ namespace UnityEditor.Overlays
 
         public event Action<bool> displayedChanged;
 
-        // Shown, its panel content is built (once, as the overlay keeps it).
+        // Shown, its panel content is built anew (hidden and shown again, it shows what CreatePanelContent makes then).
         public bool displayed
         {
             get => m_Displayed;
@@ -138,7 +138,7 @@ namespace UnityEditor.Overlays
             {
                 if (m_Displayed == value) return;
                 m_Displayed = value;
-                if (value) m_Content ??= CreatePanelContent();
+                if (value) m_Content = CreatePanelContent();
                 displayedChanged?.Invoke(value);
             }
         }

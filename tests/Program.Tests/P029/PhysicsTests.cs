@@ -299,5 +299,19 @@ namespace Program.Tests.P029
             Assert.NotNull(a.GetComponent<XdeCircularBeamAttach>());
             Assert.NotNull(b.GetComponent<XdeCircularBeamAttach>());
         }
+
+        // B7: what Show Collision Matrix runs behind its licence check opens the rule Create New Simulation made, not saved, in the
+        // Inspector, which draws its group matrix.
+        [Fact]
+        public void ShowCollisionMatrixOpensTheSimulationsRuleInTheInspector()
+        {
+            Output(() => InteractEditor.UI.Menu.InteractMenu.CreateNewSimulation(true));
+            Assert.True(EditorApplication.ExecuteMenuItem("Window/General/Inspector"));
+            AssetDatabase.OpenAsset(InteractPhysicsManager.Instance.CollisionRule);
+            string shown = Host("inspect");
+            Assert.Contains("> inspect _CollisionRule_", shown);
+            Assert.Contains("  | Interaction matrix", shown);
+            Assert.Contains("  | N none", shown); // the Default group's cell
+        }
     }
 }

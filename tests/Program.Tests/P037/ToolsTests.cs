@@ -54,19 +54,12 @@ namespace Program.Tests.P037
         [Fact]
         public void SceneStatsOverlayCountsMeshesAndTrianglesOfTheSceneAndTheSelection()
         {
-            var overlay = SceneOverlay("INTERACT/SceneStats");
-            overlay.displayed = false;
-            overlay.displayed = true;
-            Assert.True(EditorHost.ExecuteMenuItem("GameObject/3D Object/Cube"));
-            Assert.True(EditorHost.ExecuteMenuItem("GameObject/3D Object/Cube"));
-            Selection.activeGameObject = GameObject.Find("Cube");
-            EditorHost.Tick();
+            string shown = Host("menu", "GameObject/3D Object/Cube", "menu", "GameObject/3D Object/Cube", "select", "Cube", "overlay", "Scene Stats", "on");
 
-            var labels = Labels(overlay.CreatePanelContent());
-            Assert.Contains("Total meshes:   2", labels);
-            Assert.Contains("Total polygons:   24", labels);
-            Assert.Contains("Meshes in selection:   1", labels);
-            Assert.Contains("Polygons in selection:   12", labels);
+            Assert.Contains("  | Total meshes:   2", shown);
+            Assert.Contains("  | Total polygons:   24", shown);
+            Assert.Contains("  | Meshes in selection:   1", shown);
+            Assert.Contains("  | Polygons in selection:   12", shown);
         }
 
         [Fact]
@@ -128,15 +121,15 @@ namespace Program.Tests.P037
             Assert.Equal(-1, scene.gaussSeidelAngularPositionTolerance);
         }
 
+        // G8: the Invert Axis item of a joint axis field's context menu; the body's icon in the Hierarchy window.
         [Fact]
-        public void InvertAxisInTheVector3ContextMenuNegatesTheField()
+        public void InvertAxisInTheVector3ContextMenuNegatesTheFieldAndTheHierarchyShowsTheBodysIcon()
         {
-            var body = new GameObject("Arm").AddComponent<XdeHingeJoint>();
-            body.center = new Vector3(1, -2, 3);
-            EditorHost.RunInitializeOnLoad(typeof(InteractMenu).Assembly); // its handler joins the field's context menu as the scripts load
-            EditorHost.PressButton("Invert Axis");
-            EditorHost.PropertyContextMenu(body, "center");
-            Assert.Equal(new Vector3(-1, 2, -3), body.center);
+            string shown = Host("menu", "GameObject/3D Object/Cube", "select", "Cube", "menu", "Component/XDE/Joints/Xde Hinge Joint", "menu", "Component/XDE/Bodies/Xde Rigid Body",
+                "set", "Cube/XdeHingeJoint.axis", "0,1,0", "context", "Cube/XdeHingeJoint.axis", "Invert Axis", "window", "SceneHierarchyWindow");
+
+            Assert.Equal(Vector3.down, GameObject.Find("Cube").GetComponent<XdeHingeJoint>().axis);
+            Assert.Contains("  | Cube: icon rigid_body16", shown);
         }
 
         [Fact]
