@@ -74,7 +74,7 @@ namespace PhysicsServer
         /// "scene received" line lists them):
         ///   hold ID X Y Z [QX QY QZ QW] [BONE]   a haptic arm's pose, or a bone of a tracker
         ///   buttons ID B1 B2 …                   a haptic arm's buttons (above 0 while pressed)
-        ///   leap DEVICE left|right CONFIDENCE X Y Z   a Leap device's hand with its joints at X Y Z
+        ///   leap DEVICE left|right CONFIDENCE X Y Z [GRAB]   a Leap device's hand, its palm at X Y Z, its fingers closed by GRAB (0 open, 1 closed)
         ///   leap DEVICE left|right off           the hand leaves (a device with no hand is gone)
         /// </summary>
         static void Console(Scene scene)
@@ -99,7 +99,7 @@ namespace PhysicsServer
                             scene.SetButtons(long.Parse(w[1]), w[2..].Select(int.Parse).ToArray());
                             break;
                         case "leap":
-                            scene.SetLeapHand(int.Parse(w[1]), w[2] == "left", w[3] == "off" ? 0 : (float)D(3), w[3] == "off" ? null : new[] { D(4), D(5), D(6) });
+                            scene.SetLeapHand(int.Parse(w[1]), w[2] == "left", w[3] == "off" ? 0 : (float)D(3), w[3] == "off" ? null : new[] { D(4), D(5), D(6) }, w.Length > 7 ? D(7) : 0);
                             break;
                         default:
                             System.Console.WriteLine("run_server: unknown command " + w[0] + " (hold, buttons, leap)");

@@ -305,6 +305,7 @@ namespace PhysicsServer
                     c.values["ptime"] = ptime;
                     c.values["rtime"] = rtime;
                 }
+                Leap();
                 Follow();
                 Beams();
                 Replay();

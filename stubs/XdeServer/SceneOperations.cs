@@ -82,7 +82,7 @@ namespace PhysicsServer
                     c.values["welded"] = Bool(op != "unweld");
                     return Success(resultType);
                 case "enable": case "disable":
-                    c.values["enabled"] = Bool(op == "enable");
+                    c.values["enabled"] = op == "enable" && a.Count == 1 ? a.Raw(0) : Bool(op == "enable"); // enable(b) or enable()
                     return Success(resultType);
             }
             if (op.StartsWith("enable", StringComparison.Ordinal) && a.Count == 1)
@@ -639,56 +639,6 @@ namespace PhysicsServer
         }
 
         private HashSet<(long, long)> m_touching = new HashSet<(long, long)>();
-
-        /// <summary>The hands each Leap device tracks: by device, by side (left true), its confidence and where its joints are.</summary>
-        private readonly SortedDictionary<int, SortedDictionary<bool, (float confidence, double[] position)>> m_leap = new SortedDictionary<int, SortedDictionary<bool, (float, double[])>>();
-
-        /// <summary>
-        /// The device stand-in of a Leap device: it tracks a hand of that side with that confidence, its wrist, palm,
-        /// elbow and finger joints at position (no position: the hand leaves; a device with no hand is gone).
-        /// </summary>
-        public void SetLeapHand(int device, bool left, float confidence, double[] position)
-        {
-            lock (m_lock)
-            {
-                if (!m_leap.TryGetValue(device, out var hands))
-                    m_leap[device] = hands = new SortedDictionary<bool, (float, double[])>();
-                if (position != null)
-                    hands[left] = (confidence, position);
-                else if (hands.Remove(left) && hands.Count == 0)
-                    m_leap.Remove(device);
-            }
-        }
-
-        /// <summary>
-        /// The Leap devices' frames, published after the components' states: {device: [[hand...]]}, a hand being
-        /// [is_left, confidence, wrist, palm, elbow, [[[next_joint, length, width]...4 bones]...5 fingers]].
-        /// </summary>
-        private void LeapFrames(ref MessagePackWriter w)
-        {
-            w.WriteMapHeader(m_leap.Count);
-            foreach (var device in m_leap)
-            {
-                w.Write(device.Key);
-                w.WriteArrayHeader(1);
-                w.WriteArrayHeader(device.Value.Count);
-                foreach (var hand in device.Value)
-                {
-                    byte[] joint = Pose(hand.Value.position, new double[] { 0, 0, 0, 1 });
-                    w.WriteArrayHeader(6);
-                    w.Write(hand.Key);
-                    w.Write(hand.Value.confidence);
-                    w.WriteRaw(joint); w.WriteRaw(joint); w.WriteRaw(joint);
-                    w.WriteArrayHeader(5);
-                    for (int f = 0; f < 5; f++)
-                    {
-                        w.WriteArrayHeader(1);
-                        w.WriteArrayHeader(4);
-                        for (int b = 0; b < 4; b++) { w.WriteArrayHeader(3); w.WriteRaw(joint); w.Write(0f); w.Write(0f); }
-                    }
-                }
-            }
-        }
 
         /// <summary>
         /// The contacts of a step: two bodies (not joined by a joint) whose colliders' bounds overlap at their current

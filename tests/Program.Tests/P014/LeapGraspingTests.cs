@@ -1,6 +1,7 @@
+using System.Linq;
+using Program.Tests.P021;
+using Program.Tests.P027;
 using RalmeTor.Assembly;
-using RalmeTor.Hand.Device;
-using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Host;
 using xde_types;
@@ -8,48 +9,37 @@ using Xunit;
 
 namespace Program.Tests.P014
 {
-    // F7: Leap Motion hand grasping. No Leap device here: the bone frames are posed by the test as the tracker would.
+    // F7: Leap Motion hand grasping. The right hand the server's Leap device tracks closes (its grab) and opens: its fingers
+    // curl towards the palm, and the grasping's score (the fingertips' mean angle to the palm) crosses its threshold.
     public class LeapGraspingTests : World
     {
-        static Transform[] Hand(Transform root, leap_hands side)
-        {
-            var bones = new[] { leap_bones.xleap_bone_plam, leap_bones.xleap_bone_index4, leap_bones.xleap_bone_middle4, leap_bones.xleap_bone_ring4, leap_bones.xleap_bone_pinky4 };
-            var frames = new Transform[bones.Length];
-            for (int i = 0; i < bones.Length; i++)
-            {
-                var bone = new GameObject(side + " " + bones[i]).AddComponent<LeapMotionTransform>();
-                bone.handSide = side;
-                bone.boneId = bones[i];
-                bone.transform.SetParent(root, false);
-                frames[i] = bone.transform;
-            }
-            return frames;
-        }
-
         [Fact]
-        public void ClosingAndOpeningTheRightHandRaisesItsEvents()
+        public void ClosingAndOpeningTheTrackedRightHandRaisesItsEvents()
         {
-            var rig = new GameObject("Hands");
-            var right = Hand(rig.transform, leap_hands.RIGHT);
-            Hand(rig.transform, leap_hands.LEFT);
-            var grasping = rig.AddComponent<XdeAsbLeapMotionHandGrasping>();
+            using var server = PhysicsServer.Server.Start(5963, "xsm");
+            var nodes = HandTests.LeapScene(5963);
+            var grasping = nodes[0].transform.parent.gameObject.AddComponent<XdeAsbLeapMotionHandGrasping>();
             grasping.echoDuration = 0;
             string log = "";
             grasping.onRightHandClosed = new UnityEvent();
             grasping.onRightHandOpened = new UnityEvent();
             grasping.onRightHandClosed.AddListener(() => log += "closed ");
             grasping.onRightHandOpened.AddListener(() => log += "opened ");
+            var palm = nodes.Single(n => n.handSide == leap_hands.RIGHT && n.boneId == leap_bones.xleap_bone_plam);
+            server.Scene.SetLeapHand(0, false, 0.9f, new[] { 0, 1, -0.3 });
 
             PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => palm.quality);
             PlayLoop.Frame();
             Assert.Equal("", log);
-            for (int i = 1; i < 5; i++) right[i].rotation = Quaternion.Euler(120, 0, 0); // fingers curled past 110°
-            PlayLoop.Frame();
-            PlayLoop.Frame();
+            server.Scene.SetLeapHand(0, false, 0.9f, new[] { 0, 1, -0.3 }, 1);
+            SimulationTests.PlayUntil(() => log != "");
             Assert.Equal("closed ", log);
-            for (int i = 1; i < 5; i++) right[i].rotation = Quaternion.identity;
-            PlayLoop.Frame();
+            Assert.Equal(180, grasping.getRightGraspingScore(), 0.1); // each fingertip turned back
+            server.Scene.SetLeapHand(0, false, 0.9f, new[] { 0, 1, -0.3 }, 0.5);
+            SimulationTests.PlayUntil(() => log != "closed ");
             Assert.Equal("closed opened ", log);
+            Assert.Equal(90, grasping.getRightGraspingScore(), 0.1);
         }
     }
 }
