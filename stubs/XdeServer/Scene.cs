@@ -38,6 +38,7 @@ namespace PhysicsServer
             { "core/CollisionMonitor", new[] { "contacts", "interferences" } },
             { "core/LocalInputRecorder", new[] { "replay_completion" } },
             { "core/Beam", new[] { "positions" } },
+            { "robots/TrajectoryRecorder", new[] { "duration" } },
         };
 
         /// <summary>
@@ -133,6 +134,7 @@ namespace PhysicsServer
             {
                 if (m_running)
                     Console.WriteLine("simulation stopped at frame " + m_frame);
+                StopTrajectories();
                 m_running = false;
                 m_paused = false;
                 m_clock.Stop();
@@ -310,6 +312,7 @@ namespace PhysicsServer
                 Beams();
                 Replay();
                 Record();
+                Trajectories();
                 Contacts();
                 var states = new List<(long, byte[])>();
                 foreach (Component c in m_components.Values.OrderBy(c => c.id))

@@ -23,6 +23,8 @@ namespace PhysicsServer
         /// </summary>
         private byte[] Carry(Component c, string op, Args a, string resultType)
         {
+            if (c.type == "robots/TrajectoryRecorder")
+                return Trajectory(c, op, a);
             switch (op)
             {
                 case "save_state":
