@@ -65,8 +65,10 @@ namespace PhysicsServer
         {
             foreach (Component c in m_components.Values.Where(c => c.type == "robots/TrajectoryRecorder"))
             {
-                if (!c.values.ContainsKey("duration"))
+                if (!c.values.ContainsKey("duration")) // a recorder of the scene just received: none of an earlier one's samples
                 {
+                    m_trajectories.Remove(c.id);
+                    m_trajectory_times.Remove(c.id);
                     c.values["duration"] = Wire.Item((ref MessagePackWriter w) => w.Write(0.0));
                     c.values["recording"] = Bool(Flag(c, "record_at_startup"));
                 }
