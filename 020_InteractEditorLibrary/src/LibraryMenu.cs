@@ -173,6 +173,7 @@ namespace InteractEditor.Library
 			// Fully unpacked so the imported model can be edited freely and no longer follows the
 			// library prefab.
 			PrefabUtility.UnpackPrefabInstance(go, PrefabUnpackMode.Completely, InteractionMode.AutomatedAction);
+			CreateCollisionLayer(go, p_name);
 			// Registered after unpacking so one undo removes the whole import; p_name is the undo
 			// label, not the object name.
 			Undo.RegisterCreatedObjectUndo(go, p_name);

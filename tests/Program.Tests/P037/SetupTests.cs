@@ -155,6 +155,20 @@ namespace Program.Tests.P037
             Assert.Null(Selection.activeGameObject);
         }
 
+        // A4: behind the licence check, the imported robot (bodies given it from the host) gets a collision group of its name
+        // in the scene's rule, as ImportPrefab creates its collision layer.
+        [Fact]
+        public void AnImportedLibraryRobotGetsItsOwnCollisionGroupInTheRule()
+        {
+            var rule = Simulation();
+            Host("place", "Assets/INTERACT/09_LIBRARY/Prefabs/IIWA.prefab", "menu", "GameObject/Create Empty", "parent", "GameObject", "IIWA",
+                "select", "GameObject", "menu", "Component/XDE/Bodies/Xde Rigid Body");
+            typeof(LibraryMenu).GetMethod("CreateCollisionLayer", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { GameObject.Find("IIWA"), "IIWA" });
+
+            var group = Assert.Single(rule.groups, g => g.name == "IIWA");
+            Assert.Equal(new[] { group }, GameObject.Find("IIWA").GetComponentInChildren<XdeRigidBody>().collisionGroups);
+        }
+
         // A4, C4: what the library and external camera menus instantiate after the licence check is shipped where they load it.
         [Fact]
         public void TheLibraryItemsAndTheExternalCameraAreShippedWhereTheirMenusLoadThem()
