@@ -68,6 +68,7 @@ namespace Program.Tests.P029
             upper.GetComponent<MeshFilter>().sharedMesh = armMesh;
             var hinge = (RalmeTor.Core.XdeHingeJoint)InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(upper, Interact.JointTypes.HINGE);
             hinge.parentBody = baseLink.GetComponent<RalmeTor.Core.XdeRigidBody>();
+            hinge.center = new Vector3(0, -0.5f, 0); // the hinge at the arm's foot: the arm's mesh stands off the link's frame
 
             string path = Path.Combine(Project, "out", "robot.urdf");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -83,6 +84,11 @@ namespace Program.Tests.P029
             string stl = (string)urdf.Elements("link").Single(l => (string)l.Attribute("name") == "upper").Element("visual").Element("geometry").Element("mesh").Attribute("filename");
             Assert.Equal(Path.Combine(path + "_sources", "upper_upper.stl"), stl);
             Assert.Equal(84 + 50 * 12, new FileInfo(stl).Length);
+            // D2: the collision, the same mesh, stands where the visual does
+            var upperLink = urdf.Elements("link").Single(l => (string)l.Attribute("name") == "upper");
+            var origin = upperLink.Element("visual").Element("origin");
+            Assert.NotEqual("0 -0 0", (string)origin.Attribute("xyz"));
+            Assert.Equal(origin.ToString(), upperLink.Element("collision").Element("origin").ToString());
         }
 
         [Fact]

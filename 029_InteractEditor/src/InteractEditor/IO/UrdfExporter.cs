@@ -462,10 +462,8 @@ namespace InteractEditor.IO
             {
                 XmlNode collisionNode = s_xmlDoc.CreateElement("collision");
                 XmlNode originNode    = s_xmlDoc.CreateElement("origin");
-                // Collision origins are always zero, unlike the visual origins, so any offset of a
-                // visual is not carried into its collision shape.
-                AddAttribute(originNode, "xyz", ConvertVector3ToString(Vector3.zero));
-                AddAttribute(originNode, "rpy", ConvertVector3ToString(Vector3.zero));
+                AddAttribute(originNode, "xyz", ConvertVector3ToString(visual.visualTransform.Translation));
+                AddAttribute(originNode, "rpy", ConvertVector3ToString(visual.visualTransform.Rotation));
                 collisionNode.AppendChild(originNode);
 
                 // Collision reuses the visual geometry, including NULL visuals, which produce a
