@@ -92,7 +92,7 @@ namespace UnityEngine.UIElements
     }
 
     // A UXML layout asset: cloning it builds its elements (types found by their xml namespace and name, made through their
-    // UxmlFactory when they have one, else with their name, classes, tooltip, text, label and binding path) under the target.
+    // UxmlFactory when they have one, else with their name, classes, tooltip, text, label, binding path and value) under the target.
     public class VisualTreeAsset : ScriptableObject
     {
         internal string uxml; // the file's text, set by the asset database
@@ -125,6 +125,9 @@ namespace UnityEngine.UIElements
                 if (bag.TryGetAttributeValue(property, out string value))
                     type.GetProperty(property)?.SetValue(element, value);
             if (element is BindableElement bindable && bag.TryGetAttributeValue("binding-path", out string path)) bindable.bindingPath = path;
+            // a number or toggle field's value attribute, its starting value (as UI Builder writes a field's default value)
+            if (bag.TryGetAttributeValue("value", out string initial) && type.GetProperty("value") is PropertyInfo valueProperty && valueProperty.PropertyType.IsPrimitive)
+                valueProperty.SetValue(element, Convert.ChangeType(initial, valueProperty.PropertyType, CultureInfo.InvariantCulture));
             foreach (XElement child in xml.Elements())
                 Build(child, element);
             parent.Add(element);
