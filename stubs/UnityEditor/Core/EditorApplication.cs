@@ -108,6 +108,13 @@ namespace UnityEditor
                 s_HierarchyChanged = false;
                 hierarchyChanged?.Invoke();
                 EditorWindow.NotifyAll("OnHierarchyChange");
+                // something in the scene changed: its [ExecuteInEditMode] behaviours update (Start before the first Update)
+                foreach (MonoBehaviour mb in isPlaying ? new List<MonoBehaviour>() : PlayLoop.AllBehaviours(false))
+                    if (Lifecycle.RunsInEditMode(mb.GetType()) && mb.m_Awoken && mb.isActiveAndEnabled)
+                    {
+                        if (!mb.m_Started && (mb.m_Started = true)) Lifecycle.Call(mb, "Start");
+                        if (!mb.m_Destroyed) Lifecycle.Call(mb, "Update");
+                    }
             }
             update?.Invoke();
             EditorWindow.NotifyAll("Update");

@@ -24,15 +24,16 @@ namespace Program.Tests.Start
             Assert.Equal("New Material", GameObject.Find("Sphere").GetComponent<Renderer>().sharedMaterial.name);
         }
 
-        // The radius is entered while the spline mode shows its field, then the mode goes back to the 3D model (B4);
-        // the medial axes are computed in the background while the editor waits.
+        // B4: the 3D model mode hides the radius, which keeps the view's default; the medial axes are computed in the
+        // background while the editor waits. The new cable (its beam updated in edit mode) is inspected node by node.
         [Fact]
         public void ACableIsMadeFromACylinderOnceTheEditorHasWaitedForItsMedialAxes()
         {
             string output = Host("--project", Project, "menu", "GameObject/3D Object/Cylinder", "select", "Cylinder",
-                "click", "Generation mode=FROM_SPLINE", "window", "CreateCableWindow", "click", "Radius (m)=0.01", "click", "Number of nodes=20",
-                "window", "CreateCableWindow", "click", "Generation mode=FROM_3D_MODEL", "click", "Create", "window", "CreateCableWindow", "wait", "2");
+                "click", "Number of nodes=20", "window", "CreateCableWindow", "click", "Create", "window", "CreateCableWindow", "wait", "2",
+                "select", "Cable", "tool", "Inspect Cable", "mouse", "move", "0,0");
             Assert.Contains("[Cable generation] Cable successfully generated for Cylinder", output);
+            Assert.Contains("  | cable node index = ", output);
             Assert.NotNull(GameObject.Find("Cylinder").transform.Find("Cable").GetComponent<XdeCircularBeam>());
         }
 
