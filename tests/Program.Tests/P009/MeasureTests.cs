@@ -79,11 +79,19 @@ namespace Program.Tests.P009
 
         // J3: the protractor picks two edges meeting at a corner, then a third click sets the arc: the label gives the
         // angle at their intersection (the cube turned by 45 degrees shows two faces: a top edge and the front edge).
+        // Escape (Cancel) drops a started measure.
         [Fact]
         public void TwoEdgesMeetingAtACornerGiveTheirAngle()
         {
             Ruler(out var camera);
             Object.FindAnyObjectByType<MeshCollider>().transform.rotation = Quaternion.Euler(0, 45, 0);
+            ClickOn(camera, new Vector3(-0.354f, 0.49f, -0.354f));
+            Assert.NotNull(GameObject.Find("Highlight"));
+            InputState.SetKey(KeyCode.Escape, true);
+            PlayLoop.Frame();
+            InputState.SetKey(KeyCode.Escape, false);
+            PlayLoop.Frame();
+            Assert.Null(GameObject.Find("Highlight"));
             foreach (var near in new[] { new Vector3(-0.354f, 0.49f, -0.354f), new Vector3(0.01f, 0f, -0.697f), new Vector3(0.2f, 0.3f, -0.507f) })
                 ClickOn(camera, near);
             Assert.Equal(new[] { "90\u00b0" }, Labels());
