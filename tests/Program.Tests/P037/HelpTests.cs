@@ -38,10 +38,10 @@ namespace Program.Tests.P037
         }
 
         [Fact]
-        public void ShowXdeVersionShowsTheAboutXdeDialogWithVersionZeroWhenTheSdkFilesAreAbsent()
+        public void ShowXdeVersionShowsTheFileVersionOfThePackagesClientSdk()
         {
             string output = Host("menu", "Help/INTERACT/Show XDE version"); // on the physics package's folders, which the host gives the project
-            Assert.Contains("Using XDE Version: 0.0", output);
+            Assert.Contains("Using XDE Version: 2.0.0", output); // xsm_sdk_cs.dll's file version
         }
 
         [Fact]
