@@ -75,8 +75,8 @@ namespace UnityEditor
             }
         }
 
-        // Runs the pre-build hooks, writes the player (a stub executable and its <name>_Data folder with Plugins and
-        // StreamingAssets), then runs the [PostProcessBuild] methods in their order.
+        // Runs the pre-build hooks, writes the player (a stub executable and its <name>_Data folder with Plugins, the scripts in
+        // Managed and StreamingAssets), then runs the [PostProcessBuild] methods in their order.
         public static BuildReport BuildPlayer(BuildPlayerOptions buildPlayerOptions)
         {
             var report = new BuildReport();
@@ -101,6 +101,9 @@ namespace UnityEditor
             bool windows = buildPlayerOptions.target == BuildTarget.StandaloneWindows || buildPlayerOptions.target == BuildTarget.StandaloneWindows64;
             Directory.CreateDirectory(Path.Combine(data, "Plugins", windows ? "x86_64" : ""));
             Directory.CreateDirectory(Path.Combine(data, "Managed"));
+            // the player's scripts in Managed (here the editor's build of them: one assembly for both)
+            Assembly scripts = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "Assembly-CSharp");
+            if (scripts != null) File.Copy(scripts.Location, Path.Combine(data, "Managed", "Assembly-CSharp.dll"), true);
             File.WriteAllText(location, "#!/bin/sh\necho \"" + name + ": player built by the Unity editor stand-in (scenes: "
                 + string.Join(", ", buildPlayerOptions.scenes ?? new string[0]) + ")\"\n");
             string streaming = Path.Combine(AssetDatabase.FullPath("Assets"), "StreamingAssets");

@@ -133,15 +133,16 @@ namespace Program.Tests.P038
         [Fact]
         public void ABuildGetsNoServersUnlessAskedAndWindowsGetsNoLinuxLibraries()
         {
-            Plugins(Project);
-            File.WriteAllText(Path.Combine(Project, "Packages/com.dalralix.xsm2/bin/Plugins/x86_64/run_server.exe"), "server");
+            Plugins(Project); // the package's Windows servers stand beside, as shipped
             XsmEditorSettings.EditorSettings.copyServersInBuild = false;
             BuildPipeline.BuildPlayer(new BuildPlayerOptions { locationPathName = Path.Combine(Project, "Linux/game.x86_64"), target = BuildTarget.StandaloneLinux64 });
             Assert.False(File.Exists(Path.Combine(Project, "Linux/game_Data/Plugins/run_server")));
 
             XsmEditorSettings.EditorSettings.copyServersInBuild = true;
             BuildPipeline.BuildPlayer(new BuildPlayerOptions { locationPathName = Path.Combine(Project, "Win/game.exe"), target = BuildTarget.StandaloneWindows64 });
-            Assert.True(File.Exists(Path.Combine(Project, "Win/game_Data/Plugins/x86_64/run_server.exe")));
+            foreach (string server in new[] { "run_server.exe", "run_art_server.exe", "run_optitrack_server.exe" })
+                Assert.True(File.Exists(Path.Combine(Project, "Win/game_Data/Plugins/x86_64", server)));
+            Assert.True(File.Exists(Path.Combine(Project, "Win/game_Data/Managed/Assembly-CSharp.dll"))); // the player's scripts
             Assert.False(File.Exists(Path.Combine(Project, "Win/game_Data/Plugins/x86_64/libzmq.so.5.1.2")));
             XsmEditorSettings.EditorSettings.copyServersInBuild = false;
         }
