@@ -101,8 +101,22 @@ namespace Program.Tests.P037
         [Fact]
         public void InstallOpenXrSettingsWithoutTheSettingsPackageSaysWhereItLooked()
         {
+            File.Delete("Assets/INTERACT/00_CORE/Drivers/OpenXR/OpenXR_Settings.unitypackage"); // the shipped package's link
             string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Install OpenXR Settings")));
             Assert.Contains("Could not find OpenXR settings package at " + Project + "/Assets/INTERACT/00_CORE/Drivers/OpenXR/OpenXR_Settings.unitypackage", output);
+        }
+
+        // A8: the XR Plug-in Management page makes the XR settings, the installer adds the OpenXR loader and imports the shipped package.
+        [Fact]
+        public void InstallOpenXrSettingsLeavesTheXrSettingsWithTheOpenXrLoaderNotStartedWithThePlayer()
+        {
+            string output = Host("menu", "Help/INTERACT/Install OpenXR Settings", "wait", "1");
+
+            Assert.Contains("[INTERACT] OpenXR Settings installed", output);
+            var settings = UnityEngine.XR.Management.XRGeneralSettings.Instance;
+            Assert.Same(settings, AssetDatabase.LoadAssetAtPath<UnityEngine.XR.Management.XRGeneralSettings>("Assets/XR/XRGeneralSettings.asset"));
+            Assert.False(settings.InitManagerOnStart);
+            Assert.IsType<UnityEngine.XR.OpenXR.OpenXRLoader>(Assert.Single(settings.Manager.activeLoaders));
         }
     }
 }
