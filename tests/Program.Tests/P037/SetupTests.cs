@@ -258,20 +258,33 @@ namespace Program.Tests.P037
             Assert.Single(UnityEngine.Object.FindObjectsByType<PlayerInfo>(FindObjectsSortMode.None));
         }
 
+        // A2, D6: a CAVE player's devices built from the .xvm that XDE/Save VR File wrote, then exported as a CAVE configuration.
         [Fact]
-        public void ACavePlayerGetsItsDevicesBuiltFromTheConfigurationFile()
+        public void ACavePlayerGetsItsDevicesBuiltFromASavedVrFileAndExportsThem()
         {
             Simulation();
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Create Holo Scene"));
+            var holo = GameObject.Find("XDE HOLO SCENE");
+            var tracked = new GameObject("HeadNode");
+            tracked.transform.SetParent(holo.transform);
+            tracked.transform.localPosition = new Vector3(0, 1.7f, 0);
+            tracked.AddComponent<ArtTransform>().bodyId = 3;
             string xvm = Path.Combine(Project, "cave.xvm");
-            File.WriteAllText(xvm, "<XdeVirtualRealityFile><Components>"
-                + "<Node Name=\"HeadNode\" Position=\"0,1.7,0\"><Tracker Type=\"ART\" ID=\"3\" /></Node>"
-                + "</Components></XdeVirtualRealityFile>");
+            EditorHost.NextFilePath = xvm;
+            Assert.True(EditorHost.ExecuteMenuItem("XDE/Save VR File"));
+            UnityEngine.Object.DestroyImmediate(holo);
 
             AddPlayerOk(DisplayDevice.CAVE, xvm);
 
             var head = GameObject.Find("[Player_1]").transform.Find("Devices/HeadNode");
             Assert.Equal(new Vector3(0, 1.7f, 0), head.localPosition);
             Assert.Equal(3, head.GetComponent<ArtTransform>().bodyId);
+            Assert.True(ExportMenu.ValidateCaveExport()); // the devices are the stereo root: their Screens node
+            // the export's work behind its licence check
+            string exported = Path.Combine(Project, "CAVEconfig.xvm");
+            new InteractEditor.Stereo.CAVEExporter { xvmPath = exported, stereoRoot = GameObject.Find("Screens").transform.parent.gameObject, head = GameObject.Find("HeadNode").transform }.Write();
+            var node = System.Xml.Linq.XDocument.Load(exported).Root.Element("Components").Elements("Node").First();
+            Assert.Equal(("HeadNode", "True", "3"), ((string)node.Attribute("Name"), (string)node.Attribute("HeadNode"), (string)node.Element("Tracker").Attribute("ID")));
         }
 
         [Fact]

@@ -54,6 +54,7 @@ namespace InteractEditor.Stereo
                     // Origin attribute with the tracking origin name, and m_parsedID must exist
                     // before it since every node and screen registers its ID there.
                     ParseNodes();
+                    AddScreensNode(p_stereoRoot);
 
                     // These two passes run after all nodes are parsed, so a CamTarget or Screen ID
                     // can refer to a node that appears later in the file.
@@ -87,6 +88,7 @@ namespace InteractEditor.Stereo
                     }
                     VRXBuilder builder = new VRXBuilder(ret);
                     builder.CreateImmersiveScene(p_stereoRoot.gameObject);
+                    AddScreensNode(p_stereoRoot);
                     // Network settings are only overwritten when the file lists at least one
                     // network entry.
                     if (ret.network.Count > 0)
@@ -141,6 +143,16 @@ namespace InteractEditor.Stereo
             // only the .xvm branch reports true.
             return false;
         }
+
+		/// <summary>
+		/// The CAVE export finds the stereo root as the parent of the node named Screens; a file without one (a holo
+		/// scene saved with XDE/Save VR File, a .vrx) gets an empty Screens node under the root.
+		/// </summary>
+		static void AddScreensNode(Transform p_stereoRoot)
+		{
+			if (p_stereoRoot.Find("Screens") == null)
+				new GameObject("Screens").transform.SetParent(p_stereoRoot, false);
+		}
 
 		void ClearRoot()
 		{
