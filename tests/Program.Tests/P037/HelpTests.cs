@@ -38,10 +38,10 @@ namespace Program.Tests.P037
         }
 
         [Fact]
-        public void ShowXdeVersionShowsTheAboutXdeDialogWithVersionZeroWhenTheSdkFilesAreAbsent()
+        public void ShowXdeVersionShowsTheFileVersionOfThePackagesClientSdk()
         {
             string output = Host("menu", "Help/INTERACT/Show XDE version"); // on the physics package's folders, which the host gives the project
-            Assert.Contains("Using XDE Version: 0.0", output);
+            Assert.Contains("Using XDE Version: 2.0.0", output); // xsm_sdk_cs.dll's file version
         }
 
         [Fact]
@@ -101,8 +101,22 @@ namespace Program.Tests.P037
         [Fact]
         public void InstallOpenXrSettingsWithoutTheSettingsPackageSaysWhereItLooked()
         {
+            File.Delete("Assets/INTERACT/00_CORE/Drivers/OpenXR/OpenXR_Settings.unitypackage"); // the shipped package's link
             string output = Output(() => Assert.True(EditorHost.ExecuteMenuItem("Help/INTERACT/Install OpenXR Settings")));
             Assert.Contains("Could not find OpenXR settings package at " + Project + "/Assets/INTERACT/00_CORE/Drivers/OpenXR/OpenXR_Settings.unitypackage", output);
+        }
+
+        // A8: the XR Plug-in Management page makes the XR settings, the installer adds the OpenXR loader and imports the shipped package.
+        [Fact]
+        public void InstallOpenXrSettingsLeavesTheXrSettingsWithTheOpenXrLoaderNotStartedWithThePlayer()
+        {
+            string output = Host("menu", "Help/INTERACT/Install OpenXR Settings", "wait", "1");
+
+            Assert.Contains("[INTERACT] OpenXR Settings installed", output);
+            var settings = UnityEngine.XR.Management.XRGeneralSettings.Instance;
+            Assert.Same(settings, AssetDatabase.LoadAssetAtPath<UnityEngine.XR.Management.XRGeneralSettings>("Assets/XR/XRGeneralSettings.asset"));
+            Assert.False(settings.InitManagerOnStart);
+            Assert.IsType<UnityEngine.XR.OpenXR.OpenXRLoader>(Assert.Single(settings.Manager.activeLoaders));
         }
     }
 }
