@@ -62,6 +62,15 @@ namespace Program.Tests.P006
             return GameObject.Find("[InteractManager]").GetComponent<XdeScene>();
         }
 
+        // The shipped PhysicsManager with its Manipulator; its server launcher off, its XdeScene connects to the in-process server and starts.
+        internal static XdeScene PhysicsManager(int port)
+        {
+            ClientSettings.getClientSettings().desc.connection.serverPort = port;
+            Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "set", "PhysicsManager/XdeScene.autoConnect", "true",
+                "set", "PhysicsManager/XdeScene.autoStart", "true", "set", "PhysicsManager/StartServers.m_Enabled", "false");
+            return GameObject.Find("PhysicsManager").GetComponent<XdeScene>();
+        }
+
         static XdeRigidBody Body(bool grabbable)
         {
             var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -72,28 +81,23 @@ namespace Program.Tests.P006
             return rigidBody;
         }
 
-        // The desktop camera and its dragger: a position-based manipulator whose device is on the same object.
+        // The desktop camera and its dragger on the PhysicsManager's Manipulator.
         static Camera Dragger(out GameObject grip, out XdePositionBasedManipulator manipulator)
         {
-            var camera = new GameObject("Camera").AddComponent<Camera>();
-            grip = new GameObject("Manipulator");
-            var device = grip.AddComponent<XdeTransform>();
-            manipulator = grip.AddComponent<XdePositionBasedManipulator>();
-            manipulator.device = device;
-            manipulator.baseFrame = grip.transform; // the server stand-in holds the body where the base frame is
-            grip.SetActive(false);
-            var dragger = grip.AddComponent<DesktopCameraManipulator>();
-            Set(dragger, "m_manipulator", manipulator);
-            dragger.Camera = camera;
-            grip.SetActive(true);
-            return camera;
+            Host("menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "Camera", "select", "Camera", "menu", "Component/Rendering/Camera",
+                "select", "Manipulator", "menu", "Component/Scripts/Interact.Immersion.Interaction/DesktopCameraManipulator",
+                "set", "Manipulator/DesktopCameraManipulator.m_manipulator", "Manipulator/XdePositionBasedManipulator",
+                "set", "Manipulator/DesktopCameraManipulator.m_camera", "Camera/Camera");
+            grip = GameObject.Find("Manipulator");
+            manipulator = grip.GetComponent<XdePositionBasedManipulator>();
+            return GameObject.Find("Camera").GetComponent<Camera>();
         }
 
         [Fact]
         public void LeftClickOnABodyAttachesItAndDraggingMovesTheManipulator()
         {
             using var server = PhysicsServer.Server.Start(5980, "xsm");
-            var scene = Manager(5980);
+            var scene = PhysicsManager(5980);
             var rigidBody = Body(true);
             var camera = Dragger(out var grip, out var manipulator);
             PlayLoop.EnterPlayMode();
@@ -119,7 +123,7 @@ namespace Program.Tests.P006
         public void NoAttachOnANonGrabbablePartAnInvalidCursorOrBeforeTheSimulationRuns()
         {
             using var server = PhysicsServer.Server.Start(5986, "xsm");
-            var scene = Manager(5986);
+            var scene = PhysicsManager(5986);
             Body(false);
             var grabbable = Body(true);
             grabbable.transform.position = new Vector3(0, 0, -5);

@@ -28,7 +28,7 @@ namespace Program.Tests.P029
             return body.AddComponent<XdeRigidBody>();
         }
 
-        // A slide on a stand along x, centred half-way between them, under the [InteractManager] and its "Manipulator",
+        // A slide on a stand along x, centred half-way between them, with the shipped PhysicsManager and its "Manipulator",
         // running on the in-process server; the slide selected and the tool picked.
         static XdePositionBasedManipulator Slide(int port, out XdeRigidBody stand, out XdeRigidBody slide) =>
             Joint<XdePrismaticJoint>(port, out stand, out slide, j => (j.center, j.axis) = (new Vector3(0, 0.5f, 0), Vector3.right));
@@ -36,12 +36,8 @@ namespace Program.Tests.P029
         // The same with a joint of type T (set up further by setUp) between the stand and the body.
         static XdePositionBasedManipulator Joint<T>(int port, out XdeRigidBody stand, out XdeRigidBody slide, System.Action<T> setUp = null) where T : XdeJoint
         {
-            var scene = P006.DesktopDragTests.Manager(port);
-            var grip = new GameObject("Manipulator");
-            grip.transform.SetParent(scene.transform);
-            var manipulator = grip.AddComponent<XdePositionBasedManipulator>();
-            manipulator.device = grip.AddComponent<XdeTransform>();
-            manipulator.baseFrame = grip.transform; // the device's pose is not sent: the manipulator is where its base frame is
+            var scene = P006.DesktopDragTests.PhysicsManager(port);
+            var manipulator = GameObject.Find("Manipulator").GetComponent<XdePositionBasedManipulator>();
             stand = Body("stand", new Vector3(2, 0, 0));
             stand.gameObject.AddComponent<XdeFixedJoint>();
             slide = Body("slide", new Vector3(2, 1, 0));
