@@ -125,11 +125,12 @@ namespace Program.Tests.P025
                 "place", "Assets/INTERACT/02_ERGONOMICS/Resources/Prefabs/ErgoCotation.prefab",
                 "set", "XdePostureCotationPopup/XdePostureCotationPopup.cotation", "ErgoPuppet/XdePostureCotation",
                 "set", "XdePostureCotationPopup/XdePostureCotationPopup.cotationExporter", "ErgoPuppet/XdePostureCotationExporter",
-                "menu", "GameObject/Create Empty", "menu", "Component/Scripts/UnityEngine.EventSystems/EventSystem",
+                "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/EventSystem.prefab",
                 "play", "2", "set", "ErgoPuppet/XdePosture.parameters.Array.data[43]", "45",
                 "click", "StartButton", "play", "2", "inspect", "waist", "MeshRenderer", "click", "FileName=" + csv,
                 "click", "BeginExportButton", "play", "10", "click", "EndExportButton", "play", "1");
             Assert.Contains("Color: RGBA(0.847, 0.631, 0.000, 0.000)", output); // the trunk's score 3
+            Assert.DoesNotContain("Exception", output);
             var titles = File.ReadAllLines(csv)[0].Split(';');
             var row = File.ReadAllLines(csv).Last().Split(';');
             Assert.Equal("45", row[System.Array.IndexOf(titles, "trunk_flexion")]);
