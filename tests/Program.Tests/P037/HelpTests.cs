@@ -91,11 +91,14 @@ namespace Program.Tests.P037
         }
 
         [Fact]
-        public void SettingsPageCreatesTheSettingsAssetOnFirstOpen()
+        public void SettingsPageCreatesTheSettingsAssetOnFirstOpenAndItsOutfitColourColoursTheShippedAvatarMaterials()
         {
-            Assert.True(EditorHost.ExecuteMenuItem("INTERACT/Settings"));
+            string output = Host("click", "Default avatars outfit color=0,0,1,1", "menu", "INTERACT/Settings");
             Assert.True(File.Exists("Assets/INTERACT_DATA/Settings/InteractEditorSettings.asset"));
             Assert.Contains(EditorHost.Drawn, d => d.Contains("Default avatars outfit color"));
+            Assert.DoesNotContain("Exception", output);
+            var bottom = AssetDatabase.LoadAssetAtPath<UnityEngine.Material>("Assets/INTERACT/01_IMMERSION/Materials/Avatar/XRTwin_AvatarBottom.mat");
+            Assert.Equal(UnityEngine.Color.blue, bottom.GetColor("_MaskColor"));
         }
 
         [Fact]
