@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Interact.Ergonomics;
 using Interact.Ergonomics.Puppet;
 using Interact.Immersion.VRMenu;
@@ -13,7 +14,6 @@ using UnityEditor;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Host;
-using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 using static Program.Tests.P006.DesktopDragTests;
@@ -26,8 +26,6 @@ namespace Program.Tests.P013
     // the menu's puppet button spawns it and its panel scores its posture; the grasp button welds its hands to the targets; the head looks at its target.
     public class PuppetTests : World
     {
-        static Type Internal(string name) => typeof(PuppetManikinManager).Assembly.GetType("Interact.Ergonomics.Puppet." + name);
-
         static PuppetManikinManager Puppet(out GameObject avatar, out MeshRenderer boneMesh, out XdeRigidBody bone)
         {
             var puppet = new GameObject("puppet").AddComponent<PuppetManikinManager>();
@@ -121,32 +119,28 @@ namespace Program.Tests.P013
             Assert.Same(second.GetComponent<XdePostureCotation>(), Object.FindFirstObjectByType<XdePostureCotationPopup>().cotation);
         }
 
-        static XdeRigidBody Body(string name, Vector3 position)
+        // The shipped PhysicsManager on the in-process server, the shipped rig and, 2 m before it, the shipped puppet (set further
+        // by edits) in play mode, the simulation active; the rig's laser manipulator grabs the puppet's object of that name.
+        static XdePositionBasedManipulator Grab(int port, string name, params string[] edits)
         {
-            var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            body.name = name;
-            body.transform.position = position;
-            body.transform.localScale = 0.1f * Vector3.one;
-            var rigidBody = body.AddComponent<XdeRigidBody>();
-            body.AddComponent<XdeMeshCollider>();
-            return rigidBody;
+            var scene = PhysicsManager(port);
+            Host(new[] { "place", "Assets/INTERACT/01_IMMERSION/Prefabs/AVATAR_OPENXR.prefab", "place", "Assets/INTERACT/02_ERGONOMICS/Prefabs/ErgoPuppet.prefab",
+                "set", "ErgoPuppet/Transform.m_LocalPosition", "0,0,2", "xr", "connect", "Quest" }.Concat(edits).ToArray());
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            var laser = GameObject.Find("LaserManipulator").GetComponent<XdePositionBasedManipulator>();
+            var held = GameObject.Find(name).GetComponent<XdeRigidBody>();
+            _ = laser.AttachRigidBodyAsync(held);
+            PlayUntil(() => laser.AttachedRigidBody == held);
+            return laser;
         }
 
-        static InputActionReference GraspButton(string hand)
-        {
-            var action = new InputAction("Grasp " + hand, InputActionType.Button, "<XRController>{" + (hand == "left" ? "LeftHand" : "RightHand") + "}/triggerPressed");
-            var reference = ScriptableObject.CreateInstance<InputActionReference>();
-            reference.Set(action);
-            action.Enable();
-            return reference;
-        }
-
-        // The host's trigger of that hand pulled and let go (`xr right trigger 1`, `xr right trigger 0`).
+        // The host's primary button of that hand pressed and let go (`xr right primaryButton 1`, `xr right primaryButton 0`).
         static void Press(string hand)
         {
-            HostXr.SetControl(hand, "trigger", "1");
+            HostXr.SetControl(hand, "primaryButton", "1");
             PlayLoop.Frame();
-            HostXr.SetControl(hand, "trigger", "0");
+            HostXr.SetControl(hand, "primaryButton", "0");
             PlayLoop.Frame();
         }
 
@@ -154,51 +148,25 @@ namespace Program.Tests.P013
         public void TheGraspButtonWeldsTheHandTheLaserHoldsToTheTargetsAndThenBackToItsArm()
         {
             using var server = PhysicsServer.Server.Start(6064, "xsm");
-            var scene = Manager(6064);
-            var targets = Body("Targets", new Vector3(0, 1, 1));
-            var arm = Body("Right arm", new Vector3(0.3f, 1.2f, 0));
-            var hand = Body("Right hand", new Vector3(0.3f, 1, 0));
-            var weld = hand.gameObject.AddComponent<XdeWeldableJoint>();
-            weld.parentBody = arm;
-            weld.childBody = hand;
-            // the player's laser, whose target is the hand it holds (not in the session here)
-            var player = new GameObject("Player");
-            player.SetActive(false);
-            var laser = player.AddComponent<XdePositionBasedManipulator>();
-            laser.targetRigidBody = hand;
-            var snapping = new GameObject("Hand snapping").AddComponent<PuppetHandSnapping>();
-            Set(snapping, "m_VRLaserManipulator", laser);
-            Set(snapping, "m_rightHandRb", hand);
-            Set(snapping, "m_rightArmRb", arm);
-            Set(snapping, "m_targetRootRb", targets);
-            HostXr.Connect("Headset");
-            Set(snapping, "m_leftGraspToggle", GraspButton("left"));
-            Set(snapping, "m_rightGraspToggle", GraspButton("right"));
-            var snapped = new Material(Shader.Find("Standard")) { name = "Snapped" };
-            var unsnapped = new Material(Shader.Find("Standard")) { name = "Unsnapped" };
-            Set(snapping, "m_snappedMaterial", snapped);
-            Set(snapping, "m_unsnappedMaterial", unsnapped);
-            PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
-            Assert.Equal(SIMULATION_STATE.ACTIVE, scene.SimulationState);
-            // the human model's controller, outside the session here (its targets as the host's `menu "Component/…"` makes them)
-            UnityEditor.Selection.activeGameObject = new GameObject("Skeleton");
-            Assert.True(UnityEditor.Host.EditorHost.ExecuteMenuItem("Component/XDE/Human/Xde Skeleton Controller"));
-            var skeleton = UnityEditor.Selection.activeGameObject.GetComponent<XdeSkeletonController>();
-            Set(snapping, "m_skeletonController", skeleton);
+            var laser = Grab(6064, "Right hand target");
+            var hand = laser.AttachedRigidBody;
+            var weld = hand.GetComponent<XdeWeldableJoint>();
+            var targets = GameObject.Find("Targets").GetComponent<XdeRigidBody>();
+            var arm = weld.parentBody;
+            var skeleton = Object.FindAnyObjectByType<XdeSkeletonController>();
 
             Press("right");
             PlayUntil(() => weld.parentBody == targets);
             Assert.Same(targets, weld.parentBody);
-            Assert.Same(snapped, hand.GetComponent<MeshRenderer>().sharedMaterial);
+            Assert.Equal("PuppetTargetSnapped", hand.GetComponentInChildren<MeshRenderer>().sharedMaterial.name);
             PlayUntil(() => skeleton.targets[Fingers.spine].weight == 0.2f);
             Assert.Equal(0.5, skeleton.targets[Fingers.rightHand].weight);
             Assert.Equal(0.4f, skeleton.targets[Fingers.rightScapula].weight);
 
             Press("left"); // either button toggles the hand the laser holds
             PlayUntil(() => weld.parentBody == arm);
-            Assert.Same(arm, weld.parentBody);
-            Assert.Same(unsnapped, hand.GetComponent<MeshRenderer>().sharedMaterial);
+            Assert.Equal("Right arm target", weld.parentBody.name);
+            Assert.Equal("PuppetTargetUnsnapped", hand.GetComponentInChildren<MeshRenderer>().sharedMaterial.name);
             PlayUntil(() => skeleton.targets[Fingers.spine].weight == 1);
             Assert.Equal(1, skeleton.targets[Fingers.rightHand].weight);
 
@@ -213,36 +181,17 @@ namespace Program.Tests.P013
         public void GrabbingTheLookAtTargetTurnsTheHeadToItAndDrawsTheLineUntilReleased()
         {
             using var server = PhysicsServer.Server.Start(6065, "xsm");
-            var scene = Manager(6065);
-            var head = Body("Head", new Vector3(0, 1.6f, 0));
-            var headManipulator = new GameObject("Head manipulator").AddComponent<XdePositionBasedManipulator>();
-            headManipulator.device = headManipulator.gameObject.AddComponent<XdeTransform>();
-            headManipulator.targetRigidBody = head;
-            headManipulator.transform.position = head.transform.position;
-            var targetsRoot = new GameObject("Targets").transform;
-            targetsRoot.SetParent(new GameObject("Puppet").transform);
-            var target = Body("Look at", new Vector3(1, 1.6f, 0));
-            target.transform.SetParent(targetsRoot, true);
-            var lookAt = target.gameObject.AddComponent(Internal("PuppetLookAtTarget"));
-            Set(lookAt, "m_puppetHeadManipulator", headManipulator);
-            Set(lookAt, "m_lookAtTarget", target);
-            var lineMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Look at line" };
-            Set(lookAt, "m_lineMaterial", lineMaterial);
-            var laser = new GameObject("Laser").AddComponent<XdePositionBasedManipulator>();
-            laser.device = laser.gameObject.AddComponent<XdeTransform>();
-            PlayLoop.EnterPlayMode();
-            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
-
-            _ = laser.AttachRigidBodyAsync(target);
-            var line = target.GetComponent<LineRenderer>();
+            var laser = Grab(6065, "Look at target", "set", "Look at target/Transform.m_LocalPosition", "0.5,1.6,0.5");
+            var head = GameObject.Find("Head manipulator").transform;
+            var line = GameObject.Find("Look at target").GetComponent<LineRenderer>();
             PlayUntil(() => line.enabled);
             PlayLoop.Frame();
-            Assert.True(Vector3.Angle(Vector3.right, headManipulator.transform.forward) < 0.01f);
-            Assert.Equal(new Vector3(1, 1.6f, 0), line.GetPosition(1));
-            Assert.True(Vector3.Distance(new Vector3(0, 1.7f, 0), line.GetPosition(0)) < 1e-4f);
-            // the line scrolls its own copy of the material, not the one it was given
+            Assert.True(Vector3.Angle(new Vector3(1, 0, 1), head.forward) < 0.01f, head.forward.ToString("F3"));
+            Assert.Equal(new Vector3(0.5f, 1.6f, 2.5f), line.GetPosition(1));
+            Assert.True(Vector3.Distance(new Vector3(0, 1.7f, 2), line.GetPosition(0)) < 1e-4f);
+            // the line scrolls its own copy of the shipped material, not the material itself
             Assert.NotEqual(Vector2.zero, line.sharedMaterial.mainTextureOffset);
-            Assert.Equal(Vector2.zero, lineMaterial.mainTextureOffset);
+            Assert.Equal(Vector2.zero, AssetDatabase.LoadAssetAtPath<Material>("Assets/INTERACT/02_ERGONOMICS/Materials/PuppetLookAtLine.mat").mainTextureOffset);
 
             _ = laser.DetachAsync();
             PlayUntil(() => !line.enabled);

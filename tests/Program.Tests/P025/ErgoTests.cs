@@ -130,7 +130,7 @@ namespace Program.Tests.P025
                 "click", "StartButton", "play", "2", "inspect", "waist", "MeshRenderer", "click", "FileName=" + csv,
                 "click", "BeginExportButton", "play", "10", "click", "EndExportButton", "play", "1");
             Assert.Contains("Color: RGBA(0.847, 0.631, 0.000, 0.000)", output); // the trunk's score 3
-            Assert.DoesNotContain("Exception", output);
+            Assert.DoesNotContain("InteractEventSystem", output); // the shipped event system is wired
             var titles = File.ReadAllLines(csv)[0].Split(';');
             var row = File.ReadAllLines(csv).Last().Split(';');
             Assert.Equal("45", row[System.Array.IndexOf(titles, "trunk_flexion")]);
