@@ -92,7 +92,7 @@ namespace Program.Tests.P009
             InputState.SetKey(KeyCode.Escape, false);
             PlayLoop.Frame();
             Assert.Null(GameObject.Find("Highlight"));
-            foreach (var near in new[] { new Vector3(-0.354f, 0.49f, -0.354f), new Vector3(0.01f, 0f, -0.697f), new Vector3(0.2f, 0.3f, -0.507f) })
+            foreach (var near in new[] { new Vector3(-0.354f, 0.49f, -0.354f), new Vector3(0.004f, 0f, -0.703f), new Vector3(0.2f, 0.3f, -0.507f) })
                 ClickOn(camera, near);
             Assert.Equal(new[] { "90\u00b0" }, Labels());
         }
@@ -104,7 +104,7 @@ namespace Program.Tests.P009
             Ruler(out var camera);
             Object.FindAnyObjectByType<MeshCollider>().transform.rotation = Quaternion.Euler(0, 45, 0);
             foreach (var near in new[] { new Vector3(-0.354f, 0.49f, -0.354f), new Vector3(0.2f, 0f, -0.507f),
-                         new Vector3(0.01f, 0f, -0.697f), new Vector3(0.2f, 0.3f, -0.507f) })
+                         new Vector3(0.004f, 0f, -0.703f), new Vector3(0.2f, 0.3f, -0.507f) })
                 ClickOn(camera, near);
             Assert.Equal(new[] { "90\u00b0" }, Labels());
         }
