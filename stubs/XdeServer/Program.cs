@@ -2,6 +2,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace PhysicsServer
@@ -51,7 +52,7 @@ namespace PhysicsServer
             {
                 server = Server.Start(port, realm, persistence);
             }
-            catch (HttpListenerException e)
+            catch (SocketException e)
             {
                 System.Console.Error.WriteLine("run_server: cannot listen on 127.0.0.1:" + port + ": " + e.Message);
                 return 1;

@@ -3,7 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Net.WebSockets;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using MessagePack;
@@ -17,7 +20,11 @@ namespace PhysicsServer
     /// </summary>
     public class Server : IDisposable
     {
-        private readonly HttpListener m_listener = new HttpListener();
+        /// <summary>
+        /// Its own listener and WebSocket handshake: an HttpListener started while a client is already connecting
+        /// dies in its constructor (ArgumentNullException in HttpEndPointListener.ProcessAccept) and keeps the port.
+        /// </summary>
+        private readonly TcpListener m_listener;
         private readonly CancellationTokenSource m_cancel = new CancellationTokenSource();
         private readonly List<Session> m_sessions = new List<Session>();
         /// <summary>The last retained rpc of each topic, given to the peers that bind it later.</summary>
@@ -48,7 +55,6 @@ namespace PhysicsServer
         public static Server Start(int port, string realm = "xsm_server", string persistencePath = null)
         {
             var server = new Server(port, realm, persistencePath);
-            server.m_listener.Prefixes.Add("http://127.0.0.1:" + port + "/ws/");
             server.m_listener.Start();
             Task.Run(server.Accept);
             return server;
@@ -58,6 +64,7 @@ namespace PhysicsServer
         {
             Port = port;
             Realm = realm;
+            m_listener = new TcpListener(IPAddress.Loopback, port);
             Scene = new Scene(persistencePath, PublishToAll);
             Scene.SetProperty("realm", realm);
             Scene.SetProperty("port", port.ToString());
@@ -75,8 +82,7 @@ namespace PhysicsServer
                 sessions = m_sessions.ToList();
             foreach (Session s in sessions)
                 s.ws.Abort();
-            try { m_listener.Stop(); m_listener.Close(); }
-            catch (ObjectDisposedException) { }
+            m_listener.Stop();
         }
 
         public void Stop()
@@ -88,25 +94,49 @@ namespace PhysicsServer
         {
             while (!m_cancel.IsCancellationRequested)
             {
-                HttpListenerContext context;
-                try { context = await m_listener.GetContextAsync(); }
+                TcpClient client;
+                try { client = await m_listener.AcceptTcpClientAsync(m_cancel.Token); }
                 catch (Exception) { return; }
-                if (!context.Request.IsWebSocketRequest)
-                {
-                    context.Response.StatusCode = 400;
-                    context.Response.Close();
-                    continue;
-                }
-                _ = Task.Run(() => Serve(context));
+                _ = Task.Run(() => Serve(client));
             }
         }
 
-        private async Task Serve(HttpListenerContext context)
+        /// <summary>
+        /// The opening handshake of a WebSocket (RFC 6455) on ws://127.0.0.1:port/ws: the socket, or null when the
+        /// request is no WebSocket request for /ws (answered 400 Bad Request).
+        /// </summary>
+        private static async Task<WebSocket> Upgrade(NetworkStream stream)
         {
-            HttpListenerWebSocketContext wsContext;
-            try { wsContext = await context.AcceptWebSocketAsync(null); }
+            var request = new StringBuilder();
+            var b = new byte[1];
+            while (!request.ToString(Math.Max(0, request.Length - 4), Math.Min(4, request.Length)).Equals("\r\n\r\n"))
+            {
+                if (await stream.ReadAsync(b) == 0)
+                    return null;
+                request.Append((char)b[0]);
+            }
+            string[] lines = request.ToString().Split("\r\n");
+            string key = lines.Where(l => l.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase)).Select(l => l.Substring(18).Trim()).FirstOrDefault();
+            string path = lines[0].Split(' ').ElementAtOrDefault(1) ?? "";
+            if (key == null || !(path == "/ws" || path.StartsWith("/ws/", StringComparison.Ordinal)))
+            {
+                await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
+                return null;
+            }
+            string accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+            await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n"));
+            return WebSocket.CreateFromStream(stream, new WebSocketCreationOptions { IsServer = true, KeepAliveInterval = WebSocket.DefaultKeepAliveInterval });
+        }
+
+        private async Task Serve(TcpClient client)
+        {
+            using TcpClient connection = client;
+            WebSocket ws;
+            try { ws = await Upgrade(client.GetStream()); }
             catch (Exception) { return; }
-            var s = new Session { ws = wsContext.WebSocket };
+            if (ws == null)
+                return;
+            var s = new Session { ws = ws };
             s.outbox = new Outbox(s.ws, m_cancel.Token);
             lock (m_sessions)
                 m_sessions.Add(s);
