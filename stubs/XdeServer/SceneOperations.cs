@@ -143,16 +143,26 @@ namespace PhysicsServer
                     break;
                 case "saveReplayData" when local:
                     var log = m_inputs.TryGetValue(c.id, out var l) ? l : new List<(long step, string topic, byte[] payload)>();
-                    File.WriteAllBytes(a.String(0), Log(log));
+                    try { File.WriteAllBytes(a.String(0), Log(log)); }
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { return FileFailed(c, op, e); }
                     Console.WriteLine("replay data of " + c.fullname + " written to " + a.String(0) + ": " + log.Count + " inputs");
                     break;
                 case "loadReplayData" when local:
-                    m_inputs[c.id] = Entries(File.ReadAllBytes(a.String(0)));
+                    try { m_inputs[c.id] = Entries(File.ReadAllBytes(a.String(0))); }
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { return FileFailed(c, op, e); }
                     break;
                 default:
                     return null;
             }
             return Bool(true);
+        }
+
+        /// <summary>A file the recorder can't write or read: the operation's failure (false, as its client reads it), in the errors and the log.</summary>
+        private byte[] FileFailed(Component c, string op, Exception e)
+        {
+            m_errors.Add(op + " of " + c.fullname + ": " + e.Message);
+            Console.WriteLine(op + " of " + c.fullname + " failed: " + e.Message);
+            return Bool(false);
         }
 
         /// <summary>

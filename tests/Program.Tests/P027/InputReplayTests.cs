@@ -43,7 +43,8 @@ namespace Program.Tests.P027
         internal static string[] Palm(string output) => output.Split('\n').Where(l => l.Trim().StartsWith("Right Palm ")).Select(l => l.Split(" [")[0].Trim().Substring(11)).ToArray();
 
         // From the host: the inspector's buttons in play mode record the device's move (the user's hand on the tracker: the
-        // server's HoldDevice once recording) and save it; in the next run they load it and replay it, and the hand goes there.
+        // server's HoldDevice once recording) and save it; in the next run they load it (after a missing file, an error) and replay
+        // it, and the hand goes there.
         [Fact]
         public void ATrackedHandRecordedWhileItsDeviceMovesIsReplayedFromTheSavedFile()
         {
@@ -56,8 +57,10 @@ namespace Program.Tests.P027
             Host(new[] { "play", "5", "wait", "2" }
                 .Concat(Click("Record...")).Concat(Click("Stop Recording")).Concat(new[] { "file", file }).Concat(Click("Save recorded data...")).ToArray());
             Assert.True(user.IsCompleted && File.Exists(file));
-            string output = Host(new[] { "play", "5", "wait", "2", "tree", "file", file }.Concat(Click("Load recorded data..."))
-                .Concat(Click("Replay inputs - no restore")).Concat(new[] { "tree" }).ToArray());
+            // a missing file is an error, and the buttons are back
+            string output = Host(new[] { "play", "5", "wait", "2", "tree", "file", Path.Combine(Project, "missing.msgpack") }.Concat(Click("Load recorded data..."))
+                .Concat(new[] { "file", file }).Concat(Click("Load recorded data...")).Concat(Click("Replay inputs - no restore")).Concat(new[] { "tree" }).ToArray());
+            Assert.Contains("Error while loading replay data", output);
             Assert.Equal(new[] { "(0, 0, 0)", "(0.5, 1.5, 0.3)" }, Palm(output));
         }
     }

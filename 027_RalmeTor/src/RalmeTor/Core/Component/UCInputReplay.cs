@@ -71,16 +71,16 @@ namespace RalmeTor.Core.Component
             await m_icc.call_stopRecordingAsync();
         }
 
+        /// <summary>0 once the server wrote the file, else -1.</summary>
         public async Task<int> SaveReplayData(string path)
         {
-            await m_icc.call_saveReplayDataAsync(path);
-            return 0;
+            return await m_icc.call_saveReplayDataAsync(path) ? 0 : -1;
         }
 
+        /// <summary>0 once the server read the file, else -1.</summary>
         public async Task<int> LoadReplayData(string path)
         {
-            await m_icc.call_loadReplayDataAsync(path);
-            return 0;
+            return await m_icc.call_loadReplayDataAsync(path) ? 0 : -1;
         }
     }
 }
