@@ -38,6 +38,8 @@ namespace PhysicsServer
             { "core/CollisionMonitor", new[] { "contacts", "interferences" } },
             { "core/LocalInputRecorder", new[] { "replay_completion" } },
             { "core/Beam", new[] { "positions" } },
+            { "control/ControlEfforts", new[] { "efforts" } },
+            { "control/RobotMonitor", new[] { "effective_mass", "force_polytope", "frame_velocity", "kinetic_energy", "manipulability_eigenvalues", "manipulability_eigenvectors", "mass_eigenvalues", "mass_eigenvectors", "max_force", "max_force_in_motion_direction", "ratios" } },
         };
 
         /// <summary>
@@ -306,6 +308,8 @@ namespace PhysicsServer
                     c.values["rtime"] = rtime;
                 }
                 Follow();
+                Couple();
+                Control();
                 Beams();
                 Replay();
                 Record();

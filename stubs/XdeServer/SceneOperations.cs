@@ -62,6 +62,8 @@ namespace PhysicsServer
                     // the grasp bodies coupled to the body held: the main body, which carries it (Follow)
                     Component coupled = Flag(c, "attached") && c.values.ContainsKey("attach_offset") ? Referenced(c, "main_body") : null;
                     return Wire.Item((ref MessagePackWriter w) => { w.WriteArrayHeader(1); w.WriteArrayHeader(coupled == null ? 0 : 1); if (coupled != null) w.Write(coupled.id); });
+                case "setAllMaxTorques" when c.type == "control/RobotMonitor":
+                    return AllMaxTorques(c, a, resultType);
                 case "echo":
                 case "updateCollisions": // the groups' changes are in place at once
                     return Success(resultType);
@@ -253,19 +255,27 @@ namespace PhysicsServer
         /// <summary>
         /// A position-based manipulator holding a body: its holder is its base frame (with the device offset set); the
         /// body keeps where it was on the holder when the manipulator took it (TakeHold), within the freedom of its
-        /// joint: a free (or no) joint lets it go there, a hinge turns it about its axis, a prismatic joint slides it
-        /// along its axis (both within their limits), any other joint holds it.
+        /// joint (Place).
         /// </summary>
         private void Manipulate(Component c)
         {
             Component body = Referenced(c, "target");
-            if (body == null || !c.values.TryGetValue("base_frame", out byte[] frame) || !body.values.TryGetValue("position", out byte[] at))
+            if (body == null || !c.values.ContainsKey("base_frame") || !body.values.ContainsKey("position"))
                 return;
             if (!c.values.TryGetValue("held_offset", out byte[] held))
                 return;
-            var wanted = Compose(Holder(c), Pose(held));
-            var pose = Pose(at);
-            Component joint = m_components.Values.FirstOrDefault(j => j.type.EndsWith("Joint", StringComparison.Ordinal) && Referenced(j, "child_body") == body);
+            Place(body, Compose(Holder(c), Pose(held)));
+        }
+
+        /// <summary>
+        /// Puts a body where it is wanted within the freedom of its joint: a free (or no) joint lets it go there, a hinge
+        /// turns it about its axis, a prismatic joint slides it along its axis (both within their limits), any other
+        /// joint holds it.
+        /// </summary>
+        private void Place(Component body, (double[] p, double[] q) wanted)
+        {
+            var pose = Pose(body.values["position"]);
+            Component joint = JointOf(body);
             if (joint == null || joint.type == "core/FreeJoint")
                 body.values["position"] = Pose(wanted);
             else if (JointPosition(joint) is double && Axis(joint) is var (center, axis))
@@ -405,23 +415,8 @@ namespace PhysicsServer
         /// </summary>
         private string Urdf(Component model)
         {
-            var bodies = new List<Component>();
-            if (Referenced(model, "root_body") is Component root)
-                bodies.Add(root);
-            if (model.references.TryGetValue("rigid_bodies", out byte[] raw))
-            {
-                var r = new MessagePackReader(raw);
-                int n = r.ReadArrayHeader();
-                for (int i = 0; i < n; i++)
-                    if (m_components.TryGetValue(r.ReadInt64(), out Component b) && !bodies.Contains(b))
-                        bodies.Add(b);
-            }
-            // the model's tree: the bodies the joints hang below its root
-            for (int i = 0; i < bodies.Count; i++)
-                foreach (Component j in m_components.Values.Where(j => j.type.EndsWith("Joint", StringComparison.Ordinal) && Referenced(j, "parent_body") == bodies[i]).OrderBy(j => j.id))
-                    if (Referenced(j, "child_body") is Component child && !bodies.Contains(child))
-                        bodies.Add(child);
-            var joints = bodies.ToDictionary(b => b, b => m_components.Values.FirstOrDefault(j => j.type.EndsWith("Joint", StringComparison.Ordinal) && Referenced(j, "child_body") == b));
+            var bodies = ModelBodies(model);
+            var joints = bodies.ToDictionary(b => b, b => JointOf(b));
             var links = bodies.ToDictionary(b => b, b => LinkFrame(b, joints[b]));
             string name = model.values.TryGetValue("name", out byte[] n0) ? new MessagePackReader(n0).ReadString() : model.fullname;
             var s = new StringBuilder("<?xml version=\"1.0\"?>\n<robot name=\"" + name + "\">\n");

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.P008
 {
-    // K1: a robot's control efforts are exported to a CSV file in the export folder, a column per body of the model;
+    // K1: a robot's control efforts (the torque holding its arm against gravity) are exported to a CSV file in the export folder, a column per body of the model;
     // an external load sets its wrench; the frames before the simulation runs write nothing.
     public class ControlTests : World
     {
@@ -33,14 +33,20 @@ namespace Program.Tests.P008
             using var server = PhysicsServer.Server.Start(5821, "xsm");
             var scene = SimulationTests.NewScene(5821);
             var efforts = Robot(scene, out var robot);
-            var arm = SimulationRuleTests.Body("arm", Vector3.up);
+            var arm = SimulationRuleTests.Body("arm", Vector3.right);
             var hinge = arm.gameObject.AddComponent<XdeHingeJoint>();
             hinge.parentBody = robot;
             hinge.childBody = arm;
+            hinge.axis = Vector3.forward;
             var exporter = robot.gameObject.AddComponent<XdeControlEffortsExporter>();
             exporter.efforts = efforts;
             exporter.exportFolder = Path.Combine(Project, "efforts");
             exporter.samplingPeriod = 0.01;
+            var viewer = robot.gameObject.AddComponent<XdeControlEffortsViewer>();
+            viewer.efforts = efforts;
+            var monitor = arm.gameObject.AddComponent<XdeControlRobotMonitor>();
+            monitor.model = efforts.model;
+            monitor.body = arm;
 
             string log = Output(() =>
             {
@@ -52,14 +58,21 @@ namespace Program.Tests.P008
             var begin = exporter.BeginExportAsync();
             SimulationTests.PlayUntil(() => begin.IsCompleted);
             Assert.True(exporter.IsExporting);
-            for (int i = 0; i < 5; i++)
-                PlayLoop.Frame();
+            SimulationTests.PlayUntil(() => efforts.bodyEfforts[arm].Count > 0);
+            PlayLoop.Frame();
             var end = exporter.EndExportAsync();
             SimulationTests.PlayUntil(() => end.IsCompleted);
 
             var csv = File.ReadAllLines(Directory.GetFiles(exporter.exportFolder, "*.csv").Single());
+            // the hinge holds the arm's 1 kg at 1 m: 9.80665 N m
             Assert.Equal("time;arm_0", csv[0]);
             Assert.True(csv.Length > 1);
+            Assert.Equal(9.80665, double.Parse(csv[^1].Split(';')[1], System.Globalization.CultureInfo.InvariantCulture), 4);
+            // the viewer's ratio to its 50 N m; at the arm, a unit lever (manipulability 1, up) and its 1 kg with its 1 kg m² about the axis
+            Assert.Equal(9.80665f / 50, viewer.bodyRatios[arm].ratio, 4);
+            Assert.Equal(1, Assert.Single(monitor.manipulatibilityEigenValues), 6);
+            Assert.Equal(Vector3.up, monitor.manipulatibilityEigenVectors[0] * Mathf.Sign(monitor.manipulatibilityEigenVectors[0].y));
+            Assert.Equal(2, Assert.Single(monitor.massEigenValues), 6);
         }
 
         // K1: an external load puts its weight on its wrench, turned into the wrench frame's axes, once the simulation runs.

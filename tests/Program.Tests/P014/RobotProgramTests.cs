@@ -8,15 +8,9 @@ using Xunit;
 
 namespace Program.Tests.P014
 {
-    // F6: a robot move step drives its PD-coupled actuator through its keypoints.
+    // F6: a robot move step drives its PD-coupled actuator through its keypoints; the server places the arm at the coupling's reference.
     public class RobotProgramTests : World
     {
-        class Follower : MonoBehaviour
-        {
-            public Transform target;
-            void LateUpdate() => transform.SetPositionAndRotation(target.position, target.rotation);
-        }
-
         static XdeAsbRobotKeypoint Keypoint(string name, Vector3 position)
         {
             var keypoint = new GameObject(name).AddComponent<XdeAsbRobotKeypoint>();
@@ -34,8 +28,6 @@ namespace Program.Tests.P014
             var coupling = actuator.AddComponent<XdeCartesianPDcoupling>();
             var arm = GameObject.CreatePrimitive(PrimitiveType.Cube);
             arm.name = "Arm";
-            // the server stand-in runs no physics: the arm follows H_ref as the coupling would pull it
-            arm.AddComponent<Follower>().target = actuator.transform;
             coupling.targetRigidBody = arm.AddComponent<XdeRigidBody>();
             coupling.H_ref = actuator.transform;
             var scenario = new GameObject("[Scenario]").AddComponent<XdeAsbScenario>();
