@@ -108,7 +108,7 @@ namespace PhysicsServer
                 double[] up = scene != null && Vector(scene, "vertical_direction_up") is var u && Dot(u, u) > 0 ? u : new double[] { 0, 1, 0 };
                 double g = model == null || !Flag(model, "use_gravity") ? 0 : scene != null && scene.values.ContainsKey("gravity") ? Number(scene, "gravity") : 9.80665;
                 // the body's efforts: its joint's (none for a body of no hinge or prismatic joint), the model's root aside
-                var efforts = bodies.Where(b => bodies.Contains(Referenced(JointOf(b) ?? b, "parent_body"))).Select(b => (body: b,
+                var efforts = bodies.Where(b => JointOf(b) is Component j && bodies.Contains(Referenced(j, "parent_body"))).Select(b => (body: b,
                     values: joints.Where(a => a.body == b).Select(a => a.below.Where(mass.ContainsKey).Sum(d => mass[d].m * g * Dot(up, a.Column(mass[d].cog).v))).ToArray())).ToList();
                 if (c.type == "control/ControlEfforts")
                     c.values["efforts"] = Wire.Item((ref MessagePackWriter w) =>
