@@ -39,6 +39,8 @@ namespace PhysicsServer
             { "core/LocalInputRecorder", new[] { "replay_completion" } },
             { "core/Beam", new[] { "positions" } },
             { "robots/TrajectoryRecorder", new[] { "duration" } },
+            { "control/ControlEfforts", new[] { "efforts" } },
+            { "control/RobotMonitor", new[] { "effective_mass", "force_polytope", "frame_velocity", "kinetic_energy", "manipulability_eigenvalues", "manipulability_eigenvectors", "mass_eigenvalues", "mass_eigenvectors", "max_force", "max_force_in_motion_direction", "ratios" } },
         };
 
         /// <summary>
@@ -309,6 +311,8 @@ namespace PhysicsServer
                 }
                 Leap();
                 Follow();
+                Couple();
+                Control();
                 Beams();
                 Replay();
                 Record();
