@@ -1,4 +1,4 @@
-// Stand-in for the XR Interaction Toolkit 3 package (UnityEngine.XR.Interaction.Toolkit): interaction manager, interactors and interactables raising select and hover events when the code or the host asks.
+// Stand-in for the XR Interaction Toolkit 3 package (UnityEngine.XR.Interaction.Toolkit): interaction manager, interactors and interactables raising select and hover events; each frame the manager has its enabled interactors hover their valid targets and select on their select input.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -112,12 +112,64 @@ namespace UnityEngine.XR.Interaction.Toolkit
     // Pairs interactors with interactables and raises their select and hover events in order.
     public class XRInteractionManager : MonoBehaviour
     {
+        readonly List<XRBaseInteractor> m_Interactors = new List<XRBaseInteractor>();
+        readonly List<IXRInteractable> m_Interactables = new List<IXRInteractable>();
+        readonly List<IXRInteractable> m_ValidTargets = new List<IXRInteractable>();
+
         // The manager of the scene; one is made if there is none.
         internal static XRInteractionManager FindOrCreate()
         {
             XRInteractionManager manager = FindAnyObjectByType<XRInteractionManager>();
             if (manager == null) manager = new GameObject("XR Interaction Manager").AddComponent<XRInteractionManager>();
             return manager;
+        }
+
+        // Enabled interactors and interactables register; one that goes away is let go by what held or hovered it.
+        internal void RegisterInteractor(XRBaseInteractor interactor) { if (!m_Interactors.Contains(interactor)) m_Interactors.Add(interactor); }
+        internal void RegisterInteractable(IXRInteractable interactable) { if (!m_Interactables.Contains(interactable)) m_Interactables.Add(interactable); }
+
+        internal void UnregisterInteractor(XRBaseInteractor interactor)
+        {
+            m_Interactors.Remove(interactor);
+            foreach (IXRSelectInteractable interactable in interactor.interactablesSelected.ToArray()) SelectCancel(interactor, interactable);
+            foreach (IXRHoverInteractable interactable in interactor.interactablesHovered.ToArray()) HoverExit(interactor, interactable);
+        }
+
+        internal void UnregisterInteractable(XRBaseInteractable interactable)
+        {
+            m_Interactables.Remove(interactable);
+            foreach (IXRSelectInteractor interactor in interactable.interactorsSelecting.ToArray()) SelectCancel(interactor, interactable);
+            foreach (IXRHoverInteractor interactor in interactable.interactorsHovering.ToArray()) HoverExit(interactor, interactable);
+        }
+
+        // The registered interactable that this collider is one of.
+        internal bool TryGetInteractableForCollider(Collider collider, out IXRInteractable interactable)
+        {
+            interactable = m_Interactables.FirstOrDefault(i => i.colliders.Contains(collider));
+            return interactable != null;
+        }
+
+        // Each frame, each interactor lets go of what it may no longer select (its select input released) and stops hovering
+        // what is no longer a valid target; while its select input is active it selects the first valid target it can, and
+        // it hovers its valid targets. Interactor and interactable share an interaction layer.
+        protected virtual void Update()
+        {
+            foreach (XRBaseInteractor interactor in m_Interactors.ToArray())
+            {
+                interactor.GetValidTargets(m_ValidTargets);
+                m_ValidTargets.RemoveAll(t => (t.interactionLayers & interactor.interactionLayers) == 0);
+                foreach (IXRSelectInteractable interactable in interactor.interactablesSelected.ToArray())
+                    if (!interactor.isSelectActive || !interactor.CanSelect(interactable) || !interactable.IsSelectableBy(interactor))
+                        SelectExit(interactor, interactable);
+                foreach (IXRHoverInteractable interactable in interactor.interactablesHovered.ToArray())
+                    if (!m_ValidTargets.Contains(interactable) || !interactor.CanHover(interactable) || !interactable.IsHoverableBy(interactor))
+                        HoverExit(interactor, interactable);
+                if (interactor.isSelectActive && m_ValidTargets.OfType<IXRSelectInteractable>().FirstOrDefault(t => interactor.CanSelect(t) && t.IsSelectableBy(interactor)) is IXRSelectInteractable selected)
+                    SelectEnter(interactor, selected);
+                foreach (IXRHoverInteractable interactable in m_ValidTargets.OfType<IXRHoverInteractable>())
+                    if (interactor.CanHover(interactable) && interactable.IsHoverableBy(interactor))
+                        HoverEnter(interactor, interactable);
+            }
         }
 
         public virtual void SelectEnter(IXRSelectInteractor interactor, IXRSelectInteractable interactable)
@@ -316,6 +368,9 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactables
             }
             if (m_InteractionManager == null) m_InteractionManager = XRInteractionManager.FindOrCreate();
         }
+
+        protected virtual void OnEnable() { if (m_InteractionManager != null) m_InteractionManager.RegisterInteractable(this); }
+        protected virtual void OnDisable() { if (m_InteractionManager != null) m_InteractionManager.UnregisterInteractable(this); }
 
         public virtual Transform GetAttachTransform(IXRInteractor interactor) => transform;
 

@@ -1,7 +1,8 @@
-// Stand-in for the XR Interaction Toolkit 3 package (UnityEngine.XR.Interaction.Toolkit.Interactors, .Visuals, .UI): interactors whose selection is made through the interaction manager; the ray casts against the scene's colliders.
+// Stand-in for the XR Interaction Toolkit 3 package (UnityEngine.XR.Interaction.Toolkit.Interactors, .Visuals, .UI): interactors whose selection is made through the interaction manager (an input interactor's on its select input); the ray casts against the scene's colliders.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
+using UnityEngine.XR.Interaction.Toolkit.Inputs.Readers;
 using UnityEngine.XR.Interaction.Toolkit.Interactables;
 using UnityEngine.XR.Interaction.Toolkit.Interactors;
 using UnityEngine.XR.Interaction.Toolkit.UI;
@@ -91,7 +92,16 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactors
             if (m_InteractionManager == null) m_InteractionManager = XRInteractionManager.FindOrCreate();
         }
 
+        protected virtual void OnEnable() { if (m_InteractionManager != null) m_InteractionManager.RegisterInteractor(this); }
+        protected virtual void OnDisable() { if (m_InteractionManager != null) m_InteractionManager.UnregisterInteractor(this); }
+
         public virtual Transform GetAttachTransform(IXRInteractable interactable) => m_AttachTransform != null ? m_AttachTransform : transform;
+
+        // Whether the manager lets it select now.
+        public virtual bool isSelectActive => true;
+
+        // What it may hover and select this frame, nearest first: none for an interactor that casts nothing.
+        public virtual void GetValidTargets(List<IXRInteractable> targets) => targets.Clear();
 
         public virtual bool CanSelect(IXRSelectInteractable interactable) =>
             isActiveAndEnabled && interactable != null && (!hasSelection || interactablesSelected.Contains(interactable));
@@ -136,7 +146,27 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactors
         void IXRHoverInteractor.OnHoverExited(HoverExitEventArgs args) => OnHoverExited(args);
     }
 
-    public abstract class XRBaseInputInteractor : XRBaseInteractor { }
+    public abstract class XRBaseInputInteractor : XRBaseInteractor
+    {
+        [SerializeField] XRInputButtonReader m_SelectInput = new XRInputButtonReader("Select");
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            m_SelectInput.EnableDirectActionIfModeUsed();
+        }
+
+        protected override void OnDisable()
+        {
+            base.OnDisable();
+            m_SelectInput.DisableDirectActionIfModeUsed();
+        }
+
+        // The default State Change trigger: it selects on the frame its select input is pressed and keeps what it selects while
+        // the input is held; a manual interaction selects until it ends.
+        public override bool isSelectActive =>
+            isPerformingManualInteraction || m_SelectInput.ReadWasPerformedThisFrame() || (hasSelection && m_SelectInput.ReadIsPerformed());
+    }
 
     public class XRRayInteractor : XRBaseInputInteractor
     {
@@ -162,6 +192,35 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactors
         public bool manipulateAttachTransform { get => m_ManipulateAttachTransform; set => m_ManipulateAttachTransform = value; }
         public UIHoverEnterEvent uiHoverEntered { get => m_UIHoverEntered; set => m_UIHoverEntered = value; }
         public UIHoverExitEvent uiHoverExited { get => m_UIHoverExited; set => m_UIHoverExited = value; }
+
+        Pose m_AttachLocalPose;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            m_AttachLocalPose = new Pose(attachTransform.localPosition, attachTransform.localRotation);
+        }
+
+        // The interactable whose collider the ray hits first (anything else it hits blocks those behind).
+        public override void GetValidTargets(List<IXRInteractable> targets)
+        {
+            targets.Clear();
+            if (TryGetCurrent3DRaycastHit(out RaycastHit hit) && interactionManager != null && interactionManager.TryGetInteractableForCollider(hit.collider, out IXRInteractable interactable))
+                targets.Add(interactable);
+        }
+
+        // Without force grab, what it selects is held where the ray hits it: its attach transform goes there, and back when it lets go.
+        protected override void OnSelectEntering(SelectEnterEventArgs args)
+        {
+            base.OnSelectEntering(args);
+            if (TryGetCurrent3DRaycastHit(out RaycastHit hit)) attachTransform.position = hit.point;
+        }
+
+        protected override void OnSelectExiting(SelectExitEventArgs args)
+        {
+            base.OnSelectExiting(args);
+            attachTransform.SetLocalPositionAndRotation(m_AttachLocalPose.position, m_AttachLocalPose.rotation);
+        }
 
         // The ray along the origin's forward axis, cast against the scene's colliders.
         public bool TryGetCurrent3DRaycastHit(out RaycastHit raycastHit)
