@@ -84,7 +84,8 @@ namespace UnityEngine
     {
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public Vector3 center { get; set; }
+        [SerializeField] Vector3 m_Center;
+        public Vector3 center { get => m_Center; set => m_Center = value; }
         public float skinWidth { get; set; } = 0.08f;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
