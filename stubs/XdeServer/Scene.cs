@@ -312,6 +312,7 @@ namespace PhysicsServer
                 Leap();
                 Follow();
                 Couple();
+                Welds();
                 Control();
                 Beams();
                 Replay();
@@ -387,6 +388,8 @@ namespace PhysicsServer
             c.values[ValueName(topic.Substring(at + ".subscribe.".Length))] = payload;
             if (topic.EndsWith(".base_frame", StringComparison.Ordinal))
                 TakeHold(c);
+            if (c.type == "human/SkeletonController" && topic.EndsWith(".targets", StringComparison.Ordinal))
+                StreamTargets(c, payload);
             return true;
         }
 
@@ -452,10 +455,13 @@ namespace PhysicsServer
                         return Success(resultType);
                     }
                     c.values[ValueName(operation.Substring(3))] = a.Count == 1 ? a.Raw(0) : a.All;
-                    // a free joint puts its child body where it is set (a kinematic set, not physics)
-                    if (c.type == "core/FreeJoint" && operation == "setPosition" && c.references.TryGetValue("child_body", out byte[] child)
+                    // a free or weldable joint puts its child body where it is set (a kinematic set, not physics); a weld holds it there
+                    if ((c.type == "core/FreeJoint" || c.type == "core/WeldableJoint") && operation == "setPosition" && c.references.TryGetValue("child_body", out byte[] child)
                         && m_components.TryGetValue(new MessagePackReader(child).ReadInt64(), out Component body))
+                    {
                         body.values["position"] = a.Raw(0);
+                        c.values.Remove("weld_offset");
+                    }
                     return Success(resultType);
                 }
                 foreach (string prefix in new[] { "get", "is" })

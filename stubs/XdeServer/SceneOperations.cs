@@ -25,6 +25,8 @@ namespace PhysicsServer
         {
             if (c.type == "robots/TrajectoryRecorder")
                 return Trajectory(c, op, a);
+            if (c.type == "human/SkeletonController" && SkeletonControl(c, op, a) is byte[] controlled)
+                return controlled;
             switch (op)
             {
                 case "save_state":
@@ -82,8 +84,13 @@ namespace PhysicsServer
                 case "startRecording": case "stopRecording": case "stopReplay": case "replay": case "replayPosition":
                 case "saveReplayData": case "loadReplayData": case "pushReplayData": case "getRecordData":
                     return Recorder(c, op, a);
-                case "weld": case "unweld": case "reweld":
-                    c.values["welded"] = Bool(op != "unweld");
+                case "weld": case "unweld": case "reweld": case "setParent" when c.type == "core/WeldableJoint":
+                    // a weld holds the body where it is on its parent body (reweld: the body given, setParent: that one, welded or not)
+                    if (op != "setParent")
+                        c.values["welded"] = Bool(op != "unweld");
+                    if (op == "reweld" || op == "setParent")
+                        c.values["parent_body"] = a.Raw(0);
+                    c.values.Remove("weld_offset");
                     return Success(resultType);
                 case "enable": case "disable":
                     c.values["enabled"] = op == "enable" && a.Count == 1 ? a.Raw(0) : Bool(op == "enable"); // enable(b) or enable()
@@ -241,7 +248,7 @@ namespace PhysicsServer
                             w.WriteArrayHeader(3);
                             w.Write(q);
                             w.Write(0.0);
-                            w.Write(c.values.TryGetValue("welded", out byte[] welded) ? new MessagePackReader(welded).ReadBoolean() : Flag(c, "weld_at_start"));
+                            w.Write(Welded(c));
                         });
                     if (state == null)
                         continue;
@@ -269,8 +276,37 @@ namespace PhysicsServer
             Place(body, Compose(Holder(c), Pose(held)));
         }
 
+        /// <summary>Whether a weldable joint is welded: as weld/unweld left it, else as it starts.</summary>
+        private static bool Welded(Component joint)
+        {
+            return joint.values.ContainsKey("welded") ? Flag(joint, "welded") : Flag(joint, "weld_at_start");
+        }
+
         /// <summary>
-        /// Puts a body where it is wanted within the freedom of its joint: a free (or no) joint lets it go there, a hinge
+        /// In a step, after the manipulators: each welded weldable joint carries its body with its parent body, where the
+        /// body was on it when welded (its parent's own weld first).
+        /// </summary>
+        private void Welds()
+        {
+            var done = new HashSet<Component>();
+            void Hold(Component joint)
+            {
+                if (!done.Add(joint) || !Welded(joint) || !(Referenced(joint, "child_body") is Component body) || !body.values.ContainsKey("position")
+                    || !(Referenced(joint, "parent_body") is Component parent) || !parent.values.ContainsKey("position"))
+                    return;
+                if (JointOf(parent) is Component welded && welded.type == "core/WeldableJoint")
+                    Hold(welded);
+                var on = Pose(parent.values["position"]);
+                if (!joint.values.TryGetValue("weld_offset", out byte[] offset))
+                    joint.values["weld_offset"] = offset = Pose(Relative(on, Pose(body.values["position"])));
+                body.values["position"] = Pose(Compose(on, Pose(offset)));
+            }
+            foreach (Component joint in m_components.Values.Where(j => j.type == "core/WeldableJoint").ToList())
+                Hold(joint);
+        }
+
+        /// <summary>
+        /// Puts a body where it is wanted within the freedom of its joint: a free (or unwelded weldable, or no) joint lets it go there, a hinge
         /// turns it about its axis, a prismatic joint slides it along its axis (both within their limits), any other
         /// joint holds it.
         /// </summary>
@@ -278,7 +314,7 @@ namespace PhysicsServer
         {
             var pose = Pose(body.values["position"]);
             Component joint = JointOf(body);
-            if (joint == null || joint.type == "core/FreeJoint")
+            if (joint == null || joint.type == "core/FreeJoint" || joint.type == "core/WeldableJoint" && !Welded(joint))
                 body.values["position"] = Pose(wanted);
             else if (JointPosition(joint) is double && Axis(joint) is var (center, axis))
             {

@@ -120,7 +120,8 @@ namespace Program.Tests.P013
         }
 
         // The shipped PhysicsManager on the in-process server, the shipped rig and, 2 m before it, the shipped puppet (set further
-        // by edits) in play mode, the simulation active; the rig's laser manipulator grabs the puppet's object of that name.
+        // by edits) in play mode, the simulation active; the rig's right controller, aimed at the puppet's object of that name,
+        // grabs it with the laser (`xr right pose X,Y,0 0,0,0`, `xr right grip 1`).
         static XdePositionBasedManipulator Grab(int port, string name, params string[] edits)
         {
             var scene = PhysicsManager(port);
@@ -130,7 +131,10 @@ namespace Program.Tests.P013
             PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
             var laser = GameObject.Find("LaserManipulator").GetComponent<XdePositionBasedManipulator>();
             var held = GameObject.Find(name).GetComponent<XdeRigidBody>();
-            _ = laser.AttachRigidBodyAsync(held);
+            PlayUntil(() => held.transform.position != Vector3.zero); // where the server holds it
+            HostXr.SetPose("right", Vector3.Scale(held.transform.position, new Vector3(1, 1, 0)), Quaternion.identity);
+            PlayLoop.Frame();
+            HostXr.SetControl("right", "grip", "1");
             PlayUntil(() => laser.AttachedRigidBody == held);
             return laser;
         }
@@ -154,6 +158,8 @@ namespace Program.Tests.P013
             var targets = GameObject.Find("Targets").GetComponent<XdeRigidBody>();
             var arm = weld.parentBody;
             var skeleton = Object.FindAnyObjectByType<XdeSkeletonController>();
+            HostXr.SetPose("right", new Vector3(0.7f, 1.6f, 0), Quaternion.identity); // the laser carries the hand, unwelded from its arm
+            PlayUntil(() => hand.transform.position == new Vector3(0.7f, 1.6f, 2));
 
             Press("right");
             PlayUntil(() => weld.parentBody == targets);
@@ -169,6 +175,15 @@ namespace Program.Tests.P013
             Assert.Equal("PuppetTargetUnsnapped", hand.GetComponentInChildren<MeshRenderer>().sharedMaterial.name);
             PlayUntil(() => skeleton.targets[Fingers.spine].weight == 1);
             Assert.Equal(1, skeleton.targets[Fingers.rightHand].weight);
+
+            // the laser lets the hand go (carried, then pushed on by the press): its targets are put back at the skeleton, which stands on them, so it stays
+            var carried = hand.transform.position;
+            var released = System.Diagnostics.Stopwatch.StartNew();
+            string output = Output(() => { HostXr.SetControl("right", "grip", "0"); PlayUntil(() => released.ElapsedMilliseconds > 500); });
+            Assert.Null(laser.AttachedRigidBody);
+            Assert.DoesNotContain("Error", output);
+            Assert.Equal(carried, hand.transform.position);
+            Assert.Equal(new Vector2(0.7f, 1.6f), (Vector2)carried);
 
             laser.targetRigidBody = targets; // the laser holds no hand: the buttons do nothing
             Press("right");
@@ -193,7 +208,7 @@ namespace Program.Tests.P013
             Assert.NotEqual(Vector2.zero, line.sharedMaterial.mainTextureOffset);
             Assert.Equal(Vector2.zero, AssetDatabase.LoadAssetAtPath<Material>("Assets/INTERACT/02_ERGONOMICS/Materials/PuppetLookAtLine.mat").mainTextureOffset);
 
-            _ = laser.DetachAsync();
+            HostXr.SetControl("right", "grip", "0");
             PlayUntil(() => !line.enabled);
             Assert.False(line.enabled);
         }
