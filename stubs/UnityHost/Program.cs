@@ -310,6 +310,11 @@ namespace UnityHost
                     // the global shader values set, as the frame renders with them (a cut's planes)
                     foreach (var (name, shaderValue) in Shader.Globals())
                         Console.WriteLine("global " + name + " " + (shaderValue is Vector4 v ? FormattableString.Invariant($"({v.x:0.###}, {v.y:0.###}, {v.z:0.###}, {v.w:0.###})") : FormattableString.Invariant($"{shaderValue:0.###}")));
+                    // the frame's instanced draws: the mesh, the material and its colour, each instance's position and scale
+                    foreach (var (mesh, material, matrices) in Graphics.InstancedDraws)
+                        Console.WriteLine("instanced " + (mesh == null ? "no mesh" : mesh.name) + ", " + (material == null ? "no material" : material.name + " " + material.color) + ": "
+                            + string.Join("; ", matrices.Select(m => FormattableString.Invariant($"({m.m03:0.###}, {m.m13:0.###}, {m.m23:0.###}) scale ")
+                                + (m.lossyScale is var s && s.x == s.y && s.y == s.z ? FormattableString.Invariant($"{s.x:0.###}") : FormattableString.Invariant($"({s.x:0.###}, {s.y:0.###}, {s.z:0.###})")))));
                     break;
                 case "tool":
                     var tool = Next(queue, command);

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Graphics, GL, Gizmos, RenderSettings, QualitySettings, SystemInfo, GeometryUtility, LODGroup,
-// Canvas, graphics settings and the URP assets as data (nothing is drawn).
+// Canvas, graphics settings and the URP assets as data (nothing is drawn; the last frame's instanced draws are kept).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,9 +10,22 @@ namespace UnityEngine
     public static class Graphics
     {
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) { }
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count) { }
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices) { }
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) => DrawMeshInstanced(mesh, submeshIndex, material, matrices, matrices.Length);
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices) => DrawMeshInstanced(mesh, submeshIndex, material, matrices.ToArray());
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count)
+        {
+            if (s_InstancedFrame != Time.frameCount)
+                s_Instanced.Clear();
+            s_InstancedFrame = Time.frameCount;
+            s_Instanced.Add((mesh, material, matrices.Take(count).ToArray()));
+        }
+
+        static readonly List<(Mesh mesh, Material material, Matrix4x4[] matrices)> s_Instanced = new List<(Mesh, Material, Matrix4x4[])>();
+        static int s_InstancedFrame = -1;
+
+        /// The instanced draws of the last frame played (nothing is drawn, they are kept for the host's `tree`).
+        public static IEnumerable<(Mesh mesh, Material material, Matrix4x4[] matrices)> InstancedDraws
+            => Application.isPlaying && s_InstancedFrame == Time.frameCount - 1 ? s_Instanced : Enumerable.Empty<(Mesh, Material, Matrix4x4[])>();
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix, int materialIndex) { }
         public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation) { }

@@ -73,6 +73,8 @@ namespace Program.Tests.P008
             Assert.Equal(1, Assert.Single(monitor.manipulatibilityEigenValues), 6);
             Assert.Equal(Vector3.up, monitor.manipulatibilityEigenVectors[0] * Mathf.Sign(monitor.manipulatibilityEigenVectors[0].y));
             Assert.Equal(2, Assert.Single(monitor.massEigenValues), 6);
+            // the viewer's marker, drawn at the arm's joint and sized by the ratio (0.05 + 0.15 × ratio), as the host's tree shows the frame's draws
+            Assert.Contains("instanced Cube, no material: (0, 0, 0) scale 0.079", Host("tree"));
         }
 
         // K1: an external load puts its weight on its wrench, turned into the wrench frame's axes, once the simulation runs.
