@@ -155,7 +155,8 @@ namespace UnityEditor
             string path = Normalize(assetPath);
             if (path.Length == 0) return null;
             if (!s_Assets.ContainsKey(path)) LoadFile(path);
-            return s_Assets.TryGetValue(path, out List<Object> list) ? list.FirstOrDefault(o => o != null && type.IsInstanceOfType(o)) : null;
+            return s_Assets.TryGetValue(path, out List<Object> list) ? list.FirstOrDefault(o => o != null && type.IsInstanceOfType(o))
+                ?? (typeof(Component).IsAssignableFrom(type) ? list.OfType<GameObject>().FirstOrDefault()?.GetComponent(type) : null) : null;
         }
 
         public static Object[] LoadAllAssetsAtPath(string assetPath)

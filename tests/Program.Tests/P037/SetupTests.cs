@@ -62,7 +62,8 @@ namespace Program.Tests.P037
         }
 
         // Issue 23 item 8: the placed manager's scene leaves connecting and starting to its XdeServer, whose start (the
-        // steps behind its licence check, as AutoStartServers runs them) activates the bodies before the physics starts.
+        // steps behind its licence check, as AutoStartServers runs them) shows its loading screen and activates the bodies
+        // before the physics starts.
         [Fact]
         public void APlacedPhysicsManagersServerConnectsAndStartsThePhysicsOfItsActivatedBodies()
         {
@@ -71,11 +72,14 @@ namespace Program.Tests.P037
             Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab",
                 "menu", "GameObject/3D Object/Cube", "menu", "Component/XDE/Bodies/Xde Rigid Body", "menu", "Component/XDE/Bodies/Xde Mesh Collider");
             var xdeServer = InteractPhysicsManager.Instance.StartServers.XdeServer;
+            bool loadingShown = false;
             string log = Output(() =>
             {
                 UnityEngine.Host.PlayLoop.EnterPlayMode();
                 async System.Threading.Tasks.Task Start()
                 {
+                    await xdeServer.OnBeforeStartProcess();
+                    loadingShown = UnityEngine.Object.FindFirstObjectByType<SimulationLoadingScreen>() != null;
                     await xdeServer.OnAfterStartProcess();
                     await xdeServer.StartPhysics();
                 }
@@ -87,6 +91,8 @@ namespace Program.Tests.P037
 
             Assert.True(xdeServer.IsPhysicsStarted);
             Assert.DoesNotContain("Exception", log);
+            Assert.True(loadingShown); // the shipped loading screen, shown until the physics runs
+            Assert.Null(UnityEngine.Object.FindFirstObjectByType<SimulationLoadingScreen>());
         }
 
         [Fact]
