@@ -162,11 +162,12 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        // The value of the bound controls (under the binding mask), the most actuated binding winning, taken when it changed.
+        // The value of the bound controls (under the binding mask: a binding in one of its groups), the most actuated binding
+        // winning, taken when it changed.
         internal void ReadBindings()
         {
             InputBinding? mask = bindingMask ?? actionMap?.asset?.bindingMask;
-            bool Masked(InputBinding b) => mask?.groups == null || (b.groups ?? "").Split(';').Contains(mask.Value.groups);
+            bool Masked(InputBinding b) => mask?.groups == null || mask.Value.groups.Split(';').Intersect((b.groups ?? "").Split(';')).Any();
             (object value, InputControl control) best = (null, null);
             for (int i = 0; i < bindings.Count; i++)
             {
