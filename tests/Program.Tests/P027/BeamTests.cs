@@ -94,14 +94,14 @@ namespace Program.Tests.P027
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE && beam.GraphicalPositions.Length == 11);
             Assert.True(rendering.m_cableHasValidCurvature);
             Run(swept.LaunchTrajectoryRecordingAsync(false));
+            long started = server.Scene.Frame; // a step records the nodes' places before the move
+            SimulationTests.PlayUntil(() => server.Scene.Frame > started);
 
             var moved = new Vector3(1, 0.2f, 0);
             _ = free.SetPositionAsync(new Displacement(moved, Quaternion.identity));
             SimulationTests.PlayUntil(() => Vector3.Distance(beam.GraphicalPositions[10].position, moved) < 1e-3f && !rendering.m_cableHasValidCurvature);
             Assert.Equal(new Vector3(0.9f, 0, 0), beam.GraphicalPositions[9].position);
             Assert.False(rendering.m_cableHasValidCurvature);
-            var recorded = System.Diagnostics.Stopwatch.StartNew(); // the server's next steps record the moved node
-            SimulationTests.PlayUntil(() => recorded.ElapsedMilliseconds > 200);
             Run(swept.StopTrajectoryRecordingAsync());
             var mesh = swept.ComputeTrajectorySweptVolumeMeshAsync();
             Run(mesh);
