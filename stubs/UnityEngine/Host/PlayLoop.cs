@@ -29,7 +29,7 @@ namespace UnityEngine.Host
         public static bool IsPlaying => Application.isPlaying;
 
         /// The main-thread context: continuations posted to it run in Pump().
-        public static MainThreadContext Context { get; } = new MainThreadContext();
+        public static MainThreadContext Context { get; private set; } = new MainThreadContext();
 
         public static void EnterPlayMode()
         {
@@ -136,7 +136,7 @@ namespace UnityEngine.Host
             if (s_Restore && SynchronizationContext.Current == Context) SynchronizationContext.SetSynchronizationContext(s_Previous);
         }
 
-        /// Destroys every object, clears the scenes, Time, input and Application.isPlaying (between test cases).
+        /// Destroys every object, clears the scenes, Time, input and Application.isPlaying, and gives the next world its own main-thread context (between test cases).
         public static void ResetWorld()
         {
             s_PendingDestroy.Clear();
@@ -152,6 +152,7 @@ namespace UnityEngine.Host
             Context.Clear();
             Application.SetPlaying(false);
             if (SynchronizationContext.Current == Context) SynchronizationContext.SetSynchronizationContext(s_Previous);
+            Context = new MainThreadContext(); // what the last world's awaits post later (after a delay, a server's reply) goes to the old one, which drops it
         }
 
         // An editor object kept out of the scene file (the scene view's camera, previews) lives on through play mode.
@@ -291,11 +292,17 @@ namespace UnityEngine.Host
         public bool IsMainThread => Thread.CurrentThread.ManagedThreadId == m_MainThread;
         public int PendingCount => m_Queue.Count;
 
-        public override void Post(SendOrPostCallback d, object state) => m_Queue.Enqueue((d, state, null));
+        bool m_Cleared;
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            if (!m_Cleared) m_Queue.Enqueue((d, state, null));
+        }
 
         public override void Send(SendOrPostCallback d, object state)
         {
             if (IsMainThread) { d(state); return; }
+            if (m_Cleared) return;
             using var done = new ManualResetEventSlim(false);
             m_Queue.Enqueue((d, state, done));
             done.Wait();
@@ -324,8 +331,10 @@ namespace UnityEngine.Host
             }
         }
 
+        // A world's context ends with it: it drops what is posted to it afterwards.
         internal void Clear()
         {
+            m_Cleared = true;
             while (m_Queue.TryDequeue(out var item)) item.done?.Set();
         }
     }
