@@ -68,11 +68,7 @@ namespace Program.Tests.P013
         // holder open) with the puppet button.
         static Button PuppetButton(int port, out XdeScene scene, out GameObject menuHolder)
         {
-            XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort = port;
-            Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab");
-            var manager = GameObject.Find("PhysicsManager");
-            manager.GetComponent<Interact.Server.StartServers>().enabled = false;
-            scene = manager.GetComponent<XdeScene>();
+            scene = PhysicsManager(port);
             var menu = (GameObject)PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>("Assets/INTERACT/01_IMMERSION/Prefabs/VRMenu.prefab"));
             menuHolder = menu.transform.Find("Menu holder").gameObject;
             return menuHolder.GetComponentInChildren<Button>();
