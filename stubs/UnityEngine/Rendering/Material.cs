@@ -52,7 +52,6 @@ namespace UnityEngine
         public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
         public static float GetGlobalFloat(int nameID) => s_Globals.TryGetValue(nameID, out object value) && value is float f ? f : 0f;
         public static int GetGlobalInt(string name) => (int)GetGlobalFloat(name);
-        public static int GetGlobalInt(int nameID) => (int)GetGlobalFloat(nameID);
         public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
         public static Vector4 GetGlobalVector(int nameID) => s_Globals.TryGetValue(nameID, out object value) && value is Vector4 v ? v : Vector4.zero;
         /// The global values set, by name (what the frame renders with; the host's `tree` prints them).
