@@ -2,7 +2,6 @@
 namespace UnityEditor.Animations { internal sealed class NamespaceMarker { } }
 namespace UnityEditor.ShortcutManagement { internal sealed class NamespaceMarker { } }
 namespace UnityEditor.VersionControl { internal sealed class NamespaceMarker { } }
-namespace UnityEditor.XR.Management { internal sealed class NamespaceMarker { } }
 namespace Unity.EditorCoroutines.Editor { internal sealed class NamespaceMarker { } }
 
 namespace UnityEditor.PackageManager
