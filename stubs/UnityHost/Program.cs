@@ -72,11 +72,9 @@ namespace UnityHost
 
         // The project's own views (the INTERACT windows' layouts) stand in the repository's Assets folder; another project
         // folder gets them linked, as a Unity project gets them from the installed package.
-        public static void LinkViews(string project) => LinkViews(project, null);
-
-        static void LinkViews(string project, string _, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
+        public static void LinkViews(string project)
         {
-            string repository = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
+            string repository = Repository();
             foreach (string views in new[] { "UI", "License" })
             {
                 string source = Path.Combine(repository, "Assets", "INTERACT", "00_CORE", "Editor", views);
