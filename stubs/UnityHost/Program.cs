@@ -455,11 +455,9 @@ namespace UnityHost
         // By name or hierarchy path, also an inactive object, as the Hierarchy window shows it.
         static GameObject FindObject(string name)
         {
-            var found = GameObject.Find(name) ?? UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault(g => g.name == name || PathOf(g.transform) == name);
+            var found = GameObject.Find(name) ?? UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault(g => g.name == name || EditorHost.PathOf(g.transform) == name);
             return found ?? throw new HostError("no object named " + name);
         }
-
-        static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
         // NAME/Component.field: the component (or asset) and the field's path.
         static (UnityEngine.Object, string) Field(string target, string command)

@@ -393,7 +393,8 @@ namespace UnityEditor.Host
             throw new ArgumentException("'" + text + "' is not a " + type.Name);
         }
 
-        static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        // The object's hierarchy path ("Parent/Child"), as the Hierarchy window shows it.
+        public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
         // The editor closing: EditorApplication.quitting.
         public static void Quit() => EditorApplication.RaiseQuitting();
