@@ -19,12 +19,12 @@ namespace Program.Tests.P027
             var scene = SimulationTests.NewScene(5824);
             var hand = SimulationRuleTests.Body("hand", Vector3.zero);
             var tool = SimulationRuleTests.Body("tool", Vector3.up);
-            var weld = tool.gameObject.AddComponent<XdeWeldableJoint>();
+            UnityEditor.Selection.activeGameObject = tool.gameObject; // the host's Component menu: the editor serializes the joint it adds (its unique id)
+            UnityEditor.Host.EditorHost.ExecuteMenuItem("Component/XDE/Joints/Xde Weldable joint");
+            var weld = tool.GetComponent<XdeWeldableJoint>();
             weld.parentBody = hand;
             weld.childBody = tool;
             var saver = scene.gameObject.AddComponent<XdeStateSaver>();
-            // The editor serializes what it adds, which queues the behaviours for their unique ids; the stand-ins don't.
-            ((ISerializationCallbackReceiver)weld).OnBeforeSerialize();
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
 
@@ -75,10 +75,11 @@ namespace Program.Tests.P027
             var scene = SimulationTests.NewScene(6165);
             var hand = SimulationRuleTests.Body("hand", Vector3.zero);
             var tool = SimulationRuleTests.Body("tool", Vector3.up);
-            var weld = tool.gameObject.AddComponent<XdeWeldableJoint>();
+            UnityEditor.Selection.activeGameObject = tool.gameObject; // the host's Component menu, as above
+            UnityEditor.Host.EditorHost.ExecuteMenuItem("Component/XDE/Joints/Xde Weldable joint");
+            var weld = tool.GetComponent<XdeWeldableJoint>();
             weld.parentBody = hand;
             weld.childBody = tool;
-            ((ISerializationCallbackReceiver)weld).OnBeforeSerialize();
             UnityEditor.Selection.activeGameObject = scene.gameObject; // the host's menu, set, click and inspect (its Reset takes the scene)
             UnityEditor.Host.EditorHost.ExecuteMenuItem("Component/XDE/Tools/Xde Auto State Saver");
             var auto = scene.GetComponent<XdeAutoStateSaver>();
