@@ -147,8 +147,8 @@ namespace Program.Tests.P014
         }
     
 
-        // A contact with a body not to touch sends the scenario back to the retry step (the stand-in server
-        // computes no contacts: the contact is handed to the retry's handler as its monitor would).
+        // A contact with a body not to touch sends the scenario back to the retry step (the parts here are no bodies, which
+        // the server would report in contact: the contact is handed to the retry's handler as its monitor would).
         [Fact]
         public void ContactWithAForbiddenBodyGoesBackToTheRetryStep()
         {
@@ -173,8 +173,7 @@ namespace Program.Tests.P014
             SimulationTests.PlayUntil(() => first.IsActive);
             first.interestPoints[0].transform.position = new Vector3(0.01f, 0, 0);
             SimulationTests.PlayUntil(() => second.IsActive);
-            var sceneManager = (RalmeTor.Core.XsmSceneManager)typeof(XdeAsbFailAndRetry).GetField("sceneManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(retry);
-            long wallId = System.Linq.Enumerable.First(sceneManager.ComponentMap, c => c.Value.GetBehaviour() == retry.doNotTouchBodies[0]).Key;
+            long wallId = retry.doNotTouchBodies[0].UnityComponent.ICComponent.getId(); // its client component's id, as the monitor gives it
             var contact = new xde_types.core.contact_bodypair { body_j = wallId };
             contact.points.Add(new xde_types.core.contact_point { gap = 0 });
             retry.OnContact(contact);
