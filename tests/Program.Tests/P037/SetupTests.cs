@@ -169,6 +169,7 @@ namespace Program.Tests.P037
             var rule = Simulation();
             Host("place", "Assets/INTERACT/09_LIBRARY/Prefabs/IIWA.prefab", "menu", "GameObject/Create Empty", "parent", "GameObject", "IIWA",
                 "select", "GameObject", "menu", "Component/XDE/Bodies/Xde Rigid Body");
+            // ImportPrefab's private step past its licence check, which refuses here: no program path or host command reaches it
             typeof(LibraryMenu).GetMethod("CreateCollisionLayer", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { GameObject.Find("IIWA"), "IIWA" });
 
             var group = Assert.Single(rule.groups, g => g.name == "IIWA");
