@@ -1,3 +1,4 @@
+using System.Linq;
 using RalmeTor.Core;
 using RalmeTor.Core.Collision.Monitoring;
 using UnityEditor.Host;
@@ -17,10 +18,8 @@ namespace Program.Tests.P027
             using var server = PhysicsServer.Server.Start(6174, "xsm");
             var scene = SimulationTests.NewScene(6174);
             scene.gameObject.AddComponent<XdeCollisionGroupsMonitor>();
-            var hand = SimulationRuleTests.Body("hand", Vector3.zero);
-            var wall = SimulationRuleTests.Body("wall", new Vector3(0.5f, 0, 0)); // overlapping the hand
-            foreach (var body in new[] { hand, wall }) // their collider meshes, as the Component menu's Reset sets them
-                body.GetComponent<XdeMeshCollider>().Reset();
+            Host(SimulationRuleTests.MenuBody("hand", Vector3.zero).Concat(SimulationRuleTests.MenuBody("wall", new Vector3(0.5f, 0, 0))).ToArray()); // overlapping
+            var hand = GameObject.Find("hand").GetComponent<XdeRigidBody>();
             var contacts = hand.gameObject.AddComponent<XdeContactsMonitor>();
             contacts.bodyA = hand;
             var display = hand.gameObject.AddComponent<XdeContactsDisplay>();
