@@ -118,7 +118,7 @@ namespace PhysicsServer
             foreach (Component c in m_components.Values.Where(c => c.type == "hand/LeapSmartAttach"))
             {
                 Component device = Referenced(c, "leap_device"), tracker = Referenced(c, "infield_tracker");
-                bool enabled = c.values.ContainsKey("enabled") ? Flag(c, "enabled") : Flag(c, "enable_at_start");
+                bool enabled = Flag(c, "enabled", "enable_at_start");
                 if (device == null || tracker == null || !enabled || !c.values.ContainsKey("skeleton_id"))
                     continue;
                 bool visible = LeapHand(device) is var (confidence, _, _) && confidence > 0.5, attached = Flag(tracker, "attached");
@@ -144,11 +144,10 @@ namespace PhysicsServer
         /// <summary>The hand a Leap skeleton device's device tracks on its side (its confidence, palm and grab), or null.</summary>
         private (float confidence, double[] position, double grab)? LeapHand(Component device)
         {
-            int id = device.values.TryGetValue("device_id", out byte[] raw) ? new MessagePackReader(raw).ReadInt32() : 0;
-            return m_leap.TryGetValue(id, out var hands) && hands.TryGetValue(Left(device), out var hand) ? hand : null;
+            return m_leap.TryGetValue((int)Number(device, "device_id"), out var hands) && hands.TryGetValue(Left(device), out var hand) ? hand : null;
         }
 
         /// <summary>Whether a Leap skeleton device tracks a left hand (its side as configured, or as set since).</summary>
-        private static bool Left(Component device) => Flag(device, device.values.ContainsKey("hand_side") ? "hand_side" : "is_left");
+        private static bool Left(Component device) => Flag(device, "hand_side", "is_left");
     }
 }

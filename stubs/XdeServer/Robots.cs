@@ -22,7 +22,7 @@ namespace PhysicsServer
             {
                 Component body = Referenced(c, "target") ?? Referenced(c, "target_body");
                 if (body == null || !body.values.ContainsKey("position") || !c.values.TryGetValue("h_ref", out byte[] reference)
-                    || !(c.values.ContainsKey("enabled") ? Flag(c, "enabled") : Flag(c, "enabled_at_startup")))
+                    || !Flag(c, "enabled", "enabled_at_startup"))
                     continue;
                 var onBody = Relative(CouplingFrame(c, "h_ic_i", "h_ic_0_t0"), (new double[3], new double[] { 0, 0, 0, 1 }));
                 Place(body, Compose(Compose(Pose(reference), CouplingFrame(c, "h_jc_j", "h_jc_0_t0")), onBody));
@@ -171,7 +171,7 @@ namespace PhysicsServer
                 manipulability = Eigen(JJt).Where(e => e.value > 1e-12).Select(e => (Math.Sqrt(e.value), e.vector)).ToList();
                 if (M.Determinant() > 1e-12)
                     masses = Eigen(J * M.Inverse() * J.Transpose()).Where(e => e.value > 1e-12).Select(e => (1 / e.value, e.vector)).OrderBy(e => e.Item1).ToList();
-                if (c.values.ContainsKey("force_polytope_computation_enabled") ? Flag(c, "force_polytope_computation_enabled") : Flag(c, "compute_force_polytope"))
+                if (Flag(c, "force_polytope_computation_enabled", "compute_force_polytope"))
                 {
                     var forces = J.Transpose().PseudoInverse();
                     for (int corner = 0; corner < 1 << chain.Count; corner++)

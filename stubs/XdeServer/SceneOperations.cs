@@ -279,7 +279,7 @@ namespace PhysicsServer
         /// <summary>Whether a weldable joint is welded: as weld/unweld left it, else as it starts.</summary>
         private static bool Welded(Component joint)
         {
-            return joint.values.ContainsKey("welded") ? Flag(joint, "welded") : Flag(joint, "weld_at_start");
+            return Flag(joint, "welded", "weld_at_start");
         }
 
         /// <summary>
@@ -423,6 +423,12 @@ namespace PhysicsServer
         private static bool Flag(Component c, string name)
         {
             return c.values.TryGetValue(name, out byte[] v) && new MessagePackReader(v).ReadBoolean();
+        }
+
+        /// <summary>A switch as set since (name), else as the component started (initial).</summary>
+        private static bool Flag(Component c, string name, string initial)
+        {
+            return Flag(c, c.values.ContainsKey(name) ? name : initial);
         }
 
         private static double Number(Component c, string name)
