@@ -39,8 +39,8 @@ namespace PhysicsServer
                         : Number(beam, "configuration_type") == 1 ? Displacements(beam.values.TryGetValue("reference_displacements", out byte[] d) ? d : null)
                         : Straight(Vector(beam, "reference_start"), Vector(beam, "reference_end"), (int)Number(beam, "nb_nodes"));
                 // an attach point's node is carried by its body, where it was on the body when the scene came
-                foreach (long id in beam.references.TryGetValue("attach_points", out byte[] ids) ? Longs(ids) : new List<long>())
-                    if (m_components.TryGetValue(id, out Component attach) && Referenced(attach, "body") is Component body && body.values.TryGetValue("position", out byte[] at)
+                foreach (Component attach in ReferencedList(beam, "attach_points"))
+                    if (Referenced(attach, "body") is Component body && body.values.TryGetValue("position", out byte[] at)
                         && (int)Number(attach, "node_index") is int i && i >= 0 && i < nodes.Count)
                     {
                         if (!attach.values.ContainsKey("node_offset"))
@@ -104,15 +104,6 @@ namespace PhysicsServer
             for (int i = 0; i < n; i++)
                 list.Add(Pose(r.ReadRaw().ToArray()));
             return list;
-        }
-
-        private static List<long> Longs(byte[] raw)
-        {
-            var r = new MessagePackReader(raw);
-            r.ReadArrayHeader();
-            var ids = new List<long>();
-            for (int n = r.ReadArrayHeader(); ids.Count < n;) ids.Add(r.ReadInt64());
-            return ids;
         }
 
         private static List<(double[] p, double[] q)> Straight(double[] start, double[] end, int count)

@@ -47,14 +47,9 @@ namespace PhysicsServer
             var bodies = new List<Component>();
             if (Referenced(model, "root_body") is Component root)
                 bodies.Add(root);
-            if (model.references.TryGetValue("rigid_bodies", out byte[] raw))
-            {
-                var r = new MessagePackReader(raw);
-                int n = r.ReadArrayHeader();
-                for (int i = 0; i < n; i++)
-                    if (m_components.TryGetValue(r.ReadInt64(), out Component b) && !bodies.Contains(b))
-                        bodies.Add(b);
-            }
+            foreach (Component b in ReferencedList(model, "rigid_bodies"))
+                if (!bodies.Contains(b))
+                    bodies.Add(b);
             for (int i = 0; i < bodies.Count; i++)
                 foreach (Component j in m_components.Values.Where(j => j.type.EndsWith("Joint", StringComparison.Ordinal) && Referenced(j, "parent_body") == bodies[i]).OrderBy(j => j.id))
                     if (Referenced(j, "child_body") is Component child && !bodies.Contains(child))

@@ -252,6 +252,22 @@ namespace PhysicsServer
             return r.NextMessagePackType == MessagePackType.Integer && m_components.TryGetValue(r.ReadInt64(), out Component found) ? found : null;
         }
 
+        /// <summary>The components a list reference of c names by their ids ([ids...], or a vector_ref [[ids...]]), those there are.</summary>
+        private List<Component> ReferencedList(Component c, string name)
+        {
+            var found = new List<Component>();
+            if (!c.references.TryGetValue(name, out byte[] raw))
+                return found;
+            var r = new MessagePackReader(raw);
+            int n = r.ReadArrayHeader();
+            if (n == 1 && r.NextMessagePackType == MessagePackType.Array)
+                n = r.ReadArrayHeader();
+            for (int i = 0; i < n; i++)
+                if (m_components.TryGetValue(r.ReadInt64(), out Component listed))
+                    found.Add(listed);
+            return found;
+        }
+
         /// <summary>The poses of the bones a tracking device holds, by bone index (a transform skeleton device streams them as a vector).</summary>
         private static Dictionary<int, byte[]> Bones(Component device)
         {
@@ -456,8 +472,7 @@ namespace PhysicsServer
                     }
                     c.values[ValueName(operation.Substring(3))] = a.Count == 1 ? a.Raw(0) : a.All;
                     // a free or weldable joint puts its child body where it is set (a kinematic set, not physics); a weld holds it there
-                    if ((c.type == "core/FreeJoint" || c.type == "core/WeldableJoint") && operation == "setPosition" && c.references.TryGetValue("child_body", out byte[] child)
-                        && m_components.TryGetValue(new MessagePackReader(child).ReadInt64(), out Component body))
+                    if ((c.type == "core/FreeJoint" || c.type == "core/WeldableJoint") && operation == "setPosition" && Referenced(c, "child_body") is Component body)
                     {
                         body.values["position"] = a.Raw(0);
                         c.values.Remove("weld_offset");

@@ -49,10 +49,8 @@ namespace PhysicsServer
         private List<Component> RobotJoints(Component recorder)
         {
             var joints = new List<Component>();
-            var r = new MessagePackReader(recorder.references.TryGetValue("robots", out byte[] raw) ? raw : Wire.Item((ref MessagePackWriter w) => w.WriteArrayHeader(0)));
-            for (int i = 0, n = r.ReadArrayHeader(); i < n; i++)
-                if (m_components.TryGetValue(r.ReadInt64(), out Component robot) && robot.fullname != null)
-                    joints.AddRange(m_components.Values.Where(j => JointPosition(j) is double && j.fullname != null
+            foreach (Component robot in ReferencedList(recorder, "robots").Where(robot => robot.fullname != null))
+                joints.AddRange(m_components.Values.Where(j => JointPosition(j) is double && j.fullname != null
                         && (j.fullname == robot.fullname || j.fullname.StartsWith(robot.fullname + ".", StringComparison.Ordinal))).OrderBy(j => j.id));
             return joints;
         }
