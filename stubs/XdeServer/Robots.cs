@@ -50,6 +50,12 @@ namespace PhysicsServer
             foreach (Component b in ReferencedList(model, "rigid_bodies"))
                 if (!bodies.Contains(b))
                     bodies.Add(b);
+            return Hanging(bodies);
+        }
+
+        /// <summary>The bodies given, then those the joints hang below them (each once): the bodies they carry.</summary>
+        private List<Component> Hanging(List<Component> bodies)
+        {
             for (int i = 0; i < bodies.Count; i++)
                 foreach (Component j in m_components.Values.Where(j => j.type.EndsWith("Joint", StringComparison.Ordinal) && Referenced(j, "parent_body") == bodies[i]).OrderBy(j => j.id))
                     if (Referenced(j, "child_body") is Component child && !bodies.Contains(child))
@@ -93,12 +99,7 @@ namespace PhysicsServer
                 var joints = new List<Actuated>();
                 foreach (Component b in bodies)
                     if (JointOf(b) is Component j && (j.type == "core/HingeJoint" || j.type == "core/PrismaticJoint") && bodies.Contains(Referenced(j, "parent_body")) && Axis(j) is var (center, axis))
-                    {
-                        var below = new List<Component> { b };
-                        for (int i = 0; i < below.Count; i++)
-                            below.AddRange(bodies.Where(d => !below.Contains(d) && JointOf(d) is Component k && Referenced(k, "parent_body") == below[i]).ToList());
-                        joints.Add(new Actuated { body = b, joint = j, center = center, axis = axis, below = below });
-                    }
+                        joints.Add(new Actuated { body = b, joint = j, center = center, axis = axis, below = Hanging(new List<Component> { b }) });
                 Component scene = m_components.Values.FirstOrDefault(s => s.type == "core/Scene");
                 double[] up = scene != null && Vector(scene, "vertical_direction_up") is var u && Dot(u, u) > 0 ? u : new double[] { 0, 1, 0 };
                 double g = model == null || !Flag(model, "use_gravity") ? 0 : scene != null && scene.values.ContainsKey("gravity") ? Number(scene, "gravity") : 9.80665;
