@@ -42,11 +42,7 @@ namespace PhysicsServer
                 foreach (Component attach in ReferencedList(beam, "attach_points"))
                     if (Referenced(attach, "body") is Component body && body.values.TryGetValue("position", out byte[] at)
                         && (int)Number(attach, "node_index") is int i && i >= 0 && i < nodes.Count)
-                    {
-                        if (!attach.values.ContainsKey("node_offset"))
-                            attach.values["node_offset"] = Pose(Relative(Pose(at), nodes[i]));
-                        nodes[i] = Compose(Pose(at), Pose(attach.values["node_offset"]));
-                    }
+                        nodes[i] = KeptOn(attach, "node_offset", Pose(at), nodes[i]);
                 if (nodes.Count == 0)
                     continue; // no node, no positions to publish
                 beam.values["positions"] = Wire.Item((ref MessagePackWriter w) =>

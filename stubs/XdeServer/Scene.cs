@@ -857,6 +857,14 @@ namespace PhysicsServer
             return (Rotate(inverse, new[] { b.p[0] - a.p[0], b.p[1] - a.p[1], b.p[2] - a.p[2] }), Multiply(inverse, b.q));
         }
 
+        /// <summary>A pose carried by the frame carrier: where it was on the carrier when first carried (keeper's value offset keeps it).</summary>
+        private static (double[] p, double[] q) KeptOn(Component keeper, string offset, (double[] p, double[] q) carrier, (double[] p, double[] q) pose)
+        {
+            if (!keeper.values.TryGetValue(offset, out byte[] on))
+                keeper.values[offset] = on = Pose(Relative(carrier, pose));
+            return Compose(carrier, Pose(on));
+        }
+
         private static double[] Multiply(double[] a, double[] b)
         {
             return new[]

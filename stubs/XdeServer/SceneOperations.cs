@@ -296,10 +296,7 @@ namespace PhysicsServer
                     return;
                 if (JointOf(parent) is Component welded && welded.type == "core/WeldableJoint")
                     Hold(welded);
-                var on = Pose(parent.values["position"]);
-                if (!joint.values.TryGetValue("weld_offset", out byte[] offset))
-                    joint.values["weld_offset"] = offset = Pose(Relative(on, Pose(body.values["position"])));
-                body.values["position"] = Pose(Compose(on, Pose(offset)));
+                body.values["position"] = Pose(KeptOn(joint, "weld_offset", Pose(parent.values["position"]), Pose(body.values["position"])));
             }
             foreach (Component joint in m_components.Values.Where(j => j.type == "core/WeldableJoint").ToList())
                 Hold(joint);
