@@ -105,15 +105,8 @@ namespace PhysicsServer
                 if (LeapHand(c) is var (_, position, grab))
                 {
                     var joints = LeapJoints(Left(c), position, grab);
-                    c.values["bones"] = Wire.Item((ref MessagePackWriter w) =>
-                    {
-                        w.WriteMapHeader(joints.Count);
-                        for (int i = 0; i < joints.Count; i++)
-                        {
-                            w.Write(i);
-                            w.WriteRaw(Pose(new[] { joints[i].p[0], joints[i].p[1], -joints[i].p[2] }, new[] { -joints[i].q[0], -joints[i].q[1], joints[i].q[2], joints[i].q[3] }));
-                        }
-                    });
+                    c.values["bones"] = Bones(Enumerable.Range(0, joints.Count).ToDictionary(i => i,
+                        i => Pose(new[] { joints[i].p[0], joints[i].p[1], -joints[i].p[2] }, new[] { -joints[i].q[0], -joints[i].q[1], joints[i].q[2], joints[i].q[3] })));
                 }
             foreach (Component c in m_components.Values.Where(c => c.type == "hand/LeapSmartAttach"))
             {

@@ -164,15 +164,7 @@ namespace PhysicsServer
                 }
                 var bones = Bones(c);
                 bones[bone] = pose;
-                c.values["bones"] = Wire.Item((ref MessagePackWriter w) =>
-                {
-                    w.WriteMapHeader(bones.Count);
-                    foreach (var b in bones)
-                    {
-                        w.Write(b.Key);
-                        w.WriteRaw(b.Value);
-                    }
-                });
+                c.values["bones"] = Bones(bones);
                 RecordInput(c, "bones");
             }
         }
@@ -286,6 +278,20 @@ namespace PhysicsServer
                     bones[r.ReadInt32()] = r.ReadRaw().ToArray();
             }
             return bones;
+        }
+
+        /// <summary>A tracking device's bones value: {bone index: pose}.</summary>
+        private static byte[] Bones(Dictionary<int, byte[]> bones)
+        {
+            return Wire.Item((ref MessagePackWriter w) =>
+            {
+                w.WriteMapHeader(bones.Count);
+                foreach (var b in bones)
+                {
+                    w.Write(b.Key);
+                    w.WriteRaw(b.Value);
+                }
+            });
         }
 
         /// <summary>The components the scene holds, by id.</summary>
