@@ -129,10 +129,10 @@ namespace PhysicsServer
         private (double m, double[] cog, Matrix<double> inertia) MassOf(Component body)
         {
             var pose = Pose(body.values["position"]);
-            var d = Dynamics(body);
+            var (cog, inertia) = Inertial(body);
             var R = Matrix<double>.Build.DenseOfColumnArrays(Rotate(pose.q, new double[] { 1, 0, 0 }), Rotate(pose.q, new double[] { 0, 1, 0 }), Rotate(pose.q, new double[] { 0, 0, 1 }));
-            var I = Matrix<double>.Build.DenseOfRowMajor(3, 3, d?.inertia ?? StoredInertia(body));
-            return (Number(body, "mass"), Compose(pose, (d?.cog ?? Vector(body, "center_of_gravity"), pose.q)).p, R * I * R.Transpose());
+            var I = Matrix<double>.Build.DenseOfRowMajor(3, 3, inertia);
+            return (Number(body, "mass"), Compose(pose, (cog, pose.q)).p, R * I * R.Transpose());
         }
 
         private static string Name(Component body)

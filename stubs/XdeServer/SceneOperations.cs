@@ -464,10 +464,8 @@ namespace PhysicsServer
             foreach (Component b in bodies)
             {
                 var inertial = Relative(links[b], Pose(b.values["position"]));
-                var d = Dynamics(b);
-                double[] cog = d?.cog ?? Vector(b, "center_of_gravity");
+                var (cog, I) = Inertial(b);
                 double[] at = Rotate(inertial.q, cog);
-                double[] I = d?.inertia ?? StoredInertia(b);
                 s.Append("  <link name=\"").Append(Link(b)).Append("\">\n    <inertial>\n      <origin xyz=\"")
                  .Append(Xyz(new[] { inertial.p[0] + at[0], inertial.p[1] + at[1], inertial.p[2] + at[2] })).Append("\" rpy=\"").Append(Rpy(inertial.q)).Append("\"/>\n")
                  .Append("      <mass value=\"").Append(F(Number(b, "mass"))).Append("\"/>\n")
@@ -535,6 +533,12 @@ namespace PhysicsServer
             bool useMin = r.ReadBoolean();
             double min = r.ReadDouble();
             return (useMin ? min : none, useMax ? max : noneAbove);
+        }
+
+        /// <summary>A body's center of gravity and inertia at it (body frame): computed (Dynamics), else those it was given.</summary>
+        private (double[] cog, double[] inertia) Inertial(Component body)
+        {
+            return Dynamics(body) ?? (Vector(body, "center_of_gravity"), StoredInertia(body));
         }
 
         private static double[] StoredInertia(Component body)
