@@ -22,7 +22,7 @@ namespace PhysicsServer
             {
                 Component body = Referenced(c, "target") ?? Referenced(c, "target_body");
                 if (body == null || !body.values.ContainsKey("position") || !c.values.TryGetValue("h_ref", out byte[] reference)
-                    || !(c.values.ContainsKey("enabled") ? Flag(c, "enabled") : Flag(c, "enabled_at_startup")))
+                    || !Flag(c, "enabled", "enabled_at_startup"))
                     continue;
                 var onBody = Relative(CouplingFrame(c, "h_ic_i", "h_ic_0_t0"), (new double[3], new double[] { 0, 0, 0, 1 }));
                 Place(body, Compose(Compose(Pose(reference), CouplingFrame(c, "h_jc_j", "h_jc_0_t0")), onBody));
@@ -47,14 +47,15 @@ namespace PhysicsServer
             var bodies = new List<Component>();
             if (Referenced(model, "root_body") is Component root)
                 bodies.Add(root);
-            if (model.references.TryGetValue("rigid_bodies", out byte[] raw))
-            {
-                var r = new MessagePackReader(raw);
-                int n = r.ReadArrayHeader();
-                for (int i = 0; i < n; i++)
-                    if (m_components.TryGetValue(r.ReadInt64(), out Component b) && !bodies.Contains(b))
-                        bodies.Add(b);
-            }
+            foreach (Component b in ReferencedList(model, "rigid_bodies"))
+                if (!bodies.Contains(b))
+                    bodies.Add(b);
+            return Hanging(bodies);
+        }
+
+        /// <summary>The bodies given, then those the joints hang below them (each once): the bodies they carry.</summary>
+        private List<Component> Hanging(List<Component> bodies)
+        {
             for (int i = 0; i < bodies.Count; i++)
                 foreach (Component j in m_components.Values.Where(j => j.type.EndsWith("Joint", StringComparison.Ordinal) && Referenced(j, "parent_body") == bodies[i]).OrderBy(j => j.id))
                     if (Referenced(j, "child_body") is Component child && !bodies.Contains(child))
@@ -98,12 +99,7 @@ namespace PhysicsServer
                 var joints = new List<Actuated>();
                 foreach (Component b in bodies)
                     if (JointOf(b) is Component j && (j.type == "core/HingeJoint" || j.type == "core/PrismaticJoint") && bodies.Contains(Referenced(j, "parent_body")) && Axis(j) is var (center, axis))
-                    {
-                        var below = new List<Component> { b };
-                        for (int i = 0; i < below.Count; i++)
-                            below.AddRange(bodies.Where(d => !below.Contains(d) && JointOf(d) is Component k && Referenced(k, "parent_body") == below[i]).ToList());
-                        joints.Add(new Actuated { body = b, joint = j, center = center, axis = axis, below = below });
-                    }
+                        joints.Add(new Actuated { body = b, joint = j, center = center, axis = axis, below = Hanging(new List<Component> { b }) });
                 Component scene = m_components.Values.FirstOrDefault(s => s.type == "core/Scene");
                 double[] up = scene != null && Vector(scene, "vertical_direction_up") is var u && Dot(u, u) > 0 ? u : new double[] { 0, 1, 0 };
                 double g = model == null || !Flag(model, "use_gravity") ? 0 : scene != null && scene.values.ContainsKey("gravity") ? Number(scene, "gravity") : 9.80665;
@@ -133,10 +129,10 @@ namespace PhysicsServer
         private (double m, double[] cog, Matrix<double> inertia) MassOf(Component body)
         {
             var pose = Pose(body.values["position"]);
-            var d = Dynamics(body);
+            var (cog, inertia) = Inertial(body);
             var R = Matrix<double>.Build.DenseOfColumnArrays(Rotate(pose.q, new double[] { 1, 0, 0 }), Rotate(pose.q, new double[] { 0, 1, 0 }), Rotate(pose.q, new double[] { 0, 0, 1 }));
-            var I = Matrix<double>.Build.DenseOfRowMajor(3, 3, d?.inertia ?? StoredInertia(body));
-            return (Number(body, "mass"), Compose(pose, (d?.cog ?? Vector(body, "center_of_gravity"), pose.q)).p, R * I * R.Transpose());
+            var I = Matrix<double>.Build.DenseOfRowMajor(3, 3, inertia);
+            return (Number(body, "mass"), Compose(pose, (cog, pose.q)).p, R * I * R.Transpose());
         }
 
         private static string Name(Component body)
@@ -171,7 +167,7 @@ namespace PhysicsServer
                 manipulability = Eigen(JJt).Where(e => e.value > 1e-12).Select(e => (Math.Sqrt(e.value), e.vector)).ToList();
                 if (M.Determinant() > 1e-12)
                     masses = Eigen(J * M.Inverse() * J.Transpose()).Where(e => e.value > 1e-12).Select(e => (1 / e.value, e.vector)).OrderBy(e => e.Item1).ToList();
-                if (c.values.ContainsKey("force_polytope_computation_enabled") ? Flag(c, "force_polytope_computation_enabled") : Flag(c, "compute_force_polytope"))
+                if (Flag(c, "force_polytope_computation_enabled", "compute_force_polytope"))
                 {
                     var forces = J.Transpose().PseudoInverse();
                     for (int corner = 0; corner < 1 << chain.Count; corner++)

@@ -164,15 +164,7 @@ namespace PhysicsServer
                 }
                 var bones = Bones(c);
                 bones[bone] = pose;
-                c.values["bones"] = Wire.Item((ref MessagePackWriter w) =>
-                {
-                    w.WriteMapHeader(bones.Count);
-                    foreach (var b in bones)
-                    {
-                        w.Write(b.Key);
-                        w.WriteRaw(b.Value);
-                    }
-                });
+                c.values["bones"] = Bones(bones);
                 RecordInput(c, "bones");
             }
         }
@@ -252,6 +244,22 @@ namespace PhysicsServer
             return r.NextMessagePackType == MessagePackType.Integer && m_components.TryGetValue(r.ReadInt64(), out Component found) ? found : null;
         }
 
+        /// <summary>The components a list reference of c names by their ids ([ids...], or a vector_ref [[ids...]]), those there are.</summary>
+        private List<Component> ReferencedList(Component c, string name)
+        {
+            var found = new List<Component>();
+            if (!c.references.TryGetValue(name, out byte[] raw))
+                return found;
+            var r = new MessagePackReader(raw);
+            int n = r.ReadArrayHeader();
+            if (n == 1 && r.NextMessagePackType == MessagePackType.Array)
+                n = r.ReadArrayHeader();
+            for (int i = 0; i < n; i++)
+                if (m_components.TryGetValue(r.ReadInt64(), out Component listed))
+                    found.Add(listed);
+            return found;
+        }
+
         /// <summary>The poses of the bones a tracking device holds, by bone index (a transform skeleton device streams them as a vector).</summary>
         private static Dictionary<int, byte[]> Bones(Component device)
         {
@@ -270,6 +278,20 @@ namespace PhysicsServer
                     bones[r.ReadInt32()] = r.ReadRaw().ToArray();
             }
             return bones;
+        }
+
+        /// <summary>A tracking device's bones value: {bone index: pose}.</summary>
+        private static byte[] Bones(Dictionary<int, byte[]> bones)
+        {
+            return Wire.Item((ref MessagePackWriter w) =>
+            {
+                w.WriteMapHeader(bones.Count);
+                foreach (var b in bones)
+                {
+                    w.Write(b.Key);
+                    w.WriteRaw(b.Value);
+                }
+            });
         }
 
         /// <summary>The components the scene holds, by id.</summary>
@@ -456,8 +478,7 @@ namespace PhysicsServer
                     }
                     c.values[ValueName(operation.Substring(3))] = a.Count == 1 ? a.Raw(0) : a.All;
                     // a free or weldable joint puts its child body where it is set (a kinematic set, not physics); a weld holds it there
-                    if ((c.type == "core/FreeJoint" || c.type == "core/WeldableJoint") && operation == "setPosition" && c.references.TryGetValue("child_body", out byte[] child)
-                        && m_components.TryGetValue(new MessagePackReader(child).ReadInt64(), out Component body))
+                    if ((c.type == "core/FreeJoint" || c.type == "core/WeldableJoint") && operation == "setPosition" && Referenced(c, "child_body") is Component body)
                     {
                         body.values["position"] = a.Raw(0);
                         c.values.Remove("weld_offset");
@@ -840,6 +861,14 @@ namespace PhysicsServer
         {
             double[] inverse = { -a.q[0], -a.q[1], -a.q[2], a.q[3] };
             return (Rotate(inverse, new[] { b.p[0] - a.p[0], b.p[1] - a.p[1], b.p[2] - a.p[2] }), Multiply(inverse, b.q));
+        }
+
+        /// <summary>A pose carried by the frame carrier: where it was on the carrier when first carried (keeper's value offset keeps it).</summary>
+        private static (double[] p, double[] q) KeptOn(Component keeper, string offset, (double[] p, double[] q) carrier, (double[] p, double[] q) pose)
+        {
+            if (!keeper.values.TryGetValue(offset, out byte[] on))
+                keeper.values[offset] = on = Pose(Relative(carrier, pose));
+            return Compose(carrier, Pose(on));
         }
 
         private static double[] Multiply(double[] a, double[] b)

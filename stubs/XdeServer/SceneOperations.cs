@@ -279,7 +279,7 @@ namespace PhysicsServer
         /// <summary>Whether a weldable joint is welded: as weld/unweld left it, else as it starts.</summary>
         private static bool Welded(Component joint)
         {
-            return joint.values.ContainsKey("welded") ? Flag(joint, "welded") : Flag(joint, "weld_at_start");
+            return Flag(joint, "welded", "weld_at_start");
         }
 
         /// <summary>
@@ -296,10 +296,7 @@ namespace PhysicsServer
                     return;
                 if (JointOf(parent) is Component welded && welded.type == "core/WeldableJoint")
                     Hold(welded);
-                var on = Pose(parent.values["position"]);
-                if (!joint.values.TryGetValue("weld_offset", out byte[] offset))
-                    joint.values["weld_offset"] = offset = Pose(Relative(on, Pose(body.values["position"])));
-                body.values["position"] = Pose(Compose(on, Pose(offset)));
+                body.values["position"] = Pose(KeptOn(joint, "weld_offset", Pose(parent.values["position"]), Pose(body.values["position"])));
             }
             foreach (Component joint in m_components.Values.Where(j => j.type == "core/WeldableJoint").ToList())
                 Hold(joint);
@@ -425,6 +422,12 @@ namespace PhysicsServer
             return c.values.TryGetValue(name, out byte[] v) && new MessagePackReader(v).ReadBoolean();
         }
 
+        /// <summary>A switch as set since (name), else as the component started (initial).</summary>
+        private static bool Flag(Component c, string name, string initial)
+        {
+            return Flag(c, c.values.ContainsKey(name) ? name : initial);
+        }
+
         private static double Number(Component c, string name)
         {
             return c.values.TryGetValue(name, out byte[] v) ? new MessagePackReader(v).ReadDouble() : 0;
@@ -461,10 +464,8 @@ namespace PhysicsServer
             foreach (Component b in bodies)
             {
                 var inertial = Relative(links[b], Pose(b.values["position"]));
-                var d = Dynamics(b);
-                double[] cog = d?.cog ?? Vector(b, "center_of_gravity");
+                var (cog, I) = Inertial(b);
                 double[] at = Rotate(inertial.q, cog);
-                double[] I = d?.inertia ?? StoredInertia(b);
                 s.Append("  <link name=\"").Append(Link(b)).Append("\">\n    <inertial>\n      <origin xyz=\"")
                  .Append(Xyz(new[] { inertial.p[0] + at[0], inertial.p[1] + at[1], inertial.p[2] + at[2] })).Append("\" rpy=\"").Append(Rpy(inertial.q)).Append("\"/>\n")
                  .Append("      <mass value=\"").Append(F(Number(b, "mass"))).Append("\"/>\n")
@@ -532,6 +533,12 @@ namespace PhysicsServer
             bool useMin = r.ReadBoolean();
             double min = r.ReadDouble();
             return (useMin ? min : none, useMax ? max : noneAbove);
+        }
+
+        /// <summary>A body's center of gravity and inertia at it (body frame): computed (Dynamics), else those it was given.</summary>
+        private (double[] cog, double[] inertia) Inertial(Component body)
+        {
+            return Dynamics(body) ?? (Vector(body, "center_of_gravity"), StoredInertia(body));
         }
 
         private static double[] StoredInertia(Component body)
