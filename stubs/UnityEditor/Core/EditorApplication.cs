@@ -123,7 +123,7 @@ namespace UnityEditor
         internal static void MarkHierarchyChanged() => s_HierarchyChanged = true;
         internal static void RaiseQuitting() => quitting?.Invoke();
         internal static void RaisePropertyMenu(GenericMenu menu, SerializedProperty property) => contextualPropertyMenu?.Invoke(menu, property);
-        internal static void ClearDelayCalls() => delayCall = null;
+        internal static void ClearDelayCalls() { delayCall = null; s_HierarchyChanged = false; } // between test cases: no delayed call or hierarchy change is left over
 
         // ---- menu items ----
         internal static List<(MethodInfo method, MenuItem attribute)> MenuItems() =>
