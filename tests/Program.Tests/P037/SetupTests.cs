@@ -279,7 +279,7 @@ namespace Program.Tests.P037
             Assert.Single(UnityEngine.Object.FindObjectsByType<PlayerInfo>(FindObjectsSortMode.None));
         }
 
-        // A2, D6: a CAVE player's devices built from the .xvm that XDE/Save VR File wrote, then exported as a CAVE configuration.
+        // A2, D6: a CAVE player's devices and cluster built from the .xvm that XDE/Save VR File wrote, then exported as a CAVE configuration.
         [Fact]
         public void ACavePlayerGetsItsDevicesBuiltFromASavedVrFileAndExportsThem()
         {
@@ -290,6 +290,9 @@ namespace Program.Tests.P037
             tracked.transform.SetParent(holo.transform);
             tracked.transform.localPosition = new Vector3(0, 1.7f, 0);
             tracked.AddComponent<ArtTransform>().bodyId = 3;
+            var network = XdeNetwork.NetworkSettings.getNetworkSettings(); // the cluster saved with the file
+            network.replicas.Add(new XdeNetwork.ReplicaDescription { id = "wall", address = "127.0.0.1" });
+            network.app_folder = "/opt/cave";
             string xvm = Path.Combine(Project, "cave.xvm");
             EditorHost.NextFilePath = xvm;
             Assert.True(EditorHost.ExecuteMenuItem("XDE/Save VR File"));
@@ -306,6 +309,9 @@ namespace Program.Tests.P037
             new InteractEditor.Stereo.CAVEExporter { xvmPath = exported, stereoRoot = GameObject.Find("Screens").transform.parent.gameObject, head = GameObject.Find("HeadNode").transform }.Write();
             var node = System.Xml.Linq.XDocument.Load(exported).Root.Element("Components").Elements("Node").First();
             Assert.Equal(("HeadNode", "True", "3"), ((string)node.Attribute("Name"), (string)node.Attribute("HeadNode"), (string)node.Element("Tracker").Attribute("ID")));
+            var cluster = System.Xml.Linq.XDocument.Load(exported).Root.Element("Network");
+            Assert.Equal("wall", (string)cluster.Element("Slave").Attribute("id"));
+            Assert.Equal("/opt/cave", (string)cluster.Element("Application").Attribute("folder"));
         }
 
         [Fact]

@@ -124,6 +124,7 @@ namespace InteractEditor.Stereo
             XmlElement app = m_document.CreateElement("Application");
             app.SetAttribute("folder", netsettings.app_folder);
             app.SetAttribute("shared_folder", netsettings.shared_folder_path);
+            net.AppendChild(app);
         }
     
         private void SaveTracking(XmlElement p_root)

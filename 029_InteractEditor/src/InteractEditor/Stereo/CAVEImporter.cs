@@ -971,8 +971,8 @@ namespace InteractEditor.Stereo
 				}
 			}
 
-			//--- slave nodes
-			XmlNodeList slave_nodes = network_node.SelectNodes("./Slave");
+			//--- slave and replica nodes
+			XmlNodeList slave_nodes = network_node.SelectNodes("./Slave | ./Replica");
 			// The replica list is rebuilt from the file on every call, so slaves that are not in
 			// the file are dropped.
 			net_settings.replicas.Clear();
