@@ -41,6 +41,21 @@ namespace Program.Tests.P038
             Assert.Same(asset, Selection.activeObject);
         }
 
+        // The ART settings ship where they are loaded from: a CAVE player's import (Add Player) writes the file's ART values
+        // there, the ART Settings item shows them, and the editor closing saves them for the next run.
+        [Fact]
+        public void TheArtValuesOfACaveImportAreWhatTheArtSettingsMenuShowsAndAreSaved()
+        {
+            string xvm = Path.Combine(Project, "cave.xvm");
+            File.WriteAllText(xvm, "<XdeVirtualRealityFile><Tracking><ARTTracker DTrackPort=\"5123\" YUP=\"True\"/></Tracking><Components/></XdeVirtualRealityFile>");
+            string output = Host("--project", Project, "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab",
+                "file", xvm, "click", "Cave_Unselected", "window", "AddPlayerWindow", "click", "OK", "window", "AddPlayerWindow",
+                "menu", "Edit/Xde Settings/ART Settings", "inspect");
+
+            Assert.Contains("Art Port: 5123", output);
+            Assert.Contains("isYUp: 1", File.ReadAllText(Path.Combine(Project, "Assets/Resources/XsmArtSettings.asset")));
+        }
+
         [Fact]
         public void TheXsmSettingsPageCreatesTheEditorSettingsAssetAndShowsItsOptions()
         {

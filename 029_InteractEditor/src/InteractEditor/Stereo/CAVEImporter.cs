@@ -274,6 +274,7 @@ namespace InteractEditor.Stereo
 					attr = artnode.Attributes["HostAddress"];
 					if (attr != null)
 					{ art_settings.hostAddress = attr.Value; }
+					EditorUtility.SetDirty(art_settings);
 				}
 
 				//--- Optitrack settings
@@ -301,6 +302,7 @@ namespace InteractEditor.Stereo
 					{
 						optitrack_settings.hostAddress = attr.Value;
 					}
+					EditorUtility.SetDirty(optitrack_settings);
 				}
 			}
 		}
