@@ -34,9 +34,17 @@ namespace RalmeTor.Hand.Device
 		[Inject]
 		private void PostInject()
 		{
-			// Only components that are enabled in the hierarchy at injection time register.
-			// Enabling one later does not register it.
+			// Only components that are enabled in the hierarchy at injection time register here;
+			// one enabled later registers in OnEnable.
 			if (EnabledInHierarchy(this))
+			{
+				m_manager.Register(this);
+			}
+		}
+
+		private void OnEnable()
+		{
+			if (m_manager != null)
 			{
 				m_manager.Register(this);
 			}

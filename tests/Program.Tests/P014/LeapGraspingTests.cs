@@ -2,6 +2,8 @@ using System.Linq;
 using Program.Tests.P021;
 using Program.Tests.P027;
 using RalmeTor.Assembly;
+using RalmeTor.Hand.Device;
+using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Host;
 using xde_types;
@@ -9,17 +11,22 @@ using Xunit;
 
 namespace Program.Tests.P014
 {
-    // F7: Leap Motion hand grasping. The right hand the server's Leap device tracks closes (its grab) and opens: its fingers
-    // curl towards the palm, and the grasping's score (the fingertips' mean angle to the palm) crosses its threshold.
+    // F7: Leap Motion hand grasping, on the rig its inspector builds (the nodes made inactive, the palms and fingertips
+    // enabled at play). The right hand the server's Leap device tracks closes (its grab) and opens: its fingers curl
+    // towards the palm, and the grasping's score (the fingertips' mean angle to the palm) crosses its threshold.
     public class LeapGraspingTests : World
     {
         [Fact]
         public void ClosingAndOpeningTheTrackedRightHandRaisesItsEvents()
         {
             using var server = PhysicsServer.Server.Start(5963, "xsm");
-            var nodes = HandTests.LeapScene(5963);
-            var grasping = nodes[0].transform.parent.gameObject.AddComponent<XdeAsbLeapMotionHandGrasping>();
-            grasping.echoDuration = 0;
+            Host("menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/XDE/Leap Motion/Leap Motion Transforms",
+                "menu", "Component/XDE/Assembly/Xde Asb Leap Motion Hand Grasping", "set", "GameObject/XdeAsbLeapMotionHandGrasping.echoDuration", "0",
+                "inspect", "GameObject", "XdeAsbLeapMotionHandGrasping");
+            SimulatedHandTests.AddHandInstaller(SimulationTests.NewScene(5963));
+            var grasping = Object.FindObjectOfType<XdeAsbLeapMotionHandGrasping>();
+            var nodes = grasping.GetComponentsInChildren<LeapMotionTransform>(true);
+            Assert.Equal(46, nodes.Length);
             string log = "";
             grasping.onRightHandClosed = new UnityEvent();
             grasping.onRightHandOpened = new UnityEvent();
@@ -30,6 +37,7 @@ namespace Program.Tests.P014
 
             PlayLoop.EnterPlayMode();
             SimulationTests.PlayUntil(() => palm.quality);
+            Assert.True(palm.quality); // the palm the grasping enabled at play is tracked
             PlayLoop.Frame();
             Assert.Equal("", log);
             server.Scene.SetLeapHand(0, false, 0.9f, new[] { 0, 1, -0.3 }, 1);
