@@ -20,8 +20,12 @@ namespace UnityEditor
             if (target != null) s_Dirty.Add(target);
         }
 
-        internal static bool IsDirty(Object target) => target != null && s_Dirty.Contains(target);
-        internal static void ClearDirty(Object target) => s_Dirty.Remove(target);
+        internal static bool IsDirty(Object target) => target != null && (s_Dirty.Contains(target) || target is Material { m_Changed: true });
+        internal static void ClearDirty(Object target)
+        {
+            s_Dirty.Remove(target);
+            if (target is Material m) m.m_Changed = false;
+        }
 
         public static bool IsPersistent(Object target) => AssetDatabase.Contains(target);
 

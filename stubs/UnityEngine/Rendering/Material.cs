@@ -127,23 +127,26 @@ namespace UnityEngine
         public bool enableInstancing { get; set; }
 
         bool HasStored(string name) => m_Props.Has(Shader.PropertyToID(name));
+        /// A property set through the setters changes the material (an asset's is written by the editor's next save).
+        PropertyStore Changed { get { m_Changed = true; return m_Props; } }
+        internal bool m_Changed;
 
-        public void SetFloat(string name, float value) => m_Props.floats[Shader.PropertyToID(name)] = value;
-        public void SetFloat(int nameID, float value) => m_Props.floats[nameID] = value;
+        public void SetFloat(string name, float value) => Changed.floats[Shader.PropertyToID(name)] = value;
+        public void SetFloat(int nameID, float value) => Changed.floats[nameID] = value;
         public float GetFloat(string name) => m_Props.GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => m_Props.GetFloat(nameID);
-        public void SetInt(string name, int value) => m_Props.floats[Shader.PropertyToID(name)] = value;
-        public void SetInt(int nameID, int value) => m_Props.floats[nameID] = value;
+        public void SetInt(string name, int value) => Changed.floats[Shader.PropertyToID(name)] = value;
+        public void SetInt(int nameID, int value) => Changed.floats[nameID] = value;
         public int GetInt(string name) => (int)m_Props.GetFloat(Shader.PropertyToID(name));
         public int GetInt(int nameID) => (int)m_Props.GetFloat(nameID);
-        public void SetColor(string name, Color value) => m_Props.SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => m_Props.SetColor(nameID, value);
+        public void SetColor(string name, Color value) => Changed.SetColor(Shader.PropertyToID(name), value);
+        public void SetColor(int nameID, Color value) => Changed.SetColor(nameID, value);
         public Color GetColor(string name) => m_Props.GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => m_Props.GetColor(nameID);
-        public void SetVector(string name, Vector4 value) => m_Props.SetVector(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => m_Props.SetVector(nameID, value);
-        public void SetTexture(string name, Texture value) => m_Props.textures[Shader.PropertyToID(name)] = value;
-        public void SetTexture(int nameID, Texture value) => m_Props.textures[nameID] = value;
+        public void SetVector(string name, Vector4 value) => Changed.SetVector(Shader.PropertyToID(name), value);
+        public void SetVector(int nameID, Vector4 value) => Changed.SetVector(nameID, value);
+        public void SetTexture(string name, Texture value) => Changed.textures[Shader.PropertyToID(name)] = value;
+        public void SetTexture(int nameID, Texture value) => Changed.textures[nameID] = value;
         public Texture GetTexture(string name) => m_Props.textures.TryGetValue(Shader.PropertyToID(name), out Texture t) ? t : null;
         public Texture GetTexture(int nameID) => m_Props.textures.TryGetValue(nameID, out Texture t) ? t : null;
 

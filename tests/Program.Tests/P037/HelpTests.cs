@@ -91,12 +91,14 @@ namespace Program.Tests.P037
         }
 
         [Fact]
-        public void SettingsPageCreatesTheSettingsAssetOnFirstOpenAndItsOutfitColourColoursTheShippedAvatarMaterials()
+        public void SettingsPageCreatesTheSettingsAssetOnFirstOpenAndItsOutfitColourIsSavedInTheShippedAvatarMaterials()
         {
             string output = Host("click", "Default avatars outfit color=0,0,1,1", "menu", "INTERACT/Settings");
             Assert.True(File.Exists("Assets/INTERACT_DATA/Settings/InteractEditorSettings.asset"));
             Assert.Contains(EditorHost.Drawn, d => d.Contains("Default avatars outfit color"));
             Assert.DoesNotContain("Exception", output);
+            UnityEngine.Host.PlayLoop.ResetWorld(); // the editor's next run reads the saved material back
+            EditorHost.Reset();
             var bottom = AssetDatabase.LoadAssetAtPath<UnityEngine.Material>("Assets/INTERACT/01_IMMERSION/Materials/Avatar/XRTwin_AvatarBottom.mat");
             Assert.Equal(UnityEngine.Color.blue, bottom.GetColor("_MaskColor"));
         }
