@@ -79,12 +79,14 @@ namespace UnityEditor
             Raise(playModeStateChanged, PlayModeStateChange.EnteredEditMode);
         }
 
+        static void Raise<T>(Action<T> handlers, T state) => Raise(handlers, handler => handler(state));
+
         // Each handler's exception is logged, as the editor does, and the others still run.
-        static void Raise<T>(Action<T> handlers, T state)
+        internal static void Raise<D>(D handlers, Action<D> call) where D : Delegate
         {
-            foreach (Action<T> handler in handlers?.GetInvocationList() ?? Array.Empty<Delegate>())
+            foreach (D handler in handlers?.GetInvocationList() ?? Array.Empty<Delegate>())
             {
-                try { handler(state); }
+                try { call(handler); }
                 catch (Exception e) { Debug.LogException(e); }
             }
         }
@@ -100,13 +102,13 @@ namespace UnityEditor
         {
             CallbackFunction calls = delayCall;
             delayCall = null;
-            calls?.Invoke();
+            Raise(calls, call => call());
             ObjectChangeEvents.Publish();
             UIElements.BindingExtensions.RefreshAll();
             if (s_HierarchyChanged)
             {
                 s_HierarchyChanged = false;
-                hierarchyChanged?.Invoke();
+                Raise(hierarchyChanged, handler => handler());
                 EditorWindow.NotifyAll("OnHierarchyChange");
                 // something in the scene changed: its [ExecuteInEditMode] behaviours update (Start before the first Update)
                 foreach (MonoBehaviour mb in isPlaying ? new List<MonoBehaviour>() : PlayLoop.AllBehaviours(false))
@@ -116,7 +118,7 @@ namespace UnityEditor
                         if (!mb.m_Destroyed) Lifecycle.Call(mb, "Update");
                     }
             }
-            update?.Invoke();
+            Raise(update, handler => handler());
             EditorWindow.NotifyAll("Update");
         }
 

@@ -250,7 +250,7 @@ namespace UnityEditor
             if (s_Pending.Count == 0) return;
             var stream = new ObjectChangeEventStream(s_Pending.ToList());
             s_Pending.Clear();
-            changesPublished?.Invoke(ref stream);
+            EditorApplication.Raise(changesPublished, handler => handler(ref stream));
         }
 
         internal static void Reset() => s_Pending.Clear();

@@ -80,5 +80,17 @@ namespace Program.Tests.P029
             processor.GetType().GetMethod("OnPreprocessModel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(processor, null);
             Assert.True(((ModelImporter)AssetImporter.GetAtPath("Assets/Models/arm.obj")).isReadable);
         }
+
+        // The change events' handler meets a placed robot whose body has a collision group while the scene's PhysicsManager
+        // has no rule yet: the editor logs the handler's exception and carries on.
+        [Fact]
+        public void AnExceptionInTheChangeEventsHandlerIsLoggedAndTheEditorGoesOn()
+        {
+            File.WriteAllText("Assets/Robot.prefab", "%YAML 1.1 (Unity editor stand-in: asset text)\n--- &1 GameObject\n  m_Name: Robot\n--- &2 Transform\n  m_GameObject: 1\n" +
+                "--- &3 RalmeTor.Core.XdeRigidBody\n  m_GameObject: 1\n  collisionGroups: [{path: Assets/INTERACT/00_CORE/Content/Collisions/Default.asset}]\n");
+            string output = Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "place", "Assets/Robot.prefab", "tree");
+            Assert.Contains("Error: System.NullReferenceException", output);
+            Assert.Contains("Robot (0, 0, 0) [Transform, XdeRigidBody]", output);
+        }
     }
 }
