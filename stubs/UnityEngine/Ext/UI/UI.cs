@@ -264,7 +264,7 @@ namespace UnityEngine.UI
         public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(t => t.isOn);
     }
 
-    public class Dropdown : Selectable
+    public class Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class DropdownEvent : UnityEvent<int> { }
@@ -272,14 +272,17 @@ namespace UnityEngine.UI
         [Serializable]
         public class OptionData
         {
+            [SerializeField] string m_Text;
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public string text { get; set; }
+            public string text { get => m_Text; set => m_Text = value; }
         }
 
+        [SerializeField] RectTransform m_Template;
         [SerializeField] int m_Value;
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
+        [NonSerialized] GameObject m_Dropdown;
 
         public List<OptionData> options
         {
@@ -304,6 +307,44 @@ namespace UnityEngine.UI
             if (Application.isPlaying && (input == m_Value || options.Count == 0)) return;
             m_Value = Mathf.Clamp(input, 0, Mathf.Max(0, options.Count - 1));
             if (sendCallback) m_OnValueChanged.Invoke(m_Value);
+        }
+
+        // A click opens the list: the template copied under the dropdown as "Dropdown List", its item toggle copied for each
+        // option ("Item 0: text"…, the current one on); an item clicked becomes the value and the list closes.
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && interactable) Show();
+        }
+
+        public void Show()
+        {
+            if (m_Dropdown != null) return;
+            Toggle item = m_Template != null ? m_Template.GetComponentInChildren<Toggle>(true) : null;
+            if (item == null)
+            {
+                Debug.LogError("The dropdown template is not valid. The template must have a child GameObject with a Toggle component serving as the item.", this);
+                return;
+            }
+            m_Dropdown = Instantiate(m_Template.gameObject, transform);
+            m_Dropdown.name = "Dropdown List";
+            item = m_Dropdown.GetComponentInChildren<Toggle>(true);
+            for (int i = 0; i < options.Count; i++)
+            {
+                Toggle toggle = Instantiate(item.gameObject, item.transform.parent).GetComponent<Toggle>();
+                toggle.name = "Item " + i + ": " + options[i].text;
+                toggle.gameObject.SetActive(true);
+                toggle.SetIsOnWithoutNotify(i == value);
+                int index = i;
+                toggle.onValueChanged.AddListener(_ => { value = index; Hide(); });
+            }
+            item.gameObject.SetActive(false);
+            m_Dropdown.SetActive(true);
+        }
+
+        public void Hide()
+        {
+            if (m_Dropdown != null) Destroy(m_Dropdown);
+            m_Dropdown = null;
         }
     }
 
