@@ -375,35 +375,61 @@ namespace UnityHost
         }
 
         // In play mode, the Game view's UI element of that name, clicked with the mouse: the event system sends pointer enter,
-        // down, up and click, each to the nearest object up its parents that handles it. False when no such element shows.
+        // down, up and click, each to the nearest object up its parents that handles it. False when no UI element has that name.
         static bool ClickInGame(string name)
         {
             if (!EditorApplication.isPlaying)
                 return false;
-            // NAME=VALUE: the text typed into that input field, which reports its change as Unity's does
+            // NAME=VALUE: the text typed into that input field, which reports its change as Unity's does; or that dropdown's
+            // item picked: the dropdown clicked opens its list, then its item of that text is clicked
             int equals = name.IndexOf('=');
             if (equals > 0)
             {
+                string element = name.Substring(0, equals), value = name.Substring(equals + 1);
                 var field = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.InputField>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
-                    .FirstOrDefault(f => f.name == name.Substring(0, equals) && f.isActiveAndEnabled);
-                if (field == null)
-                    return false;
+                    .FirstOrDefault(f => f.name == element && f.isActiveAndEnabled);
+                var dropdown = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Dropdown>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
+                    .FirstOrDefault(d => d.name == element && d.isActiveAndEnabled);
+                if (field == null && dropdown == null)
+                    return NotShown(element);
                 Console.WriteLine("> click " + name + " (game view)");
-                field.text = name.Substring(equals + 1);
+                if (field != null)
+                    field.text = value;
+                else
+                {
+                    Click(dropdown.gameObject);
+                    Click(dropdown.GetComponentsInChildren<UnityEngine.UI.Toggle>().FirstOrDefault(t => t.name.EndsWith(": " + value))?.gameObject
+                        ?? throw new HostError("click: " + element + " shows no item " + value));
+                }
                 return true;
             }
             var hit = UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
                 .FirstOrDefault(g => g.name == name && g.activeInHierarchy && g.GetComponentInParent<UnityEngine.EventSystems.IEventSystemHandler>() != null);
             if (hit == null)
-                return false;
-            var events = UnityEngine.EventSystems.EventSystem.current ?? throw new HostError("click: no EventSystem in the scene to send the click to " + name);
+                return NotShown(name);
             Console.WriteLine("> click " + name + " (game view)");
+            Click(hit);
+            return true;
+        }
+
+        // False for a name no UI element has (a button label then); a UI element of that name that isn't shown (it or a
+        // parent inactive) can't be clicked: the host ends with that mistake.
+        static bool NotShown(string name)
+        {
+            if (UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None).Any(g => g.name == name && !g.activeInHierarchy
+                && (g.GetComponent<UnityEngine.UI.Selectable>() != null || g.GetComponentInParent<UnityEngine.EventSystems.IEventSystemHandler>(true) != null)))
+                throw new HostError("click: no UI element \"" + name + "\" is shown");
+            return false;
+        }
+
+        static void Click(GameObject hit)
+        {
+            var events = UnityEngine.EventSystems.EventSystem.current ?? throw new HostError("click: no EventSystem in the scene to send the click to " + hit.name);
             var data = new UnityEngine.EventSystems.PointerEventData(events) { position = Input.mousePosition, pointerEnter = hit };
             Send<UnityEngine.EventSystems.IPointerEnterHandler>(hit, h => h.OnPointerEnter(data));
             data.pointerPress = Send<UnityEngine.EventSystems.IPointerDownHandler>(hit, h => h.OnPointerDown(data)) ?? hit;
             Send<UnityEngine.EventSystems.IPointerUpHandler>(hit, h => h.OnPointerUp(data));
             Send<UnityEngine.EventSystems.IPointerClickHandler>(hit, h => h.OnPointerClick(data));
-            return true;
         }
 
         static string Repository([System.Runtime.CompilerServices.CallerFilePath] string thisFile = "") =>

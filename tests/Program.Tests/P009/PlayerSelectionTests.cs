@@ -1,13 +1,3 @@
-using System;
-using System.Linq;
-using Interact;
-using Interact.Server;
-using Interact.UserManagement;
-using UnityEditor;
-using UnityEditor.Host;
-using UnityEngine;
-using UnityEngine.Host;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests.P009
@@ -16,18 +6,6 @@ namespace Program.Tests.P009
     // player and connection settings configure the client, which joins the server as a replica.
     public class PlayerSelectionTests : World
     {
-        const string PopUpPrefab = "Assets/INTERACT/00_CORE/Resources/Prefabs/PlayerSelectionPopUp.prefab";
-
-        static PlayerInfo Player(string name, int id)
-        {
-            var player = new GameObject(name).AddComponent<PlayerInfo>();
-            EditorHost.SetSerializedField(player, "m_playerId", id.ToString());
-            return player;
-        }
-
-        // the pop-up's field, as the user reaches it
-        static T Field<T>(PlayerSelector popUp, string name) where T : Component => popUp.transform.Find("Dialog/" + name).GetComponent<T>();
-
         // The shipped PhysicsManager and two PC players added with Add Player, played: the list's second row chosen (the host
         // clicks a UI element by name, so the first row's toggle is renamed), the server typed in and Validate clicked.
         [Fact]
@@ -47,26 +25,23 @@ namespace Program.Tests.P009
             Assert.DoesNotContain("PlayerSelectionPopUp", output.Substring(output.LastIndexOf("> tree")));
         }
 
+        // The pop-up's connection mode picked from its dropdown (the dropdown clicked, then its item): the distant mode shows
+        // the WSS toggle instead of the port; clicked on, the chosen player joins the typed address over wss on port 443.
         [Fact]
-        public void ValidatingGivesTheSettingsOfTheModeAndRefusesAnUnknownMode()
+        public void TheDistantModePickedInTheDropdownJoinsOverWssOnPort443()
         {
-            var popUp = ((GameObject)PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>(PopUpPrefab))).GetComponent<PlayerSelector>();
-            popUp.PlayerInfos = new[] { Player("Operator", 1) };
-            PlayLoop.EnterPlayMode();
-            PlayLoop.Frame();
-            PlayerConnectionSettings settings = null;
-            popUp.OnPlayerSelected += (_, s) => settings = s;
+            string output = Host("--project", Project, "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab",
+                "menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/Scripts/UnityEngine.EventSystems/EventSystem",
+                "click", "PC_Unselected", "window", "AddPlayerWindow", "click", "OK", "window", "AddPlayerWindow",
+                "click", "PC_Unselected", "window", "AddPlayerWindow", "click", "OK", "window", "AddPlayerWindow",
+                "play", "2", "set", "PlayerSelectionPopUp(Clone)/Dialog/Players/PlayerItem(Clone)/Toggle/GameObject.m_Name", "First toggle",
+                "click", "Toggle", "click", "ConnectionMode=Distant", "play", "1", "tree", "click", "ServerWss", "click", "ServerAddress=127.0.0.1",
+                "click", "ValidateButton", "play", "5", "wait", "1");
 
-            var mode = Field<Dropdown>(popUp, "ConnectionMode");
-            mode.options = new[] { "Host", "Client", "Other" }.Select(o => new Dropdown.OptionData(o)).ToList();
-            var validate = Field<Button>(popUp, "ValidateButton").onClick;
-            mode.value = 1;
-            validate.Invoke();
-            Assert.Equal(NetworkMode.CLIENT, settings.NetworkMode);
-            Assert.Equal("demo1", settings.Realm);
-
-            mode.value = 2;
-            Assert.Throws<ArgumentOutOfRangeException>(() => validate.Invoke());
+            Assert.Contains("    ServerPort (inactive) ", output);
+            Assert.Contains("    ServerWss (0, 0, 0) ", output);
+            Assert.Contains("connecting to 127.0.0.1:443", output);
+            Assert.Contains("endpoint=wss://127.0.0.1/ws", output);
         }
     }
 }
