@@ -227,6 +227,11 @@ namespace Interact.RuntimeTools
 
         public virtual void FinishItem(Item p_item)
         {
+            if (ModeManager != null)
+            {
+                ModeManager.FinishedItem(p_item);
+            }
+            ItemFinished?.Invoke(this, new ItemEvent(p_item));
         }
 
         public virtual void DeleteItem(Item p_item)

@@ -116,6 +116,11 @@ namespace Interact.RuntimeTools
             m_rpcApi.CallRPC<int, int, int, int>("LS_FinishedItem", false, p_item.Header.m_id, p_item.Header.m_author, p_item.Header.m_type, 1);
         }
 
+        internal void FinishedItem(Item p_item)
+        {
+            m_rpcApi.CallRPC<int, int, int, int>("LS_FinishedItem", false, p_item.Header.m_id, p_item.Header.m_author, p_item.Header.m_type, 2);
+        }
+
         /// <summary>
         /// Passes 1 as the last argument, which the DeletedItem handler ignores.
         /// </summary>
