@@ -104,41 +104,60 @@ namespace Program.Tests.P009
             Assert.Throws<Exception>(() => painting.TryAddPoint(new Vector3(1, 0, 0)));
 
             painting.EndLine();
-            Assert.Equal(1, painting.LineNumber);
+            Assert.Equal(1, painting.LineNumber); // this peer's painting service closed the line: its line number moved on
             var line = GameObject.Find("UserDrawings").GetComponentInChildren<LineRenderer>();
             Assert.Equal(3, line.positionCount);
         }
 
-        // I8: two players on one server (the shipped PhysicsManager, a PC player and a VR player added with Add Player); a
-        // peer process joins as the PC player (-client: the primary's own server is behind the licence check), then this
-        // peer joins as the VR player (the list's second row: the host clicks by name, so the first row's toggle is renamed)
-        // and paints with its right trigger: the stroke appears on the other peer.
+        // I8: two players on one server (the shipped PhysicsManager, a VR player and a PC player added with Add Player); this
+        // peer joins as the PC player (the list's second row: the host clicks by name, so the first row's toggle is renamed),
+        // then a peer process joins as the VR player (-client: the primary's own server is behind the licence check) and
+        // paints with its right trigger: the stroke appears on this peer, and ends here when it is released there.
         [Fact]
         public void AStrokePaintedOnOnePeerAppearsOnTheOther()
         {
             using var server = PhysicsServer.Server.Start(6171, "mp");
             string[] scene = { "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "menu", "GameObject/Create Empty",
                 "select", "GameObject", "menu", "Component/Scripts/UnityEngine.EventSystems/EventSystem",
-                "click", "PC_Unselected", "window", "AddPlayerWindow", "click", "OK", "window", "AddPlayerWindow",
+                "click", "OK", "window", "AddPlayerWindow", "click", "PC_Unselected", "window", "AddPlayerWindow",
                 "click", "OK", "window", "AddPlayerWindow",
                 "set", "Modes/ModeController.m_startingMode", "Painter", "play", "2" };
             string[] join = { "click", "Toggle", "play", "1", "click", "ServerAddress=127.0.0.1", "click", "ServerPort=6171", "click", "ServerRealm=mp",
                 "click", "ServerLocation=/", "click", "ValidateButton", "play", "50", "wait", "2" };
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
             foreach (string argument in new[] { Path.Combine(Path.GetDirectoryName(typeof(UnityHost.HostProgram).Assembly.Location), "UnityHost.dll"),
-                    "--project", Path.Combine(Project, "peer"), "-client" }.Concat(scene).Concat(join).Concat(new[] { "wait", "10", "tree" }))
+                    "--project", Path.Combine(Project, "peer"), "-client", "xr", "connect", "Quest" }.Concat(scene).Concat(join)
+                    .Concat(new[] { "xr", "right", "pose", "0,1,0", "0,0,0", "play", "1", "xr", "right", "trigger", "1", "play", "2" })
+                    .Concat(Enumerable.Range(1, 10).SelectMany(i => new[] { "xr", "right", "pose", (0.05 * i).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",1,0", "0,0,0", "play", "1" }))
+                    .Concat(new[] { "xr", "right", "trigger", "0", "play", "2" }))
                 start.ArgumentList.Add(argument);
-            using var peer = Process.Start(start);
-            while (peer.StandardOutput.ReadLine() is string line && line != "Connected to Phy server ") { }
-
-            var stroke = new[] { "set", "PlayerSelectionPopUp(Clone)/Dialog/Players/PlayerItem(Clone)/Toggle/GameObject.m_Name", "First toggle" }
-                .Concat(join).Concat(new[] { "xr", "right", "pose", "0,1,0", "0,0,0", "play", "1", "xr", "right", "trigger", "1", "play", "2" })
-                .Concat(Enumerable.Range(1, 10).SelectMany(i => new[] { "xr", "right", "pose", (0.05 * i).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",1,0", "0,0,0", "play", "1" }));
-            Host(new[] { "xr", "connect", "Quest" }.Concat(scene).Concat(stroke).ToArray());
-            string tree = peer.StandardOutput.ReadToEnd();
+            Process peer = null;
+            PaintingService painting = null;
+            // once this peer is in the session, the painting peer starts
+            Application.LogCallback joined = (message, trace, type) =>
+            {
+                if (message == "Connected to Phy server " && peer == null)
+                {
+                    painting = UnityEngine.Object.FindFirstObjectByType<PaintingService>();
+                    peer = Process.Start(start);
+                }
+            };
+            Application.logMessageReceived += joined;
+            string tree;
+            try
+            {
+                tree = Host(scene.Concat(new[] { "set", "PlayerSelectionPopUp(Clone)/Dialog/Players/PlayerItem(Clone)/Toggle/GameObject.m_Name", "First toggle" })
+                    .Concat(join).Concat(new[] { "wait", "10", "tree" }).ToArray());
+            }
+            finally
+            {
+                Application.logMessageReceived -= joined;
+            }
+            peer.StandardOutput.ReadToEnd();
             peer.WaitForExit();
 
             Assert.Contains("UserDrawings (0, 0, 0) [Transform]\n  New Game Object (0, 0, 0) [Transform, LineRenderer]", tree);
+            Assert.Equal(1, painting.LineNumber); // this peer's painting service closed the line: its line number moved on
         }
     }
 }
