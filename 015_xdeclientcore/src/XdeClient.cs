@@ -59,6 +59,8 @@ namespace xde.client
     {
         /// <summary>Topic on which the server publishes the components' state after each step.</summary>
         public const string StateTopic = "xsm.scene.state";
+        /// <summary>Topic on which the server tells every peer, also one that binds it later, whether the session's components are registered.</summary>
+        public const string RegisteredTopic = "xsm.scene.registered";
 
         private static readonly List<string> s_basePlugins = new List<string> { "core" };
 
@@ -72,6 +74,8 @@ namespace xde.client
         private frame_stats m_frame_stats;
         private bool m_state_new;
         private Task<xsm.wamp.Id> m_state_subscription;
+        private Task<xsm.wamp.Id> m_registered_binding;
+        private bool m_server_registered;
 
         public XdeClient(xsm2.XsmClient client)
         {
@@ -83,7 +87,10 @@ namespace xde.client
         public Action<string> onOperationStarted = (string op) => { };
         public Action<string> onOperationEnded = (string op) => { };
 
-        /// <summary>True between REGISTER_COMPONENTS and UNREGISTER_COMPONENTS (or Clear).</summary>
+        /// <summary>
+        /// True between REGISTER_COMPONENTS and UNREGISTER_COMPONENTS (or Clear); on a replica, while the server says
+        /// that the primary registered the session's components (RegisteredTopic), which Clear keeps.
+        /// </summary>
         public bool ComponentsRegistered { get; private set; }
 
         /// <summary>The last error the server reported on a scene operation.</summary>
@@ -226,7 +233,7 @@ namespace xde.client
             m_state = null;
             m_state_new = false;
             m_frame_stats = null;
-            ComponentsRegistered = false;
+            ComponentsRegistered = m_server_registered;
         }
 
         /// <summary>
@@ -332,6 +339,17 @@ namespace xde.client
                 return false;
             stats = m_frame_stats;
             return true;
+        }
+
+        /// <summary>
+        /// The server's word on RegisteredTopic: once the session's components are registered (by the primary), a
+        /// replica receives their state as REGISTER_COMPONENTS does, until they are unregistered.
+        /// </summary>
+        private void OnRegistered(bool registered)
+        {
+            if (registered && m_state_subscription == null)
+                m_state_subscription = m_xsm_client.subscribe(StateTopic, OnState);
+            m_server_registered = ComponentsRegistered = registered;
         }
 
         /// <summary>Keeps a state message published on StateTopic, for update_components_state.</summary>
@@ -481,9 +499,15 @@ namespace xde.client
             return r;
         }
 
-        /// <summary>Tells the server which client plugins are loaded; RpcError holds its answer when it refuses.</summary>
+        /// <summary>
+        /// Listens to the server's word on the components' registration (OnRegistered), then tells it which client plugins
+        /// are loaded; RpcError holds its answer when it refuses.
+        /// </summary>
         public async Task init()
         {
+            if (m_registered_binding == null)
+                m_registered_binding = m_xsm_client.bind_rpc<bool>(RegisteredTopic, OnRegistered);
+            await m_registered_binding;
             var plugins = new vector_string() { data = new XSMList<string>() };
             foreach (string p in m_plugins)
                 plugins.data.Add(p);

@@ -24,6 +24,8 @@ namespace PhysicsServer
     public partial class Scene : IDisposable
     {
         public const string StateTopic = "xsm.scene.state";
+        /// <summary>Topic on which the server tells every peer, now or later, whether a client registered the session's components.</summary>
+        public const string RegisteredTopic = "xsm.scene.registered";
 
         /// <summary>
         /// The values that make the state of a component type, in the order its client reads them (update_state): the
@@ -424,7 +426,13 @@ namespace PhysicsServer
         {
             var a = new Args(args);
             if (key.StartsWith("xsm.scene.", StringComparison.Ordinal))
-                return SceneOperation(key.Substring("xsm.scene.".Length), a, resultType);
+            {
+                bool registered = m_registered;
+                byte[] result = SceneOperation(key.Substring("xsm.scene.".Length), a, resultType);
+                if (m_registered != registered) // registered, or unregistered by UNREGISTER_COMPONENTS, CLEAR_SCENE or SEND_SCENE
+                    m_publish(RegisteredTopic, Wire.Item((ref MessagePackWriter w) => { w.WriteArrayHeader(1); w.Write(!registered); }));
+                return result;
+            }
             int at = key.IndexOf(".operation.", StringComparison.Ordinal);
             if (at < 0)
                 throw new InvalidOperationException("no operation " + key);

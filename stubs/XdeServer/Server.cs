@@ -290,10 +290,17 @@ namespace PhysicsServer
                 Send(o, rpc ? Kind.Invoke : Kind.Event, rpc ? 0 : id, topic, payload);
         }
 
-        /// <summary>Publishes from the server itself (the scene's state) to every peer subscribed to topic.</summary>
+        /// <summary>
+        /// Publishes from the server itself (the scene's state) to every peer subscribed to topic; the scene's registration
+        /// goes as a retained rpc, to every peer bound to it now or later.
+        /// </summary>
         private void PublishToAll(string topic, byte[] payload)
         {
-            Route(null, topic, payload, false);
+            bool rpc = topic == Scene.RegisteredTopic;
+            if (rpc)
+                lock (m_sessions)
+                    m_retained[topic] = payload;
+            Route(null, topic, payload, rpc);
         }
 
         private static void Send(Session s, Kind kind, long id, string key, byte[] payload)
