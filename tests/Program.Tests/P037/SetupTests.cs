@@ -63,14 +63,16 @@ namespace Program.Tests.P037
 
         // Issue 23 item 8: the placed manager's scene leaves connecting and starting to its XdeServer, whose start (the
         // steps behind its licence check, as AutoStartServers runs them) shows its loading screen and activates the bodies
-        // before the physics starts.
+        // before the physics starts. Issue 35: a replica of the scene (a player started with -client -id=player_2) joins
+        // the server; its loading screen goes too once it learns that the primary's physics runs, and its simulation starts.
         [Fact]
         public void APlacedPhysicsManagersServerConnectsAndStartsThePhysicsOfItsActivatedBodies()
         {
             using var server = PhysicsServer.Server.Start(6371, "xsm");
             XdeNetwork.ClientSettings.getClientSettings().desc.connection.serverPort = 6371;
-            Host("place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab",
-                "menu", "GameObject/3D Object/Cube", "menu", "Component/XDE/Bodies/Xde Rigid Body", "menu", "Component/XDE/Bodies/Xde Mesh Collider");
+            string[] scene = { "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab",
+                "menu", "GameObject/3D Object/Cube", "menu", "Component/XDE/Bodies/Xde Rigid Body", "menu", "Component/XDE/Bodies/Xde Mesh Collider" };
+            Host(scene);
             var xdeServer = InteractPhysicsManager.Instance.StartServers.XdeServer;
             bool loadingShown = false;
             string log = Output(() =>
@@ -93,6 +95,17 @@ namespace Program.Tests.P037
             Assert.DoesNotContain("Exception", log);
             Assert.True(loadingShown); // the shipped loading screen, shown until the physics runs
             Assert.Null(UnityEngine.Object.FindFirstObjectByType<SimulationLoadingScreen>());
+
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            foreach (string argument in new[] { Path.Combine(Path.GetDirectoryName(typeof(UnityHost.HostProgram).Assembly.Location), "UnityHost.dll"),
+                    "--project", Path.Combine(Project, "replica") }.Concat(scene)
+                    .Concat(new[] { "play", "50", "wait", "2", "inspect", "PhysicsManager", "XdeScene", "tree", "-client", "-id=player_2", "-server=127.0.0.1:6371" }))
+                start.ArgumentList.Add(argument);
+            using var replica = System.Diagnostics.Process.Start(start);
+            string replicaLog = replica.StandardOutput.ReadToEnd();
+            replica.WaitForExit();
+            Assert.Contains("Simulation State: ACTIVE", replicaLog); // its SimulationStarted handlers ran
+            Assert.DoesNotContain("SimulationLoadingScreen(Clone)", replicaLog); // its loading screen is gone from the tree
         }
 
         [Fact]
