@@ -303,9 +303,9 @@ namespace Program.Tests.P037
             tracked.transform.SetParent(holo.transform);
             tracked.transform.localPosition = new Vector3(0, 1.7f, 0);
             tracked.AddComponent<ArtTransform>().bodyId = 3;
-            var network = XdeNetwork.NetworkSettings.getNetworkSettings(); // the cluster saved with the file
-            network.replicas.Add(new XdeNetwork.ReplicaDescription { id = "wall", address = "127.0.0.1" });
-            network.app_folder = "/opt/cave";
+            // the cluster saved with the file: an application folder and a replica added in the network settings' inspector
+            Host("set", "Assets/Resources/XsmNetworkSettings.asset/NetworkSettings.app_folder", "/opt/cave",
+                "inspect", "Assets/Resources/XsmNetworkSettings.asset", "click", "+", "inspect", "Assets/Resources/XsmNetworkSettings.asset");
             string xvm = Path.Combine(Project, "cave.xvm");
             EditorHost.NextFilePath = xvm;
             Assert.True(EditorHost.ExecuteMenuItem("XDE/Save VR File"));
@@ -323,7 +323,7 @@ namespace Program.Tests.P037
             var node = System.Xml.Linq.XDocument.Load(exported).Root.Element("Components").Elements("Node").First();
             Assert.Equal(("HeadNode", "True", "3"), ((string)node.Attribute("Name"), (string)node.Attribute("HeadNode"), (string)node.Element("Tracker").Attribute("ID")));
             var cluster = System.Xml.Linq.XDocument.Load(exported).Root.Element("Network");
-            Assert.Equal("wall", (string)cluster.Element("Slave").Attribute("id"));
+            Assert.Equal("replica", (string)cluster.Element("Slave").Attribute("id"));
             Assert.Equal("/opt/cave", (string)cluster.Element("Application").Attribute("folder"));
         }
 
