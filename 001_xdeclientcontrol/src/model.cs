@@ -339,6 +339,7 @@ namespace xde.client.control
         public virtual void setup_references()
         {
                 root_body = (RigidBody) m_client.getComponent(m_root_body_id);
+                rigid_bodies.Clear();
                  for(int msg_i = 0; msg_i < m_rigid_bodies_id.Count; ++msg_i)
             {
                 rigid_bodies.Add((RigidBody) m_client.getComponent(m_rigid_bodies_id[msg_i]));
