@@ -33,6 +33,8 @@ namespace XdeEditor.Assembly
             // Only the serialized copy is refreshed here; the fields below are read and written
             // straight on the target object, not through serializedObject.
             serializedObject.Update();
+            Undo.RecordObject(adaptation, "Change Adaptation Settings");
+            EditorGUI.BeginChangeCheck();
 
             this.StaticParams();
 
@@ -123,6 +125,11 @@ namespace XdeEditor.Assembly
             if (adaptation.increaseTolerance)
             {
                 this.ToleranceParams();
+            }
+
+            if (EditorGUI.EndChangeCheck())
+            {
+                EditorUtility.SetDirty(adaptation);
             }
         }
 
