@@ -362,8 +362,11 @@ namespace XdeEditor.Assembly
             EditorGUILayout.LabelField("Welding ", GUILayout.Width(LabelWidth));
             // The popup index is written straight into the enum, so the order of the welding array
             // must match the enum order.
-            serializedObject.FindProperty("welding").intValue = EditorGUILayout.Popup(
+            EditorGUI.BeginChangeCheck();
+            int weldingIndex = EditorGUILayout.Popup(
                 (int)keypoint.welding, welding, GUILayout.ExpandWidth(true));
+            if (EditorGUI.EndChangeCheck())
+                serializedObject.FindProperty("welding").intValue = weldingIndex;
             GUILayout.EndHorizontal();
 
 
