@@ -41,6 +41,7 @@ namespace XdeEditor.Assembly
 
         public override void OnInspectorGUI()
         {
+            serializedObject.Update();
             EditorGUILayout.PropertyField(manipulatorLeftProp);
             EditorGUILayout.PropertyField(manipulatorRightProp);
             EditorGUILayout.PropertyField(weldOnDetachProp, new GUIContent("Weld object to void when detached"));
