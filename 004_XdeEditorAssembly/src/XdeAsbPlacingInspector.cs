@@ -200,8 +200,14 @@ namespace XdeEditor.Assembly
                 {
                     EditorGUILayout.PropertyField(dynamicKeypointsInputSourceProp, new GUIContent("Keypoint input source"));
                     // The keypoint direction is written to the component directly, not through the
-                    // serialized object, so it bypasses undo and prefab override tracking.
-                    placing.dynamicKeypointsInputSearchDirection = (XdeAsbPlacing.DynamicInputSearchDirection)EditorGUILayout.EnumPopup(new GUIContent("Keypoint input search direction"), placing.dynamicKeypointsInputSearchDirection, FilterKeypointsInputSearchDirection, false);
+                    // serialized object, so the change is recorded for undo by hand.
+                    EditorGUI.BeginChangeCheck();
+                    var keypointsSearchDirection = (XdeAsbPlacing.DynamicInputSearchDirection)EditorGUILayout.EnumPopup(new GUIContent("Keypoint input search direction"), placing.dynamicKeypointsInputSearchDirection, FilterKeypointsInputSearchDirection, false);
+                    if (EditorGUI.EndChangeCheck())
+                    {
+                        Undo.RecordObject(placing, "Change keypoint input search direction");
+                        placing.dynamicKeypointsInputSearchDirection = keypointsSearchDirection;
+                    }
                     if (placing.dynamicKeypointsInputSearchDirection != XdeAsbPlacing.DynamicInputSearchDirection.IfNotExist)
                         EditorGUILayout.PropertyField(dynamicKeypointsFilterProp, new GUIContent("Keypoint Filter name "));
                 }
