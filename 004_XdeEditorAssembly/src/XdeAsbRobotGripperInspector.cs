@@ -26,6 +26,7 @@ namespace XdeEditor.Assembly
 				// With no grasp manipulator assigned the button does nothing.
 				if (ropener.graspManipulator != null)
 				{
+					Undo.RecordObject(ropener.graspManipulator, "Set up the Grasp Manipulator");
 					foreach (var jointController in ropener.jointControllers)
 					{
 						// Controllers without a controller or target joint, or joints without an
