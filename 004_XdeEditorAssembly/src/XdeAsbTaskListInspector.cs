@@ -48,6 +48,7 @@ namespace XdeEditor.Assembly
 		public override void OnInspectorGUI()
 		{
 			DrawDefaultInspector();
+			Undo.RecordObject(taskList, "Edit displayed types");
 
 			taskList.foldoutDisplayedTypes =  EditorGUILayout.Foldout(taskList.foldoutDisplayedTypes, "Type of step displayed");
 			if (taskList.foldoutDisplayedTypes)
@@ -108,6 +109,8 @@ namespace XdeEditor.Assembly
 
 				EditorGUI.indentLevel--;
 			}
+			if (GUI.changed)
+				EditorUtility.SetDirty(taskList);
 		}
 	}
 }
