@@ -32,8 +32,8 @@ namespace Interact.Immersion.Avatar
                     Displacement transform = Displacement.FromTransformWorld(m_trackers[i].transform);
 
                     // Indices that are not a multiple of 4 take the rotation of the next tracker.
-                    // The next index is not bounds-checked, so m_trackers needs an entry at i + 1.
-                    if( i % 4 != 0 && m_shiftRotations)
+                    // When m_trackers has no entry at i + 1, the bone keeps its own tracker's rotation.
+                    if( i % 4 != 0 && m_shiftRotations && i + 1 < m_trackers.Count)
                     {
                         transform.rotation = Displacement.FromTransformWorld(m_trackers[i + 1].transform).rotation;
                     }
