@@ -33,6 +33,8 @@ namespace Interact.Immersion
 		/// </summary>
 		private xde.unity.math.Displacement m_attachPointInBodyFrame;
 		private bool m_isDraggingRigidBody;
+		private Task m_attachTask = Task.CompletedTask;
+		private int m_attachCount;
 		public Action<bool> OnDragRigidbody;
 
 		/// <summary>
@@ -100,7 +102,8 @@ namespace Interact.Immersion
 		private async void Detach()
 		{
 			m_lineRenderer.enabled = false;
-			while (!await m_manipulator.IsAttachedAsync()) await Task.Delay(2);
+			await Task.WhenAny(m_attachTask);
+			if (!await m_manipulator.IsAttachedAsync()) return;
 			await DetachAsync();
 		}
 
@@ -121,6 +124,7 @@ namespace Interact.Immersion
 
 			m_isDraggingRigidBody = true;
 			OnDragRigidbody?.Invoke(m_isDraggingRigidBody);
+			int attempt = ++m_attachCount;
 
 			// Width scales with distance so the line looks about the same on screen. For example,
 			// 0.01 × 5 m gives 0.05.
@@ -137,27 +141,47 @@ namespace Interact.Immersion
 			// The scene lock is held while gains are set and the body is attached, and released
 			// before AttachedEvent is raised.
 			await m_xdeScene.AcquireLock();
-			// Rotation gains are only computed for bodies on free or weldable joints.
-			m_manipulator.autoComputeRotationGains = Utils.IsLinkedToFreeOrWeldableJoint(rigidBody);
-			await m_manipulator.UpdateTauAsync();
+			bool attached;
+			try
+			{
+				// Rotation gains are only computed for bodies on free or weldable joints.
+				m_manipulator.autoComputeRotationGains = Utils.IsLinkedToFreeOrWeldableJoint(rigidBody);
+				await m_manipulator.UpdateTauAsync();
 
-			m_raycastLength = hitInfo.distance;
-			// Moving the device onto the grab point first means the attach starts with no pull on
-			// the body.
-			m_manipulator.device.transform.SetPositionAndRotation(attachPointInWorldFrame.position, attachPointInWorldFrame.rotation);
-			// The line is shown only if the attach succeeded.
-			m_lineRenderer.enabled = await m_manipulator.AttachRigidBodyAsync(rigidBody, m_attachPointInBodyFrame);
-			m_lineRenderer.SetPosition(0,
-				xde.unity.math.Displacement.FromTransformWorld(m_manipulator.AttachedRigidBody.transform) *
-				m_attachPointInBodyFrame.position);
-			m_lineRenderer.SetPosition(1, m_manipulator.device.transform.position);
-			await m_xdeScene.ReleaseLock();
+				m_raycastLength = hitInfo.distance;
+				// Moving the device onto the grab point first means the attach starts with no pull on
+				// the body.
+				m_manipulator.device.transform.SetPositionAndRotation(attachPointInWorldFrame.position, attachPointInWorldFrame.rotation);
+				// The line is shown only if the attach succeeded.
+				attached = await m_manipulator.AttachRigidBodyAsync(rigidBody, m_attachPointInBodyFrame);
+				m_lineRenderer.enabled = attached;
+				if (attached && m_manipulator.AttachedRigidBody != null)
+				{
+					m_lineRenderer.SetPosition(0,
+						xde.unity.math.Displacement.FromTransformWorld(m_manipulator.AttachedRigidBody.transform) *
+						m_attachPointInBodyFrame.position);
+					m_lineRenderer.SetPosition(1, m_manipulator.device.transform.position);
+				}
+			}
+			finally
+			{
+				await m_xdeScene.ReleaseLock();
+			}
+			if (!attached)
+			{
+				// A later click's attach keeps its own dragging state.
+				if (attempt != m_attachCount) return;
+				m_isDraggingRigidBody = false;
+				OnDragRigidbody?.Invoke(m_isDraggingRigidBody);
+				return;
+			}
 			AttachedEvent?.Invoke(rigidBody);
 		}
 
 		private async void Attach(RaycastHit hitInfo)
 		{
-			await AttachAsync(hitInfo);
+			m_attachTask = AttachAsync(hitInfo);
+			await m_attachTask;
 		}
 
 		/// <summary>
