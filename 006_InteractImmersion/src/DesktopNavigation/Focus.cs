@@ -115,8 +115,8 @@ namespace Interact.Immersion.DesktopNavigation
         }
 
         /// <summary>
-        /// Descends into children only below a renderer, so objects whose renderers sit under a
-        /// renderer-less parent are not measured.
+        /// Descends into children below a renderer, or below a transform carrying neither a
+        /// renderer nor a point cloud.
         /// </summary>
         private static void ProcessBounds(Transform p_transform, CalculateBoundsResult p_result)
         {
@@ -139,6 +139,13 @@ namespace Interact.Immersion.DesktopNavigation
                     center = octoPc.transform.position + (octoPc.pc_top + octoPc.pc_origin) / 2,
                     size = octoPc.pc_extend,
                 }, p_result);
+            }
+            else if (octoPc == null)
+            {
+                foreach (Transform childTransform in p_transform)
+                {
+                    ProcessBounds(childTransform, p_result);
+                }
             }
         }
 
