@@ -107,12 +107,19 @@ namespace Interact.Immersion.DesktopNavigation
             // Snaps exactly onto the destination in case the eased position fell short. It does
             // not realign the target or the facing for that last snap.
             m_rootCamera.position = m_targetPosition;
-            m_onCompleted?.Invoke();
+
+            // Cleared before the events so the callback cannot fire again for a later move.
+            System.Action onCompleted = m_onCompleted;
+            m_onCompleted = null;
+            onCompleted?.Invoke();
+
+            // A callback that started another animated move keeps this handler ticking.
+            if (m_elapsed < 1)
+            {
+                return;
+            }
             
             Completed?.Invoke(this);
-
-            // Cleared after the events so the callback cannot fire again for a later move.
-            m_onCompleted = null;
         }
     }
 }
