@@ -22,6 +22,7 @@ namespace Interact.Immersion.DesktopNavigation
         private Vector3 m_posHit;
         private Vector3 m_finalPosition;
         private float m_timeFocus;
+        private bool m_hit;
         
         #endregion
         
@@ -57,6 +58,7 @@ namespace Interact.Immersion.DesktopNavigation
             if (Physics.Raycast(screenRay, out RaycastHit hit, Mathf.Infinity, m_camera.cullingMask, QueryTriggerInteraction.Ignore))
             {
                 m_posHit = hit.point;
+                m_hit = true;
                 Vector3 directionRight = m_rootCamera.right;
                 Vector3 directionUp = m_rootCamera.up;
                 
@@ -69,6 +71,7 @@ namespace Interact.Immersion.DesktopNavigation
             else
             {
                 m_finalPosition = m_rootCamera.position;
+                m_hit = false;
                 
                 // On a miss, progress starts at 1, so the next update ends at once without moving.
                 m_timeFocus = 1;
@@ -93,9 +96,8 @@ namespace Interact.Immersion.DesktopNavigation
 
         private void EndFocus()
         {
-            // When the raycast missed, the point still holds the previous hit, or zero if nothing
-            // was ever hit.
-            m_target.Position = m_posHit; //Target next frame to hit 
+            // When the raycast missed, the target keeps its current position.
+            if (m_hit) m_target.Position = m_posHit; //Target next frame to hit 
             
             Completed?.Invoke(this);
         }
