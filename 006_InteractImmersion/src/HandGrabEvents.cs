@@ -99,15 +99,15 @@ namespace Interact.Immersion
 
         /// <summary>
         /// Two fingers count as colliding only when the last touching index device and the last
-        /// touching thumb device are the same object.
+        /// touching thumb device touch the same object.
         /// </summary>
         private CollisionState IsGrabbingWithCollision(bool p_useOneFinger = true)
         {
             var indexDevice = m_indexDevices.LastOrDefault(p_finger => p_finger.TouchedObject != null);
-            var indexGameObject = indexDevice ? indexDevice.gameObject : null;
+            var indexGameObject = indexDevice ? indexDevice.TouchedObject : null;
 
             var thumbDevice = m_thumbDevices.LastOrDefault(p_finger => p_finger.TouchedObject != null);
-            var thumbGameObject = thumbDevice ? thumbDevice.gameObject : null;
+            var thumbGameObject = thumbDevice ? thumbDevice.TouchedObject : null;
 
             if (indexGameObject && indexGameObject == thumbGameObject)
             {
@@ -175,8 +175,7 @@ namespace Interact.Immersion
             m_areFingersClosed = false;
             m_areFingersCollidingAndFingersClosed = false;
 
-            // Distances and angles are exclusive. If either mode uses distance, angles are not
-            // computed, and an angle-based start or stop never sees closed fingers.
+            // Distances and angles are each computed only when the start or stop mode uses them.
             if (m_startGrabbingCondition == GrabbingDetection.Distance
                 || m_startGrabbingCondition == GrabbingDetection.CollisionsAndDistance
                 || m_stopGrabbingCondition == GrabbingDetection.Distance
@@ -197,7 +196,7 @@ namespace Interact.Immersion
                     m_distanceBetweenIndexAndPalm = (m_indexTip.position - m_devicePalm.position).magnitude;
                 }
             }
-            else if (m_startGrabbingCondition == GrabbingDetection.ComputeAngle
+            if (m_startGrabbingCondition == GrabbingDetection.ComputeAngle
                      || m_startGrabbingCondition == GrabbingDetection.CollisionsAndAngles
                      || m_stopGrabbingCondition == GrabbingDetection.ComputeAngle)
             {
