@@ -24,6 +24,7 @@ public class HandTrackingStateAttach : MonoBehaviour, IXdePermissionUser
 
     private bool m_isAttaching = false;
     private bool m_isDetaching = false;
+    private Task m_lastOperation = Task.CompletedTask;
 
     private void Awake()
     {
@@ -74,8 +75,8 @@ public class HandTrackingStateAttach : MonoBehaviour, IXdePermissionUser
         {
             return;
         }
-        // The guard only blocks a duplicate attach. An attach and a detach can still overlap if
-        // tracking flickers.
+        // The guard only blocks a duplicate attach. An attach and a detach run one after the other
+        // if tracking flickers.
         if (!m_isAttaching && m_xdeScene.SimulationState == SIMULATION_STATE.ACTIVE)
         {
             await Attach();
@@ -106,18 +107,42 @@ public class HandTrackingStateAttach : MonoBehaviour, IXdePermissionUser
     async Task Attach()
     {
         m_isAttaching = true;
-        // The lost-hand tracker is detached first, so only one tracker drives the hand at a time.
-        await m_lostHandTracker.DetachAsync();
-        await m_trackedHandTracker.AttachAsync();
-        m_isAttaching = false;
+        m_isDetaching = false;
+        var previous = m_lastOperation;
+        var done = new TaskCompletionSource<bool>();
+        m_lastOperation = done.Task;
+        await previous;
+        try
+        {
+            // The lost-hand tracker is detached first, so only one tracker drives the hand at a time.
+            await m_lostHandTracker.DetachAsync();
+            await m_trackedHandTracker.AttachAsync();
+        }
+        finally
+        {
+            m_isAttaching = false;
+            done.SetResult(true);
+        }
     }
 
     async Task Detach()
     {
         m_isDetaching = true;
-        await m_trackedHandTracker.DetachAsync();
-        await m_lostHandTracker.AttachAsync();
-        m_isDetaching = false;
+        m_isAttaching = false;
+        var previous = m_lastOperation;
+        var done = new TaskCompletionSource<bool>();
+        m_lastOperation = done.Task;
+        await previous;
+        try
+        {
+            await m_trackedHandTracker.DetachAsync();
+            await m_lostHandTracker.AttachAsync();
+        }
+        finally
+        {
+            m_isDetaching = false;
+            done.SetResult(true);
+        }
     }
     
     public bool CheckPermission()
