@@ -39,6 +39,15 @@ namespace Interact.InputManagement
             m_controllerTracker.OnActiveControllerChanged -= OnActiveControllerChanged;
         }
 
+        void OnDestroy()
+        {
+            // The manager may already be gone, for example when the scene unloads.
+            if (InteractPhysicsManager.TryGetInstance(out var l_physicsManager))
+            {
+                l_physicsManager.XdeScene.SimulationStateChangedEvent -= OnSimulationStateChanged;
+            }
+        }
+
         private void OnActiveControllerChanged(ActiveControllerTracker.Controller p_controller)
         {
             // A binding mask with groups keeps only bindings in the active hand's group or the
