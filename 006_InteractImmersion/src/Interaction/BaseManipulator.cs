@@ -258,6 +258,12 @@ namespace Interact.Immersion.Interaction
 
             await m_xdeScene.ReleaseLock();
 
+            if (!attachResult)
+            {
+                IsDraggingRigidbody = false;
+                return;
+            }
+
             AttachedEvent?.Invoke(p_rigidBody);
         }
     }
