@@ -89,7 +89,7 @@ namespace Interact.Immersion.Interaction
             // the next frame.
             if (!m_hasReset && value <= m_resetThreshold)
             {
-                // Nothing shown here clears this flag, so once armed it stays armed.
+                // Cleared on each release, so the points must move apart again before the next press.
                 m_hasReset = true;
                 return;
             }
@@ -99,6 +99,7 @@ namespace Interact.Immersion.Interaction
                 m_isPerformed = false;
                 m_wasCompletedThisFrame = true;
                 m_lastCompletedTime = Time.time;
+                m_hasReset = false;
             }
             else if (!m_isPerformed && value >= m_pressThreshold && CanPerform())
             {
