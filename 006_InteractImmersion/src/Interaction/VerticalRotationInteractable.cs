@@ -47,9 +47,9 @@ namespace Interact.Immersion.Interaction
             }
             
             var relativeInteractorRotation = Quaternion.Inverse(m_initialInteractorRotation) * m_interactorAttachTransform.rotation;
-            // eulerAngles.z falls in 0..360, so a small roll one way reads as about 350°; combined
-            // with the factor, the result is an absolute yaw measured from the grab pose.
-            var relativeYangle = relativeInteractorRotation.eulerAngles.z * m_rotationFactor;    
+            // eulerAngles.z falls in 0..360, so it is mapped to -180..180 before the factor is
+            // applied; the result is an absolute yaw measured from the grab pose.
+            var relativeYangle = Mathf.DeltaAngle(0f, relativeInteractorRotation.eulerAngles.z) * m_rotationFactor;    
             // The yaw is applied before the initial rotation, so it turns about the parent's up
             // axis.
             m_target.localRotation = Quaternion.Euler(0, relativeYangle, 0) * m_initialInteractableRotation;
