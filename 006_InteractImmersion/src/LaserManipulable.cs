@@ -17,12 +17,17 @@ namespace Interact.Immersion
         [SerializeField]
         protected bool m_smoothenRotation = false;
 
+        // Controller rotation captured on the first rotated frame of the current grab.
+        private Quaternion m_grabControllerRotation;
+        private bool m_hasGrabControllerRotation = false;
+
         // Late update to control its priority after the laser pointer script
         void LateUpdate()
         {
             // Runs every frame while grabbed and relies on UpdateGrabDatas having set
             // ControllerTrs and the hit point.
             if (IsGrabbed) MoveTarget();
+            else m_hasGrabControllerRotation = false;
         }
 
         /// <summary>
@@ -42,7 +47,12 @@ namespace Interact.Immersion
         /// </summary>
         protected virtual void BasicRotation()
         {
-            Quaternion resRotation = ControllerTrs.rotation * Quaternion.Inverse(InitialTargetRotation) * InitialTargetRotation;
+            if (!m_hasGrabControllerRotation)
+            {
+                m_grabControllerRotation = ControllerTrs.rotation;
+                m_hasGrabControllerRotation = true;
+            }
+            Quaternion resRotation = ControllerTrs.rotation * Quaternion.Inverse(m_grabControllerRotation) * InitialTargetRotation;
             TargetToMove.rotation = m_smoothenRotation ? Quaternion.Slerp(TargetToMove.rotation, resRotation, Time.deltaTime * m_rotationSlerpSpeed) : resRotation;
         }
     }
