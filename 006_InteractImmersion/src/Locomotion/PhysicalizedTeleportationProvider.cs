@@ -88,6 +88,7 @@ namespace Interact.Immersion.Locomotion
             if (locomotionState == LocomotionState.Preparing && !TryStartLocomotionImmediately())
             {
                 Debug.LogError("Failed TryStartLocomotionImmediately");
+                await m_physicalizedLocomotion.StopSession();
                 return false;
             }
 
@@ -104,18 +105,17 @@ namespace Interact.Immersion.Locomotion
                         break;
                     case MatchOrientation.TargetUp:
                     {
-                        // Orientation comes from the base currentRequest, while the position below
-                        // comes from the passed request.
-                        upTransformation.targetUp = currentRequest.destinationRotation * Vector3.up;
+                        // Orientation, like the position below, comes from the passed request.
+                        upTransformation.targetUp = p_teleportRequest.destinationRotation * Vector3.up;
                         TryQueueTransformation(upTransformation);
                     }
                         break;
                     case MatchOrientation.TargetUpAndForward:
                     {
-                        upTransformation.targetUp = currentRequest.destinationRotation * Vector3.up;
+                        upTransformation.targetUp = p_teleportRequest.destinationRotation * Vector3.up;
                         TryQueueTransformation(upTransformation);
 
-                        forwardTransformation.targetDirection = currentRequest.destinationRotation * Vector3.forward;
+                        forwardTransformation.targetDirection = p_teleportRequest.destinationRotation * Vector3.forward;
                         TryQueueTransformation(forwardTransformation);
                     }
                         break;
