@@ -201,7 +201,7 @@ namespace Interact.Immersion.Modes
                 if (p_activeController.ActiveControllerType == ActiveControllerTracker.Controller.LEFT && m_pullLeftInput.action.ReadValue<float>() > 0.0f)
                 {
                     // Pull takes priority over push when both are pressed. A negative rate
-                    // shortens both lengths, with no lower bound.
+                    // shortens both lengths, until the laser length reaches zero.
                     l_rate = -1.0f;
                 }
                 else if (p_activeController.ActiveControllerType == ActiveControllerTracker.Controller.RIGHT && m_pullRightInput.action.ReadValue<float>() > 0.0f)
@@ -217,8 +217,9 @@ namespace Interact.Immersion.Modes
                     l_rate = 1.0f;
                 }
 
-                m_manipulatorGrabLength += l_rate * m_pullSpeed * Time.deltaTime;
-                m_laserGrabLength += l_rate * m_pullSpeed * Time.deltaTime;
+                float l_step = Mathf.Max(l_rate * m_pullSpeed * Time.deltaTime, -m_laserGrabLength);
+                m_manipulatorGrabLength += l_step;
+                m_laserGrabLength += l_step;
                 
                 p_laserPointer.MaxLength = m_laserGrabLength;
                 
