@@ -135,6 +135,7 @@ public class TeleportController: MonoBehaviour
 
     void OnDisable()
     {
+        m_trajectory.MaxHeight = m_baseMaxHeight;
         m_skeletons.Clear();
         m_toggleLeftInput.action.performed -= ToggleLeftRay;
         m_toggleRightInput.action.performed -= ToggleRightRay;
