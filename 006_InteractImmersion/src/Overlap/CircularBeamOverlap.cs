@@ -33,9 +33,9 @@ namespace Interact.Immersion.Overlap
                     yield break;
                 }
 
-                // Bounds takes a full size, so this box is the radius wide, half the sphere's
-                // diameter; it is only a coarse first filter.
-                Bounds l_selfBounds = new Bounds(transform.position, m_sphereOverlap.Radius * Vector3.one);
+                // Bounds takes a full size, so this box is the sphere's diameter wide;
+                // it is only a coarse first filter.
+                Bounds l_selfBounds = new Bounds(transform.position, 2f * m_sphereOverlap.Radius * Vector3.one);
                 
                 foreach (var b in m_cache.Items) {
                     // Every cached beam must have a MeshRenderer, or this call throws.
