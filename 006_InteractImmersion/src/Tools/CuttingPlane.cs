@@ -157,7 +157,7 @@ namespace Interact.Immersion.Tools
             if (s_cuttingPlaneObjects != null)
             {
                 // After removing this plane, all flags are cleared and re-enabled once per
-                // remaining plane, so the remaining planes shift down into the lower slots.
+                // remaining enabled plane, so the remaining planes shift down into the lower slots.
                 s_cuttingPlaneObjects.Remove(this);
 
                 StopCrossSection(CUTTING_ON3);
@@ -166,6 +166,8 @@ namespace Interact.Immersion.Tools
 
                 for (int i = 0; i < s_cuttingPlaneObjects.Count; ++i)
                 {
+                    if (!s_cuttingPlaneObjects[i].isActiveAndEnabled)
+                        continue;
                     if (i == 0)
                         StartCrossSection(CUTTING_ON);
                     else if (i == 1)
