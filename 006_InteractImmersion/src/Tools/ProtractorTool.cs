@@ -16,6 +16,7 @@ namespace Interact.Immersion.Tools
     {
         // Measures members
         private Snap.SnapPoint         m_startSnap, m_endSnap;
+        private Transform              m_startTransform;
         /// <summary>
         /// Holds finished angle objects only; the arc being resized is not added until the
         /// confirming click.
@@ -407,6 +408,7 @@ namespace Interact.Immersion.Tools
             {
                 // The first edge is shown through m_secondLine; m_firstLine stays null.
                 m_firstLine = null;
+                m_startTransform = l_hitTransform;
 
                 // Create a first angle line
                 m_secondLine = CreateAxisHighlight(l_raycastHit.transform.TransformPoint(m_startSnap.m_shape.m_lines[0]), l_raycastHit.transform.TransformPoint(m_startSnap.m_shape.m_lines[1]));
@@ -508,7 +510,7 @@ namespace Interact.Immersion.Tools
             Destroy(m_firstLine);
             Destroy(m_secondLine);
 
-            (Vector3 Item1, Vector3 Item2) firstLineVertices = (l_go.transform.TransformPoint(m_startSnap.m_shape.m_lines[0]), l_go.transform.TransformPoint(m_startSnap.m_shape.m_lines[1]));
+            (Vector3 Item1, Vector3 Item2) firstLineVertices = (m_startTransform.TransformPoint(m_startSnap.m_shape.m_lines[0]), m_startTransform.TransformPoint(m_startSnap.m_shape.m_lines[1]));
 
             (Vector3 Item1, Vector3 Item2) secondLineVertices = (l_go.transform.TransformPoint(m_endSnap.m_shape.m_lines[0]), l_go.transform.TransformPoint(m_endSnap.m_shape.m_lines[1]));
             var firstLineDir = Vector3.Normalize(firstLineVertices.Item1 - firstLineVertices.Item2);
@@ -611,7 +613,7 @@ namespace Interact.Immersion.Tools
 
             var hitDir = (l_raycastHit.point - m_currentAngleMeasure.m_angle.transform.position).normalized;
 
-            var measureIsReverse = DirIsReverse(m_currentAngleMeasure.m_secondDir, hitDir);
+            var measureIsReverse = DirIsReverse(m_currentAngleMeasure.m_firstDir + m_currentAngleMeasure.m_secondDir, hitDir);
 
             UpdateAngle(ref m_currentAngleMeasure, radius, l_raycastHit.normal, measureIsReverse);
         }
@@ -633,7 +635,7 @@ namespace Interact.Immersion.Tools
             var hitDir = p_raycastHit.Value.point - m_currentAngleMeasure.m_angle.transform.position;
             // Must match the side test used in MeasureResizing so the label agrees with the arc
             // drawn.
-            var measureIsReverse = DirIsReverse(m_currentAngleMeasure.m_secondDir, hitDir);
+            var measureIsReverse = DirIsReverse(m_currentAngleMeasure.m_firstDir + m_currentAngleMeasure.m_secondDir, hitDir);
 
             AddValueLabel(m_currentAngleMeasure, p_raycastHit.Value.normal, measureIsReverse);
             m_measureState = MeasureStateEnum.FIRST_AXIS;
