@@ -30,7 +30,7 @@ namespace Interact.Immersion.Tools
             this.normal = p_hit.normal;
             this.distance = p_hit.distance;
             this.triangleIndex = p_hit.triangleIndex;
-            this.collider = UniversalRaycast.GetColliderFromTransform(p_hit.transform);
+            this.collider = p_hit.collider;
             this.barycentricCoordinate = p_hit.barycentricCoordinate;
         }
     }
@@ -46,8 +46,8 @@ namespace Interact.Immersion.Tools
         {
             var results = new List<xde.unity.RaycastHit>();
 
-            // With no raycast scene the result is empty; a missing manager instance throws.
-            if (InteractPhysicsManager.Instance.RaycastScene != null)
+            // With no manager instance or no raycast scene the result is empty.
+            if (InteractPhysicsManager.Instance && InteractPhysicsManager.Instance.RaycastScene != null)
             {
                 xde.unity.RaycastHit[] pclHits = InteractPhysicsManager.Instance.RaycastScene.Raycast(Instance.GetInstanceID(), p_origin, p_direction, p_maxDistance);
                 results.AddRange(pclHits);
@@ -69,7 +69,7 @@ namespace Interact.Immersion.Tools
                 normal = p_hitInfo.normal,
                 distance = p_hitInfo.distance,
                 triangleIndex = p_hitInfo.triangleIndex,
-                collider = UniversalRaycast.GetColliderFromTransform(p_hitInfo.transform),
+                collider = p_hitInfo.collider,
                 barycentricCoordinate = p_hitInfo.barycentricCoordinate
             });
 
@@ -143,7 +143,7 @@ namespace Interact.Immersion.Tools
                         distance = hitInfo.distance,
                         triangleIndex = hitInfo.triangleIndex >= 0 ? hitInfo.triangleIndex : -1,
                         barycentricCoordinate = hitInfo.barycentricCoordinate,
-                        collider = UniversalRaycast.GetColliderFromTransform(hitInfo.transform),
+                        collider = hitInfo.collider,
                         direction = p_direction
                     };
                 }
@@ -163,7 +163,7 @@ namespace Interact.Immersion.Tools
                     distance = hitInfo.distance,
                     triangleIndex = hitInfo.triangleIndex >= 0 ? hitInfo.triangleIndex : -1,
                     barycentricCoordinate = hitInfo.barycentricCoordinate,
-                    collider = UniversalRaycast.GetColliderFromTransform(hitInfo.transform),
+                    collider = hitInfo.collider,
                     direction = p_direction
                 };
             }
