@@ -16,8 +16,17 @@ namespace Interact.Immersion.VRMenu
         private void Start()
         {
             // Replaces the serialized reference with the one found under the parent player. It
-            // becomes null if none is found.
-            m_navigationController = GetComponentInParent<PlayerInfo>()?.GetComponentInChildren<Navigation.NavigationController>();
+            // is kept if none is found.
+            var found = GetComponentInParent<PlayerInfo>()?.GetComponentInChildren<Navigation.NavigationController>();
+            if (found && found != m_navigationController)
+            {
+                if (m_navigationController)
+                {
+                    m_navigationController.OnNavigationChanged -= UpdateText;
+                }
+                m_navigationController = found;
+                m_navigationController.OnNavigationChanged += UpdateText;
+            }
             GetComponent<Button>().onClick.AddListener(() => m_navigationController.CycleNavigation());
             UpdateText();
         }
