@@ -64,9 +64,6 @@ namespace cysario.unity.editor
 
             string path = o.pointcloud.name;
             string path_with_pf = "Assets/" + path + ".prefab";
-            // Any existing asset at this path is deleted first, so each save replaces rather than
-            // merges with the previous one.
-            AssetDatabase.DeleteAsset(path_with_pf);
 
             Transform convexes = o.transform.Find(OctopclConvexDecomposition.convex_name);
             GameObject parentconvexes = convexes != null ? convexes.gameObject : null;
@@ -75,6 +72,11 @@ namespace cysario.unity.editor
             {
                 return;
             }
+
+            // Any existing asset at this path is deleted first, so each save replaces rather than
+            // merges with the previous one.
+            AssetDatabase.DeleteAsset(path_with_pf);
+            UnityEngine.Object prefab = PrefabUtility.CreateEmptyPrefab(path_with_pf);
 
             //save meshes
             foreach (MeshFilter f in parentconvexes.GetComponentsInChildren<MeshFilter>())
@@ -92,7 +94,7 @@ namespace cysario.unity.editor
                 AssetDatabase.AddObjectToAsset(o.material, path_with_pf);
             }
             //save prefab
-            PrefabUtility.CreatePrefab(path_with_pf, parentconvexes, ReplacePrefabOptions.Default);
+            PrefabUtility.ReplacePrefab(parentconvexes, prefab, ReplacePrefabOptions.Default);
 
             AssetDatabase.SaveAssets();
             AssetDatabase.Refresh();

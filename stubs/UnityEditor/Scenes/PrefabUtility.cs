@@ -108,6 +108,24 @@ namespace UnityEditor
             return asset;
         }
 
+        // An empty prefab asset at path, which ReplacePrefab later fills.
+        public static Object CreateEmptyPrefab(string path)
+        {
+            var asset = new GameObject(System.IO.Path.GetFileNameWithoutExtension(path));
+            AssetDatabase.CreateAsset(asset, path);
+            return asset;
+        }
+
+        // The prefab's content becomes a copy of go; the objects added to the asset (meshes, materials) stay in it.
+        public static GameObject ReplacePrefab(GameObject go, Object targetPrefab, ReplacePrefabOptions options)
+        {
+            string path = AssetDatabase.GetAssetPath(targetPrefab);
+            Object[] added = AssetDatabase.LoadAllAssetsAtPath(path).Where(o => !(o is GameObject) && !(o is Component)).ToArray();
+            GameObject asset = CreatePrefab(path, go, options);
+            foreach (Object o in added) AssetDatabase.AddObjectToAsset(o, path);
+            return asset;
+        }
+
         public static Object InstantiatePrefab(Object assetComponentOrGameObject) => InstantiatePrefab(assetComponentOrGameObject, null);
 
         // A copy of the prefab in the active scene (or under parent), named as the prefab and linked to it.
