@@ -83,8 +83,8 @@ namespace RalmeTor.Control
             bodies.Clear();
             if (rootBody != null)
             {
-                // Not awaited: the list may still be filling when this method returns.
-                XdeRigidBody.GetAllSubRigidBodiesAsync(rootBody, bodies);
+                // Waited on, so the list is complete when this method returns.
+                XdeRigidBody.GetAllSubRigidBodiesAsync(rootBody, bodies).GetAwaiter().GetResult();
             }
         }
 
