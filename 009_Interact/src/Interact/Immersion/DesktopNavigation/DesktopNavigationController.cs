@@ -284,7 +284,7 @@ namespace Interact.Immersion.DesktopNavigation
         {
             if(m_navigation != null)
             {
-                m_navigation.DisableArrows();
+                m_navigation.EnableArrows();
             }
         }
 

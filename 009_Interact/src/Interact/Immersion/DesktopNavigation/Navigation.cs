@@ -136,6 +136,11 @@ namespace Interact.Immersion.DesktopNavigation
             EndGestures();
         }
 
+        public void EnableArrows()
+        {
+            m_controls.Navigation.PanArrows.Enable();
+        }
+
         public void DisableArrows()
         {
             m_controls.Navigation.PanArrows.Disable();
