@@ -249,7 +249,8 @@ namespace Interact
                 m_label = labelGO.GetComponent<LabelBillboard>();
             }
             // Configure Player Label
-            m_label.Text = gameObject.name;
+            if (m_label != null)
+                m_label.Text = gameObject.name;
             #endregion
             // Configure player ID
             SetPlayerId(p_playerID);
@@ -280,7 +281,8 @@ namespace Interact
         public virtual void SetPlayerId(int p_id)
         {
             m_playerId = p_id;
-            PlayerLabel.Text = gameObject.name;
+            if (PlayerLabel != null)
+                PlayerLabel.Text = gameObject.name;
             // Example: id 3 becomes "player_3", which is used both as the identity client id and
             // as the network culler filter.
             var id = "player_" + p_id;
