@@ -64,8 +64,7 @@ namespace Interact.RuntimeTools
                             l_item.SetData("pos" + l_index, l_pos);
                         }
                         
-                        // Points added after the last multiple of ten are never sent; EndLine
-                        // sends an item with no points.
+                        // Points added after the last multiple of ten are sent by EndLine.
                         m_itemManager.FetchItem(l_item);
                     }
                 }
@@ -80,6 +79,16 @@ namespace Interact.RuntimeTools
         
         public void EndLine()
         {
+            // Example: at LineSize 23 this sends indices 20 to 22.
+            if (m_paintingService.LineSize % 10 != 0)
+            {
+                Item l_points = GenerateItem(m_paintingService.LineNumber);
+                for (int l_i = m_paintingService.LineSize - m_paintingService.LineSize % 10; l_i < m_paintingService.LineSize; l_i++)
+                {
+                    l_points.SetData("pos" + l_i, m_paintingService.GetLinePoint(l_i));
+                }
+                m_itemManager.FetchItem(l_points);
+            }
             Item l_item = GenerateItem(m_paintingService.LineNumber);
             m_itemManager.FinishItem(l_item);
             m_paintingService.EndLine();
