@@ -79,21 +79,26 @@ namespace Interact.RuntimeTools
         {
             await StopPhysics();
 
-            foreach (var l_destroyArgs in p_destroyArgs)
-            {
-                await m_xdeScene.DeactivateGameObjectAsync(l_destroyArgs, false);
-                Object.DestroyImmediate(l_destroyArgs);
-            }
-
             List<GameObject> l_results = new();
-            foreach (var l_spawnArgs in p_spawnArgs)
+            try
             {
-                GameObject l_result = Object.Instantiate(l_spawnArgs.Prefab, l_spawnArgs.Position, l_spawnArgs.Orientation);
-                m_xdeScene.ActivateGameObject(l_result);
-                l_results.Add(l_result);
+                foreach (var l_destroyArgs in p_destroyArgs)
+                {
+                    await m_xdeScene.DeactivateGameObjectAsync(l_destroyArgs, false);
+                    Object.DestroyImmediate(l_destroyArgs);
+                }
+
+                foreach (var l_spawnArgs in p_spawnArgs)
+                {
+                    GameObject l_result = Object.Instantiate(l_spawnArgs.Prefab, l_spawnArgs.Position, l_spawnArgs.Orientation);
+                    m_xdeScene.ActivateGameObject(l_result);
+                    l_results.Add(l_result);
+                }
             }
-            
-            await StartPhysics();
+            finally
+            {
+                await StartPhysics();
+            }
             
             return l_results;
         }
