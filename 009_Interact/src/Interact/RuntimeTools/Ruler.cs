@@ -45,7 +45,7 @@ namespace Interact.RuntimeTools
         {
             // A ray miss is signalled with negativeInfinity. NaN-free infinity compares equal
             // component by component, so misses are ignored here.
-            if (p_startingPoint == Vector3.negativeInfinity)
+            if (p_startingPoint.Equals(Vector3.negativeInfinity))
                 return;
             m_startPos = p_startingPoint;
             // The yellow preview line has zero length, so no gizmo is shown for it and its
@@ -55,7 +55,7 @@ namespace Interact.RuntimeTools
         
         public void EndMeasure(Vector3 p_endingPoint)
         {
-            if (p_endingPoint == Vector3.negativeInfinity)
+            if (p_endingPoint.Equals(Vector3.negativeInfinity))
                 return;
             m_endPos = p_endingPoint;
             if (!m_startPos.HasValue || !m_endPos.HasValue)
