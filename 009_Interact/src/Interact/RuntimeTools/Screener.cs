@@ -47,7 +47,7 @@ namespace Interact.RuntimeTools
         private string GenerateDefaultFileName()
         {
             // Second-resolution timestamps mean two shots in the same second overwrite each other.
-            // The folder must already exist, or WriteAllBytes throws.
+            // The folder need not exist yet: SaveAsPng creates it.
             return Path.Combine(m_folderPath, "screenshot_" + DateTime.Now.ToString("yyyyMMdd_HHmmss")) + ".png";
         }
 
