@@ -162,6 +162,10 @@ namespace Interact.RuntimeTools
             // Both l_item and l_manager may be null if the item was never received or no manager
             // is registered for the type.
             ItemManager l_manager = GetManager(p_type);
+            if (l_manager == null)
+            {
+                return;
+            }
             if (p_wichone == 0)
             {
                 l_manager.ActiveCreateItem(l_item);
@@ -182,7 +186,7 @@ namespace Interact.RuntimeTools
             HeaderItem l_header = CreateHeader(p_id, p_author, p_type);
             Item l_item = FindItem(l_header);
             ItemManager l_manager = GetManager(p_type);
-            l_manager.ActiveDeleteItem(l_item);
+            l_manager?.ActiveDeleteItem(l_item);
         }
 
         /// <summary>
