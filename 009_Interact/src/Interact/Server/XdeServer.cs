@@ -372,15 +372,18 @@ namespace Interact.Server
         {
             if (BeforeStartPhysics != null)
             {
-                try
+                foreach (BeforeStartPhysicsHandler l_handler in BeforeStartPhysics.GetInvocationList())
                 {
-                    // Exceptions from the handlers are only logged, so physics still starts even
-                    // if a pre-start step fails.
-                    await BeforeStartPhysics.Invoke(this);
-                }
-                catch (Exception l_e)
-                {
-                    Debug.LogWarning("Crash occurred on executing delegate BeforeStartPhysics. Exception : \n" + l_e.Message + "\n" + l_e.StackTrace);
+                    try
+                    {
+                        // Exceptions from the handlers are only logged, so physics still starts even
+                        // if a pre-start step fails.
+                        await l_handler(this);
+                    }
+                    catch (Exception l_e)
+                    {
+                        Debug.LogWarning("Crash occurred on executing delegate BeforeStartPhysics. Exception : \n" + l_e.Message + "\n" + l_e.StackTrace);
+                    }
                 }
             }
 
