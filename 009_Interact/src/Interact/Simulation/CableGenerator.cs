@@ -208,10 +208,16 @@ namespace Interact.Simulation
                 // Each computed cable briefly overwrites m_cable.CircularBeam. Only the last
                 // beam's reference positions feed the spline fit, and that temporary beam is then
                 // destroyed.
+                XdeCircularBeam l_lastBeam = null;
                 foreach (var cable in m_cable.ComputedCables) 
                 {
                     CreateCircularBeam(cable);
                     SetCableProperties();
+                    if (l_lastBeam != null)
+                    {
+                        DestroyImmediate(l_lastBeam.gameObject);
+                    }
+                    l_lastBeam = m_cable.CircularBeam;
                 }
 
                 foreach (var pos in m_cable.CircularBeam.referencePositions)
@@ -391,7 +397,10 @@ namespace Interact.Simulation
         /// <param name="p_bd"> new CircularBeam Reference configuration</param>
         private void UpdateCircularBeamFromSpline(BeamDescription p_bd)
         {
-            m_cable.Radius = p_bd.radius;
+            if (p_bd.radius > 0)
+            {
+                m_cable.Radius = p_bd.radius;
+            }
 
             if (m_cable.CircularBeam == null)
             {
