@@ -40,8 +40,8 @@ namespace Interact
                 SetState(m_sceneManager.SimulationState);
                 m_lastKnownState = m_sceneManager.SimulationState;
             }
-            // m_updater is called every frame; it stays null if the first state seen is UNKNOWN.
-            m_updater();
+            // m_updater is called every frame once set; it stays null if the first state seen is UNKNOWN.
+            m_updater?.Invoke();
         }
 
         private void SetState(RalmeTor.Core.SIMULATION_STATE p_newState)
