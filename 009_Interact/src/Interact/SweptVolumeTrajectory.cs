@@ -34,6 +34,7 @@ namespace Interact
         private LineRenderer m_nodeNLineRenderer; //renderer for the xde beam last node 
 
         private bool m_recording;
+        private int m_recordingId;
         #endregion
 
         #region AttributesPublic
@@ -89,10 +90,11 @@ namespace Interact
         private async void RecordRigidBodyTrajectory(XdeRigidBody p_rb)
         {
             m_recording = true;
+            int recordingId = ++m_recordingId;
 
             // The loop ends on the first delay after StopRecording; a sample taken during that
             // wait is added to a list that has already been drawn.
-            while (m_recording)
+            while (m_recording && recordingId == m_recordingId)
             {
                 m_roughRbPositions.Add(p_rb.transform.position);
 
@@ -109,8 +111,9 @@ namespace Interact
         private async void RecordBeamTrajectory(XdeCircularBeam p_beam)
         {
             m_recording = true;
+            int recordingId = ++m_recordingId;
 
-            while (m_recording)
+            while (m_recording && recordingId == m_recordingId)
             {
                 m_node0Positions.Add(p_beam.GraphicalPositions[0].position);
                 // The first and last beam nodes are sampled to trace both ends of the beam.
