@@ -92,9 +92,10 @@ namespace Interact.Tools
 
 		private void Update()
 		{
-			// The hit is passed to the tool even when the ray hits nothing, so tools must handle
-			// an empty hit.
-			UniversalRaycast.Raycast(m_camera.ScreenPointToRay(Input.mousePosition), out UniversalRaycastHit raycastHit);
+			// When the ray hits nothing, null is passed to the tool, so tools must handle
+			// a null hit.
+			bool hasHit = UniversalRaycast.Raycast(m_camera.ScreenPointToRay(Input.mousePosition), out UniversalRaycastHit hit);
+			UniversalRaycastHit? raycastHit = hasHit ? hit : (UniversalRaycastHit?)null;
 
 			m_currentTool?.OnUpdatePreview(raycastHit);
 
