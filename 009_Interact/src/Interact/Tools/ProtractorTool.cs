@@ -16,6 +16,8 @@ namespace Interact.Tools
   {
     private Snap.SnapPoint m_startSnap;
     private Snap.SnapPoint m_endSnap;
+    // World-space endpoints of the first picked edge, taken from the first hit's transform.
+    private (Vector3, Vector3) m_startLineWorld;
     private List<GameObject> m_angles;
 
     private GameObject m_currentLabel;
@@ -409,8 +411,9 @@ namespace Interact.Tools
         // This drops the reference without destroying the object; m_secondLine now holds the first
         // edge's highlight.
         m_firstLine = null;
-        m_secondLine = CreateAxisHighlight(l_hit.transform.TransformPoint(m_startSnap.m_shape.m_lines[0]),
+        m_startLineWorld = (l_hit.transform.TransformPoint(m_startSnap.m_shape.m_lines[0]),
           l_hit.transform.TransformPoint(m_startSnap.m_shape.m_lines[1]));
+        m_secondLine = CreateAxisHighlight(m_startLineWorld.Item1, m_startLineWorld.Item2);
 
         m_measureState = MeasureStateEnum.SECOND_AXIS;
       }
@@ -509,8 +512,7 @@ namespace Interact.Tools
       Destroy(m_firstLine);
       Destroy(m_secondLine);
 
-      (Vector3, Vector3) l_firstLine = (l_hoveredGo.transform.TransformPoint(m_startSnap.m_shape.m_lines[0]),
-        l_hoveredGo.transform.TransformPoint(m_startSnap.m_shape.m_lines[1]));
+      (Vector3, Vector3) l_firstLine = m_startLineWorld;
       (Vector3, Vector3) l_secondLine = (l_hoveredGo.transform.TransformPoint(m_endSnap.m_shape.m_lines[0]),
         l_hoveredGo.transform.TransformPoint(m_endSnap.m_shape.m_lines[1]));
 
