@@ -263,10 +263,9 @@ namespace Interact.Tools
             }
 
             var hit = p_hit.Value;
-            // This comparison cannot match for the same reason, since the difference of two
-            // infinities is NaN. A miss that carries negativeInfinity falls through to the checks
-            // below.
-            if (hit.point == Vector3.negativeInfinity)
+            // A miss carries an infinite point, so it is detected through the magnitude and no
+            // measure is started.
+            if (float.IsPositiveInfinity(hit.point.magnitude))
             {
                 return;
             }
@@ -411,6 +410,7 @@ namespace Interact.Tools
 
             var rayCast = p_hit.Value;
 
+            m_endSnap = null;
             if (rayCast.triangleIndex >= 0 && rayCast.transform != null && rayCast.transform.gameObject != null)
             {
                 Snap.SnapPoint endSnap_ =
