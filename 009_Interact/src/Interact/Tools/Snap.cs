@@ -99,7 +99,8 @@ namespace Interact.Tools
 
                 // Near the rim, the pick snaps to the mesh vertex. Farther in, it snaps to the
                 // circle as a whole, returning its center, axis and radius.
-                if (p_snapType.HasFlag(SnapType.VERTEX) && distToCircle <= s_threshold)
+                if (p_snapType.HasFlag(SnapType.VERTEX) && distToCircle <= s_threshold
+                    && !penVertex.Equals(Vector3.positiveInfinity))
                 {
                     out_pointInfo = new SnapPoint
                     {
