@@ -63,7 +63,8 @@ namespace Interact.UserManagement
                     = m_playerInfos.Select(p_info =>
                     {
                         User user = User.CreateDefault();
-                        user.name = p_info.PlayerLabel.Text;
+                        user.name = p_info.PlayerLabel != null ? p_info.PlayerLabel.Text
+                                                               : p_info.gameObject.name;
                         user.Identifier = p_info.PlayerId;
                         user.Display = p_info.DisplayDevice;
                         user.PhysicalHand = p_info.HandTracking;
