@@ -27,10 +27,11 @@ namespace InteractEditor.Geometry
             MeshFilter[] meshFilters = p_gameObject.GetComponentsInChildren<MeshFilter>();
 
             int count = 0;
-            // MeshFilters with no shared mesh are passed through unchecked; nothing here filters
-            // them out.
+            // MeshFilters with no shared mesh are skipped and not counted.
             foreach (MeshFilter meshFilter in meshFilters)
             {
+                if (meshFilter.sharedMesh == null)
+                    continue;
                 if (IsMeshManifold(meshFilter.sharedMesh, p_mergeIdenticalVertices))
                     count++;
             }
