@@ -30,6 +30,7 @@ namespace RalmeTor.Assembly {
         private Transform _reference;
         private Vector3 _activationPosition;
         private bool _undoing;
+        private bool _skipNextStep;
 
         public override void Activate(bool delayed = false)
         {
@@ -54,10 +55,13 @@ namespace RalmeTor.Assembly {
 
             // This step's restore is a deliberate procedural movement: it can
             // bring the part back over the removal threshold, which would
-            // auto-reverify the step. Swallow exactly one fixed step after the
-            // restore so the restored state lands undisturbed.
-            if (_undoing) {
-                _undoing = false;
+            // auto-reverify the step. Swallow every fixed step during the undo and
+            // exactly one after the restore so the restored state lands undisturbed.
+            if (_undoing)
+                return;
+
+            if (_skipNextStep) {
+                _skipNextStep = false;
                 return;
             }
 
@@ -96,20 +100,25 @@ namespace RalmeTor.Assembly {
             isCompleted = false;
             _undoing = true;
 
-            if (part != null) {
-                if (scene != null)
-                    await scene.AcquireLock();
+            try {
+                if (part != null) {
+                    if (scene != null)
+                        await scene.AcquireLock();
 
-                await part.RestoreStateAsync(this);
+                    await part.RestoreStateAsync(this);
 
-                if (scene != null)
-                    await scene.ReleaseLock();
+                    if (scene != null)
+                        await scene.ReleaseLock();
 
-                // Keep the reference a valid state for the next FixedUpdate.
-                CaptureActivationPosition();
+                    // Keep the reference a valid state for the next FixedUpdate.
+                    CaptureActivationPosition();
+                }
+
+                Uncomplete();
+            } finally {
+                _skipNextStep = true;
+                _undoing = false;
             }
-
-            Uncomplete();
         }
 
         private void CaptureActivationPosition()
