@@ -210,7 +210,7 @@ namespace RalmeTor.Core {
 
             // Each instance gets its own mesh, so rebuilding one cable never changes another that
             // shares the asset.
-            m_meshFilter.sharedMesh = new Mesh();
+            m_meshFilter.sharedMesh = new Mesh { indexFormat = IndexFormat.UInt32 };
 
             m_initDone = true;
 
@@ -345,9 +345,9 @@ namespace RalmeTor.Core {
                     Displacement curr = worldToLocal * p_pos.positions[j].displacement;
 
                     int skipped = p_pos.skipped[j -1];
-                    // Skipped nodes are rebuilt by the spline, and countSteps false keeps them out
-                    // of the hidden node indexing.
-                    AddPositionSpline(curr, prev, skipped, false);
+                    // Skipped nodes are rebuilt by the spline, and countSteps true keeps them in
+                    // the hidden node indexing.
+                    AddPositionSpline(curr, prev, skipped, true);
 
                     prev = curr;
                 }
@@ -527,7 +527,7 @@ namespace RalmeTor.Core {
                     float l = i * invSteps;
                     Vector3 displacedPosition = Interpolate(o, d, oTan, dTan, l);
                     Quaternion displacedRotation = Quaternion.Lerp(qo, qd, l);
-                    AddPosition(displacedPosition, displacedRotation, true);
+                    AddPosition(displacedPosition, displacedRotation, false);
                 }
             }
 
