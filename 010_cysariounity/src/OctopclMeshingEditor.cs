@@ -31,7 +31,11 @@ namespace cysario.unity
 
                 // Assigning back to the original
                 if (octoMesher._StepAngleORScale != stepAngleORScale)
+                {
+                    Undo.RecordObject(octoMesher, "Change Step Angle or Scale");
                     octoMesher._StepAngleORScale = stepAngleORScale;
+                    EditorUtility.SetDirty(octoMesher);
+                }
             }
 
             // Depth is kept at 1 or more; entering 0 or a negative stores 1.
@@ -55,10 +59,18 @@ namespace cysario.unity
 
                 // Assigning back to the original
                 if (octoMesher._Depth != depth)
+                {
+                    Undo.RecordObject(octoMesher, "Change Octree Depth");
                     octoMesher._Depth = depth;
+                    EditorUtility.SetDirty(octoMesher);
+                }
 
                 if (octoMesher._RelativeDensity != relativeDensity)
+                {
+                    Undo.RecordObject(octoMesher, "Change Relative Density");
                     octoMesher._RelativeDensity = relativeDensity;
+                    EditorUtility.SetDirty(octoMesher);
+                }
             }
 
             // Compute runs only after ImportPointCloud returns true; on false the handler returns
