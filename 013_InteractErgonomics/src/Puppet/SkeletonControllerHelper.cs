@@ -50,6 +50,8 @@ namespace Interact.Ergonomics.Puppet
 
         private XdeRigidBody m_targetsParent;
 
+        private XdeScene m_scene;
+
         #region Init and quit
 
         private void Awake()
@@ -60,7 +62,8 @@ namespace Interact.Ergonomics.Puppet
 
             // Requires an XdeScene in the scene. Target modes are reapplied each time the
             // simulation becomes active.
-            FindFirstObjectByType<XdeScene>().SimulationStateChangedEvent += SimulationStateChangedEvent;
+            m_scene = FindFirstObjectByType<XdeScene>();
+            m_scene.SimulationStateChangedEvent += SimulationStateChangedEvent;
 
             // Only active manipulators present at Awake are hooked. Ones created later get no
             // attach or detach handling.
@@ -95,6 +98,11 @@ namespace Interact.Ergonomics.Puppet
 
         private void OnDestroy()
         {
+            if (m_scene != null)
+            {
+                m_scene.SimulationStateChangedEvent -= SimulationStateChangedEvent;
+            }
+
             DesinitManipulators();
         }
 
