@@ -77,30 +77,36 @@ namespace RalmeTor.Assembly
         {
             if (clientConfig != null && clientConfig.isPrimary)
             {
-                // Only the primary takes the scene lock; it is released only if every scenario and
-                // part reset finishes without throwing.
+                // Only the primary takes the scene lock; it is released once the scenario and
+                // part resets have finished, even if one of them throws.
                 await scene.AcquireLock();
             }
-            var tasks = new List<Task>();
-            var scenarios = GameObject.FindObjectsByType<XdeAsbScenario>(FindObjectsSortMode.InstanceID);
-            for (int i = 0; i < scenarios.Length; i++)
+            try
             {
-                tasks.Add(ResetScenarioAsync(scenarios[i]));
-            }
-            await Task.WhenAll(tasks);
-            tasks.Clear();
+                var tasks = new List<Task>();
+                var scenarios = GameObject.FindObjectsByType<XdeAsbScenario>(FindObjectsSortMode.InstanceID);
+                for (int i = 0; i < scenarios.Length; i++)
+                {
+                    tasks.Add(ResetScenarioAsync(scenarios[i]));
+                }
+                await Task.WhenAll(tasks);
+                tasks.Clear();
 
-            // Parts are put back only after all scenarios have reset, so no scenario restores a
-            // part afterward.
-            var parts = GameObject.FindObjectsByType<XdeAsbPart>(FindObjectsSortMode.InstanceID);
-            foreach (var part in parts)
-            {
-                tasks.Add(part.SetAtInitialPositionAsync());
+                // Parts are put back only after all scenarios have reset, so no scenario restores a
+                // part afterward.
+                var parts = GameObject.FindObjectsByType<XdeAsbPart>(FindObjectsSortMode.InstanceID);
+                foreach (var part in parts)
+                {
+                    tasks.Add(part.SetAtInitialPositionAsync());
+                }
+                await Task.WhenAll(tasks);
             }
-            await Task.WhenAll(tasks);
-            if (clientConfig != null && clientConfig.isPrimary)
+            finally
             {
-                await scene.ReleaseLock();
+                if (clientConfig != null && clientConfig.isPrimary)
+                {
+                    await scene.ReleaseLock();
+                }
             }
         }
 
