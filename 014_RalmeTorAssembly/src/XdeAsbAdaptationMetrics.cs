@@ -202,9 +202,9 @@ namespace RalmeTor.Assembly
 
                         if (isTiming)
                         {
-                            // The stopped duration is stored under the name of the newly selected
-                            // step, not the step that just ended.
-                            StopTaskTiming(selectedStep.name);
+                            // The stopped duration is stored under the name of the step that just
+                            // ended.
+                            StopTaskTiming(previousSteps[previousSteps.Count - 2].name);
                             StartTaskTiming();
                         }
                         else
