@@ -41,8 +41,8 @@ namespace RalmeTor.Assembly
             StartAnimation(component);
         }
         /// <summary>
-        /// async void: the target transform arrives after an await. Until it does, animationTarget
-        /// may still point at a destroyed object or be null, while Update already reads it.
+        /// async void: the target transform arrives after an await; the animation runs only once
+        /// it is there.
         /// </summary>
         public async void StartAnimation(XdeAsbStep step)
         {
@@ -93,8 +93,9 @@ namespace RalmeTor.Assembly
                         meshRenderer.enabled = false;
                     }
 
-                    startAnimation = true;
+                    startAnimation = false;
                     animationTarget = await XdeAsbPlacing.GetAjustedKeyTransformAsync(placing.lastPlacedPart, placing.lastUsedKeypoint);
+                    startAnimation = true;
 
                 }                    
             }    
@@ -135,7 +136,7 @@ namespace RalmeTor.Assembly
         }
         /// <summary>
         /// Builds a renderer-only copy of a part and its childrenParts. The top-level copy becomes
-        /// graphics and takes the world scale. Nested parts take their local scale under it.
+        /// graphics; each copy takes its part's world scale, which parenting keeps.
         /// </summary>
         private void Duplicate(XdeAsbPart part, Transform parentGraph = null)
         {
@@ -162,7 +163,7 @@ namespace RalmeTor.Assembly
             }
             else
             {
-                partGraph.transform.localScale = animatedPart.transform.localScale;
+                partGraph.transform.localScale = part.transform.lossyScale;
                 partGraph.transform.parent = parentGraph;
             }
 
