@@ -137,6 +137,8 @@ namespace RalmeTor.Assembly
             }
 
             contactsMonitors = null;
+            nbManipulatedParts = 0;
+            nbDoNotTouchBodies = 0;
         }
 
         private void DestroyContactPointInstances()
