@@ -288,8 +288,9 @@ namespace xde.client.eflexible
 			beam = (xde.client.core.Beam)m_client.getComponent(m_beam_id);
 			drum = (xde.client.core.RigidBody)m_client.getComponent(m_drum_id);
 			hinge = (xde.client.core.HingeJoint)m_client.getComponent(m_hinge_id);
-			// Adds to beam_points without clearing it first, so a second call appends the bodies
-			// again. Index i matches m_beam_points_id[i].
+			// Clears beam_points first, so a second call replaces the bodies instead of appending
+			// them. Index i matches m_beam_points_id[i].
+			beam_points.Clear();
 			for(int i = 0; i < m_beam_points_id.Count; ++i) {beam_points.Add((xde.client.core.RigidBody)m_client.getComponent(m_beam_points_id[i]));}
 		}
 		#endregion
