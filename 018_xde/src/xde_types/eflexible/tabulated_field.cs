@@ -70,7 +70,7 @@ namespace xde_types.eflexible
             && l.upper_bound== r.upper_bound
             && l.vertical_resolution== r.vertical_resolution
             && l.horizontal_resolution== r.horizontal_resolution
-            && (object)l.values== (object)r.values
+            && ((object)l.values== (object)r.values || (!(l.values is null) && !(r.values is null) && l.values.SequenceEqual(r.values)))
             ;
         }
 
