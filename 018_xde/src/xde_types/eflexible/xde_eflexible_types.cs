@@ -40,7 +40,7 @@ public XSMList<global::UnityEngine.Vector3> positions;
             hash ^= force.GetHashCode();
 hash ^= broken.GetHashCode();
 hash ^= enabled.GetHashCode();
-hash ^= positions.GetHashCode();
+hash ^= positions.Count.GetHashCode();
 return hash;
         }
 
@@ -268,7 +268,7 @@ public XSMList<global::UnityEngine.Vector3> positions;
         {
             int hash = 0;
             hash ^= radius.GetHashCode();
-hash ^= positions.GetHashCode();
+hash ^= positions.Count.GetHashCode();
 return hash;
         }
 
