@@ -188,7 +188,7 @@ namespace RalmeTor.Haptic.Component
                     this.previousButtons.data = new XSMList<int>(buttons.data.Capacity);
                     for (int i = 0; i < buttons.data.Count; i++)
                     {
-                        this.previousButtons.data[i] = buttons.data[i];
+                        this.previousButtons.data.Add(buttons.data[i]);
                     }
                 }
                 return;
