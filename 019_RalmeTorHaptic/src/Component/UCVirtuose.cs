@@ -237,7 +237,7 @@ namespace RalmeTor.Haptic.Component
                     previousButtons.data = new ALMEDORList<int>(buttons.data.Capacity);
                     for (int i = 0; i < buttons.data.Count; i++)
                     {
-                        previousButtons.data[i] = buttons.data[i];
+                        previousButtons.data.Add(buttons.data[i]);
                     }
                 }
                 return;
