@@ -87,7 +87,8 @@ namespace RalmeTor.Human
             {
                 // The parameters are pushed first, so the morphology update uses the current
                 // values. The colliders are fetched last, once the shape is final.
-                await parameters.Component.UpdateParamsAsync();
+                if (parameters != null)
+                    await parameters.Component.UpdateParamsAsync();
 
                 await m_component.ClientComponent.call_updateMorphologyAsync(useInternalHands:useInternalHands);
 
