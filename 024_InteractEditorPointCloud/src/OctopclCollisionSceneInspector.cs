@@ -19,11 +19,13 @@ namespace InteractEditor.PointCloud
         {
             serializedObject.Update();
 
-            ((OctopclCollisionScene)target).resolution = EditorGUILayout.DelayedFloatField(new GUIContent("resolution"),
+            this.resolution.floatValue = EditorGUILayout.DelayedFloatField(new GUIContent("resolution"),
                 this.resolution.floatValue);
 
-            ((OctopclCollisionScene)target).min_point_intersected = EditorGUILayout.DelayedIntField(new GUIContent("min_point_intersected"),
+            this.min_point_intersected.intValue = EditorGUILayout.DelayedIntField(new GUIContent("min_point_intersected"),
                 this.min_point_intersected.intValue);
+
+            serializedObject.ApplyModifiedProperties();
         }
     }
 }
