@@ -88,7 +88,7 @@ namespace RalmeTor.Ergo
                 for (int j = 0; j < collisionMonitor.bodies.Count; j++)
                 {
                     XdeRigidBody bone = collisionMonitor.bodies[j];
-                    if (collisionImageIds[i].Contains(bone.name))
+                    if (bone != null && collisionImageIds[i].Contains(bone.name))
                     {
                         // A finger whose parent is a hand only counts for that hand's image, index
                         // 2 for the right and 5 for the left, so same-named fingers do not light
