@@ -53,10 +53,16 @@ namespace XdeEditor.Core
             DrawLearnPanel();
 
             EditorGUILayout.Separator();
+            Undo.RecordObject(target, "Edit Decision Tree");
+            EditorGUI.BeginChangeCheck();
             DrawAddSample();
             DrawVariables();
             DrawSamples();
             DrawCategories();
+            if (EditorGUI.EndChangeCheck())
+            {
+                EditorUtility.SetDirty(target);
+            }
 
             // Only learnAtStart, maxDepth and tempInputs go through serialized properties; the
             // variable, sample and category lists are edited on the target directly.
