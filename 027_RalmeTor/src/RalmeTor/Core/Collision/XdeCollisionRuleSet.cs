@@ -389,6 +389,7 @@ namespace RalmeTor.Core.Collision
 					if (r != null && !rules.Contains(r))
 						rules.Add(r);
 				}
+				rs.overrideRules.AddRange(s.overrideRules);
 				DestroyImmediate(s);
 			}
 			rs.rules = rules;
@@ -582,7 +583,7 @@ namespace RalmeTor.Core.Collision
 			foreach (XdeCollisionGroup g in groups)
 			{
 				int i;
-				if (groupsRefs.TryGetValue(g, out i))
+				if (g != null && groupsRefs.TryGetValue(g, out i))
 				{
 					removedGroupIndex[i] = true;
 					removed = true;
