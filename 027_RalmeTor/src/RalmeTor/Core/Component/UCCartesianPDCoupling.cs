@@ -29,10 +29,10 @@ namespace RalmeTor.Core.Component
             // inverse(body) * frame.
             m_icc.p_h_ic_0_t0 = (m_behaviour.H_ic_0_t0 != null) && (m_behaviour.targetRigidBody != null) ?
                 Displacementd.Inverse(Displacementd.FromTransformWorld(m_behaviour.targetRigidBody.transform)) * Displacementd.FromTransformWorld(m_behaviour.H_ic_0_t0) : Displacementd.identity;
-            // The reference-side frame is stored relative to H_ref; this relies on H_ref being set
-            // whenever H_jc_0_t0 is set.
+            // The reference-side frame is stored relative to H_ref, or to the identity frame when
+            // H_ref is missing.
             m_icc.p_h_jc_0_t0 = m_behaviour.H_jc_0_t0 != null ?
-                Displacementd.Inverse(Displacementd.FromTransformWorld(m_behaviour.H_ref)) * Displacementd.FromTransformWorld(m_behaviour.H_jc_0_t0) : Displacementd.identity;
+                (m_behaviour.H_ref != null ? Displacementd.Inverse(Displacementd.FromTransformWorld(m_behaviour.H_ref)) : Displacementd.identity) * Displacementd.FromTransformWorld(m_behaviour.H_jc_0_t0) : Displacementd.identity;
             
             m_icc.p_kr = m_behaviour.kr;
             m_icc.p_kt = m_behaviour.kt;
@@ -106,7 +106,7 @@ namespace RalmeTor.Core.Component
         public async Task SetH_jc_j(Transform t)
         {
             Displacementd H =  t != null ? 
-                Displacementd.Inverse(Displacementd.FromTransformWorld(m_behaviour.H_ref)) * Displacementd.FromTransformWorld(t) : Displacementd.identity;
+                (m_behaviour.H_ref != null ? Displacementd.Inverse(Displacementd.FromTransformWorld(m_behaviour.H_ref)) : Displacementd.identity) * Displacementd.FromTransformWorld(t) : Displacementd.identity;
             if (m_icc != null)
                 await m_icc.call_set_H_jc_jAsync(H);
         }
