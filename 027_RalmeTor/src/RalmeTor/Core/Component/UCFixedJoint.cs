@@ -33,7 +33,7 @@ namespace RalmeTor.Core.Component
 
         public Task CreateInNoPlayModeAsync(XdeClient client)
         {
-            m_icc = (FixedJoint)client.CreateComponent(FixedJoint.Type);
+            m_icc = (xde.client.core.FixedJoint)client.CreateComponent(xde.client.core.FixedJoint.Type);
             return Task.FromResult(0);
         }
 
