@@ -16,8 +16,7 @@ namespace RalmeTor.Core.Component
             XdeGraspManipulator>
     {
         /// <summary>
-        /// Safe to call again in play mode, but the body lists are only appended to, so repeated
-        /// calls add the same bodies again unless the lists are emptied elsewhere.
+        /// Safe to call again in play mode; the body lists are emptied and rebuilt on each call.
         /// </summary>
         public override void Configure()
         {
@@ -34,6 +33,7 @@ namespace RalmeTor.Core.Component
             }
 
             // Updates grasp bodies
+            m_icc.grasp_bodies.Clear();
             for (int i = 0; i < m_behaviour.graspBodies.Count; i++)
             {
                 // Disabled grasp bodies are skipped, so the server only sees bodies active in the
@@ -45,6 +45,7 @@ namespace RalmeTor.Core.Component
             }
 
             // Update manipulation targets
+            m_icc.target_bodies.Clear();
             for (int i = 0; i < m_behaviour.targetBodies.Count; i++)
             {
                 if (XdeBehaviour.EnabledInHierarchy(m_behaviour.targetBodies[i]))
