@@ -270,7 +270,7 @@ namespace RalmeTor.Core.Component
         /// </summary>
         public Task CreateInNoPlayModeAsync(XdeClient client)
         {
-            m_icc = (HingeJoint)client.CreateComponent(HingeJoint.Type);
+            m_icc = (xde.client.core.HingeJoint)client.CreateComponent(xde.client.core.HingeJoint.Type);
 
             return Task.FromResult(0);
         }
