@@ -76,7 +76,11 @@ namespace RalmeTor.Core.Component
             }
             // This cast yields null when the joint component is not a unit joint component.
             var unitJointComponent = joint.JointComponent as IUnitJointComponent;
-            m_icc.target_joint = unitJointComponent.UnitJoint;
+            if (unitJointComponent == null)
+            {
+                Debug.LogWarning(string.Format("[{0}] Joint Dry Friction Controller : target joint is not a unit joint, functionality disabled", m_behaviour.name), m_behaviour);
+            }
+            m_icc.target_joint = unitJointComponent?.UnitJoint;
             jointScale = joint.Scale;
             m_icc.p_control_friction_limit = m_behaviour.controlFrictionLimit;
             m_icc.p_enable_on_start = m_behaviour.enableOnStart;
