@@ -98,8 +98,8 @@ namespace RalmeTor.Core.Component
                 return Vector4.zero;
             }
 
-            // The angles are returned in radians, as received, with no conversion back to degrees.
-            return new Vector4((float)endPos.data[0],(float)endPos.data[1], (float)endPos.data[2], (float)endPos.data[3]);
+            // The angles are received in radians and converted back to degrees.
+            return new Vector4((float)endPos.data[0],(float)endPos.data[1], Mathf.Rad2Deg * (float)endPos.data[2], Mathf.Rad2Deg * (float)endPos.data[3]);
         }
 
         public async Task SetPosition(Vector2 tpos, Vector2 rpos)
