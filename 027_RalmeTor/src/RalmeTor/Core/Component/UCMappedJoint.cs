@@ -87,8 +87,11 @@ namespace RalmeTor.Core.Component
             JointComponent.ConfigureBehaviour(behaviour as XdeMappedJoint, icc, map);
             (behaviour as XdeMappedJoint).axis = icc.p_axis;
             (behaviour as XdeMappedJoint).center = icc.p_center;
-            (behaviour as XdeMappedJoint).offset = JointScale * (float)icc.p_offset;
-            (behaviour as XdeMappedJoint).referencePosition = JointScale * (float)icc.p_reference_position;
+            // No behaviour is bound to this adapter here: the scale follows the client joint's type.
+            (behaviour as XdeMappedJoint).mappedType = icc.p_mapped_type;
+            float jointScale = icc.p_mapped_type == mapped_joint_type.mj_translational ? 1 : Mathf.Deg2Rad;
+            (behaviour as XdeMappedJoint).offset = (float)icc.p_offset / jointScale;
+            (behaviour as XdeMappedJoint).referencePosition = (float)icc.p_reference_position / jointScale;
             (behaviour as XdeMappedJoint).scale = (float)icc.p_scale;
         }
 
@@ -100,7 +103,7 @@ namespace RalmeTor.Core.Component
             }
             var ret = await m_icc.call_get_positionAsync();
             // The behaviour's offset is added to the raw position before the scale is removed.
-            return (ret+m_behaviour.offset) / JointScale;
+            return (ret + JointScale * m_behaviour.offset) / JointScale;
         }
 
         public async Task SetChildBodyPosition(Displacementd childBodyPos)
