@@ -116,6 +116,7 @@ namespace RalmeTor.Core.Component
             // Clear comes before assigning vertices, so stale triangles cannot point past the new
             // vertex count.
             m.Clear();
+            m.indexFormat = vertices.Length > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16;
             m.vertices = vertices;
             m.triangles = triangles;
             m.RecalculateBounds();
