@@ -91,11 +91,11 @@ namespace RalmeTor.Core.Component
                 return;
             }
             // The velocity list holds rotation first (x, y, z) and then translation (x, y), five
-            // values in all; the rotation values are sent without a degree-to-radian conversion.
+            // values in all; the rotation values are converted from degrees to radians.
             var vel = xde_types.xde_vector_double.default_value();
-            vel.data.Add(rotvel.x);
-            vel.data.Add(rotvel.y);
-            vel.data.Add(rotvel.z);
+            vel.data.Add(Mathf.Deg2Rad * rotvel.x);
+            vel.data.Add(Mathf.Deg2Rad * rotvel.y);
+            vel.data.Add(Mathf.Deg2Rad * rotvel.z);
             vel.data.Add(tvel.x);
             vel.data.Add(tvel.y);
             await m_icc.call_setVelocityAsync(vel);
