@@ -97,7 +97,7 @@ namespace RalmeTor.Core.Component
             m_icc.p_vertical_direction_up = Vector3d.up;
             m_icc.p_earth_rotation = q;
             m_icc.p_first_horizontal_direction = Vector3d.right;
-            m_icc.p_second_horizontal_direction = Vector3d.up;
+            m_icc.p_second_horizontal_direction = Vector3d.forward;
 
             // Frames are flagged left-handed to match the editor's coordinate convention.
             m_icc.p_frames_are_left_handed = true;
