@@ -258,8 +258,8 @@ namespace RalmeTor.Core
             if (scene.engine > maxEngineEnum)
                 this.issues.Add(new Issue("'" + scene.name + "' Unknown engine value", scene.gameObject, Issue.LEVEL.WARNING));
 
-            // Interference mode and circular beams are only checked when the engine is not the XDE
-            // collision solver.
+            // Interference mode is only checked when the engine is not the XDE collision solver,
+            // and circular beams only when the engine is not LMD.
             if (scene.engine != xde_types.core.collision_solver.XDE_NOT_SET)
             {
                 var rules = Collision.XdeCollisionRuleSet.Instance;
@@ -288,7 +288,10 @@ namespace RalmeTor.Core
                         }
                     }
                 }
+            }
 
+            if (scene.engine != xde_types.core.collision_solver.LMD)
+            {
                 XdeCircularBeam[] circBeams = GameObject.FindObjectsByType<XdeCircularBeam>(FindObjectsSortMode.InstanceID);
                 if (circBeams != null && circBeams.Length != 0)
                 {
@@ -1207,9 +1210,9 @@ namespace RalmeTor.Core
             if (beams.Length != 0)
             {
                 XdeScene scene = XdeScene.Instance;
-                // This runs whenever any beam exists, even a disabled one, and assumes
+                // This runs whenever any beam exists, even a disabled one, and only when
                 // XdeScene.Instance exists.
-                if (scene.contactMonitoring)
+                if (scene != null && scene.contactMonitoring)
                 {
                     this.issues.Add(new Issue("When the flag XdeScene.contactMonitoring is activated, beams self-collisions are ignored.", scene.gameObject, Issue.LEVEL.INFO));
                 }
