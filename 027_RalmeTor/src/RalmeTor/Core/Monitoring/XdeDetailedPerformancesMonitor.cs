@@ -193,9 +193,9 @@ namespace RalmeTor.Core.Monitoring
         /// </summary>
         private void SaveFrame()
         {
-            // Skips the frame when no names have been fetched yet or when there is exactly one
-            // timer; an empty timer list still writes rows.
-            if (this.timers == null || this.timers.Count == 1)
+            // Skips the frame when no names have been fetched yet; an empty timer list still
+            // writes rows.
+            if (this.timers == null)
                 return;
             if (!saving)
                 return;
