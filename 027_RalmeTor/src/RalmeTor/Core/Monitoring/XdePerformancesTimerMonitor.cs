@@ -249,13 +249,23 @@ namespace RalmeTor.Core.Monitoring
                     // Takes the lock and pauses the simulation so the echo round trip is timed
                     // without integration traffic mixed in. Release happens in the reverse order.
                     await scene.AcquireLock();
-                    await scene.PauseSimulation();
-
-                    m_manager.Client.XsmClient.StartTiming();
-                    await m_component.Echo();
-
-                    await scene.ResumeSimulation();
-                    await scene.ReleaseLock();
+                    try
+                    {
+                        await scene.PauseSimulation();
+                        try
+                        {
+                            m_manager.Client.XsmClient.StartTiming();
+                            await m_component.Echo();
+                        }
+                        finally
+                        {
+                            await scene.ResumeSimulation();
+                        }
+                    }
+                    finally
+                    {
+                        await scene.ReleaseLock();
+                    }
 
                     if (!m_manager.Client.XsmClient.TimingDone())
                         Debug.LogError("timing not done ???");
