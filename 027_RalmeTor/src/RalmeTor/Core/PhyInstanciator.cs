@@ -41,7 +41,7 @@ namespace RalmeTor.Core
             }
 
             GameObject child = transform.GetChild(0).gameObject;
-            XdeBehaviour[] behaviours = child.GetComponents<XdeBehaviour>();
+            XdeBehaviour[] behaviours = child.GetComponentsInChildren<XdeBehaviour>(true);
             foreach (var behaviour in behaviours)
             {
                 // Unregister first so the scene manager keeps no entries for components about to
