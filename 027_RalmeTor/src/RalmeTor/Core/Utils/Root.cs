@@ -13,7 +13,7 @@ namespace RalmeTor.Core.Utils
 				if(!Directory.Exists(m_XdeFolder))
 				{
 					// not init'ed, so find it
-					string[] localPaths = Directory.GetDirectories("Packages",  "com.dalralix.xsm2", SearchOption.AllDirectories);
+					string[] localPaths = Directory.Exists("Packages") ? Directory.GetDirectories("Packages",  "com.dalralix.xsm2", SearchOption.AllDirectories) : new string[0];
 					if (localPaths.Length == 0) {
 						// An empty string means the package was not found; callers building paths
 						// get a relative result.
