@@ -256,10 +256,10 @@ namespace RalmeTor.Core.Utils
             if (reader.Peek() >= 0)
                 replayLine = reader.ReadLine();
 
-            // If the file has only a header, replayLine stays empty and float.Parse on its empty
-            // field throws.
+            // If the file has only a header, replayLine stays empty and the first field is not
+            // parsed; replay then ends on the next frame.
             string[] data = replayLine.Split(dataDelimChar);
-            if (data.Length > 0)
+            if (data.Length > 0 && data[0].Length > 0)
                 replayDataInitTime = float.Parse(data[0]);
 
             // init parameters
