@@ -19,7 +19,9 @@ namespace RalmeTor.Core
         /// </summary>
         private void CreateCapsule()
         {
-            MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
+            MeshFilter meshFilter = gameObject.GetComponent<MeshFilter>();
+            if (meshFilter == null)
+                meshFilter = gameObject.AddComponent<MeshFilter>();
             Mesh mesh = new Mesh();
             meshFilter.sharedMesh = mesh;
 
@@ -41,8 +43,8 @@ namespace RalmeTor.Core
         }
 
         /// <summary>
-        /// Adds new MeshFilter and collider components each time Awake runs; a pre-existing
-        /// MeshFilter makes AddComponent return null.
+        /// Adds a collider component each time Awake runs, reusing a pre-existing MeshFilter
+        /// or adding one if none is present.
         /// </summary>
         private void Awake()
         {
