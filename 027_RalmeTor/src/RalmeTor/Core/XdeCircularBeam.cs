@@ -594,8 +594,8 @@ namespace RalmeTor.Core
                             var v = referenceEndPosition.position - referenceStartPosition.position;
                             var u = objectPosition - referenceStartPosition.position;
                             // Projects the body onto the start-to-end axis, normalized by its
-                            // length, and clamps to the valid node range.
-                            return Mathf.Clamp(Mathf.RoundToInt(Vector3.Dot(v, u) / v.magnitude * (this.NbNodes - 1)), 0, this.NbNodes - 1);
+                            // squared length, and clamps to the valid node range.
+                            return Mathf.Clamp(Mathf.RoundToInt(Vector3.Dot(v, u) / v.sqrMagnitude * (this.NbNodes - 1)), 0, this.NbNodes - 1);
                         }
                         else
                         {
