@@ -189,7 +189,7 @@ namespace RalmeTor.Core
 
                 initialPosition = state.t_position.x;
                 // Saved angles are in radians, so they are converted to degrees; pi/2 gives 90.
-                initialAngle = Mathf.Rad2Deg * state.r_position.y;
+                initialAngle = Mathf.Rad2Deg * state.r_position.x;
                 referencePosition = initialPosition;
                 // Loaded values become the new references so the loaded state is the rest
                 // configuration.
@@ -197,9 +197,7 @@ namespace RalmeTor.Core
 
                 if (apply_velocity)
                 {
-                    // Velocity components come from different axes than the positions, which read
-                    // t_position.x and r_position.y.
-                    initialTransVelocity = state.t_velocity.y;
+                    initialTransVelocity = state.t_velocity.x;
                     initialRotVelocity = Mathf.Rad2Deg * state.r_velocity.x;
                 }
                 else
