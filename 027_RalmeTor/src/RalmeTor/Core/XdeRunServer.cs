@@ -90,7 +90,7 @@ namespace RalmeTor.Core {
                 // that window open long enough to read output after the server exits.
                 Environment.SetEnvironmentVariable("LD_LIBRARY_PATH", path);
                 xdeProcess.StartInfo.FileName = "/usr/bin/gnome-terminal";
-                xdeProcess.StartInfo.Arguments =  "-- bash -c '" + executable + " " + GetServerSettings() + "; sleep 10'";
+                xdeProcess.StartInfo.Arguments =  "-- bash -c '\"" + executable + "\" " + GetServerSettings() + "; sleep 10'";
             }
 
             xdeProcess.Start();
