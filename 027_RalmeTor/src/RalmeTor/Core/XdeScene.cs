@@ -333,7 +333,7 @@ namespace RalmeTor.Core
             XdeStateSaver saver = go.AddComponent<XdeStateSaver>();
             saver.saveMode = XdeStateSaver.SaveMode.Memory; // Default saveMode.
 
-            saver = m_container.InstantiateComponent<XdeStateSaver>(go);
+            m_container.Inject(saver);
             saver.hideFlags = HideFlags.HideInInspector;
             m_component.SetStateSaver(saver);
 
@@ -595,13 +595,19 @@ namespace RalmeTor.Core
         }
 
         /// <summary>
-        /// Release runs only when f completes; if f throws, the lock stays held.
+        /// Release runs when f completes, and also if f throws.
         /// </summary>
         public async Task RunWithLockAsync(Func<Task> f)
         {
             await AcquireLock();
-            await f();
-            await ReleaseLock();
+            try
+            {
+                await f();
+            }
+            finally
+            {
+                await ReleaseLock();
+            }
         }
 
         /// <summary>
