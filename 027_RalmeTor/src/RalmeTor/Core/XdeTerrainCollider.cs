@@ -441,7 +441,7 @@ namespace RalmeTor.Core
                     for (int i = 0; i < gridResolution ; i++)
                     {
                         Vector3 point = new Vector3(minBound.x + i * stepX, 0, minBound.z + j * stepZ);
-                        point.y = terrain.SampleHeight(point);
+                        point.y = terrain.SampleHeight(point) + terrain.GetPosition().y;
                         heavyPoints[i + gridResolution * j] = point;
                     }
                 }
