@@ -65,6 +65,8 @@ namespace Program.Tests.P033
         {
             using var server = PhysicsServer.Server.Start(5968, "xsm");
             ClientSettings.getClientSettings().desc.connection.serverPort = 5968;
+            PhysicsServer.Scene.Component recorder = null; // the server's recorder, kept: the player leaving play clears the scene
+            using var watch = new System.Threading.Timer(_ => { try { recorder ??= server.Scene.Components.SingleOrDefault(c => c.type == TrajectoryRecorder.Type); } catch (System.InvalidOperationException) { } }, null, 0, 5); // the list may change meanwhile
             Host(new[] { "--project", Project,
                     "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "Scene", "select", "Scene", "menu", "Component/XDE/Xde Scene",
                     "menu", "Component/XDE/Collision/Xde Collision Rule Set", "menu", "Component/XDE/Collision/Xde Contact Rule Set",
@@ -82,7 +84,6 @@ namespace Program.Tests.P033
             Assert.True(samples.Length > 20);
             Assert.All(samples.Select((s, i) => s[0] - 0.01 * i), d => Assert.Equal(0, d, 6));
             Assert.All(samples, s => Assert.Equal(System.Math.PI / 6, s[1], 5)); // the hinge's 30°
-            var recorder = server.Scene.Components.Single(c => c.type == TrajectoryRecorder.Type);
             Assert.Equal(samples[^1][0], MessagePackSerializer.Deserialize<double>(recorder.values["duration"]), 6);
         }
     }

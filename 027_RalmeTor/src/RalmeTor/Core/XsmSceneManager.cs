@@ -560,7 +560,13 @@ namespace RalmeTor.Core
                     await CleanupFailedLoading();
                     throw new System.Exception("Failure during REGISTER_COMPONENTS");
                 }
-                await CompleteServerStart();
+                try {
+                    await CompleteServerStart();
+                } catch (System.Exception e) {
+                    LogReport?.Invoke(e.Message);
+                    await CleanupFailedLoading();
+                    throw;
+                }
                 SimulationLoadingEnd?.Invoke();
                 starting_state = STARTING_STATE.DONE;
                 m_state = SIMULATION_STATE.ACTIVE;
@@ -706,10 +712,11 @@ namespace RalmeTor.Core
         {
             if (!isPrimary())
                 return;
-            if (stepping)
+            if (stepping || m_state == SIMULATION_STATE.ACTIVE)
             {
-                // Dispose cannot await, so the task is polled while messages are pumped. After
-                // 10000 polls with a start still in progress, cleanup gives up.
+                // Dispose cannot await, so the task is polled while messages are pumped, a
+                // millisecond apart. After 10000 polls with a start still in progress, cleanup
+                // gives up.
                 var t = StopPhysic();
                 int count = 0;
                 while (!t.IsCompleted)
@@ -721,6 +728,7 @@ namespace RalmeTor.Core
                         return;
                     }
                     m_client.client.XsmClient.Update();
+                    System.Threading.Thread.Sleep(1);
                     ++count;
                 }
             }
