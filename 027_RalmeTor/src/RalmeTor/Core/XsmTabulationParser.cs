@@ -89,6 +89,8 @@ namespace RalmeTor.Core
             rawData = new TabulatedRaw();
             currentLevel = null;
             currentLine = null;
+            currentMode = ReadMode.Header;
+            error = false;
             if (!System.IO.File.Exists(input_file))
             {
                 return false;
@@ -184,16 +186,16 @@ namespace RalmeTor.Core
                                 currentLevel = new TabulatedRaw.TabulatedLevel();
                                 currentLevel.verticalDistance = verticalDistance;
                                 currentLevel.nbHorizPoints = nbPointsHorizontal;
-                                currentLine.levels.Add(currentLevel);
 
-                                // A negative point count marks the end of the file; its level has
-                                // already been added to the current line.
+                                // A negative point count marks the end of the file; its level is
+                                // not added to the current line.
                                 if (nbPointsHorizontal < 0)
                                 {
                                     // finished with lines
                                     // call to process file will finish
                                     return null;
                                 }
+                                currentLine.levels.Add(currentLevel);
                                 currentMode = ReadMode.Data;
                             }
                             else
