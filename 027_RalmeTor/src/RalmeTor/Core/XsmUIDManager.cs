@@ -99,9 +99,9 @@ namespace RalmeTor.Core
 
 		static void ResetIDNext ()
 		{
-			// After a reset the counter starts at -2, so ids handed out before any BumpId can be
-			// negative and pass through 0; BumpId raises it above any id already seen.
-			uidNext = -2;
+			// After a reset the counter starts at 1, as at startup; BumpId raises it above any id
+			// already seen.
+			uidNext = 1;
 		}
 		
 		static void AttributeID (XsmUniqueBehaviour aID)
