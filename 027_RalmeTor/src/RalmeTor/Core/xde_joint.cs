@@ -188,11 +188,11 @@ namespace RalmeTor.Core
         public void Reset()
         {
             reductionMode = ReductionMode.AUTO;
-            // Reset uses much larger regulator gains than the field initializers.
-            transStiffness = 1e16;
-            rotStiffness = 1e16;
-            transDamping = 1e16;
-            rotDamping = 1e16;
+            // Reset uses the same regulator gains as the field initializers.
+            transStiffness = 1e8;
+            rotStiffness = 1e6;
+            transDamping = 2e4;
+            rotDamping = 2e3;
             childBody = GetComponent<XdeRigidBody>();
         }
         #endregion
