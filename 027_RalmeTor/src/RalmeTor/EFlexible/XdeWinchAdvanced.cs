@@ -454,9 +454,9 @@ namespace RalmeTor.EFlexible {
             if (current_mode == WinchMode.UnCoiling)
             {
                 // Uncoiling drives the wheels instead. currentCoilSpeed is negative here, so the
-                // leading minus gives a positive wheel speed. For example, v = -0.5 with
-                // wheelRadius = 0.375 gives about 76.4 deg/s.
-                float wheelSpeed = -Mathf.Rad2Deg * currentCoilSpeed / wheelRadius;
+                // wheel speed is negative too, matching the wheel hinge. For example, v = -0.5 with
+                // wheelRadius = 0.375 gives about -76.4 deg/s.
+                float wheelSpeed = Mathf.Rad2Deg * currentCoilSpeed / wheelRadius;
                 wheelControl.WriteDesiredVelocity(wheelSpeed);
             }
         }
@@ -678,9 +678,8 @@ namespace RalmeTor.EFlexible {
              
                 Vector3 del = endPos - startPos;
                 for (int i = 0; i < beam.NbNodes; ++i) {
-                    // The divisor is NbNodes, not NbNodes - 1, so the last node stops one step
-                    // short of endPos.
-                    displ[i] = new Displacement( startPos + (((float)(i)) / beam.NbNodes) * del );
+                    // The divisor is NbNodes - 1, so the last node lands on endPos.
+                    displ[i] = new Displacement( startPos + (((float)(i)) / (beam.NbNodes - 1)) * del );
                 }
             }
             // Index 0 is skipped, so no sphere is created on the node at the winch end.
