@@ -85,7 +85,6 @@ namespace XdeNetwork
 		[Inject]
 		private void Init()
 		{
-			ActivateIdentity();
 			LookForRPC();
 			LookForSyncVar();
 
@@ -95,6 +94,7 @@ namespace XdeNetwork
 			}
 
 			NameTopics();
+			ActivateIdentity();
 		}
 
 		/// <summary>
@@ -604,7 +604,7 @@ namespace XdeNetwork
 					DirectInvocation(myRPCs[methodName], parameters);
 				}
 
-				SendRPC(myRPCs[methodName], null, parameters);
+				SendRPC(myRPCs[methodName], mode == XdeRPCMode.Client ? destination : null, parameters);
 			}
 			else
 			{
