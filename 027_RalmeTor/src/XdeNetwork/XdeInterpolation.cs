@@ -181,7 +181,7 @@ namespace XdeNetwork
                             
                             // The acceleration term grows with the square of real time since the
                             // last physics update, added on top of the linear extrapolation.
-                            p.position = alpha * pt.P2.position + (1.0f - alpha) * pt.P1.position + deltaRT*deltaRT*Dspeed;
+                            p.position = alpha * pt.P2.position + (1.0f - alpha) * pt.P1.position + 0.5f*deltaRT*deltaRT*Dspeed;
                             p.rotation = Quaternion.LerpUnclamped(pt.P1.rotation, pt.P2.rotation, alpha);
                         }
                     }
