@@ -76,8 +76,10 @@ namespace XdeNetwork
             if(customCB != null)
             {
                 customCB(t);
+                ReadValue();
                 return;
             }
+            StoredValue = t;
             setField(t);
         }
 
