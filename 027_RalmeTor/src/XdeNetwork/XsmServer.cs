@@ -89,8 +89,8 @@ namespace XdeNetwork
             if (desc.useEmbeddedServer)
             {
                 pimpl = CreatePimpl();
-                // Throws if CreatePimpl returned null, since pimpl is used without a check.
-                if( !pimpl.Initialize(this, desc.connection.serverPort) )
+                // Fails with a null client if CreatePimpl returned null.
+                if( pimpl == null || !pimpl.Initialize(this, desc.connection.serverPort) )
                 {
                     client = null;
                     return false;
