@@ -240,7 +240,7 @@ namespace XdeRendering {
 					var num_skipped = pos.skipped[i-1];
 
 					//this takes care of inlined indices
-                    AddPositionSpline(d_i, previous, num_skipped, false);
+                    AddPositionSpline(d_i, previous, num_skipped, true);
 
                     previous = d_i;
 
@@ -350,7 +350,7 @@ namespace XdeRendering {
 					Vector3 interpPos = Interpolate(B, A, Ta, Tb, u);
 					Quaternion interpRot = Quaternion.Lerp(o.rotation, d.rotation, u);
 
-                    AddPosition(interpPos, interpRot,true);
+                    AddPosition(interpPos, interpRot,false);
                 }
             }
 
