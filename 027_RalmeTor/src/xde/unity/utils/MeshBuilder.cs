@@ -25,15 +25,13 @@ namespace xde.unity.utils
     {
 
 		/// <summary>
-		/// The input is read through a read-only snapshot that is handed over and disposed by
-		/// ApplyAndDisposeWritableMeshData.
+		/// The input is duplicated as a new mesh asset with Object.Instantiate.
 		/// </summary>
 		public static Mesh Copy(Mesh input){
 			if(input == null){
 				throw new System.ArgumentNullException("xde.unity.utils.MeshBuilder.Build() batch is null");
 			}  
-			var output = new Mesh();
-			Mesh.ApplyAndDisposeWritableMeshData(Mesh.AcquireReadOnlyMeshData(input), output);
+			var output = UnityEngine.Object.Instantiate(input);
 			return output;
 		}
 
