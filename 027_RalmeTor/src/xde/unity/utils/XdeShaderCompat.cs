@@ -64,7 +64,9 @@ namespace xde.unity.utils
         {
             if (IsUniversalRenderPipelineActive())
             {
-                var m = new Material(FindShaderOrWarn("Universal Render Pipeline/Unlit"));
+                var shader = FindShaderOrWarn("Universal Render Pipeline/Unlit");
+                if (shader == null) return null;
+                var m = new Material(shader);
                 // These are the properties that URP's material editor would normally set; setting
                 // only the shader leaves the material opaque.
                 m.SetFloat("_Surface", 1.0f);                               // 0 = opaque, 1 = transparent
