@@ -80,9 +80,15 @@ namespace Interact.XdeExtension
 
         void OnUndoRedoPerformed()
         {
-            // After undo/redo the cable recorded before the last pick is re-registered, so it
-            // again lists this attach point.
-            UpdateCableAttached(m_previousCable);
+            // Undo/redo restores the cable lists itself; the shown cable follows them, switching
+            // back to the cable recorded before the last pick when that one lists this attach point again.
+            if (m_target != null && (m_currentCable == null || !m_currentCable.attachPoints.Contains(m_target))
+                && (m_previousCable == null || m_previousCable.attachPoints.Contains(m_target)))
+            {
+                XdeCircularBeam cable = m_currentCable;
+                m_currentCable = m_previousCable;
+                m_previousCable = cable;
+            }
         }
 
         void OnSceneGUI()
