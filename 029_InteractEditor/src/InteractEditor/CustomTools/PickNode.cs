@@ -62,6 +62,15 @@ namespace InteractEditor.CustomTools
             m_cablesInScene = PrefabStageEditorUtility.FindComponentsInCurrentStage<XdeCircularBeam>();
         }
 
+        private void EndGUIEarly(Event p_event)
+        {
+            if (p_event.type == EventType.Layout)
+            {
+                HandleUtility.AddDefaultControl(GUIUtility.GetControlID(GetHashCode(), FocusType.Passive));
+            }
+            EditorGUI.EndChangeCheck();
+        }
+
 
 
 
@@ -94,12 +103,14 @@ namespace InteractEditor.CustomTools
 
             if (m_selectedCablesGameObject == null)
             {
+                EndGUIEarly(e);
                 return;
             }
             CableGenerator cableGenerator = m_selectedCablesGameObject.GetComponentInParent<CableGenerator>();
             if (SceneVisibilityManager.instance.IsPickingDisabled(m_selectedCablesGameObject) ||
                 SceneVisibilityManager.instance.IsHidden(m_selectedCablesGameObject))
             {
+                EndGUIEarly(e);
                 return;
             }
             CableUtilities cableUtilities = new CableUtilities(m_selectedCablesGameObject);
