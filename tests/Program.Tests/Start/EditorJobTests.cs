@@ -37,7 +37,7 @@ namespace Program.Tests.Start
             Assert.NotNull(GameObject.Find("Cylinder").transform.Find("Cable").GetComponent<XdeCircularBeam>());
         }
 
-        // G1: the ruler casts from the scene camera, so the view is framed on each object in turn (colliders other than the mesh's switched off).
+        // G1: the ruler casts the mouse ray; the view is framed on each object in turn (colliders other than the mesh's switched off).
         [Fact]
         public void TheRulerMeasuresBetweenTheFramedObjectsOnTheirMeshColliders()
         {

@@ -100,9 +100,10 @@ namespace InteractEditor.CustomTools
             // after the raycast to keep other physics queries unaffected.
             bool queriesHitBackfaces = Physics.queriesHitBackfaces;
             Physics.queriesHitBackfaces = true;
-            // The ray starts at the scene camera and takes only the direction of the mouse ray,
-            // with infinite length and trigger colliders ignored.
-            bool hitable = physicsScene.Raycast(Camera.current.transform.position, HandleUtility.GUIPointToWorldRay(Event.current.mousePosition).direction, 
+            // The ray follows the mouse ray from the scene view, with infinite length and trigger
+            // colliders ignored.
+            Ray mouseRay = HandleUtility.GUIPointToWorldRay(Event.current.mousePosition);
+            bool hitable = physicsScene.Raycast(mouseRay.origin, mouseRay.direction, 
                 out RaycastHit hitInfo, float.PositiveInfinity, ~0, QueryTriggerInteraction.Ignore);
             Physics.queriesHitBackfaces = queriesHitBackfaces;
 
