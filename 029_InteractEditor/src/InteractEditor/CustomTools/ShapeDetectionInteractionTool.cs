@@ -274,6 +274,11 @@ namespace InteractEditor.CustomTools
                         // Get mesh and game object
                         MeshFilter meshFilter = hit.transform.GetComponent<MeshFilter>();
                         Mesh mesh = meshFilter?.sharedMesh;
+                        if (mesh == null)
+                        {
+                            EditorGUI.EndChangeCheck();
+                            return;
+                        }
 
                         // Get triangle vertices and world positions
                         m_hoveredGameObject = hit.collider.gameObject;
