@@ -49,6 +49,11 @@ namespace InteractEditor.IO
 
             Vector3[] normals = p_mesh.normals;
             Vector3[] vertices = p_mesh.vertices;
+            if (normals.Length < vertices.Length)
+            {
+                // Meshes without normals get zero facet normals, which STL readers recompute.
+                normals = new Vector3[vertices.Length];
+            }
             for (int i = 0; i < faces; i++)
             {
                 WriteFacet(writer, triangles, normals, vertices, i);
