@@ -1468,11 +1468,12 @@ namespace InteractEditor.IO
                 {
                     foreach (var virtualToReparent in virtualsToDelete)
                     {
-                        if (virtualToReparent != urdfJoint)
+                        if (virtualToReparent != urdfJoint && virtualToReparent.m_transform != null &&
+                            virtualToReparent.m_robotName == urdfJoint.m_robotName)
                         {
-                            // Before a link is destroyed, every other link is moved under its
-                            // parent. DestroyImmediate also destroys children, so the links that
-                            // must survive have to be moved out first.
+                            // Before a link is destroyed, every other remaining link of the same
+                            // robot is moved under its parent. DestroyImmediate also destroys
+                            // children, so the links that must survive have to be moved out first.
                             virtualToReparent.m_transform.parent = go.transform;
                         }
                     }
