@@ -50,7 +50,7 @@ namespace InteractEditor.IO
                 if (m_parent == null)
                     return new Displacement(Vector3.zero, Quaternion.identity);
 
-                return Displacement.FromTransformWorld(m_parent) * new Displacement(UrdfUtils.GetPartAxisCenter(m_parent).position, Quaternion.identity);
+                return new Displacement(UrdfUtils.GetPartAxisCenter(m_parent).position, Quaternion.identity);
             }
         }
     }
@@ -276,7 +276,7 @@ namespace InteractEditor.IO
                 // referential's world scale before offsetting.
                 Vector3 refScale = referential.lossyScale;
                 center = new Vector3(refScale.x * center.x, refScale.y * center.y, refScale.z * center.z);
-                return Displacement.FromTransformWorld(p_target) * new Displacement(center);
+                return Displacement.FromTransformWorld(referential) * new Displacement(center);
             }
             else
             {
