@@ -57,7 +57,7 @@ namespace InteractEditor
                 {
                     // A child of a prefab instance cannot be destroyed on its own, so the whole
                     // outermost prefab instance is unpacked first.
-                    if (PrefabUtility.IsPartOfPrefabInstance(l_obj.transform))
+                    if (l_obj != null && PrefabUtility.IsPartOfPrefabInstance(l_obj.transform))
                     {
                         PrefabUtility.UnpackPrefabInstance(PrefabUtility.GetOutermostPrefabInstanceRoot(l_obj), PrefabUnpackMode.Completely, InteractionMode.AutomatedAction);
                     }
@@ -244,7 +244,7 @@ namespace InteractEditor
                     m_materialsinitial.Add(n);
                     return;
                 }
-                else if (m_materials[n].name == p_mat.name && m_materials[n].shader == p_mat.shader && m_materials[n].color == p_mat.color)
+                else if (m_materials[n] != null && p_mat != null && m_materials[n].name == p_mat.name && m_materials[n].shader == p_mat.shader && m_materials[n].color == p_mat.color)
                 {
                     m_materialsinitial.Add(n);
                     return;
