@@ -34,7 +34,8 @@ namespace InteractEditor {
         isMouseDown = true;
       }
       if(l_eventType == EventType.MouseUp) {
-        isMouseDown = false;
+        isMouseDown    = false;
+        isMouseDragged = false;
       }
     }
   }
