@@ -80,16 +80,9 @@ namespace InteractEditor
                     Undo.RecordObject(l_originalMesh, "Move Pivot");
                     // A copy is edited instead of the shared mesh so other users of the original
                     // asset are unaffected; UInt32 indices allow meshes above 65535 vertices.
-                    Mesh l_newMesh = new Mesh()
-                    {
-                        indexFormat = UnityEngine.Rendering.IndexFormat.UInt32,
-                        vertices = l_originalMesh.vertices,
-                        triangles = l_originalMesh.triangles,
-                        normals = l_originalMesh.normals,
-                        uv = l_originalMesh.uv,
-                        subMeshCount = l_originalMesh.subMeshCount,
-                        name = l_originalMesh.name
-                    };
+                    Mesh l_newMesh = Object.Instantiate(l_originalMesh);
+                    l_newMesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+                    l_newMesh.name = l_originalMesh.name;
                     
                     if (!l_newMesh.name.EndsWith("_moved"))
                         l_newMesh.name += "_moved";
@@ -112,6 +105,7 @@ namespace InteractEditor
                     var l_xdeMesh = l_meshFilter.sharedMesh;
                     if (l_meshFilter.TryGetComponent(out RalmeTor.Core.XdeMeshCollider l_xdeCollider))
                     {
+                        Undo.RecordObject(l_xdeCollider, "Move Pivot");
                         l_xdeCollider.mesh = l_xdeMesh;
                     }
                     
