@@ -136,7 +136,6 @@ namespace InteractEditor {
 
     internal static void ChangeMeshReferential(MeshFilter p_meshFilter, Transform p_newReferential) {
       Transform  l_old         = p_meshFilter.transform;
-      Vector3    l_oldReference= l_old.localScale;
       var        l_mesh        = Object.Instantiate(p_meshFilter.sharedMesh);
       var        l_descriptors = new System.Collections.Generic.List<SubMeshDescriptor>();
       foreach(var l_i in Enumerable.Range(0, l_mesh.subMeshCount)) {
@@ -152,8 +151,8 @@ namespace InteractEditor {
       l_mesh.vertices   = l_vertices;
       l_mesh.subMeshCount       = l_descriptors.Count;
 
-      // We need to flip triangle if we have a negative scale
-      bool l_hasNegativeScale = l_oldReference.x < 0.0f || l_oldReference.y < 0.0f || l_oldReference.z < 0.0f;
+      // We need to flip triangle if the change of referential mirrors the mesh
+      bool l_hasNegativeScale = (p_newReferential.worldToLocalMatrix * l_old.localToWorldMatrix).determinant < 0.0f;
       var l_indices    = new System.Collections.Generic.List<int>();
       foreach(var l_submeshIndex in Enumerable.Range(0, l_descriptors.Count)) {
         l_indices.Clear();
