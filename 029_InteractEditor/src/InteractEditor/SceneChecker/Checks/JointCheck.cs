@@ -115,9 +115,9 @@ namespace InteractEditor.SceneChecker.Checks
 						else
 						{
 							modifiedComponents.Add(frictionControl);
-							// When the control and its joint sit on the same GameObject, the
-							// component is added only once.
-							if (controlTarget.gameObject != frictionControl.gameObject)
+							// The joint component is added only if it is not already in the
+							// list.
+							if (!modifiedComponents.Contains(controlTarget))
 							{
 								modifiedComponents.Add(controlTarget);
 							}
@@ -133,7 +133,7 @@ namespace InteractEditor.SceneChecker.Checks
 						else
 						{
 							modifiedComponents.Add(frictionControl);
-							if (controlTarget.gameObject != frictionControl.gameObject)
+							if (!modifiedComponents.Contains(controlTarget))
 							{
 								modifiedComponents.Add(controlTarget);
 							}
@@ -149,7 +149,7 @@ namespace InteractEditor.SceneChecker.Checks
 						else
 						{
 							modifiedComponents.Add(frictionControl);
-							if (controlTarget.gameObject != frictionControl.gameObject)
+							if (!modifiedComponents.Contains(controlTarget))
 							{
 								modifiedComponents.Add(controlTarget);
 							}
