@@ -68,9 +68,9 @@ namespace InteractEditor.SceneChecker.Checks
                     string message = "Two XdeRigidBodies have the same absolute name, which is forbidden if you want to use persistence" +
                         "\nName: " + XdeRigidBody.GetGameObjectPath(rigidbody.gameObject);
 
-                    // The clash is only a Warning when this body uses persistence and its name was
-                    // already taken by another persistent body. Every other clash is an Error.
-                    issues.Add(new SceneIssue("'" + rigidbody.name + "' " + message, rigidbody.gameObject, (rigidbody.useMeshColliderPersistence && persistentConflict) ? SceneIssueLevel.Warning : SceneIssueLevel.Error));
+                    // The clash is an Error when this body uses persistence and its name was
+                    // already taken by another persistent body. Every other clash is a Warning.
+                    issues.Add(new SceneIssue("'" + rigidbody.name + "' " + message, rigidbody.gameObject, (rigidbody.useMeshColliderPersistence && persistentConflict) ? SceneIssueLevel.Error : SceneIssueLevel.Warning));
                 }
 
                 // The name is recorded after the test, so the first body with a given name is
