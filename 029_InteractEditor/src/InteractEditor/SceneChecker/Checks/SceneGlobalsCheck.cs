@@ -108,6 +108,20 @@ namespace InteractEditor.SceneChecker.Checks
                 issues.Add(new SceneIssue("'" + mainScene.name + "' Unknown engine value", mainScene.gameObject, SceneIssueLevel.Warning));
             }
 
+            // Check if any XdeCircularBeam is used in the scene while engine isn't LMD
+            if (dryrun)
+            {
+                for (int i = 0; i < beams.Length && mainScene.engine != xde_types.core.collision_solver.LMD; ++i)
+                {
+                    issues.Add(new SceneIssue("'" + beams[i].name + "' XdeCircularBeam can only be used with LMD engine!", beams[i].gameObject, SceneIssueLevel.Error, "Change engine to LMD"));
+                }
+            }
+            else if (beams.Length != 0 && mainScene.engine != xde_types.core.collision_solver.LMD)
+            {
+                modifiedComponents.Add(mainScene);
+                mainScene.engine = xde_types.core.collision_solver.LMD;
+            }
+
             // Makes no sense to complain about collisions made for another engine if there are none
             if (mainScene.engine == xde_types.core.collision_solver.XDE_NOT_SET)
                 return;
@@ -143,23 +157,6 @@ namespace InteractEditor.SceneChecker.Checks
                         break;
                     }
                 }
-            }
-
-            if (beams.Length == 0)
-                return;
-
-            // Check if any XdeCircularBeam is used in the scene while engine isn't LMD
-            if (dryrun)
-            {
-                for (int i = 0; i < beams.Length; ++i)
-                {
-                    issues.Add(new SceneIssue("'" + beams[i].name + "' XdeCircularBeam can only be used with LMD engine!", beams[i].gameObject, SceneIssueLevel.Error, "Change engine to LMD"));
-                }
-            }
-            else
-            {
-                modifiedComponents.Add(mainScene);
-                mainScene.engine = xde_types.core.collision_solver.XDE_NOT_SET;
             }
         }
 
