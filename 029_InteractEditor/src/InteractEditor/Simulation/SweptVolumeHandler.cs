@@ -30,6 +30,8 @@ namespace InteractEditor.Simulation
         {
             public Transform parent;
             public string prefab;
+            public string parentScene;
+            public string parentPath;
         }
 
         static SweptVolumeHandler()
@@ -159,7 +161,13 @@ namespace InteractEditor.Simulation
             Undo.AddComponent<MeshRenderer>(go).sharedMaterial = FetchSweptMaterial();
             PrefabUtility.SaveAsPrefabAsset(go, p_path);
 
-            s_requests.Add(new Request { parent = p_parent, prefab = p_path });
+            s_requests.Add(new Request
+            {
+                parent = p_parent,
+                prefab = p_path,
+                parentScene = p_parent.gameObject.scene.path,
+                parentPath = GetHierarchyPath(p_parent)
+            });
             Undo.DestroyObjectImmediate(go);
             Debug.Log("[SweptVolumeHandler] Mesh loaded");
         }
@@ -171,10 +179,41 @@ namespace InteractEditor.Simulation
         {
             foreach (var request in s_requests)
             {
-                PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>(request.prefab), request.parent);
+                var parent = request.parent != null ? request.parent : FindEditParent(request);
+                PrefabUtility.InstantiatePrefab(AssetDatabase.LoadAssetAtPath<GameObject>(request.prefab), parent);
             }
             EditorSceneManager.MarkSceneDirty(SceneManager.GetActiveScene());
             s_requests.Clear();
+        }
+
+        static string GetHierarchyPath(Transform p_transform)
+        {
+            var path = p_transform.name;
+            for (var t = p_transform.parent; t != null; t = t.parent)
+                path = t.name + "/" + path;
+            return path;
+        }
+
+        static Transform FindEditParent(Request p_request)
+        {
+            if (string.IsNullOrEmpty(p_request.parentPath))
+                return null;
+            var scene = SceneManager.GetSceneByPath(p_request.parentScene);
+            if (!scene.IsValid() || !scene.isLoaded)
+                return null;
+            var slash = p_request.parentPath.IndexOf('/');
+            var rootName = slash < 0 ? p_request.parentPath : p_request.parentPath.Substring(0, slash);
+            foreach (var root in scene.GetRootGameObjects())
+            {
+                if (root.name != rootName)
+                    continue;
+                if (slash < 0)
+                    return root.transform;
+                var found = root.transform.Find(p_request.parentPath.Substring(slash + 1));
+                if (found != null)
+                    return found;
+            }
+            return null;
         }
 
         /// <summary>
