@@ -688,6 +688,7 @@ namespace InteractEditor.Stereo
 
 					int iid = int.Parse(rt_id.Value, CultureInfo.InvariantCulture);
 
+					ctinfo.tx_info = new RenderTexInfo { width = w, height = h, rt_id = iid, name = path.Value };
 					RenderTexture rtt;
 					if (m_renderTexInfos.ContainsKey(iid) == false)
 					{
@@ -698,10 +699,6 @@ namespace InteractEditor.Stereo
                         rtt.antiAliasing = 1;
                         rtt.autoGenerateMips = false;
 
-						// tx_info is filled only when this rt_id is new; a later target with the
-						// same rt_id keeps tx_info null, and FillOpenGLWindows does not assign it
-						// a texture.
-						ctinfo.tx_info = new RenderTexInfo { width = w, height = h, rt_id = iid, name = path.Value };
 						// The texture cached here is a separate object; FillOpenGLWindows then
 						// sees the id as present and hands out this texture, not a new one.
 						m_renderTexInfos.Add(iid, rtt);
@@ -816,8 +813,8 @@ namespace InteractEditor.Stereo
 					}
 
 					RenderTexture rtt;
-					// A texture created here is never added to m_renderTexInfos, so two cameras
-					// with the same new rt_id each get their own texture.
+					// A texture created here is added to m_renderTexInfos, so cameras and targets
+					// with the same rt_id share it.
 					if (m_renderTexInfos.ContainsKey(rt_info.rt_id) == false)
 					{
 						rtt = new RenderTexture(rt_info.width, rt_info.height, 24);
@@ -826,6 +823,8 @@ namespace InteractEditor.Stereo
                         rtt.anisoLevel = 0;
                         rtt.antiAliasing = 1;
                         rtt.autoGenerateMips = false;
+
+						m_renderTexInfos.Add(rt_info.rt_id, rtt);
 					}
 					else
 					{
