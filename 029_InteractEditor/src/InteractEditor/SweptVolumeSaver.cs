@@ -117,6 +117,8 @@ namespace InteractEditor
 			// Bounds are recomputed because the vertices moved; stale bounds would cull the mesh
 			// wrongly.
 			p_mesh.RecalculateBounds();
+			EditorUtility.SetDirty(p_mesh);
+			AssetDatabase.SaveAssets();
 
 			tempMeshFilter.mesh = p_mesh;
 			MeshRenderer renderer = Undo.AddComponent<MeshRenderer>(tempObject);
