@@ -54,6 +54,11 @@ namespace InteractEditor.XdeExtension
 									if (c != null)
 										EditorUtility.SetDirty(c);
 							}
+							else
+							{
+								PickedObject = null;
+								PickedDrawerID = 0;
+							}
 						}
 						break;
 	
@@ -177,7 +182,10 @@ namespace InteractEditor.XdeExtension
 			if (!m_drawerUtils.ObjectPickerMode && m_drawerUtils.PickedDrawerID == m_drawerUtils.CurrentPropertyDrawerID)
 			{ 
 				EditorGUIUtility.PingObject(m_drawerUtils.PickedObject);
-				p_property.objectReferenceValue = m_drawerUtils.PickedObject;
+				Component picked = m_drawerUtils.PickedObject != null ? m_drawerUtils.PickedObject.GetComponentInParent(typeof(T)) : null;
+				// A picked object without that component leaves the reference as it is.
+				if (picked != null)
+					p_property.objectReferenceValue = picked;
 				p_property.serializedObject.ApplyModifiedProperties();
 				// Clearing both values keeps the pick from being applied again on the next
 				// repaint.
