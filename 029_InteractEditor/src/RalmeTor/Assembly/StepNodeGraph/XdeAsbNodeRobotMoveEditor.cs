@@ -29,6 +29,7 @@ namespace RalmeTor.Assembly.StepNodeGraph
 				robotMove.foldoutNode = EditorGUILayout.Foldout(robotMove.foldoutNode, "Settings");
 				if (robotMove.foldoutNode)
 				{
+					Undo.RecordObject(robotMove, "Edit Robot Move");
 					EditorGUILayout.BeginHorizontal();
 					EditorGUILayout.LabelField("Robot Coupling", GUILayout.Width(125));
 					EditorGUILayout.EndHorizontal();
@@ -60,6 +61,8 @@ namespace RalmeTor.Assembly.StepNodeGraph
 							robotMove.keypoints[i] = (XdeAsbRobotKeypoint)EditorGUILayout.ObjectField(robotMove.keypoints[i], typeof(XdeAsbRobotKeypoint), true);
 						}
 					}
+					if (GUI.changed)
+						EditorUtility.SetDirty(robotMove);
 				}
 				FoldoutEvent();
 				if (node.foldoutEvent)
