@@ -204,6 +204,7 @@ namespace RalmeTor.Assembly.StepNodeGraph
                 // This is a temporary work around the fact that 2 steps can't exist on the same
                 // component.
                 MoveStepComponent(step, a_existing_or_new_gameObject);
+                step = a_existing_or_new_gameObject.GetComponent<XdeAsbStep>();
             }
             else
             {
