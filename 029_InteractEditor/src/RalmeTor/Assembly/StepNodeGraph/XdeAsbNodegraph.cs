@@ -37,9 +37,9 @@ namespace RalmeTor.Assembly.StepNodeGraph
         // Remove nodegraph nodes for any missing xdeSteps.
         public void UpdateNodes()
         {
-            // FindObjectsOfTypeAll also returns inactive objects and assets, not only steps in the
-            // open scene.
-            UnityEngine.Object[] steps = Resources.FindObjectsOfTypeAll(typeof(XdeAsbStep));
+            // FindObjectsOfTypeAll also returns inactive objects and assets; the assets are left
+            // out, so only steps of the open scenes get nodes.
+            UnityEngine.Object[] steps = Resources.FindObjectsOfTypeAll(typeof(XdeAsbStep)).Where(s => !EditorUtility.IsPersistent(s)).ToArray();
 
             // Reconnect any serialized nodes lost connections to steps.
             foreach (Node i_node in nodes)
@@ -150,11 +150,13 @@ namespace RalmeTor.Assembly.StepNodeGraph
 
         /// <summary>
         /// The base AddNode(type) is overridden below to also create the scene step. A null result
-        /// would throw on the step access.
+        /// is returned as is.
         /// </summary>
         public override Node AddNode(Type type, Vector2 position)
         {
             Node node = AddNode(type);
+            if (node == null)
+                return null;
             (node as XdeAsbNodeStep).step.nodePosition = position;
             node.position = position;
 
@@ -166,12 +168,12 @@ namespace RalmeTor.Assembly.StepNodeGraph
             Transform sceneTransform = null;
 
             // defaultScenario indexes this list, whose order is not sorted, so the chosen scenario
-            // can change between calls. An index past the end throws.
+            // can change between calls. An index past the end falls back to the first scenario.
             XdeAsbScenario[] testList = GameObject.FindObjectsByType<XdeAsbScenario>(FindObjectsInactive.Include, FindObjectsSortMode.None);
             if (testList.Length > 0)
             {
                 // Default to the first scenario.
-                if (defaultScenario == -1)
+                if (defaultScenario == -1 || defaultScenario >= testList.Length)
                 {
                     defaultScenario = 0;
                 }
