@@ -50,6 +50,7 @@ public class OctopclLODsEditor : Editor
             Debug.LogError("octopcl regenerate point cloud first");
             return;
         }
+        UnityEngine.Object prefab = PrefabUtility.CreateEmptyPrefab(prefabName);
         // Materials and meshes are added as sub-assets of the prefab so it keeps them once saved,
         // instead of holding references to scene-only objects.
         foreach (Material m in ocm.pc_lod_material.Values)
@@ -70,7 +71,7 @@ public class OctopclLODsEditor : Editor
         }
         // The prefab takes its name from the source file, e.g. "scan.e57" becomes
         // "Assets/scan.prefab".
-        PrefabUtility.CreatePrefab (prefabName, ocm.root_gameObject, ReplacePrefabOptions.Default);
+        PrefabUtility.ReplacePrefab (ocm.root_gameObject, prefab, ReplacePrefabOptions.Default);
         
         AssetDatabase.SaveAssets ();
         AssetDatabase.Refresh ();
