@@ -15,6 +15,8 @@ public class OctopclSimpleAppearanceEditor : Editor
     void Awake ()
     {
         OctopclSimpleAppearance comp = target as OctopclSimpleAppearance ;
+        if (comp == null)
+            return ;
         List<string> appearances = new List<string>() ;
         foreach ( Appearance app in comp.supported_appearance)
         {
@@ -26,6 +28,7 @@ public class OctopclSimpleAppearanceEditor : Editor
 
     void OnEnable()
 	{
+        Awake();
         if (SceneView.lastActiveSceneView != null) 
         {
             SceneView.lastActiveSceneView.Repaint();
@@ -38,6 +41,8 @@ public class OctopclSimpleAppearanceEditor : Editor
         // A locked component shows every control below as disabled.
         GUI.enabled = !comp.locked ;
         DrawDefaultInspector();
+        Undo.RecordObject(comp, "Change appearance");
+        EditorGUI.BeginChangeCheck();
 
         // The index is re-read from the component on each draw, so changes made outside this
         // editor show up.
@@ -56,6 +61,8 @@ public class OctopclSimpleAppearanceEditor : Editor
             comp._splat_size = EditorGUILayout.FloatField("Splat Size ", comp._splat_size) ;
             EditorGUILayout.EndHorizontal();
         }
+        if (EditorGUI.EndChangeCheck())
+            EditorUtility.SetDirty(comp);
         // Runs on every inspector draw, not only after a change.
         comp.UpdateMaterial();
         if (SceneView.lastActiveSceneView != null) 
