@@ -18,6 +18,7 @@ public class OctoplcTreeServerEditor: Editor
                 });
             if (path != "")
             {
+                Undo.RecordObject(comp, "Import Database");
                 comp.filePath = path ;
                 // Paths inside the project are stored relative, e.g. "<dataPath>/db/x.db" becomes
                 // "Assets/db/x.db". Paths outside it stay absolute.
