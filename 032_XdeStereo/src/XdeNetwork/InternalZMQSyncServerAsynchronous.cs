@@ -265,8 +265,11 @@ namespace XdeNetwork
                     }
                     // Removal happens after the loop because a Dictionary cannot be changed while
                     // it is being enumerated.
+                    lock (m_clientStatus)
                     foreach (string id in toBeDiscarded)
                     {
+                        if (m_clientStatus[id].gl_reported)
+                            num_gl_ok--;
                         m_clientStatus.Remove(id);
                     }
 
@@ -407,7 +410,7 @@ namespace XdeNetwork
                 ClientStatus cs = new ClientStatus();
                 cs.reported = false;
                 cs.client_id = clientname;
-                m_clientStatus[clientname] = cs;
+                lock (m_clientStatus) m_clientStatus[clientname] = cs;
 
                 UnityEngine.Debug.Log("accepting client " + clientname);
             }
@@ -572,6 +575,7 @@ namespace XdeNetwork
             StringBuilder sb = new StringBuilder();
             sb.Append(string.Format("{0:F1}", fps));
             sb.Append(" FPS\n ");
+            lock (m_clientStatus)
             foreach (ClientStatus cs in m_clientStatus.Values)
             {
                 sb.Append(cs.client_id);
