@@ -113,7 +113,7 @@ namespace XdeNetwork{
 
         public override void Dispose()
         {
-            if (XsmServer.IsEmbeddedServerAvailable())
+            if (XsmServer.IsEmbeddedServerAvailable() && m_thread_handle != IntPtr.Zero)
             {
                 StopServerThread();
             }
