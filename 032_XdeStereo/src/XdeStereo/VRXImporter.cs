@@ -272,11 +272,14 @@ namespace XdeStereo
                 ScreenDesc sd = kv.Value;
                 GameObject node = new GameObject(sd.name);
 
-                // A screen whose parent is not in the map stays at the scene root, not under the
-                // importer root.
+                // A screen whose parent is not in the map is placed under the importer root.
                 if (myNodeMap.ContainsKey(sd.parent))
                 {
                     node.transform.parent = myNodeMap[sd.parent].transform;
+                }
+                else
+                {
+                    node.transform.parent = root.transform;
                 }
 
                 sd.position.ToTransformLocal(node.transform);
@@ -301,6 +304,10 @@ namespace XdeStereo
                 {
                     var parent = myNodeMap[scd.parent];
                     node.transform.parent = parent.transform;
+                }
+                else
+                {
+                    node.transform.parent = root.transform;
                 }
 
                 scd.position.ToTransformLocal(node.transform);
