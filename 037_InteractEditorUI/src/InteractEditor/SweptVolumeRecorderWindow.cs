@@ -161,6 +161,11 @@ namespace InteractEditor
         private void OnDisable()
         {
             m_targetPickerController.StopPicking();
+
+            SceneManager.activeSceneChanged -= ActiveSceneChanged;
+            UnityEditor.SceneManagement.EditorSceneManager.activeSceneChangedInEditMode -= ActiveSceneChanged;
+            Undo.undoRedoPerformed -= SyncUIWithBehaviour;
+            EditorApplication.playModeStateChanged -= UpdateInterface;
         }
 
         private void OnPicking(bool e)
@@ -457,6 +462,8 @@ namespace InteractEditor
             m_computationFeedback.style.display = DisplayStyle.Flex;
 
             await SweptVolumeRecorderAPI.ComputeSweptVolume();
+
+            m_prefabSaved = false;
 
             UpdateButtonClickability();
 
