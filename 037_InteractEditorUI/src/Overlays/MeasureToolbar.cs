@@ -196,9 +196,17 @@ namespace InteractEditor.UI.Overlays
             {
                 m_rulerToolEditor = new RulerToolEditor();
                 // Each button builds its own tool editor and hooks it into scene GUI and new-scene
-                // events; enable decides whether the tool reacts.
-                SceneView.duringSceneGui += m_rulerToolEditor.OnToolGUI;
-                UnityEditor.SceneManagement.EditorSceneManager.newSceneCreated += m_rulerToolEditor.OnNewSceneCreated;
+                // events while attached to a panel; enable decides whether the tool reacts.
+                RegisterCallback<AttachToPanelEvent>(_ =>
+                {
+                    SceneView.duringSceneGui += m_rulerToolEditor.OnToolGUI;
+                    UnityEditor.SceneManagement.EditorSceneManager.newSceneCreated += m_rulerToolEditor.OnNewSceneCreated;
+                });
+                RegisterCallback<DetachFromPanelEvent>(_ =>
+                {
+                    SceneView.duringSceneGui -= m_rulerToolEditor.OnToolGUI;
+                    UnityEditor.SceneManagement.EditorSceneManager.newSceneCreated -= m_rulerToolEditor.OnNewSceneCreated;
+                });
             }
 
             internal override void ToggleTool(bool p_value)
@@ -222,8 +230,16 @@ namespace InteractEditor.UI.Overlays
                 base("Protractor", "Assets/INTERACT/00_CORE/Resources/ToolIcons/protractorWhite.png", "Measure angles in scene view", p_layout)
             {
                 m_protractorToolEditor = new ProtractorToolEditor();
-                SceneView.duringSceneGui += m_protractorToolEditor.OnToolGUI;
-                UnityEditor.SceneManagement.EditorSceneManager.newSceneCreated += m_protractorToolEditor.OnNewSceneCreated;
+                RegisterCallback<AttachToPanelEvent>(_ =>
+                {
+                    SceneView.duringSceneGui += m_protractorToolEditor.OnToolGUI;
+                    UnityEditor.SceneManagement.EditorSceneManager.newSceneCreated += m_protractorToolEditor.OnNewSceneCreated;
+                });
+                RegisterCallback<DetachFromPanelEvent>(_ =>
+                {
+                    SceneView.duringSceneGui -= m_protractorToolEditor.OnToolGUI;
+                    UnityEditor.SceneManagement.EditorSceneManager.newSceneCreated -= m_protractorToolEditor.OnNewSceneCreated;
+                });
             }
 
             internal override void ToggleTool(bool p_value)
@@ -246,8 +262,16 @@ namespace InteractEditor.UI.Overlays
                 base("Caliper", "Assets/INTERACT/00_CORE/Resources/ToolIcons/CaliperWhite.png", "Measure diameters in scene view", p_layout)
             {
                 m_caliperToolEditor = new CaliperToolEditor();
-                SceneView.duringSceneGui += m_caliperToolEditor.OnToolGUI;
-                UnityEditor.SceneManagement.EditorSceneManager.newSceneCreated += m_caliperToolEditor.OnNewSceneCreated;
+                RegisterCallback<AttachToPanelEvent>(_ =>
+                {
+                    SceneView.duringSceneGui += m_caliperToolEditor.OnToolGUI;
+                    UnityEditor.SceneManagement.EditorSceneManager.newSceneCreated += m_caliperToolEditor.OnNewSceneCreated;
+                });
+                RegisterCallback<DetachFromPanelEvent>(_ =>
+                {
+                    SceneView.duringSceneGui -= m_caliperToolEditor.OnToolGUI;
+                    UnityEditor.SceneManagement.EditorSceneManager.newSceneCreated -= m_caliperToolEditor.OnNewSceneCreated;
+                });
             }
 
             internal override void ToggleTool(bool p_value)

@@ -130,7 +130,8 @@ namespace UnityEditor.Overlays
 
         public event Action<bool> displayedChanged;
 
-        // Shown, its panel content is built anew (hidden and shown again, it shows what CreatePanelContent makes then).
+        // Shown, its panel content is built anew and enters the scene view's panel (hidden, it leaves it; shown again, it shows what
+        // CreatePanelContent makes then).
         public bool displayed
         {
             get => m_Displayed;
@@ -138,7 +139,8 @@ namespace UnityEditor.Overlays
             {
                 if (m_Displayed == value) return;
                 m_Displayed = value;
-                if (value) m_Content = CreatePanelContent();
+                m_Content?.SetPanel(false);
+                if (value) (m_Content = CreatePanelContent())?.SetPanel(true);
                 displayedChanged?.Invoke(value);
             }
         }

@@ -53,6 +53,16 @@ namespace UnityEngine.UIElements
         }
     }
 
+    public class AttachToPanelEvent : EventBase<AttachToPanelEvent>
+    {
+        public AttachToPanelEvent() { bubbles = false; tricklesDown = false; }
+    }
+
+    public class DetachFromPanelEvent : EventBase<DetachFromPanelEvent>
+    {
+        public DetachFromPanelEvent() { bubbles = false; tricklesDown = false; }
+    }
+
     public class FocusEvent : EventBase<FocusEvent>
     {
         public FocusEvent() { bubbles = false; }

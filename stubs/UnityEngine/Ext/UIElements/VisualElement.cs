@@ -149,6 +149,7 @@ namespace UnityEngine.UIElements
                 if (index < 0 || index > m_Owner.m_Children.Count) throw new ArgumentOutOfRangeException(nameof(index));
                 m_Owner.m_Children.Insert(index, child);
                 child.m_Parent = m_Owner;
+                child.SetPanel(m_Owner.m_InPanel);
             }
 
             public void Remove(VisualElement child)
@@ -157,6 +158,7 @@ namespace UnityEngine.UIElements
                 if (child.m_Parent != m_Owner) throw new ArgumentException("This VisualElement is not my child");
                 m_Owner.m_Children.Remove(child);
                 child.m_Parent = null;
+                child.SetPanel(false);
             }
 
             public void RemoveAt(int index)
@@ -164,11 +166,12 @@ namespace UnityEngine.UIElements
                 VisualElement child = m_Owner.m_Children[index];
                 m_Owner.m_Children.RemoveAt(index);
                 child.m_Parent = null;
+                child.SetPanel(false);
             }
 
             public void Clear()
             {
-                foreach (VisualElement child in m_Owner.m_Children) child.m_Parent = null;
+                foreach (VisualElement child in m_Owner.m_Children) { child.m_Parent = null; child.SetPanel(false); }
                 m_Owner.m_Children.Clear();
             }
         }
@@ -216,6 +219,20 @@ namespace UnityEngine.UIElements
         public VisualElement this[int key] => contentContainer == this ? m_Children[key] : contentContainer[key];
         public int IndexOf(VisualElement element) => contentContainer == this ? m_Children.IndexOf(element) : contentContainer.IndexOf(element);
         public IEnumerable<VisualElement> Children() => contentContainer == this ? m_Children.ToArray() : contentContainer.Children();
+
+        // ---- panel ----
+        bool m_InPanel;
+
+        // Entering or leaving a panel (an editor panel's root shown or hidden, or a subtree added to or removed from it), the
+        // element and each of its descendants get AttachToPanelEvent or DetachFromPanelEvent, as in Unity.
+        internal void SetPanel(bool inPanel)
+        {
+            if (m_InPanel == inPanel) return;
+            m_InPanel = inPanel;
+            if (inPanel) using (var e = AttachToPanelEvent.GetPooled()) SendEvent(e);
+            else using (var e = DetachFromPanelEvent.GetPooled()) SendEvent(e);
+            foreach (VisualElement child in m_Children.ToArray()) child.SetPanel(inPanel);
+        }
 
         public bool Contains(VisualElement child)
         {
