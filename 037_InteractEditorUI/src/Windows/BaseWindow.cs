@@ -231,9 +231,10 @@ namespace InteractEditor.UI.Windows
 			Type enumType = p_defaultValue.GetType();
 			List<string> choices = GetInspectorNames(enumType);
 
-			// The initial selection is always the first enum name; p_defaultValue is used only for
-			// its type.
-			DropdownField field = new DropdownField(p_label, choices, choices[0]);
+			// The initial selection is the name of p_defaultValue, or the first enum name if it
+			// matches no declared field.
+			int defaultIdx = Array.FindIndex(enumType.GetFields(BindingFlags.Static | BindingFlags.Public), p_f => p_f.GetValue(null).Equals(p_defaultValue));
+			DropdownField field = new DropdownField(p_label, choices, choices[Math.Max(defaultIdx, 0)]);
 			p_container = p_container ?? Root;
 
 			if (p_classes != null)
