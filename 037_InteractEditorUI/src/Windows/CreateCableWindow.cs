@@ -531,6 +531,7 @@ namespace InteractEditor.UI.Windows
             }
             finally
             {
+                EditorUtility.ClearProgressBar();
                 AssetDatabase.StopAssetEditing();
             }
 
