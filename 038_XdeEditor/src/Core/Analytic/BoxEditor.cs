@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is rebuilt, even when several boxes are edited.
+            // Every selected box is rebuilt when several boxes are edited.
             if (GUI.changed)
-                ((Box)target).ComputeMesh();
+                foreach (var t in targets)
+                    ((Box)t).ComputeMesh();
         }
 
     }
