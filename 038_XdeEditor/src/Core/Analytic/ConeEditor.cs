@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is rebuilt, even when several cones are edited.
+            // Every selected cone is rebuilt when several cones are edited.
             if (GUI.changed)
-                ((Cone)target).ComputeMesh();
+                foreach (var t in targets)
+                    ((Cone)t).ComputeMesh();
         }
     }
 }
