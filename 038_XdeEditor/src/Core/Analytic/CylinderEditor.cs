@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is rebuilt, even when several cylinders are edited.
+            // Every selected cylinder is rebuilt when a field changes.
             if (GUI.changed)
-                ((Cylinder)target).ComputeMesh();
+                foreach (var t in targets)
+                    ((Cylinder)t).ComputeMesh();
         }
     }
 }
