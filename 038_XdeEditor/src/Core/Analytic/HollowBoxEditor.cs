@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is rebuilt, even when several hollow boxes are edited.
+            // Every selected hollow box is rebuilt when several are edited.
             if (GUI.changed)
-                ((HollowBox)target).ComputeMesh();
+                foreach (Object t in targets)
+                    ((HollowBox)t).ComputeMesh();
         }
     }
 }
