@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is rebuilt, even when several hollow cones are edited.
+            // Every selected hollow cone is rebuilt when several hollow cones are edited.
             if (GUI.changed)
-                ((HollowCone)target).ComputeMesh();
+                foreach (Object t in targets)
+                    ((HollowCone)t).ComputeMesh();
         }
     }
 }
