@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is rebuilt, even when several hollow cylinders are edited.
+            // Every selected hollow cylinder is rebuilt when a field is edited.
             if (GUI.changed)
-                ((HollowCylinder)target).ComputeMesh();
+                foreach (var t in targets)
+                    ((HollowCylinder)t).ComputeMesh();
         }
     }
 }
