@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is rebuilt, even when several hollow spheres are edited.
+            // Every selected hollow sphere is rebuilt when several are edited.
             if (GUI.changed)
-                ((HollowSphere)target).ComputeMesh();
+                foreach (var t in targets)
+                    ((HollowSphere)t).ComputeMesh();
         }
     }
 }
