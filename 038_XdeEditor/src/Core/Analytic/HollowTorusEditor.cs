@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is rebuilt, even when several hollow tori are edited.
+            // Every selected hollow torus is rebuilt.
             if (GUI.changed)
-                ((HollowTorus)target).ComputeMesh();
+                foreach (var t in targets)
+                    ((HollowTorus)t).ComputeMesh();
         }
     }
 }
