@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is rebuilt, even when several spheres are edited.
+            // Every selected sphere is rebuilt when several spheres are edited.
             if (GUI.changed)
-                ((Sphere)target).ComputeMesh();
+                foreach (var t in targets)
+                    ((Sphere)t).ComputeMesh();
         }
     }
 }
