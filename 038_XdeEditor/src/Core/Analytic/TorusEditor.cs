@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is rebuilt, even when several tori are edited.
+            // Every selected torus is rebuilt when several tori are edited.
             if (GUI.changed)
-                ((Torus)target).ComputeMesh();
+                foreach (Object t in targets)
+                    ((Torus)t).ComputeMesh();
         }
     }
 }
