@@ -14,9 +14,10 @@ namespace XdeEditor.Core.Analytic
         {
             DrawDefaultInspector();
 
-            // Only the primary target is built, even when several colliders are edited.
+            // Every selected target is built when several colliders are edited.
             if (GUI.changed)
-                (target as XdeSphereCollider).Build();
+                foreach (var t in targets)
+                    (t as XdeSphereCollider).Build();
         }
     }
 }
