@@ -21,10 +21,10 @@ namespace XdeEditor.Core
             if (GUILayout.Button("Pick Save Folder "))
             {
                 // The panel returns an empty string, not null, when cancelled, so the check below
-                // still passes and the folder is cleared.
+                // treats an empty result as a cancel and keeps the folder.
                 string  bathpath = EditorUtility.OpenFolderPanel("Select save folder", "", "Saves");
 
-                if (bathpath != null)
+                if (!string.IsNullOrEmpty(bathpath))
                 {
                     Debug.Log("OK");
                     saveFolder.stringValue = bathpath;
