@@ -27,8 +27,9 @@ namespace XdeEditor.Core
             // BeamMaterials.
             if(!AssetDatabase.IsValidFolder("Assets/Resources/BeamMaterials"))
                 AssetDatabase.CreateFolder("Assets/Resources", "BeamMaterials");
-            // CreateAsset does not pick a new name, so an asset with the same name at this path is
-            // not given a different one.
+            // CreateAsset does not pick a new name, so a unique path is generated first to keep an
+            // asset with the same name at this path.
+            path = AssetDatabase.GenerateUniqueAssetPath(path);
             AssetDatabase.CreateAsset(asset, path);
             AssetDatabase.SaveAssets();
 

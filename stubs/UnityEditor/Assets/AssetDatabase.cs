@@ -116,6 +116,15 @@ namespace UnityEditor
             WriteFile(path);
         }
 
+        // The path itself when nothing stands there, else the first free "name N.ext" beside it.
+        public static string GenerateUniqueAssetPath(string path)
+        {
+            path = Normalize(path);
+            string stem = path.Substring(0, path.Length - Path.GetExtension(path).Length);
+            for (int i = 1; Exists(path); i++) path = stem + " " + i + Path.GetExtension(path);
+            return path;
+        }
+
         public static void AddObjectToAsset(Object objectToAdd, Object assetObject) => AddObjectToAsset(objectToAdd, GetAssetPath(assetObject));
 
         public static string GetAssetPath(Object assetObject) =>
