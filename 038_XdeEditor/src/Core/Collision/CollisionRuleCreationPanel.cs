@@ -40,7 +40,7 @@ namespace XdeEditor.Core.Collision
 			EditorGUILayout.LabelField("creating group", EditorStyles.boldLabel);
 			// With no groups there is nothing to copy from, so the copy toggle and template popup
 			// are hidden.
-			if (groupNames.Length > 0)
+			if (groupNames.Length > 0 && rule != null && rule.groups != null && rule.groups.Count > 0)
 			{
 				copyGroup = EditorGUILayout.Toggle(new GUIContent("copy from"), copyGroup);
 				selectedTemplate = EditorGUILayout.Popup(selectedTemplate, groupNames);
@@ -241,7 +241,8 @@ namespace XdeEditor.Core.Collision
 		{
 			// The range check also covers a stale selection after groups are removed, since the
 			// index is not cleared then.
-			if (selectedGroupInArray >= 0 && selectedGroupInArray < grNames.Length)
+			if (selectedGroupInArray >= 0 && selectedGroupInArray < grNames.Length
+				&& rule.groups != null && selectedGroupInArray < rule.groups.Count)
 			{
 				string grName = grNames[selectedGroupInArray];
 				if (!isRenaming)
@@ -262,6 +263,11 @@ namespace XdeEditor.Core.Collision
 					// Renaming changes the group object itself, so a group shared with other rules
 					// shows the new name there too.
 					rule.groups[selectedGroupInArray].name = renamingName;
+					EditorUtility.SetDirty(rule.groups[selectedGroupInArray]);
+					if (!Application.isPlaying && IsLocal(rule))
+					{
+						UnityEditor.SceneManagement.EditorSceneManager.MarkSceneDirty(UnityEngine.SceneManagement.SceneManager.GetActiveScene());
+					}
 					isRenaming = false;
 					UpdateGrNames(rule);
 				}
