@@ -229,6 +229,10 @@ namespace XdeEditor.Core.Collision
             {
                 selectedmaterial2 = Mathf.Max(0, selectedmaterial2 - 1);
             }
+            if (selectedMaterialInArray >= i)
+            {
+                selectedMaterialInArray--;
+            }
             UpdateMatNames(rule);
         }
 
@@ -336,7 +340,7 @@ namespace XdeEditor.Core.Collision
                     }
                     EditorGUILayout.Separator();
 
-                    DrawContactLaw(rule, selectedmaterial1, selectedmaterial2);
+                    changed |= DrawContactLaw(rule, selectedmaterial1, selectedmaterial2);
                 }
             }
             else if (toolbarIndex == 0)
@@ -449,7 +453,7 @@ namespace XdeEditor.Core.Collision
 
                 EditorGUILayout.Separator();
 
-                DrawContactLaw(rule, selectedmaterial1, selectedmaterial2);
+                changed |= DrawContactLaw(rule, selectedmaterial1, selectedmaterial2);
 
             }
             else
