@@ -55,7 +55,7 @@ namespace XdeEditor.Core.Collision
         bool valid = false;
         /// <summary>
         /// Row and column indices into UniqueMaterials for the selected pair; they are kept across
-        /// redraws and not clamped when the material list shrinks.
+        /// redraws and clamped when the material list shrinks.
         /// </summary>
         int selectedmaterial1;
         int selectedmaterial2;
@@ -86,8 +86,7 @@ namespace XdeEditor.Core.Collision
         /// <param name="rules"></param>
         private void GetMaterialNames(XdeContactRuleSet rules)
         {
-            // Names are cached once; matNames stays null when the check fails, so the check runs
-            // again on the next repaint.
+            // Names are refreshed on every repaint so they follow changes to the rule set.
             if (rules.rules != null && rules.UniqueMaterials != null && rules.UniqueMaterials.Count > 0)
             {
                 List<XdeContactMaterial> mats = rules.UniqueMaterials;
@@ -98,6 +97,8 @@ namespace XdeEditor.Core.Collision
                     matNames[i] = mats[i].name;
                 }
 
+                selectedmaterial1 = Mathf.Clamp(selectedmaterial1, 0, mats.Count - 1);
+                selectedmaterial2 = Mathf.Clamp(selectedmaterial2, 0, mats.Count - 1);
                 valid = true;
             }
             else valid = false;
@@ -211,10 +212,11 @@ namespace XdeEditor.Core.Collision
             // update materials of contact info
             foreach (ContactInfo info in rule.infos)
             {
-                // The indexer throws if a contact info refers to a material that has no entry in
-                // matDic, for example one with no asset path.
-                info.materialA = matDic[info.materialA];
-                info.materialB = matDic[info.materialB];
+                // A contact info material that has no entry in matDic, for example one with no
+                // asset path, keeps its reference.
+                XdeContactMaterial mA, mB;
+                if (matDic.TryGetValue(info.materialA, out mA)) info.materialA = mA;
+                if (matDic.TryGetValue(info.materialB, out mB)) info.materialB = mB;
             }
 
             // update materials of bodies in scene
@@ -319,8 +321,8 @@ namespace XdeEditor.Core.Collision
                 if (toggleShowMatrix)
                 {
 
-                    // (re)load name cache if not exist
-                    if (matNames == null) GetMaterialNames(ruleSet);
+                    // (re)load name cache
+                    GetMaterialNames(ruleSet);
 
                     // if no valid material exist...
                     if (!valid)
@@ -372,10 +374,6 @@ namespace XdeEditor.Core.Collision
                                     GUI.color = c;
                                 }
                                 EditorGUILayout.Separator();
-
-                                // Runs inside the loop, so the selected law editor is drawn once
-                                // per material.
-                                DrawContactLaw(ruleSet, selectedmaterial1, selectedmaterial2);
                             }
                         }
                         else if (toolbarIndex == 0)
