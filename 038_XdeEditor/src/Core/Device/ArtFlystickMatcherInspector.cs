@@ -54,7 +54,13 @@ namespace XdeEditor.Core.Device
         {
             ArtFlystickMatcher krs = target as ArtFlystickMatcher;
             // These fields are written directly on the object, not through serializedObject.
-            krs.id = EditorGUILayout.IntField("Id", krs.id);
+            int newId = EditorGUILayout.IntField("Id", krs.id);
+            if (newId != krs.id)
+            {
+                Undo.RecordObject(krs, "Change Id");
+                krs.id = newId;
+                EditorUtility.SetDirty(krs);
+            }
             GUI.enabled = false;
             krs.joystickX = EditorGUILayout.FloatField("Joystick X", krs.joystickX);
             krs.joystickY = EditorGUILayout.FloatField("Joystick Y", krs.joystickY);
