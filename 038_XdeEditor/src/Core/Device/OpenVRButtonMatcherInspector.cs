@@ -49,8 +49,16 @@ namespace XdeEditor.Core.Device
         {
             OpenVRButtonMatcher krs = target as OpenVRButtonMatcher;
             // User id and type are written directly on the object, outside serializedObject.
-            krs.userId = EditorGUILayout.IntField("User Id", krs.userId);
-            krs.type = (OpenVRButtonMatcher.OpenVRType)EditorGUILayout.EnumPopup("Type", krs.type);
+            EditorGUI.BeginChangeCheck();
+            int userId = EditorGUILayout.IntField("User Id", krs.userId);
+            OpenVRButtonMatcher.OpenVRType type = (OpenVRButtonMatcher.OpenVRType)EditorGUILayout.EnumPopup("Type", krs.type);
+            if (EditorGUI.EndChangeCheck())
+            {
+                Undo.RecordObject(krs, "Edit OpenVR Button Matcher");
+                krs.userId = userId;
+                krs.type = type;
+                EditorUtility.SetDirty(krs);
+            }
             // Refresh before drawing the list and apply after, so list edits are stored.
             serializedObject.Update();
             list.DoLayoutList();
