@@ -33,20 +33,26 @@ namespace XdeEditor.Core
             SerializedProperty posProperty = property.FindPropertyRelative("position");
             Vector3 localPos = posProperty.vector3Value;
             EditorGUI.LabelField(posLabelRect, "Pos");
+            EditorGUI.BeginChangeCheck();
             Vector3 newPos = EditorGUI.Vector3Field(posFieldRect, GUIContent.none, localPos);
-            // Written back every frame, even without edits.
-            posProperty.vector3Value = newPos;
+            // Written back only after an edit.
+            if (EditorGUI.EndChangeCheck())
+                posProperty.vector3Value = newPos;
 
             SerializedProperty rotProperty = property.FindPropertyRelative("rotation");
             Quaternion localRot = rotProperty.quaternionValue;
-            // Converting through Euler angles rewrites the quaternion each frame. It can come back
-            // as a different but equal quaternion; for example, -90 becomes 270.
+            // Converting through Euler angles can give back a different but equal quaternion; for
+            // example, -90 becomes 270. It is written back only after an edit.
             Vector3 localEuler = localRot.eulerAngles;
             EditorGUI.LabelField(rotLabelRect, "Rot");
+            EditorGUI.BeginChangeCheck();
             Vector3 newEuler = EditorGUI.Vector3Field(rotFieldRect, GUIContent.none, localEuler);
-            localEuler = newEuler;
-            localRot.eulerAngles = localEuler;
-            rotProperty.quaternionValue = localRot;
+            if (EditorGUI.EndChangeCheck())
+            {
+                localEuler = newEuler;
+                localRot.eulerAngles = localEuler;
+                rotProperty.quaternionValue = localRot;
+            }
 
             EditorGUI.EndProperty();
         }
