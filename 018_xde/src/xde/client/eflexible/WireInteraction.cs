@@ -311,12 +311,12 @@ namespace xde.client.eflexible
             return r - offset;
         }
         /// <summary>
-        /// Appends without clearing attach_points. Calling this twice, or after objects were added
-        /// by hand, duplicates entries. A null or wrong-type lookup result is added as null or
-        /// throws on the cast.
+        /// Clears attach_points first, so a second call replaces the entries instead of appending
+        /// them. A null or wrong-type lookup result is added as null or throws on the cast.
         /// </summary>
         public virtual void setup_references()
         {
+            attach_points.Clear();
             for (int i = 0; i < this.m_attach_points_id.Count; i++)
             {
                 attach_points.Add((WireAttach)m_client.getComponent(this.m_attach_points_id[i]));
