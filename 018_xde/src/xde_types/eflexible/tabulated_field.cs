@@ -44,7 +44,7 @@ namespace xde_types.eflexible
             ^upper_bound.GetHashCode()
             ^vertical_resolution.GetHashCode()
             ^horizontal_resolution.GetHashCode()
-            ^values.GetHashCode();
+            ^values.Count.GetHashCode();
         }
 
         public static bool operator ==(tabulated_field l, tabulated_field r)
