@@ -61,7 +61,7 @@ return hash;
                  && (l.force == r.force)
                  && (l.broken == r.broken)
                  && (l.enabled == r.enabled)
-                 && ((object)l.positions == (object)r.positions)
+                 && ((object)l.positions == (object)r.positions || (!(l.positions is null) && !(r.positions is null) && l.positions.SequenceEqual(r.positions)))
                 ;
         }
 
@@ -283,7 +283,7 @@ return hash;
 
             return true
                  && (l.radius == r.radius)
-                 && ((object)l.positions == (object)r.positions)
+                 && ((object)l.positions == (object)r.positions || (!(l.positions is null) && !(r.positions is null) && l.positions.SequenceEqual(r.positions)))
                 ;
         }
 
