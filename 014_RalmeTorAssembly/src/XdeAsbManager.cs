@@ -199,23 +199,27 @@ namespace RalmeTor.Assembly
             {
                 List<Task> tasks = new List<Task>();
                 await scene.AcquireLock();
-                foreach (XdeAsbPart part in partsOutOfScenario)
+                try
                 {
-                    tasks.Add(part.SetAtInitialPositionAsync());
-                }
-                // All positions must finish before interactions are restored, so parts do not
-                // interact mid-move.
-                await Task.WhenAll(tasks);
-                tasks.Clear();
+                    foreach (XdeAsbPart part in partsOutOfScenario)
+                    {
+                        tasks.Add(part.SetAtInitialPositionAsync());
+                    }
+                    // All positions must finish before interactions are restored, so parts do not
+                    // interact mid-move.
+                    await Task.WhenAll(tasks);
+                    tasks.Clear();
 
-                foreach (XdeAsbPart part in partsOutOfScenario)
+                    foreach (XdeAsbPart part in partsOutOfScenario)
+                    {
+                        tasks.Add(part.RestoreInitialInteractionsAsync(true));
+                    }
+                    await Task.WhenAll(tasks);
+                }
+                finally
                 {
-                    tasks.Add(part.RestoreInitialInteractionsAsync(true));
+                    await scene.ReleaseLock();
                 }
-                await Task.WhenAll(tasks);
-
-                // A throw in the awaited tasks skips this release and leaves the scene locked.
-                await scene.ReleaseLock();
             }
             else
             {
