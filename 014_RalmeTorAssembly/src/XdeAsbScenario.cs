@@ -550,23 +550,28 @@ namespace RalmeTor.Assembly
                 List<Task> tasks = new List<Task>();
 
                 await XdeAsbStep.scene.AcquireLock();
-
-                List<XdeAsbPart> parts = GetScenarioParts();
-
-                foreach (XdeAsbPart part in parts)
+                try
                 {
-                    tasks.Add(part.SetAtInitialPositionAsync());
-                }
+                    List<XdeAsbPart> parts = GetScenarioParts();
 
-                await Task.WhenAll(tasks);
-                tasks.Clear();
-                foreach (XdeAsbPart part in parts)
+                    foreach (XdeAsbPart part in parts)
+                    {
+                        tasks.Add(part.SetAtInitialPositionAsync());
+                    }
+
+                    await Task.WhenAll(tasks);
+                    tasks.Clear();
+                    foreach (XdeAsbPart part in parts)
+                    {
+                        tasks.Add(part.RestoreInitialInteractionsAsync(true));
+                    }
+
+                    await Task.WhenAll(tasks);
+                }
+                finally
                 {
-                    tasks.Add(part.RestoreInitialInteractionsAsync(true));
+                    await XdeAsbStep.scene.ReleaseLock();
                 }
-
-                await Task.WhenAll(tasks);
-                await XdeAsbStep.scene.ReleaseLock();
             }
             else
             {
