@@ -433,21 +433,25 @@ namespace XdeEditor.Assembly
             // The index of each alignment array is stored as the orientationAlignment enum value.
             // Entry 1 is the main axis, entry 2 the secondary axis, entry 3 None, in the same
             // cycle as the tolerance labels. With no matching main axis, no popup is drawn.
+            EditorGUI.BeginChangeCheck();
+            int orientationIndex = (int)keypoint.orientationAlignment;
             switch(mainAxisValue)
             {
                 case XdeAsbKeypoint.MainAxis.Forward:
-                    serializedObject.FindProperty("orientationAlignment").intValue = EditorGUILayout.Popup(
-                    (int)keypoint.orientationAlignment, alignmentForwardUp, GUILayout.ExpandWidth(true));
+                    orientationIndex = EditorGUILayout.Popup(
+                    orientationIndex, alignmentForwardUp, GUILayout.ExpandWidth(true));
                     break;
                 case XdeAsbKeypoint.MainAxis.Right:
-                    serializedObject.FindProperty("orientationAlignment").intValue = EditorGUILayout.Popup(
-                    (int)keypoint.orientationAlignment, alignmentRightForward, GUILayout.ExpandWidth(true));
+                    orientationIndex = EditorGUILayout.Popup(
+                    orientationIndex, alignmentRightForward, GUILayout.ExpandWidth(true));
                     break;
                 case XdeAsbKeypoint.MainAxis.Up:
-                    serializedObject.FindProperty("orientationAlignment").intValue = EditorGUILayout.Popup(
-                    (int)keypoint.orientationAlignment, alignmentUpRight, GUILayout.ExpandWidth(true));
+                    orientationIndex = EditorGUILayout.Popup(
+                    orientationIndex, alignmentUpRight, GUILayout.ExpandWidth(true));
                     break;
             }
+            if (EditorGUI.EndChangeCheck())
+                serializedObject.FindProperty("orientationAlignment").intValue = orientationIndex;
             
             GUILayout.EndHorizontal();
 
@@ -550,21 +554,25 @@ namespace XdeEditor.Assembly
                         GUILayout.Space(15f);
                         EditorGUILayout.LabelField(popupTip, GUILayout.Width(LabelWidth));
 
+                        EditorGUI.BeginChangeCheck();
+                        int symmetryIndex = (int)keypoint.symmetryAlignment;
                         switch (mainAxisValue)
                         {
                             case XdeAsbKeypoint.MainAxis.Forward:
-                                serializedObject.FindProperty("symmetryAlignment").intValue = EditorGUILayout.Popup(
-                                (int)keypoint.symmetryAlignment, alignmentForwardUp, GUILayout.ExpandWidth(true));
+                                symmetryIndex = EditorGUILayout.Popup(
+                                symmetryIndex, alignmentForwardUp, GUILayout.ExpandWidth(true));
                                 break;
                             case XdeAsbKeypoint.MainAxis.Right:
-                                serializedObject.FindProperty("symmetryAlignment").intValue = EditorGUILayout.Popup(
-                                (int)keypoint.symmetryAlignment, alignmentRightForward, GUILayout.ExpandWidth(true));
+                                symmetryIndex = EditorGUILayout.Popup(
+                                symmetryIndex, alignmentRightForward, GUILayout.ExpandWidth(true));
                                 break;
                             case XdeAsbKeypoint.MainAxis.Up:
-                                serializedObject.FindProperty("symmetryAlignment").intValue = EditorGUILayout.Popup(
-                                (int)keypoint.symmetryAlignment, alignmentUpRight, GUILayout.ExpandWidth(true));
+                                symmetryIndex = EditorGUILayout.Popup(
+                                symmetryIndex, alignmentUpRight, GUILayout.ExpandWidth(true));
                                 break;
                         }
+                        if (EditorGUI.EndChangeCheck())
+                            serializedObject.FindProperty("symmetryAlignment").intValue = symmetryIndex;
 
                         GUILayout.EndHorizontal();
                     }
