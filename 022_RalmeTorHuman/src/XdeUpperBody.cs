@@ -79,7 +79,8 @@ namespace RalmeTor.Human
         {
             if (m_component != null && m_component.ClientComponent != null)
             {
-                await parameters.Component.UpdateParamsAsync();
+                if (parameters != null)
+                    await parameters.Component.UpdateParamsAsync();
                 await m_component.ClientComponent.call_updateMorphologyAsync(useInternalHands);
                 await FetchCollidersNetworkAsync();
             }
