@@ -95,7 +95,8 @@ namespace RalmeTor.Human {
         /// </summary>
         public async override Task UpdateMorphologyAsync () {
             if (null != m_component && null != m_component.ClientComponent) {
-                await parameters.Component.UpdateParamsAsync ();
+                if (null != parameters)
+                    await parameters.Component.UpdateParamsAsync ();
                 await m_component.ClientComponent.call_updateMorphologyAsync ();
                 await FetchCollidersNetworkAsync ();
             }
