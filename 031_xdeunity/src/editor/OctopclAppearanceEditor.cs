@@ -22,6 +22,8 @@ namespace xde.unity.editor
         void Awake()
         {
             OctopclAppearance appearance = this.target as OctopclAppearance;
+            if (appearance == null)
+                return;
 
             List<string> names = new List<string>();
             //supported_appearance
@@ -37,6 +39,7 @@ namespace xde.unity.editor
 
         private void OnEnable()
         {
+            Awake();
             if (SceneView.lastActiveSceneView != null)
             {
                 SceneView.lastActiveSceneView.Repaint();
@@ -54,6 +57,8 @@ namespace xde.unity.editor
             GUI.enabled = !appearance.locked;
 
             DrawDefaultInspector();
+            Undo.RecordObject(appearance, "Change appearance");
+            EditorGUI.BeginChangeCheck();
 
             // The index is re-read each frame so that changes made outside this inspector show in
             // the popup.
@@ -113,6 +118,8 @@ namespace xde.unity.editor
                 appearance._edlMagnitude = EditorGUILayout.FloatField("EDL Magnitude ", appearance._edlMagnitude);
                 GUILayout.EndHorizontal();
             }
+            if (EditorGUI.EndChangeCheck())
+                EditorUtility.SetDirty(appearance);
 
 
             // The material is rebuilt on every redraw, whether or not a value changed.
