@@ -22,6 +22,8 @@ namespace xde.unity.editor
         void Awake()
         {
             OctopclFields appearance = this.target as OctopclFields;
+            if (appearance == null)
+                return;
 
             _supported_available_field_names = GetSupportedAvailableFieldNames(appearance);
             _supported_available_fields      = GetSupportedAvailableFields(appearance);
@@ -79,6 +81,7 @@ namespace xde.unity.editor
 
         private void OnEnable()
         {
+            Awake();
             if(SceneView.lastActiveSceneView != null)
             {
                 SceneView.lastActiveSceneView.Repaint();
