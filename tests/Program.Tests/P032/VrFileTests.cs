@@ -111,6 +111,23 @@ namespace Program.Tests.P032
             Assert.Equal((3f, 2f), (left.GetComponent<XdeScreenProjector>().mPortal.w, left.GetComponent<XdeScreenProjector>().mPortal.h));
         }
 
+        // A screen and a camera at the top of the file's display tree go under the holo scene, which loading again rebuilds.
+        [Fact]
+        public void LoadingAVrxAgainKeepsOneRigUnderTheHoloScene()
+        {
+            var file = Path.Combine(Project, "cave.vrx");
+            File.WriteAllText(file, Vrx.Replace(@"""Wall"" Parent=""Stage""", @"""Wall"" Parent=""None""").Replace(@"""Cam"" Parent=""HeadNode""", @"""Cam"" Parent=""None"""));
+            for (int i = 0; i < 2; i++)
+            {
+                EditorHost.NextFilePath = file;
+                Assert.True(EditorHost.ExecuteMenuItem("XDE/Load VR File"));
+            }
+            var root = GameObject.Find("XDE HOLO SCENE").transform;
+            Assert.Equal(new[] { "Stage", "Wall", "Cam" }, root.Cast<Transform>().Select(t => t.name));
+            Assert.Single(Object.FindObjectsByType<XdeScreenPortal>(FindObjectsSortMode.None));
+            Assert.Equal(2, Object.FindObjectsByType<Camera>(FindObjectsSortMode.None).Length);
+        }
+
         [Fact]
         public void OnAReplicaTheHoloSceneHidesTheMainCameraAndTheScreenGui()
         {
