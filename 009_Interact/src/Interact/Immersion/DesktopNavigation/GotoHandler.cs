@@ -120,10 +120,15 @@ namespace Interact.Immersion.DesktopNavigation
             // The final position is set directly without ApplyPosition, so the orientation and
             // target from the last frame are kept.
             m_rootCamera.position = m_targetPosition;
-            m_onCompleted?.Invoke();
-            Completed?.Invoke(this);
-            // Cleared after invoking, so a callback can never fire twice.
+            // Cleared before invoking, so a callback can never fire twice and one stored by a goto
+            // the callback starts is kept.
+            Action l_onCompleted = m_onCompleted;
             m_onCompleted = null;
+            l_onCompleted?.Invoke();
+            // A callback that started another animated goto keeps this handler ticking.
+            if (m_elapsed < 1.0f)
+                return;
+            Completed?.Invoke(this);
         }
     }
 }
