@@ -98,11 +98,18 @@ namespace Interact.Immersion.DesktopNavigation
             // or gone past 1.
             ApplyQuaternion(m_to);
             
-            m_onCompleted?.Invoke();
-            
-            Completed?.Invoke(this);
-
+            // Cleared before the events so a callback stored by a move the callback starts is kept.
+            System.Action onCompleted = m_onCompleted;
             m_onCompleted = null;
+            onCompleted?.Invoke();
+            
+            // A callback that started another animated move keeps this handler ticking.
+            if (m_elapsed < 1)
+            {
+                return;
+            }
+
+            Completed?.Invoke(this);
         }
     }
 }
