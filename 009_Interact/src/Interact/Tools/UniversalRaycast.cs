@@ -32,7 +32,7 @@ namespace Interact.Tools
             normal = p_hit.normal;
             distance = p_hit.distance;
             triangleIndex = p_hit.triangleIndex;
-            collider = UniversalRaycast.GetColliderFromTransform(p_hit.transform);
+            collider = p_hit.collider;
             barycentricCoordinate = p_hit.barycentricCoordinate;
         }
     }
@@ -50,9 +50,9 @@ namespace Interact.Tools
                                                                    Vector3 p_direction,
                                                                    float p_maxDistance)
         {
-            // Returns an empty array when there is no raycast scene, so callers can iterate
-            // without a null check.
-            if (Simulation.InteractPhysicsManager.Instance.RaycastScene != null)
+            // Returns an empty array when there is no manager or no raycast scene, so callers can
+            // iterate without a null check.
+            if (Simulation.InteractPhysicsManager.Instance && Simulation.InteractPhysicsManager.Instance.RaycastScene != null)
                 return Simulation.InteractPhysicsManager.Instance.RaycastScene.Raycast(
                     Instance.GetInstanceID(), p_origin, p_direction, p_maxDistance);
             else
@@ -93,7 +93,7 @@ namespace Interact.Tools
                     normal = hitInfo.normal,
                     distance = hitInfo.distance,
                     triangleIndex = hitInfo.triangleIndex,
-                    collider = GetColliderFromTransform(hitInfo.transform),
+                    collider = hitInfo.collider,
                     barycentricCoordinate = hitInfo.barycentricCoordinate
                 };
             }
@@ -149,7 +149,7 @@ namespace Interact.Tools
                     normal = p_hitInfo.normal,
                     distance = p_hitInfo.distance,
                     triangleIndex = p_hitInfo.triangleIndex,
-                    collider = GetColliderFromTransform(p_hitInfo.transform),
+                    collider = p_hitInfo.collider,
                     barycentricCoordinate = p_hitInfo.barycentricCoordinate
                 };
             });
@@ -274,7 +274,7 @@ namespace Interact.Tools
                     distance = physicsRaycastHit.distance,
                     triangleIndex = physicsRaycastHit.triangleIndex >= 0 ? physicsRaycastHit.triangleIndex : -1,
                     barycentricCoordinate = physicsRaycastHit.barycentricCoordinate,
-                    collider = GetColliderFromTransform(physicsRaycastHit.transform)
+                    collider = physicsRaycastHit.collider
                 };
             }
             else if (returnCableHit)
