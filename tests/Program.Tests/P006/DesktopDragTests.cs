@@ -151,5 +151,43 @@ namespace Program.Tests.P006
                 PlayLoop.Frame();
             Assert.Null(manipulator.AttachedRigidBody);
         }
+
+        // J2 with the camera rig's own dragger (Interact.Immersion.DesktopCameraManipulator, two levels below the camera): a
+        // click on a part whose body is switched off attaches nothing, and the physics goes on, so the next drag carries its body.
+        [Fact]
+        public void AFailedAttachOfTheRigsDraggerLeavesThePhysicsRunningForTheNextDrag()
+        {
+            using var server = PhysicsServer.Server.Start(5991, "xsm");
+            var scene = PhysicsManager(5991);
+            var off = Body(true);
+            var box = Body(true);
+            box.transform.position = new Vector3(2, 0, 5);
+            Host("menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "Rig", "select", "Rig", "menu", "Component/Rendering/Camera",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "Arm", "parent", "Arm", "Rig",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "Dragger", "parent", "Dragger", "Arm", "select", "Dragger",
+                "menu", "Component/Scripts/Interact.Immersion/DesktopCameraManipulator", "set", "Dragger/XdePositionBasedManipulator.baseFrame", "Dragger");
+            var camera = GameObject.Find("Rig").GetComponent<Camera>();
+            var dragger = GameObject.Find("Dragger").transform;
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            off.enabled = false;
+
+            InputState.SetMousePosition(camera.WorldToScreenPoint(off.transform.position));
+            InputState.SetMouseButton(0, true);
+            PlayLoop.Frame();
+            InputState.SetMouseButton(0, false);
+            var pause = System.Diagnostics.Stopwatch.StartNew();
+            PlayUntil(() => pause.ElapsedMilliseconds > 500); // the user's pause between the clicks
+            InputState.SetMousePosition(camera.WorldToScreenPoint(box.transform.position));
+            InputState.SetMouseButton(0, true);
+            PlayUntil(() => dragger.GetComponent<XdePositionBasedManipulator>().AttachedRigidBody == box);
+            var grabbed = dragger.position;
+            InputState.SetMousePosition(new Vector2(Screen.width / 4f, Screen.height / 4f));
+            PlayLoop.Frame();
+            System.Func<float> lag = () => Vector3.Distance(box.transform.position - new Vector3(2, 0, 5), dragger.position - grabbed);
+            PlayUntil(() => lag() < 1e-3f);
+            Assert.NotEqual(grabbed, dragger.position);
+            Assert.True(lag() < 1e-3f, box.transform.position.ToString());
+        }
     }
 }
