@@ -58,6 +58,19 @@ namespace Program.Tests.P027
         }
 
         [Fact]
+        public void ACircularBeamIsReportedUnderTheXdeEngineAndTheCorrectionSwitchesTheSceneToLmd()
+        {
+            var scene = new GameObject("Sim").AddComponent<XdeScene>(); // the XDE engine, as a new scene has it
+            new GameObject("cable").AddComponent<XdeCircularBeam>();
+            const string lmdOnly = "'cable' XdeCircularBeam can only be used with LMD engine!";
+
+            Assert.Contains(Press("Check scene"), l => l.Contains(lmdOnly));
+            Press("Correct solvable issues");
+            Assert.Equal(xde_types.core.collision_solver.LMD, scene.engine);
+            Assert.DoesNotContain(Press("Check scene"), l => l.Contains(lmdOnly));
+        }
+
+        [Fact]
         public void AnOptionTurnedOffKeepsItsSettingOnRefreshAndItsCheckIsSkipped()
         {
             var parent = new GameObject("Frame");

@@ -35,5 +35,21 @@ namespace Program.Tests.P027
                 PlayLoop.Frame();
             Assert.True(ended);
         }
+
+        [Fact]
+        public void ARecordingStoppedBeforeItsFirstLineReplaysAndEnds()
+        {
+            var exporter = new GameObject("exporter").AddComponent<XdeCustomExporter>();
+            exporter.recordFile = Path.Combine(Project, "records", "empty.csv");
+            PlayLoop.EnterPlayMode();
+            exporter.StartRecording();
+            exporter.StopRecording(); // the file holds its header only
+
+            bool ended = false;
+            exporter.ReplayEnded += () => ended = true;
+            exporter.StartReplaying();
+            PlayLoop.Frame();
+            Assert.True(ended);
+        }
     }
 }
