@@ -13,7 +13,7 @@ namespace RalmeTor.Core.Component
     /// </summary>
     internal class UCBallJoint : UnityComponent<BallJoint, XdeBallJoint>, IJointComponent
     {
-        public Joint Joint { get { return m_icc; } }
+        public xde.client.core.Joint Joint { get { return m_icc; } }
 
         private void ConfigureInternal(bool playMode)
         {
