@@ -13,7 +13,7 @@ namespace RalmeTor.Core.Component
     /// </summary>
     internal class UCCardanJoint : UnityComponent<CardanJoint, XdeCardanJoint>, IJointComponent
     {
-        public Joint Joint { get { return m_icc; } }
+        public xde.client.core.Joint Joint { get { return m_icc; } }
 
         public override void Configure()
         {
