@@ -16,7 +16,7 @@ namespace RalmeTor.Core.Component
     internal class UCLineOnPlaneJoint : UnityComponent<LineOnPlaneJoint, XdeLineOnPlaneJoint>, IJointComponent
     {
         #region properties
-        public Joint Joint => m_icc;
+        public xde.client.core.Joint Joint => m_icc;
 
         #endregion
         public override void Configure()
