@@ -16,7 +16,7 @@ namespace RalmeTor.Core.Component
     internal class UCMappedJoint : UnityComponent<MappedJoint, XdeMappedJoint>, IJointComponent
     {
         #region properties
-        public Joint Joint => m_icc;
+        public xde.client.core.Joint Joint => m_icc;
 
         /// <summary>
         /// Converts editor units to simulation units: 1 for translation, and degrees to radians for
