@@ -147,7 +147,7 @@ namespace RalmeTor.Core
          * 
          * \return the client joint
          */
-        public Joint Joint { get { return m_joint.Joint; } }
+        public xde.client.core.Joint Joint { get { return m_joint.Joint; } }
 
         public virtual xde.client.IClientComponent GetClientComponentForResolve() 
         {
