@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // I4, I10: the rules the simulation start rests on: a refused connection and a component that can't be configured.
+    // I4, I10: the rules the simulation start rests on: a refused connection, a component that can't be configured and one whose optional frame is left empty.
     public class SimulationRuleTests : World
     {
         internal static XdeRigidBody Body(string name, Vector3 position)
@@ -47,6 +47,21 @@ namespace Program.Tests.P027
             SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.FAILED);
             Assert.Equal(SIMULATION_STATE.FAILED, scene.SimulationState);
             Assert.False(server.Scene.Running);
+        }
+
+        [Fact]
+        public void ACouplingWhoseReferenceIsLeftEmptyConfiguresAndTheSimulationStarts()
+        {
+            using var server = PhysicsServer.Server.Start(5857, "xsm");
+            var scene = SimulationTests.NewScene(5857);
+            var tool = Body("tool", Vector3.zero);
+            var coupling = tool.gameObject.AddComponent<XdeCartesianPDcoupling>();
+            coupling.targetRigidBody = tool;
+            coupling.H_jc_0_t0 = new GameObject("frame").transform; // H_ref left empty, as the coupling allows
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE || scene.SimulationState == SIMULATION_STATE.FAILED);
+            Assert.Equal(SIMULATION_STATE.ACTIVE, scene.SimulationState);
+            Assert.True(server.Scene.Running);
         }
     }
 }
