@@ -31,6 +31,7 @@ namespace RalmeTor.Assembly.StepNodeGraph
 				placing.foldoutNode = EditorGUILayout.Foldout(placing.foldoutNode, "Settings");
 				if (placing.foldoutNode)
 				{
+					Undo.RecordObject(placing, "Edit Placing");
 					GUILayout.BeginHorizontal();
 					EditorGUILayout.LabelField("Assembly Parts / Interest Points");
 					if (GUILayout.Button("+", GUILayout.Width(25)))
@@ -92,6 +93,8 @@ namespace RalmeTor.Assembly.StepNodeGraph
 					GUILayout.Label("Release parts from hands", GUILayout.MinWidth(160));
 					placing.releaseHand = EditorGUILayout.Toggle(placing.releaseHand);
 					GUILayout.EndHorizontal();
+					if (GUI.changed)
+						EditorUtility.SetDirty(placing);
 				}
 
 				// The events foldout is drawn after the settings so the placing-specific hooks
