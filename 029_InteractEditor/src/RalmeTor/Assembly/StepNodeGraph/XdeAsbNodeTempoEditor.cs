@@ -28,11 +28,14 @@ namespace RalmeTor.Assembly.StepNodeGraph
 				tempo.foldoutNode = EditorGUILayout.Foldout(tempo.foldoutNode, "Options");
 				if (tempo.foldoutNode)
 				{
+					Undo.RecordObject(tempo, "Edit Tempo");
 					GUILayout.BeginHorizontal();
 					EditorGUILayout.LabelField("Tempo (s)", GUILayout.Width(60));
 					// The value is in seconds, and no range is enforced here.
 					tempo.tempo = EditorGUILayout.FloatField(tempo.tempo);
 					GUILayout.EndHorizontal();
+					if (GUI.changed)
+						EditorUtility.SetDirty(tempo);
 
 				}
 
