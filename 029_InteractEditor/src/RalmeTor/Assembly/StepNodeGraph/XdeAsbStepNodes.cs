@@ -103,10 +103,13 @@ namespace RalmeTor.Assembly.StepNodeGraph
 			XdeAsbLogicalOperator target = node.step as XdeAsbLogicalOperator;
 			if (target != null)
 			{
+				Undo.RecordObject(target, "Edit Logical Operator");
 				EditorGUILayout.BeginHorizontal();
 				EditorGUILayout.LabelField("Operator", GUILayout.Width(65));
 				target.logicTest = (XdeAsbLogicalOperator.LogicTest)EditorGUILayout.Popup((int)target.logicTest, options);
 				EditorGUILayout.EndHorizontal();
+				if (GUI.changed)
+					EditorUtility.SetDirty(target);
 			}
 
 			FoldoutEvent();
