@@ -43,14 +43,14 @@ namespace Program.Tests.P029
             Assert.Contains("90.0°", SceneViewInput.Repaint());
         }
 
-        // a cable of 5 nodes along x, 1 apart, drawn by its mesh renderer
-        static XdeCircularBeam Cable()
+        // a cable of 5 nodes along x (at height y), 1 apart, drawn by its mesh renderer
+        static XdeCircularBeam Cable(float y = 0)
         {
             var cable = new GameObject("Cable", typeof(MeshFilter), typeof(XdeCircularBeam));
             cable.AddComponent<XdeBeamMeshRenderer>();
             var beam = cable.GetComponent<XdeCircularBeam>();
             beam.configurationType = xde_types.core.beam_configuration.Straight;
-            beam.UpdateNodes(Enumerable.Range(0, 5).Select(i => new xde.unity.math.Displacement(new Vector3(i, 0, 0), Quaternion.identity)).ToArray());
+            beam.UpdateNodes(Enumerable.Range(0, 5).Select(i => new xde.unity.math.Displacement(new Vector3(i, y, 0), Quaternion.identity)).ToArray());
             return beam;
         }
 
@@ -68,6 +68,27 @@ namespace Program.Tests.P029
             Assert.Same(beam, picked);
             Assert.Equal(3, node);
             Assert.Same(attach, beam.attachPoints.Single());
+        }
+
+        // The attach point's inspector picks another cable; an edit undone afterwards leaves the attach on that cable only.
+        [Fact]
+        public void AnUndoAfterTheInspectorPickedAnotherCableLeavesTheAttachOnThatCableOnly()
+        {
+            var first = Cable();
+            var second = Cable(2);
+            var attach = new GameObject("Grip").AddComponent<XdeCircularBeamAttach>();
+            first.attachPoints = new[] { attach };
+            EditorHost.DrawInspector(attach);
+            EditorHost.PressButton("Pick cable node");
+            EditorHost.DrawInspector(attach);
+            SceneViewInput.Send(new Event { type = EventType.MouseMove, mousePosition = new Vector2(2.9f, 2.05f) });
+            SceneViewInput.Send(new Event { type = EventType.MouseDown, mousePosition = new Vector2(2.9f, 2.05f) });
+            Assert.Same(attach, second.attachPoints.Single());
+
+            EditorHost.SetSerializedField(first.transform, "m_LocalPosition", "0,0,1");
+            UnityEditor.Undo.PerformUndo();
+            Assert.Empty(first.attachPoints);
+            Assert.Same(attach, second.attachPoints.Single());
         }
 
         [Fact]
