@@ -110,6 +110,17 @@ namespace Program.Tests.P029
             Assert.Null(cube.GetComponent<BoxCollider>());
         }
 
+        // Two negative scale axes turn the box without mirroring it: its baked faces still face outward.
+        [Fact]
+        public void ResetTransformOfABoxTurnedByTwoNegativeScalesKeepsItsFacesOutward()
+        {
+            var cube = Cube("Box", Vector3.zero);
+            cube.transform.localScale = new Vector3(-2, -3, 4);
+            ResetTransform.ResetTransformTo(cube.transform);
+            var mesh = cube.GetComponent<MeshFilter>().sharedMesh;
+            Assert.All(Enumerable.Range(0, mesh.vertexCount), i => Assert.True(Vector3.Dot(mesh.normals[i], mesh.vertices[i]) > 0));
+        }
+
         // The scene view of the stand-in looks along +z; a mouse position (x, y) casts its ray at world (x, y).
         [Fact]
         public void MoveOriginPutsThePivotOnTheCornerOfTheClickedTriangleAndLeavesTheMeshInPlace()
