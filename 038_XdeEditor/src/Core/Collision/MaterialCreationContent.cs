@@ -48,7 +48,7 @@ namespace XdeEditor.Core.Collision
 
             EditorGUILayout.LabelField("creating material", EditorStyles.boldLabel);
 
-            if (matNames.Length > 0)
+            if (matNames.Length > 0 && rule.materials.Count > 0)
             {
                 copyMaterial = EditorGUILayout.Toggle(new GUIContent("copy from"), copyMaterial);
                 selectedTemplate = EditorGUILayout.Popup(selectedTemplate, matNames);
