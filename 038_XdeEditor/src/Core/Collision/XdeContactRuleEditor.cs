@@ -575,6 +575,9 @@ namespace XdeEditor.Core.Collision
                         // Renames the material object itself; names are rebuilt at once so the
                         // popups follow.
                         rule.materials[selectedMaterialInArray].name = renamingName;
+                        EditorUtility.SetDirty(rule.materials[selectedMaterialInArray]);
+                        if (!Application.isPlaying && isLocal(rule))
+                            EditorSceneManager.MarkSceneDirty(SceneManager.GetActiveScene());
                         isRenaming = false;
                         UpdateMatNames(rule);
                     }
