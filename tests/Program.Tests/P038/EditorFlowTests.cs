@@ -64,6 +64,30 @@ namespace Program.Tests.P038
         }
 
         [Fact]
+        public void RemovingAMaterialAboveTheSelectedOneKeepsTheSelectionOnIt()
+        {
+            var rule = ScriptableObject.CreateInstance<XdeContactRule>();
+            foreach (string name in new[] { "Steel", "Rubber" })
+            {
+                EditorHost.PressButton("Create new material");
+                EditorHost.DrawInspector(rule);
+                EditorHost.EnterValue("New Material Name", name);
+                EditorHost.PressButton("Create material");
+                EditorHost.DrawInspector(rule);
+            }
+
+            // the rows' Select buttons in turn: the last row, Rubber, ends selected; then the first row's "-"
+            EditorHost.PressButton("Select");
+            EditorHost.PressButton("Select");
+            EditorHost.DrawInspector(rule);
+            EditorHost.PressButton("-");
+            EditorHost.DrawInspector(rule);
+
+            Assert.Equal("Rubber", Assert.Single(rule.materials).name);
+            Assert.Contains("[Rename Rubber]", EditorHost.Drawn);
+        }
+
+        [Fact]
         public void UrdfExporterAddedFromTheComponentMenuTakesTheModelAndItsFileFromSelectFile()
         {
             var robot = new GameObject("robot");

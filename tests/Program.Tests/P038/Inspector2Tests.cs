@@ -47,6 +47,19 @@ namespace Program.Tests.P038
         }
 
         [Fact]
+        public void ASecondBeamOfTheSameNameGetsANewMaterialAssetAndLeavesTheFirstBeamsOne()
+        {
+            var first = new GameObject("My Beam").AddComponent<XdeCircularBeam>();
+            var second = new GameObject("My Beam").AddComponent<XdeCircularBeam>();
+
+            Click(first, "Create Material");
+            Click(second, "Create Material");
+
+            Assert.Equal("Assets/Resources/BeamMaterials/MyBeamMaterial.asset", AssetDatabase.GetAssetPath(first.beamMaterial));
+            Assert.Equal("Assets/Resources/BeamMaterials/MyBeamMaterial 1.asset", AssetDatabase.GetAssetPath(second.beamMaterial));
+        }
+
+        [Fact]
         public void BeamInspectorFlagsANodeAttachBeyondTheLastReferenceNode()
         {
             var beam = new GameObject("beam").AddComponent<XdeCircularBeam>();
