@@ -619,9 +619,9 @@ namespace Interact.Tools
       float l_radius = Vector3.Distance(l_hit.point, l_angle.transform.position);
       Vector3 l_hitDir = (l_hit.point - m_currentAngleMeasure.m_angle.transform.position).normalized;
 
-      // The reflex side is chosen when the pointer is on the far side of the second edge's
-      // direction, meaning their dot product is negative.
-      bool l_isReverseAngle = DirIsReverse(m_currentAngleMeasure.m_secondDir, l_hitDir);
+      // The reflex side is chosen when the pointer points away from the bisector of the two edges,
+      // meaning its dot product with the sum of their directions is negative.
+      bool l_isReverseAngle = DirIsReverse(m_currentAngleMeasure.m_firstDir + m_currentAngleMeasure.m_secondDir, l_hitDir);
 
       UpdateAngle(ref m_currentAngleMeasure, l_radius, l_hit.normal, l_isReverseAngle);
     }
@@ -639,7 +639,7 @@ namespace Interact.Tools
       m_angles.Add(m_currentAngleMeasure.m_angle);
 
       var l_hitDir = p_raycastHit.Value.point - m_currentAngleMeasure.m_angle.transform.position;
-      var l_isReverseAngle = DirIsReverse(m_currentAngleMeasure.m_secondDir, l_hitDir);
+      var l_isReverseAngle = DirIsReverse(m_currentAngleMeasure.m_firstDir + m_currentAngleMeasure.m_secondDir, l_hitDir);
       AddValueLabel(m_currentAngleMeasure, p_raycastHit.Value.normal, l_isReverseAngle);
       m_measureState = MeasureStateEnum.FIRST_AXIS;
       // Clearing this stops OnCancelCurrentMeasure from destroying the angle that was just saved.
