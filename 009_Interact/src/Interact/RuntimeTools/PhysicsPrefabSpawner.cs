@@ -55,10 +55,16 @@ namespace Interact.RuntimeTools
             await StopPhysics();
             // The new object is instantiated and activated between stop and start, so the physics
             // engine only ever sees it fully set up.
-            GameObject l_result = Object.Instantiate(p_spawnArgs.Prefab, p_spawnArgs.Position, p_spawnArgs.Orientation);
-            m_xdeScene.ActivateGameObject(l_result);
-            await StartPhysics();
-            return l_result;
+            try
+            {
+                GameObject l_result = Object.Instantiate(p_spawnArgs.Prefab, p_spawnArgs.Position, p_spawnArgs.Orientation);
+                m_xdeScene.ActivateGameObject(l_result);
+                return l_result;
+            }
+            finally
+            {
+                await StartPhysics();
+            }
         }
 
         public async Task DestroyPhysicObject(GameObject p_gameobject)
@@ -66,9 +72,15 @@ namespace Interact.RuntimeTools
             await StopPhysics();
             // The object is deactivated in the scene before destruction so the engine releases it
             // first.
-            await m_xdeScene.DeactivateGameObjectAsync(p_gameobject, false);
-            Object.DestroyImmediate(p_gameobject);
-            await StartPhysics();
+            try
+            {
+                await m_xdeScene.DeactivateGameObjectAsync(p_gameobject, false);
+                Object.DestroyImmediate(p_gameobject);
+            }
+            finally
+            {
+                await StartPhysics();
+            }
         }
 
         /// <summary>
