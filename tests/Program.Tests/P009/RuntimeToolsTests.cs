@@ -112,7 +112,7 @@ namespace Program.Tests.P009
         // I8: two players on one server (the shipped PhysicsManager, a VR player and a PC player added with Add Player); this
         // peer joins as the PC player (the list's second row: the host clicks by name, so the first row's toggle is renamed),
         // then a peer process joins as the VR player (-client: the primary's own server is behind the licence check) and
-        // paints with its right trigger: the stroke appears on this peer, and ends here when it is released there.
+        // paints with its right trigger: the stroke appears on this peer with all its points, and ends here when it is released there.
         [Fact]
         public void AStrokePaintedOnOnePeerAppearsOnTheOther()
         {
@@ -143,6 +143,9 @@ namespace Program.Tests.P009
                 }
             };
             Application.logMessageReceived += joined;
+            LineRenderer stroke = null; // the stroke as this peer draws it
+            UnityEditor.EditorApplication.CallbackFunction watch = () => stroke = GameObject.Find("UserDrawings")?.GetComponentInChildren<LineRenderer>() ?? stroke;
+            UnityEditor.EditorApplication.update += watch;
             string tree;
             try
             {
@@ -152,12 +155,14 @@ namespace Program.Tests.P009
             finally
             {
                 Application.logMessageReceived -= joined;
+                UnityEditor.EditorApplication.update -= watch;
             }
             peer.StandardOutput.ReadToEnd();
             peer.WaitForExit();
 
             Assert.Contains("UserDrawings (0, 0, 0) [Transform]\n  New Game Object (0, 0, 0) [Transform, LineRenderer]", tree);
             Assert.Equal(1, painting.LineNumber); // this peer's painting service closed the line: its line number moved on
+            Assert.Equal(11, stroke.positionCount); // the start and the 10 moves: the one after the batch of ten too
         }
     }
 }
