@@ -97,6 +97,22 @@ namespace Program.Tests.P009
             Assert.Equal(new[] { "90\u00b0" }, Labels());
         }
 
+        // J3: the protractor's two edges on two parts: the top edge of the cube and the upper right edge of a cube beside
+        // it, turned by 45 degrees about the view's axis, meet at 135 degrees; the third click, inside that angle near the
+        // first edge, gives it (not the outer 225 degrees).
+        [Fact]
+        public void EdgesOfTwoPartsGiveTheAngleOnTheSideClicked()
+        {
+            Ruler(out var camera);
+            var second = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            Object.DestroyImmediate(second.GetComponent<BoxCollider>());
+            second.AddComponent<MeshCollider>().sharedMesh = second.GetComponent<MeshFilter>().sharedMesh;
+            second.transform.SetPositionAndRotation(new Vector3(2.5f, 0, 0), Quaternion.Euler(0, 0, 45));
+            foreach (var near in new[] { new Vector3(0, 0.49f, -0.5f), new Vector3(2.847f, 0.347f, -0.5f), new Vector3(0.3f, 0.4f, -0.5f) })
+                ClickOn(camera, near);
+            Assert.Equal(new[] { "135\u00b0" }, Labels());
+        }
+
         // J3: a click on a face (no edge under it) while the protractor waits for its second edge is ignored.
         [Fact]
         public void AFaceClickWhileChoosingTheSecondEdgeIsIgnored()
