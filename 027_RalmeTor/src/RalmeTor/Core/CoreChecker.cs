@@ -755,9 +755,8 @@ namespace RalmeTor.Core
                             {
                                 Debug.LogWarning("setting dry friction control target to not have friction, putting into controller instead");
                                 modifiedComponents.Add(fc);
-                                // A joint on the same GameObject as the controller is not recorded
-                                // separately.
-                                if (joint.gameObject != fc.gameObject)
+                                // The joint is recorded unless it already is.
+                                if (!modifiedComponents.Contains(joint))
                                     modifiedComponents.Add(joint);
 
                                 fc.controlFrictionLimit = j.friction;
@@ -780,7 +779,7 @@ namespace RalmeTor.Core
                             {
                                 Debug.LogWarning("setting dry friction control target to not have friction, putting into controller instead");
                                 modifiedComponents.Add(fc);
-                                if (joint.gameObject != fc.gameObject)
+                                if (!modifiedComponents.Contains(joint))
                                     modifiedComponents.Add(joint);
 
                                 fc.controlFrictionLimit = j.friction;
@@ -802,7 +801,7 @@ namespace RalmeTor.Core
                             {
                                 Debug.LogWarning("setting dry friction control target to not have friction, putting into controller instead");
                                 modifiedComponents.Add(fc);
-                                if (joint.gameObject != fc.gameObject)
+                                if (!modifiedComponents.Contains(joint))
                                     modifiedComponents.Add(joint);
 
                                 fc.controlFrictionLimit = j.friction;
