@@ -619,8 +619,14 @@ namespace RalmeTor.Core
             var t = new Func<Task>(async () =>
             {
                 await AcquireLock();
-                await f();
-                await ReleaseLock();
+                try
+                {
+                    await f();
+                }
+                finally
+                {
+                    await ReleaseLock();
+                }
             })();
             while (t.IsCompleted == false)
             {
