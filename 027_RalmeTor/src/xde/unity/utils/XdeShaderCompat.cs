@@ -87,7 +87,9 @@ namespace xde.unity.utils
             }
             else
             {
-                var m = new Material(FindShaderOrWarn("Transparent/Diffuse"));
+                var shader = FindShaderOrWarn("Transparent/Diffuse");
+                if (shader == null) return null;
+                var m = new Material(shader);
                 m.color = color;
                 return m;
             }
