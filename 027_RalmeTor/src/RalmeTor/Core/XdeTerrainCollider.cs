@@ -300,7 +300,7 @@ namespace RalmeTor.Core
                 return;
             }
             
-            float verticalOffset = 10;
+            float verticalOffset = 10 + terrain.GetPosition().y;
             
             // Compute bounds
             Bounds terrainBounds = terrain.terrainData.bounds;
