@@ -31,6 +31,28 @@ namespace Program.Tests.P027
             Assert.Equal(0.5, MessagePackSerializer.Deserialize<double>(uploaded.values["linear_mass"]), 6);
         }
 
+        // J15: a body attached by its position to a straight 2 m cable holds the node nearest it, the middle one.
+        [Fact]
+        public void ABodyAttachedByItsPositionHoldsTheCablesNearestNode()
+        {
+            using var server = PhysicsServer.Server.Start(6217, "xsm");
+            var scene = SimulationTests.NewScene(6217);
+            var beam = new GameObject("cable").AddComponent<XdeCircularBeam>();
+            beam.beamMaterial = ScriptableObject.CreateInstance<BeamMaterial>();
+            beam.straightBeamNbNodes = 11;
+            beam.referenceStartPosition = new GameObject("start").transform;
+            beam.referenceEndPosition = new GameObject("end").transform;
+            beam.referenceEndPosition.position = new Vector3(2, 0, 0);
+            var attach = beam.gameObject.AddComponent<XdeCircularBeamAttach>();
+            attach.body = SimulationRuleTests.Body("clamp", new Vector3(1, 0.1f, 0));
+            beam.attachPoints = new[] { attach };
+
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            var uploaded = server.Scene.Components.Single(c => c.type == "core/BeamAttach");
+            Assert.Equal(5, MessagePackSerializer.Deserialize<int>(uploaded.values["node_index"]));
+        }
+
         // J15: a cable bent under its renderer's minimum bend radius is too tight on the nodes the server publishes; its
         // stretcher lengthens it in steps along the line between its ends, where the server lays its nodes, and straight
         // it is fine again.

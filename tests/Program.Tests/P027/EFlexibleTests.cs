@@ -76,5 +76,19 @@ namespace Program.Tests.P027
             var cell = Assert.Single(field.values);
             Assert.Equal((1, 3.0, 4.0), (cell.i, cell.force_A.x, cell.force_A.y));
         }
+
+        // N5: a tabulation file's table (two levels of two points, then the file's end mark) is imported into a new
+        // tabulated field from its inspector.
+        [Fact]
+        public void ATabulationFilesTableIsImportedIntoAField()
+        {
+            string file = System.IO.Path.Combine(Project, "aero.dat");
+            System.IO.File.WriteAllText(file, "aero\n11\n2 0.5\n0 1 2\n4 1 2\n2 1.0\n0 1 2\n4 1 2\n-1 0\n");
+            string asset = "Assets/New XdeTabulationField.asset";
+            Host("--project", Project, "menu", "Assets/Create/XDE/Tabulated Field", "inspect", asset, "file", file, "click", "Import from file",
+                "inspect", asset, "click", "Apply", "inspect", asset);
+            var field = UnityEditor.AssetDatabase.LoadAssetAtPath<XdeTabulationField>(asset);
+            Assert.Equal((2, 2, 4.0, 1.0), (field.parameters.verticalResolution, field.parameters.horizontalResolution, field.parameters.far_bound, field.parameters.upper_bound));
+        }
     }
 }

@@ -34,5 +34,18 @@ namespace Program.Tests.P027
             var corner = shape.GetComponent<MeshFilter>().sharedMesh.vertices[0];
             Assert.True(Vector3.Distance(new Vector3(2, 0, 0) + 2 * corner, (Vector3)batch.vertices[0]) < 1e-5f);
         }
+
+        // N6: the collider meshes of a terrain placed 5 m up lie on it, not 5 m under it.
+        [Fact]
+        public void ATerrainsColliderLiesOnTheRaisedTerrain()
+        {
+            var terrain = new GameObject("Terrain").AddComponent<Terrain>();
+            terrain.terrainData = new TerrainData { size = new Vector3(10, 1, 10) };
+            terrain.transform.position = new Vector3(-5, 5, -5);
+            var ground = new GameObject("ground").AddComponent<XdeTerrainCollider>();
+            ground.terrain = terrain;
+            PlayLoop.EnterPlayMode();
+            Assert.True(Vector3.Distance(new Vector3(0, 5, 0), ground.GetComponentInChildren<XdeMeshCollider>().mesh.bounds.center) < 1e-4f);
+        }
     }
 }

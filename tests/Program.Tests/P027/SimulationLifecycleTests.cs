@@ -58,5 +58,25 @@ namespace Program.Tests.P027
             Assert.Empty(server.Scene.Components);
             Assert.Equal(SIMULATION_STATE.INACTIVE, scene.Manager.SimulationState);
         }
+
+        // work that throws under the scene's lock still releases it; leaving play mode stops the running simulation
+        [Fact]
+        public void AThrowingLockedWorkReleasesTheLockAndLeavingPlayStopsTheServer()
+        {
+            using var server = PhysicsServer.Server.Start(6219, "xsm");
+            var scene = SimulationTests.NewScene(6219);
+            GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<XdeRigidBody>();
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+
+            var work = scene.RunWithLockAsync(() => throw new System.InvalidOperationException("work failed"));
+            SimulationTests.PlayUntil(() => work.IsCompleted);
+            Assert.True(work.IsFaulted);
+            Assert.False(server.Scene.Locked);
+
+            Assert.DoesNotContain("Error", Output(PlayLoop.ExitPlayMode));
+            Assert.False(server.Scene.Running);
+            Assert.Empty(server.Scene.Components);
+        }
     }
 }
