@@ -75,21 +75,6 @@ namespace Program.Tests.P006
             return mode;
         }
 
-        // The manipulate mode on the laser grab mode's object, its position-based manipulator on a device of its own.
-        ManipulateMode Manipulate(GameObject modeObject, InputAction push, InputAction pull)
-        {
-            var manipulator = new GameObject("LaserManipulator").AddComponent<RalmeTor.Core.XdePositionBasedManipulator>();
-            manipulator.device = new GameObject("Device").AddComponent<RalmeTor.Core.XdeTransform>();
-            var manipulate = modeObject.AddComponent<ManipulateMode>();
-            Set(manipulate, "m_manipulator", manipulator);
-            Set(manipulate, "m_dragLine", modeObject.AddComponent<LineRenderer>());
-            Set(manipulate, "m_pushRightInput", Reference(push));
-            Set(manipulate, "m_pullRightInput", Reference(pull));
-            Set(manipulate, "m_pushLeftInput", Reference(new InputAction("Push left", InputActionType.Button)));
-            Set(manipulate, "m_pullLeftInput", Reference(new InputAction("Pull left", InputActionType.Button)));
-            return manipulate;
-        }
-
         [Fact]
         public void GrabbingARotatableTurnsItWithTheControllerRollUntilRelease()
         {
@@ -165,7 +150,18 @@ namespace Program.Tests.P006
             InputAction push = new InputAction("Push right", InputActionType.Button, "<XRController>{RightHand}/primaryButton"),
                 pull = new InputAction("Pull right", InputActionType.Button, "<XRController>{RightHand}/secondaryButton");
             ManipulateMode manipulate = null;
-            var mode = Mode(out _, out LaserManipulable manipulable, modeObject => manipulate = Manipulate(modeObject, push, pull));
+            var mode = Mode(out _, out LaserManipulable manipulable, modeObject =>
+            {
+                var manipulator = new GameObject("LaserManipulator").AddComponent<RalmeTor.Core.XdePositionBasedManipulator>();
+                manipulator.device = new GameObject("Device").AddComponent<RalmeTor.Core.XdeTransform>();
+                manipulate = modeObject.AddComponent<ManipulateMode>();
+                Set(manipulate, "m_manipulator", manipulator);
+                Set(manipulate, "m_dragLine", modeObject.AddComponent<LineRenderer>());
+                Set(manipulate, "m_pushRightInput", Reference(push));
+                Set(manipulate, "m_pullRightInput", Reference(pull));
+                Set(manipulate, "m_pushLeftInput", Reference(new InputAction("Push left", InputActionType.Button)));
+                Set(manipulate, "m_pullLeftInput", Reference(new InputAction("Pull left", InputActionType.Button)));
+            });
             var laser = Object.FindAnyObjectByType<LaserPointer>(); // the mode's
             PlayLoop.EnterPlayMode();
             mode.EnableMode();
@@ -194,30 +190,19 @@ namespace Program.Tests.P006
             Assert.Equal(10f, laser.MaxLength);
         }
 
-        // J6: a manipulable turned away from the controller keeps its turn when grabbed, and pulling it in stops once it
-        // reaches the controller.
+        // J6 from the host on the shipped rig, whose starting laser grab mode holds the manipulate mode: a manipulable turned
+        // 30° away from the right controller and grabbed keeps its turn, and the pull button held past the controller stops
+        // the laser at zero, the grabbed point at the controller, the cube's centre 0.577 m ahead of it.
         [Fact]
         public void AManipulatedObjectKeepsItsTurnAndIsPulledNoFurtherThanTheController()
         {
-            var pull = new InputAction("Pull right", InputActionType.Button, "<XRController>{RightHand}/secondaryButton");
-            var mode = Mode(out _, out LaserManipulable manipulable, modeObject => Manipulate(modeObject, new InputAction("Push right", InputActionType.Button), pull));
-            manipulable.transform.rotation = Quaternion.Euler(0, 30, 0);
-            var laser = Object.FindAnyObjectByType<LaserPointer>();
-            PlayLoop.EnterPlayMode();
-            mode.EnableMode();
-            mode.ResumeMode(InteractorHandedness.Right);
-            PlayLoop.Frame();
-
-            Grab("right", 1);
-            PlayLoop.Frame();
-            Assert.True(manipulable.IsGrabbed);
-            Assert.True(Quaternion.Angle(Quaternion.Euler(0, 30, 0), manipulable.transform.rotation) < 0.01f, manipulable.transform.rotation.eulerAngles.ToString());
-
-            Press("right", "secondaryButton", 1);
-            for (int i = 0; i < 100; i++) // 2 m/s for 2 s: past the controller
-                PlayLoop.Frame();
-            Assert.Equal(0f, laser.MaxLength);
-            Assert.True(manipulable.transform.position.z > 0, manipulable.transform.position.ToString());
+            string output = Host("--project", Project, "place", "Assets/INTERACT/00_CORE/Resources/Prefabs/PhysicsManager.prefab", "menu", "GameObject/3D Object/Cube",
+                "set", "Cube/Transform.m_LocalPosition", "0,1,3", "set", "Cube/Transform.m_LocalRotation", "0,30,0", "select", "Cube",
+                "menu", "Component/Scripts/Interact.Immersion/LaserManipulable", "set", "Cube/LaserManipulable.m_targetToMove", "Cube",
+                "place", "Assets/INTERACT/01_IMMERSION/Prefabs/AVATAR_OPENXR.prefab", "xr", "connect", "Quest", "xr", "right", "pose", "0,1,0", "0,0,0",
+                "play", "2", "xr", "right", "grip", "1", "play", "2", "xr", "right", "secondaryButton", "1", "play", "100", "inspect", "Cube", "Transform");
+            Assert.Contains("| Rotation: (-0.00, 30.00, 0.00)", output);
+            Assert.Contains("| Position: (-0.00, 1.00, 0.58)", output); // unstopped, 2 m/s for 2 s takes it behind the controller
         }
     }
 }
