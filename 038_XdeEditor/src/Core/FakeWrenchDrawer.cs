@@ -36,15 +36,19 @@ namespace XdeEditor.Core
             SerializedProperty forceProperty = property.FindPropertyRelative("force");
             Vector3 currentForce = forceProperty.vector3Value;
             EditorGUI.LabelField(forceLabelRect, "Force");
+            EditorGUI.BeginChangeCheck();
             Vector3 newForce = EditorGUI.Vector3Field(forceRect, GUIContent.none, currentForce);
-            // The value is written back on every repaint, including when it has not changed.
-            forceProperty.vector3Value = newForce;
+            // The value is written back only when the field has changed.
+            if (EditorGUI.EndChangeCheck())
+                forceProperty.vector3Value = newForce;
 
             SerializedProperty torqueProperty = property.FindPropertyRelative("torque");
             Vector3 currentTorque = torqueProperty.vector3Value;
             EditorGUI.LabelField(torqueLabelRect, "Torque");
+            EditorGUI.BeginChangeCheck();
             Vector3 newTorque = EditorGUI.Vector3Field(torqueRect, GUIContent.none, currentTorque);
-            torqueProperty.vector3Value = newTorque;
+            if (EditorGUI.EndChangeCheck())
+                torqueProperty.vector3Value = newTorque;
 
             EditorGUI.EndProperty();
         }
