@@ -393,9 +393,9 @@ namespace XdeEditor.Core
                 {
                     // Popup index 1 maps to index2ObjectAndMethod[0] because entry 0 is "None".
                     var pair = mcuf.index2ObjectAndMethod[methodIndex.intValue - 1];//-1 for none
-                    var comps = tcomp.GetComponents<Component>();
-                    // pair.Key counts only non-null components; with a missing script before the
-                    // target this picks the wrong component.
+                    var comps = tcomp.GetComponents<Component>().Where(c => c != null).ToArray();
+                    // pair.Key counts only non-null components, so missing scripts are filtered
+                    // out here as well.
                     targetComponent.objectReferenceValue = comps[pair.Key];
                     MethodInfo mis = mcuf.methodsInfoList[pair.Key][pair.Value];
                     string methodname = mis.Name;
