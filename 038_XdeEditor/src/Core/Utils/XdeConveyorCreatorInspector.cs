@@ -131,6 +131,7 @@ namespace XdeEditor.Core.Utils
                 // New arrays are assigned directly on the component, outside serializedObject.
                 // They are rebuilt when any field in the switch changes, including linear or
                 // circle fields.
+                Undo.RecordObject(conveyor, "Edit conveyor keypoints");
                 conveyor.quadraticKeypoints = new Transform[] { quadraticP1, quadraticP2, quadraticP3 };
                 conveyor.cubicKeypoints = new Transform[] { cubicP1, cubicP2, cubicP3, cubicP4 };
             }
