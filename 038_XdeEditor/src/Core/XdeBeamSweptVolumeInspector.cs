@@ -54,6 +54,25 @@ namespace XdeEditor.Core
 
         private XdeBeamSweptVolumeRenderer Renderer => SweptVolume.GetComponent<XdeBeamSweptVolumeRenderer>();
 
+        private void OnDisable()
+        {
+            if (_compute == null)
+                return;
+
+            var compute = _compute;
+            var renderer = SweptVolume != null ? Renderer : null;
+            _compute = null;
+
+            // The inspector may be gone before the computation ends, so the result is handed over
+            // on the editor thread once the task completes.
+            compute.mesh.ContinueWith(t =>
+            {
+                if (renderer != null && t.Status == TaskStatus.RanToCompletion)
+                    renderer.SetSweptVolume(t.Result, true);
+                compute.Dispose();
+            }, TaskScheduler.FromCurrentSynchronizationContext());
+        }
+
         public override void OnInspectorGUI()
         {
             base.DrawDefaultInspector();
