@@ -29,6 +29,10 @@ namespace XdeEditor.Core {
 			// already set, and stays 0 ("None") when that group is not among the suggestions.
 			if (suggestGroups == null) {
 				ComputeGroupSuggestion(true);
+				if (suggestGroups == null) {
+					EditorGUILayout.ObjectField(groupField, new GUIContent("Group"));
+					return;
+				}
 
 				suggestionG = 0;
 				for (int i = 0; i < suggestGroups.Length; ++i) {
@@ -107,6 +111,10 @@ namespace XdeEditor.Core {
 		public void DisplayMaterialChoice (SerializedProperty matField) {
 			if (suggestMaterials == null) {
 				ComputeMaterialSuggestion(true);
+				if (suggestMaterials == null) {
+					EditorGUILayout.ObjectField(matField, new GUIContent("Material"));
+					return;
+				}
 
 				suggestionM = 0;
 				for (int i = 0; i < suggestMaterials.Length; ++i) {
