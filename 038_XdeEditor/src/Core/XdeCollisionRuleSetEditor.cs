@@ -182,10 +182,12 @@ namespace XdeEditor.Core
 			//replace rule dependencies
 			foreach(var info in rule.infos)
 			{
-                // The indexer throws KeyNotFoundException when an info refers to a group that was
-                // not duplicated, such as a group that is not an asset.
-                info.groupA = duplicates[info.groupA];
-                info.groupB = duplicates[info.groupB];
+                // A group that was not duplicated, such as a group that is not an asset, is kept.
+                XdeCollisionGroup dup;
+                if (info.groupA != null && duplicates.TryGetValue(info.groupA, out dup))
+                    info.groupA = dup;
+                if (info.groupB != null && duplicates.TryGetValue(info.groupB, out dup))
+                    info.groupB = dup;
 			}
 			
 			// Undo is recorded for all bodies before any of them changes, so one undo step reverts
