@@ -182,12 +182,12 @@ namespace XdeEditor.Core
             Handles.DrawDottedLine(pos + scale * (-dirX + dirY + dirZ),
                                    pos + scale * (-dirX + dirY - dirZ), 10);
             Handles.color = new Color(1, 0, 0, 0.6f);
-            // Passing EventType.Layout draws the caps without turning them into pickable controls.
-            Handles.ArrowHandleCap(0, pos, Quaternion.LookRotation(dirX, Vector3.up), 1.5f * size, EventType.Layout);
+            // Passing EventType.Repaint draws the caps without turning them into pickable controls.
+            Handles.ArrowHandleCap(0, pos, Quaternion.LookRotation(dirX, Vector3.up), 1.5f * size, EventType.Repaint);
             Handles.color = new Color(0, 1, 0, 0.6f);
-            Handles.ArrowHandleCap(0, pos, Quaternion.LookRotation(dirY, Vector3.up), 1.5f * size, EventType.Layout);
+            Handles.ArrowHandleCap(0, pos, Quaternion.LookRotation(dirY, Vector3.up), 1.5f * size, EventType.Repaint);
             Handles.color = new Color(0, 0, 1, 0.6f);
-            Handles.ArrowHandleCap(0, pos, Quaternion.LookRotation(dirZ, Vector3.up), 1.5f * size, EventType.Layout);
+            Handles.ArrowHandleCap(0, pos, Quaternion.LookRotation(dirZ, Vector3.up), 1.5f * size, EventType.Repaint);
         }
     }
 }
