@@ -239,7 +239,7 @@ namespace XdeEditor.Core
             // Direction
             var dir = dirH.normalized;
             // The arrow points along the joint axis, which is also the sliding direction.
-            Handles.ArrowHandleCap(0, pos, Quaternion.LookRotation(dirH, Vector3.up), 1.5f * handleSize, EventType.Layout);
+            Handles.ArrowHandleCap(0, pos, Quaternion.LookRotation(dirH, Vector3.up), 1.5f * handleSize, EventType.Repaint);
             // Lower and upper segments
             var minPos = pos + dir * prismMinValue;
             var maxPos = pos + dir * prismMaxValue;
