@@ -488,11 +488,10 @@ namespace XdeEditor.Core{
                 {
                     foreach (XdeCircularBeamAttach cbat in (kBehaviours[i] as XdeCircularBeam).attachPoints)
                     {
-                        if (cbat != null && cbat.body != null)
+                        if (cbat != null && cbat.body != null && dictBody2Node.ContainsKey(cbat.body))
                         {
                             // Beam attach bodies join the beam's frame even when they are not
-                            // children of it. The indexer requires the body to have a node, and a
-                            // missing key throws.
+                            // children of it. Bodies without a node are skipped.
                             dictBody2Node[cbat.body].associatedSuperBehavior = nodes2[i];
                         }
                     }
