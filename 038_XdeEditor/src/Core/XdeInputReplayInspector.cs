@@ -26,7 +26,7 @@ namespace XdeEditor.Core
 				// show again.
 				if (saveTask.IsCompleted || saveTask.IsFaulted)
 				{
-					if (saveTask.Result != 0)
+					if (saveTask.Status != TaskStatus.RanToCompletion || saveTask.Result != 0)
 					{
 						Debug.LogError("Error while saving replay data");
 					}
@@ -37,7 +37,7 @@ namespace XdeEditor.Core
 			{
 				if (loadTask.IsCompleted || loadTask.IsFaulted)
 				{
-					if (loadTask.Result != 0)
+					if (loadTask.Status != TaskStatus.RanToCompletion || loadTask.Result != 0)
 					{
 						Debug.LogError("Error while loading replay data");
 					}
