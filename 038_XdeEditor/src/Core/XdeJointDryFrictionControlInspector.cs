@@ -29,8 +29,9 @@ namespace XdeEditor.Core
             {
                 // Drawn by hand after the default inspector so that it appears only while auto
                 // brake mode is on.
+                EditorGUI.BeginChangeCheck();
                 double friction = EditorGUILayout.DoubleField("Auto Brake Friction Limit", control.autoBrakeFrictionLimit);
-                if (GUI.changed)
+                if (EditorGUI.EndChangeCheck())
                 {
                     foreach(XdeJointDryFrictionControl control_j in targets) {
                         // Only targets that also have auto brake on and a different limit are
