@@ -69,6 +69,8 @@ namespace XdeEditor.Core
         /// </summary>
         void Init()
         {
+            fromIndex = 0;
+            destIndex = 0;
             if (!relaxingMode)
                 PrepareJointTypes(joints[0]);
             else
