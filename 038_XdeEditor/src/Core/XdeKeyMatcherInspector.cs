@@ -106,7 +106,9 @@ namespace XdeEditor.Core
             {
                 if (tit != keyMatch.title)
                 {
+                    Undo.RecordObject(keyMatch, "Change help section title");
                     keyMatch.title = tit;
+                    EditorUtility.SetDirty(keyMatch);
                 }
             }
         }
