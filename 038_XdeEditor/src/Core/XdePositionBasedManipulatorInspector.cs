@@ -61,6 +61,8 @@ namespace XdeEditor.Core
         /// </summary>
         public override void OnInspectorGUI()
         {
+            serializedObject.Update();
+
             // The target object of the inspector
             var manipulator = target as XdePositionBasedManipulator;
 
@@ -207,6 +209,12 @@ namespace XdeEditor.Core
             // fields and applies the serialized properties.
             if (GUI.changed)
             {
+                // Applied only when something changed, and before the direct field writes so it
+                // cannot overwrite them.
+                serializedObject.ApplyModifiedProperties();
+
+                Undo.RecordObject(manipulator, "Edit Position Based Manipulator");
+
                 if (manipulator.targetRigidBody != rigidBody)
                     manipulator.targetRigidBody = rigidBody;
 
@@ -215,10 +223,6 @@ namespace XdeEditor.Core
 
                 if (manipulator.autoAttach != autoAttach)
                     manipulator.autoAttach = autoAttach;
-                
-                // Applied only when something changed. The direct field writes above get no undo
-                // record from this call.
-                serializedObject.ApplyModifiedProperties();
             }
         }
     }
