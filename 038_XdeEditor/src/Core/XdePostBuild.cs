@@ -59,6 +59,8 @@ namespace XdeEditor.Core
             }
             else
             {
+                if (target != BuildTarget.StandaloneWindows && target != BuildTarget.StandaloneWindows64)
+                    return;
                 ext = ".exe";
                 buildName = path.Substring(path.LastIndexOf('/') + 1).Replace(".exe", "");
             }
