@@ -140,9 +140,11 @@ namespace XdeEditor.Core
                         myTarget.mode = newMode;
                     }
 
-                    // Loops over each target's own joint, so a target without a joint, or with
-                    // more hinges than the primary target, fails here.
-                    for (int index = 0; index < myTarget.targetJoint.GetNumHinge(); index++)
+                    // Loops over the hinges shared by this target's joint and the primary target's
+                    // joint; a target without a joint gets no per-hinge values.
+                    int numHinge = myTarget.targetJoint == null ? 0
+                        : Mathf.Min(myTarget.targetJoint.GetNumHinge(), constraint.targetJoint.GetNumHinge());
+                    for (int index = 0; index < numHinge; index++)
                     {
                         if (myTarget.desiredPosition[index] != newDesiredPosition[index])
                         {
@@ -164,17 +166,16 @@ namespace XdeEditor.Core
                         {
                             myTarget.initialDesiredPosition[index] = newInitDesiredPosition[index];
                         }
-                        // Start activation is read from and written to the primary target only,
-                        // not to myTarget.
-                        if (!Application.isPlaying && constraint.IsControlEnabled(index) != newControlEnabled[index])
+                        // Start activation is copied to each selected target.
+                        if (!Application.isPlaying && myTarget.IsControlEnabled(index) != newControlEnabled[index])
                         {
-                            constraint.SetControlEnabled(index, newControlEnabled[index]);
+                            myTarget.SetControlEnabled(index, newControlEnabled[index]);
                         }
                     }
 
-                    if (!Application.isPlaying && constraint.IsWholeControlEnabled() != newWholeControlEnabled)
+                    if (!Application.isPlaying && myTarget.IsWholeControlEnabled() != newWholeControlEnabled)
                     {
-                        constraint.SetWholeControlEnabled(newWholeControlEnabled);
+                        myTarget.SetWholeControlEnabled(newWholeControlEnabled);
                     }
                     
                     // The target is dirtied on any change, including in play mode.
