@@ -132,6 +132,7 @@ namespace XdeEditor.Core
                 // same name overwrites the first.
                 var path = "Assets/" + skel.name + ".prefab";
                 var prefab = GameObject.Instantiate(skel.gameObject) as GameObject;
+                PrefabUtility.SaveAsPrefabAsset(prefab, path);
                 // Only direct children are scanned; deeper descendants keep their shared meshes
                 // and materials.
                 for (int i = 0; i < prefab.transform.childCount; ++i)
@@ -149,8 +150,8 @@ namespace XdeEditor.Core
                         newMesh.RecalculateNormals();
 
                         meshFilter.sharedMesh = newMesh;
-                        // Sub-assets are attached to a scene instance, not to a saved asset path.
-                        AssetDatabase.AddObjectToAsset(newMesh, prefab);
+                        // Sub-assets are attached to the prefab asset saved at path.
+                        AssetDatabase.AddObjectToAsset(newMesh, path);
                     }
 
                     var meshRenderer = prefab.transform.GetChild(i).GetComponent<MeshRenderer>();
@@ -161,7 +162,7 @@ namespace XdeEditor.Core
                         if (mat == null)
                         {
                             mat = new Material(meshRenderer.sharedMaterial);
-                            AssetDatabase.AddObjectToAsset(mat, prefab);
+                            AssetDatabase.AddObjectToAsset(mat, path);
                         }
                         meshRenderer.sharedMaterial = mat;
                     }

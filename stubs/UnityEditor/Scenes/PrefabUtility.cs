@@ -86,7 +86,8 @@ namespace UnityEditor
 
     public sealed class PrefabUtility
     {
-        // Saves a copy of the tree as a prefab asset (outside the scenes); the given object stays as it is.
+        // Saves a copy of the tree as a prefab asset (outside the scenes); the given object stays as it is. Saved over an existing
+        // prefab, the objects added to that asset (meshes, materials) stay in it.
         public static GameObject SaveAsPrefabAsset(GameObject instanceRoot, string assetPath)
         {
             if (instanceRoot == null) throw new ArgumentNullException(nameof(instanceRoot));
@@ -96,8 +97,10 @@ namespace UnityEditor
                 Debug.LogError("Prefab save failed: the path must use the '.prefab' extension: " + assetPath);
                 return null;
             }
+            Object[] added = AssetDatabase.LoadAllAssetsAtPath(assetPath).Where(o => !(o is GameObject) && !(o is Component)).ToArray();
             GameObject asset = Prefabs.DetachedCopy(instanceRoot, System.IO.Path.GetFileNameWithoutExtension(assetPath));
             AssetDatabase.KeepAsset(asset, assetPath);
+            foreach (Object o in added) AssetDatabase.AddObjectToAsset(o, assetPath);
             return asset;
         }
 
