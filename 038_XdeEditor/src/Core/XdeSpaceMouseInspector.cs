@@ -16,10 +16,10 @@ namespace XdeEditor.Core
         string spacemouseList;
         string spacemouseType;
         /// <summary>
-        /// async void: the inspector returns before the query finishes, and the label updates on a
-        /// later repaint.
+        /// The type query runs outside the GUI pass: the inspector returns before it finishes, and
+        /// the label updates on the repaint that follows it.
         /// </summary>
-        public override async void OnInspectorGUI()
+        public override void OnInspectorGUI()
         {
             DrawDefaultInspector();
             if (XdeSceneInspector.IsPhysicActive)
@@ -30,7 +30,7 @@ namespace XdeEditor.Core
                     if (GUILayout.Button("Refresh spacemouse type"))
                     {
                         // The result stays cached in the field until the button is pressed again.
-                        spacemouseType = await script.GetSpacemouseTypeAsync();
+                        RefreshSpacemouseType(script);
                     }
 
                     if (spacemouseType != null)
@@ -67,6 +67,12 @@ namespace XdeEditor.Core
                     GUILayout.Label(spacemouseList);
                 }
             }
+        }
+
+        private async void RefreshSpacemouseType(XdeSpaceMouse script)
+        {
+            spacemouseType = await script.GetSpacemouseTypeAsync();
+            Repaint();
         }
     }
 }
