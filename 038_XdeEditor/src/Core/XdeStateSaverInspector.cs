@@ -230,6 +230,7 @@ namespace XdeEditor.Core
                 return;
 
             string currentAssetFolderPath = SceneManager.GetActiveScene().path;
+            string originalScenePath = currentAssetFolderPath;
             if (currentAssetFolderPath == "")
                 currentAssetFolderPath = Application.dataPath;
 
@@ -297,7 +298,8 @@ namespace XdeEditor.Core
             }
 
             // Reopen original scene
-            EditorSceneManager.OpenScene(currentAssetFolderPath);
+            if (originalScenePath != "")
+                EditorSceneManager.OpenScene(originalScenePath);
             Selection.activeObject = null;
         }
     }
