@@ -18,10 +18,9 @@ namespace XdeEditor.Core
         public override void OnInspectorGUI()
         {
             XdeUnitJointPIDController script = (XdeUnitJointPIDController)target;
-            // The warning is shown when the joint reduction mode equals REDUCED, although its text
-            // says the joint must be reduced. The condition and the message disagree, so check
-            // both before relying on either.
-            if (script.targetJoint != null && script.targetJoint.reductionMode == ReductionMode.REDUCED)
+            // The warning is shown when the joint reduction mode is NOT_REDUCED, since its text
+            // says the joint must be reduced.
+            if (script.targetJoint != null && script.targetJoint.reductionMode == ReductionMode.NOT_REDUCED)
             {
                 EditorGUILayout.LabelField(new GUIContent("Target Joint must be reduced!"), (XdeEditorStyles.WarningStyle));
             }
