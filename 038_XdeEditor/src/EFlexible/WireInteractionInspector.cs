@@ -26,11 +26,14 @@ namespace XdeEditor.EFlexible {
             EditorGUILayout.PropertyField(axialStiffnessProp, new GUIContent("Axial stiffness (N)"));
             EditorGUILayout.PropertyField(minimumBreakingForceProp, new GUIContent("Minimum Breaking Force (N)"));
             EditorGUILayout.PropertyField(safeWorkingLoadProp, new GUIContent("Safe Working Load (N)"));
-            // With several objects selected, target is only the first of them.
-            XdeWireInteraction myTarget = (XdeWireInteraction)target;
             // restLength is assigned on the component directly, not through a serialized property.
             if (GUILayout.Button("Compute minimal rest length")) {
-                myTarget.restLength = myTarget.ComputeMinimalRestLength();
+                foreach (Object o in targets) {
+                    XdeWireInteraction wire = (XdeWireInteraction)o;
+                    Undo.RecordObject(wire, "Compute minimal rest length");
+                    wire.restLength = wire.ComputeMinimalRestLength();
+                    EditorUtility.SetDirty(wire);
+                }
             }
             serializedObject.ApplyModifiedProperties();
         }
