@@ -34,6 +34,7 @@ namespace XdeEditor.EFlexible {
             }
             // Existing points are copied first, so new points are appended and never replace old
             // ones.
+            Undo.RecordObject(attach, "Add Points");
             int initialLength = attach.attachPoints.Length;
             Vector3[] oldAttachPoint = attach.attachPoints;
             attach.attachPoints = new Vector3[initialLength+nbPoints];
@@ -58,6 +59,7 @@ namespace XdeEditor.EFlexible {
                 attach.attachPoints[i] = pos;
                 angle += direction * angleOffset * Mathf.Deg2Rad;
             }
+            EditorUtility.SetDirty(attach);
         }
 
         /// <summary>
