@@ -92,7 +92,7 @@ public class EditorAsyncCommand
                     Debug.Log("action completed");
                 }
 
-                if (running.IsFaulted || running.Result == false)
+                if (running.IsFaulted || running.IsCanceled || running.Result == false)
                 {
                     if (running.Exception != null)
                     {
