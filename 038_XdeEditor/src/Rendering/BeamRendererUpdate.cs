@@ -6,14 +6,14 @@ static public class BeamRendererUpdate
 {
 
     /// <summary>
-    /// Reuses one generated material per source material, copying its color once; a null source is
-    /// still used as a map key.
+    /// Reuses one generated material per source material, copying its color once; a null source gets
+    /// a new material that is not kept in the map.
     /// </summary>
     static private Material GetMaterial(Material imat, Dictionary<Material, Material> matMap,Shader shader)
     {
         Material beamMaterial = null;
 
-        if (matMap.ContainsKey(imat))
+        if (imat != null && matMap.ContainsKey(imat))
         {
             beamMaterial = matMap[imat];
         }
@@ -23,9 +23,8 @@ static public class BeamRendererUpdate
             if (imat != null)
             {
                 beamMaterial.color = imat.color;
+                matMap[imat] = beamMaterial;
             }
-
-            matMap[imat] = beamMaterial;
         }
 
         return beamMaterial;
