@@ -76,6 +76,34 @@ namespace Program.Tests.P038
             Assert.Contains("invalid attach points", EditorHost.Drawn);
         }
 
+        // the swept volume's inspector closed (another object inspected) while its computation runs: the computation still ends
+        // and its mesh still reaches the renderer, ready to export.
+        [Fact]
+        public void ASweptVolumeComputedWhileAnotherObjectIsInspectedStillReachesItsRenderer()
+        {
+            using var server = PhysicsServer.Server.Start(6431, "xsm");
+            string asset = Path.Combine(Project, "Assets", "Sweep.asset");
+            string output = Host("--project", Project, "set", "Assets/Resources/XsmClientSettings.asset/ClientSettings.desc.connection.serverPort", "6431",
+                "menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/XDE/Xde Scene",
+                "menu", "Component/XDE/Collision/Xde Collision Rule Set", "menu", "Component/XDE/Collision/Xde Contact Rule Set",
+                "menu", "GameObject/Zenject/Scene Context", "select", "SceneContext", "menu", "Component/XDE/Xde Installer",
+                "set", "SceneContext/SceneContext._monoInstallers.Array.size", "1", "set", "SceneContext/SceneContext._monoInstallers.Array.data[0]", "SceneContext",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "cable", "select", "cable", "menu", "Component/XDE/Bodies/Xde Circular Beam",
+                "menu", "Assets/Create/XDE/BeamMaterial", "set", "cable/XdeCircularBeam.beamMaterial", "Assets/BeamMaterial.asset",
+                "set", "cable/XdeCircularBeam.configurationType", "configuration_positions", "set", "cable/XdeCircularBeam.referencePositions.Array.size", "3",
+                "set", "cable/XdeCircularBeam.referencePositions.Array.data[0]", "0.1,0,0", "set", "cable/XdeCircularBeam.referencePositions.Array.data[1]", "0.0707,0.0707,0",
+                "set", "cable/XdeCircularBeam.referencePositions.Array.data[2]", "0,0.1,0", "click", "Convert beam to displacement reference", "inspect", "cable", "XdeCircularBeam",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "sweep", "drag", "027_RalmeTor/src/RalmeTor/Core/XdeBeamSweptVolume.cs", "sweep",
+                "set", "sweep/XdeBeamSweptVolume.beam", "cable/XdeCircularBeam", "play", "20", "wait", "2", "inspect", "sweep", "XdeBeamSweptVolume",
+                "click", "Create XdeBeamSweptVolumeRenderer", "inspect", "sweep", "XdeBeamSweptVolume", "click", "Record trajectory", "inspect", "sweep", "XdeBeamSweptVolume",
+                "wait", "1", "click", "Stop recording", "inspect", "sweep", "XdeBeamSweptVolume", "wait", "1",
+                "click", "Compute beam trajectory swept volume", "inspect", "sweep", "XdeBeamSweptVolume", "inspect", "cable", "XdeCircularBeam", "wait", "2",
+                "inspect", "sweep", "XdeBeamSweptVolume", "file", asset, "click", "Export mesh", "inspect", "sweep", "XdeBeamSweptVolume");
+
+            Assert.Contains("[Progress] XdeBeamSweptVolume done", output);
+            Assert.Equal(3 * 8, AssetDatabase.LoadAssetAtPath<Mesh>("Assets/Sweep.asset").vertexCount);
+        }
+
         [Fact]
         public void CollisionRuleInspectorCreatesGroupsAndSetsTheirPairsInTheMatrix()
         {

@@ -84,6 +84,22 @@ namespace Program.Tests.P038
         }
 
         [Fact]
+        public void ABezierPointPickedInTheInspectorIsTakenBackByUndo()
+        {
+            var point = new GameObject("point").transform;
+            var creator = new GameObject("belt").AddComponent<XdeConveyorCreator>();
+            creator.conveyorType = XdeConveyorCreator.ConveyorType.QUADRATIC;
+
+            EditorHost.EnterValue("Point 1", "point/Transform");
+            EditorHost.DrawInspector(creator);
+            Assert.Same(point, creator.quadraticKeypoints[0]);
+
+            UnityEditor.Undo.PerformUndo();
+
+            Assert.Null(creator.quadraticKeypoints[0]);
+        }
+
+        [Fact]
         public void ConnectStartsASceneThatDoesNotConnectOnItsOwn()
         {
             using var server = PhysicsServer.Server.Start(5877, "xsm");
