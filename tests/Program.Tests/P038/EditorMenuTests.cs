@@ -42,6 +42,24 @@ namespace Program.Tests.P038
         }
 
         [Fact]
+        public void ShowGraphHangsTheBodiesUnderTheRootWhenABeamIsAttachedToADisabledBody()
+        {
+            var body = Body("base", Vector3.zero);
+            var hidden = Body("hidden", Vector3.up);
+            hidden.gameObject.SetActive(false);
+            var beam = new GameObject("beam").AddComponent<XdeCircularBeam>();
+            var attach = beam.gameObject.AddComponent<XdeCircularBeamAttach>();
+            attach.body = hidden;
+            beam.attachPoints = new[] { attach };
+
+            Host("menu", "XDE/Show graph");
+
+            var graph = EditorWindow.GetWindow<XdeGraphWindow>();
+            Assert.False(graph.DictBody2Node.ContainsKey(hidden));
+            Assert.Contains(graph.DictBody2Node[body], graph.RootNode.children);
+        }
+
+        [Fact]
         public void TheGraphsRefreshTakesANewBodyAndItsBodyButtonSelectsIt()
         {
             Body("base", Vector3.zero);

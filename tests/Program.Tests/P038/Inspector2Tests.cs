@@ -126,6 +126,34 @@ namespace Program.Tests.P038
         }
 
         [Fact]
+        public void CopyingARuleFromAssetsWhoseGroupWasDeletedGivesTheBodiesTheLocalGroups()
+        {
+            var rule = ScriptableObject.CreateInstance<XdeCollisionRule>();
+            AssetDatabase.CreateAsset(rule, "Assets/rule.asset");
+            EditorHost.NextFilePath = "Assets/Tools.asset";
+            Click(rule, "Create new group");
+            EditorHost.NextFilePath = "Assets/Parts.asset";
+            Click(rule, "Create new group");
+            Click(rule, "N none", "C contact");
+            var tools = rule.groups[0];
+            AssetDatabase.DeleteAsset("Assets/Parts.asset");
+            var body = new GameObject("tool").AddComponent<XdeRigidBody>();
+            body.collisionGroups.Add(tools);
+            XdeEditor.Core.XsmEditorSettings.EditorSettings.useAdvancedCollisionMode = true; // the rule slots with their Select buttons
+            var ruleSet = new GameObject("rules").AddComponent<XdeCollisionRuleSet>();
+            ruleSet.rules.Add(rule);
+
+            Click(ruleSet, "Select");
+            Click(ruleSet, "Copy selected rule from Assets");
+
+            var copy = ruleSet.rules[0];
+            Assert.NotSame(rule, copy);
+            Assert.NotSame(tools, copy.groups[0]);
+            Assert.Same(copy.groups[0], body.collisionGroups[0]);
+            Assert.Same(tools, rule.groups[0]);
+        }
+
+        [Fact]
         public void CollisionRuleCleanUpKeepsTheFirstInfoOfAPairInEitherOrderAndDropsInfosOfNullGroups()
         {
             var rule = ScriptableObject.CreateInstance<XdeCollisionRule>();
