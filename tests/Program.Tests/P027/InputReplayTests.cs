@@ -63,5 +63,21 @@ namespace Program.Tests.P027
             Assert.Contains("Error while loading replay data", output);
             Assert.Equal(new[] { "(0, 0, 0)", "(0.5, 1.5, 0.3)" }, Palm(output));
         }
+
+        // From the host: a record file that is not replay data fails the server's load; the inspector tells the error and
+        // shows its buttons again.
+        [Fact]
+        public void ACorruptRecordFileIsAnErrorAndTheButtonsComeBack()
+        {
+            using var server = PhysicsServer.Server.Start(5818, "xsm");
+            SimulationTests.NewScene(5818);
+            new GameObject("replay").AddComponent<XdeInputReplay>();
+            string file = Path.Combine(Project, "corrupt.msgpack");
+            File.WriteAllText(file, "not replay data");
+            string output = Host("play", "5", "wait", "2", "file", file, "inspect", "replay", "XdeInputReplay", "click", "Load recorded data...",
+                "inspect", "replay", "XdeInputReplay", "wait", "1", "inspect", "replay", "XdeInputReplay", "wait", "1", "inspect", "replay", "XdeInputReplay");
+            Assert.Contains("Error while loading replay data", output);
+            Assert.Contains("[Load recorded data...]", output.Split("> inspect").Last());
+        }
     }
 }

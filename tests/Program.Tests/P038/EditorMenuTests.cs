@@ -131,6 +131,28 @@ namespace Program.Tests.P038
             Assert.Same(parent, child.GetComponent<XdePrismaticJoint>().parentBody);
         }
 
+        // The window left open after a pick far down a fixed joint's list, then opened again on a ball joint (two suggestions).
+        [Fact]
+        public void RelaxJointOpenedAgainOnAnotherObjectStartsAtItsFirstSuggestion()
+        {
+            var fixedJoint = Body("base", Vector3.zero).gameObject.AddComponent<XdeFixedJoint>();
+            var arm = Body("arm", Vector3.up);
+            arm.gameObject.AddComponent<XdeBallJoint>();
+            Selection.activeGameObject = fixedJoint.gameObject;
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Relax Joint"));
+            EditorHost.PressButton("XdeRectangularJoint");
+            EditorHost.OpenWindow(typeof(XdeJointSwapWindow));
+
+            Selection.activeGameObject = arm.gameObject;
+            Assert.True(EditorHost.ExecuteMenuItem("GameObject/Xde/Relax Joint"));
+            EditorHost.PressButton("Change joint");
+            EditorHost.OpenWindow(typeof(XdeJointSwapWindow));
+
+            Assert.Null(arm.GetComponent<XdeBallJoint>());
+            Assert.NotNull(arm.GetComponent<XdePointOnLineJoint>());
+            Assert.Same(fixedJoint, fixedJoint.GetComponent<XdeJoint>());
+        }
+
         [Fact]
         public void DefaultCollidersGoOnEveryMeshOfTheHierarchyOnce()
         {

@@ -255,5 +255,20 @@ namespace Program.Tests.P038
             Assert.NotNull(manipulator.device);
             Assert.Same(go.GetComponent<XdeART>(), manipulator.device);
         }
+
+        // The body picked in the inspector is an undo step: Undo takes it back.
+        [Fact]
+        public void PositionManipulatorInspectorsPickedBodyIsUndone()
+        {
+            var body = new GameObject("body").AddComponent<XdeRigidBody>();
+            var manipulator = new GameObject("manipulator").AddComponent<XdePositionBasedManipulator>();
+
+            EditorHost.EnterValue("Rigid Body", "body/XdeRigidBody");
+            EditorHost.DrawInspector(manipulator);
+            Assert.Same(body, manipulator.targetRigidBody);
+
+            Undo.PerformUndo();
+            Assert.Null(manipulator.targetRigidBody);
+        }
     }
 }
