@@ -104,6 +104,24 @@ namespace Program.Tests.P038
             Assert.Equal(3 * 8, AssetDatabase.LoadAssetAtPath<Mesh>("Assets/Sweep.asset").vertexCount);
         }
 
+        // H13 from the host: the skeleton inspector's Generate Prefab writes a prefab that holds its children's meshes and material.
+        [Fact]
+        public void GeneratePrefabKeepsTheChildrensMeshesAndMaterialInThePrefabFile()
+        {
+            Host("--project", Project, "menu", "GameObject/Create Empty", "select", "GameObject", "menu", "Component/XDE/Human/Xde FullBody",
+                "set", "GameObject/GameObject.m_Name", "Body", "menu", "GameObject/3D Object/Cube", "parent", "Cube", "Body",
+                "inspect", "Body", "XdeFullBody", "click", "Generate Prefab", "inspect", "Body", "XdeFullBody");
+            EditorHost.Reset(); // read back from the file
+
+            var prefab = AssetDatabase.LoadAssetAtPath<GameObject>("Assets/Body.prefab");
+            Mesh mesh = prefab.transform.Find("Cube").GetComponent<MeshFilter>().sharedMesh;
+            Material material = prefab.transform.Find("Cube").GetComponent<MeshRenderer>().sharedMaterial;
+            Assert.NotNull(mesh);
+            Assert.Equal(24, mesh.vertexCount);
+            Assert.Equal("Assets/Body.prefab", AssetDatabase.GetAssetPath(mesh));
+            Assert.Equal("Assets/Body.prefab", AssetDatabase.GetAssetPath(material));
+        }
+
         [Fact]
         public void CollisionRuleInspectorCreatesGroupsAndSetsTheirPairsInTheMatrix()
         {

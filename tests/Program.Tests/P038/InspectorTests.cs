@@ -1,6 +1,7 @@
 using System.IO;
 using RalmeTor.Control;
 using RalmeTor.Core;
+using UnityEditor;
 using UnityEditor.Host;
 using UnityEngine;
 using UnityEngine.Host;
@@ -32,6 +33,29 @@ namespace Program.Tests.P038
 
             Assert.Same(armBody, hinge.childBody);
             Assert.Same(handBody, ball.childBody);
+        }
+
+        // H12: two serial hinge controllers inspected together (as Unity's inspector shows a multi-selection), the primary on a
+        // two-hinge joint, the other on a three-hinge one: unticking Activate Control At Start unticks it on both.
+        [Fact]
+        public void SerialHingeControllerInspectorSetsTheStartActivationOfEverySelectedController()
+        {
+            XdeSerialHingePDController Controller(string name, string joint)
+            {
+                Selection.activeGameObject = new GameObject(name);
+                EditorHost.ExecuteMenuItem("Component/XDE/Joints/" + joint);
+                EditorHost.ExecuteMenuItem("Component/XDE/Controllers/Xde Serial Hinge PD Controller"); // its Reset takes the joint
+                return Selection.activeGameObject.GetComponent<XdeSerialHingePDController>();
+            }
+            var primary = Controller("two", "Xde Serial Hinge 2");
+            var other = Controller("three", "Xde Serial Hinge 3");
+            Editor inspector = Editor.CreateEditor(new Object[] { primary, other });
+
+            EditorHost.PressButton("Activate Control At Start");
+            inspector.OnInspectorGUI();
+
+            Assert.False(primary.IsWholeControlEnabled());
+            Assert.False(other.IsWholeControlEnabled());
         }
 
         [Fact]

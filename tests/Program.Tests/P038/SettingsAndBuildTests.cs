@@ -162,6 +162,20 @@ namespace Program.Tests.P038
             XsmEditorSettings.EditorSettings.copyServersInBuild = false;
         }
     
+        // G10: a macOS player has no Windows plugin folder; asked to copy the servers, its build copies none and fails nowhere.
+        [Fact]
+        public void AMacBuildAskedForServersGetsNoWindowsServersAndNoError()
+        {
+            Plugins(Project); // the package's Windows servers stand beside, as shipped
+            XsmEditorSettings.EditorSettings.copyServersInBuild = true;
+
+            string output = Output(() => BuildPipeline.BuildPlayer(new BuildPlayerOptions { locationPathName = Path.Combine(Project, "Mac/game.app"), target = BuildTarget.StandaloneOSX }));
+
+            Assert.DoesNotContain("Exception", output);
+            Assert.False(Directory.Exists(Path.Combine(Project, "Mac/game_Data/Plugins/x86_64")));
+            XsmEditorSettings.EditorSettings.copyServersInBuild = false;
+        }
+
         [Fact]
         public void ANetStandardAssemblyInTheXdePackageAbortsTheBuild()
         {

@@ -68,6 +68,38 @@ namespace Program.Tests.P038
             Assert.Equal(before + 1, XdeStateSaver.stateSaves.Count);
             Assert.NotNull(XdeStateSaver.LoadStateFromFile(file));
         }
+
+
+        // N1: from a scene never saved (File > New Scene), the states in memory are applied to new scenes, a scene file per
+        // state, and the open scene stays, without an error.
+        [Fact]
+        public void StatesInMemoryGoToNewScenesFromASceneNeverSaved()
+        {
+            using var server = PhysicsServer.Server.Start(5946, "xsm");
+            UnityEditor.SceneManagement.EditorSceneManager.NewScene(UnityEditor.SceneManagement.NewSceneSetup.EmptyScene, UnityEditor.SceneManagement.NewSceneMode.Single);
+            var scene = NewScene(5946);
+            GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<XdeRigidBody>().gameObject.AddComponent<XdeMeshCollider>();
+            var saver = scene.gameObject.AddComponent<XdeStateSaver>();
+            int before = XdeStateSaver.stateSaves.Count;
+            PlayLoop.EnterPlayMode();
+            PlayUntil(() => scene.SimulationState == SIMULATION_STATE.ACTIVE);
+            EditorHost.PressButton("Save state");
+            EditorHost.DrawInspector(saver);
+            PlayUntil(() => XdeStateSaver.stateSaves.Count > before);
+            PlayLoop.ExitPlayMode();
+
+            saver = Object.FindFirstObjectByType<XdeStateSaver>(); // the scene put back as it was before play
+            EditorHost.NextFilePath = System.IO.Path.Combine(Project, "Assets", "Scenes", "run.unity");
+            string output = Output(() =>
+            {
+                EditorHost.PressButton("Apply states in memory to new scenes");
+                EditorHost.DrawInspector(saver);
+            });
+
+            Assert.DoesNotContain("Exception", output);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Project, "Assets", "Scenes", "run_state" + before + ".unity")));
+            Assert.Equal("", UnityEngine.SceneManagement.SceneManager.GetActiveScene().path);
+        }
     
         [Fact]
         public void LatencyMonitoringTimesEchoesToTheServerUntilStopped()
