@@ -14,8 +14,8 @@ namespace XdeEditor.Core
             // Only the first selected object decides which fields show and what the initial values
             // are. Edits are then pushed to every selected target.
             XdeUnitJointPDController script = target as XdeUnitJointPDController;
-            // The warning is shown when reductionMode equals reduce.
-            if (script.targetJoint != null && script.targetJoint.reductionMode == ReductionMode.REDUCED)
+            // The warning is shown when reductionMode is NOT_REDUCED, as its text says the joint must be reduced.
+            if (script.targetJoint != null && script.targetJoint.reductionMode == ReductionMode.NOT_REDUCED)
             {
 				EditorGUILayout.LabelField(new GUIContent("Target Joint must be reduced!"), XdeEditorStyles.WarningStyle);
 			}
