@@ -30,6 +30,19 @@ namespace Program.Tests.P038
         }
 
         [Fact]
+        public void UndoPutsBackTheRestLengthBeforeTheComputation()
+        {
+            var wire = Wire(0, 1, 2);
+            wire.restLength = 10;
+
+            EditorHost.PressButton("Compute minimal rest length");
+            EditorHost.DrawInspector(wire);
+            UnityEditor.Undo.PerformUndo();
+
+            Assert.Equal(10f, wire.restLength, 4);
+        }
+
+        [Fact]
         public void ASpanWithAnInvalidPointIsLeftOutOfTheRestLength()
         {
             var wire = Wire(0, 1, 7, 2);

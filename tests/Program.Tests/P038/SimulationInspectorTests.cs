@@ -45,6 +45,23 @@ namespace Program.Tests.P038
             Assert.Equal(new[] { 42.0, 3.0 }, MessagePackSerializer.Deserialize<double[]>(server.Scene.Get(uploaded.id).values["gains"]));
         }
 
+        // The PID and PD controllers' inspectors warn that the target joint must be reduced while it is set not reduced,
+        // and not once it is reduced or left to the automatic reduction (a joint's default).
+        [Fact]
+        public void TheControllersMustBeReducedWarningShowsOnlyForAJointSetNotReduced()
+        {
+            foreach (string controller in new[] { "PID", "PD" })
+            {
+                string inspect(string mode) => Host("--project", Project, "menu", "GameObject/3D Object/Cube", "select", "Cube",
+                    "menu", "Component/XDE/Joints/Xde Hinge Joint", "select", "Cube", "menu", "Component/XDE/Joints/Xde Unit Joint " + controller + " Controller",
+                    "set", "Cube/XdeHingeJoint.reductionMode", mode, "inspect", "Cube", "XdeUnitJoint" + controller + "Controller");
+
+                Assert.Contains("Target Joint must be reduced!", inspect("NOT_REDUCED"));
+                Assert.DoesNotContain("Target Joint must be reduced!", inspect("REDUCED"));
+                Assert.DoesNotContain("Target Joint must be reduced!", inspect("AUTO"));
+            }
+        }
+
         [Fact]
         public void SaveStateKeepsTheRunningStateInMemoryAndWritesItToTheChosenFile()
         {
