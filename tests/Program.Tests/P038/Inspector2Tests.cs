@@ -157,7 +157,8 @@ namespace Program.Tests.P038
             AssetDatabase.DeleteAsset("Assets/Parts.asset");
             var body = new GameObject("tool").AddComponent<XdeRigidBody>();
             body.collisionGroups.Add(tools);
-            XdeEditor.Core.XsmEditorSettings.EditorSettings.useAdvancedCollisionMode = true; // the rule slots with their Select buttons
+            EditorHost.EnterValue("Display Advanced Collisions", "true"); // Project Settings > Xsm: the rule slots with their Select buttons
+            SettingsService.OpenProjectSettings("Project/XsmEditorSettingsIMGUISettings");
             var ruleSet = new GameObject("rules").AddComponent<XdeCollisionRuleSet>();
             ruleSet.rules.Add(rule);
 
