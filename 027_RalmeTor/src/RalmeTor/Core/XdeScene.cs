@@ -58,10 +58,10 @@ namespace RalmeTor.Core
         [SerializeField, HideInInspector, UnityEngine.Serialization.FormerlySerializedAs("LMDThreshold")] private double obsoleteLMDThreshold = 0.01; // m -- this variable is obsolete
         [SerializeField, HideInInspector] public double voxelSize = 0.02; // m
         [SerializeField, HideInInspector] public double contactPenaltyStiffness = 50000; // N/m
-        [SerializeField, HideInInspector] public double gaussSeidelLinearPositionTolerance = 0.0001; // m
-        [SerializeField, HideInInspector] public double gaussSeidelAngularPositionTolerance = 0.0001; // rad
-        [SerializeField, HideInInspector] public double gaussSeidelLinearVelocityTolerance = 0.0001; // m/s
-        [SerializeField, HideInInspector] public double gaussSeidelAngularVelocityTolerance = 0.0001; // rad/s
+        [SerializeField, HideInInspector] public double gaussSeidelLinearPositionTolerance = defaultLinPosTolerance; // m
+        [SerializeField, HideInInspector] public double gaussSeidelAngularPositionTolerance = defaultAngPosTolerance; // rad
+        [SerializeField, HideInInspector] public double gaussSeidelLinearVelocityTolerance = defaultLinVelTolerance; // m/s
+        [SerializeField, HideInInspector] public double gaussSeidelAngularVelocityTolerance = defaultAngVelTolerance; // rad/s
         [SerializeField, HideInInspector] public int gaussSeidelMinIter = 10;// min numbers of iterations for the Gauss-Seidel solver
         [SerializeField, HideInInspector] public int gaussSeidelMaxIter = XdeScene.defaultMaxGSIter;// max numbers of iterations for the Gauss-Seidel solver
         [SerializeField, HideInInspector] public Vector2 northVector = new Vector2(1, 0); // Used to calculate earth rotation
@@ -475,10 +475,10 @@ namespace RalmeTor.Core
                 default:
                     break;
             }
-            gaussSeidelAngularPositionTolerance = 0.0001;
-            gaussSeidelLinearPositionTolerance = 0.0001;
-            gaussSeidelAngularVelocityTolerance = 0.0001;
-            gaussSeidelLinearVelocityTolerance = 0.0001;
+            gaussSeidelAngularPositionTolerance = defaultAngPosTolerance;
+            gaussSeidelLinearPositionTolerance = defaultLinPosTolerance;
+            gaussSeidelAngularVelocityTolerance = defaultAngVelTolerance;
+            gaussSeidelLinearVelocityTolerance = defaultLinVelTolerance;
             gaussSeidelMinIter = 10;
             gaussSeidelMaxIter = defaultMaxGSIter;
         }
