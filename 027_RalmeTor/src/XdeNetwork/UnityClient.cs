@@ -92,7 +92,7 @@ namespace XdeNetwork
 
             // The client id in the config names this peer to the server.
             m_xsm_client = new xsm2.XsmClient(m_config.desc.id);
-            m_xsm_client.Logger = (xsm.wamp.ILogger)new UnityLogger();
+            m_xsm_client.Logger = new UnityLogger();
 
             m_client = new xde.client.XdeClient(m_xsm_client);
             m_client.onOperationStarted = (string op) => { OnOperationStarted?.Invoke(op); };

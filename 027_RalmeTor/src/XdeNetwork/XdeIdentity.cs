@@ -389,7 +389,7 @@ namespace XdeNetwork
 				if (c == null)
 					continue;
 
-				foreach (MethodInfo minfo in ((object)c).GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				foreach (MethodInfo minfo in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 				{
 					object[] list = minfo.GetCustomAttributes(true);
 					foreach (object att in list)
@@ -496,7 +496,7 @@ namespace XdeNetwork
 				if (c == null)
 					continue;
 
-				foreach (FieldInfo finfo in ((object)c).GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				foreach (FieldInfo finfo in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 				{
 					object[] list = finfo.GetCustomAttributes(true);
 					for (int i=0; i<list.Length; i++)

@@ -33,7 +33,7 @@ namespace RalmeTor.Core
 
         public static XdeArtSettings getARTSettings()
         {
-            var res = Resources.Load<XdeArtSettings>(fname) as XdeArtSettings;
+            var res = Resources.Load<XdeArtSettings>(fname);
             if (res != null)
                 return res;
             // When the asset is missing, a default in-memory instance is used and is not saved.

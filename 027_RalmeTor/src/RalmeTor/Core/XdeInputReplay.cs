@@ -112,12 +112,12 @@ namespace RalmeTor.Core
         public async Task<int> SaveReplayDataAsync(string path)
         {
             // The server result is narrowed to int for callers.
-            return (int) await m_component.SaveReplayData(path);
+            return await m_component.SaveReplayData(path);
         }
     
         public async Task<int> LoadReplayDataAsync(string path)
         {
-            return (int) await m_component.LoadReplayData(path);
+            return await m_component.LoadReplayData(path);
         }
 
 

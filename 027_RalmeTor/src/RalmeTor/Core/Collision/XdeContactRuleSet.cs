@@ -125,8 +125,8 @@ namespace RalmeTor.Core.Collision
                 newRule.materials.Add(defaultMaterial);
 
                 var info = new ContactInfo();
-                info.materialA = defaultMaterial as XdeContactMaterial;
-                info.materialB = defaultMaterial as XdeContactMaterial;
+                info.materialA = defaultMaterial;
+                info.materialB = defaultMaterial;
                 info.frictionLaw = contact_friction_law.law_coulomb;
                 info.normalLaw = contact_normal_law.law_compliant;
                 info.frictionFactor = 0.2f;

@@ -20,7 +20,7 @@ namespace RalmeTor.Core.Component
         {
             if (XdeBehaviour.EnabledInHierarchy(m_behaviour.beam))
             {
-                XdeCircularBeam beam = (XdeCircularBeam)m_behaviour.beam;
+                XdeCircularBeam beam = m_behaviour.beam;
                 m_icc.beam = beam.Component;
             }
 

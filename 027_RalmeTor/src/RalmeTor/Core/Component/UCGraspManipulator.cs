@@ -453,7 +453,7 @@ namespace RalmeTor.Core.Component
                 if (XdeBehaviour.EnabledInHierarchy(m_behaviour.graspBodies[i]))
                 {
                     graspVec.data.Add(
-                        ((xde.client.core.Body)m_behaviour.graspBodies[i].Component).getId());
+                        m_behaviour.graspBodies[i].Component.getId());
                 }
             }
 

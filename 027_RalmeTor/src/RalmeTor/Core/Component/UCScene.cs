@@ -153,7 +153,7 @@ namespace RalmeTor.Core.Component
             // explainable.
             if (m_behaviour.timeStep == 0)
             {
-                UnityEngine.Debug.LogWarning("XdeScene : timeStep=0, physicalized objects will stay idle", m_behaviour as UnityEngine.Object);
+                UnityEngine.Debug.LogWarning("XdeScene : timeStep=0, physicalized objects will stay idle", m_behaviour);
             }
         }
 

@@ -153,7 +153,7 @@ namespace RalmeTor.Core.Component
                 if(m_behaviour.boneMapping[i].enable)
                 {
                     xde_types.pair_int_string bone_mapping = xde_types.xde_pair_int_string.default_value();
-                    bone_mapping.first = (int)m_behaviour.boneMapping[i].index;
+                    bone_mapping.first = m_behaviour.boneMapping[i].index;
                     bone_mapping.second = m_behaviour.boneMapping[i].name;
                     m_icc.p_bone_mapping.data.Add(bone_mapping);
                 }
@@ -176,7 +176,7 @@ namespace RalmeTor.Core.Component
                     if (m_behaviour.boneMapping[i].enable)
                     {
                         xde_types.pair_int_string bone_mapping = xde_types.xde_pair_int_string.default_value();
-                        bone_mapping.first = (int)m_behaviour.boneMapping[i].index;
+                        bone_mapping.first = m_behaviour.boneMapping[i].index;
                         bone_mapping.second = m_behaviour.boneMapping[i].name;
                         bone_mapping_vector.data.Add(bone_mapping);
                     }
