@@ -125,8 +125,7 @@ namespace RalmeTor.Core
                 }
                 else if (configurationType == xde_types.core.beam_configuration.NonOriented)
                 {
-                    var config_length = referenceConfiguration == null ? 0 : referenceConfiguration.Length;
-                    return config_length;
+                    return referenceConfiguration == null ? 0 : referenceConfiguration.Length;
                 }
                 else
                 {

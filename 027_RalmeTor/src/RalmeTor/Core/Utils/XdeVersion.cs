@@ -39,8 +39,7 @@ namespace RalmeTor.Core.Utils {
             try {
                 // Keeps only the text before the first '-' so tags like "1.0.3-x" parse as
                 // Version.
-                Version dllVersion = new Version(GetGenericFileVersionInfo("xsm_sdk_cs.dll").FileVersion.Split('-')[0]);
-                return dllVersion;
+                return new Version(GetGenericFileVersionInfo("xsm_sdk_cs.dll").FileVersion.Split('-')[0]);
             } catch (FileNotFoundException) {
                 // A missing library reads as version 0.0, which fails most minimum-version checks.
                 return new Version("0.0");
@@ -51,8 +50,7 @@ namespace RalmeTor.Core.Utils {
         /// Normally, xde-1.0.3, therefore Get() and GetRaw() return identical values.
         public static string GetRaw() {
             try {
-                string rawTag = GetGenericFileVersionInfo("xsm_sdk_cs.dll").FileVersion;
-                return rawTag;
+                return GetGenericFileVersionInfo("xsm_sdk_cs.dll").FileVersion;
             }
             catch (FileNotFoundException) {
                 return "0.0";
@@ -61,8 +59,7 @@ namespace RalmeTor.Core.Utils {
 
         public static string GetCopyright() {
             try {
-                string res = GetGenericFileVersionInfo("xsm_sdk_cs.dll").LegalCopyright;
-                return res;
+                return GetGenericFileVersionInfo("xsm_sdk_cs.dll").LegalCopyright;
             } catch (FileNotFoundException) {
                 return "";
             }
@@ -89,8 +86,7 @@ namespace RalmeTor.Core.Utils {
 
         public static string GetAssemblyVersionAsString(string assemblyName) {
             try {
-                string res = GetGenericFileVersionInfo(assemblyName).FileVersion.Split('-')[0];
-                return res;
+                return GetGenericFileVersionInfo(assemblyName).FileVersion.Split('-')[0];
             } catch (FileNotFoundException) {
                 UnityEngine.Debug.LogError("Assembly " + assemblyName + " was not found");
                 return "0.0";

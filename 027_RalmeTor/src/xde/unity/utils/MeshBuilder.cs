@@ -31,8 +31,7 @@ namespace xde.unity.utils
 			if(input == null){
 				throw new System.ArgumentNullException("xde.unity.utils.MeshBuilder.Build() batch is null");
 			}  
-			var output = UnityEngine.Object.Instantiate(input);
-			return output;
+			return UnityEngine.Object.Instantiate(input);
 		}
 
         public static Mesh Build(mb_types batch){
