@@ -629,8 +629,8 @@ namespace RalmeTor.Core
             Vector3 vect = new Vector3();
             for (int i = 0; i < lines.Count; i++)
             {
-                var linez = lines[i];
-                if (!CSVParser.TryParse(linez, ref vect))
+                var line = lines[i];
+                if (!CSVParser.TryParse(line, ref vect))
                 {
                     break;
                 }
