@@ -107,8 +107,7 @@ namespace RalmeTor.Core.Component
 
             // Converts the angular part to radians before sending. For example, (180, 0.1) is sent
             // as (π, 0.1).
-            var tmp = new Vector2(Mathf.Deg2Rad * value.x, value.y);
-            await m_icc.call_setPositionAsync(tmp);
+            await m_icc.call_setPositionAsync(new Vector2(Mathf.Deg2Rad * value.x, value.y));
         }
 
         public async Task SetVelocity(Vector2 value)
@@ -118,8 +117,7 @@ namespace RalmeTor.Core.Component
                 return;
             }
 
-            var tmp = new Vector2(Mathf.Deg2Rad * value.x, value.y);
-            await m_icc.call_setVelocityAsync(tmp);
+            await m_icc.call_setVelocityAsync(new Vector2(Mathf.Deg2Rad * value.x, value.y));
         }
 
         /// <summary>
