@@ -119,8 +119,7 @@ namespace Interact.Immersion.Interaction
             var distance = Vector3.Distance(m_first.position, m_second.position);
             // Worked example: with a range of 0.1, a distance of 0.005 gives 1 - 0.05 = 0.95
             // (pressed), and any distance of 0.1 or more gives 0.
-            var value = 1 - Mathf.Clamp01(distance / m_range);
-            return value;
+            return 1 - Mathf.Clamp01(distance / m_range);
         }
 
         public bool TryReadValue(out float p_value)
