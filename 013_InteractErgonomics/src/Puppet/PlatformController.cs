@@ -212,9 +212,9 @@ namespace Interact.Ergonomics.Puppet
             GetPositionAndOrientation(out Vector3 l_newWorlPosition, out Quaternion l_newWorldRotation);
 
             //Get Y pos of feet targets
-            var l_distaceToFeet = GetBounds(m_targetMeshes);
+            var l_targetBounds = GetBounds(m_targetMeshes);
 
-            var l_minY = l_distaceToFeet.min.y;
+            var l_minY = l_targetBounds.min.y;
 
             if (l_newWorlPosition.y > l_minY)
             {

@@ -13,12 +13,12 @@ namespace Interact.Ergonomics.Puppet
         /// Does nothing when no panel is given. Otherwise the panel must contain a child named
         /// XdePostureCotationPopup with a popup component below it.
         /// </summary>
-        public void Configure(GameObject p_lErgoCotation)
+        public void Configure(GameObject p_ergoCotation)
         {
 
-            if (p_lErgoCotation)
+            if (p_ergoCotation)
             {
-                XdePostureCotationPopup l_cotationPopup = p_lErgoCotation.transform
+                XdePostureCotationPopup l_cotationPopup = p_ergoCotation.transform
                           .Find("XdePostureCotationPopup").GetComponentInChildren<XdePostureCotationPopup>();
 
                 l_cotationPopup.cotation = m_postureCotation;

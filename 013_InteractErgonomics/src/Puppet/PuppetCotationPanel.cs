@@ -13,10 +13,10 @@ namespace Interact.Ergonomics.Puppet
         /// </summary>
         public static void Configure(PuppetCotationInfo p_info)
         {
-            GameObject lPanel = GameObject.Find(PANEL_NAME);
-            if (lPanel)
+            GameObject l_existingPanel = GameObject.Find(PANEL_NAME);
+            if (l_existingPanel)
             {
-                lPanel.UndoableDestroy();
+                l_existingPanel.UndoableDestroy();
             }
 
             if (!p_info)
