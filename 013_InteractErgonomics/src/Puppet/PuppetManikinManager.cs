@@ -21,7 +21,7 @@ namespace Interact.Ergonomics.Puppet
 
             foreach (var l_rigidBody in m_body.GetComponentsInChildren<XdeRigidBody>())
             {
-                XdeBody l_body = l_rigidBody as XdeBody;
+                XdeBody l_body = l_rigidBody;
                 l_body.collisionGroups.Clear();
                 l_body.collisionGroups.Add(m_collisionGroup);
             }
