@@ -41,20 +41,20 @@ namespace InteractEditor.Immersion
                 return;
             }
 
-            bool existingHie = rigidBody.TryGetComponent<ManipulatorInteractable>(out ManipulatorInteractable hie);
+            bool hasManipulatorInteractable = rigidBody.TryGetComponent<ManipulatorInteractable>(out ManipulatorInteractable manipulatorInteractable);
             // A fixed joint marks a static body, and those must not keep a manipulator.
             if (obj.TryGetComponent<XdeFixedJoint>(out _))
             {
                 // Remove existing on static rigid body since in simulation, static objects are still controllable when clicked
                 // If the object was already static, this just type just changed
-                if (existingHie)
+                if (hasManipulatorInteractable)
                 {
                     // A new group keeps this removal separate from the undo step of the
                     // physicalization itself.
                     Undo.IncrementCurrentGroup();
                     int group = Undo.GetCurrentGroup();
                     Undo.SetCurrentGroupName("Remove Manipulator Interactable");
-                    Undo.DestroyObjectImmediate(hie);
+                    Undo.DestroyObjectImmediate(manipulatorInteractable);
                     Undo.CollapseUndoOperations(group);
                 }
                 return;
@@ -62,7 +62,7 @@ namespace InteractEditor.Immersion
             
             // If static rigid body and not already there, do not add
             // If not static and not already there, add
-            if (existingHie)
+            if (hasManipulatorInteractable)
                 return;
 
             // Add interactable
