@@ -59,11 +59,11 @@ namespace Interact.Immersion.Interaction
         {
             // Must be read before base.Awake, which may fill colliders itself; only an initially
             // empty list is collected here.
-            var cohort = colliders.Count == 0;
+            var collidersWereEmpty = colliders.Count == 0;
 
             base.Awake();
 
-            if( cohort )
+            if( collidersWereEmpty )
             {
                 CollectCollidersPruningNestedInteractables( transform, colliders );
             }
