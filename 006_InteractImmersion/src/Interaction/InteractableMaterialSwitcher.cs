@@ -78,10 +78,9 @@ namespace Interact.Immersion.Interaction
 
         private void UpdateMaterial( XRI.Interactables.IXRInteractable p_interactable )
         {
-            var material = AssignMaterial( p_interactable );
             // Assigning .material instantiates a per-renderer copy, so the shared asset is never
             // modified.
-            m_targetRenderer.material = material;
+            m_targetRenderer.material = AssignMaterial( p_interactable );
         }
 
         private Material AssignMaterial( XRI.Interactables.IXRInteractable p_interactable )
