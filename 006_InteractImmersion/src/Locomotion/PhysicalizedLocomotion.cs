@@ -146,13 +146,13 @@ namespace Interact.Immersion.Locomotion
 
             // Only renderers enabled at this moment are remembered, so renderers already hidden
             // stay hidden after ShowAvatar.
-            var l_enabled = m_avatar.GetComponentsInChildren<Renderer>();
-            m_avatarRenderers = new List<Renderer>(l_enabled.Length);
-            for (int i = 0; i < l_enabled.Length; i++)
+            var l_renderers = m_avatar.GetComponentsInChildren<Renderer>();
+            m_avatarRenderers = new List<Renderer>(l_renderers.Length);
+            for (int i = 0; i < l_renderers.Length; i++)
             {
-                if (l_enabled[i].enabled) 
+                if (l_renderers[i].enabled) 
                 {
-                    m_avatarRenderers.Add(l_enabled[i]); //save previously enabled
+                    m_avatarRenderers.Add(l_renderers[i]); //save previously enabled
                 }
             }
 
