@@ -242,11 +242,11 @@ namespace Interact.Immersion.Navigation
 
         public void UpdateCurve()
         {
-            Vector3 p_velocity = ComputeVelocity();
-            ComputeParabolicCurve(p_velocity);
+            Vector3 l_velocity = ComputeVelocity();
+            ComputeParabolicCurve(l_velocity);
 
             // Time-driven UV offset scrolls the material along the arc.
-            GenerateParabolaMesh(p_velocity, Time.time * ParabolaSpeed);
+            GenerateParabolaMesh(l_velocity, Time.time * ParabolaSpeed);
 
             Graphics.DrawMesh(m_mesh, Matrix4x4.identity, m_material, 0);
         }
