@@ -388,9 +388,7 @@ namespace Interact.Immersion.Navigation
         {
 
             Vector3 l_distance = transform.position;
-            float l_duration = (-p_velocity.y - (float)Math.Sqrt(p_velocity.y * p_velocity.y - 4f * l_distance.y * 0.5f * Acceleration.y)) / (1 * Acceleration.y);
-
-            return l_duration;
+            return (-p_velocity.y - (float)Math.Sqrt(p_velocity.y * p_velocity.y - 4f * l_distance.y * 0.5f * Acceleration.y)) / (1 * Acceleration.y);
         }
 
 
