@@ -55,21 +55,21 @@ namespace Interact.Immersion.VRMenu
 
             // The lowercased name is used for case-insensitive matches. The later checks use the
             // original name, so their case must match exactly.
-            string t_headsetName2 = t_headsetName.ToLower();
+            string t_lowerHeadsetName = t_headsetName.ToLower();
 
             // Checked first, so any name containing "quest" or "oculus" follows m_allowQuest, even
             // if it would also match a later rule.
-            if (t_headsetName2.Contains("quest") || t_headsetName2.Contains("oculus"))
+            if (t_lowerHeadsetName.Contains("quest") || t_lowerHeadsetName.Contains("oculus"))
             {
                 return m_allowQuest;
             }
 
-            if (t_headsetName2.Contains("vive_eyes"))
+            if (t_lowerHeadsetName.Contains("vive_eyes"))
             {
                 return true;
             }
 
-            if (t_headsetName2.Contains("lighthouse"))
+            if (t_lowerHeadsetName.Contains("lighthouse"))
             {
                 return false;
             }

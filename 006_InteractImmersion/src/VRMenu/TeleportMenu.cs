@@ -86,14 +86,14 @@ namespace Interact.Immersion.VRMenu
                 m_RuntimeButtons.Clear();
             }
 
-            foreach (TeleportationAnchor l_a in m_Anchors)
+            foreach (TeleportationAnchor l_anchor in m_Anchors)
             {
                 // Each click listener captures its own anchor.
-                TeleportationAnchor t_a = l_a;
-                AnchorVisuals t_visuals = t_a.GetComponent<AnchorVisuals>();
+                TeleportationAnchor t_anchor = l_anchor;
+                AnchorVisuals t_visuals = t_anchor.GetComponent<AnchorVisuals>();
 
                 Button t_newButton = Instantiate(m_buttonPrefab, m_contentParent, false);
-                t_newButton.gameObject.name = "TeleportButton_" + t_a.gameObject.name;
+                t_newButton.gameObject.name = "TeleportButton_" + t_anchor.gameObject.name;
 
                 // Give hover menu button referene to menu and animator reference to visuals. 
                 t_newButton.GetComponent<HoverMenuTarget>().HoverMenuItem = m_hoverItem;
@@ -107,7 +107,7 @@ namespace Interact.Immersion.VRMenu
 
                 if (t_buttonText != null)
                 {
-                    t_buttonText.text = t_a.gameObject.name;
+                    t_buttonText.text = t_anchor.gameObject.name;
                 }
 
                 // Add Listener for teleport to the anchor. 
@@ -117,11 +117,11 @@ namespace Interact.Immersion.VRMenu
                         {
                             // A failing teleport is logged as a warning, and the click handler
                             // still returns normally.
-                            t_a.RequestTeleport();
+                            t_anchor.RequestTeleport();
                         }
                         catch (Exception e)
                         {
-                            Debug.LogWarning("TeleportMenu: RequestTeleport failed for " + t_a.gameObject.name + ": " + e.Message);
+                            Debug.LogWarning("TeleportMenu: RequestTeleport failed for " + t_anchor.gameObject.name + ": " + e.Message);
                         }
                     });
 
