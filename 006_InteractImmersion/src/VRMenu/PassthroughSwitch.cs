@@ -24,9 +24,7 @@ namespace Interact.Immersion.VRMenu
 
         protected void OnEnable()
         {
-            bool t_supportsPassthrough = this.SupportsPassthrough();
-
-            m_target.SetActive(t_supportsPassthrough);
+            m_target.SetActive(this.SupportsPassthrough());
         }
 
         private bool SupportsPassthrough()
