@@ -29,19 +29,19 @@ namespace Interact.Immersion.Avatar
             {
                 if (m_skinBones[i]!= null && i < m_trackers.Count && m_trackers[i] != null && i < m_offsets.Count)
                 {
-                    Displacement transform = Displacement.FromTransformWorld(m_trackers[i].transform);
+                    Displacement displacement = Displacement.FromTransformWorld(m_trackers[i].transform);
 
                     // Indices that are not a multiple of 4 take the rotation of the next tracker.
                     // When m_trackers has no entry at i + 1, the bone keeps its own tracker's rotation.
                     if( i % 4 != 0 && m_shiftRotations && i + 1 < m_trackers.Count)
                     {
-                        transform.rotation = Displacement.FromTransformWorld(m_trackers[i + 1].transform).rotation;
+                        displacement.rotation = Displacement.FromTransformWorld(m_trackers[i + 1].transform).rotation;
                     }
                   
                     // The offset is applied in the tracker's local frame, on the right of the
                     // product.
-                    transform = transform*m_offsets[i];
-                    transform.ToTransformWorld(m_skinBones[i].transform);
+                    displacement = displacement*m_offsets[i];
+                    displacement.ToTransformWorld(m_skinBones[i].transform);
                 }
             }
         }

@@ -41,10 +41,10 @@ namespace Interact.Immersion.Overlap
                     // Every cached beam must have a MeshRenderer, or this call throws.
                     if (b.GetComponent<MeshRenderer>().bounds.Intersects(
                             l_selfBounds)) {
-                        float l_quadreadius = b.beamMaterial.Radius + m_sphereOverlap.Radius;
+                        float l_radiusSum = b.beamMaterial.Radius + m_sphereOverlap.Radius;
                         // Squared distances are compared so no square root is needed; radii 0.01
                         // and 0.15 give a threshold of 0.0256.
-                        float l_threshold = l_quadreadius * l_quadreadius;
+                        float l_threshold = l_radiusSum * l_radiusSum;
                         if (b.GraphicalPositions != null) {
                             foreach (var p in b.GraphicalPositions) {
                                 Vector3 l_pos = p.position;
