@@ -13,8 +13,7 @@ namespace Interact.Immersion.XRITK.Visuals
         {
             // Linear blend from m_narrow at Strength 0 to m_wide at Strength 1; with the defaults,
             // Strength 0.5 gives 0.16.
-            float width = m_narrow + (m_wide - m_narrow) * Strength;
-            m_vignette.defaultParameters.featheringEffect = width;
+            m_vignette.defaultParameters.featheringEffect = m_narrow + (m_wide - m_narrow) * Strength;
         }
     }
 }
