@@ -68,9 +68,9 @@ namespace Interact.Immersion.DesktopNavigation
         public void UpdateNavigation()
         {
             m_elapsed += Time.deltaTime / m_duration;
-            Quaternion position = Quaternion.Slerp(m_from, m_to, Focus.EaseOutCubic(m_elapsed));
+            Quaternion rotation = Quaternion.Slerp(m_from, m_to, Focus.EaseOutCubic(m_elapsed));
             
-            ApplyQuaternion(position);
+            ApplyQuaternion(rotation);
 
             if (m_elapsed >= 1) 
             { 
