@@ -135,9 +135,8 @@ namespace Interact.Immersion.Tools
         {
             // grab first value for length
             if (m_startAnchor && m_endAnchor) {
-                float l_distance = Vector3.Distance(m_startAnchor.transform.position,
+                m_prevLength = Vector3.Distance(m_startAnchor.transform.position,
                     m_endAnchor.transform.position);
-                m_prevLength = l_distance;
             }
         }
 
