@@ -7,7 +7,7 @@ using static Program.Tests.P006.DesktopDragTests;
 
 namespace Program.Tests.P006
 {
-    // J13: the avatar is scaled to the tracked head, its skin bones and gender offsets are set, and the tracked body target shows only when the body lags.
+    // The avatar is scaled to the tracked head, its skin bones and gender offsets are set, and the tracked body target shows only when the body lags.
     public class AvatarTests : World
     {
         // Makes the chain of bones named by the path under the skin and returns the last.
@@ -113,7 +113,7 @@ namespace Program.Tests.P006
             Assert.False(target.activeSelf);
         }
 
-        // J13 from the host: on the shipped rig, placeholder bones under the avatar's armature, given to a tracked hand skinning
+        // From the host: on the shipped rig, placeholder bones under the avatar's armature, given to a tracked hand skinning
         // with the head and controllers as trackers, follow the `xr` poses (the head bone 10 cm below and behind the head).
         [Fact]
         public void TheAvatarsBonesFollowTheTrackedHeadAndHands()

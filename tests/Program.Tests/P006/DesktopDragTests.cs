@@ -13,7 +13,7 @@ using static Program.Tests.P027.SimulationTests;
 
 namespace Program.Tests.P006
 {
-    // J2: a left click on a body under the cursor attaches it to the position-based manipulator, and dragging carries it (and the body) along the view ray.
+    // A left click on a body under the cursor attaches it to the position-based manipulator, and dragging carries it (and the body) along the view ray.
     public class DesktopDragTests : World
     {
         // A serialized field, set in the inspector: an object dropped on its field, a value typed in, a list element by
@@ -152,7 +152,7 @@ namespace Program.Tests.P006
             Assert.Null(manipulator.AttachedRigidBody);
         }
 
-        // J2 with the camera rig's own dragger (Interact.Immersion.DesktopCameraManipulator, two levels below the camera): a
+        // With the camera rig's own dragger (Interact.Immersion.DesktopCameraManipulator, two levels below the camera): a
         // click on a part whose body is switched off attaches nothing, and the physics goes on, so the next drag carries its body.
         [Fact]
         public void AFailedAttachOfTheRigsDraggerLeavesThePhysicsRunningForTheNextDrag()

@@ -10,7 +10,7 @@ using static Program.Tests.P006.DesktopDragTests;
 
 namespace Program.Tests.P006
 {
-    // J8: hovering UI that carries a haptic trigger, or a contact of a watched hand, pulses the controller (the stand-in
+    // Hovering UI that carries a haptic trigger, or a contact of a watched hand, pulses the controller (the stand-in
     // player records the pulses).
     public class HapticTests : World
     {
@@ -64,7 +64,7 @@ namespace Program.Tests.P006
             Assert.Empty(player.sentImpulses);
         }
 
-        // J8 from the host: the hand's contacts monitor, wired into the contact haptics of the shipped rig's right controller,
+        // From the host: the hand's contacts monitor, wired into the contact haptics of the shipped rig's right controller,
         // pulses that controller once when the hand's first contacts start (box and wall overlap the hand: the server reports both).
         [Fact]
         public void TheFirstContactOfTheWatchedHandPulsesTheControllerOnce()
@@ -87,7 +87,7 @@ namespace Program.Tests.P006
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, "Haptic impulse on Right Controller: amplitude 0.1, duration 0.1 s"));
         }
 
-        // J8 from the host, on the shipped rig: the teleport ray pulses the right controller as it comes onto the floor (a
+        // From the host, on the shipped rig: the teleport ray pulses the right controller as it comes onto the floor (a
         // target, valid) and leaves it (invalid); walking with the left stick on a character controller pulses both controllers
         // on landing and then per metre walked.
         [Fact]

@@ -11,7 +11,7 @@ using static Program.Tests.P006.DesktopDragTests;
 
 namespace Program.Tests.P006
 {
-    // J6: in the laser grab mode, the grab button of the active hand picks the grab behaviour of what the laser hits; a rotatable turns about world up with the controller's roll, a snappable lands on the laser hit.
+    // In the laser grab mode, the grab button of the active hand picks the grab behaviour of what the laser hits; a rotatable turns about world up with the controller's roll, a snappable lands on the laser hit.
     public class LaserModeTests : World
     {
         // bound as the XR Interaction Toolkit's default actions bind them: the grab to the grips, push and pull to the face buttons
@@ -115,7 +115,7 @@ namespace Program.Tests.P006
             Assert.False(rotatable.IsGrabbed);
         }
 
-        // J6: a snappable grabbed by the laser lets the laser through and lands, by the point the laser first hit, on what
+        // A snappable grabbed by the laser lets the laser through and lands, by the point the laser first hit, on what
         // the laser now hits, raised by its snap offset; released, it takes the laser again.
         [Fact]
         public void AGrabbedSnappableLandsOnTheLaserHitRaisedByItsOffset()
@@ -142,7 +142,7 @@ namespace Program.Tests.P006
         }
     
 
-        // J6: the manipulate mode grabs a laser-manipulable where the laser hits it; the push button moves it away along
+        // The manipulate mode grabs a laser-manipulable where the laser hits it; the push button moves it away along
         // the ray at the pull speed, the pull button brings it back, and release hands the laser back its 10 m reach.
         [Fact]
         public void AManipulatedObjectIsPushedThenPulledAlongTheLaser()
@@ -190,7 +190,7 @@ namespace Program.Tests.P006
             Assert.Equal(10f, laser.MaxLength);
         }
 
-        // J6 from the host on the shipped rig, whose starting laser grab mode holds the manipulate mode: a manipulable turned
+        // From the host on the shipped rig, whose starting laser grab mode holds the manipulate mode: a manipulable turned
         // 30° away from the right controller and grabbed keeps its turn, and the pull button held past the controller stops
         // the laser at zero, the grabbed point at the controller, the cube's centre 0.577 m ahead of it.
         [Fact]

@@ -12,7 +12,7 @@ using static Program.Tests.P027.SimulationTests;
 
 namespace Program.Tests.P006
 {
-    // J9: a teleport request moves the XR origin inside a physicalized session; continuous move walks the rig in its horizontal plane.
+    // A teleport request moves the XR origin inside a physicalized session; continuous move walks the rig in its horizontal plane.
     public class LocomotionTests : World
     {
         // An XR rig: origin, head camera 1.7 m up, a mediator with its body transformer and an avatar renderer.
@@ -64,7 +64,7 @@ namespace Program.Tests.P006
             Assert.Equal(LocomotionState.Idle, provider.locomotionState);
         }
 
-        // J9 from the host, on the shipped rig connected to the physics server: the right stick's click teleports where the
+        // From the host, on the shipped rig connected to the physics server: the right stick's click teleports where the
         // right controller's ray meets the floor; the stick pushed right turns the rig 45° clockwise once while held, pushed
         // down turns it around; the left stick walks it along the head's level forward. The right controller, held 0.2 m
         // right of the head, shows each turn.
@@ -158,7 +158,7 @@ namespace Program.Tests.P006
         }
     
 
-        // J9 (older navigation): once the simulation stops, only the first strategy's map (Walk) listens, so the stick walks
+        // Older navigation: once the simulation stops, only the first strategy's map (Walk) listens, so the stick walks
         // the rig level along the controller; cycling enables Fly alone, which moves it along the controller's full aim.
         [Fact]
         public void CyclingFromWalkToFlyHandsTheStickToTheFlyStrategy()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests.P006
 {
-    // J4 on the shipped rig (its measure between two laser hits: XrJobTests): a press on nothing or under a millimetre from the first
+    // On the shipped rig (its measure between two laser hits: XrJobTests): a press on nothing or under a millimetre from the first
     // point measures nothing; leaving the measure mode deletes the measures; a tracking measure shows the distance of its anchors in whole mm.
     public class MeasureTests : World
     {

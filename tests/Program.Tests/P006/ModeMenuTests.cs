@@ -11,7 +11,7 @@ using static Program.Tests.P006.DesktopDragTests;
 
 namespace Program.Tests.P006
 {
-    // J10: the menu's mode buttons switch the active mode; teleport stashes the mode it replaced and gives it back once the teleport ends.
+    // The menu's mode buttons switch the active mode; teleport stashes the mode it replaced and gives it back once the teleport ends.
     public class ModeMenuTests : World
     {
         static T Mode<T>(string name, out HandedButton button) where T : Mode
