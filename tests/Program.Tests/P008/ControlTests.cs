@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.P008
 {
-    // K1: a robot's control efforts (the torque holding its arm against gravity) are exported to a CSV file in the export folder, a column per body of the model;
+    // A robot's control efforts (the torque holding its arm against gravity) are exported to a CSV file in the export folder, a column per body of the model;
     // an external load sets its wrench; the frames before the simulation runs write nothing.
     public class ControlTests : World
     {
@@ -77,7 +77,7 @@ namespace Program.Tests.P008
             Assert.Contains("instanced Cube, no material: (0, 0, 0) scale 0.079", Host("tree"));
         }
 
-        // K1: an external load puts its weight on its wrench, turned into the wrench frame's axes, once the simulation runs.
+        // An external load puts its weight on its wrench, turned into the wrench frame's axes, once the simulation runs.
         [Fact]
         public void AnExternalLoadPutsItsWeightInTheWrenchFrameOnceTheSimulationRuns()
         {
@@ -103,7 +103,7 @@ namespace Program.Tests.P008
         }
     
 
-        // K1: a wrench manager puts an arrow (the shipped ControlArrow prefab) on the body and its viewer
+        // A wrench manager puts an arrow (the shipped ControlArrow prefab) on the body and its viewer
         // aims and sizes it by the force set; removing a wrench renumbers the ones after it.
         [Fact]
         public void AWrenchArrowShowsTheForceSetAndRemovalRenumbersTheRest()
@@ -134,7 +134,7 @@ namespace Program.Tests.P008
             Assert.Equal(Vector3.right, manager.GetEffortCenter(0));
         }
 
-        // D3, H13 outside play mode, in a scene of the XDE layer alone: the export and the dynamic parameters run on the
+        // Outside play mode, in a scene of the XDE layer alone: the export and the dynamic parameters run on the
         // server the client settings name, which writes the model's URDF (its links and joints) and computes the inertia
         // from the colliders.
         [Fact]
