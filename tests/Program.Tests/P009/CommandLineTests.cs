@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Program.Tests.P009
 {
-    // I2: the player's own arguments set the client and the server launch: -client -id= -realm= -server=ip:port make it
+    // The player's own arguments set the client and the server launch: -client -id= -realm= -server=ip:port make it
     // join that server as a replica under that id (instead of launching the local server, which the licence refuses);
     // -runAtStart=false keeps the legacy server launcher from launching.
     public class CommandLineTests : World

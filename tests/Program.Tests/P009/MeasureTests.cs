@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.P009
 {
-    // J3: the desktop ruler measures between points snapped to a real mesh and labels the distance.
+    // The desktop ruler measures between points snapped to a real mesh and labels the distance.
     public class MeasureTests : World
     {
         static RulerTool Ruler(out Camera camera)
@@ -77,7 +77,7 @@ namespace Program.Tests.P009
             Assert.Empty(Labels());
         }
 
-        // J3: the protractor picks two edges meeting at a corner, then a third click sets the arc: the label gives the
+        // The protractor picks two edges meeting at a corner, then a third click sets the arc: the label gives the
         // angle at their intersection (the cube turned by 45 degrees shows two faces: a top edge and the front edge).
         // Escape (Cancel) drops a started measure.
         [Fact]
@@ -97,7 +97,7 @@ namespace Program.Tests.P009
             Assert.Equal(new[] { "90\u00b0" }, Labels());
         }
 
-        // J3: the protractor's two edges on two parts: the top edge of the cube and the upper right edge of a cube beside
+        // The protractor's two edges on two parts: the top edge of the cube and the upper right edge of a cube beside
         // it, turned by 45 degrees about the view's axis, meet at 135 degrees; the third click, inside that angle near the
         // first edge, gives it (not the outer 225 degrees).
         [Fact]
@@ -113,7 +113,7 @@ namespace Program.Tests.P009
             Assert.Equal(new[] { "135\u00b0" }, Labels());
         }
 
-        // J3: a click on a face (no edge under it) while the protractor waits for its second edge is ignored.
+        // A click on a face (no edge under it) while the protractor waits for its second edge is ignored.
         [Fact]
         public void AFaceClickWhileChoosingTheSecondEdgeIsIgnored()
         {

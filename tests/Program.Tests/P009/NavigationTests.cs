@@ -6,7 +6,7 @@ using DesktopNavigation = Interact.DesktopNavigation.DesktopNavigation;
 
 namespace Program.Tests.P009
 {
-    // J1: the desktop player's camera rig orbits, pans, zooms and focuses from the mouse actions (Unity scheme).
+    // The desktop player's camera rig orbits, pans, zooms and focuses from the mouse actions (Unity scheme).
     public class NavigationTests : World
     {
         static (DesktopNavigation, Transform) Rig()
@@ -72,7 +72,7 @@ namespace Program.Tests.P009
         }
     
 
-        // J1: a CAD preset masks the controls to its own scheme (CATIA orbits with middle + right buttons where Unity
+        // A CAD preset masks the controls to its own scheme (CATIA orbits with middle + right buttons where Unity
         // pans with the middle button); switched in the inspector while playing, the old preset's handlers go, so one
         // drag orbits once. Every preset takes this path, by its scheme's name.
         [Fact]

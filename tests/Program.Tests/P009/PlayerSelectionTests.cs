@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Program.Tests.P009
 {
-    // I7 (and I1's multiplayer branch): two players in the scene bring up the player selection pop-up; the chosen
+    // Two players in the scene bring up the player selection pop-up; the chosen
     // player and connection settings configure the client, which joins the server as a replica.
     public class PlayerSelectionTests : World
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Program.Tests.P009
 {
-    // J11 passthrough, J12 screenshots and painting strokes, I8 a stroke shared between peers.
+    // Passthrough, screenshots and painting strokes, a stroke shared between peers.
     public class RuntimeToolsTests : World
     {
         static Camera Camera(string name)
@@ -48,7 +48,7 @@ namespace Program.Tests.P009
             Assert.True(main.allowHDR);
         }
 
-        // J11 from the host: with a headset connected (`xr connect`), StartXr initializes the OpenXR loader and switches on
+        // From the host: with a headset connected (`xr connect`), StartXr initializes the OpenXR loader and switches on
         // the passthrough of the scene's one XR player.
         [Fact]
         public void AConnectedHeadsetStartsXrWithThePlayersPassthrough()
@@ -109,7 +109,7 @@ namespace Program.Tests.P009
             Assert.Equal(3, line.positionCount);
         }
 
-        // I8: two players on one server (the shipped PhysicsManager, a VR player and a PC player added with Add Player); this
+        // Two players on one server (the shipped PhysicsManager, a VR player and a PC player added with Add Player); this
         // peer joins as the PC player (the list's second row: the host clicks by name, so the first row's toggle is renamed),
         // then a peer process joins as the VR player (-client: the primary's own server is behind the licence check) and
         // paints with its right trigger: the stroke appears on this peer with all its points, and ends here when it is released there.

@@ -11,7 +11,7 @@ using Program.Tests.P027;
 
 namespace Program.Tests.P009
 {
-    // I1, I9: the INTERACT start-up: child servers in order, the licence refusing the local physics server, a replica
+    // The INTERACT start-up: child servers in order, the licence refusing the local physics server, a replica
     // client connecting to an external server.
     public class ServerTests : World
     {

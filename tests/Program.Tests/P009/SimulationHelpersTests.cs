@@ -14,7 +14,7 @@ using Program.Tests.P027;
 
 namespace Program.Tests.P009
 {
-    // J14 keyboard teleoperation, J15 bend-radius colouring of a cable, G6 the swept-volume recorder API.
+    // Keyboard teleoperation, bend-radius colouring of a cable, the swept-volume recorder API.
     public class SimulationHelpersTests : World
     {
         [Fact]
@@ -38,7 +38,7 @@ namespace Program.Tests.P009
             Assert.Equal(Vector3.zero, keyboard.m_velocityProvider.velocity.linearVelocity);
         }
 
-        // J14: the keyboard's velocity reaches the server through its velocity provider, and the velocity-based
+        // The keyboard's velocity reaches the server through its velocity provider, and the velocity-based
         // manipulator given it carries the body (the server stand-in moves it by that velocity each step).
         [Fact]
         public void AnArrowKeyMovesTheBodyThroughTheVelocityManipulator()
@@ -186,7 +186,7 @@ namespace Program.Tests.P009
             Assert.Contains("SweptVolumeAPI is already initialized.", log);
         }
 
-        // J14: a body with a collision sound loops its clip from its first contact to the end of its last one; the
+        // A body with a collision sound loops its clip from its first contact to the end of its last one; the
         // server reports the contacts of the bodies' overlapping colliders as the tool is moved.
         [Fact]
         public void TheCollisionSoundLoopsFromTheFirstContactToTheEndOfTheLast()

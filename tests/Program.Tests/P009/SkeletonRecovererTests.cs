@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P009
 {
-    // J13: a physical skeleton that lags far behind its tracking stops colliding, every body part of it, until it is close again.
+    // A physical skeleton that lags far behind its tracking stops colliding, every body part of it, until it is close again.
     public class SkeletonRecovererTests : World
     {
         [Fact]
