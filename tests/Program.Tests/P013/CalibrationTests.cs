@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Program.Tests.P013
 {
-    // L3: the user's T-pose calibration, from the host: a Calibrate button on the OpenXR avatar, clicked in the game view,
+    // The user's T-pose calibration, from the host: a Calibrate button on the OpenXR avatar, clicked in the game view,
     // measures the headset and controllers and gives the manikin the user's stature.
     public class CalibrationTests : World
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.P013
 {
-    // L3: the user's T-pose is measured after the hold time: a level, spread pose gives the stature and arm span, a bad one is refused.
+    // The user's T-pose is measured after the hold time: a level, spread pose gives the stature and arm span, a bad one is refused.
     public class ErgoCalibrationTests : World
     {
         // the rig's head and hands set in its inspector

@@ -22,7 +22,7 @@ using Object = UnityEngine.Object;
 
 namespace Program.Tests.P013
 {
-    // L3: the puppet manikin shows one representation at a time and puts all its bones in the puppet's collision group alone;
+    // The puppet manikin shows one representation at a time and puts all its bones in the puppet's collision group alone;
     // the menu's puppet button spawns it and its panel scores its posture; the grasp button welds its hands to the targets; the head looks at its target.
     public class PuppetTests : World
     {
