@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests.P014
 {
-    // F3: 004's assembly inspectors: the buttons of the joint-and-step creator, scenario, task list, gripper, placing, operator
+    // 004's assembly inspectors: the buttons of the joint-and-step creator, scenario, task list, gripper, placing, operator
     // and part inspectors do their work.
     public class AssemblyInspectorTests : World
     {

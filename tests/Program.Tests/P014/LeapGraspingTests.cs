@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Program.Tests.P014
 {
-    // F7: Leap Motion hand grasping, on the rig its inspector builds (the nodes made inactive, the palms and fingertips
+    // Leap Motion hand grasping, on the rig its inspector builds (the nodes made inactive, the palms and fingertips
     // enabled at play). The right hand the server's Leap device tracks closes (its grab) and opens: its fingers curl
     // towards the palm, and the grasping's score (the fingertips' mean angle to the palm) crosses its threshold.
     public class LeapGraspingTests : World

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests.P014
 {
-    // F4: a scenario played in play mode on the in-process server (steps run only while the simulation is active).
+    // A scenario played in play mode on the in-process server (steps run only while the simulation is active).
     public class PlayScenarioTests : World
     {
         static XdeAsbManager Manager(int port, out XdeAsbScenario scenario)

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P014
 {
-    // F6: a robot move step drives its PD-coupled actuator through its keypoints; the server places the arm at the coupling's reference.
+    // A robot move step drives its PD-coupled actuator through its keypoints; the server places the arm at the coupling's reference.
     public class RobotProgramTests : World
     {
         static XdeAsbRobotKeypoint Keypoint(string name, Vector3 position)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests.P014
 {
-    // F2: the scenario graph window, opened from the XdeAsbManager inspector, rebuilt from the scene's steps.
+    // The scenario graph window, opened from the XdeAsbManager inspector, rebuilt from the scene's steps.
     public class ScenarioGraphTests : World
     {
         static XdeAsbPlacing Step(GameObject scenario, string name)

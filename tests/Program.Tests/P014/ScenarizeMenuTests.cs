@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P014
 {
-    // F1: the INTERACT/Scenarize menus, behind the licence check.
+    // The INTERACT/Scenarize menus, behind the licence check.
     public class ScenarizeMenuTests : World
     {
         [Fact]

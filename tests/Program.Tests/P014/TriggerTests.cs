@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.P014
 {
-    // F5: in-scene triggers that drive steps.
+    // In-scene triggers that drive steps.
     public class TriggerTests : World
     {
         [Fact]
