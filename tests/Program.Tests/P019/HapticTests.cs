@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Program.Tests.P019
 {
-    // K3: a Raptor arm uploaded through HapticInstaller; its button changes call the methods its matcher binds, its info is shown;
+    // A Raptor arm uploaded through HapticInstaller; its button changes call the methods its matcher binds, its info is shown;
     // a Virtuose arm stand-in (the server's device) attaches a body to its haptic manipulator by a button and moves it.
     public class HapticTests : World
     {
