@@ -1,4 +1,4 @@
-// A4, H21: the industrial library's button callbacks, laid out by their drawer.
+// The industrial library's button callbacks, laid out by their drawer.
 using Interact.Library;
 using UnityEditor.Host;
 using UnityEngine;
