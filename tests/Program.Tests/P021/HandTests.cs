@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Program.Tests.P021
 {
-    // K4: the Leap manager (HandInstaller's ticker) moves the nodes LeapMotionTransforms made to the joints of the frame the server publishes;
+    // The Leap manager (HandInstaller's ticker) moves the nodes LeapMotionTransforms made to the joints of the frame the server publishes;
     // a Leap smart attach attaches its hand tracker, whose Leap skeleton device gives the tracked hand's bones.
     public class HandTests : World
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Program.Tests.P021
 {
-    // K5: a parametric hand and its hand parameters are uploaded in play mode; the hand follows its ART device (the server's
+    // A parametric hand and its hand parameters are uploaded in play mode; the hand follows its ART device (the server's
     // stand-in) once smart-attached and carries the body it grasps; the recoverer suspends the palm's collisions while the tracked hand is far.
     public class SimulatedHandTests : World
     {
