@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.P022
 {
-    // K6: the human manager's inspector creates a user from its prefab and configures its morphology from the user's height and mass;
+    // The human manager's inspector creates a user from its prefab and configures its morphology from the user's height and mass;
     // a full-body manikin follows the skeleton device (the server's stand-in) its human tracker attaches it to.
     public class HumanTests : World
     {
@@ -82,7 +82,7 @@ namespace Program.Tests.P022
             Assert.True(Vector3.Distance(waist.transform.position, waistThere) < 1e-3f);
         }
 
-        // K6: a transform skeleton device sends its trackers' poses, which the bones its human tracker maps follow (the
+        // A transform skeleton device sends its trackers' poses, which the bones its human tracker maps follow (the
         // tracker's "Head" is the skeleton's entity "head").
         [Fact]
         public void TheManikinsBoneFollowsTheTrackerTransformOfItsDevice()
