@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.P025
 {
-    // L1: a posture is scored from the XML scoring grid read at start, and the posture parameters are recorded to CSV.
+    // A posture is scored from the XML scoring grid read at start, and the posture parameters are recorded to CSV.
     public class ErgoTests : World
     {
         static XdePostureCotation Cotation(string grid, out XdePosture posture)

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Program.Tests.P025
 {
-    // L2: the collision monitor lists the skeleton's bones by name in a fixed order; the exporter records bone poses and contacts and replays them.
+    // The collision monitor lists the skeleton's bones by name in a fixed order; the exporter records bone poses and contacts and replays them.
     public class SkeletonCollisionTests : World
     {
         static XdeSkeletonCollisionMonitor Monitor(params string[] bones)
