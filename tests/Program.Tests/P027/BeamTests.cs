@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // J15: a circular beam (cable) is uploaded with its nodes and material, and stretched.
+    // A circular beam (cable) is uploaded with its nodes and material, and stretched.
     public class BeamTests : World
     {
         [Fact]
@@ -31,7 +31,7 @@ namespace Program.Tests.P027
             Assert.Equal(0.5, MessagePackSerializer.Deserialize<double>(uploaded.values["linear_mass"]), 6);
         }
 
-        // J15: a body attached by its position to a straight 2 m cable holds the node nearest it, the middle one.
+        // A body attached by its position to a straight 2 m cable holds the node nearest it, the middle one.
         [Fact]
         public void ABodyAttachedByItsPositionHoldsTheCablesNearestNode()
         {
@@ -53,7 +53,7 @@ namespace Program.Tests.P027
             Assert.Equal(5, MessagePackSerializer.Deserialize<int>(uploaded.values["node_index"]));
         }
 
-        // J15: a cable bent under its renderer's minimum bend radius is too tight on the nodes the server publishes; its
+        // A cable bent under its renderer's minimum bend radius is too tight on the nodes the server publishes; its
         // stretcher lengthens it in steps along the line between its ends, where the server lays its nodes, and straight
         // it is fine again.
         [Fact]
@@ -88,7 +88,7 @@ namespace Program.Tests.P027
             Assert.True(rendering.m_cableHasValidCurvature);
         }
 
-        // J15: a cable's end attached to a body goes with it when the body moves, bending the cable under its minimum radius;
+        // A cable's end attached to a body goes with it when the body moves, bending the cable under its minimum radius;
         // the cable's swept volume has a voxel at each place its nodes took.
         [Fact]
         public void AnAttachedEndGoesWithItsBodyAndBendsTheCable()
@@ -130,7 +130,7 @@ namespace Program.Tests.P027
             Assert.Equal(12 * 8, mesh.Result.vertexCount);
         }
 
-        // J15 from the host: a cable bent to a 0.1 m radius, under its renderer's 0.2 m minimum, shows red; its swept volume
+        // From the host: a cable bent to a 0.1 m radius, under its renderer's 0.2 m minimum, shows red; its swept volume
         // (a script hidden from the Component menu, dragged onto an object) records its nodes' places and exports the mesh.
         [Fact]
         public void AHostMadeCableShowsItsBendAndExportsItsSweptVolume()

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // G7 (window side): XDE/Check Scene finds the checkers in the project's Library/ScriptAssemblies/Assembly-CSharp.dll,
+    // Window side: XDE/Check Scene finds the checkers in the project's Library/ScriptAssemblies/Assembly-CSharp.dll,
     // lists their options, checks the scene on its button and corrects what has a proposed solution.
     public class CheckSceneTests : World
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // H15: the contacts display's inspector draws its settings; the display draws an arrow on each side of each point
+    // The contacts display's inspector draws its settings; the display draws an arrow on each side of each point
     // of a contact the server reports.
     public class ContactsDisplayTests : World
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N5: a winch (drum, hinge and cable) and a tabulated tether are uploaded through the eflexible plugin.
+    // A winch (drum, hinge and cable) and a tabulated tether are uploaded through the eflexible plugin.
     public class EFlexibleTests : World
     {
         [Fact]
@@ -41,7 +41,7 @@ namespace Program.Tests.P027
             Assert.Equal(components.Single(c => c.type == "core/Beam").id, MessagePackSerializer.Deserialize<long>(uploaded.references["beam"]));
         }
 
-        // N5: a tabulated tether is uploaded with its application points in its bodies' frames and its force table.
+        // A tabulated tether is uploaded with its application points in its bodies' frames and its force table.
         [Fact]
         public void ATabulatedTetherIsUploadedWithItsPointsInBodyFrameAndItsForceTable()
         {
@@ -77,7 +77,7 @@ namespace Program.Tests.P027
             Assert.Equal((1, 3.0, 4.0), (cell.i, cell.force_A.x, cell.force_A.y));
         }
 
-        // N5: a tabulation file's table (two levels of two points, then the file's end mark) is imported into a new
+        // A tabulation file's table (two levels of two points, then the file's end mark) is imported into a new
         // tabulated field from its inspector.
         [Fact]
         public void ATabulationFilesTableIsImportedIntoAField()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N3: a custom exporter records time-stamped CSV lines while frames run, then replays them to the end.
+    // A custom exporter records time-stamped CSV lines while frames run, then replays them to the end.
     public class ExporterTests : World
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // I4, I10: a physics scene made from the start's commands (an XdeScene root with its rule sets, a scene context
+    // A physics scene made from the start's commands (an XdeScene root with its rule sets, a scene context
     // running the core installer, two bodies with colliders, one fixed, one free) plays: each Xde behaviour gets its
     // adapter injected, the adapters are registered, created and uploaded to the server, and the simulation runs until
     // play mode ends.

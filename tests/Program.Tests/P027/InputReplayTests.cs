@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N2: inputs are recorded and replayed through the server's input recorder.
+    // Inputs are recorded and replayed through the server's input recorder.
     public class InputReplayTests : World
     {
         // A right hand tracked by its ART device (the server's stand-in); returns its palm.

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // H3: a joint's type is changed; the bodies, frame, axis and centre are kept, unless a monitor depends on the joint.
+    // A joint's type is changed; the bodies, frame, axis and centre are kept, unless a monitor depends on the joint.
     public class JointSwapTests : World
     {
         [Fact]

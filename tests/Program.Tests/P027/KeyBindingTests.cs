@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // K7: a key bound in an XdeKeyMatcher (set up from the host) calls a scene method with its argument (here: turn the ART origin Y-up).
+    // A key bound in an XdeKeyMatcher (set up from the host) calls a scene method with its argument (here: turn the ART origin Y-up).
     public class KeyBindingTests : World
     {
         // The host's keys: a frame's OnGUI gets their KeyDown events.

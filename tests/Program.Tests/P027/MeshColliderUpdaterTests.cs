@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N6: a running body's mesh collider is given a new mesh, its vertices scaled then put in the body's frame.
+    // A running body's mesh collider is given a new mesh, its vertices scaled then put in the body's frame.
     public class MeshColliderUpdaterTests : World
     {
         [Fact]
@@ -35,7 +35,7 @@ namespace Program.Tests.P027
             Assert.True(Vector3.Distance(new Vector3(2, 0, 0) + 2 * corner, (Vector3)batch.vertices[0]) < 1e-5f);
         }
 
-        // N6: the collider meshes of a terrain placed 5 m up lie on it, not 5 m under it.
+        // The collider meshes of a terrain placed 5 m up lie on it, not 5 m under it.
         [Fact]
         public void ATerrainsColliderLiesOnTheRaisedTerrain()
         {

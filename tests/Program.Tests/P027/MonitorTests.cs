@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N4: a monitor's values are read from the state the server publishes each step; the timers monitor's integration
+    // A monitor's values are read from the state the server publishes each step; the timers monitor's integration
     // callbacks.
     public class MonitorTests : World
     {
@@ -23,7 +23,7 @@ namespace Program.Tests.P027
             Assert.True(monitor.RealServerTime > 0);
         }
 
-        // N4: an integration error calls the failure callback once per run of error steps, an alarm the alarm callback.
+        // An integration error calls the failure callback once per run of error steps, an alarm the alarm callback.
         [Fact]
         public void AnIntegrationFailureIsReportedOncePerRunOfFailedSteps()
         {

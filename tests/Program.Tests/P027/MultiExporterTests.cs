@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N3: a multi exporter records several objects to one CSV each in its export folder and replays them together.
+    // A multi exporter records several objects to one CSV each in its export folder and replays them together.
     public class MultiExporterTests : World
     {
         static XdeCustomExporter Exporter(string name)

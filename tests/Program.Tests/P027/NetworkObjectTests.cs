@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // I8: an identified object's RPC, sent by another peer through the server, runs on this client; sync vars go both ways.
+    // An identified object's RPC, sent by another peer through the server, runs on this client; sync vars go both ways.
     public class NetworkObjectTests : World
     {
         // another peer's session on the server at this port
@@ -42,7 +42,7 @@ namespace Program.Tests.P027
             Assert.Equal("peer", identity.clientId);
         }
 
-        // I8: a networked transform owned by this client publishes its moves to the other peers through the server;
+        // A networked transform owned by this client publishes its moves to the other peers through the server;
         // once another peer owns it, the values that peer publishes move it here.
         [Fact]
         public void ANetworkTransformPublishesItsMovesAndThenFollowsThePeerThatOwnsIt()

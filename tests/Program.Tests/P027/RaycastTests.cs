@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N6: a raycast scene and a body's raycast collider are uploaded, the collider pointing at its scene and body.
+    // A raycast scene and a body's raycast collider are uploaded, the collider pointing at its scene and body.
     public class RaycastTests : World
     {
         [Fact]

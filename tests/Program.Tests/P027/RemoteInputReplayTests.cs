@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N2: the device inputs the server records reach the remote replay's data handler, and the handler's data, sent back on replay, move the hand again.
+    // The device inputs the server records reach the remote replay's data handler, and the handler's data, sent back on replay, move the hand again.
     public class RemoteInputReplayTests : World
     {
         class Frames : RemoteRecordDataHandler

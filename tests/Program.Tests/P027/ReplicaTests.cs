@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // I6: in play mode the network root's L and K keys send the replica machines' daemon its commands, from the
+    // In play mode the network root's L and K keys send the replica machines' daemon its commands, from the
     // primary client only. The daemon is a listener on this machine's loopback.
     public class ReplicaTests : World
     {

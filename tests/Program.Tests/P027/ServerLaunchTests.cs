@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // I3: the server launcher looks for run_server in the XDE package's plugins; taken out of them: an error, no process.
+    // The server launcher looks for run_server in the XDE package's plugins; taken out of them: an error, no process.
     public class ServerLaunchTests : World
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // I10: a running simulation is paused, stepped, locked, resumed and stopped from the scene.
+    // A running simulation is paused, stepped, locked, resumed and stopped from the scene.
     public class SimulationLifecycleTests : World
     {
         static T Run<T>(Task<T> task)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // I4, I10: the rules the simulation start rests on: a refused connection, a component that can't be configured and one whose optional frame is left empty.
+    // The rules the simulation start rests on: a refused connection, a component that can't be configured and one whose optional frame is left empty.
     public class SimulationRuleTests : World
     {
         internal static XdeRigidBody Body(string name, Vector3 position)

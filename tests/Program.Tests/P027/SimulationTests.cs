@@ -9,7 +9,7 @@ using XdeNetwork;
 namespace Program.Tests.P027
 {
     // The physics scene the tests play (an XdeScene root with its rule sets and the core installer, on the in-process server's
-    // port) and their frame loop. Its own job test (I4, I10) is HostSceneTests, the scene made by the start's commands.
+    // port) and their frame loop. Its own test is HostSceneTests, the scene made by the start's commands.
     public static class SimulationTests
     {
         internal static XdeScene NewScene(int port)

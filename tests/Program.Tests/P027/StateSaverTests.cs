@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P027
 {
-    // N1: a running simulation's state (the bodies' on the server, and here which body a weldable joint holds) is saved
+    // A running simulation's state (the bodies' on the server, and here which body a weldable joint holds) is saved
     // to a file and applied back, by hand or by the auto saver.
     public class StateSaverTests : World
     {
@@ -38,7 +38,7 @@ namespace Program.Tests.P027
             Assert.Same(hand, weld.parentBody);
         }
 
-        // N1 from the host: a hinge's body saved to a file at its start angle (30°) is put back there by the inspector's Apply state
+        // From the host: a hinge's body saved to a file at its start angle (30°) is put back there by the inspector's Apply state
         // after the joint was moved (60°), the body's transform with it, so the next run starts from the saved pose.
         [Fact]
         public void TheInspectorsApplyStatePutsAMovedBodyBackAtItsSavedPose()
@@ -66,7 +66,7 @@ namespace Program.Tests.P027
             Assert.Equal(new[] { "(0, 0, 0)", "(0.134, -0.5, 0)", "(0.134, -0.5, 0)" }, cube.Select(l => l.Split(" [")[0].Substring(5)));
         }
 
-        // N1: the auto saver saves the running scene's state each interval, keeps its last saves (newest at 0, at most
+        // The auto saver saves the running scene's state each interval, keeps its last saves (newest at 0, at most
         // maxSaves) and applies the newest back.
         [Fact]
         public void TheAutoSaverKeepsItsLastSavesNewestFirstAndAppliesTheNewest()
