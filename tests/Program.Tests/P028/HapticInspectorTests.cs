@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Program.Tests.P028
 {
-    // K3 (editor side): the haptic arm inspectors set the arm's base frame from a preset and send its gains to the server's device.
+    // Editor side: the haptic arm inspectors set the arm's base frame from a preset and send its gains to the server's device.
     public class HapticInspectorTests : World
     {
         [Fact]
