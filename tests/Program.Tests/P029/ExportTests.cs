@@ -1,4 +1,4 @@
-// D2, D4-D6: the INTERACT/Export menu (037) and the exporters behind it (029 StlExporter, UrdfExporter, CAVEExporter).
+// The INTERACT/Export menu (037) and the exporters behind it (029 StlExporter, UrdfExporter, CAVEExporter).
 using System;
 using System.IO;
 using System.Linq;
@@ -41,7 +41,7 @@ namespace Program.Tests.P029
             Assert.True(File.Exists(Path.Combine(Project, "box.stl")));
         }
 
-        // D5: Export To FBX refuses without a licence; behind the check it runs the FBX Exporter's menu on the selection.
+        // Export To FBX refuses without a licence; behind the check it runs the FBX Exporter's menu on the selection.
         [Fact]
         public void ExportToFbxWritesTheSelectedHierarchyWithItsMeshes()
         {
@@ -101,7 +101,7 @@ namespace Program.Tests.P029
             string stl = (string)urdf.Elements("link").Single(l => (string)l.Attribute("name") == "upper").Element("visual").Element("geometry").Element("mesh").Attribute("filename");
             Assert.Equal(Path.Combine(path + "_sources", "upper_upper.stl"), stl);
             Assert.Equal(84 + 50 * 12, new FileInfo(stl).Length);
-            // D2: the collision, the same mesh, stands where the visual does
+            // The collision, the same mesh, stands where the visual does
             var upperLink = urdf.Elements("link").Single(l => (string)l.Attribute("name") == "upper");
             var origin = upperLink.Element("visual").Element("origin");
             Assert.NotEqual("0 -0 0", (string)origin.Attribute("xyz"));
@@ -140,7 +140,7 @@ namespace Program.Tests.P029
             Assert.Equal("60", (string)nodes[1].Element("Node").Element("Camera").Attribute("VFOV"));
         }
 
-        // D6: the CAVE export is offered only in a simulation whose screens have a stereo root and a head node.
+        // The CAVE export is offered only in a simulation whose screens have a stereo root and a head node.
         [Fact]
         public void CaveExportIsOfferedOnlyInASimulationWithScreensUnderARootAndAHeadNode()
         {

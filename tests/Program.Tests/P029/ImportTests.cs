@@ -1,4 +1,4 @@
-// D1, D7: the INTERACT/Import menu (037) and the URDF importer behind its licence check (029 UrdfImporter).
+// The INTERACT/Import menu (037) and the URDF importer behind its licence check (029 UrdfImporter).
 using System;
 using System.IO;
 using System.Linq;
@@ -62,7 +62,7 @@ namespace Program.Tests.P029
             Assert.Equal(new Vector3(1, 0.2f, 1), box.localScale);
         }
 
-        // D2 after D1: the exported link keeps the imported inertia and mass.
+        // The exported link keeps the imported inertia and mass.
         [Fact]
         public void AnImportedUrdfExportedAgainKeepsItsInertiaAndMass()
         {

@@ -13,7 +13,7 @@ using DesktopNavigation = Interact.DesktopNavigation.DesktopNavigation;
 
 namespace Program.Tests.P029
 {
-    // H21: the INTERACT inspectors (desktop navigation, cable generator, beam mesh renderer, cable attach point,
+    // The INTERACT inspectors (desktop navigation, cable generator, beam mesh renderer, cable attach point,
     // button controller, server path), driven through their drawn buttons, toggles and menus.
     public class InspectorTests : World
     {

@@ -11,7 +11,7 @@ using static Program.Tests.P027.SimulationTests;
 
 namespace Program.Tests.P029
 {
-    // G3: in play mode the Manipulator tool attaches the selected body to the scene manipulator at its joint centre, and
+    // In play mode the Manipulator tool attaches the selected body to the scene manipulator at its joint centre, and
     // the handle it draws for the joint's type moves the manipulator. The scene view looks along +z; a mouse position
     // (x, y) casts its ray at world (x, y).
     public class ManipulatorToolTests : World

@@ -1,4 +1,4 @@
-// B1-B7: the INTERACT/Physics menu (037) and the work behind its licence check (029 PhysicsEditorUtility and the windows' helpers; 030 hook).
+// The INTERACT/Physics menu (037) and the work behind its licence check (029 PhysicsEditorUtility and the windows' helpers; 030 hook).
 using System;
 using System.IO;
 using System.Linq;
@@ -72,7 +72,7 @@ namespace Program.Tests.P029
             Assert.True(cube.GetComponent<ManipulatorInteractable>().AllowRayInteraction);
         }
 
-        // B1: each entry of the window's joint list, picked as its number key picks it, physicalizes as that joint.
+        // Each entry of the window's joint list, picked as its number key picks it, physicalizes as that joint.
         [Fact]
         public void EachJointTypeOfThePhysicalizeWindowsListPhysicalizesAsThatType()
         {
@@ -300,7 +300,7 @@ namespace Program.Tests.P029
             Assert.NotNull(b.GetComponent<XdeCircularBeamAttach>());
         }
 
-        // B7: what Show Collision Matrix runs behind its licence check opens the rule Create New Simulation made, not saved, in the
+        // What Show Collision Matrix runs behind its licence check opens the rule Create New Simulation made, not saved, in the
         // Inspector, which draws its group matrix.
         [Fact]
         public void ShowCollisionMatrixOpensTheSimulationsRuleInTheInspector()

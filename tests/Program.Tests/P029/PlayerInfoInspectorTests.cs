@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Program.Tests.P029
 {
-    // H21: the player's inspector draws its read-only display device field (a drawer that measures its own property).
+    // The player's inspector draws its read-only display device field (a drawer that measures its own property).
     public class PlayerInfoInspectorTests : World
     {
         [Fact]

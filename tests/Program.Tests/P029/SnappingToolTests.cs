@@ -7,7 +7,7 @@ using Editor = UnityEditor;
 
 namespace Program.Tests.P029
 {
-    // G2: the Snapping tool moves the selection so that its clicked face meets a clicked face of another object. The scene
+    // The Snapping tool moves the selection so that its clicked face meets a clicked face of another object. The scene
     // view of the stand-in looks along +z; a mouse position (x, y) casts its ray at world (x, y).
     public class SnappingToolTests : World
     {
