@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Program.Tests.P031
 {
-    // E5: the point-cloud inspectors' buttons crop, clean, measure and fit the cloud they are put on.
+    // The point-cloud inspectors' buttons crop, clean, measure and fit the cloud they are put on.
     public class PointCloudInspectorTests : World
     {
         // The inspectors are found in the loaded scripts, as the host loads them at start.
