@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Program.Tests.P032
 {
-    // I5 from the start: a primary and a replica player (two host processes, -client -id=front) whose client settings
+    // From the start: a primary and a replica player (two host processes, -client -id=front) whose client settings
     // share the unity port; the replica takes the frame lock's port from the primary and steps on its GOs, and shows
     // the bodies where the primary's physics puts them.
     public class ClusterTests : World

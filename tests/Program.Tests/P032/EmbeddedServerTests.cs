@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Program.Tests.P032
 {
-    // I4: a scene in embedded mode starts the in-process server (xde_server_zmq) on its port, runs on it, and ends it.
+    // A scene in embedded mode starts the in-process server (xde_server_zmq) on its port, runs on it, and ends it.
     public class EmbeddedServerTests : World
     {
         [Fact]

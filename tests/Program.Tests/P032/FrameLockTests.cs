@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Program.Tests.P032
 {
-    // I5, the primary's side: replicas ask it for the frame-lock port, then are stepped by its sync server, frame after frame
+    // The primary's side: replicas ask it for the frame-lock port, then are stepped by its sync server, frame after frame
     // (a replica player joining it from the start: ClusterTests).
     public class FrameLockTests : World, IDisposable
     {

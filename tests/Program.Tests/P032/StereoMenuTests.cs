@@ -7,7 +7,7 @@ using XdeStereo;
 
 namespace Program.Tests.P032
 {
-    // H9: the GameObject/Xde menu creates the holo scene root and the ART origin; the origin's inspector turns its axes.
+    // The GameObject/Xde menu creates the holo scene root and the ART origin; the origin's inspector turns its axes.
     public class StereoMenuTests : World
     {
         // The menu items are found in the loaded scripts, as the host loads them at start.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P032
 {
-    // M2: the stereo output window registers with the native display, hands each camera signal's texture of its size to
+    // The stereo output window registers with the native display, hands each camera signal's texture of its size to
     // it, and has a frame rendered each frame.
     public class StereoWindowTests : World
     {

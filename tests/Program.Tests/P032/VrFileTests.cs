@@ -7,9 +7,9 @@ using XdeStereo;
 
 namespace Program.Tests.P032
 {
-    // D8: XDE/Save VR File writes the holo scene as an .xvm; XDE/Load VR File rebuilds the scene from it, or makes one
+    // XDE/Save VR File writes the holo scene as an .xvm; XDE/Load VR File rebuilds the scene from it, or makes one
     // from a .vrx and takes its cluster into the network settings.
-    // M1: a holo scene generates its cameras, screens, windows, tracking and replica cullers from a .vrx file; on a
+    // A holo scene generates its cameras, screens, windows, tracking and replica cullers from a .vrx file; on a
     // replica it hides the main camera and the screen-space GUI.
     public class VrFileTests : World
     {
