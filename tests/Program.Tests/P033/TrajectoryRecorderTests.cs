@@ -56,7 +56,7 @@ namespace Program.Tests.P033
         }
     }
 
-    // K2: a caller's recorder, linked to the robot of its object, samples the robot's joint positions on the server at its period
+    // A caller's recorder, linked to the robot of its object, samples the robot's joint positions on the server at its period
     // while recording and writes them to its file.
     public class TrajectoryRecorderTests : World
     {
