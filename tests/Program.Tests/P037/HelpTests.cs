@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P037
 {
-    // A8-A11: dependencies, help utilities, documentation/About, settings and preferences pages.
+    // Dependencies, help utilities, documentation/About, settings and preferences pages.
     public class HelpTests : World
     {
         [Fact]
@@ -111,7 +111,7 @@ namespace Program.Tests.P037
             Assert.Contains("Could not find OpenXR settings package at " + Project + "/Assets/INTERACT/00_CORE/Drivers/OpenXR/OpenXR_Settings.unitypackage", output);
         }
 
-        // A8: the XR Plug-in Management page makes the XR settings, the installer adds the OpenXR loader and imports the shipped package.
+        // The XR Plug-in Management page makes the XR settings, the installer adds the OpenXR loader and imports the shipped package.
         [Fact]
         public void InstallOpenXrSettingsLeavesTheXrSettingsWithTheOpenXrLoaderNotStartedWithThePlayer()
         {

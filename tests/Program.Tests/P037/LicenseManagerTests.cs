@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Program.Tests.P037
 {
-    // A7: the License Manager window takes a product key and asks the licence service to activate it; the licence
+    // The License Manager window takes a product key and asks the licence service to activate it; the licence
     // library here always refuses, so the window shows the refusal and no licence becomes active.
     public class LicenseManagerTests : World
     {

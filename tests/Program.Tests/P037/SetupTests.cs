@@ -21,7 +21,7 @@ using Xunit;
 
 namespace Program.Tests.P037
 {
-    // A1-A7: project setup, library, licence. The licence stand-in refuses, so the menus refuse and the work behind the
+    // Project setup, library, licence. The licence stand-in refuses, so the menus refuse and the work behind the
     // check is run directly.
     public class SetupTests : World
     {
@@ -174,7 +174,7 @@ namespace Program.Tests.P037
             Assert.Null(Selection.activeGameObject);
         }
 
-        // A4: behind the licence check, the imported robot (bodies given it from the host) gets a collision group of its name
+        // Behind the licence check, the imported robot (bodies given it from the host) gets a collision group of its name
         // in the scene's rule, as ImportPrefab creates its collision layer.
         [Fact]
         public void AnImportedLibraryRobotGetsItsOwnCollisionGroupInTheRule()
@@ -189,7 +189,7 @@ namespace Program.Tests.P037
             Assert.Equal(new[] { group }, GameObject.Find("IIWA").GetComponentInChildren<XdeRigidBody>().collisionGroups);
         }
 
-        // A4, C4: what the library and external camera menus instantiate after the licence check is shipped where they load it.
+        // What the library and external camera menus instantiate after the licence check is shipped where they load it.
         [Fact]
         public void TheLibraryItemsAndTheExternalCameraAreShippedWhereTheirMenusLoadThem()
         {
@@ -292,7 +292,7 @@ namespace Program.Tests.P037
             Assert.Single(UnityEngine.Object.FindObjectsByType<PlayerInfo>(FindObjectsSortMode.None));
         }
 
-        // A2, D6: a CAVE player's devices and cluster built from the .xvm that XDE/Save VR File wrote, then exported as a CAVE configuration.
+        // A CAVE player's devices and cluster built from the .xvm that XDE/Save VR File wrote, then exported as a CAVE configuration.
         [Fact]
         public void ACavePlayerGetsItsDevicesBuiltFromASavedVrFileAndExportsThem()
         {

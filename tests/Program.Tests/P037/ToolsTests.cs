@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Program.Tests.P037
 {
-    // G1, G4-G9: scene-view overlays, tools menu (distance monitor, swept volume recorder), scene conformity, inspector and
+    // Scene-view overlays, tools menu (distance monitor, swept volume recorder), scene conformity, inspector and
     // hierarchy helpers and load hooks.
     public class ToolsTests : World
     {
@@ -121,7 +121,7 @@ namespace Program.Tests.P037
             Assert.Equal(-1, scene.gaussSeidelAngularPositionTolerance);
         }
 
-        // G8: the Invert Axis item of a joint axis field's context menu; the body's icon in the Hierarchy window.
+        // The Invert Axis item of a joint axis field's context menu; the body's icon in the Hierarchy window.
         [Fact]
         public void InvertAxisInTheVector3ContextMenuNegatesTheFieldAndTheHierarchyShowsTheBodysIcon()
         {
@@ -208,7 +208,7 @@ namespace Program.Tests.P037
             Assert.Contains("Toggle Active State", EditorHost.UndoSteps);
         }
 
-        // G6: once a swept volume is computed in play mode, saving it writes the mesh and a prefab under
+        // Once a swept volume is computed in play mode, saving it writes the mesh and a prefab under
         // Assets/INTERACT_DATA/SweptVolumes (029 SweptVolumeSaver), which is placed back in the scene after play.
         [Fact]
         public void ASavedSweptVolumeBecomesAMeshAssetAndAPrefabPlacedBackAfterPlay()
