@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H17: the key and OpenVR button matchers' inspectors bind keys and buttons to methods of the scene.
+    // The key and OpenVR button matchers' inspectors bind keys and buttons to methods of the scene.
     public class DeviceInspectorTests : World
     {
         static void Click(string label, Object target)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H19: the wire interaction's inspector sets the wire's rest length from its attach points.
+    // The wire interaction's inspector sets the wire's rest length from its attach points.
     public class EFlexibleInspectorTests : World
     {
         static XdeWireInteraction Wire(params int[] pointIndices)

@@ -10,8 +10,8 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H14 (analytic shape inspectors rebuild on an edited field), H10 (Assets/Create makes the [CreateAssetMenu] assets),
-    // the contact rule inspector's two-step material creation, D3 (URDF exporter inspector) and the Check Scene window's
+    // Analytic shape inspectors rebuild on an edited field, Assets/Create makes the [CreateAssetMenu] assets,
+    // the contact rule inspector's two-step material creation, the URDF exporter inspector and the Check Scene window's
     // check run by its Update.
     public class EditorFlowTests : World
     {

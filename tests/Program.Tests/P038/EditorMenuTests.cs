@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H1, H3, H4, H5, H6: the XDE editor menus (graph, joint change/relax, default colliders, pulley wizard, beam resampling).
+    // The XDE editor menus (graph, joint change/relax, default colliders, pulley wizard, beam resampling).
     // The joint menus run on the selected object, which the hierarchy's context menu passes them as context.
     public class EditorMenuTests : World
     {

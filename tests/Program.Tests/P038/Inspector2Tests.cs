@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H13 (beam inspector), H15 (collision rule matrix), H16 (manipulator inspectors): their buttons act on what they inspect;
+    // The beam inspector, collision rule matrix and manipulator inspectors: their buttons act on what they inspect;
     // then the collision rule's own rules that the matrix rests on.
     public class Inspector2Tests : World
     {
@@ -104,7 +104,7 @@ namespace Program.Tests.P038
             Assert.Equal(3 * 8, AssetDatabase.LoadAssetAtPath<Mesh>("Assets/Sweep.asset").vertexCount);
         }
 
-        // H13 from the host: the skeleton inspector's Generate Prefab writes a prefab that holds its children's meshes and material.
+        // From the host: the skeleton inspector's Generate Prefab writes a prefab that holds its children's meshes and material.
         [Fact]
         public void GeneratePrefabKeepsTheChildrensMeshesAndMaterialInThePrefabFile()
         {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H11 (joint inspectors), the decision tree inspector (026) and the robot monitor exporter inspector (002): their buttons
+    // The joint inspectors, the decision tree inspector (026) and the robot monitor exporter inspector (002): their buttons
     // act on the component they inspect (the human manager's inspector: P022 HumanTests).
     public class InspectorTests : World
     {
@@ -35,7 +35,7 @@ namespace Program.Tests.P038
             Assert.Same(handBody, ball.childBody);
         }
 
-        // H12: two serial hinge controllers inspected together (as Unity's inspector shows a multi-selection), the primary on a
+        // Two serial hinge controllers inspected together (as Unity's inspector shows a multi-selection), the primary on a
         // two-hinge joint, the other on a three-hinge one: unticking Activate Control At Start unticks it on both.
         [Fact]
         public void SerialHingeControllerInspectorSetsTheStartActivationOfEverySelectedController()

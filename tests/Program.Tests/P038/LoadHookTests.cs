@@ -15,7 +15,7 @@ using static Program.Tests.P027.SimulationTests;
 
 namespace Program.Tests.P038
 {
-    // G9: the editor's load hooks, each attached as the editor loads the scripts ([InitializeOnLoad]), then doing its work on
+    // The editor's load hooks, each attached as the editor loads the scripts ([InitializeOnLoad]), then doing its work on
     // the editor's events: pause, opened scenes, hierarchy changes and play mode exits, new unique ids.
     public class LoadHookTests : World
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H20: the network settings' inspector edits the replica list, and opens a replica's extra arguments window (H8).
+    // The network settings' inspector edits the replica list, and opens a replica's extra arguments window.
     public class NetworkInspectorTests : World
     {
         static void Click(string label, Object target)

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H2: the persistence window's buttons act on the server's persistence folder (the in-process server on loopback).
+    // The persistence window's buttons act on the server's persistence folder (the in-process server on loopback).
     public class PersistenceWindowTests : World
     {
         // Draws the window with the button pressed, then runs the editor loop (ticks, continuations, redraws) until the

@@ -10,7 +10,7 @@ using static Program.Tests.P027.SimulationTests;
 
 namespace Program.Tests.P038
 {
-    // H18: the conveyor creator's inspector builds and removes a conveyor; in play mode, the connection's Connect button and
+    // The conveyor creator's inspector builds and removes a conveyor; in play mode, the connection's Connect button and
     // the calibration tool's calibrate, export and import buttons.
     public class SceneInspectorTests : World
     {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Program.Tests.P038
 {
-    // H7, H8, H10, G10: settings assets (each Edit/Xde Settings item), the replica cluster commands, beam material assets and the servers copied into a build.
+    // Settings assets (each Edit/Xde Settings item), the replica cluster commands, beam material assets and the servers copied into a build.
     public class SettingsAndBuildTests : World
     {
         [Fact]
@@ -162,7 +162,7 @@ namespace Program.Tests.P038
             XsmEditorSettings.EditorSettings.copyServersInBuild = false;
         }
     
-        // G10: a macOS player has no Windows plugin folder; asked to copy the servers, its build copies none and fails nowhere.
+        // A macOS player has no Windows plugin folder; asked to copy the servers, its build copies none and fails nowhere.
         [Fact]
         public void AMacBuildAskedForServersGetsNoWindowsServersAndNoError()
         {

@@ -13,7 +13,7 @@ using static Program.Tests.P027.SimulationTests;
 
 namespace Program.Tests.P038
 {
-    // H12, H18, N1: in a running simulation, a joint controller's inspector sends its gains, the latency monitor's inspector
+    // In a running simulation, a joint controller's inspector sends its gains, the latency monitor's inspector
     // times echoes to the server, the state saver's inspector saves states.
     public class SimulationInspectorTests : World
     {
@@ -87,7 +87,7 @@ namespace Program.Tests.P038
         }
 
 
-        // N1: from a scene never saved (File > New Scene), the states in memory are applied to new scenes, a scene file per
+        // From a scene never saved (File > New Scene), the states in memory are applied to new scenes, a scene file per
         // state, and the open scene stays, without an error.
         [Fact]
         public void StatesInMemoryGoToNewScenesFromASceneNeverSaved()
