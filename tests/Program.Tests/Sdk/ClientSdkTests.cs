@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.Sdk
 {
-    // N7: the typed client-side mirrors of server components, loaded as plugins and driven over a session.
+    // The typed client-side mirrors of server components, loaded as plugins and driven over a session.
     public class ClientSdkTests : World
     {
         static int s_port = 5700;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.Sdk
 {
-    // N7: the generated client components serialize and read back their parameters (the two rows hold between them the
+    // The generated client components serialize and read back their parameters (the two rows hold between them the
     // four kinds of parameter: int, string, bool, double; every other generated component is written the same way).
     public class GeneratedCodeTests : World
     {
