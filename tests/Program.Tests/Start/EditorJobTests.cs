@@ -24,7 +24,7 @@ namespace Program.Tests.Start
             Assert.Equal("New Material", GameObject.Find("Sphere").GetComponent<Renderer>().sharedMaterial.name);
         }
 
-        // B4: the 3D model mode hides the radius, which keeps the view's default; the medial axes are computed in the
+        // The 3D model mode hides the radius, which keeps the view's default; the medial axes are computed in the
         // background while the editor waits. The new cable (its beam updated in edit mode) is inspected node by node.
         [Fact]
         public void ACableIsMadeFromACylinderOnceTheEditorHasWaitedForItsMedialAxes()
@@ -37,7 +37,7 @@ namespace Program.Tests.Start
             Assert.NotNull(GameObject.Find("Cylinder").transform.Find("Cable").GetComponent<XdeCircularBeam>());
         }
 
-        // G1: the ruler casts the mouse ray; the view is framed on each object in turn (colliders other than the mesh's switched off).
+        // The ruler casts the mouse ray; the view is framed on each object in turn (colliders other than the mesh's switched off).
         [Fact]
         public void TheRulerMeasuresBetweenTheFramedObjectsOnTheirMeshColliders()
         {
@@ -49,7 +49,7 @@ namespace Program.Tests.Start
             Assert.Contains("  | 3000.00 mm", output);
         }
 
-        // C5: hovering the cylinder's top rim (away from the axis arrow drawn at its centre) picks the detected circle; the click moves the pivot onto its centre.
+        // Hovering the cylinder's top rim (away from the axis arrow drawn at its centre) picks the detected circle; the click moves the pivot onto its centre.
         [Fact]
         public void MoveOriginPutsThePivotOnTheCentreOfTheCircleDetectedUnderTheMouse()
         {

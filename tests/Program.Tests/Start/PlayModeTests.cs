@@ -4,7 +4,7 @@ namespace Program.Tests.Start
 {
     public class PlayModeTests : World
     {
-        // Play mode stays between commands: keys pressed between frames reach the player's OnGUI (a key matcher, K7, moving
+        // Play mode stays between commands: keys pressed between frames reach the player's OnGUI (a key matcher moving
         // the cube on Shift+T), and `stop` puts the scene back as it was before play.
         [Fact]
         public void KeysPressedWhilePlayingReachTheSceneAndStopPutsItBack()
