@@ -61,9 +61,9 @@ namespace Program.Tests.P037
             Assert.Null(GameObject.Find("[PhysicsManager]"));
         }
 
-        // Issue 23 item 8: the placed manager's scene leaves connecting and starting to its XdeServer, whose start (the
+        // The placed manager's scene leaves connecting and starting to its XdeServer, whose start (the
         // steps behind its licence check, as AutoStartServers runs them) shows its loading screen and activates the bodies
-        // before the physics starts. Issue 35: a replica of the scene (a player started with -client -id=player_2) joins
+        // before the physics starts. A replica of the scene (a player started with -client -id=player_2) joins
         // the server; its loading screen goes too once it learns that the primary's physics runs, and its simulation starts.
         [Fact]
         public void APlacedPhysicsManagersServerConnectsAndStartsThePhysicsOfItsActivatedBodies()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Program.Tests.Start
 {
-    // The editor actions of the host (issue 19) that the editor jobs start from.
+    // The editor actions of the host that the editor jobs start from.
     public class EditorCommandTests : World
     {
         [Fact]

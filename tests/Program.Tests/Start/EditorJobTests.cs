@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Program.Tests.Start
 {
-    // Editor jobs run from the host's commands as a user does them (issue 19).
+    // Editor jobs run from the host's commands as a user does them.
     public class EditorJobTests : World
     {
         [Fact]
