@@ -114,7 +114,7 @@ namespace UnityEngine.InputSystem
 
         static string KeyName(KeyCode key)
         {
-            if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return ((int)(key - KeyCode.Alpha0)).ToString();
+            if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return (key - KeyCode.Alpha0).ToString();
             switch (key)
             {
                 case KeyCode.Return: return "enter";
