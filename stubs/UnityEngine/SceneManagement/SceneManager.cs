@@ -72,8 +72,7 @@ namespace UnityEngine.SceneManagement
 
         internal static SceneData NewSceneData(string name, string path)
         {
-            var s = new SceneData { handle = ++s_NextHandle, name = name, path = path };
-            return s;
+            return new SceneData { handle = ++s_NextHandle, name = name, path = path };
         }
 
         internal static void ResetScenes()
