@@ -10,7 +10,7 @@ namespace Program.Tests.P038
 {
     // The beam inspector, collision rule matrix and manipulator inspectors: their buttons act on what they inspect;
     // then the collision rule's own rules that the matrix rests on.
-    public class Inspector2Tests : World
+    public class BeamRuleManipulatorInspectorTests : World
     {
         static void Click(Object target, params string[] labels)
         {
