@@ -56,7 +56,7 @@ namespace InteractEditor.CustomTools
 
                 if (p_jointUseMax)
                 {
-                    Handles.color = new Color(1, 0, 0, 0.2f);
+                    Handles.color = ColorMax;
                     Handles.DrawLine(origin, Quaternion.AngleAxis((float)(p_jointMaxValue - p_jointReferenceAngle), dir) * handleAxis + origin);
                 }
                 if (p_jointUseMin)
@@ -220,7 +220,7 @@ namespace InteractEditor.CustomTools
 
                 if (p_jointUseMax)
                 {
-                    Handles.color = new Color(1, 0, 0, 0.2f);
+                    Handles.color = ColorMax;
                     // The radial line is lifted along the axis by the raw limit value times p_h,
                     // not by the limit minus the reference, while its rotation does subtract the
                     // reference.
@@ -228,7 +228,7 @@ namespace InteractEditor.CustomTools
                 }
                 if (p_jointUseMin)
                 {
-                    Handles.color = new Color(0, 0, 1, 0.2f);
+                    Handles.color = ColorMin;
 
                     Handles.DrawLine(origin + dir * p_jointMinValue * (float)p_h, Quaternion.AngleAxis((float)(p_jointMinValue - p_jointReferenceAngle), dir) * handleAxis + origin + dir * p_jointMinValue * (float)p_h);
                 }

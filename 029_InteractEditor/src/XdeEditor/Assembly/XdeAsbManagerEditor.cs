@@ -92,7 +92,7 @@ namespace XdeEditor.Assembly
                 for (int i = 0; i < manager.scenarios.Length; i++)
                 {
                     GUILayout.BeginHorizontal(new GUILayoutOption[0]);
-                    GUILayout.Space(15f);
+                    GUILayout.Space(indentMargin);
                     GUILayout.Label(manager.scenarios[i].name + " (" + this.GetClassName(manager.scenarios[i]) + ")", new GUILayoutOption[0]);
                     GUILayout.EndHorizontal();
                 }
