@@ -234,8 +234,7 @@ namespace RalmeTor.Control
 
             Transform frameTransform = externalWrenches[wrenchId].wrench.frame;            
             // Local to the parent body, matching what SetEffortCenter writes.
-            Vector3 center = Displacement.FromTransformLocal(frameTransform).position;
-            return center;
+            return Displacement.FromTransformLocal(frameTransform).position;
         }
 
         /// <summary>

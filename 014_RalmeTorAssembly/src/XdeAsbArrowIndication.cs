@@ -172,8 +172,7 @@ namespace RalmeTor.Assembly
             Vector3 toTarget = targetObject.transform.position;
             Vector3 camerafront = toTarget - mainCamera.transform.position;
             camerafront.y = 0;
-            Vector3 directionspawn = mainCamera.transform.position + mainCamera.transform.forward * 0.5f;            
-            arrow.transform.position = directionspawn;                 
+            arrow.transform.position = mainCamera.transform.position + mainCamera.transform.forward * 0.5f;                 
             arrow.transform.LookAt(toTarget);
 
         }

@@ -262,8 +262,7 @@ namespace InteractEditor {
         s_styleInitialized            = true;
       }
       s_reusableContent.image     = null;
-      string l_gizmoText          = l_collGroupName;
-      s_reusableContent.text      = l_gizmoText;
+      s_reusableContent.text      = l_collGroupName;
       s_reusableContent.tooltip   = l_collGroupName;
       GUI.Label(p_rect, s_reusableContent, s_style);
     }

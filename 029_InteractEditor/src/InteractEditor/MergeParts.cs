@@ -344,8 +344,7 @@ namespace InteractEditor
                         // transform model. The merged object is later given the model's position
                         // and rotation, so each part keeps its world placement inside the merged
                         // mesh.
-                        Matrix4x4 m = m_transformModel.transform.worldToLocalMatrix * mf.transform.localToWorldMatrix;
-                        l_ci.transform = m;
+                        l_ci.transform = m_transformModel.transform.worldToLocalMatrix * mf.transform.localToWorldMatrix;
 
                         MeshTopology l_meshTopology = l_ci.mesh.GetTopology(imat);
          

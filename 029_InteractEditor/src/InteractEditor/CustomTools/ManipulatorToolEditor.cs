@@ -232,16 +232,14 @@ namespace InteractEditor.CustomTools
             Quaternion disc = Handles.Disc(p_rotation, p_position, (p_joint.configurationTransform ? p_joint.configurationTransform.rotation : p_joint.parentBody.transform.rotation) 
                     * p_joint.axis, HandleUtility.GetHandleSize(p_position), true,
                 0.001f); 
-            Vector3 slider = Handles.Slider(p_position, worldAxis);
-            m_manipulator.transform.position = slider;
+            m_manipulator.transform.position = Handles.Slider(p_position, worldAxis);
             m_manipulator.transform.rotation = disc;
         }
 
         private void TranslateJointHandler(XdePrismaticJoint p_joint, Vector3 p_position, Quaternion p_rotation)
         {
             Vector3 worldAxis = p_rotation * p_joint.axis;
-            Vector3 position = Handles.Slider(p_position, worldAxis);
-            m_manipulator.transform.position = position;
+            m_manipulator.transform.position = Handles.Slider(p_position, worldAxis);
         }
     }
 }

@@ -316,8 +316,7 @@ namespace InteractEditor.CustomTools
         static Vector3 ComputeTangentialComponent(Vector3 p_direction, Vector3 p_v)
         {
             float dot = Vector3.Dot(p_direction, p_v);
-            Vector3 op = p_v - p_direction * dot;
-            return op.normalized;
+            return (p_v - p_direction * dot).normalized;
         }
     }
 }

@@ -318,8 +318,7 @@ namespace InteractEditor.Simulation
                 return component;
             }
 
-            MeshFilter[] componentsInChildren = p_cable.GetComponentsInChildren<MeshFilter>();
-            return componentsInChildren.FirstOrDefault();
+            return p_cable.GetComponentsInChildren<MeshFilter>().FirstOrDefault();
         }
 
         private static BeamMaterial GenerateBeamMaterial()

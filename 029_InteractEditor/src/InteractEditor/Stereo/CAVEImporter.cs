@@ -232,8 +232,7 @@ namespace InteractEditor.Stereo
 				// The new tag is inserted at index 0, which shifts every existing custom tag down
 				// by one slot.
 				tagsProp.InsertArrayElementAtIndex(0);
-				SerializedProperty n = tagsProp.GetArrayElementAtIndex(0);
-				n.stringValue = newTag;
+				tagsProp.GetArrayElementAtIndex(0).stringValue = newTag;
 			}
 			// This is called even when the tag already exists; with no pending changes it has no
 			// effect.

@@ -328,8 +328,7 @@ namespace RalmeTor.Assembly.StepNodeGraph
                     {
                         int width = 320;
                         float min = nodes.Min(node => node.position.x);
-                        Vector2 position = new Vector2(min - width, 0);
-                        stepGraphNode.position = position;
+                        stepGraphNode.position = new Vector2(min - width, 0);
                     }
 
                     stepGraphNode.name = step.name;
