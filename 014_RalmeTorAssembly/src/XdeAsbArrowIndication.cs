@@ -23,7 +23,7 @@ namespace RalmeTor.Assembly
         List<XdeAsbKeypoint> keypoints;
         XdeAsbPart indicatedPart;
         Plane[] cameraFrustum;
-        Renderer rendrer;
+        Renderer partRenderer;
         Material arrowMaterial;
         private bool isVisible = true;
         private float currentAlpha = 1f;
@@ -266,7 +266,7 @@ namespace RalmeTor.Assembly
                         // cannot be empty in this branch.
                         if (largestRenderer == null)
                             largestRenderer = childRenderers[0];
-                        rendrer = partTmp.GetComponent<Renderer>();
+                        partRenderer = partTmp.GetComponent<Renderer>();
                         Bounds boundsTmp = largestRenderer.bounds;
                         boundsTmp.extents = Vector3.Scale(boundsTmp.extents, new Vector3(0.01f, 0.01f, 0.01f));
                         cameraFrustum = GeometryUtility.CalculateFrustumPlanes(mainCamera);

@@ -38,7 +38,7 @@ namespace InteractEditor
         }
 
         //Simulate dll use
-        private static void SceneChanged(Scene olds, Scene news)
+        private static void SceneChanged(Scene previousScene, Scene newScene)
         {
             // The flag is static, so it resets on each domain reload and the native calls run
             // again on the first scene change after that.

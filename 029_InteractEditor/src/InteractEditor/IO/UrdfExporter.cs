@@ -407,7 +407,7 @@ namespace InteractEditor.IO
         {
             XmlNode geometryNode       = s_xmlDoc.CreateElement("geometry");
             XmlNode specificGeometry   = s_xmlDoc.CreateElement(ConvertGeometryToString(p_visual));
-            Vector3 visualTransformSca = p_visual.visualTransform.Scale;
+            Vector3 visualTransformScale = p_visual.visualTransform.Scale;
 
             if (p_visual.visualUrdfGeometry == UrdfContext.UrdfGeometry.MESH)
             {
@@ -433,23 +433,23 @@ namespace InteractEditor.IO
             else if (p_visual.visualUrdfGeometry == UrdfContext.UrdfGeometry.BOX)
             {
                 AddAttribute(specificGeometry, "size",
-                    ConvertVector3ToString(Vector3.Scale(visualTransformSca, new Vector3(1, 1, -1))));
+                    ConvertVector3ToString(Vector3.Scale(visualTransformScale, new Vector3(1, 1, -1))));
             }
             else if (p_visual.visualUrdfGeometry == UrdfContext.UrdfGeometry.SPHERE)
             {
                 // Unity's primitive sphere and cylinder have a diameter of 1 at unit scale, so
                 // half the x scale gives the radius.
                 AddAttribute(specificGeometry, "radius",
-                    (visualTransformSca.x / 2).ToString(CultureInfo.InvariantCulture));
+                    (visualTransformScale.x / 2).ToString(CultureInfo.InvariantCulture));
             }
             else if (p_visual.visualUrdfGeometry == UrdfContext.UrdfGeometry.CYLINDER)
             {
                 // Unity's primitive cylinder is 2 units tall at unit y scale. For example, a y
                 // scale of 0.5 gives a length of 1.
                 AddAttribute(specificGeometry, "length",
-                    (visualTransformSca.y * 2).ToString(CultureInfo.InvariantCulture));
+                    (visualTransformScale.y * 2).ToString(CultureInfo.InvariantCulture));
                 AddAttribute(specificGeometry, "radius",
-                    (visualTransformSca.x / 2).ToString(CultureInfo.InvariantCulture));
+                    (visualTransformScale.x / 2).ToString(CultureInfo.InvariantCulture));
             }
 
             geometryNode.AppendChild(specificGeometry);

@@ -231,7 +231,7 @@ namespace InteractEditor.IO
 
             XmlNodeList jointsNodes = (robotNode_ as XmlElement).GetElementsByTagName("joint");
 
-            var array = new List<KeyValuePair<string, string>>();
+            var parentChildLinkNames = new List<KeyValuePair<string, string>>();
 
             for (int i = 0; i < jointsNodes.Count; i++)
             {
@@ -245,12 +245,12 @@ namespace InteractEditor.IO
                     var parentLinkName = ParseString(jointNode["parent"], key);
                     var childLinkName = ParseString(jointNode["child"], key);
 
-                    array.Add(new KeyValuePair<string, string>(parentLinkName, childLinkName));
+                    parentChildLinkNames.Add(new KeyValuePair<string, string>(parentLinkName, childLinkName));
                     
                 }
             }
 
-            foreach (var parentChild in array)
+            foreach (var parentChild in parentChildLinkNames)
             {
                 for (int i = 0; i < linkNodes_.Count; i++)
                 {

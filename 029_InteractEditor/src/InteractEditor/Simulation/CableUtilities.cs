@@ -128,13 +128,13 @@ namespace InteractEditor.Simulation
             Vector2 offsetGuiEventPos = new Vector2(guiEventPos.x, guiEventPos.y + yOffset / maxY);
             // Keeping the camera distance puts the label at the same depth as the node.
             float d = (center - camera.transform.position).magnitude;
-            Vector3 vector3 = Camera.current.ViewportToWorldPoint(new Vector3(offsetGuiEventPos.x,
+            Vector3 labelPosition = Camera.current.ViewportToWorldPoint(new Vector3(offsetGuiEventPos.x,
                                                                                   offsetGuiEventPos.y,
                                                                                   d));
 
             if (p_showTooltip)
             {
-                Label(vector3, message, style);
+                Label(labelPosition, message, style);
             }
         }
 

@@ -30,12 +30,12 @@ namespace XdeEditor.Assembly
         {
             if (GUILayout.Button("Add New Scenario", new GUILayoutOption[0]))
             {
-                GameObject tmpNewScnGameObject = new GameObject("New Scenario");
-                tmpNewScnGameObject.transform.SetParent(manager.transform);
+                GameObject newScenarioGameObject = new GameObject("New Scenario");
+                newScenarioGameObject.transform.SetParent(manager.transform);
 
-                Undo.AddComponent<XdeAsbScenario>(tmpNewScnGameObject);
+                Undo.AddComponent<XdeAsbScenario>(newScenarioGameObject);
                 // Selects the new scenario in the hierarchy.
-                activeTransform = tmpNewScnGameObject.transform;
+                activeTransform = newScenarioGameObject.transform;
             }
             ShowScenarios();
 
@@ -104,12 +104,12 @@ namespace XdeEditor.Assembly
             char[] delimiters = new char[] { '.' };
 
             string text = obj.GetType().ToString();
-            int num = text.LastIndexOfAny(delimiters);
+            int lastDotIndex = text.LastIndexOfAny(delimiters);
 
-            // num > 0 keeps the full name when there is no dot.
-            if (num > 0)
+            // lastDotIndex > 0 keeps the full name when there is no dot.
+            if (lastDotIndex > 0)
             {
-                text = text.Remove(0, num + 1);
+                text = text.Remove(0, lastDotIndex + 1);
             }
 
             return text;

@@ -411,14 +411,14 @@ namespace InteractEditor.SceneChecker.Checks
 					axisSqrMagnitude = hinJoint.axis.sqrMagnitude;
 					jointType = "hinge joint";
 				}
-				else if (joints[i] is XdeMappedJoint marJoint)
+				else if (joints[i] is XdeMappedJoint mappedJoint)
 				{
-					axisSqrMagnitude = marJoint.axis.sqrMagnitude;
+					axisSqrMagnitude = mappedJoint.axis.sqrMagnitude;
 					jointType = "mapped joint";
 				}
-				else if (joints[i] is XdePointOnLineJoint pointOnLi)
+				else if (joints[i] is XdePointOnLineJoint pointOnLineJoint)
 				{
-					axisSqrMagnitude = pointOnLi.axis.sqrMagnitude;
+					axisSqrMagnitude = pointOnLineJoint.axis.sqrMagnitude;
 					jointType = "point on line joint";
 				}
 				else continue;
