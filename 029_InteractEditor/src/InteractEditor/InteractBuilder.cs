@@ -41,9 +41,9 @@ namespace InteractEditor
             {
                 // Plugins found flat in "_Data/Plugins" are moved into the x86_64 subfolder so
                 // every native file ends up in one place.
-                string temPluginsPath = buildFolderPath + "/" + exeName + "_Data/Plugins";
+                string flatPluginsPath = buildFolderPath + "/" + exeName + "_Data/Plugins";
                 Directory.CreateDirectory(pluginsPath);
-                foreach (var f in Directory.GetFiles(temPluginsPath))
+                foreach (var f in Directory.GetFiles(flatPluginsPath))
                 {
                     string f2 = pluginsPath + "/" + Path.GetFileName(f);
                     File.Move(f, f2);

@@ -25,7 +25,7 @@ namespace InteractEditor.IO
         static       string                         s_registeringPath;
         static       GameObject                      s_robot;
         static       string                         s_robotName;
-        static       int                            s_addInt;
+        static       int                            s_renameCount;
         static       GameObject                      s_base;
         static       GameObject                      s_root;
         static       Dictionary<int, string>        s_nameOfPart;
@@ -46,7 +46,7 @@ namespace InteractEditor.IO
             // created objects into the next. This also means two exports must not run at the same
             // time.
             s_registeringPath = p_registeringPath;
-            s_addInt          = 0;
+            s_renameCount     = 0;
             s_robot           = p_robot;
             s_xmlDoc          = new XmlDocument();
             s_robotName       = p_robot.name.Trim() == "" ? "robot" : p_robot.name;
@@ -219,30 +219,30 @@ namespace InteractEditor.IO
         private static void CreateURDF()
         {
             SamplingState l_ctx;
-            l_ctx.l_robotNode = s_xmlDoc.CreateElement("robot");
-            AddAttribute(l_ctx.l_robotNode, "name", s_robotName);
-            s_xmlDoc.AppendChild(l_ctx.l_robotNode);
+            l_ctx.robotNode = s_xmlDoc.CreateElement("robot");
+            AddAttribute(l_ctx.robotNode, "name", s_robotName);
+            s_xmlDoc.AppendChild(l_ctx.robotNode);
             // The walk starts with a null link name, so only s_root produces a root link with no
             // joint.
-            s_mapping(s_robot, null, ref l_ctx);
+            ConvertHierarchyToUrdf(s_robot, null, ref l_ctx);
         }
 
 
         struct SamplingState
         {
-            public XmlNode l_robotNode;
+            public XmlNode robotNode;
         }
 
-        private static void s_mapping(GameObject p_parent, string p_rootLinkName, ref SamplingState l_ctx)
+        private static void ConvertHierarchyToUrdf(GameObject p_parent, string p_rootLinkName, ref SamplingState p_ctx)
         {
             //Create <link> from root node
             if (p_rootLinkName != null)
             {
-                CreateLink(l_ctx.l_robotNode);
+                CreateLink(p_ctx.robotNode);
             }
             else if (p_parent.GetComponent<XdeJoint>())
             {
-                ConvertJointToUrdf(p_parent, l_ctx.l_robotNode);
+                ConvertJointToUrdf(p_parent, p_ctx.robotNode);
             }
 
             //recursion
@@ -250,15 +250,15 @@ namespace InteractEditor.IO
             {
                 // The root object is the only child passed with a name, so it becomes a link and
                 // not a joint. Every other child is converted only if it carries an XdeJoint.
-                if(child.gameObject != s_root) s_mapping(child.gameObject, null, ref l_ctx);
-                else s_mapping(child.gameObject, s_root.name, ref l_ctx);
+                if(child.gameObject != s_root) ConvertHierarchyToUrdf(child.gameObject, null, ref p_ctx);
+                else ConvertHierarchyToUrdf(child.gameObject, s_root.name, ref p_ctx);
             }
 
         }
 
         private static void RenamePartSame(GameObject p_gameObject)
         {
-            var newName = $"{p_gameObject.name} ({s_addInt += 1})";
+            var newName = $"{p_gameObject.name} ({s_renameCount += 1})";
             Debug.LogWarning($"The name {p_gameObject.name} is not unique in the robot. Your part named " +
                              $"{p_gameObject.name} is going to be renamed by " +
                              $"{newName} in the URDF", p_gameObject);
@@ -270,7 +270,7 @@ namespace InteractEditor.IO
 
         private static void RenamePartEmpty(GameObject p_gameObject)
         {
-            var newName = $"Part ({s_addInt += 1})";
+            var newName = $"Part ({s_renameCount += 1})";
             Debug.LogWarning("A joint or rigidbody with an empty name was found in the robot." +
                              $"Your part named is going to be renamed by " +
                              $"{newName} in the URDF");

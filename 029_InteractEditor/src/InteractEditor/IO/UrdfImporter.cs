@@ -741,10 +741,10 @@ namespace InteractEditor.IO
             meshPath = meshPath.Replace('/', sep);
 
 
-            return RetrievePathHat(meshPath, p_context);
+            return RetrievePathFromUrdfFolder(meshPath, p_context);
         }
 
-        private string RetrievePathHat(string p_relative, UrdfContext p_context)
+        private string RetrievePathFromUrdfFolder(string p_relative, UrdfContext p_context)
         {
             return RetrievePath(Directory.GetParent(p_context.UrdfFile).ToString(), p_relative);
         }
