@@ -1182,20 +1182,20 @@ namespace InteractEditor.IO
                         switch (visual.visualUrdfGeometry)
                         {
                             case UrdfContext.UrdfGeometry.BOX:
-                            GameObject p_gameObject0 = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                            GameObjectSetup(p_gameObject0, p_context, visual, collGr);
+                            GameObject boxObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                            GameObjectSetup(boxObject, p_context, visual, collGr);
                             break;
 
                             case UrdfContext.UrdfGeometry.CYLINDER:
-                                GameObject p_gameObject1 = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-                                GameObjectSetup(p_gameObject1, p_context, visual, collGr);
+                                GameObject cylinderObject = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+                                GameObjectSetup(cylinderObject, p_context, visual, collGr);
                                 break;
 
                             // This default also catches the NULL geometry type, so an unrecognised
                             // shape shows up as a sphere.
                             default:
-                                GameObject p_gameObject2 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-                                GameObjectSetup(p_gameObject2, p_context, visual, collGr);
+                                GameObject sphereObject = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+                                GameObjectSetup(sphereObject, p_context, visual, collGr);
                                 break;
                         }
                     }
@@ -1223,7 +1223,7 @@ namespace InteractEditor.IO
         {
             // The object is named from the raw URDF path, not the resolved one. GameObjectSetup
             // later reduces that name to the lower-case file name without extension.
-            GameObject p_gameObject = CreateGameObject(p_visual.visualPath);
+            GameObject importedObject = CreateGameObject(p_visual.visualPath);
 
             // Only STL meshes are loaded. Any other extension still gets an empty GameObject set
             // up and parented, but without a mesh.
@@ -1240,12 +1240,12 @@ namespace InteractEditor.IO
                     Debug.LogWarning("No mesh found in " + p_path + "!");
                 }
                 // on ajoute un mesh renderer
-                p_gameObject.AddComponent<MeshRenderer>();
+                importedObject.AddComponent<MeshRenderer>();
                 // When the STL yields no mesh, a renderer and filter are still added with a null
                 // mesh, so a later setup step still runs on this object.
-                p_gameObject.AddComponent<MeshFilter>().mesh = mesh;
+                importedObject.AddComponent<MeshFilter>().mesh = mesh;
             }
-            GameObjectSetup(p_gameObject, p_context, p_visual, p_collisionGroup);
+            GameObjectSetup(importedObject, p_context, p_visual, p_collisionGroup);
         }
 
         /// <summary>
