@@ -75,12 +75,12 @@ namespace InteractEditor.CustomTools
         /// Keys are stored in one string, each ending in ';'; matching on key plus ';' stops one id
         /// from matching another id that starts with it.
         /// </summary>
-        private static void RegisterBannerKey(string l_key)
+        private static void RegisterBannerKey(string p_key)
         {
             string l_keys = EditorPrefs.GetString(BANNER_LIST_KEY, "");
-            if (!l_keys.Contains(l_key + ";"))
+            if (!l_keys.Contains(p_key + ";"))
             {
-                l_keys += l_key + ";";
+                l_keys += p_key + ";";
                 EditorPrefs.SetString(BANNER_LIST_KEY, l_keys);
             }
         }

@@ -863,17 +863,17 @@ namespace InteractEditor.IO
             
             return urdfLink;
         }
-        private static void CheckVisualPath(UrdfLink.Visual l_visual)
+        private static void CheckVisualPath(UrdfLink.Visual p_visual)
         {
             int i = 1;
-            string l_visualPath = l_visual.visualPath;
+            string l_visualPath = p_visual.visualPath;
             // CheckVisualPath runs before the visual is added to its link, so it only avoids
             // clashes with earlier visuals of the same link. For example, three "arm_gear" visuals
             // become arm_gear, arm_gear01 and arm_gear02, with two digits below 10.
-            while (l_visual.parentLink.m_visuals.Any(l_otherVisual => (l_otherVisual.visualPath.CompareTo(l_visual.visualPath)==0)))
+            while (p_visual.parentLink.m_visuals.Any(l_otherVisual => (l_otherVisual.visualPath.CompareTo(p_visual.visualPath)==0)))
             {
-                if (i<10) l_visual.visualPath = l_visualPath + "0" + i.ToString();
-                else l_visual.visualPath = l_visualPath + i.ToString();
+                if (i<10) p_visual.visualPath = l_visualPath + "0" + i.ToString();
+                else p_visual.visualPath = l_visualPath + i.ToString();
                 i++;
             }
         }

@@ -37,7 +37,7 @@ namespace InteractEditor.IO
         /// <summary>
         /// s'incrémente à chaque parsing d'un matériaux, permet de s'assurer que chaque material ai un nom différent si pas de nom renseigné dans l'urdf
         /// </summary>
-        private int s_colorCount = 0;
+        private int m_colorCount = 0;
 
         /// <summary>
         /// Le nombre de liens importé d'un URDF.
@@ -95,7 +95,7 @@ namespace InteractEditor.IO
 
                     // The counter is reset so the generated names restart at color0 on the next
                     // import. Otherwise a second import would keep counting up.
-                    s_colorCount = 0;
+                    m_colorCount = 0;
                     context.Materials.Clear();
                     context.Progress = 0f;
                 }
@@ -497,10 +497,10 @@ namespace InteractEditor.IO
 
                                 if (!isAlreadyExist)
                                 {
-                                    mat.name = $"{p_robotRoot.name}_color{s_colorCount}";
+                                    mat.name = $"{p_robotRoot.name}_color{m_colorCount}";
 
                                     mat.color = newColor;
-                                    s_colorCount += 1;
+                                    m_colorCount += 1;
 
                                     p_context.Materials.Add(mat.name, mat);
                                     visual.linkMat = mat;
