@@ -270,9 +270,9 @@ namespace RalmeTor.Control
             }
             else
             {
-                d.position = new Vector3(0.0f, 0.0f, 0.0f);
+                d.position = Vector3.zero;
             }
-            d.rotation = new Quaternion(0.0f, 0.0f, 0.0f, 1.0f);
+            d.rotation = Quaternion.identity;
 
             // Existing entries keep their show flag and ratio; only the offset is updated.
             if (!bodyRatios.ContainsKey(body))

@@ -263,7 +263,7 @@ namespace RalmeTor.Control
                 return;
 
             Transform frameTransform = externalWrenches[wrenchId].wrench.frame;
-            Displacement disp = new Displacement(center, new Quaternion(0.0f, 0.0f, 0.0f, 1.0f));
+            Displacement disp = new Displacement(center, Quaternion.identity);
             disp.ToTransformLocal(frameTransform);
         }
 
