@@ -515,10 +515,10 @@ namespace RalmeTor.Assembly
                     {
                         // With no renderer, a box is built from the part's position and local
                         // scale, then its extents are scaled by 0.01.
-                        Bounds _tmp = new Bounds(part.transform.position, part.transform.localScale);
-                        _tmp.extents = Vector3.Scale(_tmp.extents, new Vector3(0.01f, 0.01f, 0.01f));
+                        Bounds partBounds = new Bounds(part.transform.position, part.transform.localScale);
+                        partBounds.extents = Vector3.Scale(partBounds.extents, new Vector3(0.01f, 0.01f, 0.01f));
                         cameraFrustum = GeometryUtility.CalculateFrustumPlanes(head);
-                        if (GeometryUtility.TestPlanesAABB(cameraFrustum, _tmp))
+                        if (GeometryUtility.TestPlanesAABB(cameraFrustum, partBounds))
                         {
                             return true;
                         }
@@ -545,12 +545,12 @@ namespace RalmeTor.Assembly
                             largestRenderer = renderers[0];
                         }
 
-                        Bounds _tmp = largestRenderer.bounds;
+                        Bounds partBounds = largestRenderer.bounds;
                         // Shrinks the box to 1% of its extents, so the test checks roughly the
                         // part's centre rather than any overlap.
-                        _tmp.extents = Vector3.Scale(_tmp.extents, new Vector3(0.01f, 0.01f, 0.01f));
+                        partBounds.extents = Vector3.Scale(partBounds.extents, new Vector3(0.01f, 0.01f, 0.01f));
                         cameraFrustum = GeometryUtility.CalculateFrustumPlanes(head);
-                        if (GeometryUtility.TestPlanesAABB(cameraFrustum, _tmp))
+                        if (GeometryUtility.TestPlanesAABB(cameraFrustum, partBounds))
                         {
                             return true;
                         }

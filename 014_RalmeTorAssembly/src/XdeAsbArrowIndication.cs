@@ -75,20 +75,20 @@ namespace RalmeTor.Assembly
                 // Prefers the unplaced part closest to any keypoint. If that finds nothing, the
                 // first unplaced part in list order is used. If every part is placed,
                 // indicatedPart keeps its previous value.
-                XdeAsbPart tmpPart = FindClosestPart(parts, keypoints);
+                XdeAsbPart closestPart = FindClosestPart(parts, keypoints);
 
-                if (tmpPart != null)
+                if (closestPart != null)
                 {                   
-                    indicatedPart = tmpPart;                                      
+                    indicatedPart = closestPart;                                      
                 }
                 else
                 {
                     // If all parts are placed, loop is broken and theres no new indication part, do nothing
-                    foreach (XdeAsbPart parttmp in parts)
+                    foreach (XdeAsbPart part in parts)
                     {
-                        if (!parttmp.isPlaced)
+                        if (!part.isPlaced)
                         {
-                            indicatedPart = parttmp;
+                            indicatedPart = part;
                             break;
                         }
                     }
@@ -152,9 +152,9 @@ namespace RalmeTor.Assembly
                 return false;
              
              
-            foreach (XdeAsbPart parttmp in parts)
+            foreach (XdeAsbPart part in parts)
             {       
-                if ((parttmp == operatorGraspManipulator.AttachedPartRight) || (parttmp == operatorGraspManipulator.AttachedPartLeft))
+                if ((part == operatorGraspManipulator.AttachedPartRight) || (part == operatorGraspManipulator.AttachedPartLeft))
                 {
                     return true;
                 }
@@ -188,18 +188,18 @@ namespace RalmeTor.Assembly
 
             if(parts != null && keypoints != null)
             {
-                foreach (XdeAsbKeypoint componentclosest in keypoints)
+                foreach (XdeAsbKeypoint keypoint in keypoints)
                 {
-                    foreach (XdeAsbPart parttmp in parts)
+                    foreach (XdeAsbPart part in parts)
                     {
 
-                        if (!parttmp.isPlaced)
+                        if (!part.isPlaced)
                         {
-                            float distance = Vector3.Distance(parttmp.transform.position, componentclosest.transform.position);
+                            float distance = Vector3.Distance(part.transform.position, keypoint.transform.position);
                             if (distance < closestDistance)
                             {
                                 closestDistance = distance;
-                                closestpart = parttmp;
+                                closestpart = part;
                             }
                         }
                     }
@@ -227,17 +227,17 @@ namespace RalmeTor.Assembly
                 for (int i = 0; i < parts.Count; i++)
                 {
 
-                    XdeAsbPart partTmp = parts[i];
+                    XdeAsbPart part = parts[i];
 
-                    if (partTmp.GetComponentsInChildren<Renderer>().Length == 0)
+                    if (part.GetComponentsInChildren<Renderer>().Length == 0)
                     {
                         // A part with no renderers is treated as a box at its position, sized by
                         // its local scale. Its extents are shrunk to 1% so the test acts almost
                         // like a point test.
-                        Bounds boundsTmp1 = new Bounds(partTmp.transform.position, partTmp.transform.localScale);
-                        boundsTmp1.extents = Vector3.Scale(boundsTmp1.extents, new Vector3(0.01f, 0.01f, 0.01f));
+                        Bounds partBounds = new Bounds(part.transform.position, part.transform.localScale);
+                        partBounds.extents = Vector3.Scale(partBounds.extents, new Vector3(0.01f, 0.01f, 0.01f));
                         cameraFrustum = GeometryUtility.CalculateFrustumPlanes(mainCamera);
-                        if (GeometryUtility.TestPlanesAABB(cameraFrustum, boundsTmp1))
+                        if (GeometryUtility.TestPlanesAABB(cameraFrustum, partBounds))
                         {
                             return true;
                         }
@@ -246,7 +246,7 @@ namespace RalmeTor.Assembly
                     }
                     else
                     {
-                        Renderer[] childRenderers = partTmp.GetComponentsInChildren<Renderer>();
+                        Renderer[] childRenderers = part.GetComponentsInChildren<Renderer>();
                         Renderer largestRenderer = null;
 
                         // Only the child renderer with the largest bounds diagonal is tested, and
@@ -266,11 +266,11 @@ namespace RalmeTor.Assembly
                         // cannot be empty in this branch.
                         if (largestRenderer == null)
                             largestRenderer = childRenderers[0];
-                        partRenderer = partTmp.GetComponent<Renderer>();
-                        Bounds boundsTmp = largestRenderer.bounds;
-                        boundsTmp.extents = Vector3.Scale(boundsTmp.extents, new Vector3(0.01f, 0.01f, 0.01f));
+                        partRenderer = part.GetComponent<Renderer>();
+                        Bounds partBounds = largestRenderer.bounds;
+                        partBounds.extents = Vector3.Scale(partBounds.extents, new Vector3(0.01f, 0.01f, 0.01f));
                         cameraFrustum = GeometryUtility.CalculateFrustumPlanes(mainCamera);
-                        if (GeometryUtility.TestPlanesAABB(cameraFrustum, boundsTmp))
+                        if (GeometryUtility.TestPlanesAABB(cameraFrustum, partBounds))
                         {
                             return true;
                         }
