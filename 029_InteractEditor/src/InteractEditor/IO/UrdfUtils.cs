@@ -150,9 +150,9 @@ namespace InteractEditor.IO
             switch (GetJointTypeFromTarget(p_target))
             {
                 case JointTypes.HINGE:
-                    return (float)p_target.GetComponent<XdeHingeJoint>().minValue;
+                    return p_target.GetComponent<XdeHingeJoint>().minValue;
                 case JointTypes.PRISMATIC:
-                    return (float)p_target.GetComponent<XdePrismaticJoint>().minValue;
+                    return p_target.GetComponent<XdePrismaticJoint>().minValue;
                 case JointTypes.MAPPED:
                     XdeMappedJoint joint = p_target.GetComponent<XdeMappedJoint>();
                     Transform child = joint.controllingJoint.transform;
@@ -186,9 +186,9 @@ namespace InteractEditor.IO
             switch (GetJointTypeFromTarget(p_target))
             {
                 case JointTypes.HINGE:
-                    return (float)p_target.GetComponent<XdeHingeJoint>().maxValue;
+                    return p_target.GetComponent<XdeHingeJoint>().maxValue;
                 case JointTypes.PRISMATIC:
-                    return (float)p_target.GetComponent<XdePrismaticJoint>().maxValue;
+                    return p_target.GetComponent<XdePrismaticJoint>().maxValue;
                 case JointTypes.MAPPED:
                     XdeMappedJoint joint = p_target.GetComponent<XdeMappedJoint>();
                     Transform child = joint.controllingJoint.transform;
