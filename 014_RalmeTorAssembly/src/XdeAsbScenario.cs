@@ -161,14 +161,14 @@ namespace RalmeTor.Assembly
                 {
                     bool dependenciesForActivationMet = false;
                     bool dependenciesForCompletionMet = false;
-                    foreach (XdeAsbStep mStep in steps)
+                    foreach (XdeAsbStep childStep in steps)
                     {
-                        if (mStep.CheckDependenciesForActivation())
+                        if (childStep.CheckDependenciesForActivation())
                         {
                             dependenciesForActivationMet = true;
                             break;
                         }
-                        XdeAsbLogicalOperator logicalOperator = mStep as XdeAsbLogicalOperator;
+                        XdeAsbLogicalOperator logicalOperator = childStep as XdeAsbLogicalOperator;
 
                         //Verify if a logical operator whose dependencies are validated to complete it
                         //In that case, the scenario can't be completed

@@ -792,17 +792,17 @@ namespace InteractEditor.IO
             }
 
             //For each parts of the joint which is a mesh
-            foreach (Transform mL in GetMeshChildrenOfJoint(p_joint.m_child).ToArray())
+            foreach (Transform meshChild in GetMeshChildrenOfJoint(p_joint.m_child).ToArray())
             {
                 // The visual name is "<link>_<mesh>", and it keys both the STL file name and the
                 // pending-mesh table.
                 UrdfLink.Visual subLink = new UrdfLink.Visual(urdfLink)
                 {
-                    visualPath =  urdfLink.m_linkName + "_" + mL.name
+                    visualPath =  urdfLink.m_linkName + "_" + meshChild.name
                 };
                 CheckVisualPath(subLink);
                 urdfLink.m_visuals.Add(subLink);
-                MeshFilter meshFilter = mL.GetComponent<MeshFilter>();
+                MeshFilter meshFilter = meshChild.GetComponent<MeshFilter>();
                 if (meshFilter != null && meshFilter.sharedMesh != null)
                 {
                     subLink.visualUrdfGeometry = ConvertGeometryToUrdfGeometry(meshFilter.sharedMesh);
@@ -817,16 +817,16 @@ namespace InteractEditor.IO
 
                 subLink.isVisualPrimitive = (subLink.visualUrdfGeometry != UrdfContext.UrdfGeometry.MESH);
 
-                MeshRenderer meshRenderer = mL.GetComponent<MeshRenderer>();
+                MeshRenderer meshRenderer = meshChild.GetComponent<MeshRenderer>();
                 
                 if (meshRenderer != null && meshRenderer.sharedMaterial != null)
                 {
                     subLink.linkMat = meshRenderer.sharedMaterial;
                     Transform t = meshRenderer.transform;
-                    subLink.visualTransform.Translation = ConvertPositionChildToLocalParentCoordinate(unclonedTransform.transform, mL.position);
+                    subLink.visualTransform.Translation = ConvertPositionChildToLocalParentCoordinate(unclonedTransform.transform, meshChild.position);
                     // Visual rotations are turned into radians here, because the Euler angles come
                     // out in degrees.
-                    subLink.visualTransform.Rotation    = ConvertRotationChildToLocalRotationParent(unclonedTransform.transform.rotation , mL.rotation)*Mathf.Deg2Rad;
+                    subLink.visualTransform.Rotation    = ConvertRotationChildToLocalRotationParent(unclonedTransform.transform.rotation , meshChild.rotation)*Mathf.Deg2Rad;
                     subLink.visualTransform.Scale       = t.localScale;
                 }
             }

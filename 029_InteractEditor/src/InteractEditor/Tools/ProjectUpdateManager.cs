@@ -154,12 +154,12 @@ namespace InteractEditor.ProjectTools
 				string fileContent = File.ReadAllText(file, Encoding.UTF8);
 				
 
-				foreach (ScriptHistory sr in p_projectHistory.histories)
+				foreach (ScriptHistory scriptHistory in p_projectHistory.histories)
 				{
-					if(sr.current == null)
+					if(scriptHistory.current == null)
 						continue;
 					
-					foreach (ScriptRecord previousRecord in sr.previous)
+					foreach (ScriptRecord previousRecord in scriptHistory.previous)
 					{
 						Regex r = GetReferenceRegex(previousRecord.guid, previousRecord.fileId);
 						Match match = r.Match(fileContent);
@@ -168,7 +168,7 @@ namespace InteractEditor.ProjectTools
 						{
 							// Every old guid and fileID pair is replaced with the current script's
 							// pair.
-							String newRef = GetReferenceFormat(sr.current.guid, sr.current.fileId); 
+							String newRef = GetReferenceFormat(scriptHistory.current.guid, scriptHistory.current.fileId); 
 							
 							fileContent = r.Replace(fileContent, newRef);
 							// The file is rewritten after each replacement so earlier
