@@ -73,12 +73,12 @@ namespace RalmeTor.Assembly
                     // Exactly one completed dependency, not an odd count: with three completed XOR
                     // is false.
                     isCompleted = false;     // isCompleted is true if there is one completed dependency
-                    int nb = 0;
+                    int xorCompletedCount = 0;
                     foreach (XdeAsbStep s in dependencies)
                     {              // dependencies.
-                        if (s.IsCompleted) { nb++; }
+                        if (s.IsCompleted) { xorCompletedCount++; }
                     }
-                    if (nb == 1) { isCompleted = true; }
+                    if (xorCompletedCount == 1) { isCompleted = true; }
 
                     break;
 
@@ -94,13 +94,13 @@ namespace RalmeTor.Assembly
 
                 case LogicTest.XNOR:     // isCompleted is true if no dependency is completed
                     isCompleted = false;     // or if every dependency is completed.
-                    int nb2 = 0;
+                    int xnorCompletedCount = 0;
                     foreach (XdeAsbStep s in dependencies)
                     {              // dependencies.
-                        if (s.IsCompleted) { nb2++; }
+                        if (s.IsCompleted) { xnorCompletedCount++; }
                     }
                     // With no dependencies both tests hold, so XNOR is true.
-                    if (nb2 == 0 || nb2 == dependencies.Count) { isCompleted = true; }
+                    if (xnorCompletedCount == 0 || xnorCompletedCount == dependencies.Count) { isCompleted = true; }
 
                     break;
 
