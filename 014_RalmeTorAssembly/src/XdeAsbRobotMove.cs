@@ -169,18 +169,18 @@ namespace RalmeTor.Assembly
             }
 
             var distanceToKeypoint = Vector3.Distance(effector.position, keypoint.transform.position);
-            var distanceToKeypoint2 = 0f;
+            var couplerDistanceToKeypoint = 0f;
 
             if (robotCoupling != null && robotCoupling.H_jc_0_t0 != null)
             {
-                distanceToKeypoint2 = Vector3.Distance(robotCoupling.H_jc_0_t0.position, keypoint.transform.position);
+                couplerDistanceToKeypoint = Vector3.Distance(robotCoupling.H_jc_0_t0.position, keypoint.transform.position);
             }
             else if (robotCoupling != null && robotCoupling.H_ref != null)
             {
-                distanceToKeypoint2 = Vector3.Distance(robotCoupling.H_ref.position, keypoint.transform.position);
+                couplerDistanceToKeypoint = Vector3.Distance(robotCoupling.H_ref.position, keypoint.transform.position);
             }
 
-            if (distanceToKeypoint < keypoint.distanceTolerance && distanceToKeypoint2 < keypoint.distanceTolerance)
+            if (distanceToKeypoint < keypoint.distanceTolerance && couplerDistanceToKeypoint < keypoint.distanceTolerance)
             {
                 var fwdAngle = Vector3.Angle(effectorFwd, refFwd);
                 var upAngle = Vector3.Angle(effectorAxisN1, refAxisN1);
