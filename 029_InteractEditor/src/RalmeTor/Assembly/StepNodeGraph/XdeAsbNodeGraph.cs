@@ -169,17 +169,17 @@ namespace RalmeTor.Assembly.StepNodeGraph
 
             // defaultScenario indexes this list, whose order is not sorted, so the chosen scenario
             // can change between calls. An index past the end falls back to the first scenario.
-            XdeAsbScenario[] testList = GameObject.FindObjectsByType<XdeAsbScenario>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-            if (testList.Length > 0)
+            XdeAsbScenario[] scenarios = GameObject.FindObjectsByType<XdeAsbScenario>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            if (scenarios.Length > 0)
             {
                 // Default to the first scenario.
-                if (defaultScenario == -1 || defaultScenario >= testList.Length)
+                if (defaultScenario == -1 || defaultScenario >= scenarios.Length)
                 {
                     defaultScenario = 0;
                 }
 
                 // If we have a valid scenario, add new steps to defaultScenario.
-                sceneTransform = testList[defaultScenario].transform;
+                sceneTransform = scenarios[defaultScenario].transform;
             }
             else
                 sceneTransform = null;
@@ -358,13 +358,13 @@ namespace RalmeTor.Assembly.StepNodeGraph
         {
             foreach (Node n in nodes)
             {
-                XdeAsbNodeStep o = n as XdeAsbNodeStep;
-                if (o.step != null)
+                XdeAsbNodeStep stepNode = n as XdeAsbNodeStep;
+                if (stepNode.step != null)
                 {
-                    o.step.foldoutNode = foldout;
+                    stepNode.step.foldoutNode = foldout;
                     // Collapsing also collapses the event foldout. Expanding leaves it as it was.
                     if (!foldout)
-                        o.foldoutEvent = foldout;
+                        stepNode.foldoutEvent = foldout;
                 }
             }
         }
@@ -386,18 +386,18 @@ namespace RalmeTor.Assembly.StepNodeGraph
             //position all the base nodes first
             foreach (Node n in nodes)
             {
-                XdeAsbNodeStep o = n as XdeAsbNodeStep;
-                if (o.step != null)
+                XdeAsbNodeStep stepNode = n as XdeAsbNodeStep;
+                if (stepNode.step != null)
                 {
-                    if (o.step.dependencies.Count == 0)
+                    if (stepNode.step.dependencies.Count == 0)
                     {
-                        if (!rootSteps.ContainsKey(o.step))
-                            rootSteps.Add(o.step, 1);
+                        if (!rootSteps.ContainsKey(stepNode.step))
+                            rootSteps.Add(stepNode.step, 1);
                     }
                     else
                     {
                         // Only the first dependency decides where the node is placed.
-                        XdeAsbStep dependant = o.step.dependencies[0];
+                        XdeAsbStep dependant = stepNode.step.dependencies[0];
 
                         int siblingOffset = 0;
                         int dependantsCount = 1;
@@ -406,14 +406,14 @@ namespace RalmeTor.Assembly.StepNodeGraph
                         {
                             int listIndex = 0;
 
-                            foreach (Node sib in nodes)
+                            foreach (Node sibling in nodes)
                             {
-                                if (sib != n)
+                                if (sibling != n)
                                 {
-                                    XdeAsbNodeStep sibN = sib as XdeAsbNodeStep;
+                                    XdeAsbNodeStep siblingStepNode = sibling as XdeAsbNodeStep;
                                     // Assumes every other node has a step; a node with a null step
                                     // throws here.
-                                    if (sibN.step.dependencies.Contains(dependant))
+                                    if (siblingStepNode.step.dependencies.Contains(dependant))
                                     {
                                         // index counts nodes before n, so siblings earlier in the
                                         // list push n down one row each.
@@ -425,7 +425,7 @@ namespace RalmeTor.Assembly.StepNodeGraph
                                 listIndex++;
                             }
 
-                            XdeAsbStep rootDependency = GetRootDependency(o.step, new List<XdeAsbStep>(), out int rootDependencyDepth);
+                            XdeAsbStep rootDependency = GetRootDependency(stepNode.step, new List<XdeAsbStep>(), out int rootDependencyDepth);
                             if (rootSteps.TryGetValue(rootDependency, out int siblings))
                             {
                                 if (siblings < dependantsCount)
@@ -440,7 +440,7 @@ namespace RalmeTor.Assembly.StepNodeGraph
                             // Uses the dependency's current position, so the result depends on
                             // node order; a dependency laid out later in this loop moves after its
                             // dependents have been placed.
-                            o.step.nodePosition = o.position = new Vector2(dependant.nodePosition.x + width, dependant.nodePosition.y + siblingOffset * height);
+                            stepNode.step.nodePosition = stepNode.position = new Vector2(dependant.nodePosition.x + width, dependant.nodePosition.y + siblingOffset * height);
                         }
                     }
                 }

@@ -322,19 +322,19 @@ namespace RalmeTor.Assembly.StepNodeGraph
 			// runs even if no selected object has a step.
 			if (Selection.gameObjects.Length != 0)
 			{
-				List<XdeAsbStep> xdeAsbStep = new List<XdeAsbStep>();
+				List<XdeAsbStep> selectedSteps = new List<XdeAsbStep>();
 				foreach (GameObject asbGameObject in Selection.gameObjects)
 				{
 					XdeAsbStep step = asbGameObject.GetComponent<XdeAsbStep>();
 					if (step != null)
 					{
-						xdeAsbStep.Add(step);
+						selectedSteps.Add(step);
 					}
 				}
-				if (xdeAsbStep.Count > 0)
+				if (selectedSteps.Count > 0)
 				{
-					UnityEngine.Object[] objsList = new UnityEngine.Object[xdeAsbStep.Count];
-					for (int i = 0; i < xdeAsbStep.Count; i++) { objsList[i] = xdeAsbStep[i].node; }
+					UnityEngine.Object[] objsList = new UnityEngine.Object[selectedSteps.Count];
+					for (int i = 0; i < selectedSteps.Count; i++) { objsList[i] = selectedSteps[i].node; }
 					Selection.objects = objsList;
 				}
 
