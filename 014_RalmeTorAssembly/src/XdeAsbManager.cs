@@ -109,8 +109,8 @@ namespace RalmeTor.Assembly
                 {
                     foreach (XdeAsbStep step in s.steps)
                     {
-                        XdeAsbPlacing p1 = step as XdeAsbPlacing;
-                        if (p1 != null && p1.Parts.Contains(p))
+                        XdeAsbPlacing placing = step as XdeAsbPlacing;
+                        if (placing != null && placing.Parts.Contains(p))
                         { contained = true; }
                     }
                 }
@@ -229,9 +229,9 @@ namespace RalmeTor.Assembly
                 }
             }
 
-            foreach (XdeAsbScenario s1 in scenarios)
+            foreach (XdeAsbScenario scenario in scenarios)
             {
-                await s1.ReinitialiseAsync();
+                await scenario.ReinitialiseAsync();
             }
 
             // Update resumes only after every scenario finished its own reset.

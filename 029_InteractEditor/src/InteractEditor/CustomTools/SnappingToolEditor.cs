@@ -683,12 +683,12 @@ namespace InteractEditor.CustomTools
                 {
                     // Only the translation column is read, and it is turned back into root-local
                     // space before the target rotation is applied.
-                    var v3 = new Vector3(ghostMesh.matrix[0, 3], ghostMesh.matrix[1, 3], ghostMesh.matrix[2, 3]);
+                    var ghostTranslation = new Vector3(ghostMesh.matrix[0, 3], ghostMesh.matrix[1, 3], ghostMesh.matrix[2, 3]);
                     ghostMatrix.SetTRS(
                         m_targetPosition
                         + m_targetRotation
                         * Quaternion.Inverse(m_objectToBeSnapped.transform.rotation)
-                        * v3,
+                        * ghostTranslation,
                         m_targetRotation
                         * ghostMesh.matrix.rotation,
                         ghostMesh.matrix.lossyScale);
