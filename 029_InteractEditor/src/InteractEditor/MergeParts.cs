@@ -332,8 +332,7 @@ namespace InteractEditor
                     Material[] l_gomats = l_mr.sharedMaterials;
                     for (int imat = 0; imat < l_gomats.Length; imat++)
                     {
-                        Material mat = l_gomats[imat];
-                        if (mat != l_currmat) continue;
+                        if (l_gomats[imat] != l_currmat) continue;
 
                         CombineInstance l_ci = new CombineInstance();
                         l_ci.mesh = mf.sharedMesh;
@@ -439,8 +438,7 @@ namespace InteractEditor
         {
             for (int i = 0; i < m_materials.Count; i++)
             {
-                Material l_mat = m_materials[i];
-                p_materials.Add(l_mat);
+                p_materials.Add(m_materials[i]);
                 p_subtriangles.Add(new List<CombineInstance>());
                 p_subtrianglesVc.Add(0);
                 p_subquads.Add(new List<CombineInstance>());

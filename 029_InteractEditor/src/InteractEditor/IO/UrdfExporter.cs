@@ -414,8 +414,7 @@ namespace InteractEditor.IO
                 // Meshes are placed in a "<urdf path>_sources" folder beside the file. The
                 // filename attribute holds that combined path, not a package URI.
                 var dir = s_registeringPath + "_sources";
-                var f = p_visual.visualPath + ".stl";
-                var meshPath = Path.Combine(dir, f);
+                var meshPath = Path.Combine(dir, p_visual.visualPath + ".stl");
 
                 if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
 
