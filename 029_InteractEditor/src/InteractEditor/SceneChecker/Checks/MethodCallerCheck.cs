@@ -44,10 +44,8 @@ namespace InteractEditor.SceneChecker.Checks
 				{
 					for (int j = 0; j < context.SpaceMouseMatchers[i].callbacks.Length; ++j)
 					{
-						// Space mouse callbacks are cast to XdeDeviceCallback to reach their
-						// caller.
 						methodCallerSources.Add(new KeyValuePair<MethodCaller, MonoBehaviour>(
-							((XdeDevice.XdeDeviceCallback)context.SpaceMouseMatchers[i].callbacks[j]).caller, context.SpaceMouseMatchers[i]
+							context.SpaceMouseMatchers[i].callbacks[j].caller, context.SpaceMouseMatchers[i]
 						));
 					}
 				}
