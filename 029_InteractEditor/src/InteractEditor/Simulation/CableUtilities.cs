@@ -101,7 +101,7 @@ namespace InteractEditor.Simulation
                     ? position
                     : cableGameObject.transform.TransformPoint(position);
 
-            float cableRadius = ((XdeRendering.XdeFlexibleRenderer)this.cableRenderer).Radius;
+            float cableRadius = this.cableRenderer.Radius;
             var normal = rotation * new Vector3(0, 1, 0);
 
             color = Color.white;
