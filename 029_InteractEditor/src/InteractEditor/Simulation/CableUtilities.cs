@@ -102,7 +102,7 @@ namespace InteractEditor.Simulation
                     : cableGameObject.transform.TransformPoint(position);
 
             float cableRadius = this.cableRenderer.Radius;
-            var normal = rotation * new Vector3(0, 1, 0);
+            var normal = rotation * Vector3.up;
 
             color = Color.white;
 
