@@ -237,7 +237,7 @@ namespace InteractEditor.Simulation
                             // Only the upper triangle is copied from the column-major tensor. The
                             // entry m12 is the x of column 1, which is row 1, column 2. The matrix
                             // is symmetric, so the lower triangle is implied.
-                            var i_i = new Matrix3s
+                            rigidBody.inertiaMatrix = new Matrix3s
                             {
                                 m11 = solidProperties.inertiaTensor.c0.x,
                                 m12 = solidProperties.inertiaTensor.c1.x,
@@ -246,7 +246,6 @@ namespace InteractEditor.Simulation
                                 m23 = solidProperties.inertiaTensor.c2.y,
                                 m33 = solidProperties.inertiaTensor.c2.z
                             };
-                            rigidBody.inertiaMatrix = i_i;
                         }
                     }
                 }
