@@ -420,13 +420,13 @@ namespace RalmeTor.Assembly
 
             if (partTransform != null && keypoints != null)
             {
-                foreach (XdeAsbKeypoint i in keypoints)
+                foreach (XdeAsbKeypoint keypoint in keypoints)
                 {
-                    float distance = Vector3.Distance(partTransform.position, i.GetComponent<Transform>().position);
+                    float distance = Vector3.Distance(partTransform.position, keypoint.GetComponent<Transform>().position);
                     if (distance < minDistance)
                     {
                         minDistance = distance;
-                        closestKeypoint = i;
+                        closestKeypoint = keypoint;
                     }
                 }
 

@@ -239,17 +239,17 @@ namespace RalmeTor.Assembly
                     bool dependenciesForActivationMet = false;
                     bool dependenciesForCompletionMet = false;
 
-                    foreach (XdeAsbStep mStep in steps)
+                    foreach (XdeAsbStep childStep in steps)
                     {
                         //This step, or a step that can be activated with the completion if this step, has not been completed
-                        if (mStep.CheckDependenciesForActivation())
+                        if (childStep.CheckDependenciesForActivation())
                         {
                             dependenciesForActivationMet = true;
                             break;
                         }
 
                         //This step is not completed, but may be with the completion of this one
-                        XdeAsbLogicalOperator logicalOperator = mStep as XdeAsbLogicalOperator;
+                        XdeAsbLogicalOperator logicalOperator = childStep as XdeAsbLogicalOperator;
                         if (logicalOperator != null && logicalOperator.TestDependenciesForCompletion())
                         {
                             dependenciesForCompletionMet = true;
@@ -264,12 +264,12 @@ namespace RalmeTor.Assembly
                     bool completedSimultaneously = true;
                     if (!dependenciesForActivationMet && !dependenciesForCompletionMet)
                     {
-                        foreach (XdeAsbStep vStep in activeSteps)
+                        foreach (XdeAsbStep activeStep in activeSteps)
                         {
-                            XdeAsbLogicalOperator logicalOperator = vStep as XdeAsbLogicalOperator;
+                            XdeAsbLogicalOperator logicalOperator = activeStep as XdeAsbLogicalOperator;
                             // Logical operators are ignored here; only ordinary active steps must
                             // all be completed.
-                            if (logicalOperator == null && !vStep.IsCompleted)
+                            if (logicalOperator == null && !activeStep.IsCompleted)
                             {
                                 completedSimultaneously = false;
                                 break;
