@@ -59,21 +59,21 @@ namespace xde.client.core
             // The total must equal what serialize writes, with each key string plus its value.
             // Every field added here needs the same key, type and position in serialize and
             // deserialize, and the header counts must change with it.
-            int size = 0 + (int)xsm_headers.headerSize3(5); // 5 members 
-            { string key = "component_data"; size += (int)xde_string.size(ref key) + (int)xde_component_data.size(ref this.m_xsm_component_data); } 
-            { string key = "parent"; size += (int)xde_string.size(ref key) + (int)base.size(); } 
-            { string key = "references"; size += (int)xde_string.size(ref key) + (int)xsm_headers.headerSize3(0); } // empty 
-            { string key = "sub_components"; size += (int)xde_string.size(ref key) + (int)xsm_headers.headerSize3(0); } // empty 
-            { string parameters_key = "parameters"; size += (int)xde_string.size(ref parameters_key) + (int)xsm_headers.headerSize3(9); // 9 members
-            { string key = "center"; size += (int)xde_string.size(ref key) + (int)xde_vector3d.size(ref this.p_center); }
-            { string key = "axisU"; size += (int)xde_string.size(ref key) + (int)xde_vector3d.size(ref this.p_axisU); }
-            { string key = "axisV"; size += (int)xde_string.size(ref key) + (int)xde_vector3d.size(ref this.p_axisV); }
-            { string key = "initial_positions"; size += (int)xde_string.size(ref key) + (int)xde_vector2d.size(ref this.p_initial_positions); }
-            { string key = "initial_transVelocity"; size += (int)xde_string.size(ref key) + (int)xde_vector2d.size(ref this.p_initial_transVelocity); }
-            { string key = "initial_rotVelocity"; size += (int)xde_string.size(ref key) + (int)xde_vector3d.size(ref this.p_initial_rotVelocity); }
-            { string key = "reference_positions"; size += (int)xde_string.size(ref key) + (int)xde_vector2d.size(ref this.p_reference_positions); }
-            { string key = "use_damping"; size += (int)xde_string.size(ref key) + (int)xde_bool.size(ref this.p_use_damping); }
-            { string key = "damping"; size += (int)xde_string.size(ref key) + (int)xde_vector2d.size(ref this.p_damping); }
+            int size = 0 + xsm_headers.headerSize3(5); // 5 members 
+            { string key = "component_data"; size += xde_string.size(ref key) + xde_component_data.size(ref this.m_xsm_component_data); } 
+            { string key = "parent"; size += xde_string.size(ref key) + base.size(); } 
+            { string key = "references"; size += xde_string.size(ref key) + xsm_headers.headerSize3(0); } // empty 
+            { string key = "sub_components"; size += xde_string.size(ref key) + xsm_headers.headerSize3(0); } // empty 
+            { string parameters_key = "parameters"; size += xde_string.size(ref parameters_key) + xsm_headers.headerSize3(9); // 9 members
+            { string key = "center"; size += xde_string.size(ref key) + xde_vector3d.size(ref this.p_center); }
+            { string key = "axisU"; size += xde_string.size(ref key) + xde_vector3d.size(ref this.p_axisU); }
+            { string key = "axisV"; size += xde_string.size(ref key) + xde_vector3d.size(ref this.p_axisV); }
+            { string key = "initial_positions"; size += xde_string.size(ref key) + xde_vector2d.size(ref this.p_initial_positions); }
+            { string key = "initial_transVelocity"; size += xde_string.size(ref key) + xde_vector2d.size(ref this.p_initial_transVelocity); }
+            { string key = "initial_rotVelocity"; size += xde_string.size(ref key) + xde_vector3d.size(ref this.p_initial_rotVelocity); }
+            { string key = "reference_positions"; size += xde_string.size(ref key) + xde_vector2d.size(ref this.p_reference_positions); }
+            { string key = "use_damping"; size += xde_string.size(ref key) + xde_bool.size(ref this.p_use_damping); }
+            { string key = "damping"; size += xde_string.size(ref key) + xde_vector2d.size(ref this.p_damping); }
             } 
             return size;
         }
@@ -84,20 +84,20 @@ namespace xde.client.core
             // sub_components and parameters. The count in this header must match the number of
             // blocks written.
             int xsm_bytes = offset; xsm_bytes += xsm_headers.serializeMapHeader(dest, 5, xsm_bytes); // 5 members 
-            { string key = "component_data"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += (int)xde_component_data.serialize(dest, this.m_xsm_component_data, xsm_bytes); } 
-            { string key = "parent"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += base.serialize(dest, xsm_bytes); } 
-            { string key = "references"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 0, xsm_bytes); } // empty 
-            { string key = "sub_components"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 0, xsm_bytes); } // empty 
-            { string parameters_key = "parameters"; xsm_bytes += (int)xde_string.serialize(dest, parameters_key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 9, xsm_bytes); // 9 members
-            { string key = "center"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_center, xsm_bytes); }
-            { string key = "axisU"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_axisU, xsm_bytes); }
-            { string key = "axisV"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_axisV, xsm_bytes); }
-            { string key = "initial_positions"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_initial_positions, xsm_bytes); }
-            { string key = "initial_transVelocity"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_initial_transVelocity, xsm_bytes); }
-            { string key = "initial_rotVelocity"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_initial_rotVelocity, xsm_bytes); }
-            { string key = "reference_positions"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_reference_positions, xsm_bytes); }
-            { string key = "use_damping"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_bool.serialize(dest, this.p_use_damping, xsm_bytes); }
-            { string key = "damping"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_damping, xsm_bytes); }
+            { string key = "component_data"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_component_data.serialize(dest, this.m_xsm_component_data, xsm_bytes); } 
+            { string key = "parent"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += base.serialize(dest, xsm_bytes); } 
+            { string key = "references"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 0, xsm_bytes); } // empty 
+            { string key = "sub_components"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 0, xsm_bytes); } // empty 
+            { string parameters_key = "parameters"; xsm_bytes += xde_string.serialize(dest, parameters_key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 9, xsm_bytes); // 9 members
+            { string key = "center"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_center, xsm_bytes); }
+            { string key = "axisU"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_axisU, xsm_bytes); }
+            { string key = "axisV"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_axisV, xsm_bytes); }
+            { string key = "initial_positions"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_initial_positions, xsm_bytes); }
+            { string key = "initial_transVelocity"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_initial_transVelocity, xsm_bytes); }
+            { string key = "initial_rotVelocity"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_initial_rotVelocity, xsm_bytes); }
+            { string key = "reference_positions"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_reference_positions, xsm_bytes); }
+            { string key = "use_damping"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_bool.serialize(dest, this.p_use_damping, xsm_bytes); }
+            { string key = "damping"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_damping, xsm_bytes); }
             } 
             // Returns bytes written, not the end offset. For example, a call with offset 10 that
             // ends at 130 returns 120.
@@ -249,21 +249,21 @@ return value;
         public override int size() { 
             // Must stay equal to the byte count serialize writes. The five-entry outer map and the
             // nine-entry parameters map have to agree with both serialize and deserialize.
-            int size = 0 + (int)xsm_headers.headerSize3(5); // 5 members 
-            { string key = "component_data"; size += (int)xde_string.size(ref key) + (int)xde_component_data.size(ref this.m_xsm_component_data); } 
-            { string key = "parent"; size += (int)xde_string.size(ref key) + (int)base.size(); } 
-            { string key = "references"; size += (int)xde_string.size(ref key) + (int)xsm_headers.headerSize3(0); } // empty 
-            { string key = "sub_components"; size += (int)xde_string.size(ref key) + (int)xsm_headers.headerSize3(0); } // empty 
-            { string parameters_key = "parameters"; size += (int)xde_string.size(ref parameters_key) + (int)xsm_headers.headerSize3(9); // 9 members
-            { string key = "axisU"; size += (int)xde_string.size(ref key) + (int)xde_vector3d.size(ref this.p_axisU); }
-            { string key = "axisV"; size += (int)xde_string.size(ref key) + (int)xde_vector3d.size(ref this.p_axisV); }
-            { string key = "initial_positions"; size += (int)xde_string.size(ref key) + (int)xde_vector2d.size(ref this.p_initial_positions); }
-            { string key = "initial_transVelocity"; size += (int)xde_string.size(ref key) + (int)xde_vector2d.size(ref this.p_initial_transVelocity); }
-            { string key = "reference_positions"; size += (int)xde_string.size(ref key) + (int)xde_vector2d.size(ref this.p_reference_positions); }
-            { string key = "use_damping"; size += (int)xde_string.size(ref key) + (int)xde_bool.size(ref this.p_use_damping); }
-            { string key = "damping"; size += (int)xde_string.size(ref key) + (int)xde_vector2d.size(ref this.p_damping); }
-            { string key = "use_friction"; size += (int)xde_string.size(ref key) + (int)xde_bool.size(ref this.p_use_friction); }
-            { string key = "dry_friction_limit"; size += (int)xde_string.size(ref key) + (int)xde_vector2d.size(ref this.p_dry_friction_limit); }
+            int size = 0 + xsm_headers.headerSize3(5); // 5 members 
+            { string key = "component_data"; size += xde_string.size(ref key) + xde_component_data.size(ref this.m_xsm_component_data); } 
+            { string key = "parent"; size += xde_string.size(ref key) + base.size(); } 
+            { string key = "references"; size += xde_string.size(ref key) + xsm_headers.headerSize3(0); } // empty 
+            { string key = "sub_components"; size += xde_string.size(ref key) + xsm_headers.headerSize3(0); } // empty 
+            { string parameters_key = "parameters"; size += xde_string.size(ref parameters_key) + xsm_headers.headerSize3(9); // 9 members
+            { string key = "axisU"; size += xde_string.size(ref key) + xde_vector3d.size(ref this.p_axisU); }
+            { string key = "axisV"; size += xde_string.size(ref key) + xde_vector3d.size(ref this.p_axisV); }
+            { string key = "initial_positions"; size += xde_string.size(ref key) + xde_vector2d.size(ref this.p_initial_positions); }
+            { string key = "initial_transVelocity"; size += xde_string.size(ref key) + xde_vector2d.size(ref this.p_initial_transVelocity); }
+            { string key = "reference_positions"; size += xde_string.size(ref key) + xde_vector2d.size(ref this.p_reference_positions); }
+            { string key = "use_damping"; size += xde_string.size(ref key) + xde_bool.size(ref this.p_use_damping); }
+            { string key = "damping"; size += xde_string.size(ref key) + xde_vector2d.size(ref this.p_damping); }
+            { string key = "use_friction"; size += xde_string.size(ref key) + xde_bool.size(ref this.p_use_friction); }
+            { string key = "dry_friction_limit"; size += xde_string.size(ref key) + xde_vector2d.size(ref this.p_dry_friction_limit); }
             } 
             return size;
         }
@@ -272,20 +272,20 @@ return value;
         {
             // Same five-entry outer layout as PointOnPlaneJoint. Only the parameters map differs.
             int xsm_bytes = offset; xsm_bytes += xsm_headers.serializeMapHeader(dest, 5, xsm_bytes); // 5 members 
-            { string key = "component_data"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += (int)xde_component_data.serialize(dest, this.m_xsm_component_data, xsm_bytes); } 
-            { string key = "parent"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += base.serialize(dest, xsm_bytes); } 
-            { string key = "references"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 0, xsm_bytes); } // empty 
-            { string key = "sub_components"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 0, xsm_bytes); } // empty 
-            { string parameters_key = "parameters"; xsm_bytes += (int)xde_string.serialize(dest, parameters_key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 9, xsm_bytes); // 9 members
-            { string key = "axisU"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_axisU, xsm_bytes); }
-            { string key = "axisV"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_axisV, xsm_bytes); }
-            { string key = "initial_positions"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_initial_positions, xsm_bytes); }
-            { string key = "initial_transVelocity"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_initial_transVelocity, xsm_bytes); }
-            { string key = "reference_positions"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_reference_positions, xsm_bytes); }
-            { string key = "use_damping"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_bool.serialize(dest, this.p_use_damping, xsm_bytes); }
-            { string key = "damping"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_damping, xsm_bytes); }
-            { string key = "use_friction"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_bool.serialize(dest, this.p_use_friction, xsm_bytes); }
-            { string key = "dry_friction_limit"; xsm_bytes += (int)xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_dry_friction_limit, xsm_bytes); }
+            { string key = "component_data"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_component_data.serialize(dest, this.m_xsm_component_data, xsm_bytes); } 
+            { string key = "parent"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += base.serialize(dest, xsm_bytes); } 
+            { string key = "references"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 0, xsm_bytes); } // empty 
+            { string key = "sub_components"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 0, xsm_bytes); } // empty 
+            { string parameters_key = "parameters"; xsm_bytes += xde_string.serialize(dest, parameters_key, xsm_bytes); xsm_bytes += xsm_headers.serializeMapHeader(dest, 9, xsm_bytes); // 9 members
+            { string key = "axisU"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_axisU, xsm_bytes); }
+            { string key = "axisV"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector3d.serialize(dest, this.p_axisV, xsm_bytes); }
+            { string key = "initial_positions"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_initial_positions, xsm_bytes); }
+            { string key = "initial_transVelocity"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_initial_transVelocity, xsm_bytes); }
+            { string key = "reference_positions"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_reference_positions, xsm_bytes); }
+            { string key = "use_damping"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_bool.serialize(dest, this.p_use_damping, xsm_bytes); }
+            { string key = "damping"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_damping, xsm_bytes); }
+            { string key = "use_friction"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_bool.serialize(dest, this.p_use_friction, xsm_bytes); }
+            { string key = "dry_friction_limit"; xsm_bytes += xde_string.serialize(dest, key, xsm_bytes); xsm_bytes += xde_vector2d.serialize(dest, this.p_dry_friction_limit, xsm_bytes); }
             } 
             return xsm_bytes - offset;
         }
