@@ -8635,7 +8635,7 @@ public class PhysicsLogManager : IClientComponent
   {
     selected_components = new List<IClientComponent>();
     foreach (long id in m_selected_components_ids.data)
-      selected_components.Add((IClientComponent)m_client.getComponent(id));
+      selected_components.Add(m_client.getComponent(id));
   }
 
   public virtual int update_state(byte[] buffer, int offset)

@@ -61,7 +61,7 @@ namespace RalmeTor.Haptic
             // alarms
             xde_types.vector_int alarms = new xde_types.vector_int();
             // Alarms are read through the device's Unity component cast to UCRaptor.
-            var haptic = (device as RalmeTor.Core.XdeBehaviour).UnityComponent as RalmeTor.Haptic.Component.UCRaptor;
+            var haptic = device.UnityComponent as RalmeTor.Haptic.Component.UCRaptor;
             if (haptic.UpdateAlarms(ref alarms))
             {
                 int alarmNb = alarms.data.Count;

@@ -43,7 +43,7 @@ namespace RalmeTor.Haptic
             }
             // Clears the index when the device is removed or loses its component, so presses are
             // ignored until the index is read again.
-            if (!device || ((XdeBehaviour)device).UnityComponent == null)
+            if (!device || device.UnityComponent == null)
                 deviceIndex = -1;
         }
 

@@ -81,7 +81,7 @@ namespace RalmeTor.Haptic
 
             // alarms
             xde_types.vector_int alarms = new xde_types.vector_int();
-            var haptic = (virtuose as RalmeTor.Core.XdeBehaviour).UnityComponent as RalmeTor.Haptic.Component.UCVirtuose;
+            var haptic = virtuose.UnityComponent as RalmeTor.Haptic.Component.UCVirtuose;
             if (haptic.UpdateAlarms(ref alarms))
             {
                 int alarmNb = alarms.data.Count;

@@ -24,7 +24,7 @@ namespace RalmeTor.Ergo
 
         public override IUnityComponent UnityComponent => m_component;
 
-        internal UCPostureExporter Component => m_component as UCPostureExporter;
+        internal UCPostureExporter Component => m_component;
 
         /// <summary>
         /// Zenject calls this after injection; only behaviours active in the hierarchy register

@@ -74,7 +74,7 @@ namespace RalmeTor.Haptic.Component
             // leaves master null.
             if (XdeBehaviour.EnabledInHierarchy(this.m_behaviour.conductor) && this.m_behaviour.conductor != this.m_behaviour)
             {
-                conductor = ((XdeRaptor)this.m_behaviour.conductor).UnityComponent as UCRaptor;
+                conductor = this.m_behaviour.conductor.UnityComponent as UCRaptor;
             }
 
             this.m_icc.master = (conductor == null ? null : conductor.ClientComponent);

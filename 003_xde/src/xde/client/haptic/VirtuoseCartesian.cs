@@ -390,7 +390,7 @@ public class VirtuoseCartesian : StateProvider {
 	public void write_state(pair_Displacementd_Twistd value, bool force = false) {
 		if (m_client.ComponentsRegistered == false)
 			return;
-		if (((value != (pair_Displacementd_Twistd)(null)) && ((force) || (value != previous_value_state))) || state_first_write) {
+		if (((value != null) && ((force) || (value != previous_value_state))) || state_first_write) {
 			state_first_write = false;
 			int size = xde_pair_Displacementd_Twistd.size(ref value);
 			//serialize the value to clone

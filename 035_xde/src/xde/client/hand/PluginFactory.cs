@@ -21,9 +21,9 @@ public class PluginFactory: IPluginFactory
 	/// </summary>
 	public void loadFactories(List<IModuleFactory> factories)
 	{
-		factories.Add((IModuleFactory)new handModuleFactory());
-		factories.Add((IModuleFactory)new mitten_handModuleFactory());
-		factories.Add((IModuleFactory)new skeletondevicesModuleFactory());
+		factories.Add(new handModuleFactory());
+		factories.Add(new mitten_handModuleFactory());
+		factories.Add(new skeletondevicesModuleFactory());
 	}
 } // class PluginFactory
 
