@@ -119,8 +119,7 @@ namespace xde.client.core
 
 		public virtual System.Collections.Generic.List<IClientComponent> getSubComponents()
 		{
-			var subcomponents = new System.Collections.Generic.List<IClientComponent>();
-			return subcomponents;
+			return new System.Collections.Generic.List<IClientComponent>();
 		}
 
 		public virtual System.Collections.Generic.List<string> getSubComponentsEntities()
@@ -138,8 +137,7 @@ namespace xde.client.core
             // Must match serialize field for field: callers size the destination buffer from this
             // sum. Adding, removing or reordering a field in one method without the other leaves a
             // buffer too short or with unused bytes at the end.
-            int size = 0 + xsm.serialization.msgpack.xsm_headers.headerSize3(5) + xde_types.xde_string.size(ref _constantComponentData) + xde_types.xde_component_data.size(ref this.m_xsm_component_data) + xde_types.xde_string.size(ref _constantParent) + xsm.serialization.msgpack.xsm_headers.headerSize3(0) + xde_types.xde_string.size(ref _constantReferences) + xsm.serialization.msgpack.xsm_headers.headerSize3(1) + xde_types.xde_string.size(ref _constantRules) + xde_types.xde_ref.size(ref rules_ref) + xde_types.xde_string.size(ref _constantSubComponents) + xsm.serialization.msgpack.xsm_headers.headerSize3(0) + xde_types.xde_string.size(ref _constantParameters) + xsm.serialization.msgpack.xsm_headers.headerSize3(5) + xde_types.xde_string.size(ref _constantMtype) + xde_types.core.xde_monitoring_type.size(ref this.p_mtype) + xde_types.xde_string.size(ref _constantMfilter) + xde_types.core.xde_monitoring_filter.size(ref this.p_mfilter) + xde_types.xde_string.size(ref _constantElements) + xde_types.core.xde_monitored_elements.size(ref this.p_elements) + xde_types.xde_string.size(ref _constantMonitoringEnabled) + xde_types.xde_bool.size(ref this.p_monitoring_enabled) + xde_types.xde_string.size(ref _constantTolerance) + xde_types.xde_float.size(ref this.p_tolerance);
-            return size;
+            return 0 + xsm.serialization.msgpack.xsm_headers.headerSize3(5) + xde_types.xde_string.size(ref _constantComponentData) + xde_types.xde_component_data.size(ref this.m_xsm_component_data) + xde_types.xde_string.size(ref _constantParent) + xsm.serialization.msgpack.xsm_headers.headerSize3(0) + xde_types.xde_string.size(ref _constantReferences) + xsm.serialization.msgpack.xsm_headers.headerSize3(1) + xde_types.xde_string.size(ref _constantRules) + xde_types.xde_ref.size(ref rules_ref) + xde_types.xde_string.size(ref _constantSubComponents) + xsm.serialization.msgpack.xsm_headers.headerSize3(0) + xde_types.xde_string.size(ref _constantParameters) + xsm.serialization.msgpack.xsm_headers.headerSize3(5) + xde_types.xde_string.size(ref _constantMtype) + xde_types.core.xde_monitoring_type.size(ref this.p_mtype) + xde_types.xde_string.size(ref _constantMfilter) + xde_types.core.xde_monitoring_filter.size(ref this.p_mfilter) + xde_types.xde_string.size(ref _constantElements) + xde_types.core.xde_monitored_elements.size(ref this.p_elements) + xde_types.xde_string.size(ref _constantMonitoringEnabled) + xde_types.xde_bool.size(ref this.p_monitoring_enabled) + xde_types.xde_string.size(ref _constantTolerance) + xde_types.xde_float.size(ref this.p_tolerance);
         }
 
         public  virtual int serialize(byte[] dest, int offset)

@@ -82,8 +82,7 @@ namespace xde.client.core
 
 		public virtual System.Collections.Generic.List<IClientComponent> getSubComponents()
 		{
-			var subcomponents = new System.Collections.Generic.List<IClientComponent>();
-			return subcomponents;
+			return new System.Collections.Generic.List<IClientComponent>();
 		}
 
 		public virtual System.Collections.Generic.List<string> getSubComponentsEntities()
@@ -176,8 +175,7 @@ namespace xde.client.core
         /// </summary>
         public virtual int update_state(byte[] buffer, int offset)
         {
-            int current_offset = 0;
-            return current_offset;
+            return 0;
         }
         
         

@@ -69,8 +69,7 @@ namespace xde.client.core
 
 		public virtual System.Collections.Generic.List<IClientComponent> getSubComponents()
 		{
-			var subcomponents = new System.Collections.Generic.List<IClientComponent>();
-			return subcomponents;
+			return new System.Collections.Generic.List<IClientComponent>();
 		}
 
 		public virtual System.Collections.Generic.List<string> getSubComponentsEntities()
@@ -86,8 +85,7 @@ namespace xde.client.core
         /// </summary>
         public virtual int size()
         {
-            int size = 0 + xsm.serialization.msgpack.xsm_headers.headerSize3(5) + xde_types.xde_string.size(ref _constantComponentData) + xde_types.xde_component_data.size(ref this.m_xsm_component_data) + xde_types.xde_string.size(ref _constantParent) + xsm.serialization.msgpack.xsm_headers.headerSize3(0) + xde_types.xde_string.size(ref _constantReferences) + xsm.serialization.msgpack.xsm_headers.headerSize3(0) + xde_types.xde_string.size(ref _constantSubComponents) + xsm.serialization.msgpack.xsm_headers.headerSize3(0) + xde_types.xde_string.size(ref _constantParameters) + xsm.serialization.msgpack.xsm_headers.headerSize3(1) + xde_types.xde_string.size(ref _constantContactLawVector) + xde_types.core.xde_contact_law_vector.size(ref this.p_contact_law_vector);
-            return size;
+            return 0 + xsm.serialization.msgpack.xsm_headers.headerSize3(5) + xde_types.xde_string.size(ref _constantComponentData) + xde_types.xde_component_data.size(ref this.m_xsm_component_data) + xde_types.xde_string.size(ref _constantParent) + xsm.serialization.msgpack.xsm_headers.headerSize3(0) + xde_types.xde_string.size(ref _constantReferences) + xsm.serialization.msgpack.xsm_headers.headerSize3(0) + xde_types.xde_string.size(ref _constantSubComponents) + xsm.serialization.msgpack.xsm_headers.headerSize3(0) + xde_types.xde_string.size(ref _constantParameters) + xsm.serialization.msgpack.xsm_headers.headerSize3(1) + xde_types.xde_string.size(ref _constantContactLawVector) + xde_types.core.xde_contact_law_vector.size(ref this.p_contact_law_vector);
         }
 
         public  virtual int serialize(byte[] dest, int offset)
@@ -149,8 +147,7 @@ namespace xde.client.core
         /// </summary>
         public virtual int update_state(byte[] buffer, int offset)
         {
-            int current_offset = 0;
-            return current_offset;
+            return 0;
         }
         
         

@@ -57,13 +57,11 @@ namespace xde.client.core
         }
         public override List<IClientComponent> getSubComponents()
         {
-            List<IClientComponent> components = new List<IClientComponent>();
-            return components;
+            return new List<IClientComponent>();
         }
         public override List<string> getSubComponentsEntities()
         {
-            List<string> components = new List<string>();
-            return components;
+            return new List<string>();
         }
         /// <summary>
         /// Must return exactly the byte count that serialize writes, because the caller sizes the
@@ -236,8 +234,7 @@ namespace xde.client.core
         /// </summary>
         public override int update_state(byte[] buffer, int offset)
         {
-            int s = 0;
-            return s;
+            return 0;
         }
         private bool new_published = false;
         public bool Published

@@ -368,8 +368,7 @@ public void FillComponentData(XST.component_data data)
     /// </summary>
     public virtual int update_state(byte [] buffer, int offset)
     {
-        int of = 0;
-    return of ;
+    return 0;
     }
 
     public bool Published

@@ -97,14 +97,12 @@ namespace xde.client.core
       /// </summary>
       public override List<IClientComponent> getSubComponents()
       {
-        List<IClientComponent> l =  new List<IClientComponent>();
-        return l;
+        return new List<IClientComponent>();
       }
 
       public override List<string> getSubComponentsEntities()
       {
-        List<string> l =  new List<string>();
-        return l;
+        return new List<string>();
       }
 
     /// <summary>

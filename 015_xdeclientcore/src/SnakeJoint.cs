@@ -42,13 +42,11 @@ namespace xde.client.core
         }
         public override List<IClientComponent> getSubComponents()
         {
-            List<IClientComponent> components = new List<IClientComponent>();
-            return components;
+            return new List<IClientComponent>();
         }
         public override List<string> getSubComponentsEntities()
         {
-            List<string> components = new List<string>();
-            return components;
+            return new List<string>();
         }
         /// <summary>
         /// Must match serialize byte for byte. The references map holds exactly two entries:
@@ -188,8 +186,7 @@ namespace xde.client.core
         /// </summary>
         public override int update_state(byte[] buffer, int offset)
         {
-            int s = 0;
-            return s;
+            return 0;
         }
         private bool new_published = false;
         public bool Published

@@ -81,12 +81,10 @@ namespace xde.client.core
 
         public virtual List<IClientComponent> getSubComponents()
         {
-            List<IClientComponent> res = new List<IClientComponent>();
-            return res;
+            return new List<IClientComponent>();
         }
         public virtual List<string> getSubComponentsEntities(){
-             List<string> res = new List<string>();
-             return res;
+             return new List<string>();
         }
 
         /// <summary>
@@ -254,8 +252,7 @@ namespace xde.client.core
         /// </summary>
         public virtual int update_state(byte[] buffer, int offset)
         {
-            int res = 0;
-            return res;
+            return 0;
         }
 
         bool new_published;

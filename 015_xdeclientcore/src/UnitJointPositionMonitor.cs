@@ -32,13 +32,11 @@ namespace xde.client.core
         }
         virtual public List<IClientComponent> getSubComponents()
         {
-            List<IClientComponent> res = new List<IClientComponent>();
-            return res;
+            return new List<IClientComponent>();
         }
         virtual public List<string> getSubComponentsEntities()
         {
-            List<string> res = new List<string>();
-            return res;
+            return new List<string>();
         }
         public long getId() { return m_id; }
         public int getClientId() { return m_client_id; }

@@ -95,14 +95,12 @@ namespace xde.client.haptic
 
         virtual public List<IClientComponent> getSubComponents()
         {
-            var mod_sub_components = new List<IClientComponent>();
-            return mod_sub_components;
+            return new List<IClientComponent>();
         }
 
         virtual public List<String> getSubComponentsEntities()
         {
-            var mod_sub_components = new List<String>();
-            return mod_sub_components;
+            return new List<String>();
         }
 
         /// <summary>

@@ -125,14 +125,12 @@ namespace xde.client.haptic
 
 		public override System.Collections.Generic.List<IClientComponent> getSubComponents()
 		{
-			System.Collections.Generic.List<IClientComponent> res = new System.Collections.Generic.List<IClientComponent>();
-			return res;
+			return new System.Collections.Generic.List<IClientComponent>();
 		}
 
 		public override System.Collections.Generic.List<String> getSubComponentsEntities()
 		{
-			System.Collections.Generic.List<String> res = new System.Collections.Generic.List<String>();
-			return res;
+			return new System.Collections.Generic.List<String>();
 		}
 
 		/// <summary>

@@ -79,14 +79,12 @@ namespace xde.client.haptic
 
 		public virtual System.Collections.Generic.List<IClientComponent> getSubComponents()
 		{
-			System.Collections.Generic.List<IClientComponent> res = new System.Collections.Generic.List<IClientComponent>();
-			return res;
+			return new System.Collections.Generic.List<IClientComponent>();
 		}
 
 		public virtual System.Collections.Generic.List<string> getSubComponentsEntities()
 		{
-			System.Collections.Generic.List<string> res = new System.Collections.Generic.List<string>();
-			return res;
+			return new System.Collections.Generic.List<string>();
 		}
 
 		/// <summary>
@@ -245,8 +243,7 @@ namespace xde.client.haptic
 		/// </summary>
 		public virtual int update_state(byte[] buffer, int offset)
 		{
-			int res = 0;
-			return res;
+			return 0;
 		}
 
 		bool new_published;

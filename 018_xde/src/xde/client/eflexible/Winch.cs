@@ -95,14 +95,12 @@ namespace xde.client.eflexible
 		}
 		public virtual System.Collections.Generic.List<IClientComponent> getSubComponents()
 		{
-			var args___ = new System.Collections.Generic.List<IClientComponent>();
-			return args___;
+			return new System.Collections.Generic.List<IClientComponent>();
 		}
 
 		public virtual System.Collections.Generic.List<string> getSubComponentsEntities()
 		{
-			var args___ = new System.Collections.Generic.List<string>();
-			return args___;
+			return new System.Collections.Generic.List<string>();
 		}
 
 		#region Published_Properties

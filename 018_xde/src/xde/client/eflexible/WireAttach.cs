@@ -202,8 +202,7 @@ namespace xde.client.eflexible
         /// </summary>
         public virtual int update_state(byte[] /*[in ]*/ buffer     /*[in ]*/, int /*[in ]*/ offset)
         {
-            int r = 0;
-            return r;
+            return 0;
         }
 
      private bool new_published = false;
