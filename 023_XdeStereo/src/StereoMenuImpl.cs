@@ -83,13 +83,13 @@ namespace XdeStereo
             SerializedObject tagManager = new SerializedObject(AssetDatabase.LoadAllAssetsAtPath("ProjectSettings/TagManager.asset")[0]);
             SerializedProperty tagsProp = tagManager.FindProperty("tags");
 
-            string sTrVal = "ORIGIN";
+            string tagName = "ORIGIN";
 
             bool found = false;
             for (int i = 0; i < tagsProp.arraySize; i++)
             {
                 var t = tagsProp.GetArrayElementAtIndex(i);
-                if (t.stringValue.Equals(sTrVal)) 
+                if (t.stringValue.Equals(tagName)) 
                 { 
                     found = true; 
                     break; 
@@ -101,7 +101,7 @@ namespace XdeStereo
                 // in the list keep their contents.
                 tagsProp.InsertArrayElementAtIndex(0);
                 SerializedProperty newTag = tagsProp.GetArrayElementAtIndex(0);
-                newTag.stringValue = sTrVal;
+                newTag.stringValue = tagName;
             }
             // This writes the tag list back to the project settings. Without it, the next line's
             // assignment of "ORIGIN" would fail, because Unity rejects tags that are not defined.

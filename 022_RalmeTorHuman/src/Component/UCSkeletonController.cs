@@ -101,21 +101,21 @@ internal class UCSkeletonController : UnityComponent<xde.client.human.SkeletonCo
 			}
 		}
 		
-		// iar counts the disabled targets seen so far, which compacts enabled targets into
+		// disabledCount counts the disabled targets seen so far, which compacts enabled targets into
 		// consecutive slots. For example, if target 1 is disabled, target 2 goes to slot 1. This
 		// relies on enabledTargetsCount matching the targets' enabled flags.
-		int iar = 0;
+		int disabledCount = 0;
 		for (int i = 0; i < m_behaviour.targets.Length; i++)
 		{
 			if (!m_behaviour.targets[i].enabled)
 			{
-				iar ++;
+				disabledCount ++;
 			}
 			else
 			{
-				sendTargets.data[i - iar].first = i;
+				sendTargets.data[i - disabledCount].first = i;
 				// Targets are sent relative to the base frame, computed as inverse(base) * world.
-				sendTargets.data[i - iar].second = (H_base_ref.inverse * Displacementd.FromTransformWorld(m_behaviour.targets[i].position));
+				sendTargets.data[i - disabledCount].second = (H_base_ref.inverse * Displacementd.FromTransformWorld(m_behaviour.targets[i].position));
 			}
 		}
 
