@@ -116,10 +116,10 @@ public class ARTHandDevice: xde.client.core.SkeletonDevice
 		_deserialize_off += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, _deserialize_off, out _dic_size);
 		_deserialize_off += xde_types.xde_string.deserialize(src, out _dic_key, _deserialize_off);
 		_deserialize_off += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, _deserialize_off, out _dic_size);
-		string _key_w7qty="";
-		_deserialize_off += xde_types.xde_string.deserialize(src, out _key_w7qty, _deserialize_off);
+		string _param_key="";
+		_deserialize_off += xde_types.xde_string.deserialize(src, out _param_key, _deserialize_off);
 		_deserialize_off += xde_types.xde_bool.deserialize(src, out this.p_is_y_up, _deserialize_off);
-		_deserialize_off += xde_types.xde_string.deserialize(src, out _key_w7qty, _deserialize_off);
+		_deserialize_off += xde_types.xde_string.deserialize(src, out _param_key, _deserialize_off);
 		_deserialize_off += xde_types.xde_int.deserialize(src, out this.p_hand_id, _deserialize_off);
 		return _deserialize_off - offset;
 	}
