@@ -122,51 +122,51 @@ namespace xde.client.eflexible
 			// too.
 			total_size += xsm.serialization.msgpack.xsm_headers.headerSize3(5); // size of the map
 			// serialize component_data
-			string field_name___ = "component_data";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			string field_name = "component_data";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xde_types.xde_component_data.size(ref m_xsm_component_data); 
-			field_name___ = "parent";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "parent";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xsm.serialization.msgpack.xsm_headers.headerSize3(0); // number of parents
-			field_name___ = "references";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "references";
+			total_size += xde_types.xde_string.size(ref field_name);
 			// Three references: beam, drum and hinge.
 			total_size += xsm.serialization.msgpack.xsm_headers.headerSize3(3); // size of the map
-			field_name___ = "beam";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "beam";
+			total_size += xde_types.xde_string.size(ref field_name);
 			// A null link counts as -1, the same value serialize writes.
 			var beam_ = (beam != null) ? beam.getId() : -1;
 			total_size += xde_types.xde_ref.size(ref beam_);
-			field_name___ = "drum";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "drum";
+			total_size += xde_types.xde_string.size(ref field_name);
 			var drum_ = (drum != null) ? drum.getId() : -1;
 			total_size += xde_types.xde_ref.size(ref drum_);
-			field_name___ = "hinge";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "hinge";
+			total_size += xde_types.xde_string.size(ref field_name);
 			var hinge_ = (hinge != null) ? hinge.getId() : -1;
 			total_size += xde_types.xde_ref.size(ref hinge_);
-			field_name___ = "sub_components";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "sub_components";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xsm.serialization.msgpack.xsm_headers.headerSize3(0); // size of the map
-			field_name___ = "parameters";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "parameters";
+			total_size += xde_types.xde_string.size(ref field_name);
 			// Five parameters; the count and the per-field sizes must match the header and fields
 			// written in serialize.
 			total_size += xsm.serialization.msgpack.xsm_headers.headerSize3(5); // size of the map
-			field_name___ = "name";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "name";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xde_types.xde_string.size(ref p_name);
-			field_name___ = "welding_angle";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "welding_angle";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xde_types.xde_double.size(ref p_welding_angle);
-			field_name___ = "unwelding_angle";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "unwelding_angle";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xde_types.xde_double.size(ref p_unwelding_angle);
-			field_name___ = "start_weld_node";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "start_weld_node";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xde_types.xde_int.size(ref p_start_weld_node);
-			field_name___ = "custom_zero_dir";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "custom_zero_dir";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xde_types.xde_vector3d.size(ref p_custom_zero_dir);
 			return total_size;
 		}
@@ -176,40 +176,40 @@ namespace xde.client.eflexible
 		/// </summary>
 		public virtual int serialize(byte[] dest, int offset)
 		{
-			int used___ = offset;
-			used___ += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, used___);
+			int used = offset;
+			used += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, used);
 			// serialize component_data
-			used___ += xde_types.xde_string.serialize(dest, "component_data", used___);
-			used___ += xde_types.xde_component_data.serialize(dest, m_xsm_component_data, used___);
-			used___ += xde_types.xde_string.serialize(dest, "parent", used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, used___); // sends an empty map, no parents in Unity
-			used___ += xde_types.xde_string.serialize(dest, "references", used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 3, used___);
-			used___ += xde_types.xde_string.serialize(dest, "beam", used___);
+			used += xde_types.xde_string.serialize(dest, "component_data", used);
+			used += xde_types.xde_component_data.serialize(dest, m_xsm_component_data, used);
+			used += xde_types.xde_string.serialize(dest, "parent", used);
+			used += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, used); // sends an empty map, no parents in Unity
+			used += xde_types.xde_string.serialize(dest, "references", used);
+			used += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 3, used);
+			used += xde_types.xde_string.serialize(dest, "beam", used);
 			// A missing link is written as -1 so the references map always has three entries.
 			long beam_ = (beam != null) ? beam.getId() : -1;
-			used___ += xde_types.xde_ref.serialize(dest, beam_, used___);
-			used___ += xde_types.xde_string.serialize(dest, "drum", used___);
+			used += xde_types.xde_ref.serialize(dest, beam_, used);
+			used += xde_types.xde_string.serialize(dest, "drum", used);
 			long drum_ = (drum != null) ? drum.getId() : -1;
-			used___ += xde_types.xde_ref.serialize(dest, drum_, used___);
-			used___ += xde_types.xde_string.serialize(dest, "hinge", used___);
+			used += xde_types.xde_ref.serialize(dest, drum_, used);
+			used += xde_types.xde_string.serialize(dest, "hinge", used);
 			long hinge_ = (hinge != null) ? hinge.getId() : -1;
-			used___ += xde_types.xde_ref.serialize(dest, hinge_, used___);
-			used___ += xde_types.xde_string.serialize(dest, "sub_components", used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, used___); // No sub_components in Unity
-			used___ += xde_types.xde_string.serialize(dest, "parameters", used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, used___);    // parameters structure = 5
-			used___ += xde_types.xde_string.serialize(dest, "name", used___);
-			used___ += xde_types.xde_string.serialize(dest, p_name, used___);
-			used___ += xde_types.xde_string.serialize(dest, "welding_angle", used___);
-			used___ += xde_types.xde_double.serialize(dest, p_welding_angle, used___);
-			used___ += xde_types.xde_string.serialize(dest, "unwelding_angle", used___);
-			used___ += xde_types.xde_double.serialize(dest, p_unwelding_angle, used___);
-			used___ += xde_types.xde_string.serialize(dest, "start_weld_node", used___);
-			used___ += xde_types.xde_int.serialize(dest, p_start_weld_node, used___);
-			used___ += xde_types.xde_string.serialize(dest, "custom_zero_dir", used___);
-			used___ += xde_types.xde_vector3d.serialize(dest, p_custom_zero_dir, used___);
-			return used___ - offset;
+			used += xde_types.xde_ref.serialize(dest, hinge_, used);
+			used += xde_types.xde_string.serialize(dest, "sub_components", used);
+			used += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, used); // No sub_components in Unity
+			used += xde_types.xde_string.serialize(dest, "parameters", used);
+			used += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, used);    // parameters structure = 5
+			used += xde_types.xde_string.serialize(dest, "name", used);
+			used += xde_types.xde_string.serialize(dest, p_name, used);
+			used += xde_types.xde_string.serialize(dest, "welding_angle", used);
+			used += xde_types.xde_double.serialize(dest, p_welding_angle, used);
+			used += xde_types.xde_string.serialize(dest, "unwelding_angle", used);
+			used += xde_types.xde_double.serialize(dest, p_unwelding_angle, used);
+			used += xde_types.xde_string.serialize(dest, "start_weld_node", used);
+			used += xde_types.xde_int.serialize(dest, p_start_weld_node, used);
+			used += xde_types.xde_string.serialize(dest, "custom_zero_dir", used);
+			used += xde_types.xde_vector3d.serialize(dest, p_custom_zero_dir, used);
+			return used - offset;
 		}
 		/// <summary>
 		/// Positional reader: keys are read into throwaway strings and map counts into dummy_size,
@@ -217,42 +217,42 @@ namespace xde.client.eflexible
 		/// </summary>
 		public virtual int deserialize(byte[] src, int offset)
 		{
-			int used___ = offset;
+			int used = offset;
 			int dummy_size = 0;
 			string key = "";
-			used___ += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used___, ref dummy_size); // We don't deserialize the size of the response in C#
+			used += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used, ref dummy_size); // We don't deserialize the size of the response in C#
 			// deserialize component_data
-			used___ += xde_types.xde_string.deserialize(src, ref key, used___);
-			used___ += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref key, used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used___, ref dummy_size);
-			used___ += xde_types.xde_string.deserialize(src, ref key, used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used___, ref dummy_size); // references structure = 3
+			used += xde_types.xde_string.deserialize(src, ref key, used);
+			used += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, used);
+			used += xde_types.xde_string.deserialize(src, ref key, used);
+			used += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used, ref dummy_size);
+			used += xde_types.xde_string.deserialize(src, ref key, used);
+			used += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used, ref dummy_size); // references structure = 3
 			string ref_key = "";
-			used___ += xde_types.xde_string.deserialize(src, ref ref_key, used___); // should be "beam"
-			used___ += xde_types.xde_ref.deserialize(src, ref m_beam_id, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref ref_key, used___); // should be "drum"
-			used___ += xde_types.xde_ref.deserialize(src, ref m_drum_id, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref ref_key, used___); // should be "hinge"
-			used___ += xde_types.xde_ref.deserialize(src, ref m_hinge_id, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref key, used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used___, ref dummy_size);
-			used___ += xde_types.xde_string.deserialize(src, ref key, used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used___, ref dummy_size); // parameters structure = 5
+			used += xde_types.xde_string.deserialize(src, ref ref_key, used); // should be "beam"
+			used += xde_types.xde_ref.deserialize(src, ref m_beam_id, used);
+			used += xde_types.xde_string.deserialize(src, ref ref_key, used); // should be "drum"
+			used += xde_types.xde_ref.deserialize(src, ref m_drum_id, used);
+			used += xde_types.xde_string.deserialize(src, ref ref_key, used); // should be "hinge"
+			used += xde_types.xde_ref.deserialize(src, ref m_hinge_id, used);
+			used += xde_types.xde_string.deserialize(src, ref key, used);
+			used += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used, ref dummy_size);
+			used += xde_types.xde_string.deserialize(src, ref key, used);
+			used += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used, ref dummy_size); // parameters structure = 5
 			string ptr_name = "";
 			// ptr_name takes the key; p_name is the next read and takes the value.
-			used___ += xde_types.xde_string.deserialize(src, ref ptr_name, used___);   // should be "name"
-			used___ += xde_types.xde_string.deserialize(src, ref p_name, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref ptr_name, used___);   // should be "welding_angle"
-			used___ += xde_types.xde_double.deserialize(src, ref p_welding_angle, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref ptr_name, used___);   // should be "unwelding_angle"
-			used___ += xde_types.xde_double.deserialize(src, ref p_unwelding_angle, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref ptr_name, used___);   // should be "start_weld_node"
-			used___ += xde_types.xde_int.deserialize(src, ref p_start_weld_node, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref ptr_name, used___);   // should be "custom_zero_dir"
-			used___ += xde_types.xde_vector3d.deserialize(src, ref p_custom_zero_dir, used___);
+			used += xde_types.xde_string.deserialize(src, ref ptr_name, used);   // should be "name"
+			used += xde_types.xde_string.deserialize(src, ref p_name, used);
+			used += xde_types.xde_string.deserialize(src, ref ptr_name, used);   // should be "welding_angle"
+			used += xde_types.xde_double.deserialize(src, ref p_welding_angle, used);
+			used += xde_types.xde_string.deserialize(src, ref ptr_name, used);   // should be "unwelding_angle"
+			used += xde_types.xde_double.deserialize(src, ref p_unwelding_angle, used);
+			used += xde_types.xde_string.deserialize(src, ref ptr_name, used);   // should be "start_weld_node"
+			used += xde_types.xde_int.deserialize(src, ref p_start_weld_node, used);
+			used += xde_types.xde_string.deserialize(src, ref ptr_name, used);   // should be "custom_zero_dir"
+			used += xde_types.xde_vector3d.deserialize(src, ref p_custom_zero_dir, used);
 
-			return used___ - offset;
+			return used - offset;
 		}
 		#region setup_references
 		/// <summary>
@@ -273,13 +273,13 @@ namespace xde.client.eflexible
 		/// </summary>
 		public virtual int update_state(byte[] buffer, int offset)
 		{
-			int used___ = 0;
+			int used = 0;
 				int size = 0;
-				used___ += xsm.serialization.msgpack.xsm_headers.deserializeArrayHeader(buffer, offset + used___, ref size);
+				used += xsm.serialization.msgpack.xsm_headers.deserializeArrayHeader(buffer, offset + used, ref size);
 				//Publishers
-			    used___ += xde_types.xde_int.deserialize(buffer, ref m_published_weld_index, offset + used___);
+			    used += xde_types.xde_int.deserialize(buffer, ref m_published_weld_index, offset + used);
 			    
-			    return used___;
+			    return used;
 		}
 		#endregion
 		#region Publishers
@@ -296,9 +296,9 @@ namespace xde.client.eflexible
 		public async System.Threading.Tasks.Task<double> call_get_coiled_lengthAsync()
 		{
 			m_client.onOperationStarted.Invoke("get_coiled_length");
-			var res___ = await m_client.XsmClient.call_operation<double>(op_key_get_coiled_length);
+			var res = await m_client.XsmClient.call_operation<double>(op_key_get_coiled_length);
 			m_client.onOperationEnded.Invoke("get_coiled_length");
-			return res___;
+			return res;
 		}
 		/// <summary>
 		/// Same start, await and end sequence as call_get_coiled_lengthAsync, returning an int.
@@ -306,9 +306,9 @@ namespace xde.client.eflexible
 		public async System.Threading.Tasks.Task<int> call_get_last_welded_nodeAsync()
 		{
 			m_client.onOperationStarted.Invoke("get_last_welded_node");
-			var res___ = await m_client.XsmClient.call_operation<int>(op_key_get_last_welded_node);
+			var res = await m_client.XsmClient.call_operation<int>(op_key_get_last_welded_node);
 			m_client.onOperationEnded.Invoke("get_last_welded_node");
-			return res___;
+			return res;
 		}
 		/// <summary>
 		/// Same sequence, returning a Vector3d.
@@ -316,9 +316,9 @@ namespace xde.client.eflexible
 		public async System.Threading.Tasks.Task<xde.unity.math.Vector3d> call_get_zero_angle_vectorAsync()
 		{
 			m_client.onOperationStarted.Invoke("get_zero_angle_vector");
-			var res___ = await m_client.XsmClient.call_operation<xde.unity.math.Vector3d>(op_key_get_zero_angle_vector);
+			var res = await m_client.XsmClient.call_operation<xde.unity.math.Vector3d>(op_key_get_zero_angle_vector);
 			m_client.onOperationEnded.Invoke("get_zero_angle_vector");
-			return res___;
+			return res;
 		}
 		#endregion
 

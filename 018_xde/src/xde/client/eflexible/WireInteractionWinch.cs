@@ -98,37 +98,37 @@ namespace xde.client.eflexible
 			// wrong.
 			total_size += xsm.serialization.msgpack.xsm_headers.headerSize3(5); // size of the map
 			// serialize component_data
-			string field_name___ = "component_data";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			string field_name = "component_data";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xde_types.xde_component_data.size(ref m_xsm_component_data); 
-			field_name___ = "parent";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "parent";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xsm.serialization.msgpack.xsm_headers.headerSize3(0); // number of parents
-			field_name___ = "references";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "references";
+			total_size += xde_types.xde_string.size(ref field_name);
 			// Two references, wire and joint; must equal the count written in serialize.
 			total_size += xsm.serialization.msgpack.xsm_headers.headerSize3(2); // size of the map
-			field_name___ = "wire";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "wire";
+			total_size += xde_types.xde_string.size(ref field_name);
 			// A null link is sized as -1, the same value serialize writes, so the byte counts
 			// agree.
 			var wire_ = (wire != null) ? wire.getId() : -1;
 			total_size += xde_types.xde_ref.size(ref wire_);
-			field_name___ = "joint";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "joint";
+			total_size += xde_types.xde_string.size(ref field_name);
 			var joint_ = (joint != null) ? joint.getId() : -1;
 			total_size += xde_types.xde_ref.size(ref joint_);
-			field_name___ = "sub_components";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "sub_components";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xsm.serialization.msgpack.xsm_headers.headerSize3(0); // size of the map
-			field_name___ = "parameters";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "parameters";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xsm.serialization.msgpack.xsm_headers.headerSize3(2); // size of the map
-			field_name___ = "drum_radius";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "drum_radius";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xde_types.xde_double.size(ref p_drum_radius);
-			field_name___ = "reference_out_length";
-			total_size += xde_types.xde_string.size(ref field_name___);
+			field_name = "reference_out_length";
+			total_size += xde_types.xde_string.size(ref field_name);
 			total_size += xde_types.xde_double.size(ref p_reference_out_length);
 			return total_size;
 		}
@@ -139,32 +139,32 @@ namespace xde.client.eflexible
 		/// </summary>
 		public virtual int serialize(byte[] dest, int offset)
 		{
-			int used___ = offset;
-			used___ += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, used___);
+			int used = offset;
+			used += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, used);
 			// serialize component_data
-			used___ += xde_types.xde_string.serialize(dest, "component_data", used___);
-			used___ += xde_types.xde_component_data.serialize(dest, m_xsm_component_data, used___);
-			used___ += xde_types.xde_string.serialize(dest, "parent", used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, used___); // sends an empty map, no parents in Unity
-			used___ += xde_types.xde_string.serialize(dest, "references", used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 2, used___);
-			used___ += xde_types.xde_string.serialize(dest, "wire", used___);
+			used += xde_types.xde_string.serialize(dest, "component_data", used);
+			used += xde_types.xde_component_data.serialize(dest, m_xsm_component_data, used);
+			used += xde_types.xde_string.serialize(dest, "parent", used);
+			used += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, used); // sends an empty map, no parents in Unity
+			used += xde_types.xde_string.serialize(dest, "references", used);
+			used += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 2, used);
+			used += xde_types.xde_string.serialize(dest, "wire", used);
 			// A missing link goes out as -1 rather than being left out, so the map always keeps
 			// two entries.
 			long wire_ = (wire != null) ? wire.getId() : -1;
-			used___ += xde_types.xde_ref.serialize(dest, wire_, used___);
-			used___ += xde_types.xde_string.serialize(dest, "joint", used___);
+			used += xde_types.xde_ref.serialize(dest, wire_, used);
+			used += xde_types.xde_string.serialize(dest, "joint", used);
 			long joint_ = (joint != null) ? joint.getId() : -1;
-			used___ += xde_types.xde_ref.serialize(dest, joint_, used___);
-			used___ += xde_types.xde_string.serialize(dest, "sub_components", used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, used___); // No sub_components in Unity
-			used___ += xde_types.xde_string.serialize(dest, "parameters", used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 2, used___);    // parameters structure = 2
-			used___ += xde_types.xde_string.serialize(dest, "drum_radius", used___);
-			used___ += xde_types.xde_double.serialize(dest, p_drum_radius, used___);
-			used___ += xde_types.xde_string.serialize(dest, "reference_out_length", used___);
-			used___ += xde_types.xde_double.serialize(dest, p_reference_out_length, used___);
-			return used___ - offset;
+			used += xde_types.xde_ref.serialize(dest, joint_, used);
+			used += xde_types.xde_string.serialize(dest, "sub_components", used);
+			used += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, used); // No sub_components in Unity
+			used += xde_types.xde_string.serialize(dest, "parameters", used);
+			used += xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 2, used);    // parameters structure = 2
+			used += xde_types.xde_string.serialize(dest, "drum_radius", used);
+			used += xde_types.xde_double.serialize(dest, p_drum_radius, used);
+			used += xde_types.xde_string.serialize(dest, "reference_out_length", used);
+			used += xde_types.xde_double.serialize(dest, p_reference_out_length, used);
+			return used - offset;
 		}
 		/// <summary>
 		/// Reads fields by position, not by key. Key strings are read and dropped, so the sender
@@ -172,35 +172,35 @@ namespace xde.client.eflexible
 		/// </summary>
 		public virtual int deserialize(byte[] src, int offset)
 		{
-			int used___ = offset;
+			int used = offset;
 			int dummy_size = 0;
 			string key = "";
-			used___ += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used___, ref dummy_size); // We don't deserialize the size of the response in C#
+			used += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used, ref dummy_size); // We don't deserialize the size of the response in C#
 			// deserialize component_data
-			used___ += xde_types.xde_string.deserialize(src, ref key, used___);
-			used___ += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref key, used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used___, ref dummy_size);
-			used___ += xde_types.xde_string.deserialize(src, ref key, used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used___, ref dummy_size); // references structure = 2
+			used += xde_types.xde_string.deserialize(src, ref key, used);
+			used += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, used);
+			used += xde_types.xde_string.deserialize(src, ref key, used);
+			used += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used, ref dummy_size);
+			used += xde_types.xde_string.deserialize(src, ref key, used);
+			used += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used, ref dummy_size); // references structure = 2
 			string ref_key = "";
-			used___ += xde_types.xde_string.deserialize(src, ref ref_key, used___); // should be "wire"
+			used += xde_types.xde_string.deserialize(src, ref ref_key, used); // should be "wire"
 			// Only the id is stored here; the object link is made later by setup_references, once
 			// every component is known to the client.
-			used___ += xde_types.xde_ref.deserialize(src, ref m_wire_id, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref ref_key, used___); // should be "joint"
-			used___ += xde_types.xde_ref.deserialize(src, ref m_joint_id, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref key, used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used___, ref dummy_size);
-			used___ += xde_types.xde_string.deserialize(src, ref key, used___);
-			used___ += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used___, ref dummy_size); // parameters structure = 2
+			used += xde_types.xde_ref.deserialize(src, ref m_wire_id, used);
+			used += xde_types.xde_string.deserialize(src, ref ref_key, used); // should be "joint"
+			used += xde_types.xde_ref.deserialize(src, ref m_joint_id, used);
+			used += xde_types.xde_string.deserialize(src, ref key, used);
+			used += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used, ref dummy_size);
+			used += xde_types.xde_string.deserialize(src, ref key, used);
+			used += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, used, ref dummy_size); // parameters structure = 2
 			string ptr_name = "";
-			used___ += xde_types.xde_string.deserialize(src, ref ptr_name, used___);   // should be "drum_radius"
-			used___ += xde_types.xde_double.deserialize(src, ref p_drum_radius, used___);
-			used___ += xde_types.xde_string.deserialize(src, ref ptr_name, used___);   // should be "reference_out_length"
-			used___ += xde_types.xde_double.deserialize(src, ref p_reference_out_length, used___);
+			used += xde_types.xde_string.deserialize(src, ref ptr_name, used);   // should be "drum_radius"
+			used += xde_types.xde_double.deserialize(src, ref p_drum_radius, used);
+			used += xde_types.xde_string.deserialize(src, ref ptr_name, used);   // should be "reference_out_length"
+			used += xde_types.xde_double.deserialize(src, ref p_reference_out_length, used);
 
-			return used___ - offset;
+			return used - offset;
 		}
 		#region setup_references
 		/// <summary>
