@@ -119,113 +119,113 @@ public long m_bodyB_id = -1;
         {
             // Must count exactly what serialize writes, piece for piece, or the caller's buffer
             // will be the wrong length.
-            int sizee = 0;
+            int size = 0;
             // Five top-level entries: component_data, parent, references, sub_components and
             // parameters.
-            sizee += global::xsm.serialization.msgpack.xsm_headers.headerSize3(5);
+            size += global::xsm.serialization.msgpack.xsm_headers.headerSize3(5);
             // component data
             string a_0 = "component_data";
-            sizee += global::xde_types.xde_string.size(ref a_0);
-            sizee += global::xde_types.xde_component_data.size(ref m_xsm_component_data);
+            size += global::xde_types.xde_string.size(ref a_0);
+            size += global::xde_types.xde_component_data.size(ref m_xsm_component_data);
             // parent
             string a_1 = "parent";
-            sizee += global::xde_types.xde_string.size(ref a_1);
+            size += global::xde_types.xde_string.size(ref a_1);
             // parent and sub_components are always empty maps, so only their zero-length header is
             // counted.
-            sizee += global::xsm.serialization.msgpack.xsm_headers.headerSize3(0);         
+            size += global::xsm.serialization.msgpack.xsm_headers.headerSize3(0);         
 
             // references
             string a_2 = "references";
-            sizee += global::xde_types.xde_string.size(ref a_2);
-            sizee += global::xsm.serialization.msgpack.xsm_headers.headerSize3(2);         
+            size += global::xde_types.xde_string.size(ref a_2);
+            size += global::xsm.serialization.msgpack.xsm_headers.headerSize3(2);         
 
             string a_3 = "bodyA";
-            sizee += global::xde_types.xde_string.size(ref a_3);
+            size += global::xde_types.xde_string.size(ref a_3);
             // A missing body is counted as ref -1, the same value serialize writes.
             long bodyA_id = bodyA != null ? bodyA.getId() : -1;
-            sizee += global::xde_types.xde_ref.size(ref bodyA_id);
+            size += global::xde_types.xde_ref.size(ref bodyA_id);
             string a_4 = "bodyB";
-            sizee += global::xde_types.xde_string.size(ref a_4);
+            size += global::xde_types.xde_string.size(ref a_4);
             long bodyB_id = bodyB != null ? bodyB.getId() : -1;
-            sizee += global::xde_types.xde_ref.size(ref bodyB_id);
+            size += global::xde_types.xde_ref.size(ref bodyB_id);
 
             // sub_components
             string a_5 = "sub_components";
-            sizee += global::xde_types.xde_string.size(ref a_5);
-            sizee += global::xsm.serialization.msgpack.xsm_headers.headerSize3(0);         
+            size += global::xde_types.xde_string.size(ref a_5);
+            size += global::xsm.serialization.msgpack.xsm_headers.headerSize3(0);         
 
             // parameters
             string a_6 = "parameters";
-            sizee += global::xde_types.xde_string.size(ref a_6);
+            size += global::xde_types.xde_string.size(ref a_6);
             // Five parameters. Keep this count, the one in serialize and the entries below in
             // step.
-            sizee += global::xsm.serialization.msgpack.xsm_headers.headerSize3(5);         
+            size += global::xsm.serialization.msgpack.xsm_headers.headerSize3(5);         
 
                 string a_7_0 = "name";
-                sizee += global::xde_types.xde_string.size(ref a_7_0);
-                sizee += global::xde_types.xde_string.size(ref p_name);
+                size += global::xde_types.xde_string.size(ref a_7_0);
+                size += global::xde_types.xde_string.size(ref p_name);
                 string a_7_1 = "field";
-                sizee += global::xde_types.xde_string.size(ref a_7_1);
-                sizee += global::xde_types.eflexible.xde_tabulated_field.size(ref p_field);
+                size += global::xde_types.xde_string.size(ref a_7_1);
+                size += global::xde_types.eflexible.xde_tabulated_field.size(ref p_field);
                 string a_7_2 = "offsetA";
-                sizee += global::xde_types.xde_string.size(ref a_7_2);
-                sizee += global::xde_types.xde_vector3d.size(ref p_offsetA);
+                size += global::xde_types.xde_string.size(ref a_7_2);
+                size += global::xde_types.xde_vector3d.size(ref p_offsetA);
                 string a_7_3 = "offsetB";
-                sizee += global::xde_types.xde_string.size(ref a_7_3);
-                sizee += global::xde_types.xde_vector3d.size(ref p_offsetB);
+                size += global::xde_types.xde_string.size(ref a_7_3);
+                size += global::xde_types.xde_vector3d.size(ref p_offsetB);
                 string a_7_4 = "enabledAtStart";
-                sizee += global::xde_types.xde_string.size(ref a_7_4);
-                sizee += global::xde_types.xde_bool.size(ref p_enabledAtStart);
+                size += global::xde_types.xde_string.size(ref a_7_4);
+                size += global::xde_types.xde_bool.size(ref p_enabledAtStart);
 
-                return sizee;
+                return size;
 
         }
    	
         public virtual int serialize(byte[] dest, int offset)
         {
-            int sizee = 0;
+            int size = 0;
             // Writes in the same order and with the same counts as size. Returns the number of
             // bytes written, which should equal size().
-            sizee += global::xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, offset + sizee);
+            size += global::xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, offset + size);
             //component data
-            sizee += global::xde_types.xde_string.serialize(dest, "component_data", offset + sizee);
-            sizee += global::xde_types.xde_component_data.serialize(dest, m_xsm_component_data, offset + sizee);
+            size += global::xde_types.xde_string.serialize(dest, "component_data", offset + size);
+            size += global::xde_types.xde_component_data.serialize(dest, m_xsm_component_data, offset + size);
 
             // parent
-                        sizee += global::xde_types.xde_string.serialize(dest, "parent", offset + sizee);
-            sizee += global::xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, offset + sizee);
+                        size += global::xde_types.xde_string.serialize(dest, "parent", offset + size);
+            size += global::xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, offset + size);
             
             // references
-                        sizee += global::xde_types.xde_string.serialize(dest, "references", offset + sizee);
-            sizee += global::xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 2, offset + sizee);
-            sizee += global::xde_types.xde_string.serialize(dest, "bodyA", offset + sizee);
+                        size += global::xde_types.xde_string.serialize(dest, "references", offset + size);
+            size += global::xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 2, offset + size);
+            size += global::xde_types.xde_string.serialize(dest, "bodyA", offset + size);
             long bodyA_id = bodyA != null ? bodyA.getId() : -1;
-            sizee += global::xde_types.xde_ref.serialize(dest, bodyA_id, offset + sizee);
-            sizee += global::xde_types.xde_string.serialize(dest, "bodyB", offset + sizee);
+            size += global::xde_types.xde_ref.serialize(dest, bodyA_id, offset + size);
+            size += global::xde_types.xde_string.serialize(dest, "bodyB", offset + size);
             long bodyB_id = bodyB != null ? bodyB.getId() : -1;
-            sizee += global::xde_types.xde_ref.serialize(dest, bodyB_id, offset + sizee);
+            size += global::xde_types.xde_ref.serialize(dest, bodyB_id, offset + size);
  
             // components
-            sizee += global::xde_types.xde_string.serialize(dest, "sub_components", offset + sizee);
-            sizee += global::xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, offset + sizee);
+            size += global::xde_types.xde_string.serialize(dest, "sub_components", offset + size);
+            size += global::xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 0, offset + size);
 
             // parameters
-            sizee += global::xde_types.xde_string.serialize(dest, "parameters", offset + sizee);
-            sizee += global::xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, offset + sizee);
+            size += global::xde_types.xde_string.serialize(dest, "parameters", offset + size);
+            size += global::xsm.serialization.msgpack.xsm_headers.serializeMapHeader(dest, 5, offset + size);
             
             
-                sizee += global::xde_types.xde_string.serialize(dest, "name", offset + sizee);
-                sizee += global::xde_types.xde_string.serialize(dest, p_name, offset + sizee);
-                sizee += global::xde_types.xde_string.serialize(dest, "field", offset + sizee);
-                sizee += global::xde_types.eflexible.xde_tabulated_field.serialize(dest, p_field, offset + sizee);
-                sizee += global::xde_types.xde_string.serialize(dest, "offsetA", offset + sizee);
-                sizee += global::xde_types.xde_vector3d.serialize(dest, p_offsetA, offset + sizee);
-                sizee += global::xde_types.xde_string.serialize(dest, "offsetB", offset + sizee);
-                sizee += global::xde_types.xde_vector3d.serialize(dest, p_offsetB, offset + sizee);
-                sizee += global::xde_types.xde_string.serialize(dest, "enabledAtStart", offset + sizee);
-                sizee += global::xde_types.xde_bool.serialize(dest, p_enabledAtStart, offset + sizee);
+                size += global::xde_types.xde_string.serialize(dest, "name", offset + size);
+                size += global::xde_types.xde_string.serialize(dest, p_name, offset + size);
+                size += global::xde_types.xde_string.serialize(dest, "field", offset + size);
+                size += global::xde_types.eflexible.xde_tabulated_field.serialize(dest, p_field, offset + size);
+                size += global::xde_types.xde_string.serialize(dest, "offsetA", offset + size);
+                size += global::xde_types.xde_vector3d.serialize(dest, p_offsetA, offset + size);
+                size += global::xde_types.xde_string.serialize(dest, "offsetB", offset + size);
+                size += global::xde_types.xde_vector3d.serialize(dest, p_offsetB, offset + size);
+                size += global::xde_types.xde_string.serialize(dest, "enabledAtStart", offset + size);
+                size += global::xde_types.xde_bool.serialize(dest, p_enabledAtStart, offset + size);
 
-            return sizee;
+            return size;
 
         }
 
