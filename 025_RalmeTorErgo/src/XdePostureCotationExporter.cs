@@ -76,7 +76,7 @@ namespace RalmeTor.Ergo
                 // The 46 posture parameters are indexed by position and named through the
                 // PostureParameters enum cast, so this count must agree with WriteData and
                 // ReadData.
-                for (int p = 0; p < 46; ++p)
+                for (int p = 0; p < XdePosture.ParameterCount; ++p)
                 {
                     titles.Append(SingleTitleToString(((PostureParameters)p).ToString()));
                 }
@@ -102,7 +102,7 @@ namespace RalmeTor.Ergo
             }
             if (postureCotation)
             {
-                for (int p = 0; p < 46; ++p)
+                for (int p = 0; p < XdePosture.ParameterCount; ++p)
                 {
                     // Zeros are written when there is no posture so that every row keeps the same
                     // width as the title row.
@@ -142,7 +142,7 @@ namespace RalmeTor.Ergo
             // replayed posture parameters.
             if (postureCotation && postureCotation.posture)
             {
-                for (int p = 0; p < 46; ++p)
+                for (int p = 0; p < XdePosture.ParameterCount; ++p)
                 {
                     float paramValue = 0;
                     i = StringToFloat(data, i, ref paramValue);

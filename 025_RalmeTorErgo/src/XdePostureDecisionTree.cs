@@ -53,7 +53,7 @@ namespace RalmeTor.Ergo
             variables.Clear();
             // 46 is taken as the number of posture_parameters values; each variable is named after
             // its enum value, in enum order.
-            for (int i = 0; i < 46; i++)
+            for (int i = 0; i < XdePosture.ParameterCount; i++)
                 variables.data.Add(new DecisionTree.DTVariable(((xde_types.ergo.posture_parameters)i).ToString(), true, 2, true));
         }
 
