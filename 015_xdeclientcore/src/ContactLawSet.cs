@@ -74,9 +74,8 @@ namespace xde.client.core
 
 		public virtual System.Collections.Generic.List<string> getSubComponentsEntities()
 		{
-			var subcomponents = new System.Collections.Generic.List<string>();
 			
-			return subcomponents;
+			return new System.Collections.Generic.List<string>();
 		}
 
         /// <summary>

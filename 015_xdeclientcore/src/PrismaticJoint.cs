@@ -446,11 +446,10 @@ namespace xde.client.core
     /// </summary>
     public override int update_state(byte[] buffer, int offset)
     {
-      int size = 0;
       
       
       
-      return size;
+      return 0;
     }
 
 

@@ -139,10 +139,9 @@ namespace xde.client.core
         public override int update_state(byte[] buffer, int offset)
         {
             // No state bytes are consumed, so callers that advance by this result stay at offset.
-            int xsm_bytes = 0;
             
 
-            return xsm_bytes;
+            return 0;
         }
 
 		 /// <summary>
@@ -324,10 +323,9 @@ return value;
         public override int update_state(byte[] buffer, int offset)
         {
             // No state bytes are consumed by this joint.
-            int xsm_bytes = 0;
             
 
-            return xsm_bytes;
+            return 0;
         }
 
 		 public bool Published

@@ -4324,13 +4324,11 @@ namespace xde_types
         }
         public static xde_types.position_sensor_data default_value()
         {
-            var res = new xde_types.position_sensor_data();
-            return res;
+            return new xde_types.position_sensor_data();
         }
         public static xde_types.position_sensor_data random_value()
         {
-            var res = new xde_types.position_sensor_data();
-            return res;
+            return new xde_types.position_sensor_data();
         }
         public void Write(Stream dest, xde_types.position_sensor_data value)
         {

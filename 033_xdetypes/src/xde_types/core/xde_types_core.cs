@@ -752,13 +752,11 @@ namespace xde_types.core
         }
         public static xde_types.core.monitored_elements default_value()
         {
-            var res = new xde_types.core.monitored_elements();
-            return res;
+            return new xde_types.core.monitored_elements();
         }
         public static xde_types.core.monitored_elements random_value()
         {
-            var res = new xde_types.core.monitored_elements();
-            return res;
+            return new xde_types.core.monitored_elements();
         }
         public void Write(Stream dest, xde_types.core.monitored_elements value)
         {
@@ -831,13 +829,11 @@ namespace xde_types.core
         }
         public static xde_types.core.monitoring_rule_list default_value()
         {
-            var res = new xde_types.core.monitoring_rule_list();
-            return res;
+            return new xde_types.core.monitoring_rule_list();
         }
         public static xde_types.core.monitoring_rule_list random_value()
         {
-            var res = new xde_types.core.monitoring_rule_list();
-            return res;
+            return new xde_types.core.monitoring_rule_list();
         }
         public void Write(Stream dest, xde_types.core.monitoring_rule_list value)
         {
@@ -910,13 +906,11 @@ namespace xde_types.core
         }
         public static xde_types.core.contact_law default_value()
         {
-            var res = new xde_types.core.contact_law();
-            return res;
+            return new xde_types.core.contact_law();
         }
         public static xde_types.core.contact_law random_value()
         {
-            var res = new xde_types.core.contact_law();
-            return res;
+            return new xde_types.core.contact_law();
         }
         public void Write(Stream dest, xde_types.core.contact_law value)
         {
@@ -989,13 +983,11 @@ namespace xde_types.core
         }
         public static xde_types.core.contact_law_vector default_value()
         {
-            var res = new xde_types.core.contact_law_vector();
-            return res;
+            return new xde_types.core.contact_law_vector();
         }
         public static xde_types.core.contact_law_vector random_value()
         {
-            var res = new xde_types.core.contact_law_vector();
-            return res;
+            return new xde_types.core.contact_law_vector();
         }
         public void Write(Stream dest, xde_types.core.contact_law_vector value)
         {
@@ -1092,13 +1084,11 @@ namespace xde_types.core
         }
         public static xde_types.core.group_contact_events default_value()
         {
-            var res = new xde_types.core.group_contact_events();
-            return res;
+            return new xde_types.core.group_contact_events();
         }
         public static xde_types.core.group_contact_events random_value()
         {
-            var res = new xde_types.core.group_contact_events();
-            return res;
+            return new xde_types.core.group_contact_events();
         }
         public void Write(Stream dest, xde_types.core.group_contact_events value)
         {
@@ -1181,13 +1171,11 @@ namespace xde_types.core
         }
         public static xde_types.core.interference_list default_value()
         {
-            var res = new xde_types.core.interference_list();
-            return res;
+            return new xde_types.core.interference_list();
         }
         public static xde_types.core.interference_list random_value()
         {
-            var res = new xde_types.core.interference_list();
-            return res;
+            return new xde_types.core.interference_list();
         }
         public void Write(Stream dest, xde_types.core.interference_list value)
         {
@@ -1260,13 +1248,11 @@ namespace xde_types.core
         }
         public static xde_types.core.skeleton_tracker_state default_value()
         {
-            var res = new xde_types.core.skeleton_tracker_state();
-            return res;
+            return new xde_types.core.skeleton_tracker_state();
         }
         public static xde_types.core.skeleton_tracker_state random_value()
         {
-            var res = new xde_types.core.skeleton_tracker_state();
-            return res;
+            return new xde_types.core.skeleton_tracker_state();
         }
         public void Write(Stream dest, xde_types.core.skeleton_tracker_state value)
         {

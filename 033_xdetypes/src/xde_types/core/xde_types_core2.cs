@@ -3216,13 +3216,11 @@ namespace xde_types.core
         }
         public static xde_types.core.wrench default_value()
         {
-            var res = new xde_types.core.wrench();
-            return res;
+            return new xde_types.core.wrench();
         }
         public static xde_types.core.wrench random_value()
         {
-            var res = new xde_types.core.wrench();
-            return res;
+            return new xde_types.core.wrench();
         }
         public void Write(Stream dest, xde_types.core.wrench value)
         {
@@ -3295,13 +3293,11 @@ namespace xde_types.core
         }
         public static xde_types.core.wrenchf default_value()
         {
-            var res = new xde_types.core.wrenchf();
-            return res;
+            return new xde_types.core.wrenchf();
         }
         public static xde_types.core.wrenchf random_value()
         {
-            var res = new xde_types.core.wrenchf();
-            return res;
+            return new xde_types.core.wrenchf();
         }
         public void Write(Stream dest, xde_types.core.wrenchf value)
         {
@@ -3374,13 +3370,11 @@ namespace xde_types.core
         }
         public static xde_types.core.formf default_value()
         {
-            var res = new xde_types.core.formf();
-            return res;
+            return new xde_types.core.formf();
         }
         public static xde_types.core.formf random_value()
         {
-            var res = new xde_types.core.formf();
-            return res;
+            return new xde_types.core.formf();
         }
         public void Write(Stream dest, xde_types.core.formf value)
         {
@@ -3453,13 +3447,11 @@ namespace xde_types.core
         }
         public static xde_types.core.beam_curvatures default_value()
         {
-            var res = new xde_types.core.beam_curvatures();
-            return res;
+            return new xde_types.core.beam_curvatures();
         }
         public static xde_types.core.beam_curvatures random_value()
         {
-            var res = new xde_types.core.beam_curvatures();
-            return res;
+            return new xde_types.core.beam_curvatures();
         }
         public void Write(Stream dest, xde_types.core.beam_curvatures value)
         {

@@ -85,17 +85,15 @@ namespace xde.client.human
 		
 		public virtual List<IClientComponent> getSubComponents()
 		{
-			List<IClientComponent> _all = new List<IClientComponent>();
 			
-			return _all;
+			return new List<IClientComponent>();
 
 		}
 		public virtual List<string> getSubComponentsEntities()
 		{
-			List<string> _entitiesID = new List<string>();
 			
 
-			return _entitiesID;
+			return new List<string>();
 		}		
 
 		/// <summary>

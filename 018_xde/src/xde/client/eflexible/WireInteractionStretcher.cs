@@ -68,9 +68,8 @@ namespace xde.client.eflexible
 
         public virtual List<string> getSubComponentsEntities()
         {
-            var names = new List<string>();
           
-            return names;
+            return new List<string>();
         }
 
         /// <summary>
