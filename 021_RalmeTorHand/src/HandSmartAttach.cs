@@ -196,9 +196,7 @@ namespace RalmeTor.Hand
             if (detachWhenOutOfField && outfieldTracker != null)
                 await outfieldTracker.DetachAsync();
 
-            bool a = await handTracker.AttachAsync();
-
-            isAttached = a;
+            isAttached = await handTracker.AttachAsync();
             isAttaching = false;
         }
 
