@@ -141,16 +141,16 @@ namespace xde.client.core
         public override int deserialize(byte[] src, int offset)
         {
             int count = offset;
-            int bef = 0;
-            string bid = "";
-            count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref bef);
-            count += xde_types.xde_string.deserialize(src, ref bid, count); count += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, count);
-            count += xde_types.xde_string.deserialize(src, ref bid, count); count += base.deserialize(src, count);
+            int map_size = 0;
+            string key = "";
+            count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref map_size);
+            count += xde_types.xde_string.deserialize(src, ref key, count); count += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, count);
+            count += xde_types.xde_string.deserialize(src, ref key, count); count += base.deserialize(src, count);
             // References and sub_components are read as headers only; any entries in them would be
             // misread as the next key.
-            count += xde_types.xde_string.deserialize(src, ref bid, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref bef);
-            count += xde_types.xde_string.deserialize(src, ref bid, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref bef);
-            count += xde_types.xde_string.deserialize(src, ref bid, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref bef);
+            count += xde_types.xde_string.deserialize(src, ref key, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref map_size);
+            count += xde_types.xde_string.deserialize(src, ref key, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref map_size);
+            count += xde_types.xde_string.deserialize(src, ref key, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref map_size);
             string f = "";
             count += xde_types.xde_string.deserialize(src, ref f, count); count += xde_types.xde_vector3d.deserialize(src, ref p_center, count);
             count += xde_types.xde_string.deserialize(src, ref f, count); count += xde_types.xde_vector3d.deserialize(src, ref p_initial_velocity, count);

@@ -217,21 +217,21 @@ namespace xde.client.core
         public override int deserialize(byte[] src, int offset)
         {
             int count = offset;
-            int bef = 0;
-            string bid = "";
-            // The header counts read into bef are discarded, so a map with a different entry count
+            int map_size = 0;
+            string key = "";
+            // The header counts read into map_size are discarded, so a map with a different entry count
             // than expected is not detected here.
-            count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref bef);
-            count += xde_types.xde_string.deserialize(src, ref bid, count); count += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, count);
-            count += xde_types.xde_string.deserialize(src, ref bid, count); count += base.deserialize(src, count);
+            count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref map_size);
+            count += xde_types.xde_string.deserialize(src, ref key, count); count += xde_types.xde_component_data.deserialize(src, ref m_xsm_component_data, count);
+            count += xde_types.xde_string.deserialize(src, ref key, count); count += base.deserialize(src, count);
             // The references and sub_components maps are read only as headers; any entries inside
             // them would not be skipped and would be read as the next key.
-            count += xde_types.xde_string.deserialize(src, ref bid, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref bef);
-            count += xde_types.xde_string.deserialize(src, ref bid, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref bef);
+            count += xde_types.xde_string.deserialize(src, ref key, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref map_size);
+            count += xde_types.xde_string.deserialize(src, ref key, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref map_size);
             // This header opens the parameters map; the fields below it follow in the order
             // center, axis, h, initial_angle, initial_velocity, reference_angle, limits,
             // tolerance, use_damping, damping, use_friction, dry_friction_limit, weld_at_start.
-            count += xde_types.xde_string.deserialize(src, ref bid, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref bef);
+            count += xde_types.xde_string.deserialize(src, ref key, count); count += xsm.serialization.msgpack.xsm_headers.deserializeMapHeader(src, count, ref map_size);
             string f = "";
             count += xde_types.xde_string.deserialize(src, ref f, count); count += xde_types.xde_vector3d.deserialize(src, ref p_center, count);
             count += xde_types.xde_string.deserialize(src, ref f, count); count += xde_types.xde_vector3d.deserialize(src, ref p_axis, count);
