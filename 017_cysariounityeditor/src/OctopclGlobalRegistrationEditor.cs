@@ -11,13 +11,13 @@ namespace cysario.unity.editor
             DrawDefaultInspector();
 
             // Same pattern: target is cast with as, so a wrong type gives null here.
-            OctopclGlobalRegistration pointsRegistration = target as OctopclGlobalRegistration;
-            pointsRegistration.InitDefaultValues();
+            OctopclGlobalRegistration globalRegistration = target as OctopclGlobalRegistration;
+            globalRegistration.InitDefaultValues();
 
             // Button returns true only on the click event, so Compute runs once per press.
             if (GUILayout.Button("Compute"))
             {
-                pointsRegistration.Compute();
+                globalRegistration.Compute();
             }
         }
     }
