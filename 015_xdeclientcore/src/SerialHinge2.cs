@@ -65,22 +65,22 @@ public class SerialHinge2 :SerialHinge
     // The outer map always has five entries. The last three are written as empty maps, each of
     // which still costs a header.
     result += xsm_headers.headerSize3(5);
-    string map_3 = "component_data";
-    result += xde_string.size(ref map_3);
+    string key = "component_data";
+    result += xde_string.size(ref key);
     result += xde_component_data.size(ref m_xsm_component_data);
-    map_3 = "parent";
-    result += xde_string.size(ref map_3);
+    key = "parent";
+    result += xde_string.size(ref key);
     // The parent entry's size is the whole base encoding, which is nested as the value of the
     // parent key.
     result += base.size();
-    map_3 = "references";
-    result += xde_string.size(ref map_3);
+    key = "references";
+    result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(0);
-    map_3 = "sub_components";
-    result += xde_string.size(ref map_3);
+    key = "sub_components";
+    result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(0);
-    map_3 = "parameters";
-    result += xde_string.size(ref map_3);
+    key = "parameters";
+    result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(0);
     return result;
   }
@@ -116,20 +116,20 @@ public class SerialHinge2 :SerialHinge
   {
     int index = offset;
     int ignore = 0;
-    string vim_serializers_dummy_var_0 = "";
+    string key = "";
 
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
 
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_0, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xde_component_data.deserialize(src, ref this.m_xsm_component_data, index);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_0, index);
+    index += xde_string.deserialize(src, ref key, index);
     // The base class reads its own nested map here, and the index moves past whatever it used.
     index += base.deserialize(src, index);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_0, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_0, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_0, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
     return index-offset;
   }

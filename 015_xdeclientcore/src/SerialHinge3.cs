@@ -65,22 +65,22 @@ public class SerialHinge3 :SerialHinge
     // The outer map always has five entries. The last three are written as empty maps, each of
     // which still costs a header.
     result += xsm_headers.headerSize3(5);
-    string map_4 = "component_data";
-    result += xde_string.size(ref map_4);
+    string key = "component_data";
+    result += xde_string.size(ref key);
     result += xde_component_data.size(ref m_xsm_component_data);
-    map_4 = "parent";
-    result += xde_string.size(ref map_4);
+    key = "parent";
+    result += xde_string.size(ref key);
     // The parent entry's size is the whole base encoding, which is nested as the value of the
     // parent key.
     result += base.size();
-    map_4 = "references";
-    result += xde_string.size(ref map_4);
+    key = "references";
+    result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(0);
-    map_4 = "sub_components";
-    result += xde_string.size(ref map_4);
+    key = "sub_components";
+    result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(0);
-    map_4 = "parameters";
-    result += xde_string.size(ref map_4);
+    key = "parameters";
+    result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(0);
     return result;
   }
@@ -116,20 +116,20 @@ public class SerialHinge3 :SerialHinge
   {
     int index = offset;
     int ignore = 0;
-    string vim_serializers_dummy_var_1 = "";
+    string key = "";
 
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
 
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_1, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xde_component_data.deserialize(src, ref this.m_xsm_component_data, index);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_1, index);
+    index += xde_string.deserialize(src, ref key, index);
     // The base class reads its own nested map here, and the index moves past whatever it used.
     index += base.deserialize(src, index);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_1, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_1, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_1, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
     return index-offset;
   }

@@ -62,21 +62,21 @@ public class UnitJoint :Joint
     int result = 0;
     // The outer map always has five entries, and the empty maps each still cost a header.
     result += xsm_headers.headerSize3(5);
-    string map_5 = "component_data";
-    result += xde_string.size(ref map_5);
+    string key = "component_data";
+    result += xde_string.size(ref key);
     result += xde_component_data.size(ref m_xsm_component_data);
-    map_5 = "parent";
-    result += xde_string.size(ref map_5);
+    key = "parent";
+    result += xde_string.size(ref key);
     // The parent entry's size is the whole Joint encoding, nested as the value of the parent key.
     result += base.size();
-    map_5 = "references";
-    result += xde_string.size(ref map_5);
+    key = "references";
+    result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(0);
-    map_5 = "sub_components";
-    result += xde_string.size(ref map_5);
+    key = "sub_components";
+    result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(0);
-    map_5 = "parameters";
-    result += xde_string.size(ref map_5);
+    key = "parameters";
+    result += xde_string.size(ref key);
     result += xsm_headers.headerSize3(0);
     return result;
   }
@@ -111,20 +111,20 @@ public class UnitJoint :Joint
   {
     int index = offset;
     int ignore = 0;
-    string vim_serializers_dummy_var_2 = "";
+    string key = "";
 
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
 
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_2, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xde_component_data.deserialize(src, ref this.m_xsm_component_data, index);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_2, index);
+    index += xde_string.deserialize(src, ref key, index);
     // The Joint base class reads its own nested map here.
     index += base.deserialize(src, index);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_2, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_2, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
-    index += xde_string.deserialize(src, ref vim_serializers_dummy_var_2, index);
+    index += xde_string.deserialize(src, ref key, index);
     index += xsm_headers.deserializeMapHeader(src, index, ref ignore);
     return index-offset;
   }
