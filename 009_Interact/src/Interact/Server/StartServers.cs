@@ -122,7 +122,7 @@ namespace Interact.Server
                 await StartServer(XdeServer);
             
             foreach (AServer i_server in l_servers)
-                await StartServer((AServer)i_server);
+                await StartServer(i_server);
             
             // Physics starts here only when XdeServer itself was auto started and had physics auto
             // start enabled.
