@@ -40,8 +40,7 @@ namespace InteractEditor.PointCloud
                         // therefore leads both to "3DPointClouds/.scan.db".
                         if (File.Exists(Path.Combine(Application.dataPath, "3DPointClouds/." + Path.GetFileNameWithoutExtension(p_settings.m_filePath) + ".db")) & p_askConfirmation)
                         {
-                            bool response = EditorUtility.DisplayDialog("PCL Importer", "File has previously been imported. Do you want to overwrite it?", "yes", "no");
-                            if (!response)
+                            if (!EditorUtility.DisplayDialog("PCL Importer", "File has previously been imported. Do you want to overwrite it?", "yes", "no"))
                             {
                                 return;
                             }
