@@ -118,8 +118,7 @@ namespace InteractEditor.UI
         public static SettingsProvider CreateProvider()
         {
             // Shown under Project Settings at this path.
-            var provider = new InteractSettingsProvider("Project/INTERACT", SettingsScope.Project);
-            return provider;
+            return new InteractSettingsProvider("Project/INTERACT", SettingsScope.Project);
         }
     }
 

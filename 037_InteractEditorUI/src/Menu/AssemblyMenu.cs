@@ -526,9 +526,7 @@ namespace InteractEditor.UI.Menu
 
 
 
-				var item = new List<RalmeTor.Assembly.XdeAsbRobotKeypoint> { target.GetComponent<RalmeTor.Assembly.XdeAsbRobotKeypoint>() };
-
-				xdeAsbMove.keypoints = item;
+				xdeAsbMove.keypoints = new List<RalmeTor.Assembly.XdeAsbRobotKeypoint> { target.GetComponent<RalmeTor.Assembly.XdeAsbRobotKeypoint>() };
 
 
 

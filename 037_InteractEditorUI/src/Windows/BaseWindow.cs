@@ -123,13 +123,11 @@ namespace InteractEditor.UI.Windows
 			// Centres on the main editor window, not on the physical screen; e.g. a centre of
 			// (960, 540) with width 400 gives x = 760.
 			Vector2 screenCenter = EditorGUIUtility.GetMainWindowPosition().center;
-			Rect windowPosition = new Rect(
+			return new Rect(
 				screenCenter.x - p_width * 0.5f,
 				screenCenter.y - p_height * 0.5f,
 				p_width,
 				p_height);
-
-			return windowPosition;
 		}
 
 		protected void              SetBackgroundImage(string p_path)

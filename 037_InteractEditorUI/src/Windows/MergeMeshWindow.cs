@@ -138,8 +138,7 @@ namespace InteractEditor.UI.Windows
         {
             int l_meshCount = GetMeshCount(Selection.gameObjects);
             // A count of zero or less shows the hint instead of a number.
-            string l_text = l_meshCount <= 0 ? "Select object(s) to be merged" : string.Format("{0} meshes to be merged", l_meshCount);
-            m_selectedGameObjectsField.value = l_text;
+            m_selectedGameObjectsField.value = l_meshCount <= 0 ? "Select object(s) to be merged" : string.Format("{0} meshes to be merged", l_meshCount);
         }
 
         private void UpdateOkButtonState()
