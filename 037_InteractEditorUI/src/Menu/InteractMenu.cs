@@ -230,9 +230,9 @@ namespace InteractEditor.UI.Menu
         static void RemoveAiNavigationOverlay()
         {
             // Hide the AI navigation overlay in the scene editor
-            if (SceneView.lastActiveSceneView.TryGetOverlay("AINavigationOverlay", out Overlay overlay1))
+            if (SceneView.lastActiveSceneView.TryGetOverlay("AINavigationOverlay", out Overlay overlay))
             {
-                overlay1.displayed = false;
+                overlay.displayed = false;
             }
         }
 

@@ -85,13 +85,13 @@ namespace InteractEditor.UI.Menu
             if (p_rb == null)
                 return;
             
-            GameObject l_go2 = new GameObject($"ClosedLoop_{p_rb.name}");
+            GameObject l_closedLoop = new GameObject($"ClosedLoop_{p_rb.name}");
 
             // Registered before the component and the parent change so that undo removes the
             // object together with everything added to it.
-            Undo.RegisterCreatedObjectUndo(l_go2, "Create closed loop");
+            Undo.RegisterCreatedObjectUndo(l_closedLoop, "Create closed loop");
 
-            XdeHingeJoint l_joint = Undo.AddComponent(l_go2, typeof(XdeHingeJoint)) as XdeHingeJoint;
+            XdeHingeJoint l_joint = Undo.AddComponent(l_closedLoop, typeof(XdeHingeJoint)) as XdeHingeJoint;
             // The hinge's child body is the selected rigid body; the loop object itself is created
             // empty.
             l_joint.childBody = p_rb;
@@ -99,11 +99,11 @@ namespace InteractEditor.UI.Menu
             // The new object is placed under the parent of the active selection rather than under
             // the rigid body; with nothing active, Selection.activeTransform is null and this line
             // throws.
-            Undo.SetTransformParent(l_go2.transform, Selection.activeTransform.parent, "Set closed loop parent");
+            Undo.SetTransformParent(l_closedLoop.transform, Selection.activeTransform.parent, "Set closed loop parent");
 
             // Making the new loop active changes Selection.activeTransform, so during a
             // multi-selection loop the next loop is parented relative to this one.
-            Selection.activeTransform = l_go2.transform;
+            Selection.activeTransform = l_closedLoop.transform;
         }
 
         /// <summary>

@@ -789,9 +789,9 @@ namespace InteractEditor.UI.Windows
             //enable hands by default
             if (newPlayer.GetComponentInChildren<AvatarIK>())
             {
-                AvatarIK leftIk = newPlayer.GetComponentInChildren<AvatarIK>();
-                leftIk.m_leftHandHintValue = 1;
-                leftIk.m_rightHandHintValue = 1;
+                AvatarIK avatarIk = newPlayer.GetComponentInChildren<AvatarIK>();
+                avatarIk.m_leftHandHintValue = 1;
+                avatarIk.m_rightHandHintValue = 1;
             }
 
             // The collision group is created before Configure, because Configure receives the
