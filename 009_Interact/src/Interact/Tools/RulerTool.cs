@@ -413,7 +413,7 @@ namespace Interact.Tools
             m_endSnap = null;
             if (rayCast.triangleIndex >= 0 && rayCast.transform != null && rayCast.transform.gameObject != null)
             {
-                Snap.SnapPoint endSnap_ =
+                Snap.SnapPoint endSnap =
                     Snap.GetSnapPoint(rayCast, m_startSnap, m_mainCam, Snap.SnapType.DEFAULT) ??
                     new Snap.SnapPoint
                     {
@@ -424,28 +424,28 @@ namespace Interact.Tools
                     };
 
                 // If the start snap is on an edge and the endsnap too
-                if (m_startSnap.m_snapType == Snap.SnapType.CIRCLE && endSnap_.m_snapType == Snap.SnapType.CIRCLE &&
-                    Vector3.Distance(m_startSnap.m_point, endSnap_.m_point) > float.Epsilon &&
-                    (m_startSnap.m_axis.normalized == endSnap_.m_axis.normalized ||
-                    m_startSnap.m_axis.normalized == -endSnap_.m_axis.normalized))
+                if (m_startSnap.m_snapType == Snap.SnapType.CIRCLE && endSnap.m_snapType == Snap.SnapType.CIRCLE &&
+                    Vector3.Distance(m_startSnap.m_point, endSnap.m_point) > float.Epsilon &&
+                    (m_startSnap.m_axis.normalized == endSnap.m_axis.normalized ||
+                    m_startSnap.m_axis.normalized == -endSnap.m_axis.normalized))
                 {
                     var pointOnLine =
-                        Maths3D.GetClosestPointOnLine(endSnap_.m_axis, endSnap_.m_point, m_startSnap.m_point);
+                        Maths3D.GetClosestPointOnLine(endSnap.m_axis, endSnap.m_point, m_startSnap.m_point);
                     // Distances are rounded to whole millimetres, so a shift under 0.5 mm counts
                     // as none. For example, 0.0004 m times 1000 gives 0.4, which rounds to 0.
                     if (Mathf.Round(Vector3.Distance(m_startSnap.m_point, pointOnLine) * 1000) > 0)
                     {
                         m_currentOffsetMeasure.m_isOffset = true;
                         m_currentOffsetMeasure.m_startOffset.SetActive(true);
-                        m_currentOffsetMeasure.m_startOffsetLine.SetPosition(0, endSnap_.m_point);
+                        m_currentOffsetMeasure.m_startOffsetLine.SetPosition(0, endSnap.m_point);
                         m_currentOffsetMeasure.m_startOffsetLine.SetPosition(1, pointOnLine);
-                        endSnap_.m_point = pointOnLine;
-                        m_endSnap = endSnap_;
+                        endSnap.m_point = pointOnLine;
+                        m_endSnap = endSnap;
                     }
 
-                    // endSnap_.m_point may already have been set to pointOnLine just above, in
+                    // endSnap.m_point may already have been set to pointOnLine just above, in
                     // which case this distance is 0 and the end offset line stays hidden.
-                    if (Mathf.Round(Vector3.Distance(endSnap_.m_point, pointOnLine) * 1000) > 0)
+                    if (Mathf.Round(Vector3.Distance(endSnap.m_point, pointOnLine) * 1000) > 0)
                     {
                         m_currentOffsetMeasure.m_endOffsetLine.SetPosition(0, m_startSnap.m_point);
                         m_currentOffsetMeasure.m_endOffsetLine.SetPosition(1, pointOnLine);
@@ -454,17 +454,17 @@ namespace Interact.Tools
                 }
 
                 // Edge case : Both points snap to the same edge, we compute the perpendicular
-                else if (m_startSnap.m_snapType == Snap.SnapType.CIRCLE && endSnap_.m_shapeId == m_startSnap.m_shapeId && Vector3.Distance(m_startSnap.m_point, endSnap_.m_point) < float.Epsilon)
+                else if (m_startSnap.m_snapType == Snap.SnapType.CIRCLE && endSnap.m_shapeId == m_startSnap.m_shapeId && Vector3.Distance(m_startSnap.m_point, endSnap.m_point) < float.Epsilon)
                 {
                     // If the projected cursor coincides with the snap point, right has zero
                     // length, normalized returns zero, and the end point does not move.
-                    var right = Maths3D.ProjectPointOnPlane(m_startSnap.m_axis, m_startSnap.m_point, rayCast.point) - endSnap_.m_point;
-                    var newD = right.normalized * endSnap_.m_radius;
-                    endSnap_.m_point += newD;
+                    var right = Maths3D.ProjectPointOnPlane(m_startSnap.m_axis, m_startSnap.m_point, rayCast.point) - endSnap.m_point;
+                    var newD = right.normalized * endSnap.m_radius;
+                    endSnap.m_point += newD;
                 }
 
-                m_endSnap = endSnap_;
-                m_currentOffsetMeasure.m_end = endSnap_;
+                m_endSnap = endSnap;
+                m_currentOffsetMeasure.m_end = endSnap;
             }
 
             if (FinishLine())
@@ -745,11 +745,11 @@ namespace Interact.Tools
             var right = crossVector.normalized;
 
             // get start/end camera to start/end vectors
-            LinePlaneIntersection(out var multiplicationFactor, p_hit.point,
+            LinePlaneIntersection(out var planeIntersection, p_hit.point,
                 (m_mainCam.transform.position - p_hit.point).normalized, up, p_start);
 
             // if point is behind, invert right vector
-            if (Vector3.Dot((multiplicationFactor - p_end).normalized, right.normalized) > 0f)
+            if (Vector3.Dot((planeIntersection - p_end).normalized, right.normalized) > 0f)
             {
                 right *= -1;
             }
@@ -833,17 +833,17 @@ namespace Interact.Tools
             // Both planes are perpendicular to the measure direction, one at each end. If the
             // cursor ray is parallel to them, the offset group is hidden.
             bool intersection1 =
-                LinePlaneIntersection(out var multiplier1, cameraRay.origin, cameraRay.direction, measureVec,
+                LinePlaneIntersection(out var endPlaneIntersection, cameraRay.origin, cameraRay.direction, measureVec,
                     m_endSnap.m_point);
 
             bool intersection2 =
-                LinePlaneIntersection(out var multiplier2, cameraRay.origin, cameraRay.direction, measureVec,
+                LinePlaneIntersection(out var startPlaneIntersection, cameraRay.origin, cameraRay.direction, measureVec,
                     m_startSnap.m_point);
 
             if (intersection1 && intersection2)
             {
-                var dist1 = Vector3.Distance(m_startSnap.m_point, multiplier1);
-                var dist2 = Vector3.Distance(m_endSnap.m_point, multiplier2);
+                var dist1 = Vector3.Distance(m_startSnap.m_point, endPlaneIntersection);
+                var dist2 = Vector3.Distance(m_endSnap.m_point, startPlaneIntersection);
 
                 if (dist1 / 2 < dist2)
                 {
