@@ -376,11 +376,10 @@ namespace Interact.Tools
         private void HighlightMeasure(GameObject p_measure)
         {
             // p_measure is a TextMesh (or what you want in the future so we can vizualize measured surfaces)
-            var previewLine = m_previewLine;
             // This walks up two parents from the label to reach the measure's LineRenderer, so it
             // depends on the same hierarchy as PlaceFirstPoint.
             var lineRenderer = p_measure.transform.parent.parent.GetComponent<LineRenderer>();
-            var previewLineRenderer = previewLine.GetComponent<LineRenderer>();
+            var previewLineRenderer = m_previewLine.GetComponent<LineRenderer>();
 
             if (lineRenderer && previewLineRenderer)
             {
@@ -522,8 +521,7 @@ namespace Interact.Tools
                 UpdateOutline(rayCast);
             }
 
-            var previewLine = m_previewLine;
-            var lineRenderer = previewLine.GetComponent<LineRenderer>();
+            var lineRenderer = m_previewLine.GetComponent<LineRenderer>();
             m_previewLine.SetActive(true);
 
             if (m_startSnap != null)
@@ -741,8 +739,7 @@ namespace Interact.Tools
             }
 
             // find right vector (used to know if we are at a greater distance than end/start snaps)
-            var crossVector = Vector3.Cross(measureVecNormalized, up);
-            var right = crossVector.normalized;
+            var right = Vector3.Cross(measureVecNormalized, up).normalized;
 
             // get start/end camera to start/end vectors
             LinePlaneIntersection(out var planeIntersection, p_hit.point,
@@ -806,9 +803,7 @@ namespace Interact.Tools
                 // is correct only when p_lineVec is unit length, as it is for every caller here.
                 float lenth = length / dot;
 
-                Vector3 vector = SetVectorLength(p_lineVec, lenth);
-
-                p_intersection = p_linePoint + vector;
+                p_intersection = p_linePoint + SetVectorLength(p_lineVec, lenth);
 
                 return true;
             }
