@@ -72,7 +72,7 @@ namespace Interact.Tools
 
       // One material is shared by all three lines, so changing its color changes every line in
       // this measure.
-      Material l_boundaryColor = new Material(RenderPipelineUtility.FindParticlesUnlitShader())
+      Material l_lineMaterial = new Material(RenderPipelineUtility.FindParticlesUnlitShader())
       {
         name = "DesktopMeasureToolMaterial"
       };
@@ -89,7 +89,7 @@ namespace Interact.Tools
       l_offsetMeasure.m_startOffsetLine.gameObject.SetActive(false);
       l_offsetMeasure.m_startOffsetLine.startColor = Color.black;
       l_offsetMeasure.m_startOffsetLine.endColor = Color.black;
-      l_offsetMeasure.m_startOffsetLine.material = l_boundaryColor;
+      l_offsetMeasure.m_startOffsetLine.material = l_lineMaterial;
       // StartOffset is left inactive before it is cloned, so EndOffset also starts hidden.
       l_offsetMeasure.m_startOffset.SetActive(false);
 
@@ -103,7 +103,7 @@ namespace Interact.Tools
       l_offsetMeasure.m_offsetLine.gameObject.SetActive(false);
       l_offsetMeasure.m_offsetLine.startColor = Color.black;
       l_offsetMeasure.m_offsetLine.endColor = Color.black;
-      l_offsetMeasure.m_offsetLine.material = l_boundaryColor;
+      l_offsetMeasure.m_offsetLine.material = l_lineMaterial;
 
       l_offsetMeasure.m_endOffset =
         Instantiate(l_offsetMeasure.m_startOffset, l_measureGo.transform);

@@ -124,15 +124,15 @@ namespace Interact.Tools
       {
         var l_labelTransform = l_label.transform;
         var l_labelPosition = l_labelTransform.position;
-        var l_camTransform = m_mainCam.transform.position;
+        var l_camPos = m_mainCam.transform.position;
 
         // Looking at the point mirrored through the label turns its forward axis away from the
         // camera, which is what a TextMesh needs to read the right way round.
-        l_labelTransform.LookAt(2 * l_labelPosition - l_camTransform);
+        l_labelTransform.LookAt(2 * l_labelPosition - l_camPos);
 
         // Scale follows distance so text keeps a steady size on screen, but it stops growing past
         // 10 units. The lower bound of 0 lets labels shrink to nothing at the camera.
-        float l_distance = Mathf.Clamp(Vector3.Distance(l_labelPosition, l_camTransform), 0f, 10f);
+        float l_distance = Mathf.Clamp(Vector3.Distance(l_labelPosition, l_camPos), 0f, 10f);
         l_labelTransform.localScale = new Vector3(l_distance, l_distance, l_distance);
       }
     }
@@ -770,7 +770,7 @@ namespace Interact.Tools
           transform = { parent = p_parent }
         };
 
-        Material l_boundaryColor = new Material(RenderPipelineUtility.FindParticlesUnlitShader());
+        Material l_lineMaterial = new Material(RenderPipelineUtility.FindParticlesUnlitShader());
 
         var l_offsetMeasure = new OffsetMeasure { m_container = l_measureGo };
 
@@ -783,7 +783,7 @@ namespace Interact.Tools
         l_offsetMeasure.m_startOffsetLine.gameObject.SetActive(false);
         l_offsetMeasure.m_startOffsetLine.startColor = Color.black;
         l_offsetMeasure.m_startOffsetLine.endColor = Color.black;
-        l_offsetMeasure.m_startOffsetLine.material = l_boundaryColor;
+        l_offsetMeasure.m_startOffsetLine.material = l_lineMaterial;
 
         // The copies are made from StartOffset after it is set up, so they get the same width,
         // color and material and also start inactive.
