@@ -28,7 +28,7 @@ namespace Interact.RuntimeTools
 
         private struct RulerTransform
         {
-            public Vector3 l_position;
+            public Vector3 m_position;
         }
 
         private void Awake()
@@ -83,16 +83,16 @@ namespace Interact.RuntimeTools
                     l_anchor.Rotate(new Vector3(0, 180, 0));
                 }
 
-                l_rulerTransform.l_position = l_anchor.position;
+                l_rulerTransform.m_position = l_anchor.position;
 
                 var l_textMesh = (l_line.transform.Find("Value/AbsoluteValue")
                     .GetComponentInChildren<TextMesh>());
                 // Text grows with camera distance, clamped to 1 to 10 units, so it stays readable.
                 // Example: at 4 units the size is 4 × 0.004 = 0.016.
-                l_textMesh.characterSize = GetSizeFromDistance(l_rulerTransform.l_position) * m_textSize;
+                l_textMesh.characterSize = GetSizeFromDistance(l_rulerTransform.m_position) * m_textSize;
 
 
-                var l_decmimalValueTextMeshes = new TextMesh[]{
+                var l_decimalValueTextMeshes = new TextMesh[]{
                         l_line.transform.Find("Value/DecomposedValue/X").GetComponent<TextMesh>(),
                         l_line.transform.Find("Value/DecomposedValue/Y").GetComponent<TextMesh>(),
                         l_line.transform.Find("Value/DecomposedValue/Z").GetComponent<TextMesh>(),
@@ -107,9 +107,9 @@ namespace Interact.RuntimeTools
                 Vector3 l_subPointVecOffset;
                 l_subPointVecOffset = new Vector3(0, -l_childCharacterSize * 10, 0);
                 
-                UpdateDecimalValueText(l_decmimalValueTextMeshes[0], positionOffsetX, ref l_rulerTransform);
-                UpdateDecimalValueText(l_decmimalValueTextMeshes[1], positionOffsetX + l_subPointVecOffset, ref l_rulerTransform);
-                UpdateDecimalValueText(l_decmimalValueTextMeshes[2], positionOffsetX + 2 * l_subPointVecOffset, ref l_rulerTransform);
+                UpdateDecimalValueText(l_decimalValueTextMeshes[0], positionOffsetX, ref l_rulerTransform);
+                UpdateDecimalValueText(l_decimalValueTextMeshes[1], positionOffsetX + l_subPointVecOffset, ref l_rulerTransform);
+                UpdateDecimalValueText(l_decimalValueTextMeshes[2], positionOffsetX + 2 * l_subPointVecOffset, ref l_rulerTransform);
 
                 var lineRenderer = l_line.GetComponent<LineRenderer>();
                 lineRenderer.startWidth = GetSizeFromDistance(lineRenderer.GetPosition(0)) * m_lineSize;
@@ -195,7 +195,7 @@ namespace Interact.RuntimeTools
             GameObject l_line = new GameObject();
             LineRenderer l_lineRenderer = l_line.AddComponent<LineRenderer>();
             GameObject l_textAnchor = new GameObject();
-            GameObject l_relativeValueTextGameObject = new GameObject();
+            GameObject l_absoluteValueTextGameObject = new GameObject();
             GameObject l_decimalValueTextGameObject = new GameObject();
             
             l_line.name = "Measure_" + m_lines.Count;
@@ -218,14 +218,14 @@ namespace Interact.RuntimeTools
                 (l_lineRenderer.GetPosition(0).z + l_lineRenderer.GetPosition(1).z) / 2f
             );
 
-            l_relativeValueTextGameObject.transform.parent = l_textAnchor.transform;
+            l_absoluteValueTextGameObject.transform.parent = l_textAnchor.transform;
             l_decimalValueTextGameObject.transform.parent = l_textAnchor.transform;
-            l_relativeValueTextGameObject.transform.localPosition = Vector3.zero;
+            l_absoluteValueTextGameObject.transform.localPosition = Vector3.zero;
 
-            l_relativeValueTextGameObject.name = "AbsoluteValue";
+            l_absoluteValueTextGameObject.name = "AbsoluteValue";
             l_decimalValueTextGameObject.name = "DecomposedValue";
 
-            TextMesh l_textMesh = l_relativeValueTextGameObject.AddComponent<TextMesh>();
+            TextMesh l_textMesh = l_absoluteValueTextGameObject.AddComponent<TextMesh>();
             l_textMesh.anchor = TextAnchor.UpperCenter;
             // Invariant culture keeps the number free of locale group separators.
             l_textMesh.text = (Mathf.Round(Vector3.Distance(p_start, p_end) * 1000)).ToString(CultureInfo.InvariantCulture) + " mm";
@@ -290,7 +290,7 @@ namespace Interact.RuntimeTools
         private void UpdateDecimalValueText(TextMesh p_decomposedValueText, Vector3? p_positionOffset, ref RulerTransform p_rulerTransform)
         {
             p_positionOffset ??= Vector3.zero;
-            p_decomposedValueText.characterSize = GetSizeFromDistance(p_rulerTransform.l_position) * m_textSize / 2;
+            p_decomposedValueText.characterSize = GetSizeFromDistance(p_rulerTransform.m_position) * m_textSize / 2;
             p_decomposedValueText.transform.localPosition = p_positionOffset.Value;
         }
 
