@@ -354,8 +354,8 @@ namespace RalmeTor.Core {
             }
             else {
                
-                foreach(xde_types.NormalizedDisplacement dips in p_pos.positions) {
-                    Displacement curr = worldToLocal * dips.displacement;
+                foreach(xde_types.NormalizedDisplacement disp in p_pos.positions) {
+                    Displacement curr = worldToLocal * disp.displacement;
 
                     AddPosition(curr.position, curr.rotation, true);
                 }
