@@ -336,7 +336,7 @@ namespace Interact.Tools
             Vector3 worldClosestPoint = GetClosestPointOnLine(p_firstSnap.m_point + -perpDir * distFromEdge,
                                                               worldStart,
                                                               worldEnd);
-            var secondSnapPointOnFirst = new SnapPoint
+            return new SnapPoint
             {
                 m_snapType = SnapType.EDGE,
                 m_shapeId = p_shapeId,
@@ -344,8 +344,6 @@ namespace Interact.Tools
                 m_origin = worldClosestPoint,
                 m_shape = p_targetShape
             };
-
-            return secondSnapPointOnFirst;
         }
         private static Vector3 GetClosestPointOnLine(Vector3 p_point, Vector3 p_start, Vector3 p_end)
         {
