@@ -56,8 +56,7 @@ namespace Interact.DesktopNavigation
                 { NavigationSoftware.SKETCHUP, new SketchupNavigation() },
             };
 
-            Target _target = new Target();
-            m_navigationController = new DesktopNavigationController(m_interactNavigations[m_navigation], _target, m_cursors);
+            m_navigationController = new DesktopNavigationController(m_interactNavigations[m_navigation], new Target(), m_cursors);
             // Runs first so the controller always has the camera; the second call below sets the
             // initial target when one is given.
             m_navigationController.SetCamera(m_rootCamera);

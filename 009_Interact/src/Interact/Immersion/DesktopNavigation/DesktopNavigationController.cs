@@ -156,8 +156,7 @@ namespace Interact.Immersion.DesktopNavigation
             // Requires a control scheme whose name equals the navigation name; First throws
             // otherwise. Masking by that scheme's binding group leaves only its bindings active.
             var scheme = m_desktopNavigationControls.asset.controlSchemes.First(p_x => p_x.name == m_navigation.GetName());
-            var bindingGroup = scheme.bindingGroup;
-            m_desktopNavigationControls.bindingMask = InputBinding.MaskByGroup(bindingGroup);
+            m_desktopNavigationControls.bindingMask = InputBinding.MaskByGroup(scheme.bindingGroup);
         }
 
         /// <summary>
