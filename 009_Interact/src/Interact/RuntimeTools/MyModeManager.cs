@@ -46,14 +46,14 @@ namespace Interact.RuntimeTools
 			while (!m_rpcApi.Ready)
 				yield return null;
 		
-			BindModManager();
+			BindModeManager();
 		}
 
 		/// <summary>
 		/// Async void: a failure while binding is not seen by the caller. Any RPC that arrives
 		/// before its binding completes gets no handler.
 		/// </summary>
-		private async void BindModManager()
+		private async void BindModeManager()
 		{
 			await m_rpcApi.BindRPCAsync<int, int, int>("LS_SendItem", SendItem);
 			
@@ -187,70 +187,70 @@ namespace Interact.RuntimeTools
 		[XdeRPC]
 		public void SendItem(int p_id, int p_author, int p_type)
 		{
-			HeaderItem item = CreateHeader(p_id, p_author, p_type);
+			HeaderItem header = CreateHeader(p_id, p_author, p_type);
 			// A repeated header keeps the existing item and its data.
-			if (!m_items.ContainsKey(item))
-				m_items.Add(item, new Item(item));
+			if (!m_items.ContainsKey(header))
+				m_items.Add(header, new Item(header));
 		}
 
 		[XdeRPC]
 		public void SendData(int p_id, int p_author, int p_type, string p_label, object p_obj)
 		{
-			HeaderItem item = CreateHeader(p_id, p_author, p_type);
+			HeaderItem header = CreateHeader(p_id, p_author, p_type);
 			
-			Item obj = FindItem(item);
-			if (obj != null)
-				obj.SetData(p_label, p_obj);
+			Item item = FindItem(header);
+			if (item != null)
+				item.SetData(p_label, p_obj);
 		}
 
 		[XdeRPC]
 		public void SendInt(int p_id, int p_author, int p_type, string p_label, int p_obj)
 		{
-			HeaderItem item = CreateHeader(p_id, p_author, p_type);
+			HeaderItem header = CreateHeader(p_id, p_author, p_type);
 			
-			Item obj = FindItem(item);
-			if (obj != null)
-				obj.SetData(p_label, p_obj);
+			Item item = FindItem(header);
+			if (item != null)
+				item.SetData(p_label, p_obj);
 		}
 
 		[XdeRPC]
 		public void SendFloat(int p_id, int p_author, int p_type, string p_label, float p_obj)
 		{
-			HeaderItem item = CreateHeader(p_id, p_author, p_type);
+			HeaderItem header = CreateHeader(p_id, p_author, p_type);
 			
-			Item obj = FindItem(item);
-			if (obj != null)
-				obj.SetData(p_label, p_obj);
+			Item item = FindItem(header);
+			if (item != null)
+				item.SetData(p_label, p_obj);
 		}
 
 		[XdeRPC]
 		public void SendString(int p_id, int p_author, int p_type, string p_label, string p_obj)
 		{
-			HeaderItem item = CreateHeader(p_id, p_author, p_type);
+			HeaderItem header = CreateHeader(p_id, p_author, p_type);
 			
-			Item obj = FindItem(item);
-			if (obj != null)
-				obj.SetData(p_label, p_obj);
+			Item item = FindItem(header);
+			if (item != null)
+				item.SetData(p_label, p_obj);
 		}
 
 		[XdeRPC]
 		public void SendVector2(int p_id, int p_author, int p_type, string p_label, Vector2 p_obj)
 		{
-			HeaderItem item = CreateHeader(p_id, p_author, p_type);
+			HeaderItem header = CreateHeader(p_id, p_author, p_type);
 			
-			Item obj = FindItem(item);
-			if (obj != null)
-				obj.SetData(p_label, p_obj);
+			Item item = FindItem(header);
+			if (item != null)
+				item.SetData(p_label, p_obj);
 		}
 
 		[XdeRPC]
 		public void SendVector3(int p_id, int p_author, int p_type, string p_label, Vector3 p_obj)
 		{
-			HeaderItem item = CreateHeader(p_id, p_author, p_type);
+			HeaderItem header = CreateHeader(p_id, p_author, p_type);
 			
-			Item obj = FindItem(item);
-			if (obj != null)
-				obj.SetData(p_label, p_obj);
+			Item item = FindItem(header);
+			if (item != null)
+				item.SetData(p_label, p_obj);
 		}
 		#endregion
 
