@@ -64,16 +64,16 @@ namespace Interact.Geometry
                     // ones are skipped.
                     if(MeshAnalyzer.IsMeshManifold(optimizedMesh))
                     {
-                        var solidProperties3 = ComputePartialMeshFeatures(collider.transform, optimizedMesh, temporaryCenterOfMass);
+                        var meshProperties = ComputePartialMeshFeatures(collider.transform, optimizedMesh, temporaryCenterOfMass);
 
                         // if computed center of mass, transformed in the mesh local space, is inside the mesh bounds,
                         // the mesh is eligible to be processed. It may seem like a futile check, as the bigger the
                         // result of the surface integral, the farther from the object the center of mass lies,
                         // but in case some meshes dive too much inside the object, it adds a safeguard against huge results.
-                        var worldCenterOfMassAsVector3 = new Vector3((float)solidProperties3.centerOfMass.x, (float)solidProperties3.centerOfMass.y, (float)solidProperties3.centerOfMass.z);
+                        var worldCenterOfMassAsVector3 = new Vector3((float)meshProperties.centerOfMass.x, (float)meshProperties.centerOfMass.y, (float)meshProperties.centerOfMass.z);
                         if(collider.mesh.bounds.Contains(collider.transform.InverseTransformPoint(worldCenterOfMassAsVector3)))
                         {
-                            validProperties.Add(solidProperties3);
+                            validProperties.Add(meshProperties);
                         }
                         else
                         {
@@ -203,7 +203,7 @@ namespace Interact.Geometry
 
                 // Geometrical center of the tetrahedron, and the volume it occupies (scalar integration)
                 // These two are enough to compute local center of mass
-                var privateCenterOfMass = (p_origin + a + b + c) / 4;
+                var tetrahedronCenterOfMass = (p_origin + a + b + c) / 4;
 
                 // Diagonal tensor coefficients
                 xx += volume*(ComputeInertiaMoment(a, b, c, p_origin, 1) + ComputeInertiaMoment(a, b, c, p_origin, 2));
@@ -218,7 +218,7 @@ namespace Interact.Geometry
                 // The centroid of each tetrahedron is weighted by its signed volume. Faces that
                 // point back toward the origin subtract volume, which is how concave parts are
                 // handled.
-                localCenterOfMass += privateCenterOfMass * determinant;
+                localCenterOfMass += tetrahedronCenterOfMass * determinant;
                 totalSignedVolume += determinant;
             }
 
