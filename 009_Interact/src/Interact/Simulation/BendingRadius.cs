@@ -12,7 +12,7 @@ namespace Interact.Simulation
     public static class BendingRadius
     {
         /// based on figure 3 in this paper https://hal.science/hal-01209031/document
-        public static float CalculateOsculatingCircleRadius(List<BeamPoint> p_tdisp,
+        public static float CalculateOsculatingCircleRadius(List<BeamPoint> p_points,
                                                             int p_i,
                                                             out Vector3 p_normalDirection)
         {
@@ -21,14 +21,14 @@ namespace Interact.Simulation
             int numberPointsToTheRight = 1;
             // boundary cases
             if (p_i - numberPointsToTheLeft < 0) p_i = numberPointsToTheLeft;
-            else if (p_i + numberPointsToTheRight >= p_tdisp.Count) p_i = p_tdisp.Count - 1 - numberPointsToTheRight;
+            else if (p_i + numberPointsToTheRight >= p_points.Count) p_i = p_points.Count - 1 - numberPointsToTheRight;
 
             // I am chanding the thesis notations: v_i = T_i (tangent), T'_i = N_i (normal)
-            Vector3 tangentVector = 0.5f * (p_tdisp[p_i + numberPointsToTheRight].pos - p_tdisp[p_i - numberPointsToTheLeft].pos);
+            Vector3 tangentVector = 0.5f * (p_points[p_i + numberPointsToTheRight].pos - p_points[p_i - numberPointsToTheLeft].pos);
             // The central difference uses half the span between neighbours as the tangent. Its
             // squared length rescales the second difference.
             float normTangentSquared = tangentVector.magnitude * tangentVector.magnitude;
-            Vector3 normalVector = (p_tdisp[p_i + numberPointsToTheRight].pos - (2 * p_tdisp[p_i].pos) + p_tdisp[p_i - numberPointsToTheLeft].pos) / normTangentSquared;
+            Vector3 normalVector = (p_points[p_i + numberPointsToTheRight].pos - (2 * p_points[p_i].pos) + p_points[p_i - numberPointsToTheLeft].pos) / normTangentSquared;
             float curveCurvature = Vector3.Cross(tangentVector.normalized, normalVector).magnitude / Mathf.Pow(tangentVector.normalized.magnitude, 3);
             p_normalDirection = normalVector.normalized;
             // A straight segment gives zero curvature, so the radius becomes infinity rather than
