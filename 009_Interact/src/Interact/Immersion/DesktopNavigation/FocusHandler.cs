@@ -82,8 +82,7 @@ namespace Interact.Immersion.DesktopNavigation
             // by 0.2 each frame. It can go past 1, and the easing function receives that value as
             // is.
             m_elapsed += Time.deltaTime / m_duration;
-            var result = Vector3.Lerp(m_initialPosition, m_targetPoint.closeUpPosition, Focus.EaseOutCubic(m_elapsed));
-            m_rootCamera.position = result;
+            m_rootCamera.position = Vector3.Lerp(m_initialPosition, m_targetPoint.closeUpPosition, Focus.EaseOutCubic(m_elapsed));
 
             if(m_elapsed >= 1.0f)
             {

@@ -80,8 +80,7 @@ namespace Interact.Immersion.DesktopNavigation
         public void UpdateNavigation()
         {
             m_elapsed += Time.deltaTime / m_duration;
-            var result = Vector3.Lerp(m_initialPosition, m_targetPosition, Focus.EaseOutCubic(m_elapsed));
-            ApplyPosition(result);
+            ApplyPosition(Vector3.Lerp(m_initialPosition, m_targetPosition, Focus.EaseOutCubic(m_elapsed)));
 
             if (m_elapsed >= 1.0f)
             {
