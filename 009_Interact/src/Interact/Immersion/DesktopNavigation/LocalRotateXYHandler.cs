@@ -26,13 +26,13 @@ namespace Interact.Immersion.DesktopNavigation
         public void Navigate(InputAction.CallbackContext p_context)
         {
             var axisValue = p_context.ReadValue<Vector2>();
-            var yOffset = m_rootCamera.position;
+            var cameraPosition = m_rootCamera.position;
             Vector3 targetLocalPosition = m_rootCamera.InverseTransformPoint(m_target.Position);
 
             Vector2 navigationRotationAmount = axisValue * m_sensitivityRotation;
 
-            m_rootCamera.RotateAround(yOffset, Vector3.up, navigationRotationAmount.x);
-            m_rootCamera.RotateAround(yOffset, m_rootCamera.right, navigationRotationAmount.y);
+            m_rootCamera.RotateAround(cameraPosition, Vector3.up, navigationRotationAmount.x);
+            m_rootCamera.RotateAround(cameraPosition, m_rootCamera.right, navigationRotationAmount.y);
 
             m_target.Position = m_rootCamera.TransformPoint(targetLocalPosition);
         }
