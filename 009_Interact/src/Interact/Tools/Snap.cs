@@ -408,7 +408,7 @@ namespace Interact.Tools
 
             Shape closestShape = null;
             int closestShapeId = -1;
-            int closestCloudId = -1;
+            int closestFaceId = -1;
             if (p_hit.triangleIndex != -1)
             {
                 InteractPhysicsManager.TryGetInstance(out InteractPhysicsManager interactManager);
@@ -419,11 +419,11 @@ namespace Interact.Tools
                 shapeDetectionManager.GetClosestShape(p_hit.transform,
                                                       p_hit.point,
                                                       p_hit.triangleIndex,
-                                                      ref closestCloudId,
+                                                      ref closestFaceId,
                                                       ref closestShapeId);
-                if (closestCloudId >= 0 && closestShapeId >= 0)
+                if (closestFaceId >= 0 && closestShapeId >= 0)
                 {
-                    closestShape = shapeDetectionManager.GetShape(closestCloudId, closestShapeId, mesh);
+                    closestShape = shapeDetectionManager.GetShape(closestFaceId, closestShapeId, mesh);
                 }
             }
 
