@@ -251,19 +251,19 @@ namespace Interact.Tools
       var l_shapeDetection = l_hoveredGo.GetComponent<ShapeDetection>();
       if (l_shapeDetection != null)
       {
+        int l_faceIdx = -1;
         int l_shapeIdx = -1;
-        int l_polylineIdx = -1;
-        l_shapeDetection.GetClosestShape(p_hit.point, p_hit.collider, p_hit.triangleIndex, ref l_shapeIdx,
-          ref l_polylineIdx);
+        l_shapeDetection.GetClosestShape(p_hit.point, p_hit.collider, p_hit.triangleIndex, ref l_faceIdx,
+          ref l_shapeIdx);
         Shape? l_shape = null;
 
         // The shape is only fetched when both indices were filled in. Either one left at -1 means
         // no shape was found near the hit.
-        if (l_polylineIdx > -1)
+        if (l_shapeIdx > -1)
         {
-          if (l_shapeIdx > -1)
+          if (l_faceIdx > -1)
           {
-            l_shape = l_shapeDetection.GetShape(l_shapeIdx, l_polylineIdx);
+            l_shape = l_shapeDetection.GetShape(l_faceIdx, l_shapeIdx);
           }
         }
 

@@ -176,16 +176,16 @@ namespace Interact.Tools
                 return;
             }
 
-            var hitTriangleId = -1;
             var hitShapeId = -1;
-            hovered.GetClosestShape(p_hit.point, p_hit.collider, p_hit.triangleIndex, ref hitShapeId, ref hitTriangleId);
+            var hitFaceId = -1;
+            hovered.GetClosestShape(p_hit.point, p_hit.collider, p_hit.triangleIndex, ref hitFaceId, ref hitShapeId);
 
-            if (hitTriangleId == -1 || hitShapeId == -1)
+            if (hitShapeId == -1 || hitFaceId == -1)
             {
                 return;
             }
 
-            var shape = hovered.GetShape(hitShapeId, hitTriangleId);
+            var shape = hovered.GetShape(hitFaceId, hitShapeId);
 
             if (shape != null)
             {
