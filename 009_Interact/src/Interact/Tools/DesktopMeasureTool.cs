@@ -95,7 +95,7 @@ namespace Interact.Tools
 			// When the ray hits nothing, null is passed to the tool, so tools must handle
 			// a null hit.
 			bool hasHit = UniversalRaycast.Raycast(m_camera.ScreenPointToRay(Input.mousePosition), out UniversalRaycastHit hit);
-			UniversalRaycastHit? raycastHit = hasHit ? hit : (UniversalRaycastHit?)null;
+			UniversalRaycastHit? raycastHit = hasHit ? hit : null;
 
 			m_currentTool?.OnUpdatePreview(raycastHit);
 
