@@ -34,7 +34,7 @@ namespace InteractEditor.UI.Menu
 		/// Menu priority base for this group; items add small increments so they stay grouped and
 		/// ordered under the INTERACT menu.
 		/// </summary>
-		private const int OFFSET = 1005;
+		private const int OFFSET = (int)InteractMenu.Items.Scenarize;
 
 		private const string MAIN_MENU = "INTERACT/Scenarize/";
 

@@ -39,7 +39,7 @@ namespace InteractEditor.UI.Menu
 		/// <summary>
 		/// Menu priority base for the export group.
 		/// </summary>
-		private const int OFFSET = 1002;
+		private const int OFFSET = (int)InteractMenu.Items.Export;
 
 		private const string MAIN_MENU = "INTERACT/Export/";
 

@@ -34,7 +34,7 @@ namespace InteractEditor.UI.Menu
 		/// <summary>
 		/// Menu priority base for the graphics group.
 		/// </summary>
-		private const int OFFSET = 1004;
+		private const int OFFSET = (int)InteractMenu.Items.Graphics;
 
 		private const string MAIN_MENU = "INTERACT/Graphics/";
 

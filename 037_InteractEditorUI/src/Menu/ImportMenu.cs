@@ -22,7 +22,7 @@ namespace InteractEditor.UI.Menu
     {
         #region Importer Scene Parameters
 
-        private const int OFFSET = 1001;
+        private const int OFFSET = (int)InteractMenu.Items.Import;
 
         public const string MAIN_MENU = "INTERACT/Import/";
         

@@ -17,7 +17,7 @@ namespace InteractEditor.UI.Menu
         /// <summary>
         /// Sorting order menu offset.
         /// </summary>
-        private const int OFFSET = 1003;
+        private const int OFFSET = (int)InteractMenu.Items.Physics;
 
         /// <summary>
         /// Base path of the main menu options.

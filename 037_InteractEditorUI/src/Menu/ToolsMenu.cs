@@ -18,7 +18,7 @@ namespace InteractEditor.UI.Menu
         /// <summary>
         /// Sorting order menu offset.
         /// </summary>
-        private const int OFFSET = 1006;
+        private const int OFFSET = (int)InteractMenu.Items.Tools;
 
         /// <summary>
         /// Base path of the main menu options.
