@@ -109,10 +109,10 @@ namespace InteractEditor.UI.Menu
             }
 
             // Add the PhysicsManager prefab if necessary
-            InteractPhysicsManager p_physicsManager = null;
-            InteractPhysicsManager.TryGetInstance(out p_physicsManager);
+            InteractPhysicsManager l_physicsManager = null;
+            InteractPhysicsManager.TryGetInstance(out l_physicsManager);
             // If not found or inactive, create a new game object
-            if (!p_physicsManager || !p_physicsManager.gameObject.activeSelf)
+            if (!l_physicsManager || !l_physicsManager.gameObject.activeSelf)
             {
                 GameObject prefab =
                     AssetDatabase.LoadAssetAtPath<GameObject>(
@@ -190,12 +190,12 @@ namespace InteractEditor.UI.Menu
                 PlayerSettings.stereoRenderingPath = StereoRenderingPath.SinglePass;
             }
 
-            Rect p_position = new Rect(200, 400, 1100, 500);
+            Rect l_position = new Rect(200, 400, 1100, 500);
             // Batch mode skips the popup and adds the FACTORY environment directly, since no
             // window can be shown.
             if (!p_batchMode)
             {
-                InteractWindow.OpenPopup(typeof(AddEnvironmentWindow), p_position, "Add Player");
+                InteractWindow.OpenPopup(typeof(AddEnvironmentWindow), l_position, "Add Player");
             }
             else
             {
@@ -260,8 +260,8 @@ namespace InteractEditor.UI.Menu
                 return;
             }
 
-            Rect p_position = new Rect(600, 400, 1030, 570);
-            InteractWindow.OpenPopup(typeof(AddPlayerWindow), p_position, "Add Player");
+            Rect l_position = new Rect(600, 400, 1030, 570);
+            InteractWindow.OpenPopup(typeof(AddPlayerWindow), l_position, "Add Player");
         }
 
 
