@@ -346,8 +346,7 @@ namespace Interact.Tools
 
       // The text faces into the surface normal, and UpdateLabels re-aims it at the camera every
       // frame.
-      var l_labelRot = Quaternion.LookRotation(-p_hitNormal, Vector3.up);
-      l_valueGo.transform.localRotation = l_labelRot;
+      l_valueGo.transform.localRotation = Quaternion.LookRotation(-p_hitNormal, Vector3.up);
       var l_textMesh = l_realValueGo.AddComponent<TextMesh>();
       l_textMesh.anchor = TextAnchor.UpperCenter;
       l_textMesh.text =
@@ -528,8 +527,7 @@ namespace Interact.Tools
         var l_dir1 = GetDirAway(l_intersection, l_firstLine.Item1, l_firstLine.Item2);
         var l_dir2 = GetDirAway(l_intersection, l_secondLine.Item1, l_secondLine.Item2);
 
-        var l_angle = CreateAngle(l_intersection, 0.0025f, Color.black);
-        m_currentAngleMeasure.m_angle = l_angle;
+        m_currentAngleMeasure.m_angle = CreateAngle(l_intersection, 0.0025f, Color.black);
         m_currentAngleMeasure.m_firstDir = l_dir1;
         m_currentAngleMeasure.m_secondDir = l_dir2;
         // This is only a starting radius. The first MeasureResizing call replaces it with the
