@@ -1,151 +1,87 @@
-using UnityEngine;
 using UnityEditor;
+using UnityEngine;
 
-using XdeEditor.Core;
 using RalmeTor.Human;
-using System;
-using System.IO;
+using RalmeTor.Core;
+
 
 namespace XdeEditor.Human
 {
     /// <summary>
-    /// Inspector for XdeArtHumanSkeleton: pose, mass, calibration file picker and hand option, then
-    /// the skeleton inspector.
+    /// Tracker inspector that passes the human body point list and device presets to the shared
+    /// skeleton tracker drawing.
     /// </summary>
-    [CustomEditor(typeof(XdeArtHumanSkeleton))]
-    public class XdeArtHumanSkeletonInspector : XdeSkeletonInspector
+    [CustomEditor(typeof(XdeHumanTracker))]
+    public class XdeHumanTrackerInspector : XdeEditor.Core.XdeSkeletonTrackerInspector
     {
-        #region Private fields
-        SerializedProperty bodyMassProp;
-        SerializedProperty hmFileProp;
+        /// <summary>
+        /// Names of the trackable body points, in the order the shared tracker inspector shows
+        /// them.
+        /// </summary>
+        public static string[] _choices = new string[] {
+            "Waist",
 
-        SerializedProperty startInNPoseProp;
-        SerializedProperty useInternalHandsProp;
-        #endregion
+            "Lumbar Spine 5",
+            "Lumbar Spine 4",
+            "Lumbar Spine 3",
+            "Lumbar Spine 2",
+            "Lumbar Spine 1",
 
-        #region Unity virtual methods
-        void OnEnable()
+            "Thoracic Spine 4",
+            "Thoracic Spine 1",
+            "Neck",
+            "Cervical Spine 7",
+            "Cervical Spine 6",
+            "Cervical Spine 5",
+            "Cervical Spine 4",
+            "Cervical Spine 3",
+            "Cervical Spine 2",
+            "Cervical Spine 1",
+            "Head",
+
+            "Right Clavicular",
+            "Right Arm",
+            "Right Ulna",
+            "Right ForeArm",
+            "Right Wrist",
+            "Right Hand",
+
+            "Left Clavicular",
+            "Left Arm",
+            "Left Ulna",
+            "Left ForeArm",
+            "Left Wrist",
+            "Left Hand",
+
+            "Right Thigh",
+            "Right Leg",
+            "Right Talus",
+            "Right Ankle",
+            "Right Toes",
+
+            "Left Thigh",
+            "Left Leg",
+            "Left Talus",
+            "Left Ankle",
+            "Left Toes"
+        };
+
+        /// <summary>
+        /// Device choices are built from enum names, so renaming an enum value changes the listed
+        /// string.
+        /// </summary>
+        public static string[] _devicePresets = new string[]
         {
-            base.OnEnable();
-
-            bodyMassProp = serializedObject.FindProperty("bodyMass");
-            hmFileProp = serializedObject.FindProperty("hmFile");
-
-            startInNPoseProp = serializedObject.FindProperty("startInNPose");
-            useInternalHandsProp = serializedObject.FindProperty("useInternalHands");
-        }
+            XdeSkeletonDevice.SkeletonDeviceType.Unknown.ToString(),
+            XdeSkeletonDevice.SkeletonDeviceType.OPENVR.ToString(),
+            XdeSkeletonDevice.SkeletonDeviceType.XboxKinect.ToString(),
+            XdeSkeletonDevice.SkeletonDeviceType.NEURON.ToString()
+        };
 
         public override void OnInspectorGUI()
         {
-            var artHumanServer = this.target as XdeArtHumanSkeleton;
-            serializedObject.Update();
-
-            EditorGUILayout.PropertyField(startInNPoseProp);
-            EditorGUILayout.PropertyField(bodyMassProp);
-
-            // Label, button and status share one row; EndHorizontal must run on every path to keep
-            // the layout balanced.
-            EditorGUILayout.BeginHorizontal();
-            EditorGUILayout.LabelField("Calibration File");
-            if (GUILayout.Button("Select"))
-            {
-                // The current path seeds the dialog's start location; the filter only lists files
-                // with the "hm" extension.
-                string path = EditorUtility.OpenFilePanel("Select a ART Human calibration file", hmFileProp.stringValue, "hm");
-                // An empty path means the dialog was cancelled, so the stored file is kept; an
-                // identical path is not written again.
-                if (path.Length != 0 && !hmFileProp.stringValue.Equals(path))
-                {
-                    hmFileProp.stringValue = path;
-                }
-            }
-            // Checked on the target object, so a path picked in this frame is only seen after it
-            // is applied; until then the previous file decides which message shows.
-            if (!artHumanServer.CheckArtHumanCalibrationFile())
-            {
-                EditorGUILayout.HelpBox("ARTHuman calibration file does not exist or has been moved. Please indicate a correct file.", MessageType.Error);
-            }
-            else
-            {
-                // Only the file name is shown, to keep the row short; the full path stays in the
-                // property.
-                EditorGUILayout.LabelField(Path.GetFileName(hmFileProp.stringValue));
-            }
-            EditorGUILayout.EndHorizontal();
-
-            EditorGUILayout.PropertyField(useInternalHandsProp, new GUIContent("Use hands"));
-
-            serializedObject.ApplyModifiedProperties();
-
-            base.OnInspectorGUI();
+            CustomOnInspectorGUI(_choices, _devicePresets);
         }
-        #endregion
     }
 
-    /// <summary>
-    /// Same inspector as XdeArtHumanSkeletonInspector, for the upper-body-only skeleton.
-    /// </summary>
-    [CustomEditor(typeof(XdeArtHumanUpperSkeleton))]
-    public class XdeArtHumanUpperSkeletonInspector : XdeSkeletonInspector
-    {
-        #region Private fields
-        SerializedProperty bodyMassProp;
-        SerializedProperty hmFileProp;
-
-        SerializedProperty startInNPoseProp;
-        SerializedProperty useInternalHandsProp;
-        #endregion
-
-        #region Unity virtual methods
-        void OnEnable()
-        {
-            base.OnEnable();
-
-            bodyMassProp = serializedObject.FindProperty("bodyMass");
-            hmFileProp = serializedObject.FindProperty("hmFile");
-
-            startInNPoseProp = serializedObject.FindProperty("startInNPose");
-            useInternalHandsProp = serializedObject.FindProperty("useInternalHands");
-        }
-
-        public override void OnInspectorGUI()
-        {
-            var artHumanServer = this.target as XdeArtHumanUpperSkeleton;
-            serializedObject.Update();
-
-            EditorGUILayout.PropertyField(startInNPoseProp);
-            EditorGUILayout.PropertyField(bodyMassProp);
-
-            EditorGUILayout.BeginHorizontal();
-            EditorGUILayout.LabelField("Calibration File");
-            if (GUILayout.Button("Select"))
-            {
-                string path = EditorUtility.OpenFilePanel("Select a ART Human calibration file", hmFileProp.stringValue, "hm");
-                // A cancelled dialog returns an empty string, which leaves the stored path
-                // unchanged.
-                if (path.Length != 0 && !hmFileProp.stringValue.Equals(path))
-                {
-                    hmFileProp.stringValue = path;
-                }
-            }
-            // The file check reads the target's value, not the unapplied property, so a new choice
-            // is validated on the next redraw.
-            if (!artHumanServer.CheckArtHumanCalibrationFile())
-            {
-                EditorGUILayout.HelpBox("ARTHuman calibration file does not exist or has been moved. Please indicate a correct file.", MessageType.Error);
-            }
-            else
-            {
-                EditorGUILayout.LabelField(Path.GetFileName(hmFileProp.stringValue));
-            }
-            EditorGUILayout.EndHorizontal();
-
-            EditorGUILayout.PropertyField(useInternalHandsProp, new GUIContent("Use hands"));
-
-            serializedObject.ApplyModifiedProperties();
-
-            base.OnInspectorGUI();
-        }
-        #endregion
-    }
 }
