@@ -108,7 +108,7 @@ namespace XdeEditor.Haptic
                         }
 
 			EditorGUILayout.LabelField ("Base Frame", EditorStyles.boldLabel);
-			VirtuoseOrientation newFrameView = (VirtuoseOrientation)(Enum)EditorGUILayout.EnumPopup ("  Configuration", frameViewInitial);
+			VirtuoseOrientation newFrameView = (VirtuoseOrientation)EditorGUILayout.EnumPopup ("  Configuration", frameViewInitial);
 			// Preset orientations expose only the Y angle; CUSTOM exposes the whole baseFrame
 			// vector.
 			if (newFrameView != VirtuoseOrientation.CUSTOM) {

@@ -92,7 +92,7 @@ namespace XdeEditor.Haptic
 			}
 
 			EditorGUILayout.LabelField ("Base Frame", EditorStyles.boldLabel);
-			VirtuoseOrientation newFrameView = (VirtuoseOrientation)(Enum)EditorGUILayout.EnumPopup ("  Configuration", frameViewInitial);
+			VirtuoseOrientation newFrameView = (VirtuoseOrientation)EditorGUILayout.EnumPopup ("  Configuration", frameViewInitial);
 			// Preset orientations edit only Y; CUSTOM edits the full baseFrame vector.
 			if (newFrameView != VirtuoseOrientation.CUSTOM) {
 				rotationY = EditorGUILayout.FloatField (new GUIContent ("  Rotation around Y", "Rotation around the vertical axis of the base frame. Assumes the virtuose device is placed on a horizontal surface"), rotationY);
