@@ -92,7 +92,7 @@ namespace XdeEditor.Human
 
           if (GUILayout.Button("Init Skinning"))
           {
-              ((XdeSkinning)skinning).Init();
+              skinning.Init();
 
               // Init and UpdateSkinBones change the component outside the serialized object, so in
               // edit mode it is marked dirty by hand to keep the result.
@@ -105,7 +105,7 @@ namespace XdeEditor.Human
 
           if (GUILayout.Button("Update Skinning"))
           {
-              ((XdeSkinning)skinning).UpdateSkinBones();
+              skinning.UpdateSkinBones();
 
               if (!Application.isPlaying)
               {
