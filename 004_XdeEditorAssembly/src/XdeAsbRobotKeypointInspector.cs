@@ -39,13 +39,13 @@ namespace XdeEditor.Assembly
 			// The cached keypoint is reused in OnDestroy and OnInspectorGUI, so it must be set
 			// before either runs.
 			robotKeypoint = target as XdeAsbRobotKeypoint;
-			((XdeAsbKeypoint)robotKeypoint).RemovePartPreview(true);
+			robotKeypoint.RemovePartPreview(true);
 		}
 		
 		/// <inheritdoc/>
 		protected override void OnDestroy()
 		{
-			((XdeAsbKeypoint)robotKeypoint).RemovePartPreview(false);
+			robotKeypoint.RemovePartPreview(false);
 		}
 
 		/// <inheritdoc/>
