@@ -1,5 +1,4 @@
 using UnityEngine;
-using XdeString = System.String;
 
 namespace XdeEditor.Core
 {
@@ -11,7 +10,7 @@ namespace XdeEditor.Core
         /// <summary>
         /// Name of the fmu corresponding to this module.
         /// </summary>
-        XdeString ModuleName { get; }
+        string ModuleName { get; }
 
         /// <summary>
         /// The number of components available in this module, whatever number of fmu contains it.

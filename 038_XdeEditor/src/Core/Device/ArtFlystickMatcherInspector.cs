@@ -3,7 +3,6 @@ using UnityEditor;
 using UnityEditorInternal;
 using UnityEngine;
 using RalmeTor.Core.Device;
-using XdeString = System.String;
 
 namespace XdeEditor.Core.Device
 {

@@ -2,7 +2,6 @@ using System;
 using UnityEditor;
 using UnityEngine;
 using RalmeTor.Core.Device;
-using XdeString = System.String;
 
 namespace XdeEditor.Core.Device
 {

@@ -4,7 +4,6 @@ using UnityEditor;
 using UnityEditorInternal;
 using UnityEngine;
 using RalmeTor.Core.Monitoring;
-using XdeString = System.String;
 
 namespace XdeEditor.Core.Monitoring
 {
@@ -37,12 +36,12 @@ namespace XdeEditor.Core.Monitoring
             {
                 // Select the output file
 
-                XdeString path = !String.IsNullOrEmpty(dpm.filename) ? Path.GetDirectoryName(dpm.filename) : "";
+                string path = !String.IsNullOrEmpty(dpm.filename) ? Path.GetDirectoryName(dpm.filename) : "";
                 // With no file chosen yet, the panel opens in the default directory with this
                 // default name.
-                XdeString name = !String.IsNullOrEmpty(dpm.filename) ? Path.GetFileName(dpm.filename)      : "DetaildPerf.csv";
+                string name = !String.IsNullOrEmpty(dpm.filename) ? Path.GetFileName(dpm.filename)      : "DetaildPerf.csv";
 
-                XdeString newFile = EditorUtility.SaveFilePanel(
+                string newFile = EditorUtility.SaveFilePanel(
                         "Select performance file",
                         path, name, "csv");
 
@@ -84,7 +83,7 @@ namespace XdeEditor.Core.Monitoring
 
             // Register order shows the timers list as registered; any other order shows the
             // sortedTimers list.
-            XdeString field = (target as XdeDetailedPerformancesMonitor).displayOrder == XdeDetailedPerformancesMonitor.Order.Alphabetical ? "timers" : "sortedTimers";
+            string field = (target as XdeDetailedPerformancesMonitor).displayOrder == XdeDetailedPerformancesMonitor.Order.Alphabetical ? "timers" : "sortedTimers";
 
             // Misc info
 
