@@ -14,7 +14,7 @@ namespace XdeEditor.Core
         {
             int buttonCode = property.FindPropertyRelative("buttonCode").intValue;
             XdeSpaceMouse.Button buttonCodeEnum = (XdeSpaceMouse.Button)buttonCode;
-            buttonCodeEnum = (XdeSpaceMouse.Button)EditorGUI.EnumPopup(new Rect(position.xMin, position.y, 70, EditorGUIUtility.singleLineHeight),
+            buttonCodeEnum = (XdeSpaceMouse.Button)EditorGUI.EnumPopup(new Rect(position.xMin, position.y, KeyWidth, EditorGUIUtility.singleLineHeight),
                                         new GUIContent(""), buttonCodeEnum);
             // Written back every frame even when nothing changed. Values not in the enum pass
             // through the cast unchanged.
