@@ -413,8 +413,7 @@ namespace XdeEditor.Core
 		private static Vector3 ComputeTangentialComponent(Vector3 direction, Vector3 v)
 		{
 		    var prodscal = Vector3.Dot(direction, v);
-		    var res = (v - direction * prodscal).normalized;
-		    return res;
+		    return (v - direction * prodscal).normalized;
 		}
 
 	    /// <summary>
