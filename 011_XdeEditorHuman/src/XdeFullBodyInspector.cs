@@ -55,7 +55,7 @@ namespace XdeEditor.Human
                 {
                     // Undo.AddComponent makes the added component undoable in one step; the
                     // reference is assigned directly on the target, not through parametersProp.
-                    xmh.parameters = Undo.AddComponent<XdeMorphologicalParameters>(xmh.gameObject) as XdeMorphologicalParameters;
+                    xmh.parameters = Undo.AddComponent<XdeMorphologicalParameters>(xmh.gameObject);
                 }
             }
         }

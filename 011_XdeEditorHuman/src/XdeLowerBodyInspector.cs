@@ -44,7 +44,7 @@ namespace XdeEditor.Human
             {
                 if (GUILayout.Button("Add Morphological Parameters", XdeEditorStyles.HelperButton))
                 {
-                    xmh.parameters = Undo.AddComponent<XdeMorphologicalParameters>(xmh.gameObject) as XdeMorphologicalParameters;
+                    xmh.parameters = Undo.AddComponent<XdeMorphologicalParameters>(xmh.gameObject);
                 }
             }
         }

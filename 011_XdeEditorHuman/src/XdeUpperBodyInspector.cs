@@ -53,7 +53,7 @@ namespace XdeEditor.Human
                 {
                     // Added through Undo so the component creation can be reverted from the
                     // editor.
-                    xmh.parameters = Undo.AddComponent<XdeMorphologicalParameters>(xmh.gameObject) as XdeMorphologicalParameters;
+                    xmh.parameters = Undo.AddComponent<XdeMorphologicalParameters>(xmh.gameObject);
                 }
             }
         }
