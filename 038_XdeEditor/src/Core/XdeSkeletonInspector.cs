@@ -131,7 +131,7 @@ namespace XdeEditor.Core
                 // The prefab path is built from the skeleton name, so a second prefab with the
                 // same name overwrites the first.
                 var path = "Assets/" + skel.name + ".prefab";
-                var prefab = GameObject.Instantiate(skel.gameObject) as GameObject;
+                var prefab = GameObject.Instantiate(skel.gameObject);
                 PrefabUtility.SaveAsPrefabAsset(prefab, path);
                 // Only direct children are scanned; deeper descendants keep their shared meshes
                 // and materials.
