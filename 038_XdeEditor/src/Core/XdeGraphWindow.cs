@@ -601,13 +601,13 @@ namespace XdeEditor.Core{
                     if (XdeBehaviour.EnabledInHierarchy(joint))
                     {
                         var body = joint.GetComponent<XdeRigidBody>();
-                        if (joint as XdeHingeJoint != null)
+                        if (joint != null)
                         {
-                            XdeHingeJoint hingeJoint = joint as XdeHingeJoint;
+                            XdeHingeJoint hingeJoint = joint;
                             // A snake link keeps a null first end when the controlling joint's
                             // parent body is inactive. DrawBezierLines then skips that link
                             // entirely.
-                            o.snake1AssociatedBodies = new KeyValuePair<Node, Node>((Node)(XdeBehaviour.EnabledInHierarchy(hingeJoint.parentBody) ? dictBody2Node[hingeJoint.parentBody]:null), dictBody2Node[body]);
+                            o.snake1AssociatedBodies = new KeyValuePair<Node, Node>(XdeBehaviour.EnabledInHierarchy(hingeJoint.parentBody) ? dictBody2Node[hingeJoint.parentBody]:null, dictBody2Node[body]);
                         }
                         else
                         {
@@ -624,10 +624,10 @@ namespace XdeEditor.Core{
                     if (XdeBehaviour.EnabledInHierarchy(joint2))
                     {
                         var body2 = joint2.GetComponent<XdeRigidBody>();
-                        if (joint2 as XdeHingeJoint != null)
+                        if (joint2 != null)
                         {
-                            XdeHingeJoint hingeJoint = joint2 as XdeHingeJoint;
-                            o.snake2AssociatedBodies = new KeyValuePair<Node, Node>((Node)(XdeBehaviour.EnabledInHierarchy(hingeJoint.parentBody) ? dictBody2Node[hingeJoint.parentBody] : null), dictBody2Node[body2]);
+                            XdeHingeJoint hingeJoint = joint2;
+                            o.snake2AssociatedBodies = new KeyValuePair<Node, Node>(XdeBehaviour.EnabledInHierarchy(hingeJoint.parentBody) ? dictBody2Node[hingeJoint.parentBody] : null, dictBody2Node[body2]);
                         }
                         else
                         {
