@@ -98,15 +98,15 @@ namespace XdeEditor.Core
             if (XsmEditorSettings.EditorSettings.useAdvancedCollisionMode)//displayed by advanced collision mode drawer, otherwise
                 return;
             //we scan the xob if it seems to contain advanced collision informations (i.e. multiple collision groups per body)
-            var till = UnityEngine.GameObject.FindObjectsByType<RalmeTor.Core.XdeBody>(FindObjectsSortMode.None);
-            foreach (var tile in till)
+            var bodies = UnityEngine.GameObject.FindObjectsByType<RalmeTor.Core.XdeBody>(FindObjectsSortMode.None);
+            foreach (var body in bodies)
             {
-                if (tile != null
-                    && tile.collisionGroups != null
-                    && tile.collisionGroups.Count > 1)
+                if (body != null
+                    && body.collisionGroups != null
+                    && body.collisionGroups.Count > 1)
                 {
-                    Debug.LogWarning("It seems that some bodies of this scene " + tile.name + " have multiple collision groups."+
-                        "You should activate the option Project Settings > Xsm > Advanced Collisions to be able to see and manipulate them", tile);
+                    Debug.LogWarning("It seems that some bodies of this scene " + body.name + " have multiple collision groups."+
+                        "You should activate the option Project Settings > Xsm > Advanced Collisions to be able to see and manipulate them", body);
                     // Warns once per scene at the first body found, not per body.
                     break;
                 }
