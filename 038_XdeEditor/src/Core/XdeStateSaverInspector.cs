@@ -247,8 +247,7 @@ namespace XdeEditor.Core
                 // Strips the extension so numbered names can be built. Example: "Assets/Scenes/a"
                 // becomes "Assets/Scenes/a_state0.unity".
                 int end = path.IndexOf(".unity");
-                string tmp = path.Substring(full_unity_path.Length, end - full_unity_path.Length);
-                path = "Assets" + tmp;
+                path = "Assets" + path.Substring(full_unity_path.Length, end - full_unity_path.Length);
             }
             else
             {
