@@ -171,11 +171,11 @@ namespace XdeEditor.Core
             if (ruleSet != null)
             {
                 List<XdeContactMaterial> contactMaterials = new List<XdeContactMaterial>();
-                foreach (XdeContactRule mat in ruleSet.rules)
+                foreach (XdeContactRule rule in ruleSet.rules)
                 {
-                    if (mat != null)
+                    if (rule != null)
                     {
-                        foreach (XdeContactMaterial cmat in mat.materials)
+                        foreach (XdeContactMaterial cmat in rule.materials)
                         {
                             // Contains is a linear scan, so the cost grows quadratically with the
                             // number of materials.

@@ -1164,11 +1164,11 @@ namespace XdeEditor.Core{
             }
             // Non-reduced edges are not part of the tree, so their joint icons are drawn
             // separately here.
-            foreach(Edge node in edges)
+            foreach(Edge edge in edges)
             {
-                if (!node.reduced)
+                if (!edge.reduced)
                 {
-                    DrawEdgeTexture(node, icon);
+                    DrawEdgeTexture(edge, icon);
                 }
             }
             GUI.EndScrollView();

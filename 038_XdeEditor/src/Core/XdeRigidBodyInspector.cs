@@ -268,11 +268,11 @@ namespace XdeEditor.Core
 
                     if (GUILayout.Button("Force persistence recomputation"))
                     {
-                        foreach (XdeRigidBody path in targets)
+                        foreach (XdeRigidBody body in targets)
                         {
                             // Marks persistence deprecated for each selected body, so its data is
                             // rebuilt on the next play.
-                            path.MarkPersistenceAsDeprecated(true);
+                            body.MarkPersistenceAsDeprecated(true);
                         }
                     }
                     EditorGUILayout.EndHorizontal();
