@@ -164,25 +164,25 @@ namespace XdeEditor.Assembly
             {                
                 GUILayout.Label("Joint targets and tolerances");
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label("Joint evaluated metric", GUILayout.Width(LabelWidth));
                 keypoint.jointEvaluatedMetric = (XdeAsbKeypoint.JointEvaluatedMetric)EditorGUILayout.EnumPopup(keypoint.jointEvaluatedMetric);
                 GUILayout.EndHorizontal();
 
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label("Comparison operator ", GUILayout.Width(LabelWidth));
                 EditorGUILayout.PropertyField(comparisonOperatorProp, GUIContent.none, true, GUILayout.MinWidth(100));
                 GUILayout.EndHorizontal();
                 if (keypoint.jointEvaluatedMetric == XdeAsbKeypoint.JointEvaluatedMetric.Position)
                 {
                     GUILayout.BeginHorizontal();
-                    GUILayout.Space(15f);
+                    GUILayout.Space(indentMargin);
                     GUILayout.Label("Joint position to reach", GUILayout.Width(LabelWidth));                    
                     EditorGUILayout.PropertyField(jointPositionTargetProp, GUIContent.none, true, GUILayout.MinWidth(100));
                     GUILayout.EndHorizontal();
                     GUILayout.BeginHorizontal();
-                    GUILayout.Space(15f);
+                    GUILayout.Space(indentMargin);
                     GUILayout.Label("Joint position tolerance", GUILayout.Width(LabelWidth));
                     EditorGUILayout.PropertyField(jointPositionToleranceProp, GUIContent.none, true, GUILayout.MinWidth(100));
                     GUILayout.EndHorizontal();                    
@@ -190,12 +190,12 @@ namespace XdeEditor.Assembly
                 else if(keypoint.jointEvaluatedMetric == XdeAsbKeypoint.JointEvaluatedMetric.Velocity)
                 {
                     GUILayout.BeginHorizontal();
-                    GUILayout.Space(15f);
+                    GUILayout.Space(indentMargin);
                     GUILayout.Label("Joint velocity to reach", GUILayout.Width(LabelWidth));
                     EditorGUILayout.PropertyField(jointVelocityTargetProp, GUIContent.none, true, GUILayout.MinWidth(100));
                     GUILayout.EndHorizontal();
                     GUILayout.BeginHorizontal();
-                    GUILayout.Space(15f);
+                    GUILayout.Space(indentMargin);
                     GUILayout.Label("Joint velocity tolerance", GUILayout.Width(LabelWidth));
                     EditorGUILayout.PropertyField(jointVelocityToleranceProp, GUIContent.none, true, GUILayout.MinWidth(100));
                     GUILayout.EndHorizontal();
@@ -203,22 +203,22 @@ namespace XdeEditor.Assembly
                 else
                 {
                     GUILayout.BeginHorizontal();
-                    GUILayout.Space(15f);
+                    GUILayout.Space(indentMargin);
                     GUILayout.Label("Joint position to reach", GUILayout.Width(LabelWidth));
                     EditorGUILayout.PropertyField(jointPositionTargetProp, GUIContent.none, true, GUILayout.MinWidth(100));
                     GUILayout.EndHorizontal();
                     GUILayout.BeginHorizontal();
-                    GUILayout.Space(15f);
+                    GUILayout.Space(indentMargin);
                     GUILayout.Label("Joint position tolerance", GUILayout.Width(LabelWidth));
                     EditorGUILayout.PropertyField(jointPositionToleranceProp, GUIContent.none, true, GUILayout.MinWidth(100));
                     GUILayout.EndHorizontal();
                     GUILayout.BeginHorizontal();
-                    GUILayout.Space(15f);
+                    GUILayout.Space(indentMargin);
                     GUILayout.Label("Joint velocity to reach", GUILayout.Width(LabelWidth));
                     EditorGUILayout.PropertyField(jointVelocityTargetProp, GUIContent.none, true, GUILayout.MinWidth(100));
                     GUILayout.EndHorizontal();
                     GUILayout.BeginHorizontal();
-                    GUILayout.Space(15f);
+                    GUILayout.Space(indentMargin);
                     GUILayout.Label("Joint velocity tolerance", GUILayout.Width(LabelWidth));
                     EditorGUILayout.PropertyField(jointVelocityToleranceProp, GUIContent.none, true, GUILayout.MinWidth(100));
                     GUILayout.EndHorizontal();
@@ -230,7 +230,7 @@ namespace XdeEditor.Assembly
             else if(keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Collision || keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.CollisionAny)
             {
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 // Collision rules are re-checked only when the monitored list actually changes.
                 // The collision group monitor is set again on every repaint.
                 EditorGUI.BeginChangeCheck();
@@ -247,27 +247,27 @@ namespace XdeEditor.Assembly
             {
                 GUILayout.Label("Collision tolerance", GUILayout.Width(LabelWidth));
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label("Only when impact happened", GUILayout.Width(LabelWidth));
                 EditorGUILayout.PropertyField(collisionImpactHappenedProp, GUIContent.none, true, GUILayout.MinWidth(100));
                 GUILayout.EndHorizontal();
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label("Normal Force", GUILayout.Width(LabelWidth));
                 EditorGUILayout.PropertyField(collisionNormalForceProp, GUIContent.none, true, GUILayout.MinWidth(100));
                 GUILayout.EndHorizontal();
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label("Normal force angle tolerance", GUILayout.Width(LabelWidth));
                 EditorGUILayout.PropertyField(collisionAngleToleranceNormalForceProp, GUIContent.none, true, GUILayout.MinWidth(100));
                 GUILayout.EndHorizontal();
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label("Normal force symmetry tolerance", GUILayout.Width(LabelWidth));
                 EditorGUILayout.PropertyField(collisionSymmetryToleranceNormalForceProp, GUIContent.none, true, GUILayout.MinWidth(100));
                 GUILayout.EndHorizontal();
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label("Normal force magnitude to exceed", GUILayout.Width(LabelWidth));
                 EditorGUILayout.PropertyField(collisionNormalForceMagnitudeProp, GUIContent.none, true, GUILayout.MinWidth(100));
                 GUILayout.EndHorizontal();
@@ -281,7 +281,7 @@ namespace XdeEditor.Assembly
                     GUILayout.Label("Orientation Tolerance");
 
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label("Main axis", GUILayout.Width(LabelWidth));
                 EditorGUILayout.PropertyField(mainAxisProp, GUIContent.none, true, GUILayout.MinWidth(100));
                 // The enum is read from the property straight after its field, so labels follow a
@@ -293,7 +293,7 @@ namespace XdeEditor.Assembly
                 {
                     //Manage distance
                     GUILayout.BeginHorizontal();
-                    GUILayout.Space(15f);
+                    GUILayout.Space(indentMargin);
                     GUILayout.Label("Distance tolerance", GUILayout.Width(LabelWidth));
                     EditorGUILayout.PropertyField(distanceProp, GUIContent.none, true, GUILayout.MinWidth(100));
                     GUILayout.EndHorizontal();
@@ -326,26 +326,26 @@ namespace XdeEditor.Assembly
 
                 //Manage angle
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label(axis1label + " axis angle tolerance", GUILayout.Width(LabelWidth));                              
                 EditorGUILayout.PropertyField(angleAxis1Prop, GUIContent.none, true, GUILayout.MinWidth(100));
                 GUILayout.EndHorizontal();
 
                 //Manage symmetry angle
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label(axis1label + " axis symmetry tolerance", GUILayout.Width(LabelWidth));
                 EditorGUILayout.PropertyField(symAxis1Prop, GUIContent.none, true, GUILayout.MinWidth(100));
                 GUILayout.EndHorizontal();
 
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label(axis2label + " axis angle tolerance", GUILayout.Width(LabelWidth));
                 EditorGUILayout.PropertyField(angleAxis2Prop, GUIContent.none, true, GUILayout.MinWidth(100));
                 GUILayout.EndHorizontal();
 
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 GUILayout.Label(axis2label + " axis symmetry tolerance", GUILayout.Width(LabelWidth));
                 EditorGUILayout.PropertyField(symAxis2Prop, GUIContent.none, true, GUILayout.MinWidth(100));
                 GUILayout.EndHorizontal();
@@ -358,7 +358,7 @@ namespace XdeEditor.Assembly
         {
             GUILayout.Label("Welding and alignment");
             GUILayout.BeginHorizontal();
-            GUILayout.Space(15f);
+            GUILayout.Space(indentMargin);
             EditorGUILayout.LabelField("Welding ", GUILayout.Width(LabelWidth));
             // The popup index is written straight into the enum, so the order of the welding array
             // must match the enum order.
@@ -378,7 +378,7 @@ namespace XdeEditor.Assembly
             if (keypoint.validationTarget == XdeAsbKeypoint.ValidationTarget.Joint)
             {
                 GUILayout.BeginHorizontal();
-                GUILayout.Space(15f);
+                GUILayout.Space(indentMargin);
                 EditorGUILayout.LabelField("Alignment on joint target ", GUILayout.Width(LabelWidth));
                 // Joint checkpoints offer only XYZ or None. Any other stored value shows as None
                 // and is overwritten with None when drawn.
@@ -414,7 +414,7 @@ namespace XdeEditor.Assembly
                         "\nX, Y, or Z => Only the selected dimension is changed to match the XdeAsbKeypoint local position. The two unselected dimensions remain at the position proposed by the user." +
                         "\nNone => The position of the XdeAsbPart remain at the position proposed by the user.");
             GUILayout.BeginHorizontal();
-            GUILayout.Space(15f);
+            GUILayout.Space(indentMargin);
             GUILayout.Label(popupTip, GUILayout.Width(LabelWidth));
             keypoint.positionAlignment = (XdeAsbKeypoint.PositionAlignment)EditorGUILayout.EnumPopup(keypoint.positionAlignment);
             GUILayout.EndHorizontal();
@@ -427,7 +427,7 @@ namespace XdeEditor.Assembly
                         "\nRight, Up or Forward axis => Only the selected axis is adjusted to match the XdeAsbKeypoint axis direction. The unselected axis remains in the direction proposed by the user." +
                         "\nNone => The main axes directions of the XdeAsbPart remain in the directions proposed by the user.");
             GUILayout.BeginHorizontal();
-            GUILayout.Space(15f);
+            GUILayout.Space(indentMargin);
             EditorGUILayout.LabelField(popupTip, GUILayout.Width(LabelWidth));
 
             // The index of each alignment array is stored as the orientationAlignment enum value.
@@ -499,7 +499,7 @@ namespace XdeEditor.Assembly
                     {
                             
                         GUILayout.BeginHorizontal();
-                        GUILayout.Space(15f);
+                        GUILayout.Space(indentMargin);
                         EditorGUILayout.LabelField(popupTip, GUILayout.Width(LabelWidth));
 
                         int choice;
@@ -526,7 +526,7 @@ namespace XdeEditor.Assembly
                        (keypoint.symmetryToleranceAxis2 && keypoint.orientationAlignment == XdeAsbKeypoint.OrientationAlignment.OrientationAxis2))
                     {
                         GUILayout.BeginHorizontal();
-                        GUILayout.Space(15f);
+                        GUILayout.Space(indentMargin);
                         EditorGUILayout.LabelField(popupTip, GUILayout.Width(LabelWidth));
 
                         int choice;
@@ -551,7 +551,7 @@ namespace XdeEditor.Assembly
                     if ((keypoint.symmetryToleranceAxis1 && keypoint.symmetryToleranceAxis2 && keypoint.orientationAlignment == XdeAsbKeypoint.OrientationAlignment.All))
                     {
                         GUILayout.BeginHorizontal();
-                        GUILayout.Space(15f);
+                        GUILayout.Space(indentMargin);
                         EditorGUILayout.LabelField(popupTip, GUILayout.Width(LabelWidth));
 
                         EditorGUI.BeginChangeCheck();

@@ -59,18 +59,18 @@ namespace XdeEditor.Assembly
 			GUILayout.BeginHorizontal();
 			// The fixed 15-pixel space and 200-pixel label width keep all speed rows aligned in
 			// one column.
-			GUILayout.Space(15);
-			GUILayout.Label("Linear Speed", GUILayout.Width(200));
+			GUILayout.Space(indentMargin);
+			GUILayout.Label("Linear Speed", GUILayout.Width(LabelWidth));
 			EditorGUILayout.PropertyField(linearSpeedProp, GUIContent.none, true, GUILayout.MinWidth(100));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
-			GUILayout.Space(15);
-			GUILayout.Label("Angular Speed", GUILayout.Width(200));
+			GUILayout.Space(indentMargin);
+			GUILayout.Label("Angular Speed", GUILayout.Width(LabelWidth));
 			EditorGUILayout.PropertyField(angularSpeedProp, GUIContent.none, true, GUILayout.MinWidth(100));
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
-			GUILayout.Space(15);
-			GUILayout.Label("Stand still to validate", GUILayout.Width(200));
+			GUILayout.Space(indentMargin);
+			GUILayout.Label("Stand still to validate", GUILayout.Width(LabelWidth));
 			EditorGUILayout.PropertyField(standStillProp, GUIContent.none, true, GUILayout.MinWidth(100));
 			GUILayout.EndHorizontal();
 			// The tolerance fields appear only when standing still is required; the flag is read
@@ -78,13 +78,13 @@ namespace XdeEditor.Assembly
 			if (robotKeypoint.standStill)
 			{
 				GUILayout.BeginHorizontal();
-				GUILayout.Space(15);
-				GUILayout.Label("Linear Speed Tolerance", GUILayout.Width(200));
+				GUILayout.Space(indentMargin);
+				GUILayout.Label("Linear Speed Tolerance", GUILayout.Width(LabelWidth));
 				EditorGUILayout.PropertyField(linearSpeedToleranceProp, GUIContent.none, true, GUILayout.MinWidth(100));
 				GUILayout.EndHorizontal();
 				GUILayout.BeginHorizontal();
-				GUILayout.Space(15);
-				GUILayout.Label("Angular Speed Tolerance", GUILayout.Width(200));
+				GUILayout.Space(indentMargin);
+				GUILayout.Label("Angular Speed Tolerance", GUILayout.Width(LabelWidth));
 				EditorGUILayout.PropertyField(angularSpeedToleranceProp, GUIContent.none, true, GUILayout.MinWidth(100));
 				GUILayout.EndHorizontal();
 			}
