@@ -45,7 +45,7 @@ namespace XdeEditor.Core
         {
             // The target is the object being inspected, while XdeScene.Instance is the singleton
             // used by the persistence buttons; the two are read separately.
-            var constraint = target as XdeScene;
+            var scene = target as XdeScene;
         
             EditorGUI.BeginChangeCheck();
             // Fields are greyed out while the simulation runs, and the write-back below also
@@ -62,35 +62,35 @@ namespace XdeEditor.Core
         
             // Snapshot of the current values; each control below overwrites its local, and only
             // differing locals are written back.
-            double LMDThreshold = constraint.LMDThreshold;
-            double LMDmax = constraint.LMDmax;
-            double angleTolerance = constraint.angleTolerance;
-            double customServerPeriod = constraint.customServerPeriod;
-            var directSolverType = constraint.directSolverType;
-            double voxelSize = constraint.voxelSize;
-            var embeddedThreshold = constraint.embedded;
-            double gaussSeidelLinearPositionTolerance = constraint.gaussSeidelLinearPositionTolerance;
-            double gaussSeidelAngularPositionTolerance = constraint.gaussSeidelAngularPositionTolerance;
-            double gaussSeidelLinearVelocityTolerance = constraint.gaussSeidelLinearVelocityTolerance;
-            double gaussSeidelAngularVelocityTolerance = constraint.gaussSeidelAngularVelocityTolerance;
-            int gaussSeidelMinIter = constraint.gaussSeidelMinIter;
-            int gaussSeidelMaxIter = constraint.gaussSeidelMaxIter;
-            double contactPenaltyStiffness = constraint.contactPenaltyStiffness;
+            double LMDThreshold = scene.LMDThreshold;
+            double LMDmax = scene.LMDmax;
+            double angleTolerance = scene.angleTolerance;
+            double customServerPeriod = scene.customServerPeriod;
+            var directSolverType = scene.directSolverType;
+            double voxelSize = scene.voxelSize;
+            var embeddedThreshold = scene.embedded;
+            double gaussSeidelLinearPositionTolerance = scene.gaussSeidelLinearPositionTolerance;
+            double gaussSeidelAngularPositionTolerance = scene.gaussSeidelAngularPositionTolerance;
+            double gaussSeidelLinearVelocityTolerance = scene.gaussSeidelLinearVelocityTolerance;
+            double gaussSeidelAngularVelocityTolerance = scene.gaussSeidelAngularVelocityTolerance;
+            int gaussSeidelMinIter = scene.gaussSeidelMinIter;
+            int gaussSeidelMaxIter = scene.gaussSeidelMaxIter;
+            double contactPenaltyStiffness = scene.contactPenaltyStiffness;
         
             bool setDefaultParams = false;
-            var gravity = constraint.gravity;
-            var northVector = constraint.northVector;
-            var ctrlMode = constraint.timeStepControlMode;
-            var enableVelGuard = constraint.enableRigidBodyVelocityMonitoring;
-            var enableTempCoherency = constraint.enableTemporalCoherency;
-            var enableBroadPhase = constraint.enableBroadphase;
-            float velThreshold = constraint.linearVelocityThreshold;
-            float angVelThreshold = constraint.angularVelocityThreshold;
-            var customPersistenceSubFolder = constraint.persistenceSceneCustomSubFolder;
-            bool autoSleepEnabled = constraint.enableAutoSleep;
-            double autoSleepThreshold = constraint.autoSleepThreshold;
+            var gravity = scene.gravity;
+            var northVector = scene.northVector;
+            var ctrlMode = scene.timeStepControlMode;
+            var enableVelGuard = scene.enableRigidBodyVelocityMonitoring;
+            var enableTempCoherency = scene.enableTemporalCoherency;
+            var enableBroadPhase = scene.enableBroadphase;
+            float velThreshold = scene.linearVelocityThreshold;
+            float angVelThreshold = scene.angularVelocityThreshold;
+            var customPersistenceSubFolder = scene.persistenceSceneCustomSubFolder;
+            bool autoSleepEnabled = scene.enableAutoSleep;
+            double autoSleepThreshold = scene.autoSleepThreshold;
             // Read but never drawn, so the comparison further down never finds a difference.
-            bool replicaAutostart = constraint.replicaAutoStart;
+            bool replicaAutostart = scene.replicaAutoStart;
 
             // This changes the shared EditorStyles.foldout style, so other inspectors drawn
             // afterwards also get bold foldouts.
@@ -98,12 +98,12 @@ namespace XdeEditor.Core
 
             // Only the parameters used by the selected collision engine are shown; other engines
             // show neither LMD max nor the engine-specific field.
-            if (constraint.engine == collision_solver.SOLVER_GJK_EPA)
+            if (scene.engine == collision_solver.SOLVER_GJK_EPA)
             {
                 LMDmax = EditorGUILayout.DoubleField(lmdMaxGUIContent, LMDmax);
                 angleTolerance = EditorGUILayout.DoubleField(angleToleranceGUIContent, angleTolerance);
             }
-            else if (constraint.engine == collision_solver.VOXELS)
+            else if (scene.engine == collision_solver.VOXELS)
             {
                 LMDmax = EditorGUILayout.DoubleField(lmdMaxGUIContent, LMDmax);
                 voxelSize = EditorGUILayout.DoubleField(voxelSizeGUIContent, voxelSize);
@@ -154,7 +154,7 @@ namespace XdeEditor.Core
                         ctrlMode);
                 // Temporal coherency is only editable for the GJK/EPA engine; for other engines
                 // the stored value is still copied back unchanged.
-                if (constraint.engine == collision_solver.SOLVER_GJK_EPA)
+                if (scene.engine == collision_solver.SOLVER_GJK_EPA)
                 {
                     enableTempCoherency = EditorGUILayout.Toggle(new GUIContent("Enable Temporal Coherency"), enableTempCoherency);
                 
@@ -192,147 +192,147 @@ namespace XdeEditor.Core
                     // dropped.
                     if (setDefaultParams)
                     {
-                        constraint.SetDefaultParameters();
+                        scene.SetDefaultParameters();
                     }
                     else
                     {
                         // Fields are written back under the same engine condition used to draw
                         // them, so hidden fields keep their stored values.
-                        if (constraint.engine == collision_solver.SOLVER_GJK_EPA)
+                        if (scene.engine == collision_solver.SOLVER_GJK_EPA)
                         {
-                            if (constraint.LMDmax != LMDmax)
+                            if (scene.LMDmax != LMDmax)
                             {
-                                constraint.LMDmax = LMDmax;
+                                scene.LMDmax = LMDmax;
                             }
 
-                            if (constraint.angleTolerance != angleTolerance)
+                            if (scene.angleTolerance != angleTolerance)
                             {
-                                constraint.angleTolerance = angleTolerance;
+                                scene.angleTolerance = angleTolerance;
                             }
                         }
-                        else if (constraint.engine == collision_solver.VOXELS)
+                        else if (scene.engine == collision_solver.VOXELS)
                         {
-                            if (constraint.LMDmax != LMDmax)
+                            if (scene.LMDmax != LMDmax)
                             {
-                                constraint.LMDmax = LMDmax;
+                                scene.LMDmax = LMDmax;
                             }
 
-                            if (constraint.voxelSize != voxelSize)
+                            if (scene.voxelSize != voxelSize)
                             {
-                                constraint.voxelSize = voxelSize;
+                                scene.voxelSize = voxelSize;
                             }
                         }
                         // The advanced values are only written back while the foldout is open;
                         // with it closed the locals still hold the stored values.
                         if (engineFoldout)
                         {
-                            if (constraint.contactPenaltyStiffness != contactPenaltyStiffness)
+                            if (scene.contactPenaltyStiffness != contactPenaltyStiffness)
                             {
-                                constraint.contactPenaltyStiffness = contactPenaltyStiffness;
+                                scene.contactPenaltyStiffness = contactPenaltyStiffness;
                             }
-                            if (constraint.gaussSeidelLinearPositionTolerance != gaussSeidelLinearPositionTolerance)
+                            if (scene.gaussSeidelLinearPositionTolerance != gaussSeidelLinearPositionTolerance)
                             {
-                                constraint.gaussSeidelLinearPositionTolerance = gaussSeidelLinearPositionTolerance;
+                                scene.gaussSeidelLinearPositionTolerance = gaussSeidelLinearPositionTolerance;
                             }
-                            if (constraint.gaussSeidelAngularPositionTolerance != gaussSeidelAngularPositionTolerance)
+                            if (scene.gaussSeidelAngularPositionTolerance != gaussSeidelAngularPositionTolerance)
                             {
-                                constraint.gaussSeidelAngularPositionTolerance = gaussSeidelAngularPositionTolerance;
+                                scene.gaussSeidelAngularPositionTolerance = gaussSeidelAngularPositionTolerance;
                             }
-                            if (constraint.gaussSeidelLinearVelocityTolerance != gaussSeidelLinearVelocityTolerance)
+                            if (scene.gaussSeidelLinearVelocityTolerance != gaussSeidelLinearVelocityTolerance)
                             {
-                                constraint.gaussSeidelLinearVelocityTolerance = gaussSeidelLinearVelocityTolerance;
+                                scene.gaussSeidelLinearVelocityTolerance = gaussSeidelLinearVelocityTolerance;
                             }
-                            if (constraint.gaussSeidelAngularVelocityTolerance != gaussSeidelAngularVelocityTolerance)
+                            if (scene.gaussSeidelAngularVelocityTolerance != gaussSeidelAngularVelocityTolerance)
                             {
-                                constraint.gaussSeidelAngularVelocityTolerance = gaussSeidelAngularVelocityTolerance;
+                                scene.gaussSeidelAngularVelocityTolerance = gaussSeidelAngularVelocityTolerance;
                             }
                             // Min iterations is clamped to at least 1, and max is raised to match
                             // when it would fall below min. For example, min 0 and max 0 become
                             // min 1 and max 1.
-                            if (constraint.gaussSeidelMinIter != gaussSeidelMinIter)
+                            if (scene.gaussSeidelMinIter != gaussSeidelMinIter)
                             {
-                                constraint.gaussSeidelMinIter = Mathf.Max(1, gaussSeidelMinIter);
-                                if (constraint.gaussSeidelMinIter > gaussSeidelMaxIter)
+                                scene.gaussSeidelMinIter = Mathf.Max(1, gaussSeidelMinIter);
+                                if (scene.gaussSeidelMinIter > gaussSeidelMaxIter)
                                 {
                                     Debug.LogWarning(
                                         "The maximal number of iterations must be bigger than the minimal number.");
-                                    gaussSeidelMaxIter = constraint.gaussSeidelMinIter;
+                                    gaussSeidelMaxIter = scene.gaussSeidelMinIter;
                                 }
                             }
 
                             // Runs after the min clamp so a max raised there is also stored, even
                             // when the user did not edit max.
-                            if (constraint.gaussSeidelMaxIter != gaussSeidelMaxIter)
+                            if (scene.gaussSeidelMaxIter != gaussSeidelMaxIter)
                             {
-                                constraint.gaussSeidelMaxIter = gaussSeidelMaxIter;
+                                scene.gaussSeidelMaxIter = gaussSeidelMaxIter;
                             }
-                            if (constraint.customServerPeriod != customServerPeriod)
+                            if (scene.customServerPeriod != customServerPeriod)
                             {
-                                constraint.customServerPeriod = customServerPeriod;
-                            }
-
-                            if (constraint.directSolverType != directSolverType)
-                            {
-                                constraint.directSolverType = directSolverType;
+                                scene.customServerPeriod = customServerPeriod;
                             }
 
-                            if (constraint.gravity != gravity)
+                            if (scene.directSolverType != directSolverType)
                             {
-                                constraint.gravity = gravity;
+                                scene.directSolverType = directSolverType;
                             }
 
-                            if (constraint.northVector != northVector)
+                            if (scene.gravity != gravity)
                             {
-                                constraint.northVector = northVector;
+                                scene.gravity = gravity;
                             }
 
-                            if (constraint.timeStepControlMode != ctrlMode)
+                            if (scene.northVector != northVector)
                             {
-                                constraint.timeStepControlMode = ctrlMode;
+                                scene.northVector = northVector;
                             }
 
-                            if (constraint.enableTemporalCoherency != enableTempCoherency)
+                            if (scene.timeStepControlMode != ctrlMode)
                             {
-                                constraint.enableTemporalCoherency = enableTempCoherency;
+                                scene.timeStepControlMode = ctrlMode;
                             }
 
-                            if (constraint.enableBroadphase != enableBroadPhase)
+                            if (scene.enableTemporalCoherency != enableTempCoherency)
                             {
-                                constraint.enableBroadphase = enableBroadPhase;
+                                scene.enableTemporalCoherency = enableTempCoherency;
+                            }
+
+                            if (scene.enableBroadphase != enableBroadPhase)
+                            {
+                                scene.enableBroadphase = enableBroadPhase;
                             }
                         
-                            if (constraint.enableRigidBodyVelocityMonitoring != enableVelGuard)
+                            if (scene.enableRigidBodyVelocityMonitoring != enableVelGuard)
                             {
-                                constraint.enableRigidBodyVelocityMonitoring = enableVelGuard;
+                                scene.enableRigidBodyVelocityMonitoring = enableVelGuard;
                             }
 
-                            if (constraint.linearVelocityThreshold != velThreshold)
+                            if (scene.linearVelocityThreshold != velThreshold)
                             {
-                                constraint.linearVelocityThreshold = velThreshold;
+                                scene.linearVelocityThreshold = velThreshold;
                             }
 
-                            if (constraint.angularVelocityThreshold != angVelThreshold)
+                            if (scene.angularVelocityThreshold != angVelThreshold)
                             {
-                                constraint.angularVelocityThreshold = angVelThreshold;
+                                scene.angularVelocityThreshold = angVelThreshold;
                             }
 
-                            if (constraint.enableAutoSleep != autoSleepEnabled)
+                            if (scene.enableAutoSleep != autoSleepEnabled)
                             {
-                                constraint.enableAutoSleep = autoSleepEnabled;
+                                scene.enableAutoSleep = autoSleepEnabled;
                             }
 
-                            if (constraint.autoSleepThreshold != autoSleepThreshold)
+                            if (scene.autoSleepThreshold != autoSleepThreshold)
                             {
-                                constraint.autoSleepThreshold = autoSleepThreshold;
+                                scene.autoSleepThreshold = autoSleepThreshold;
                             }
 
-                            if (constraint.persistenceSceneCustomSubFolder != customPersistenceSubFolder)
+                            if (scene.persistenceSceneCustomSubFolder != customPersistenceSubFolder)
                             {
-                                constraint.persistenceSceneCustomSubFolder = customPersistenceSubFolder;
+                                scene.persistenceSceneCustomSubFolder = customPersistenceSubFolder;
                             }
-                            if (constraint.replicaAutoStart != replicaAutostart)
+                            if (scene.replicaAutoStart != replicaAutostart)
                             {
-                                constraint.replicaAutoStart = replicaAutostart;
+                                scene.replicaAutoStart = replicaAutostart;
                             }
                         }
                     }
