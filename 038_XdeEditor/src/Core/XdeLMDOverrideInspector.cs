@@ -14,14 +14,14 @@ namespace XdeEditor.Core
 
         public override void OnInspectorGUI()
         {
-            XdeLMDOverride joint = this.target as XdeLMDOverride;
+            XdeLMDOverride lmdOverride = this.target as XdeLMDOverride;
             base.DrawDefaultInspector();
             // The scene instance is cached once it is found, so the lookup is not repeated on
             // every repaint.
             if(scene == null) scene = XdeScene.Instance;
             // The button shows in play mode, or when the scene simulation is in PLAY state outside
             // play mode.
-            if((Application.isPlaying || (scene != null && scene.SimulationState == SIMULATION_STATE.ACTIVE)) && GUILayout.Button("Update LMD Value")) joint.WriteDesiredValue();
+            if((Application.isPlaying || (scene != null && scene.SimulationState == SIMULATION_STATE.ACTIVE)) && GUILayout.Button("Update LMD Value")) lmdOverride.WriteDesiredValue();
         }
     }
 }
