@@ -309,7 +309,7 @@ namespace XdeEditor.Core.Collision
             // In basic mode only rules[0] is edited and the Materials tab is forced off.
             bool advanced = XsmEditorSettings.EditorSettings.useAdvancedCollisionMode;
 
-            XdeContactRule symI = null;
+            XdeContactRule srule = null;
 
             // when advanced mode is active, the rule is selected in the list, otherwise, only the first rule is used
             int ruleID = 0;
@@ -531,16 +531,16 @@ namespace XdeEditor.Core.Collision
                 ruleID = ruleEdition.highlighter.SelectedIndex;
                 if (sp != null)
                 {
-                    symI = sp.objectReferenceValue as XdeContactRule;
+                    srule = sp.objectReferenceValue as XdeContactRule;
                     // Only a changed selection rebuilds the nested editor and opens the foldout.
-                    if (symI != null && symI != ruleEdition.rule)
+                    if (srule != null && srule != ruleEdition.rule)
                     {
-                        ruleEdition.rule = symI;
+                        ruleEdition.rule = srule;
 
-                        ruleEdition.editor = Editor.CreateEditor(symI);
+                        ruleEdition.editor = Editor.CreateEditor(srule);
                         toggleShowRules = true;
                     }
-                    else if (symI == null)
+                    else if (srule == null)
                     {
                         ruleEdition.rule = null;
                         ruleEdition.editor = null;
@@ -569,15 +569,15 @@ namespace XdeEditor.Core.Collision
 
                 if (GUI.GetNameOfFocusedControl() == "rule0")
                 {
-                    symI = rule;
-                    if (symI != null && symI != ruleEdition.rule)
+                    srule = rule;
+                    if (srule != null && srule != ruleEdition.rule)
                     {
-                        ruleEdition.rule = symI;
+                        ruleEdition.rule = srule;
 
-                        ruleEdition.editor = Editor.CreateEditor(symI);
+                        ruleEdition.editor = Editor.CreateEditor(srule);
                         toggleShowRules = true;
                     }
-                    else if (symI == null)
+                    else if (srule == null)
                     {
                         ruleEdition.rule = null;
                         ruleEdition.editor = null;
@@ -590,7 +590,7 @@ namespace XdeEditor.Core.Collision
                 // Asset management changes assets, so it is hidden in play mode.
                 if (!Application.isPlaying)
                 {
-                    RuleManagingOptions(symI, ruleID);
+                    RuleManagingOptions(srule, ruleID);
                 }
 
                 DisplayOverride(ruleSet);
