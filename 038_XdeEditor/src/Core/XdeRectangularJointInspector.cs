@@ -153,10 +153,10 @@ namespace XdeEditor.Core
             Handles.color = new Color(1.0f, 1.0f, 0.0f, 0.6f);
             // The size is taken from the handle scale at the joint position, so the drawing stays
             // a constant size on screen while zooming.
-            float ftemp = HandleUtility.GetHandleSize(jointPos);
+            float handleSize = HandleUtility.GetHandleSize(jointPos);
             // With a handle size of 1, the square's corners sit 1.5 units along each axis, making
             // a 3x3 square.
-            float hs = 1.5f * ftemp;
+            float hs = 1.5f * handleSize;
 
             Handles.DrawDottedLine(jointPos + hs * (refX + refY), jointPos + hs * (refX - refY), 10.0f);
             Handles.DrawDottedLine(jointPos + hs * (refX - refY), jointPos + hs * (-refX - refY), 10.0f);
@@ -166,10 +166,10 @@ namespace XdeEditor.Core
             Handles.color = new Color(1.0f, 0.0f, 0.0f, 0.6f);
             // Both arrows use the same length as the square's half-width, so their tips touch the
             // square's edges.
-            Handles.ArrowHandleCap(0, jointPos, Quaternion.LookRotation(refX, Vector3.up), 1.5f * ftemp, EventType.Repaint);
+            Handles.ArrowHandleCap(0, jointPos, Quaternion.LookRotation(refX, Vector3.up), 1.5f * handleSize, EventType.Repaint);
 
             Handles.color = new Color(0.0f, 1.0f, 0.0f, 0.6f);
-            Handles.ArrowHandleCap(0, jointPos, Quaternion.LookRotation(refY, Vector3.up), 1.5f * ftemp, EventType.Repaint);
+            Handles.ArrowHandleCap(0, jointPos, Quaternion.LookRotation(refY, Vector3.up), 1.5f * handleSize, EventType.Repaint);
         }
     }
 }
