@@ -133,12 +133,12 @@ namespace XdeEditor.Core
             }
             else
             {
-                Vector3 tmp = Vector3.Cross(iv, Vector3.up);
-                if (tmp.magnitude < 0.0001f)
+                Vector3 tangent = Vector3.Cross(iv, Vector3.up);
+                if (tangent.magnitude < 0.0001f)
                 {
-                    tmp = Vector3.Cross(iv, Vector3.right);
+                    tangent = Vector3.Cross(iv, Vector3.right);
                 }
-                return tmp.normalized;
+                return tangent.normalized;
             }
         }
 
