@@ -100,8 +100,8 @@ namespace InteractEditor.UI.Menu
 
 
 
-		// The point-cloud menu items (same menu paths) are built from 024 PointCloudMenu; these stay out.
-#if INTERACT_037_PCL_MENU
+		// The point-cloud menu items (same menu paths) are built from InteractEditor.PointCloud.UI.Menu.PointCloudMenu; these stay out.
+#if INTERACT_UI_PCL_MENU
 		[MenuItem("INTERACT/Graphics/Edit PointCloud", false, OFFSET + 1)]
 
 		[MenuItem("GameObject/INTERACT/Graphics/Edit PointCloud", false, OFFSET + 1)]

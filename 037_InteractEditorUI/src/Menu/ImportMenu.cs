@@ -30,8 +30,8 @@ namespace InteractEditor.UI.Menu
 
         #endregion
     
-        // The point-cloud menu items (same menu paths) are built from 024 PointCloudMenu; these stay out.
-#if INTERACT_037_PCL_MENU
+        // The point-cloud menu items (same menu paths) are built from InteractEditor.PointCloud.UI.Menu.PointCloudMenu; these stay out.
+#if INTERACT_UI_PCL_MENU
         [MenuItem(MAIN_MENU + "Point Cloud", false, OFFSET + 1)]
         public static async void ImportPointCloudLarge()
         {
@@ -77,8 +77,8 @@ namespace InteractEditor.UI.Menu
             new UrdfImporter().ImportUrdfFile(filePath);
         }
         
-        // The avatar import (same menu paths) is built from 030 ImportAvatarMenu, the newer copy; this one stays out.
-#if INTERACT_037_AVATAR_IMPORT
+        // The avatar import (same menu paths) is built from InteractEditor.Immersion.ImportAvatarMenu, the newer copy; this one stays out.
+#if INTERACT_UI_AVATAR_IMPORT
         [MenuItem(MAIN_MENU + "Avatar GLB/Man", false, OFFSET + 101)]
         public static void ImportManAvatarModel()
         {

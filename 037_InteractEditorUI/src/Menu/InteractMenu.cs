@@ -501,8 +501,8 @@ namespace InteractEditor.UI.Menu
             Undo.AddComponent<RalmeTor.Assembly.XdeAsbPart>(entityObject);
         }
         
-        // The point-cloud menu items (same menu paths) are built from 024 PointCloudMenu; these stay out.
-#if INTERACT_037_PCL_MENU
+        // The point-cloud menu items (same menu paths) are built from InteractEditor.PointCloud.UI.Menu.PointCloudMenu; these stay out.
+#if INTERACT_UI_PCL_MENU
         [MenuItem(CONTEXT_MENU + "Point Cloud/Import existing database", false, 1)]
         static async void CreateNewPointCloud()
         {
