@@ -31,7 +31,7 @@ namespace UnityEngine.Host
             Add("right", headsetName + " Right Controller", controller | InputDeviceCharacteristics.Right, InputSystem.InputSystem.AddDevice<XRController>(headsetName + " Right Controller"), InputSystem.CommonUsages.RightHand);
             if (XRGeneralSettings.Instance == null)
             {
-                // the project's XR settings, as 029's OpenXR settings installer leaves them: the OpenXR loader, not started at player start
+                // the project's XR settings, as InteractEditor's OpenXR settings installer leaves them: the OpenXR loader, not started at player start
                 var settings = ScriptableObject.CreateInstance<XRGeneralSettings>();
                 settings.Manager = ScriptableObject.CreateInstance<XRManagerSettings>();
                 settings.Manager.TryAddLoader(ScriptableObject.CreateInstance<OpenXRLoader>());

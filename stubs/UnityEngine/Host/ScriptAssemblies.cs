@@ -20,7 +20,7 @@ namespace UnityEngine.Host
             var loaded = (Dictionary<string, Assembly>)typeof(Assembly).GetField("s_loadfile", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             lock (loaded)
                 loaded[file] = scripts;
-            // the project's plugin assemblies (xsm_*_unity, such as 032's xsm_zmq_unity) are built into this one: their names
+            // the project's plugin assemblies (xsm_*_unity, such as XsmZMQServer's xsm_zmq_unity) are built into this one: their names
             // resolve to it
             if (s_Plugins == null)
                 AppDomain.CurrentDomain.AssemblyResolve += s_Plugins = (sender, e) =>

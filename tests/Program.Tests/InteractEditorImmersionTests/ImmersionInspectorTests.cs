@@ -1,4 +1,4 @@
-// 030's inspectors of the VR interaction components: the hand grab settings and the interactable's ray toggle.
+// InteractEditor.Immersion's inspectors of the VR interaction components: the hand grab settings and the interactable's ray toggle.
 using Interact.Immersion;
 using Interact.Immersion.Interaction;
 using UnityEditor.Host;

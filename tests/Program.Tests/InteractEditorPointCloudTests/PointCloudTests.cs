@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Program.Tests.InteractEditorPointCloudTests
 {
-    // 024's point-cloud menus (PointCloudMenu), loader, box tool and EDL set-up, on the Octopcl stand-in.
+    // InteractEditor.PointCloud's point-cloud menus (PointCloudMenu), loader, box tool and EDL set-up, on the Octopcl stand-in.
     public class PointCloudTests : World
     {
         // A database of 21 points along x, every 0.1 from 0 to 2 (the stand-in's ASCII "x y z r g b").

@@ -1,4 +1,4 @@
-// The INTERACT/Export menu (037) and the exporters behind it (029 StlExporter, UrdfExporter, CAVEExporter).
+// The INTERACT/Export menu (InteractEditor.UI.Menu) and the exporters behind it (InteractEditor's StlExporter, UrdfExporter, CAVEExporter).
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The INTERACT/Graphics menu (037) and the work behind its licence check (029 ObjectEditor, MergeMesh, AssignMaterial, ResetTransform; the Assign Material window's test runs from the host, Start/EditorJobTests).
+// The INTERACT/Graphics menu (InteractEditor.UI.Menu) and the work behind its licence check (InteractEditor's ObjectEditor, MergeMesh, AssignMaterial, ResetTransform; the Assign Material window's test runs from the host, Start/EditorJobTests).
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The INTERACT/Import menu (037) and the URDF importer behind its licence check (029 UrdfImporter).
+// The INTERACT/Import menu (InteractEditor.UI.Menu) and the URDF importer behind its licence check (InteractEditor's UrdfImporter).
 using System;
 using System.IO;
 using System.Linq;

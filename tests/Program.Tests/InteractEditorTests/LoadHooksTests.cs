@@ -1,4 +1,4 @@
-// The editor's load hooks of 029 (licence check at start-up and release at quit, the local server around
+// The editor's load hooks of InteractEditor (licence check at start-up and release at quit, the local server around
 // edit-mode commands) and its asset post-processor, run as the editor runs them.
 using System.IO;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// The scene-view measure tools of 029 (from the overlay or the Tools overlay), driven by clicks in the scene view. The scene view of
+// The scene-view measure tools of InteractEditor.CustomTools (from the overlay or the Tools overlay), driven by clicks in the scene view. The scene view of
 // the stand-in looks along +z; a mouse position (x, y) casts its ray at world (x, y). The ruler's test runs from the host (Start/EditorJobTests).
 using System.Linq;
 using RalmeTor.Core;

@@ -1,4 +1,4 @@
-// The INTERACT/Physics menu (037) and the work behind its licence check (029 PhysicsEditorUtility and the windows' helpers; 030 hook).
+// The INTERACT/Physics menu (InteractEditor.UI.Menu) and the work behind its licence check (InteractEditor's PhysicsEditorUtility and the windows' helpers; InteractEditor.Immersion hook).
 using System;
 using System.IO;
 using System.Linq;

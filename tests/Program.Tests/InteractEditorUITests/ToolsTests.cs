@@ -209,7 +209,7 @@ namespace Program.Tests.InteractEditorUITests
         }
 
         // Once a swept volume is computed in play mode, saving it writes the mesh and a prefab under
-        // Assets/INTERACT_DATA/SweptVolumes (029 SweptVolumeSaver), which is placed back in the scene after play.
+        // Assets/INTERACT_DATA/SweptVolumes (InteractEditor's SweptVolumeSaver), which is placed back in the scene after play.
         [Fact]
         public void ASavedSweptVolumeBecomesAMeshAssetAndAPrefabPlacedBackAfterPlay()
         {

@@ -10,7 +10,7 @@ using static Program.Tests.InteractImmersionTests.DesktopDragTests;
 
 namespace Program.Tests.InteractImmersionTests
 {
-    // The small run-time helpers of 006: a trigger with hysteresis on an input, the angle of a hand about an axis,
+    // The small run-time helpers of Interact.Immersion: a trigger with hysteresis on an input, the angle of a hand about an axis,
     // the body a touch device touches.
     public class PhysicsHelperTests : World
     {

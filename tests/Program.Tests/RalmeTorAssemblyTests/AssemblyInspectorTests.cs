@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Program.Tests.RalmeTorAssemblyTests
 {
-    // 004's assembly inspectors: the buttons of the joint-and-step creator, scenario, task list, gripper, placing, operator
+    // XdeEditor.Assembly's assembly inspectors: the buttons of the joint-and-step creator, scenario, task list, gripper, placing, operator
     // and part inspectors do their work.
     public class AssemblyInspectorTests : World
     {

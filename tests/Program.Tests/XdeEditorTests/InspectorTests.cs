@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.XdeEditorTests
 {
-    // The joint inspectors, the decision tree inspector (026) and the robot monitor exporter inspector (002): their buttons
+    // The joint inspectors, the decision tree inspector (XdeEditor.Core) and the robot monitor exporter inspector (XdeEditor.Control): their buttons
     // act on the component they inspect (the human manager's inspector: RalmeTorHumanTests.HumanTests).
     public class InspectorTests : World
     {
