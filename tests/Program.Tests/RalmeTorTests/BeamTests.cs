@@ -149,7 +149,7 @@ namespace Program.Tests.RalmeTorTests
                 "set", "cable/XdeCircularBeam.referencePositions.Array.data[2]", "0,0.1,0", "click", "Convert beam to displacement reference", "inspect", "cable", "XdeCircularBeam",
                 "select", "cable", "menu", "Component/XDE/Rendering/Xde Beam Mesh Renderer",
                 "set", "cable/XdeBeamMeshRenderer.m_renderingMode", "CURVATURE", "set", "cable/XdeBeamMeshRenderer.m_minimumBendRadius", "0.2",
-                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "sweep", "drag", "027_RalmeTor/src/RalmeTor/Core/XdeBeamSweptVolume.cs", "sweep",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "sweep", "drag", "src/RalmeTor/Core/XdeBeamSweptVolume.cs", "sweep",
                 "set", "sweep/XdeBeamSweptVolume.beam", "cable/XdeCircularBeam", "play", "20", "wait", "2", "inspect", "cable", "MeshRenderer",
                 "click", "Create XdeBeamSweptVolumeRenderer", "inspect", "sweep", "XdeBeamSweptVolume", "click", "Record trajectory", "inspect", "sweep", "XdeBeamSweptVolume",
                 "wait", "1", "click", "Stop recording", "inspect", "sweep", "XdeBeamSweptVolume", "wait", "1",

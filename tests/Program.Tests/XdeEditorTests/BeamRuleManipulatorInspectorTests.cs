@@ -93,7 +93,7 @@ namespace Program.Tests.XdeEditorTests
                 "set", "cable/XdeCircularBeam.configurationType", "configuration_positions", "set", "cable/XdeCircularBeam.referencePositions.Array.size", "3",
                 "set", "cable/XdeCircularBeam.referencePositions.Array.data[0]", "0.1,0,0", "set", "cable/XdeCircularBeam.referencePositions.Array.data[1]", "0.0707,0.0707,0",
                 "set", "cable/XdeCircularBeam.referencePositions.Array.data[2]", "0,0.1,0", "click", "Convert beam to displacement reference", "inspect", "cable", "XdeCircularBeam",
-                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "sweep", "drag", "027_RalmeTor/src/RalmeTor/Core/XdeBeamSweptVolume.cs", "sweep",
+                "menu", "GameObject/Create Empty", "set", "GameObject/GameObject.m_Name", "sweep", "drag", "src/RalmeTor/Core/XdeBeamSweptVolume.cs", "sweep",
                 "set", "sweep/XdeBeamSweptVolume.beam", "cable/XdeCircularBeam", "play", "20", "wait", "2", "inspect", "sweep", "XdeBeamSweptVolume",
                 "click", "Create XdeBeamSweptVolumeRenderer", "inspect", "sweep", "XdeBeamSweptVolume", "click", "Record trajectory", "inspect", "sweep", "XdeBeamSweptVolume",
                 "wait", "1", "click", "Stop recording", "inspect", "sweep", "XdeBeamSweptVolume", "wait", "1",

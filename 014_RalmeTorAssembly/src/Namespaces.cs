@@ -1,4 +1,0 @@
-// Namespaces that files of this part import (using) but take nothing from; a namespace exists
-// only through a type, so each holds one internal marker.
-namespace RalmeTor.Helpers { internal static class Namespace { } }
-namespace Xde { internal static class Namespace { } }
