@@ -111,7 +111,7 @@ namespace RalmeTor.Core
 
         public async Task<int> SaveReplayDataAsync(string path)
         {
-            // The server result is narrowed to int for callers.
+            // The server result reaches callers as an int (0 or -1).
             return await m_component.SaveReplayData(path);
         }
     
