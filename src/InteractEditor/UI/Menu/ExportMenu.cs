@@ -126,7 +126,7 @@ namespace InteractEditor.UI.Menu
 
 		[MenuItem(MAIN_MENU + "CAVE Configuration", false, OFFSET + 3)]
 
-		public static async Task<bool> ExportCaveConfig()
+		public static async Task<bool> ExportCavEconfig()
 
 		{
 
