@@ -1,11 +1,14 @@
 // Namespaces that files of the build import (using) but take nothing from, and that no other file declares:
 // a using needs its namespace to exist in the build, so each is declared here, empty or with one internal marker.
+// The few types here (names given a using alias, one constant the code reads) are described where they stand.
 
 namespace RalmeTor.Command { internal static class Namespace { } }
 
 namespace Zmq { }
 namespace XdeZmq { }
 
+// The namespace RalmeTor.Unity, which manipulators import; the types they use from it now live in
+// RalmeTor.Core and xde.unity.math, so it holds none.
 namespace RalmeTor.Unity
 {
 }
@@ -39,6 +42,8 @@ namespace RalmeTor.Core.Exceptions { }
 
 namespace XdeSharedClient { }
 
+// Types of the server's ergonomics client (xde.ergo) that the posture cotation files name in their
+// using aliases but take nothing from; nothing of them is called.
 namespace xde.ergo
 {
     public class posture { }
@@ -88,7 +93,8 @@ namespace RalmeTor.Core.Utils.Extensions { }
 namespace RalmeTor.Simulation.Shared.Collision { }
 namespace xde.math { }
 
-// Outside libraries' namespaces (XML, point-cloud SDK, WebSocket, URDF) imported by the InteractEditor scripts and used for nothing.
+// Outside libraries' namespaces (XML, point-cloud SDK, WebSocket, URDF) imported by InteractEditor and
+// RalmeTor.Assembly.StepNodeGraph scripts and used for nothing.
 namespace XmlUnity { }
 namespace OCTOPCL_SDK { }
 namespace Octopcl { }
@@ -109,6 +115,7 @@ namespace xde.client.simulation { }
 namespace xde.client.io { }
 namespace xde.client.elements { }
 
+// A name that a file gives an alias (using X = ...) but never uses: the position of another version.
 namespace xde_types.common { public struct Position { } }
 namespace xde_types.geometry { internal static class Namespace { } }
 namespace xde_types.http { internal static class Namespace { } }
