@@ -26,9 +26,10 @@ namespace Interact.Immersion.Tools
 
 
         /// <summary>
-        /// Finalizers run off the main thread, where Unity object calls are not allowed.
+        /// Runs on the main thread when the component is destroyed; a finalizer would run off it,
+        /// where Unity object calls are not allowed.
         /// </summary>
-        ~OffsetMeasure()
+        void OnDestroy()
         {
             Destroy();
         }
