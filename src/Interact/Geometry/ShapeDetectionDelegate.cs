@@ -73,9 +73,8 @@ namespace Interact.Geometry
 
         /// <summary>
         /// Merges every triangle submesh into one index list and every line submesh into another,
-        /// then passes both to the native manager. Any other topology, such as quads or points,
-        /// makes it return without uploading anything, so the manager keeps whatever mesh it held
-        /// before.
+        /// then passes both to the native manager. Submeshes of any other topology, such as quads
+        /// or points, are left out of the upload.
         /// </summary>
         static void ExportMesh(Mesh p_mesh, System.IntPtr p_manager)
         {
@@ -96,7 +95,7 @@ namespace Interact.Geometry
                 }
                 else
                 {
-                    return;
+                    continue;
                 }
             }
 
