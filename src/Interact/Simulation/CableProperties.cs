@@ -185,7 +185,7 @@ namespace Interact.Simulation
         public void GenerateNodes()
         {
             // Does nothing when no beam is assigned. The renderer is switched off while the
-            // configurations are rewritten and switched back on after each computed cable.
+            // configurations are rewritten and switched back on after the computed cables.
             if (CircularBeam != null)
             {
                 CircularBeam.GetComponent<XdeBeamMeshRenderer>().enabled = false;
@@ -210,9 +210,9 @@ namespace Interact.Simulation
                     {
                         MakeCableNotPreformed(displacements, cable.positions);
                     }
-
-                    CircularBeam.GetComponent<XdeBeamMeshRenderer>().enabled = true;
                 }
+
+                CircularBeam.GetComponent<XdeBeamMeshRenderer>().enabled = true;
             }
         }
 
