@@ -94,6 +94,7 @@ namespace Interact.Immersion.Locomotion
             if (inputValue.sqrMagnitude < 0.001f)
             {
                 m_consumed = false;
+                return;
             }
 
             if (m_consumed && !m_repeat)
@@ -212,6 +213,7 @@ namespace Interact.Immersion.Locomotion
             if (locomotionState == LocomotionState.Preparing && !TryStartLocomotionImmediately())
             {
                 Debug.LogError("Failed TryStartLocomotionImmediately");
+                await m_physicalizedLocomotion.StopSession();
                 return false;
             }
 
