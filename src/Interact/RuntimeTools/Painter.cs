@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using XdeNetwork;
 
@@ -105,9 +106,9 @@ namespace Interact.RuntimeTools
         {
             int l_id = -1;
             var l_settings = ClientSettings.getClientSettings();
-            // The author id is the last character of the client id read as a digit. TryParse
-            // leaves it at 0 when that character is not a digit.
-            int.TryParse(l_settings.desc.id.ToCharArray()[l_settings.desc.id.Length - 1].ToString(), out l_id);
+            // The author id is the number the client id ends with (player_12 gives 12). TryParse
+            // leaves it at 0 when the id does not end with a digit.
+            int.TryParse(Regex.Match(l_settings.desc.id, @"\d+$").Value, out l_id);
             // The line number comes from the service, not from p_id.
             return new Item(m_paintingService.LineNumber, l_id , 1);
         }
@@ -116,9 +117,9 @@ namespace Interact.RuntimeTools
         {
             var l_settings = ClientSettings.getClientSettings();
             // Events are echoed back to their sender, so strokes authored by this client are
-            // skipped to avoid drawing them twice. int.Parse throws here when the last character
-            // is not a digit.
-            int l_id = int.Parse(l_settings.desc.id.ToCharArray()[l_settings.desc.id.Length - 1].ToString());
+            // skipped to avoid drawing them twice. int.Parse throws here when the id does not end
+            // with a digit.
+            int l_id = int.Parse(Regex.Match(l_settings.desc.id, @"\d+$").Value);
 
             if (p_args.Item.Header.m_author != l_id)
             {
@@ -128,7 +129,7 @@ namespace Interact.RuntimeTools
         private void OnLineUpdated(object p_sender, ItemManager.ItemEvent p_args)
         {
             var l_settings = ClientSettings.getClientSettings();
-            int l_id = int.Parse(l_settings.desc.id.ToCharArray()[l_settings.desc.id.Length - 1].ToString());
+            int l_id = int.Parse(Regex.Match(l_settings.desc.id, @"\d+$").Value);
 
             if (p_args.Item.Header.m_author != l_id)
             {
@@ -145,7 +146,7 @@ namespace Interact.RuntimeTools
         private void OnLineFinished(object p_sender, ItemManager.ItemEvent p_args)
         {
             var l_settings = ClientSettings.getClientSettings();
-            int l_id = int.Parse(l_settings.desc.id.ToCharArray()[l_settings.desc.id.Length - 1].ToString());
+            int l_id = int.Parse(Regex.Match(l_settings.desc.id, @"\d+$").Value);
 
             if (p_args.Item.Header.m_author != l_id)
             {
