@@ -57,15 +57,15 @@ namespace RalmeTor.Assembly
                 PressedState.Invoke();
             }
 
-            // The press transition invokes ReleasedEvent and the release transition invokes
-            // PressedEvent.
+            // The press transition invokes PressedEvent and the release transition invokes
+            // ReleasedEvent.
             if (isPressed && !oldIsPressed)
             {
-                ReleasedEvent.Invoke();
+                PressedEvent.Invoke();
             }
             else if (!isPressed && oldIsPressed)
             {
-                PressedEvent.Invoke();
+                ReleasedEvent.Invoke();
             }
 
             oldIsPressed = isPressed;

@@ -26,9 +26,9 @@ namespace Program.Tests.RalmeTorAssemblyTests
             button.PressedState = new UnityEvent();
             button.ReleasedState = new UnityEvent();
             var step = new GameObject("Step press").AddComponent<XdeAsbStep>();
-            button.PressedEvent.AddListener(step.Complete);
+            button.ReleasedEvent.AddListener(step.Complete);
             int pushes = 0;
-            button.ReleasedEvent.AddListener(() => pushes++);
+            button.PressedEvent.AddListener(() => pushes++);
 
             PlayLoop.EnterPlayMode();
             PlayLoop.Frame();
