@@ -153,7 +153,7 @@ namespace RalmeTor.Assembly
                 effectorAxisN1 = effector.up;
                 refAxisN1 = keypoint.transform.up;
             }
-            else if (keypoint.mainAxis == XdeAsbKeypoint.MainAxis.Right)
+            else if (keypoint.mainAxis == XdeAsbKeypoint.MainAxis.Up)
             {
                 effectorFwd = effector.up;
                 refFwd = keypoint.transform.up;

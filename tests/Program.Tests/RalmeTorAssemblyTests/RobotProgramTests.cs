@@ -47,5 +47,35 @@ namespace Program.Tests.RalmeTorAssemblyTests
             Assert.Equal(new[] { "Above", "Over" }, reached);
             Assert.True(Vector3.Distance(arm.transform.position, new Vector3(0.2f, 0.2f, 0)) < 0.05f);
         }
+
+        // A keypoint whose main axis is Right, turned over about its forward axis, with the right axis symmetric: the
+        // arm reaches it once in place, its right axis reversed and its forward axis along the keypoint's, without turning over.
+        [Fact]
+        public void RobotMoveReachesARightAxisKeypointByTheRightAndForwardAxes()
+        {
+            using var server = PhysicsServer.Server.Start(5954, "xsm");
+            SimulationTests.NewScene(5954);
+            var actuator = new GameObject("Actuator_Arm");
+            var coupling = actuator.AddComponent<XdeCartesianPDcoupling>();
+            var arm = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            coupling.targetRigidBody = arm.AddComponent<XdeRigidBody>();
+            coupling.H_ref = actuator.transform;
+            var scenario = new GameObject("[Scenario]").AddComponent<XdeAsbScenario>();
+            scenario.gameObject.AddComponent<XdeAsbManager>().completedEvent = new UnityEngine.Events.UnityEvent();
+            var move = new GameObject("Step Arm").AddComponent<XdeAsbRobotMove>();
+            move.transform.SetParent(scenario.transform);
+            move.robotCoupling = coupling;
+            var keypoint = Keypoint("Over", new Vector3(0, 0.05f, 0));
+            keypoint.transform.rotation = Quaternion.Euler(0, 0, 180);
+            keypoint.mainAxis = XdeAsbKeypoint.MainAxis.Right;
+            keypoint.symmetryToleranceAxis1 = true;
+            move.keypoints = new List<XdeAsbRobotKeypoint> { keypoint };
+
+            PlayLoop.EnterPlayMode();
+            SimulationTests.PlayUntil(() => move.IsCompleted);
+
+            Assert.True(move.IsCompleted);
+            Assert.True(Quaternion.Angle(arm.transform.rotation, keypoint.transform.rotation) > 90f);
+        }
     }
 }
