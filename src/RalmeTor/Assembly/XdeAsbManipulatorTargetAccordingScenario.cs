@@ -210,30 +210,52 @@ namespace RalmeTor.Assembly
             }
         }
 
+        bool attachChanging = false;
+        bool attachChangePending = false;
         async void ChangeManipulatorAttachAsync(XdeAsbPart part)
         {
+            // A change asked for while another one is awaiting is made after it, for the target
+            // selected then, so two changes never interleave.
+            if (attachChanging)
+            {
+                attachChangePending = true;
+                return;
+            }
             // Nothing changes when the manipulator already targets this body, which avoids
             // detaching and reattaching every event.
             if (part != null && this.manipulator.TargetRigidBody != part.RigidBody)
             {
-                // remove attached part from the manipulator list
-                XdeAsbPart attachPart = this.manipulator.AttachedRigidBody?.GetComponent<XdeAsbPart>();
-                if (attachPart != null)
+                attachChanging = true;
+                try
                 {
-                    // The manipulators list of a part must match what the manipulator holds, so
-                    // the old part drops it before detaching.
-                    attachPart.manipulators.Remove(manipulator);
+                    // remove attached part from the manipulator list
+                    XdeAsbPart attachPart = this.manipulator.AttachedRigidBody?.GetComponent<XdeAsbPart>();
+                    if (attachPart != null)
+                    {
+                        // The manipulators list of a part must match what the manipulator holds, so
+                        // the old part drops it before detaching.
+                        attachPart.manipulators.Remove(manipulator);
+                    }
+
+                    // Detach, retarget and attach run in this order and are awaited one after another.
+                    await this.manipulator.DetachAsync();
+                    await this.manipulator.SetTargetRigidBodyAsync(part.RigidBody);
+                    await this.manipulator.AttachAsync();
+
+                    // add the target part to the manipulator list
+                    if (!part.manipulators.Contains(manipulator))
+                    {
+                        part.manipulators.Add(manipulator);
+                    }
                 }
-
-                // Detach, retarget and attach run in this order and are awaited one after another.
-                await this.manipulator.DetachAsync();
-                await this.manipulator.SetTargetRigidBodyAsync(part.RigidBody);
-                await this.manipulator.AttachAsync();
-
-                // add the target part to the manipulator list
-                if (!part.manipulators.Contains(manipulator))
+                finally
                 {
-                    part.manipulators.Add(manipulator);
+                    attachChanging = false;
+                    if (attachChangePending)
+                    {
+                        attachChangePending = false;
+                        UpdateTarget(null);
+                    }
                 }
             }
         }
