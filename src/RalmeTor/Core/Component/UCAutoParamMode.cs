@@ -15,9 +15,9 @@ namespace RalmeTor.Core.Component
         public Joint Joint { get { return m_icc; } }
 
         /// <summary>
-        /// Play-mode configuration; the edit-mode variant below passes true instead.
+        /// Play-mode configuration; the edit-mode variant below passes false instead.
         /// </summary>
-        public override void Configure() { JointComponent.ConfigureJoint(this, false); }
+        public override void Configure() { JointComponent.ConfigureJoint(this, true); }
 
         public override void ConfigureBehaviour(XdeBehaviour behaviour, IClientComponent component, 
             Dictionary<IClientComponent, XdeSuperBehaviour.SubReference> map) { }
@@ -32,6 +32,6 @@ namespace RalmeTor.Core.Component
             return Task.FromResult(0);
         }
 
-        public virtual void ConfigureInNoPlayMode() { JointComponent.ConfigureJoint(this, true); }
+        public virtual void ConfigureInNoPlayMode() { JointComponent.ConfigureJoint(this, false); }
     }
 }
