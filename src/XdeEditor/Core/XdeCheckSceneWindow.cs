@@ -14,10 +14,10 @@ namespace XdeEditor.Core
     {
 
         /// <summary>
-        /// Field initializer means the null check in OnEnable runs only after deserialization
-        /// resets it, so the module list is not searched on first open.
+        /// Not serialized: it is null at each open or reload, so OnEnable makes it and searches the
+        /// modules.
         /// </summary>
-        CheckScene checker = new CheckScene();
+        CheckScene checker;
 
         [SerializeField]
         public List<CheckScene.Option> checkedItems = new List<CheckScene.Option>();

@@ -28,6 +28,13 @@ namespace Program.Tests.RalmeTorTests
         }
 
         [Fact]
+        public void TheWindowListsTheCheckersOptionsWhenItFirstOpens()
+        {
+            EditorHost.OpenWindow(typeof(XdeCheckSceneWindow));
+            Assert.Contains("CHECK_MULTIPLE_MESH_COLLIDERS", EditorHost.Drawn); // before any Refresh
+        }
+
+        [Fact]
         public void CheckSceneListsTheOptionsOfEveryCheckerAndReportsTwoXdeScenesAsErrors()
         {
             new GameObject("Sim A").AddComponent<XdeScene>();
