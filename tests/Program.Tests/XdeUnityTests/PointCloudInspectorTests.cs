@@ -82,6 +82,28 @@ namespace Program.Tests.XdeUnityTests
         }
 
         [Fact]
+        public void FieldsInspectorKeepsTheDistanceFieldWhenANewDatabaseReordersTheAvailableFields()
+        {
+            var measured = Cloud("measured", Line());
+            var distance = measured.gameObject.AddComponent<OctopclCloud2CloudDistance>();
+            distance.pointcloud2 = Cloud("reference", new[] { Vector3.zero });
+            EditorHost.PressButton("Compute");
+            EditorHost.DrawInspector(measured.gameObject);
+            EditorHost.DrawInspector(measured.gameObject); // the fields inspector lists Color, Normals, Distance
+            var fields = measured.GetComponent<OctopclFields>();
+            Assert.Equal(Field.Distance, fields.field);
+
+            // a database with intensities: Scalar is available, Distance no longer
+            var file = Path.Combine(Project, "scan.pts");
+            File.WriteAllLines(file, Line().Select(p => string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} 0.5", p.x, p.y, p.z)));
+            measured.filePath = file;
+            measured.LoadFile();
+            EditorHost.DrawInspector(measured.gameObject);
+
+            Assert.Equal(Field.Distance, fields.field);
+        }
+
+        [Fact]
         public void SphereIdealizationFitsTheSphereTheCloudLiesOn()
         {
             var center = new Vector3(1, 2, 3);

@@ -95,15 +95,13 @@ namespace xde.unity.editor
 
             DrawDefaultInspector();
 
-            // The index is taken from the previous frame's list, before the lists are rebuilt
-            // below.
-            _available_field_index = AvailableFieldIndex(appearance.field);
-
             _supported_available_field_names = GetSupportedAvailableFieldNames(appearance);
             _supported_available_fields      = GetSupportedAvailableFields(appearance);
 
             // Lists are rebuilt each frame because field availability can change, for example
-            // after a compute.
+            // after a compute; the index is taken from the rebuilt list.
+            _available_field_index = AvailableFieldIndex(appearance.field);
+
             _available_field_index = EditorGUILayout.Popup("Field", _available_field_index, _supported_available_field_names);
 
             // Guards against -1 when the current field is unavailable, in which case the rest of
