@@ -41,7 +41,8 @@ namespace InteractEditor.UI.Windows
 			// Callbacks
 			Selection.selectionChanged               += UpdateSelectedGoField;
 			// Static editor event: these handlers outlive the window unless removed in
-			// OnCloseWindow, so every subscription added here needs a matching removal there.
+			// OnCloseWindow and OnDestroy (the title bar's close only destroys the window), so
+			// every subscription added here needs a matching removal there.
 			Selection.selectionChanged               += UpdateAssignButton;
 			m_materialField.RegisterValueChangedCallback(e => UpdateAssignButton());
 
@@ -69,6 +70,12 @@ namespace InteractEditor.UI.Windows
 		protected override void OnCloseWindow()
 		{
 			// Remove callbacks
+			Selection.selectionChanged -= UpdateSelectedGoField;
+			Selection.selectionChanged -= UpdateAssignButton;
+		}
+
+		private void                OnDestroy()
+		{
 			Selection.selectionChanged -= UpdateSelectedGoField;
 			Selection.selectionChanged -= UpdateAssignButton;
 		}
