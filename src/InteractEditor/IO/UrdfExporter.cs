@@ -55,6 +55,7 @@ namespace InteractEditor.IO
             s_rotationJoint   = new Dictionary<string, Quaternion>();
             s_centerJoint     = new Dictionary<string, Vector3>();
             s_hasWorld        = p_exportWorld;
+            m_meshesToExport  = new Dictionary<String, Mesh>();
             s_base            = null;
             s_root            = null;
             // The finally block restores the renamed parts and destroys the helper objects even
@@ -1064,9 +1065,9 @@ namespace InteractEditor.IO
                 if (mapJoint.controllingJoint is XdeHingeJoint revJointBase)
                 {
                     p_urdfJoint.m_hasLower    = revJointBase.useMin;
-                    p_urdfJoint.m_lower       = revJointBase.useMin ? revJointBase.minValue : -3.14159f;
+                    p_urdfJoint.m_lower       = revJointBase.useMin ? revJointBase.minValue * Mathf.Deg2Rad : -3.14159f;
                     p_urdfJoint.m_hasUpper    = revJointBase.useMax;
-                    p_urdfJoint.m_upper       = revJointBase.useMax ? revJointBase.maxValue : 3.14159f;
+                    p_urdfJoint.m_upper       = revJointBase.useMax ? revJointBase.maxValue * Mathf.Deg2Rad : 3.14159f;
                     p_urdfJoint.m_friction    = revJointBase.dryFriction;
                     p_urdfJoint.m_damping     = revJointBase.damping;
                 }
