@@ -179,17 +179,16 @@ namespace InteractEditor.Simulation
             if (EditorGUI.EndChangeCheck())
             {
                 serializedObject.ApplyModifiedProperties();
-                // The material is rebuilt only on the first target, even when several are
-                // selected.
-                var cable = (CableGenerator)targets[0];
-                // For a preset the -1 values are passed in place of density, Young modulus and
-                // Poisson ratio; Custom keeps the values entered in the fields.
-                cable.Cable.Material = cable.Cable.Material.m_type != CableMaterialTypes.CUSTOM
-                                           ? new Interact.Simulation.Cable.PhysicsMaterial(cable.Cable.Material.m_type, -1d, -1d, -1f)
-                                           : new Interact.Simulation.Cable.PhysicsMaterial(CableMaterialTypes.CUSTOM,
-                                                                             cable.Cable.Material.m_young,
-                                                                             cable.Cable.Material.m_poissonRatio,
-                                                                             cable.Cable.Material.m_density);
+                // The material is rebuilt on each selected target. For a preset the -1 values are
+                // passed in place of density, Young modulus and Poisson ratio; Custom keeps the
+                // values entered in the fields.
+                foreach (CableGenerator cable in targets)
+                    cable.Cable.Material = cable.Cable.Material.m_type != CableMaterialTypes.CUSTOM
+                                               ? new Interact.Simulation.Cable.PhysicsMaterial(cable.Cable.Material.m_type, -1d, -1d, -1f)
+                                               : new Interact.Simulation.Cable.PhysicsMaterial(CableMaterialTypes.CUSTOM,
+                                                                                 cable.Cable.Material.m_young,
+                                                                                 cable.Cable.Material.m_poissonRatio,
+                                                                                 cable.Cable.Material.m_density);
             }
             // Re-enables the GUI that the material check may have turned off, so the preformed
             // toggle stays editable.
