@@ -21,7 +21,7 @@ namespace InteractEditor.SceneChecker.Checks
             CheckUnicityOfXdeContactRuleSet(context.ContactRuleSets, issues);
 
             // Solver repair runs before the engine check. Outside a dry run, the engine check may
-            // then reset the engine to XDE_NOT_SET.
+            // then set the engine to LMD.
             CheckSolverParameters(context.Scenes, dryrun, issues, modifiedComponents);
 
             CheckEngineConsistency(context.Scenes, context.CollisionRuleSets, context.Beams, dryrun, issues, modifiedComponents);
