@@ -33,10 +33,10 @@ namespace Interact.Tools
     private bool m_isDestroyed = false;
 
     /// <summary>
-    /// Unity objects are destroyed by the engine, and calling Destroy from a finalizer thread is
-    /// not allowed, so cleanup should come from an explicit call.
+    /// Runs on the main thread when the component is destroyed; a finalizer would run off it,
+    /// where Unity object calls are not allowed.
     /// </summary>
-    ~OffsetMeasure()
+    void OnDestroy()
     {
       Destroy();
     }
