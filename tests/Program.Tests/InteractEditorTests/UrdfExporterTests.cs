@@ -8,24 +8,31 @@ namespace Program.Tests.InteractEditorTests
 {
     public class UrdfExporterTests : World
     {
-        // Exporting twice to the same file leaves the second export's mesh pending (its STL was on disk): a later export
-        // of the robot with another mesh, to another file, writes the mesh the arm has now.
-        [Fact]
-        public void UrdfExportWritesTheMeshTheLinkHasNowAfterAnExportOverAnEarlierFile()
+        // A robot: a fixed base link and the arm hinged on it, both physicalized as the editor's Physicalize does.
+        static GameObject Robot(GameObject arm, out RalmeTor.Core.XdeHingeJoint hinge)
         {
             var robot = new GameObject("Robot");
             var baseLink = GameObject.CreatePrimitive(PrimitiveType.Cube);
             baseLink.name = "base";
             baseLink.transform.SetParent(robot.transform);
             InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(baseLink, Interact.JointTypes.FIXED);
-            var arm = GameObject.CreatePrimitive(PrimitiveType.Cube);
             arm.name = "arm";
             arm.transform.SetParent(robot.transform);
+            hinge = (RalmeTor.Core.XdeHingeJoint)InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(arm, Interact.JointTypes.HINGE);
+            hinge.parentBody = baseLink.GetComponent<RalmeTor.Core.XdeRigidBody>();
+            return robot;
+        }
+
+        // Exporting twice to the same file leaves the second export's mesh pending (its STL was on disk): a later export
+        // of the robot with another mesh, to another file, writes the mesh the arm has now.
+        [Fact]
+        public void UrdfExportWritesTheMeshTheLinkHasNowAfterAnExportOverAnEarlierFile()
+        {
+            var arm = GameObject.CreatePrimitive(PrimitiveType.Cube);
             var filter = arm.GetComponent<MeshFilter>();
             filter.sharedMesh = UnityEngine.Object.Instantiate(filter.sharedMesh);
             filter.sharedMesh.name = "Arm";
-            var hinge = (RalmeTor.Core.XdeHingeJoint)InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(arm, Interact.JointTypes.HINGE);
-            hinge.parentBody = baseLink.GetComponent<RalmeTor.Core.XdeRigidBody>();
+            var robot = Robot(arm, out _);
             string first = Path.Combine(Project, "first.urdf"), second = Path.Combine(Project, "second.urdf");
             InteractEditor.IO.UrdfExporter.ExportUrdfFile(first, robot);
             InteractEditor.IO.UrdfExporter.ExportUrdfFile(first, robot);
@@ -42,15 +49,8 @@ namespace Program.Tests.InteractEditorTests
         [Fact]
         public void UrdfExportWritesAMappedJointsLimitsFromItsHingeInRadians()
         {
-            var robot = new GameObject("Robot");
-            var baseLink = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            baseLink.name = "base";
-            baseLink.transform.SetParent(robot.transform);
-            InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(baseLink, Interact.JointTypes.FIXED);
             var arm = new GameObject("arm");
-            arm.transform.SetParent(robot.transform);
-            var hinge = (RalmeTor.Core.XdeHingeJoint)InteractEditor.Simulation.PhysicsEditorUtility.Physicalize(arm, Interact.JointTypes.HINGE);
-            hinge.parentBody = baseLink.GetComponent<RalmeTor.Core.XdeRigidBody>();
+            var robot = Robot(arm, out var hinge);
             hinge.useMin = hinge.useMax = true;
             hinge.minValue = -90;
             hinge.maxValue = 45;

@@ -19,14 +19,13 @@ namespace Program.Tests.RalmeTorAssemblyTests
             return keypoint;
         }
 
-        [Fact]
-        public void RobotMoveGoesThroughItsKeypointsInOrder()
+        // A scene on the server at that port, and a scenario's robot move step driving the arm through its coupling.
+        static XdeAsbRobotMove RobotMove(int port, out GameObject arm)
         {
-            using var server = PhysicsServer.Server.Start(5953, "xsm");
-            SimulationTests.NewScene(5953);
+            SimulationTests.NewScene(port);
             var actuator = new GameObject("Actuator_Arm");
             var coupling = actuator.AddComponent<XdeCartesianPDcoupling>();
-            var arm = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            arm = GameObject.CreatePrimitive(PrimitiveType.Cube);
             arm.name = "Arm";
             coupling.targetRigidBody = arm.AddComponent<XdeRigidBody>();
             coupling.H_ref = actuator.transform;
@@ -35,6 +34,14 @@ namespace Program.Tests.RalmeTorAssemblyTests
             var move = new GameObject("Step Arm").AddComponent<XdeAsbRobotMove>();
             move.transform.SetParent(scenario.transform);
             move.robotCoupling = coupling;
+            return move;
+        }
+
+        [Fact]
+        public void RobotMoveGoesThroughItsKeypointsInOrder()
+        {
+            using var server = PhysicsServer.Server.Start(5953, "xsm");
+            var move = RobotMove(5953, out var arm);
             move.keypoints = new List<XdeAsbRobotKeypoint> { Keypoint("Above", new Vector3(0, 0.2f, 0)), Keypoint("Over", new Vector3(0.2f, 0.2f, 0)) };
             var reached = new List<string>();
             move.keypointReached = new XdeAsbRobotMove.RobotKeypointEvent();
@@ -54,17 +61,7 @@ namespace Program.Tests.RalmeTorAssemblyTests
         public void RobotMoveReachesARightAxisKeypointByTheRightAndForwardAxes()
         {
             using var server = PhysicsServer.Server.Start(5954, "xsm");
-            SimulationTests.NewScene(5954);
-            var actuator = new GameObject("Actuator_Arm");
-            var coupling = actuator.AddComponent<XdeCartesianPDcoupling>();
-            var arm = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            coupling.targetRigidBody = arm.AddComponent<XdeRigidBody>();
-            coupling.H_ref = actuator.transform;
-            var scenario = new GameObject("[Scenario]").AddComponent<XdeAsbScenario>();
-            scenario.gameObject.AddComponent<XdeAsbManager>().completedEvent = new UnityEngine.Events.UnityEvent();
-            var move = new GameObject("Step Arm").AddComponent<XdeAsbRobotMove>();
-            move.transform.SetParent(scenario.transform);
-            move.robotCoupling = coupling;
+            var move = RobotMove(5954, out var arm);
             var keypoint = Keypoint("Over", new Vector3(0, 0.05f, 0));
             keypoint.transform.rotation = Quaternion.Euler(0, 0, 180);
             keypoint.mainAxis = XdeAsbKeypoint.MainAxis.Right;
